@@ -1,0 +1,49 @@
+using selviren.HWEnv;
+
+namespace melvania.sc.HWCore
+{
+    public class HWSupport
+    {
+        public static IMCBSPHelper mcbsp;
+        public static void Initialize(ICommunicationModule mm)
+        {
+            // mcbsp is set only for BY7XModuleBase modules; otherwise it keeps its previous value,
+            // possibly null.
+            if (mm as BY7XModuleBase != null)
+            {
+                mcbsp = new MCBspUSB(mm.Emb);
+            }
+        }
+        /// <summary>
+        /// Leaves CBUSTrace unchanged, although tracesOn turns it on.
+        /// </summary>
+        public static void tracesOff()
+        {
+            selviren.HWEnv.HWDebugging.Trace.CheckSPIOP = false;
+            selviren.HWEnv.HWDebugging.Trace.SPItrace = false;
+            selviren.HWEnv.HWDebugging.Trace.EMBtrace = false;
+            selviren.HWEnv.HWDebugging.Trace.CheckCBUSXMT = false;
+        }
+
+        public static void tracesOn()
+        {
+            selviren.HWEnv.HWDebugging.Trace.CheckSPIOP = true;
+            selviren.HWEnv.HWDebugging.Trace.SPItrace = true;
+            // EMB tracing stays off even when tracing is turned on.
+            selviren.HWEnv.HWDebugging.Trace.EMBtrace = false;
+            selviren.HWEnv.HWDebugging.Trace.CheckCBUSXMT = true;
+            selviren.HWEnv.HWDebugging.Trace.CBUSTrace = true;
+        }
+
+        public static uint EmbRead(EMB adr)
+        {
+            // Emulation mode returns 0 without touching mcbsp.
+            if (!HWDebugging.EmulationMode)
+            {
+                return mcbsp.Emb[adr];
+            }
+            else
+                return 0;
+        }
+    }
+}

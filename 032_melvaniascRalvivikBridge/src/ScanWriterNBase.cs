@@ -1,0 +1,13 @@
+namespace melvania.sc.RalvivikBridge
+{
+    /// <summary>
+    /// Has no members; it only exists as a type.
+    /// </summary>
+    public class ScanWriterNBase
+    {
+        public ScanWriterNBase()
+        {
+
+        }
+    }
+}

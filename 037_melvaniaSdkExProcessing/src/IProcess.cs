@@ -1,0 +1,30 @@
+using System;
+
+using selviren.Gen;
+using selviren.RSParm;
+using selviren.RelPRV;
+using selviren.PublishedInterfaces;
+
+namespace melvania.SdkEx.Processing
+{
+	//-------------------------------------------------------------
+	/// <summary>
+	/// Process delegate - All Lobal Processings use it
+	/// </summary>
+	/// <returns></returns>
+	public delegate bool Proc();
+	//-------------------------------------------------------------
+	/// <summary>
+	/// Process interface
+	/// </summary>
+    public interface IProcess
+	{
+		/// <summary>
+		/// Execute the process
+		/// </summary>
+		/// <param name="pr">Delegate for this process</param>
+		/// <param name="msg">message string</param>
+		void DoProcess( Proc pr, string msg);
+	}
+
+}

@@ -1,0 +1,40 @@
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+
+namespace norlania.valsato.ispc
+{
+    /// <summary>
+    /// Keeps the BasicHttpBinding settings surface, but the channel uses a binary encoder over its
+    /// own HTTP transport instead.
+    /// </summary>
+    public class CustomHttpBinding : BasicHttpBinding
+    {
+        private readonly HttpTransportBindingElement transport;
+
+        public CustomHttpBinding()
+        {
+            this.transport = new HttpTransportBindingElement();
+        }
+
+        public long MaxMessageSize
+        {
+            set
+            {
+                this.transport.MaxReceivedMessageSize = value;
+                // The cast truncates values above Int32.MaxValue. The buffer size must also not be
+                // smaller than the received size.
+                this.transport.MaxBufferSize = (int)value;
+            }
+        }
+
+        /// <summary>
+        /// Only the encoder and transport are returned, so base binding settings such as security
+        /// or text encoding have no effect here.
+        /// </summary>
+        public override BindingElementCollection CreateBindingElements()
+        {
+            var binaryEncoder = new BinaryMessageEncodingBindingElement();
+            return new BindingElementCollection(new BindingElement[] { binaryEncoder, this.transport });
+        }
+    }
+}

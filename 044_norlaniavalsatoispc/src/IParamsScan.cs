@@ -1,0 +1,19 @@
+using System.Runtime.Serialization;
+using norlania.lib.math.scan;
+using selviren.Interfaces;
+
+namespace norlania.valsato.ispc
+{
+    public interface IParamsScan
+    {
+        ScanModeParams ScanParams { get; set; }
+        ScanOptions SecondaryOptions { get; set; }
+        CameraParams CameraOptions { get; set; }
+        /// <summary>
+        /// DataMember has no effect on an interface member. It is applied to the implementing class
+        /// instead.
+        /// </summary>
+        [DataMember]
+        double BatteryWarningTime { get; set; }
+    }
+}

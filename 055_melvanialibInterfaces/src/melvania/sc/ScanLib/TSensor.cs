@@ -1,0 +1,28 @@
+namespace melvania.sc.ScanLib
+{
+    /// <summary>
+    /// Sensor roles; values 15 to 17 and 20 to 24 are unassigned and NullRole marks a sensor
+    /// without a role.
+    /// </summary>
+    public enum TSensor : int
+    {
+        Laser = 0,
+        Receiver = 1,
+        RF = 2,
+        Power = 3,
+        Test = 4,
+        RF0 = 5,
+        ADCBA = 6,
+        RF2 = 7,
+        RFV = 8,
+        Exper0 = 9,
+        Exper1 = 10,
+        Exper2 = 11,
+        Exper3 = 12,
+        Exper4 = 13,
+        Exper5 = 14,
+        Tilt = 18,
+        LPWR = 19,
+        NullRole = 25
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.IO.Pipes;
+using bs.fco;
+using melvania.c3d2ptx;
+using selviren.Gen;
+
+namespace ProcessC3DMain
+{
+    class ProcessC3DMain
+    {
+        static void Main( string[] args )
+        {
+            C3d2Ptx.ProcessC3DMain( args );
+
+			// Exact, case-sensitive match anywhere in args.
+			if ( Array.IndexOf( args, "-wait" ) >= 0 )
+			{
+				Console.WriteLine( "Press ENTER to exit" );
+				Console.ReadLine();
+			}
+            // Runs after conversion and any wait, so the conversion never sees this assignment.
+            ScannerHelper.sEnvironment = new EnvironmentDescriptionTorsaraDesktop();
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace melvania.dx.DxControl
+{
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using System.Text.RegularExpressions;
+using System.Globalization;
+
+namespace selviren.Gen
+{
+   public class StringNumComparer : IComparer
+   {
+	 public static IComparer Default = new StringNumComparer(false);
+	 public static IComparer Reverse = new StringNumComparer(false);
+	 private bool m_bIgnoreCase;
+	 public StringNumComparer() : this(false) { }
+	 public StringNumComparer(bool bIgnoreCase)
+	 {
+	    m_bIgnoreCase = bIgnoreCase;
+	 }
+	 static readonly CultureInfo ms_dci = CultureInfo.InvariantCulture;
+	 private static readonly Regex ms_rxi = new Regex(@"^[+-]?\d+$");
+	 private static readonly Regex ms_rxd = new Regex(@"^[+-]?\d+\.\d*([eE][+-]\d+)?$");
+	 public static IComparer Create(bool bIgnoreCase)
+	 {
+	    return new StringNumComparer(bIgnoreCase);
+	 }
+	 int IComparer.Compare(object x, object y)
+	 {
+	    string s1 = (string)x;
+	    string s2 = (string)y;
+	    if (s1.Length == 0)
+	    {
+		 if (s2.Length != 0)
+		    return -1;
+		 return 0;
+	    }
+	    if (s2.Length == 0)
+		 return 1;
+	    if (ms_rxi.IsMatch(s1) && ms_rxi.IsMatch(s2))
+		 return Math.Sign(int.Parse(s1).CompareTo(int.Parse(s2)));
+	    if (ms_rxd.IsMatch(s1) && ms_rxd.IsMatch(s2))
+		 return Math.Sign(double.Parse(s1, ms_dci) - double.Parse(s2, ms_dci));
+	    return string.Compare(s1, s2, m_bIgnoreCase);
+	 }
+   }
+}

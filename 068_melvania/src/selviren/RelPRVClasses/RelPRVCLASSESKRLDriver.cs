@@ -1,0 +1,213 @@
+namespace selviren.RelPRVClasses
+{
+	using System.Diagnostics;
+	using System.Xml.Serialization;
+	using System;
+	using System.Xml.Schema;
+	using System.ComponentModel;
+	
+    
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+    public partial class PARAMETERS {
+        
+        private HistoryType historyField;
+        
+        private ConfigurationsType configurationsField;
+        
+        private OperationModesType operationModesField;
+        
+        private Corrections correctionsField;
+        
+        private FunctionalConfiguration functionalConfigurationField;
+        
+        private HardwareConfiguration hardwareConfigurationField;
+        
+        private HardwareSettings hardwareSettingsField;
+        
+        private ScannerIdentification scannerIdentificationField;
+        
+        private ParameterFileIdentificationType parameterFileIdentificationField;
+        
+        private string versionField;
+        
+        private int checkSumField;
+        
+        private bool checkSumFieldSpecified;
+        
+        public HistoryType History {
+            get {
+                return this.historyField;
+            }
+            set {
+                this.historyField = value;
+            }
+        }
+        
+        public ConfigurationsType Configurations {
+            get {
+                return this.configurationsField;
+            }
+            set {
+                this.configurationsField = value;
+            }
+        }
+        
+        public OperationModesType OperationModes {
+            get {
+                return this.operationModesField;
+            }
+            set {
+                this.operationModesField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Namespace="corr")]
+        public Corrections Corrections {
+            get {
+                return this.correctionsField;
+            }
+            set {
+                this.correctionsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Namespace="hwc")]
+        public FunctionalConfiguration FunctionalConfiguration {
+            get {
+                return this.functionalConfigurationField;
+            }
+            set {
+                this.functionalConfigurationField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Namespace="hwc")]
+        public HardwareConfiguration HardwareConfiguration {
+            get {
+                return this.hardwareConfigurationField;
+            }
+            set {
+                this.hardwareConfigurationField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Namespace="hwc")]
+        public HardwareSettings HardwareSettings {
+            get {
+                return this.hardwareSettingsField;
+            }
+            set {
+                this.hardwareSettingsField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlElementAttribute(Namespace="hwc")]
+        public ScannerIdentification ScannerIdentification {
+            get {
+                return this.scannerIdentificationField;
+            }
+            set {
+                this.scannerIdentificationField = value;
+            }
+        }
+        
+        public ParameterFileIdentificationType ParameterFileIdentification {
+            get {
+                return this.parameterFileIdentificationField;
+            }
+            set {
+                this.parameterFileIdentificationField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Version {
+            get {
+                return this.versionField;
+            }
+            set {
+                this.versionField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int CheckSum {
+            get {
+                return this.checkSumField;
+            }
+            set {
+                this.checkSumField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool CheckSumSpecified {
+            get {
+                return this.checkSumFieldSpecified;
+            }
+            set {
+                this.checkSumFieldSpecified = value;
+            }
+        }
+    }
+    
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    public partial class HistoryType {
+        
+        private HistoryItemType[] itemField;
+        
+        private string zendeNixDeviceIDField;
+        
+        private int zendeNixSeqNumberField;
+        
+        private bool zendeNixSeqNumberFieldSpecified;
+        
+        [System.Xml.Serialization.XmlElementAttribute("Item")]
+        public HistoryItemType[] Item {
+            get {
+                return this.itemField;
+            }
+            set {
+                this.itemField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string ZENDENIXDeviceID {
+            get {
+                return this.zendeNixDeviceIDField;
+            }
+            set {
+                this.zendeNixDeviceIDField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int ZENDENIXSeqNumber {
+            get {
+                return this.zendeNixSeqNumberField;
+            }
+            set {
+                this.zendeNixSeqNumberField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool ZENDENIXSeqNumberSpecified {
+            get {
+                return this.zendeNixSeqNumberFieldSpecified;
+            }
+            set {
+                this.zendeNixSeqNumberFieldSpecified = value;
+            }
+        }
+    }
+}
