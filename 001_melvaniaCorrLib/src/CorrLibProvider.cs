@@ -1,5 +1,5 @@
 using System;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 using norlania.lib.math;
 
 namespace melvania.CorrLib

@@ -1,4 +1,4 @@
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 

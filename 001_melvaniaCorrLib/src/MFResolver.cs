@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using norlania.lib.math;
 namespace melvania.CorrLib {
     /// <summary>

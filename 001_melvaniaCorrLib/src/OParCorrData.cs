@@ -1,4 +1,4 @@
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.CorrLib {
     /// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.math;
 using norlania.lib.math.scan;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 namespace melvania.CorrLib {
     /// <summary>
     /// Holds one scanner's setup: per-frequency correctors, pass names, deflector, tilt, delays,

@@ -1,4 +1,4 @@
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.math;
 
 namespace melvania.CorrLib {

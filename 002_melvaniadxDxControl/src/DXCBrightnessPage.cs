@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using melvania.dx.DxControl;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using norlania.lib.math.geom;
 namespace melvania.dx.DxControl
 {

@@ -8,15 +8,15 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
 using norlania.lib.winc;
-using selviren.Interfaces;
-using selviren.Winc;
+using melvania.lib.Interfaces;
+using melvania.lib.Winc;
 using melvania.dx.DxControl;
 using norlania.lib.math.geom;
 using melvania.processing.markers;
-using selviren.MarkerControls;
+using melvania.lib.MarkerControls;
 using norlania.lib.math;
-using selviren.Gen;
-using selviren.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
 using ThreeD;
 using melvania.DxExport;
 

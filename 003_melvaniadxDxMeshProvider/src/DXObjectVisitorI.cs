@@ -1,8 +1,8 @@
 using melvania.dx.DxControl;
 using norlania.lib.math.geom;
-using selviren.GUIInterfaces;
+using melvania.lib.GUIInterfaces;
 using System.Drawing;
-using selviren.GUILIB;
+using melvania.lib.GUILIB;
 using Microsoft.DirectX;
 
 namespace melvania.dx.DxMeshProvider

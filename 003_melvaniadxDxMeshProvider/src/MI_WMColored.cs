@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using norlania.lib.math.geom;
-using selviren.GUIInterfaces;
+using melvania.lib.GUIInterfaces;
 using System.Collections;
 using System.Drawing;
 using melvania.dx.DxInterfaces;
@@ -9,7 +9,7 @@ using Microsoft.DirectX;
 
 namespace melvania.dx.DxMeshProvider
 {
-	public abstract class MI_WMColored : selviren.GUIInterfaces.MLVInfoProvider.MI
+	public abstract class MI_WMColored : melvania.lib.GUIInterfaces.MLVInfoProvider.MI
 	{
 		protected Matrix WorldMatrix;
 		protected Color m_color;

@@ -1,11 +1,11 @@
 using melvania.DxExport;
-using selviren.GUIInterfaces;
+using melvania.lib.GUIInterfaces;
 using norlania.lib.math.geom;
 using norlania.lib.math;
 using System.Drawing;
 using System.IO;
 using norlania.lib;
-using selviren;
+using melvania.lib;
 using Microsoft.DirectX;
 using melvania.dx.DxControl;
 

@@ -1,4 +1,4 @@
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.dx.DxMeshProvider
 {

@@ -4,9 +4,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using melvania.dx.DxMeshProvider;
 using melvania.dx.DxControl;
-using selviren;
-using selviren.Gen;
-using selviren.GUIInterfaces;
+using melvania.lib;
+using melvania.lib.Gen;
+using melvania.lib.GUIInterfaces;
 using norlania.lib.math.geom;
 using Microsoft.DirectX;
 
@@ -40,11 +40,11 @@ namespace melvania.rs.DxMesh
 			m_BoundBoxControl.Dock = DockStyle.Fill;
 			this.Controls.AddRange(new Control[]{m_BoundBoxControl});
 
-			m_BoundBoxControl.ShrinkHandler = new selviren.Interfaces.GeneralHandler(m_shrinkBTN_Click);
-			m_BoundBoxControl.ExpandHandler = new selviren.Interfaces.GeneralHandler(m_expBTN_Click);
-			m_BoundBoxControl.CrDelHandler= new selviren.Interfaces.GeneralHandler(m_crdelBTN_Click);
+			m_BoundBoxControl.ShrinkHandler = new melvania.lib.Interfaces.GeneralHandler(m_shrinkBTN_Click);
+			m_BoundBoxControl.ExpandHandler = new melvania.lib.Interfaces.GeneralHandler(m_expBTN_Click);
+			m_BoundBoxControl.CrDelHandler= new melvania.lib.Interfaces.GeneralHandler(m_crdelBTN_Click);
 			m_BoundBoxControl.SetViewHandler = new SetViewHandler(SetViewHandler);
-			m_BoundBoxControl.Set0Handler = new selviren.Interfaces.GeneralHandler(Set0Handler);
+			m_BoundBoxControl.Set0Handler = new melvania.lib.Interfaces.GeneralHandler(Set0Handler);
 		}
 
 		/// <summary>

@@ -1,7 +1,7 @@
 using System.Xml.XPath;
 using System.IO;
 using System.Windows.Forms;
-using selviren.Winc;
+using melvania.lib.Winc;
 
 namespace melvania.rs.DxMesh
 {
@@ -30,7 +30,7 @@ namespace melvania.rs.DxMesh
 		{
 			if (File.Exists(PreferencesFilePath))
 			{
-				selviren.RSParm.RootSVParams rsp = new selviren.RSParm.RootSVParams();
+				melvania.lib.RSParm.RootSVParams rsp = new melvania.lib.RSParm.RootSVParams();
 				rsp.Load(PreferencesFilePath);
 				m_spars.Add(rsp);
 				return true;

@@ -5,12 +5,12 @@ using System.Drawing.Imaging;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-using selviren.RSParm;
-using selviren.Gen;
+using melvania.lib.RSParm;
+using melvania.lib.Gen;
 
-using selviren.Layers;
+using melvania.lib.Layers;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 using melvania.DxExport;
 

@@ -1,11 +1,11 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using Microsoft.DirectX.Direct3D;
 
 using melvania.DxExport;

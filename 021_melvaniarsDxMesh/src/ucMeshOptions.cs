@@ -18,7 +18,7 @@ namespace melvania.rs.DxMesh
 		private System.Windows.Forms.Button m_applyBtn;
 		private System.Windows.Forms.NumericUpDown m_ZFarNearUD;
 
-		public selviren.Interfaces.GeneralHandler OnApply;
+		public melvania.lib.Interfaces.GeneralHandler OnApply;
 		public ucMeshOptions()
 		{
 			// This call is required by the Windows.Forms Form Designer.

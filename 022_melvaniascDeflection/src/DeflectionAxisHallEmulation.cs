@@ -1,9 +1,9 @@
 using System;
 using System.Threading;
 
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 
 using melvania.sc.DspInfo;
 using melvania.sc.HWCore;

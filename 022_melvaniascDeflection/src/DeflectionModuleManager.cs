@@ -3,7 +3,7 @@ using melvania.sc.HWCore;
 
 namespace melvania.sc.Deflection
 {
-	public class DeflectionModuleManager : ModuleManager, selviren.Interfaces.IDeflectionModuleManager
+	public class DeflectionModuleManager : ModuleManager, melvania.lib.Interfaces.IDeflectionModuleManager
 	{
 	
 		public override FunctionalBlock CreateFBLaserSafety(CBUSStation qs) { 
@@ -18,13 +18,13 @@ namespace melvania.sc.Deflection
 			return (ILaserAggregate) Fblocks[FBRole.tergetLaserAggregate] ;
 		}
 
-		public override norlania.lib.math.scan.GlobalScannerData SetScannerParams(selviren.RelPRV.RelPrvContent _prv)
+		public override norlania.lib.math.scan.GlobalScannerData SetScannerParams(melvania.lib.RelPRV.RelPrvContent _prv)
 		{	
 			// Base parameters come first; speed limits are then overwritten from whichever axes
 			// exist, and a missing axis leaves its fields as the base set them.
 			norlania.lib.math.scan.GlobalScannerData q = base.SetScannerParams(_prv);
-			selviren.Interfaces.IMirrorAxis ma = base.GetMirrorAxis();
-			selviren.Interfaces.IAzimuthAxis aa = base.GetPanAxis();
+			melvania.lib.Interfaces.IMirrorAxis ma = base.GetMirrorAxis();
+			melvania.lib.Interfaces.IAzimuthAxis aa = base.GetPanAxis();
 			if (ma != null)
 			{
 				q.MinVSpeed = ma.GetMinimumSpeed();
@@ -42,12 +42,12 @@ namespace melvania.sc.Deflection
 		/// Explicit interface implementations forward to the base accessors so the interface
 		/// exposes them without changing the class surface.
 		/// </summary>
-		selviren.Interfaces.IMirrorAxis selviren.Interfaces.IDeflectionModuleManager.GetMirrorAxis()
+		melvania.lib.Interfaces.IMirrorAxis melvania.lib.Interfaces.IDeflectionModuleManager.GetMirrorAxis()
 		{
 			return base.GetMirrorAxis();
 		}
 
-		selviren.Interfaces.IAzimuthAxis selviren.Interfaces.IDeflectionModuleManager.GetPanAxis()
+		melvania.lib.Interfaces.IAzimuthAxis melvania.lib.Interfaces.IDeflectionModuleManager.GetPanAxis()
 		{
 			return base.GetPanAxis();
 		}

@@ -1,8 +1,8 @@
 using System;
 using System.Threading;
 using melvania.sc.HWCore;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 
 namespace melvania.sc.Deflection
 {

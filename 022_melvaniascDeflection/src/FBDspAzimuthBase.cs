@@ -1,8 +1,8 @@
 using System;
 using System.Text;
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.sc.RalvivikBridge; 
 

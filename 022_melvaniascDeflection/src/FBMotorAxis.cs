@@ -1,7 +1,7 @@
 using System;
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.sc.RalvivikBridge;
 using System.Threading;

@@ -1,7 +1,7 @@
 using System;
 
-using selviren.Gen;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.Deflection

@@ -1,8 +1,8 @@
 using melvania.sc.ScanLib;
 using melvania.sc.HWCore;
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 
 
 namespace melvania.sc.Deflection

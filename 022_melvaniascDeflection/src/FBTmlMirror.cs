@@ -1,9 +1,9 @@
 namespace melvania.sc.Deflection
 {
-    using selviren.Interfaces;
+    using melvania.lib.Interfaces;
     using melvania.sc.ScanLib;
-    using selviren.HWEnv;
-    using selviren.Gen;
+    using melvania.lib.HWEnv;
+    using melvania.lib.Gen;
     using System.Threading;
     using melvania.sc.RalvivikBridge;
     using melvania.sc.HWCore;

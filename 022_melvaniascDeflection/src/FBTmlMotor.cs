@@ -1,10 +1,10 @@
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using System;
 using System.Threading;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.Deflection
@@ -176,7 +176,7 @@ namespace melvania.sc.Deflection
 
         public override void InitializeHardware()
         {
-            selviren.Gen.Env.WriteLine("Initialize Hardware for :" + Name);
+            melvania.lib.Gen.Env.WriteLine("Initialize Hardware for :" + Name);
             ctr = InitEncoder(ctr);
             m_tml.Open();
             Setup();
@@ -220,7 +220,7 @@ namespace melvania.sc.Deflection
         }
         public void TmlReset()
         {
-            selviren.Gen.Env.WriteLine("Reset tml for :" + Name);
+            melvania.lib.Gen.Env.WriteLine("Reset tml for :" + Name);
             m_tml.Reset();
             if (ResetTime > 0) Thread.Sleep(ResetTime);
             Recalibrate();
@@ -256,17 +256,17 @@ namespace melvania.sc.Deflection
                     var apos = m_tml.APOS;
                     var poserr = m_tml.POSERR;
                     Delim();
-                    selviren.Gen.Env.WriteLine("[{0}] APOS={1}, POSERR={2}", sTmlId, apos, poserr);
+                    melvania.lib.Gen.Env.WriteLine("[{0}] APOS={1}, POSERR={2}", sTmlId, apos, poserr);
                 }
                 else
                 {
                     var aspd = m_tml.ASPD;
                     var spderr = m_tml.SPDERR;
                     Delim();
-                    selviren.Gen.Env.WriteLine("[{0}] ASPD={1}, SPDERR={2}", sTmlId, aspd, spderr);
+                    melvania.lib.Gen.Env.WriteLine("[{0}] ASPD={1}, SPDERR={2}", sTmlId, aspd, spderr);
                 }
-                selviren.Gen.Env.WriteLine("[{0}] IA={1}, IB={2}, IC={3}, IQ={4}", sTmlId, ia, ib, ic, iq);
-                selviren.Gen.Env.WriteLine("[{0}] UAREF={1}, UBREF={2}, UCREF={3}, UQREF={4}", sTmlId, ua, ub, uc, uq);
+                melvania.lib.Gen.Env.WriteLine("[{0}] IA={1}, IB={2}, IC={3}, IQ={4}", sTmlId, ia, ib, ic, iq);
+                melvania.lib.Gen.Env.WriteLine("[{0}] UAREF={1}, UBREF={2}, UCREF={3}, UQREF={4}", sTmlId, ua, ub, uc, uq);
 
                 LogStatReg(sTmlId, msr);
                 Delim();
@@ -283,8 +283,8 @@ namespace melvania.sc.Deflection
             var mer = m_tml.MER;
             var srl = m_tml.SRL;
             var srh = m_tml.SRH;
-            selviren.Gen.Env.WriteLine("[{0}] MSR=0x{1:X4}, PCR=0x{2:X4}, MCR=0x{3:X4}", msg, msr, pcr, mcr);
-            selviren.Gen.Env.WriteLine("[{0}] MER=0x{1:X4}, SRL=0x{2:X4}, SRH=0x{3:X4}", msg, mer, srl, srh);
+            melvania.lib.Gen.Env.WriteLine("[{0}] MSR=0x{1:X4}, PCR=0x{2:X4}, MCR=0x{3:X4}", msg, msr, pcr, mcr);
+            melvania.lib.Gen.Env.WriteLine("[{0}] MER=0x{1:X4}, SRL=0x{2:X4}, SRH=0x{3:X4}", msg, mer, srl, srh);
             return !((srh & FaultStatus.ALARM) == 0);
         }
 
@@ -300,7 +300,7 @@ namespace melvania.sc.Deflection
                 var apos = m_tml.APOS;
                 var cappos = m_tml.CAPPOS;
                 Delim();
-                selviren.Gen.Env.WriteLine("[{0}] IMAXPROT={1}, THETA={2}, ELPOS={3}, APOS={4}, CAPPOS={5}", TsId(), imaxprot, theta, elpos, apos, cappos);
+                melvania.lib.Gen.Env.WriteLine("[{0}] IMAXPROT={1}, THETA={2}, ELPOS={3}, APOS={4}, CAPPOS={5}", TsId(), imaxprot, theta, elpos, apos, cappos);
                 Delim();
             }
             finally
@@ -310,7 +310,7 @@ namespace melvania.sc.Deflection
         }
         void Delim()
         {
-            selviren.Gen.Env.WriteLine("==========================================================");
+            melvania.lib.Gen.Env.WriteLine("==========================================================");
         }
 
         String TsId()
@@ -333,7 +333,7 @@ namespace melvania.sc.Deflection
             {
                 if (IsAxisOn())
                     return;
-                selviren.Gen.Env.WriteLine("Axis is off for {0}, switching it on", ctr.Name);
+                melvania.lib.Gen.Env.WriteLine("Axis is off for {0}, switching it on", ctr.Name);
                 TmlStop();
             }
             catch (Exception ex)
@@ -360,7 +360,7 @@ namespace melvania.sc.Deflection
             {
                 if (IsAxisOn())
                     return;
-                selviren.Gen.Env.WriteLine("Waiting for Axis On {0}", i);
+                melvania.lib.Gen.Env.WriteLine("Waiting for Axis On {0}", i);
                 // Polls for at most four 100 ms periods and does not report a timeout; callers
                 // must check IsAxisOn themselves.
                 if (TrySleep(100)) return;
@@ -417,7 +417,7 @@ namespace melvania.sc.Deflection
                     return etime;
                 if (IsAxisOn())
                     return etime;
-                selviren.Gen.Env.WriteLine("[{0}] Attempt {1} to start movement from {2:F3} by {3:F3}: axis got off",
+                melvania.lib.Gen.Env.WriteLine("[{0}] Attempt {1} to start movement from {2:F3} by {3:F3}: axis got off",
                               TsId(), i, apos, rpos);
                 var cpos = GetPos();
                 // The retry only moves by what is left, measured from the encoder position where
@@ -427,17 +427,17 @@ namespace melvania.sc.Deflection
                 // so no restart is attempted.
                 if (rpos >= 1000)
                 {
-                    selviren.Gen.Env.WriteLine("[{0}] Can't restart movement from {1:F3}", TsId(), cpos);
+                    melvania.lib.Gen.Env.WriteLine("[{0}] Can't restart movement from {1:F3}", TsId(), cpos);
                     break;
                 }
 
                 apos = cpos;
-                selviren.Gen.Env.WriteLine("[{0}] Restarting movement from {1:F3} by {2:F3}", TsId(), apos, rpos);
+                melvania.lib.Gen.Env.WriteLine("[{0}] Restarting movement from {1:F3} by {2:F3}", TsId(), apos, rpos);
                 // The controller is reset before retrying; ResetTime is waited and Recalibrate
                 // runs inside TmlReset.
                 TmlReset();
             }
-            selviren.Gen.Env.WriteLine("[{0}] Failed to start movement: axis is off", TsId());
+            melvania.lib.Gen.Env.WriteLine("[{0}] Failed to start movement: axis is off", TsId());
             // Reached after three failed tries or an unplaceable position; the caller gets an
             // exception, not an estimated time.
             throw new ApplicationException("Failed to start movement: axis got off");
@@ -530,14 +530,14 @@ namespace melvania.sc.Deflection
                 // NotificationAngle around to StopAngle, so an overshoot past the target still
                 // triggers a stop.
                 StopAngle = Norm360(cpos + (rpos > 0 ? -EARLY : EARLY));
-                selviren.Gen.Env.WriteLine("Angles: target = {0:f4}, test = {1:f4}, stop = {2:f4}", NotificationAngle, TestAngle, StopAngle);
+                melvania.lib.Gen.Env.WriteLine("Angles: target = {0:f4}, test = {1:f4}, stop = {2:f4}", NotificationAngle, TestAngle, StopAngle);
 
                 // With StreamMode the stop relies on encoder notifications; without
                 // SetNotification support the motor must not be started, because nothing would
                 // stop it.
                 if (StreamMode && !Notify(true))
                 {
-                    selviren.Gen.Env.WriteLine("Notification not supported -- can't move to position in speed control mode");
+                    melvania.lib.Gen.Env.WriteLine("Notification not supported -- can't move to position in speed control mode");
                     throw new ApplicationException("Notification not supported");
                 }
 
@@ -802,7 +802,7 @@ namespace melvania.sc.Deflection
         {
             LogStateInfo();
             Wait();
-            selviren.Gen.Env.WriteLine("CompleteMovement");
+            melvania.lib.Gen.Env.WriteLine("CompleteMovement");
             LogPos();
             LogStateInfo();
         }
@@ -810,7 +810,7 @@ namespace melvania.sc.Deflection
         public override void ForceMovementCompletion()
         {
             if (!InMovement()) return;
-            selviren.Gen.Env.WriteLine("Motor moves. Forcing movement completion");
+            melvania.lib.Gen.Env.WriteLine("Motor moves. Forcing movement completion");
             TmlStop();
             WaitForSpeed(ActualSpeedRps(), 0);
         }
@@ -825,7 +825,7 @@ namespace melvania.sc.Deflection
             // Waits |Δv|/a plus a 10% margin plus 0.1 s. Example: 1 rps down to 0 at 0.5 gives 2.3
             // s.
             double wtime = Math.Abs((to - from) / acc) * 1.1 + 0.1;
-            selviren.Gen.Env.WriteLine("Waiting for speed change {0}rps -> {1}rps. Expected time: {2}s", from, to, wtime);
+            melvania.lib.Gen.Env.WriteLine("Waiting for speed change {0}rps -> {1}rps. Expected time: {2}s", from, to, wtime);
             TrySleep((int)Math.Ceiling(wtime * 1000));
         }
 
@@ -981,7 +981,7 @@ namespace melvania.sc.Deflection
         public void TmlStop()
         {
             LogStateInfo();
-            selviren.Gen.Env.WriteLine("Stop tml for :" + Name);
+            melvania.lib.Gen.Env.WriteLine("Stop tml for :" + Name);
             m_tml.Stp();
         }
 
@@ -991,7 +991,7 @@ namespace melvania.sc.Deflection
             m_tml.EmergencyStop();
             m_tml.Unblock();
             base.EmergencyStop();
-            selviren.Gen.Env.WriteLine("Emergency Stop for:" + Name);
+            melvania.lib.Gen.Env.WriteLine("Emergency Stop for:" + Name);
         }
 
         public override double LocateZeroMark()

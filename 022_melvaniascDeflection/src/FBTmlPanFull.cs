@@ -1,10 +1,10 @@
 namespace melvania.sc.Deflection
 {
     using melvania.sc.HWCore;
-    using selviren.Interfaces;
+    using melvania.lib.Interfaces;
     using melvania.sc.ScanLib;
-    using selviren.HWEnv;
-    using selviren.Gen;
+    using melvania.lib.HWEnv;
+    using melvania.lib.Gen;
     using System.Threading;
     using melvania.sc.RalvivikBridge;
     using System;

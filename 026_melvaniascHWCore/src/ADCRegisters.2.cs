@@ -1,5 +1,5 @@
 using System;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 #if NETCOMPACTFRAMEWORK
 #else
     using System.Management;

@@ -2,11 +2,11 @@
 
 using System.Timers;
 
-using selviren.HWEnv;
-using selviren.system;
-using selviren.calc.math;
-using selviren;
-using selviren.formats;
+using melvania.lib.HWEnv;
+using melvania.lib.system;
+using melvania.lib.calc.math;
+using melvania.lib;
+using melvania.lib.formats;
 
 #endregion // using
 namespace melvania.sc.HWCore

@@ -1,6 +1,6 @@
 using System;
 
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
 namespace melvania.sc.HWCore
 {

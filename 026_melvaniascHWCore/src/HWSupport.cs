@@ -1,4 +1,4 @@
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
 namespace melvania.sc.HWCore
 {
@@ -19,20 +19,20 @@ namespace melvania.sc.HWCore
         /// </summary>
         public static void tracesOff()
         {
-            selviren.HWEnv.HWDebugging.Trace.CheckSPIOP = false;
-            selviren.HWEnv.HWDebugging.Trace.SPItrace = false;
-            selviren.HWEnv.HWDebugging.Trace.EMBtrace = false;
-            selviren.HWEnv.HWDebugging.Trace.CheckCBUSXMT = false;
+            melvania.lib.HWEnv.HWDebugging.Trace.CheckSPIOP = false;
+            melvania.lib.HWEnv.HWDebugging.Trace.SPItrace = false;
+            melvania.lib.HWEnv.HWDebugging.Trace.EMBtrace = false;
+            melvania.lib.HWEnv.HWDebugging.Trace.CheckCBUSXMT = false;
         }
 
         public static void tracesOn()
         {
-            selviren.HWEnv.HWDebugging.Trace.CheckSPIOP = true;
-            selviren.HWEnv.HWDebugging.Trace.SPItrace = true;
+            melvania.lib.HWEnv.HWDebugging.Trace.CheckSPIOP = true;
+            melvania.lib.HWEnv.HWDebugging.Trace.SPItrace = true;
             // EMB tracing stays off even when tracing is turned on.
-            selviren.HWEnv.HWDebugging.Trace.EMBtrace = false;
-            selviren.HWEnv.HWDebugging.Trace.CheckCBUSXMT = true;
-            selviren.HWEnv.HWDebugging.Trace.CBUSTrace = true;
+            melvania.lib.HWEnv.HWDebugging.Trace.EMBtrace = false;
+            melvania.lib.HWEnv.HWDebugging.Trace.CheckCBUSXMT = true;
+            melvania.lib.HWEnv.HWDebugging.Trace.CBUSTrace = true;
         }
 
         public static uint EmbRead(EMB adr)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Management;
 using System.Runtime.InteropServices;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
 namespace melvania.sc.HWCore
 {
@@ -138,7 +138,7 @@ namespace melvania.sc.HWCore
         bool CheckHardwarePresense();
         bool InitializeHardware();
 
-        selviren.HWEnv.TimeStamp PrepareForScan();
+        melvania.lib.HWEnv.TimeStamp PrepareForScan();
 
         bool EmulationMode { get; set; }
         string ToString();

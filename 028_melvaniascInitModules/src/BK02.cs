@@ -1,7 +1,7 @@
 using System;
 
 using melvania.sc.ScanLib;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.sc.InitModules
 {	

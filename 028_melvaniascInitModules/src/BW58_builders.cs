@@ -2,8 +2,8 @@ using System.Collections;
 
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
-using selviren.Interfaces;
-using selviren.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.HWEnv;
 
 namespace melvania.sc.InitModules
 {

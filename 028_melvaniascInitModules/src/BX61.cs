@@ -1,8 +1,8 @@
 using System.Collections;
 
 using melvania.sc.ScanLib;
-using selviren.Interfaces;
-using selviren.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.HWEnv;
 using melvania.sc.HWCore;
 
 

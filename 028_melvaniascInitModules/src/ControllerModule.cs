@@ -1,5 +1,5 @@
 using melvania.sc.ScanLib;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 
 namespace melvania.sc.InitModules

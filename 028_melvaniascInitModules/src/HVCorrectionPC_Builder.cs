@@ -1,7 +1,7 @@
 using System;
 
 using melvania.sc.ScanLib;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 namespace melvania.sc.InitModules
 {

@@ -3,8 +3,8 @@ using System.Reflection;
 using System.Collections;
 
 using melvania.sc.ScanLib;
-using selviren.Interfaces;
-using selviren.RelPRV;
+using melvania.lib.Interfaces;
+using melvania.lib.RelPRV;
 
 namespace melvania.sc.InitModules
 {

@@ -3,16 +3,16 @@ namespace melvania.sc.ScanDeflection
 using System;
 using System.IO; //TextWriter
 using System.Threading; //Thread
-using selviren.Gen; //LogWin
-using selviren.HWEnv; //TimeStamp
+using melvania.lib.Gen; //LogWin
+using melvania.lib.HWEnv; //TimeStamp
 using norlania.lib.math.scan; //SphericalScanData
 using norlania.lib.math; //SphericalAreas
-using selviren.Interfaces; //OverheatSafety interface; IDefStream; SphericalAreaEx
+using melvania.lib.Interfaces; //OverheatSafety interface; IDefStream; SphericalAreaEx
 using melvania.sc.ScanLib; //DeflectionSystem
 using melvania.sc.Deflection; //IDeflectionScan
 using melvania.sc.RalvivikBridge; //ScanStarterBase
 using melvania.sc.HWCore; //USBDevice
-using selviren.Streaming; //RecordFile
+using melvania.lib.Streaming; //RecordFile
 using melvania.sc.ScanStreaming; //StreamScanHelper
 
 
@@ -59,7 +59,7 @@ public abstract class ScanMirrorStarter : ScanStarterBase
 
     protected ILaserAggregate GetLasetAggregate() { return modules.GetlaserAggregate(); }
 
-    public override void OnBeforeScanSection(selviren.Streaming.ChainSegment _ch)
+    public override void OnBeforeScanSection(melvania.lib.Streaming.ChainSegment _ch)
     {
         // Only fast-scan chain segments are kept, so m_ch keeps the last fast segment and may stay
         // null.
@@ -71,8 +71,8 @@ public abstract class ScanMirrorStarter : ScanStarterBase
 
     protected void ChkMirrorIndexErrors()
     {
-        selviren.Interfaces.IMirrorAxis mi = Scan.Modules.GetMirrorAxis();
-        selviren.Interfaces.IEncoder ecode = mi.Encoder;
+        melvania.lib.Interfaces.IMirrorAxis mi = Scan.Modules.GetMirrorAxis();
+        melvania.lib.Interfaces.IEncoder ecode = mi.Encoder;
         ecode.CheckIndexError("Mirror");
     }//ChkMirrorIndexErrors
 
@@ -93,7 +93,7 @@ public abstract class ScanMirrorStarter : ScanStarterBase
 
         GetLasetAggregate().LaserCheckInvisible();
 
-        selviren.Interfaces.IDeflectionScan defl = ((DeflectionModuleManager)modules).DeflectionSystem();
+        melvania.lib.Interfaces.IDeflectionScan defl = ((DeflectionModuleManager)modules).DeflectionSystem();
         defl.MirrorAxis.Stop();//should stop mirror
 
         defl.MirrorAxis.PowerDown();
@@ -222,11 +222,11 @@ public abstract class ScanMirrorStarter : ScanStarterBase
         TextWriter eout = LogWin.Default.LogEx;
         TextWriter log = LogWin.Default.Log;
 
-        RecType rt = selviren.Streaming.RecTypes.CalibTypeMFC(idx, f);
+        RecType rt = melvania.lib.Streaming.RecTypes.CalibTypeMFC(idx, f);
 
         if (_savePrecomputedStream)
         {
-            rt = selviren.Streaming.RecTypes.CalibTypePrecomputed(idx, f);
+            rt = melvania.lib.Streaming.RecTypes.CalibTypePrecomputed(idx, f);
         }
 
         double[][] areas = GetAreasArray(0);

@@ -6,11 +6,11 @@ using norlania.lib.math.scan;
 using melvania.sc.RalvivikBridge;
 using melvania.sc.ScanLib;
 using melvania.sc.ScanStreaming;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using melvania.sc.HWCore;
-using selviren.Streaming;
-using selviren.Gen;
-using selviren.Interfaces;
+using melvania.lib.Streaming;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
 
 namespace melvania.sc.ScanDeflection
 {
@@ -31,7 +31,7 @@ namespace melvania.sc.ScanDeflection
 		int m_WindowLength2;
 		int m_PEnc;
 		int m_MEnc;
-		selviren.Interfaces.CONVMODE m_cm;
+		melvania.lib.Interfaces.CONVMODE m_cm;
 		#endregion
 
 		/// <summary>
@@ -52,7 +52,7 @@ namespace melvania.sc.ScanDeflection
 		/// <summary>
 		/// Updates what is related to the configuration.
 		/// </summary>
-		public void UpdateCfg(selviren.Interfaces.CONVMODE cm, int wl, int wl2)
+		public void UpdateCfg(melvania.lib.Interfaces.CONVMODE cm, int wl, int wl2)
 		{
 			// The window length feeds DataRate and MFBPP, so estimates read before this call use
 			// the default of 392.
@@ -125,13 +125,13 @@ namespace melvania.sc.ScanDeflection
 			{
 				switch(m_cm)
 				{
-					case selviren.Interfaces.CONVMODE.PTHHVVVC:
-					case selviren.Interfaces.CONVMODE.PTHHVVC:
-					case selviren.Interfaces.CONVMODE.MULTSAMP:
+					case melvania.lib.Interfaces.CONVMODE.PTHHVVVC:
+					case melvania.lib.Interfaces.CONVMODE.PTHHVVC:
+					case melvania.lib.Interfaces.CONVMODE.MULTSAMP:
 						return (20.0/76.0);
-					case selviren.Interfaces.CONVMODE.PTHSYNC:
+					case melvania.lib.Interfaces.CONVMODE.PTHSYNC:
 						return (44.0/64.0);
-					case selviren.Interfaces.CONVMODE.PWIDERES:
+					case melvania.lib.Interfaces.CONVMODE.PWIDERES:
 						return (30.0/42.0);
 				}
 				return 1.0;	
@@ -147,13 +147,13 @@ namespace melvania.sc.ScanDeflection
 			switch(m_cm)
 			{
 				// These two modes return a fixed size and skip the window-length terms below.
-				case selviren.Interfaces.CONVMODE.PTHHVVC:
+				case melvania.lib.Interfaces.CONVMODE.PTHHVVC:
 					return 32.0;
-				case selviren.Interfaces.CONVMODE.PTHHVVVC:
+				case melvania.lib.Interfaces.CONVMODE.PTHHVVVC:
 					return 40.0;
-				case selviren.Interfaces.CONVMODE.PTHSYNC:
+				case melvania.lib.Interfaces.CONVMODE.PTHSYNC:
 					sum=16.0; break;
-				case selviren.Interfaces.CONVMODE.PWIDERES:
+				case melvania.lib.Interfaces.CONVMODE.PWIDERES:
 					sum=21.0; break;
 				default: break; //default scan ==0
 			}

@@ -1,7 +1,7 @@
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
-using selviren.Streaming;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.Streaming;
 using melvania.sc.Deflection;
 using melvania.sc.HWCameras;
 using melvania.sc.ScanLib;
@@ -848,7 +848,7 @@ idx, iarea, expected_end_angle, actual_value);
             IAzimuthAxis pan = ModuleManager.Instance.GetPanAxis();
             if (pan != null)
             {
-                selviren.HWEnv.HWEnv.Log.WriteLine("StopIso at position {0} ",
+                melvania.lib.HWEnv.HWEnv.Log.WriteLine("StopIso at position {0} ",
                     pan.GetPosition());
             }
         }

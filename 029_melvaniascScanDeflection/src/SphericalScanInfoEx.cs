@@ -1,7 +1,7 @@
 namespace melvania.sc.ScanDeflection
 {
 using norlania.lib.math.scan; //SphericalScanData
-using selviren.Interfaces; //ISphericalInfo
+using melvania.lib.Interfaces; //ISphericalInfo
 
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using norlania.hw.cbuslib;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.sc.ScanLib
 {

@@ -2,7 +2,7 @@
 
 
 using melvania.sc.HWCore;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
 #endregion
 namespace melvania.sc.ScanLib

@@ -3,10 +3,10 @@
 
 using System;
 using melvania.sc.HWCore;
-using selviren.HWEnv;
-using selviren.Utils;
+using melvania.lib.HWEnv;
+using melvania.lib.Utils;
 using norlania.ScannerBase;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 
 #endregion

@@ -1,14 +1,14 @@
 using melvania.sc.HWCore;
 using norlania.ScannerBase;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 
 namespace melvania.sc.ScanLib
 {
     public abstract class FBCameraSwitchBase : FunctionalBlock
     {
         [JetBrains.Annotations.NotNull]
-        protected selviren.Interfaces.ICameraSwitch m_CameraSwitchModule;
+        protected melvania.lib.Interfaces.ICameraSwitch m_CameraSwitchModule;
         
         protected bool m_InitializeAttempted = false;
 
@@ -148,21 +148,21 @@ namespace melvania.sc.ScanLib
 			}
 		}
 
-		public void SetPortStateOn(selviren.Interfaces.CameraSetPorts _port) {
+		public void SetPortStateOn(melvania.lib.Interfaces.CameraSetPorts _port) {
 			m_CameraSwitchModule.SetPortState((byte) _port, 1);
 		}
 
-		public void SetPortStateOff(selviren.Interfaces.CameraSetPorts _port) {
+		public void SetPortStateOff(melvania.lib.Interfaces.CameraSetPorts _port) {
 			m_CameraSwitchModule.SetPortState((byte) _port, 0);
 		}
 
-		private void SwitchOn(int time, selviren.Interfaces.CameraSetPorts ch) {
+		private void SwitchOn(int time, melvania.lib.Interfaces.CameraSetPorts ch) {
 			SetPortStateOn(ch);
 			if (time > 1)
 				System.Threading.Thread.Sleep(time);
 		}
 
-		private void SwitchOff(int time, selviren.Interfaces.CameraSetPorts ch) {
+		private void SwitchOff(int time, melvania.lib.Interfaces.CameraSetPorts ch) {
 			SetPortStateOff(ch);
 			// Negated, so only a negative time produces a wait, of its absolute value.
 			time = -time;

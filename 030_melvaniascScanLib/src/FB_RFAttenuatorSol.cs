@@ -1,7 +1,7 @@
 using melvania.sc.HWCore;
-using selviren.Interfaces;
-using selviren.Gen;
-using selviren.RelPRV;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.RelPRV;
 
 namespace melvania.sc.ScanLib
 {

@@ -1,10 +1,10 @@
 using System;
 using melvania.sc.HWCore;
-using selviren.Interfaces;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 using melvania.sc.ScanStreaming;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 namespace melvania.sc.ScanLib
 {

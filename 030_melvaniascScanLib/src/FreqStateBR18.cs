@@ -1,11 +1,11 @@
 using System;
 using melvania.sc.ScanLib;
 using melvania.sc.ScanStreaming;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.sc.ScanLib
 {
-    public class FreqStateBR18 : IFStateBR18, selviren.Interfaces.IFreqStateSetterBR18, selviren.Interfaces.IFreqStateSetter
+    public class FreqStateBR18 : IFStateBR18, melvania.lib.Interfaces.IFreqStateSetterBR18, melvania.lib.Interfaces.IFreqStateSetter
     {
         #region State setters
 

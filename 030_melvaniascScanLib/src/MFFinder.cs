@@ -3,8 +3,8 @@ using System.Collections;
 using System.IO;
 
 using norlania.lib.math;
-using selviren.Gen;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
 
 namespace melvania.sc.ScanLib
 {

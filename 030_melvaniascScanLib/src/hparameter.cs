@@ -1,8 +1,8 @@
 using System;
 
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 
 namespace melvania.sc.ScanLib {
 

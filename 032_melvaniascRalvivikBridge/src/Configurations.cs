@@ -1,6 +1,6 @@
 using System.Collections;
 using JetBrains.Annotations;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.RalvivikBridge

@@ -1,6 +1,6 @@
 using System;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 using melvania.sc.ScanLib;
 
 namespace melvania.sc.RalvivikBridge

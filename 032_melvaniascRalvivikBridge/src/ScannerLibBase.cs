@@ -1,16 +1,16 @@
 using System;
 using System.Collections;
 using System.IO;
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.RelPRV;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.RelPRV;
 using melvania.sc.HWCore;
 using melvania.sc.InitModules;
 using melvania.sc.ScanLib;
 using melvania.sc.ScanStreaming;
-using selviren.Interfaces;
-using selviren.Streaming;
-using selviren.PublishedInterfaces;
+using melvania.lib.Interfaces;
+using melvania.lib.Streaming;
+using melvania.lib.PublishedInterfaces;
 
 namespace melvania.sc.RalvivikBridge
 {

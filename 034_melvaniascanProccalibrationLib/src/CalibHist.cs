@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Xml.Serialization;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.scanProc.calibrationLib {
 

@@ -2,12 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using selviren;
-using selviren.Gen;
+using melvania.lib;
+using melvania.lib.Gen;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.CorrLib;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.scanProc.calibrationLib
 {

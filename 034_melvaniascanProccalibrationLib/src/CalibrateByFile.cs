@@ -11,7 +11,7 @@ using norlania.lib.math;
 using melvania.processing.markers.align;
 using System.Linq;
 using melvania.processing.markers.io;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.scanProc.calibrationLib
 {

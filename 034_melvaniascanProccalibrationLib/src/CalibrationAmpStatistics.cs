@@ -789,11 +789,11 @@ namespace melvania.scanProc.calibrationLib
         private VD3[] curcoor;
         private VD3[] m_base;
         private double[,] m_uvmrk;
-        private selviren.Interfaces.IRayDeflector m_rays;
+        private melvania.lib.Interfaces.IRayDeflector m_rays;
         private int m_lb;
         private int m_lm;
 
-        internal void GetDeflTrans(List<VD3> _base, double[,] _uvmrk, selviren.Interfaces.IRayDeflector _rays, out VD3[] coords, out double ds)
+        internal void GetDeflTrans(List<VD3> _base, double[,] _uvmrk, melvania.lib.Interfaces.IRayDeflector _rays, out VD3[] coords, out double ds)
         {
             // Exhaustive search for the assignment of measured markers to base points that best
             // preserves the pairwise distances. The search grows on the order of m_lm^m_lb, and it
@@ -825,7 +825,7 @@ namespace melvania.scanProc.calibrationLib
             double x = Math.Sqrt(bestdist * 2 / m_lb / (m_lb - 1)); // rms
             string s = string.Format("Marker Correspondence: error={0:F0} mcm, ds={1:F0} mcm", x, ds);
             Console.WriteLine(s);
-            selviren.Gen.LogWin.Default.LogEx.WriteLine(s);
+            melvania.lib.Gen.LogWin.Default.LogEx.WriteLine(s);
             if (x > 4000) // 0.004 м
                 throw new Exception("Bad Marker Correspondence");
         }

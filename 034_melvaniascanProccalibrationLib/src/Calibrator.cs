@@ -11,9 +11,9 @@ using norlania.lib.math;
 using melvania.CorrLib;
 using norlania.lib.log;
 using norlania.lib.system;
-using selviren.Gen;
-using selviren.RelPRV;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.RelPRV;
+using melvania.lib.Interfaces;
 using System.Linq;
 
 namespace melvania.scanProc.calibrationLib

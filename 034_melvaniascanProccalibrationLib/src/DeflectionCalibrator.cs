@@ -13,9 +13,9 @@ using melvania.processing.markers;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.readc3d;
-using selviren.Gen;
-using selviren.Interfaces;
-using selviren.RelPRV;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.RelPRV;
 
 namespace melvania.scanProc.calibrationLib
 {
@@ -448,7 +448,7 @@ namespace melvania.scanProc.calibrationLib
 			bool calibrateLinear = m_params.CalibrateLinear;
 			// The existing distance-distance table is smoothed once before the iterations start.
 			if (calibrateDDist && ddCorr != null)
-				selviren.Gen.HelpDistDist.Smooth(ddCorr.Tbl, ddCorr.NPoints);
+				melvania.lib.Gen.HelpDistDist.Smooth(ddCorr.Tbl, ddCorr.NPoints);
 			// Starts from an improved copy, so the live deflector is changed only later through
 			// SetDeflParams.
 			newDefl = newDefl.Improve();

@@ -5,7 +5,7 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.processing.markers;
 using System.Collections;
-using selviren.Gen;
+using melvania.lib.Gen;
 using System.IO;
 
 namespace melvania.scanProc.calibrationLib {

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using selviren.PublishedInterfaces;
-using selviren.HWEnv;
+using melvania.lib.PublishedInterfaces;
+using melvania.lib.HWEnv;
 using norlania.lib.math.geom;
 using norlania.lib.math;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.scanProc.ScanRTProcess
 {

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using selviren.PublishedInterfaces;
-using selviren.HWEnv;
+using melvania.lib.PublishedInterfaces;
+using melvania.lib.HWEnv;
 using norlania.lib.math.geom;
 using norlania.lib.math;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.scanProc.ScanRTProcess
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-using selviren.Winc;
+using melvania.lib.Winc;
 using melvania.SdkEx.Processing;
 
 namespace melvania.SdkEx.GUI

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using norlania.lib.math;
 using melvania.SdkEx.Processing;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using norlania.lib.math.scan;
 
 namespace melvania.SdkEx.GUI

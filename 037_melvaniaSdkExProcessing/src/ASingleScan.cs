@@ -4,15 +4,15 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using selviren.Interfaces;
-using selviren.MaskView;
+using melvania.lib.Interfaces;
+using melvania.lib.MaskView;
 
-using selviren.RSPShow;
-using selviren.Layers;
-using selviren.Views;
-using selviren.RSParm;
-using selviren.RelPRV;
-using selviren.Gen;
+using melvania.lib.RSPShow;
+using melvania.lib.Layers;
+using melvania.lib.Views;
+using melvania.lib.RSParm;
+using melvania.lib.RelPRV;
+using melvania.lib.Gen;
 using norlania.lib.math.geom;
 using norlania.lib.math;
 using norlania.lib.math.io;

@@ -6,12 +6,12 @@ using System.Windows.Forms;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using selviren.Layers;
-using selviren.Gen;
-using selviren.RSParm;
-using selviren.Interfaces;
-using selviren.RSPShow;
-using selviren.MaskView;
+using melvania.lib.Layers;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
+using melvania.lib.Interfaces;
+using melvania.lib.RSPShow;
+using melvania.lib.MaskView;
 using melvania.processing.mflib;
 using melvania.processing.mflib.helper;
 

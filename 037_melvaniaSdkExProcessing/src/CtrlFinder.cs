@@ -3,11 +3,11 @@ using System.Windows.Forms;
 
 using norlania.lib.math;
 
-using selviren.RSPShow;
-using selviren.RSParm;
-using selviren.Gen;
-using selviren.Winc;
-using selviren.Interfaces;
+using melvania.lib.RSPShow;
+using melvania.lib.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.Winc;
+using melvania.lib.Interfaces;
 
 namespace melvania.SdkEx.Processing
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.DxExport;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 
 namespace melvania.SdkEx.Processing {
   /// <summary>
@@ -531,7 +531,7 @@ namespace melvania.SdkEx.Processing {
     /// </summary>
     /// <returns>always null</returns>
     public RSPadM CheckPlanes(IParams par) {
-      System.IO.TextWriter lg = selviren.Gen.LogWin.Default.Log;
+      System.IO.TextWriter lg = melvania.lib.Gen.LogWin.Default.Log;
       RSPadM bp = null;
       if (!par.Has("Exclude"))
         return null;

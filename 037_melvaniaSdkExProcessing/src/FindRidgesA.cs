@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using melvania.sc;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
@@ -627,7 +627,7 @@ namespace melvania.SdkEx.Processing
 		/// </summary>
 		public RSPadM CheckPlanes(IParams par)
 		{
-			TextWriter tw = selviren.Gen.LogWin.Default.Log;
+			TextWriter tw = melvania.lib.Gen.LogWin.Default.Log;
 
             RSPadM rs = null;
 			if( !par.Has("Exclude") ) return null;

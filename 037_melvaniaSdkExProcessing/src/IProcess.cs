@@ -1,9 +1,9 @@
 using System;
 
-using selviren.Gen;
-using selviren.RSParm;
-using selviren.RelPRV;
-using selviren.PublishedInterfaces;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
+using melvania.lib.RelPRV;
+using melvania.lib.PublishedInterfaces;
 
 namespace melvania.SdkEx.Processing
 {

@@ -1,9 +1,9 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-using selviren.Gen;
-using selviren.RSParm;
-using selviren.RelPRV;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
+using melvania.lib.RelPRV;
 
 namespace melvania.SdkEx.Processing
 {

@@ -1,7 +1,7 @@
 namespace melvania.SdkEx.Processing {
-    using selviren.Gen;
-    using selviren.RSParm;
-    using selviren.Winc;
+    using melvania.lib.Gen;
+    using melvania.lib.RSParm;
+    using melvania.lib.Winc;
     using System;
     using System.IO;
     using System.Windows.Forms;
@@ -11,7 +11,7 @@ namespace melvania.SdkEx.Processing {
     {
         private static SysaVio.ProjectParameters m_ProcPars;
         private static RootVParams m_PrefPars;
-        private static selviren.MaskView.MaskViewParams m_MaskPars;
+        private static melvania.lib.MaskView.MaskViewParams m_MaskPars;
         private static string m_MVFilename = "MaskViewPrefs.xml";
         private static string m_GUIPrefFilename = "GuiPrefs.xml";
         private static string m_CompanyName = "Torsara";
@@ -90,11 +90,11 @@ namespace melvania.SdkEx.Processing {
             return Path.Combine(ApplicationDirectory, m_MVFilename);
         } }
 
-        private selviren.MaskView.MaskViewParamsMasksMask GetMask(string name) {
+        private melvania.lib.MaskView.MaskViewParamsMasksMask GetMask(string name) {
             // Returns the first mask whose NAME matches exactly, or null when none does. The
             // callers dereference the result directly, so every name they ask for must exist in
             // m_MaskPars.
-            foreach (selviren.MaskView.MaskViewParamsMasksMask mask in m_MaskPars.Masks.Mask) {
+            foreach (melvania.lib.MaskView.MaskViewParamsMasksMask mask in m_MaskPars.Masks.Mask) {
                 if (mask.NAME == name) {
                     return mask;
                 }
@@ -109,32 +109,32 @@ namespace melvania.SdkEx.Processing {
         /// </summary>
         public void UpdateMasks(SysaVio.ProjectParameters fp) {
             SysaVio.ProjectFiltersParameters filters = fp.Filters;
-            selviren.MaskView.MaskViewParamsMasksMask mask = this.GetMask("Export Mask");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask = this.GetMask("Export Mask");
             mask.UseIn3D = true;
-            selviren.MaskView.MaskViewParamsMasksMask mask2 = this.GetMask("Small Areas");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask2 = this.GetMask("Small Areas");
             mask2.DValue = filters.MinArea;
             mask2.UseIn3D = filters.UseMinArea;
-            selviren.MaskView.MaskViewParamsMasksMask mask6 = this.GetMask("Intensity Max");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask6 = this.GetMask("Intensity Max");
             mask6.Value = filters.AMax;
             mask6.UseIn3D = filters.UseAMax;
-            selviren.MaskView.MaskViewParamsMasksMask mask5 = this.GetMask("Intensity Min");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask5 = this.GetMask("Intensity Min");
             mask5.Value = filters.AMin;
             mask5.UseIn3D = filters.UseAMin;
-            selviren.MaskView.MaskViewParamsMasksMask mask4 = this.GetMask("Distance High");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask4 = this.GetMask("Distance High");
             mask4.Value = filters.DMax;
             mask4.UseIn3D = filters.UseDMax;
-            selviren.MaskView.MaskViewParamsMasksMask mask3 = this.GetMask("Distance Low");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask3 = this.GetMask("Distance Low");
             mask3.Value = filters.DMin;
             mask3.UseIn3D = filters.UseDMin;
-            selviren.MaskView.MaskViewParamsMasksMask mask10 = this.GetMask("Incidence Angle");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask10 = this.GetMask("Incidence Angle");
             mask10.DValue = filters.IncidenceAngle;
             mask10.UseIn3D = filters.UseIncAngle;
-            selviren.MaskView.MaskViewParamsMasksMask mask9 = this.GetMask("Gaps");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask9 = this.GetMask("Gaps");
             mask9.DValue = filters.GapWidth;
             mask9.UseIn3D = filters.UseGaps;
-            selviren.MaskView.MaskViewParamsMasksMask mask8 = this.GetMask("Contradictory Data");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask8 = this.GetMask("Contradictory Data");
             mask8.UseIn3D = filters.UseCtrData;
-            selviren.MaskView.MaskViewParamsMasksMask mask7 = this.GetMask("Contradictory Passes");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask7 = this.GetMask("Contradictory Passes");
             mask7.UseIn3D = filters.UseContrAmp;
             this.UpdateRest(fp);
         }
@@ -149,35 +149,35 @@ namespace melvania.SdkEx.Processing {
         /// </summary>
         public void UpdateFilters() {
             bool useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask = this.GetMask("Export Mask");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask = this.GetMask("Export Mask");
             useIn3D = mask.UseIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask2 = this.GetMask("Small Areas");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask2 = this.GetMask("Small Areas");
             m_ProcPars.Filters.MinArea = mask2.DValue;
             // The Small Areas, Incidence Angle and Gaps masks carry their threshold in DValue. The
             // intensity and distance masks use Value instead.
             m_ProcPars.Filters.UseMinArea = mask2.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask6 = this.GetMask("Intensity Max");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask6 = this.GetMask("Intensity Max");
             m_ProcPars.Filters.AMax = mask6.Value;
             m_ProcPars.Filters.UseAMax = mask6.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask5 = this.GetMask("Intensity Min");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask5 = this.GetMask("Intensity Min");
             m_ProcPars.Filters.AMin = mask5.Value;
             m_ProcPars.Filters.UseAMin = mask5.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask4 = this.GetMask("Distance High");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask4 = this.GetMask("Distance High");
             m_ProcPars.Filters.DMax = mask4.Value;
             m_ProcPars.Filters.UseDMax = mask4.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask3 = this.GetMask("Distance Low");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask3 = this.GetMask("Distance Low");
             m_ProcPars.Filters.DMin = mask3.Value;
             m_ProcPars.Filters.UseDMin = mask3.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask10 = this.GetMask("Incidence Angle");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask10 = this.GetMask("Incidence Angle");
             m_ProcPars.Filters.IncidenceAngle = mask10.DValue;
             m_ProcPars.Filters.UseIncAngle = mask10.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask9 = this.GetMask("Gaps");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask9 = this.GetMask("Gaps");
             m_ProcPars.Filters.GapWidth = mask9.DValue;
             m_ProcPars.Filters.UseGaps = mask9.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask8 = this.GetMask("Contradictory Data");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask8 = this.GetMask("Contradictory Data");
             // The two contradictory masks carry only an on/off switch and no threshold.
             m_ProcPars.Filters.UseCtrData = mask8.UseIn3D && useIn3D;
-            selviren.MaskView.MaskViewParamsMasksMask mask7 = this.GetMask("Contradictory Passes");
+            melvania.lib.MaskView.MaskViewParamsMasksMask mask7 = this.GetMask("Contradictory Passes");
             m_ProcPars.Filters.UseContrAmp = mask7.UseIn3D && useIn3D;
         }
 
@@ -197,9 +197,9 @@ namespace melvania.SdkEx.Processing {
                 string str3 = ((Params) m_PrefPars)["Version/PrefParamsVersion"] as string;
                 if (File.Exists(MVFilePath)) {
                     Stream stream = File.OpenRead(MVFilePath);
-                    selviren.MaskView.MaskViewParams params2 = null;
+                    melvania.lib.MaskView.MaskViewParams params2 = null;
                     try {
-                        params2 = (selviren.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, selviren.MaskView.uc2DView.GetParType());
+                        params2 = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, melvania.lib.MaskView.uc2DView.GetParType());
                     } catch (Exception e) {
                         // A corrupt mask file is only logged. The stream opened above is not
                         // closed on this path.
@@ -280,7 +280,7 @@ namespace melvania.SdkEx.Processing {
             return m_PrefPars;
         } }
 
-        public static selviren.MaskView.MaskViewParams MaskViewParams { get {
+        public static melvania.lib.MaskView.MaskViewParams MaskViewParams { get {
             return m_MaskPars;
         } }
 
@@ -292,7 +292,7 @@ namespace melvania.SdkEx.Processing {
             return m_PrefPars;
         }
 
-        public selviren.MaskView.MaskViewParams GetMaskViewParams() {
+        public melvania.lib.MaskView.MaskViewParams GetMaskViewParams() {
             return m_MaskPars;
         }
 
@@ -326,7 +326,7 @@ namespace melvania.SdkEx.Processing {
         }
 
         public void SaveMaskViewParams(string fn) {
-            XmlClassHelper.XMLSave(m_MaskPars, typeof(selviren.MaskView.MaskViewParams), fn);
+            XmlClassHelper.XMLSave(m_MaskPars, typeof(melvania.lib.MaskView.MaskViewParams), fn);
         }
 
         public void SaveProcParams() {
@@ -366,12 +366,12 @@ namespace melvania.SdkEx.Processing {
         /// Returns null on failure. The stream is closed only when loading fails, not after a
         /// successful load.
         /// </summary>
-        public selviren.MaskView.MaskViewParams LoadMaskViewParams(string fn) {
+        public melvania.lib.MaskView.MaskViewParams LoadMaskViewParams(string fn) {
             Stream stream = null;
-            selviren.MaskView.MaskViewParams params2 = null;
+            melvania.lib.MaskView.MaskViewParams params2 = null;
             try {
                 stream = File.OpenRead(fn);
-                params2 = (selviren.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, typeof(selviren.MaskView.MaskViewParams));
+                params2 = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, typeof(melvania.lib.MaskView.MaskViewParams));
             } catch (Exception e) {
                 LogWin.TraceError(e);
                 if (stream != null) {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using selviren.Gen;
+using melvania.lib.Gen;
 using norlania.lib.log;
 using norlania.lib.math;
 using norlania.lib.math.geom; 
@@ -101,7 +101,7 @@ namespace melvania.SdkEx.Processing
 			int domnum=0;	// Domain nums counter
 
 			// Initial capacity only, sized from the grid perimeter.
-			PQ = new selviren.Gen.PriQueue( 8*(NX+NY) );
+			PQ = new melvania.lib.Gen.PriQueue( 8*(NX+NY) );
 
 			for (int ix=0;ix<NX;ix++)
 			{

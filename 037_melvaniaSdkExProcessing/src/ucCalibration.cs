@@ -2,15 +2,15 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 
-using selviren.Winc;
-using selviren.Gen;
-using selviren.RSParm;
+using melvania.lib.Winc;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
 using SysaVio;
 
 using melvania.CorrLib;
 using melvania.sc.InitModules;
 using melvania.sc.RalvivikBridge;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 using melvania.processing.mflib.project;
 using melvania.processing.mflib.helper;
@@ -584,9 +584,9 @@ namespace melvania.SdkEx.Processing
 
 
     delegate void SP();
-    internal selviren.RSParm.IVParams calpar;
+    internal melvania.lib.RSParm.IVParams calpar;
 
-    public void SyncUp(selviren.RSParm.IVParams sPrefPars)
+    public void SyncUp(melvania.lib.RSParm.IVParams sPrefPars)
     {
         // calpar is set before marshalling, so _SyncUp reads it on the control's thread.
         calpar = sPrefPars.GetSection("Calibration");

@@ -2,14 +2,14 @@ using System;
 using System.Windows.Forms;
 
 
-using selviren.Gen;
-using selviren.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
 using SysaVio;
 
 using melvania.sc.ScanLib;
 using melvania.sc.RalvivikBridge;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCameras;
 
 namespace melvania.SdkEx.Processing

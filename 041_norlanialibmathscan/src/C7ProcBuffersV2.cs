@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using selviren.Interfaces;
-using selviren.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.HWEnv;
 
 namespace norlania.lib.math.scan {
 	/// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace norlania.lib.math.scan {
 	/// <summary>

@@ -29,7 +29,7 @@ namespace norlania.lib.math.scan
                 return;
             }
 
-            selviren.HWEnv.HWEnv.Log.WriteLine("Areas length = {0}", _areas == null ? "null" : _areas.Length.ToString());
+            melvania.lib.HWEnv.HWEnv.Log.WriteLine("Areas length = {0}", _areas == null ? "null" : _areas.Length.ToString());
 
             m_checkpan = _checkPan;
             if (_areas == null || _areas.Length == 0)
@@ -41,7 +41,7 @@ namespace norlania.lib.math.scan
             for ( int i = 0; i < _areas.Length; i++)
             {
                 if (_areas[i].Length != 4)
-                    selviren.HWEnv.HWEnv.Log.WriteLine("Error: _areas[{0}].Length=={1}", i,_areas[i].Length);
+                    melvania.lib.HWEnv.HWEnv.Log.WriteLine("Error: _areas[{0}].Length=={1}", i,_areas[i].Length);
             }
 
             int[][] areas = Array.ConvertAll(_areas, x =>
@@ -50,7 +50,7 @@ namespace norlania.lib.math.scan
             foreach (int[] ar in areas)
             {
                 if (ar.Length != 4)
-                    selviren.HWEnv.HWEnv.Log.WriteLine("Error: ar.Length=={0}", ar.Length);
+                    melvania.lib.HWEnv.HWEnv.Log.WriteLine("Error: ar.Length=={0}", ar.Length);
                 int l = ((ar[3] - ar[2]) & 0xFFFFFFF);
                 if (l == 0) l = 1 << 28;
                 ar[2] &= 0xFFFFFFF;

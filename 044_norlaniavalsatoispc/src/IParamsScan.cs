@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using norlania.lib.math.scan;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace norlania.valsato.ispc
 {

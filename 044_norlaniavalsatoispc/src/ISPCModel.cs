@@ -1,5 +1,5 @@
 using System.ServiceModel;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.math.scan;
 
 namespace norlania.valsato.ispc

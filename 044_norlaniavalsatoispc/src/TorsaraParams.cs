@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using norlania.lib.math.scan;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using JetBrains.Annotations;
 
 namespace norlania.valsato.ispc

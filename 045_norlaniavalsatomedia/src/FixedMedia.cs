@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using JetBrains.Annotations;
-using selviren.PublishedInterfaces;
+using melvania.lib.PublishedInterfaces;
 using norlania.lib.log;
 using norlania.lib.system;
 using norlania.valsato.ispc;

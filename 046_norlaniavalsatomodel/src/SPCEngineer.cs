@@ -1,4 +1,4 @@
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.sc.Deflection;
 using melvania.sc.ScanLib;
 using melvania.sc.RalvivikBridge;

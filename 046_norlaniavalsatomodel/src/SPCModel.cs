@@ -7,7 +7,7 @@ using melvania.sc.RalvivikBridge;
 using melvania.sc.Deflection;
 using norlania.lib.math.scan;
 using norlania.valsato.hwpanel;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using norlania.hwlib.modulebb;
 
 namespace norlania.valsato.model

@@ -224,7 +224,7 @@ namespace norlania.valsato.model
 		/// </summary>
 		public SPCState GetStateDetails( long pos, out long newPos, out string logData,
 			out int progress, out long paramsTicks, out long imageTicks, out long imageStartedTicks, out long imageUpdateTicks, out string id,
-			string oldSessionID, out string sessionID, out selviren.Interfaces.BatteryInfo _bi,
+			string oldSessionID, out string sessionID, out melvania.lib.Interfaces.BatteryInfo _bi,
 			out int _scanDelay, out bool _umount )
 		{
 			lock ( this )
@@ -252,7 +252,7 @@ namespace norlania.valsato.model
 					imageUpdateTicks = 0L;
 					id = "";
 					sessionID = "";
-					_bi = new selviren.Interfaces.BatteryInfo();
+					_bi = new melvania.lib.Interfaces.BatteryInfo();
 					_scanDelay = 0;
 					_umount = false;
 					return SPCState.stsUNINTERRUPTED;
@@ -1362,7 +1362,7 @@ namespace norlania.valsato.model
 			}
 		}
 
-		public selviren.Interfaces.CameraStatus UpdateCamera()
+		public melvania.lib.Interfaces.CameraStatus UpdateCamera()
 		{
 			lock ( this )
 			{
@@ -1377,18 +1377,18 @@ namespace norlania.valsato.model
 				}
 				// Also reached after a failure the handler lets pass, so the caller sees OK in
 				// that case too.
-				return selviren.Interfaces.CameraStatus.OK;
+				return melvania.lib.Interfaces.CameraStatus.OK;
 			}
 		}
 
-		public selviren.Interfaces.CameraStatus GetCameraStatus()
+		public melvania.lib.Interfaces.CameraStatus GetCameraStatus()
 		{
 			lock ( this )
 			{
 				try
 				{
 					logTrace( "GetCameraStatus" );
-					selviren.Interfaces.CameraStatus state = Model.GetCameraStatus();
+					melvania.lib.Interfaces.CameraStatus state = Model.GetCameraStatus();
 					logTrace( "Leaving GetCameraStatus" );
 					return state;
 				} catch ( Exception ex )
@@ -1396,7 +1396,7 @@ namespace norlania.valsato.model
 					logError( "GetCameraStatus {0}", ex );
 					callExceptionHandler( ex );
 					// Failures the handler lets pass report OK, as in UpdateCamera.
-					return selviren.Interfaces.CameraStatus.OK;
+					return melvania.lib.Interfaces.CameraStatus.OK;
 				}
 			}
 		}

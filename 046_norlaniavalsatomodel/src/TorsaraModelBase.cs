@@ -16,7 +16,7 @@ using SysaVio;
 using norlania.valsato.media;
 using BsProc2DApi;
 using CallBack = CaldeLio.CallBack;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using melvania.sc.Deflection;
 using JetBrains.Annotations;
 

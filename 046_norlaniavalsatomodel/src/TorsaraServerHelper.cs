@@ -18,7 +18,7 @@ using ICaldeLio;
 using norlania.valsato.hwpanel;
 using melvania.sc.HWCore;
 using JetBrains.Annotations;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
 namespace norlania.valsato.model
 {

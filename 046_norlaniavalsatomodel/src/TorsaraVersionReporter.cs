@@ -12,7 +12,7 @@ using norlania.valsato.media;
 using CallBack = CaldeLio.CallBack;
 
 using BsProc2DApi;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using melvania.sc.Deflection;
 using norlania.lib.math.scan;
 using melvania.sc.RalvivikBridge;

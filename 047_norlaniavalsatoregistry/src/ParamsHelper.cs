@@ -1,6 +1,6 @@
 using System;
 
-using selviren.Gen;
+using melvania.lib.Gen;
 
 
 using System.Linq;
@@ -8,7 +8,7 @@ using System.IO;
 using System.Text;
 
 using norlania.lib.system;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using norlania.valsato;
 
 namespace norlania.valsato.registry
@@ -25,7 +25,7 @@ namespace norlania.valsato.registry
 				return;
 			Stream fs = GRes.Inst(typeof(ParamsHelper)).ResourceStream("Defaults.PDescr.xml");
 			
-			selviren.RSParm.PDescr.Register (fs);
+			melvania.lib.RSParm.PDescr.Register (fs);
 			
 			m_inited=true;
 		}

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using norlania.lib.math.scan;
-using selviren.RSParm;
-using selviren.Interfaces;
+using melvania.lib.RSParm;
+using melvania.lib.Interfaces;
 using norlania.valsato.ispc;
 using JetBrains.Annotations;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.sc.registry;
 using norlania.valsato.ispc;
 using JetBrains.Annotations;

@@ -12,8 +12,8 @@ using norlania.processing.mflib.BtxTools;
 using melvania.processing.camera;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.Markers;
-using selviren;
-using selviren.Interfaces;
+using melvania.lib;
+using melvania.lib.Interfaces;
 
 namespace BsProcessApi {
     /// <summary>

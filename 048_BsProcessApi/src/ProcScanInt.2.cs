@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using System.IO;
 
-using selviren.Gen;
+using melvania.lib.Gen;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;

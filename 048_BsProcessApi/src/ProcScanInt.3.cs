@@ -1,5 +1,5 @@
-using selviren.Gen;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
 using melvania.processing.markers;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.helper;

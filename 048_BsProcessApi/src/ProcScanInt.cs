@@ -4,8 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Drawing;
 
-using selviren.Gen;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;

@@ -7,7 +7,7 @@ using melvania.sc.RalvivikBridge;
 using norlania.lib.math;
 using norlania.lib.math.scan;
 using J = JetBrains.Annotations;
-using I = selviren.HWEnv.HWEnv;
+using I = melvania.lib.HWEnv.HWEnv;
 
 namespace CaldeLio
 {

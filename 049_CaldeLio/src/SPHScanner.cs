@@ -15,15 +15,15 @@ using norlania.lib.system;
 using melvania.sc.ScanLib;
 using melvania.sc.HWCameras;
 using melvania.sc.RalvivikBridge;
-using selviren.Interfaces;
-using selviren.Streaming;
-using selviren.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.Streaming;
+using melvania.lib.Gen;
 using melvania.scanProc.ScanRTProcess;
 using melvania.sc.InitModules;
 using melvania.sc.Deflection;
 using melvania.sc.ScanDeflection;
 using SysaVio;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
 namespace CaldeLio
 {
@@ -66,7 +66,7 @@ namespace CaldeLio
         /// A fresh search for cameras happens only when a camera module exists; otherwise NONE is
         /// returned without logging.
         /// </summary>
-        public selviren.Interfaces.CameraStatus GetAndUpdateCameraStatus()
+        public melvania.lib.Interfaces.CameraStatus GetAndUpdateCameraStatus()
         {
             TextWriter strLog = LogWin.Default.LogEx;            
             CameraStatus cst= GetCameraStatus();
@@ -77,7 +77,7 @@ namespace CaldeLio
                 cst = m_CameraHelper.CameraStatus;
                 switch (cst)
                 {
-                    case selviren.Interfaces.CameraStatus.NotFound:
+                    case melvania.lib.Interfaces.CameraStatus.NotFound:
                         strLog.WriteLine("Camera was not found");
                         break;
                     default:
@@ -92,7 +92,7 @@ namespace CaldeLio
         /// The camera helper is looked up lazily and the photo-series callback is hooked up only
         /// once. NONE means no camera module is present.
         /// </summary>
-        public selviren.Interfaces.CameraStatus GetCameraStatus()
+        public melvania.lib.Interfaces.CameraStatus GetCameraStatus()
         {
             if (m_CameraHelper == null)
             {

@@ -5,9 +5,9 @@ using System.Text;
 using System.IO;
 using System.Threading;
 
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.sc.RalvivikBridge;
 using melvania.sc.InitModules;
 using melvania.sc.ScanLib;

@@ -57,7 +57,7 @@ namespace nsProcessScans
                     // so errors land beside the input files.
                     dir = FindScanDir(args);
                   
-                    ScannerHelper.sEnvironment = new selviren.Gen.EnvironmentDescriptionTorsaraDesktop();
+                    ScannerHelper.sEnvironment = new melvania.lib.Gen.EnvironmentDescriptionTorsaraDesktop();
 
                     ProcScanHelper server = new ProcScanHelper();
                     bool wait = false;

@@ -2,7 +2,7 @@ using System;
 using System.IO.Pipes;
 using bs.fco;
 using melvania.c3d2ptx;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace ProcessC3DMain
 {

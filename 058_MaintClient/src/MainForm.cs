@@ -14,13 +14,13 @@ using MaintLib;
 using MaintClient.Properties;
 using MelreVio;
 
-using selviren;
+using melvania.lib;
 using norlania.lib.system;
 using norlania.lib.wifi;
 using norlania.lib.guicontrols;
 using norlania.valsato.ispc;
 using norlania.valsato.gui;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using norlania.hwlib.busoverhid;
 using norlania.hwlib.bus;
 
@@ -532,7 +532,7 @@ namespace MaintClient {
       //---------------------------------------------------
       string datadir = AppConfig.GetString( "DataDir", "/home/bs" );
       m_prefs = new Winc.Preferences( typeof( MainForm ), "PrefDescr.xml", "PrefFixed.xml" );
-      Winc.Preferences.Prefs = m_prefs.Pre as selviren.RSParm.RootVParams;
+      Winc.Preferences.Prefs = m_prefs.Pre as melvania.lib.RSParm.RootVParams;
 
       //-------------------------------------------
       // local log file
@@ -904,7 +904,7 @@ namespace MaintClient {
           m_errcnt = 0;
           AddText( "Failed to connect the service" );
 
-          bool reconnect = (bool)( ( (selviren.RSParm.VParams)Winc.Preferences.Prefs ).GetSection( "WiFiSettings" )["RECONNECT"] );
+          bool reconnect = (bool)( ( (melvania.lib.RSParm.VParams)Winc.Preferences.Prefs ).GetSection( "WiFiSettings" )["RECONNECT"] );
           if ( reconnect ) {
             AddText( "Reconnecting\r\n" );
             ClientHelper.Disconnect();

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using selviren.Gen;
+using melvania.lib.Gen;
 using norlania.lib.math.io;
 using norlania.lib.math.geom;
 using melvania.processing.markers.io;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.sc.registry;
 using norlania.lib.log;
 using System.Windows.Forms;

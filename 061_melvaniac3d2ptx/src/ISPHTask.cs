@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using melvania.processing.mflib.work;
 using melvania.DxExport;
 using melvania.processing.camera;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.processing.camera.draw;
 
 namespace melvania.c3d2ptx

@@ -11,8 +11,8 @@ using melvania.processing.mflib.helper;
 using melvania.processing.camera;
 using melvania.DxExport;
 using melvania.processing.camera.draw;
-using selviren.Interfaces;
-using selviren.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
 using melvania.processing.markers.io;
 using melvania.processing.markers.align;
 

@@ -6,7 +6,7 @@ using norlania.lib.system;
 using norlania.lib.math.geom;
 using melvania.sc.registry;
 using melvania.processing.mflib.helper;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.c3d2ptx
 {

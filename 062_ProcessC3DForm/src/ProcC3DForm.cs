@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 
 using melvania.ProcessC3DModel;
-using selviren.Gen;
+using melvania.lib.Gen;
 using norlania.lib.math.io;
 using melvania.processing.camera;
 

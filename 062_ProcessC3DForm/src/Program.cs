@@ -20,7 +20,7 @@ namespace ProcessC3DForm
                 // SetCompatibleTextRenderingDefault throws otherwise.
                 Application.SetCompatibleTextRenderingDefault(false);
 
-                ScannerHelper.sEnvironment = new selviren.Gen.EnvironmentDescriptionTorsaraDesktop();
+                ScannerHelper.sEnvironment = new melvania.lib.Gen.EnvironmentDescriptionTorsaraDesktop();
                 AppDomain myDomain = AppDomain.CurrentDomain;
                 // This handler only writes to the log; it does not stop the process from
                 // terminating.

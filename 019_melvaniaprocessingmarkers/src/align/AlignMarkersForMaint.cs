@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using norlania.lib.math.geom;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.math;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.markers.align
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.processing.markers.search;
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.processing.markers;
 
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 using norlania.lib.math;
 
 using melvania.processing.markers.search;

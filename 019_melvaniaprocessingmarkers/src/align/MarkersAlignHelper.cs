@@ -9,7 +9,7 @@ using melvania.processing.markers.io;
 using norlania.lib.log;
 using System.Drawing.Imaging;
 using System.Linq;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using System.Xml.Serialization;
 
 namespace melvania.processing.markers.align

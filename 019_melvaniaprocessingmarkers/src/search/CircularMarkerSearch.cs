@@ -6,7 +6,7 @@ using System.Linq;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.markers.search
 {

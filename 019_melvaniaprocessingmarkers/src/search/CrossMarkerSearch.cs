@@ -5,7 +5,7 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using Bitmap = System.Drawing.Bitmap;
 using Color = System.Drawing.Color;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.markers.search
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Timers;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.mflib.common
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using selviren.Gen;
+using melvania.lib.Gen;
 using norlania.lib.system;
 using SysaVio;
 using System.IO;

@@ -1,10 +1,10 @@
 using System;
-using selviren.Gen;
+using melvania.lib.Gen;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.math.io;
 using norlania.lib.math.meas;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using SysaVio;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.corrlibmath;
@@ -14,7 +14,7 @@ using melvania.processing.mflib.readc3d;
 using melvania.processing.mflib.resolve;
 using melvania.processing.mflib.work;
 using melvania.CorrLib;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 
 

@@ -2,8 +2,8 @@ using System.Collections;
 using System.IO;
 
 using norlania.lib.math;
-using selviren.Interfaces;
-using selviren.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
 using melvania.CorrLib;
 
 using melvania.processing.mflib.common;

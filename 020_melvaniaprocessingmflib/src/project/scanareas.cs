@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 using melvania.processing.mflib.common;
 

@@ -1,8 +1,8 @@
 using System;
 
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.processing.mflib.common;
 
 namespace melvania.processing.mflib.readc3d

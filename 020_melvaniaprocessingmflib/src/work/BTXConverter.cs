@@ -4,9 +4,9 @@ using System.Drawing;
 using System.Collections.Generic;
 using norlania.lib.math.geom;
 using melvania.CorrLib;
-using selviren.Gen;
-using selviren.Interfaces;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.HWEnv;
 using melvania.processing.mflib.common;
 
 namespace melvania.processing.mflib.work

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using norlania.lib.math.io;
 using norlania.lib.math;
-using selviren.PublishedInterfaces;
+using melvania.lib.PublishedInterfaces;
 
 namespace melvania.processing.mflib.work
 {

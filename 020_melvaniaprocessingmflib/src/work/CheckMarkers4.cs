@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 
-using selviren.Gen;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.processing.mflib.common;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using bs;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
 using norlania.lib.math;
 using norlania.lib.math.geom;

@@ -3,7 +3,7 @@ using norlania.lib.math.geom;
 using norlania.lib.math;
 using melvania.processing.mflib.common;
 using melvania.CorrLib;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.mflib.work
 {

@@ -3,8 +3,8 @@ using System;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using selviren.Interfaces;
-using selviren.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
 
 using melvania.CorrLib;
 using melvania.processing.mflib.common;

@@ -3,7 +3,7 @@ using norlania.lib.math.geom;
 using norlania.lib.math;
 using melvania.processing.mflib.common;
 using melvania.CorrLib;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.processing.mflib.work
 {

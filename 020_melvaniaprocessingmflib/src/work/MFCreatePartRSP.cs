@@ -3,7 +3,7 @@ using melvania.processing.mflib.common;
 using norlania.lib.math.geom;
 using melvania.processing.mflib.project;
 using norlania.lib.math;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.mflib.work
 {

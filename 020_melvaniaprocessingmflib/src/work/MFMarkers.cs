@@ -5,13 +5,13 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.CorrLib;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-using selviren.Gen;
+using melvania.lib.Gen;
 
 using melvania.processing.mflib.common;
 using melvania.processing.markers;

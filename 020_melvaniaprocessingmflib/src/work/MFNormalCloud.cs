@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.math.io;

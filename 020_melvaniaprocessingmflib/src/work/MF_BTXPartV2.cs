@@ -222,7 +222,7 @@ namespace melvania.processing.mflib.work {
 				*(iptr+6) = NX;
 				*(iptr+7) = NY;
 				*(iptr+8) = m_left;
-				selviren.Gen.LogWin.Default.Log.WriteLine("Left azimuth angle={0} (in degrees) Sector in side={1}",
+				melvania.lib.Gen.LogWin.Default.Log.WriteLine("Left azimuth angle={0} (in degrees) Sector in side={1}",
 					norlania.lib.math.Const.UnitToDeg(m_left), m_Rev?"Back":"Front");
 				*(iptr+9) = m_btm;
 			}
@@ -248,7 +248,7 @@ namespace melvania.processing.mflib.work {
 		/// <param name="lpts">Length of line - must be equal to NY.</param>
 		public void AddLine(int x0, int[,] pts, int lpts) {
 			if(x0 < 0 || x0 >= NX) {
-				selviren.Gen.LogWin.Default.Log.WriteLine("Illegal line id={0}, NX={1}", x0, NX);
+				melvania.lib.Gen.LogWin.Default.Log.WriteLine("Illegal line id={0}, NX={1}", x0, NX);
 				return;
 			}
 			// Cached lines are kept sorted by id; k becomes the insertion slot, defaulting to the
@@ -292,7 +292,7 @@ namespace melvania.processing.mflib.work {
 			if(m_complete) {
 				return;
 			}
-			selviren.Gen.LogWin.Default.Log.WriteLine("MFSaveToBTX - closing");
+			melvania.lib.Gen.LogWin.Default.Log.WriteLine("MFSaveToBTX - closing");
 			FlushPart(true);
 			// Patches the header fields that are only known after all lines have been written;
 			// FlushPart must run first so NPts, YMin and YMax are final.
@@ -482,7 +482,7 @@ namespace melvania.processing.mflib.work {
 		/// <summary>
 		/// Ray deflector.
 		/// </summary>
-		private selviren.Interfaces.IRayDeflector	defl;
+		private melvania.lib.Interfaces.IRayDeflector	defl;
 		/// <summary>
 		/// Parent object. 
 		/// </summary>
@@ -657,7 +657,7 @@ namespace melvania.processing.mflib.work {
 		}
 
 		public override void DoClose() {
-			selviren.Gen.LogWin.Default.Log.WriteLine("MF_BTXPart - closing");
+			melvania.lib.Gen.LogWin.Default.Log.WriteLine("MF_BTXPart - closing");
 			proc.Close();
 		}
 

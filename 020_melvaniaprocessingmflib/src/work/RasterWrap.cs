@@ -1,6 +1,6 @@
 using System;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.CorrLib;
 
 using norlania.lib.math;

@@ -3,9 +3,9 @@ using System.Drawing;
 using System.Collections.Generic;
 using norlania.lib.math.geom;
 using melvania.CorrLib;
-using selviren.Gen;
-using selviren.Interfaces;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.HWEnv;
 using System.IO;
 
 namespace melvania.processing.mflib.work

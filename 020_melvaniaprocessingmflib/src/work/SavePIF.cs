@@ -1,7 +1,7 @@
 using System;
 using melvania.processing.mflib.recon;
 using melvania.processing.mflib.common;
-using selviren.Gen;
+using melvania.lib.Gen;
 using norlania.lib.math;
 
 namespace melvania.processing.mflib.work

@@ -1,4 +1,4 @@
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using System.Collections.Generic;
 
 namespace melvania.sc.HWCameras

@@ -1,14 +1,14 @@
 using norlania.hwlib.modulebb;
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCameras;
 using linux;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
-using HWEnv = selviren.HWEnv.HWEnv;
+using HWEnv = melvania.lib.HWEnv.HWEnv;
 
 namespace melvania.sc.video
 {

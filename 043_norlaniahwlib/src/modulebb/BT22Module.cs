@@ -1,5 +1,5 @@
-using selviren.HWEnv;
-using selviren.Interfaces;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using norlania.hwlib.bus;
 using norlania.hwlib.busoverhid;
 using norlania.hwlib.module;

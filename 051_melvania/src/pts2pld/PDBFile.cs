@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace pts2pld
 {

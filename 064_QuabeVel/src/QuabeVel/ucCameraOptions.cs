@@ -1,4 +1,4 @@
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using System;
 using System.Windows.Forms;
 using SPCViews;

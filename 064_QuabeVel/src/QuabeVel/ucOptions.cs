@@ -197,7 +197,7 @@ namespace QuabeVel
 
         private void n_cbEmulation_CheckedChanged(object sender, EventArgs e)
         {
-            selviren.HWEnv.HWDebugging.EmulationMode = n_cbEmulation.Checked;
+            melvania.lib.HWEnv.HWDebugging.EmulationMode = n_cbEmulation.Checked;
             if (this.n_cbEmulation.Checked)
             {
                 int scanner;
@@ -205,7 +205,7 @@ namespace QuabeVel
                 bool res = Int32.TryParse(m_tbEmuID.Text, out scanner);
                 if (res)
                 {
-                    selviren.HWEnv.HWDebugging.EmulationScannerID = scanner;
+                    melvania.lib.HWEnv.HWDebugging.EmulationScannerID = scanner;
                     m_tbEmuID.ForeColor = IDColor;
                 }
                 else
@@ -226,7 +226,7 @@ namespace QuabeVel
             bool res = Int32.TryParse(m_tbEmuID.Text, out scanner);
             if (res)
             {
-                selviren.HWEnv.HWDebugging.EmulationScannerID = scanner;
+                melvania.lib.HWEnv.HWDebugging.EmulationScannerID = scanner;
             }
         }
 

@@ -2,9 +2,9 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using selviren.Gen;
+using melvania.lib.Gen;
 using QuabeVel;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using norlania.valsato.ispc; // SPCInterface
 
 namespace QuabeVel 

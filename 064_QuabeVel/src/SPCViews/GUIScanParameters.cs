@@ -7,10 +7,10 @@ using System.Threading;
 using System.ServiceModel;
 using ICaldeLio;
 using JetBrains.Annotations;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using norlania.lib.math.scan;
 using norlania.valsato.ispc;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using QuabeVel;
 using norlania.valsato.registry;
 

@@ -6,16 +6,16 @@ using System.Windows.Forms;
 
 using JetBrains.Annotations;
 
-using selviren.HWEnv;
-using selviren.RSParm;
-using selviren.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.RSParm;
+using melvania.lib.Gen;
 using ParamsHelper = norlania.valsato.registry.ParamsHelper;
 using norlania.valsato.media;
 using QuabeVel;
 using norlania.valsato.ispc;
 using norlania.valsato.gui;
 using norlania.lib.guicontrols;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.wifi;
 using norlania.lib.system;
 using norlania.lib.log;

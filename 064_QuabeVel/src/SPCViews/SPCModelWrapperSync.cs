@@ -1,6 +1,6 @@
 using System;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using norlania.lib.log;
 using norlania.valsato.ispc;
  

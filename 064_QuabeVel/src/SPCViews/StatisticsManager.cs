@@ -2,7 +2,7 @@ using System;
 
 using norlania.lib.log;          // FormLogs
 using norlania.lib.system;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using norlania.valsato.ispc;     // SPCInterface
 
 using System.Diagnostics;

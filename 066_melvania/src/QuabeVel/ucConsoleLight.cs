@@ -12,7 +12,7 @@ namespace QuabeVel
 	/// Console panel that shows coloured text in a read-only RichTextBox and can mirror every write
 	/// to a log file held in m_logfile.
 	/// </summary>
-	public class ucConsoleLight : System.Windows.Forms.UserControl, selviren.Gen.ILogWinEx
+	public class ucConsoleLight : System.Windows.Forms.UserControl, melvania.lib.Gen.ILogWinEx
 	{
 		private System.Windows.Forms.Panel m_panel;
 		private System.Windows.Forms.RichTextBox txtout;
@@ -29,7 +29,7 @@ namespace QuabeVel
 			return logWrapper;
 		}
 
-		private selviren.Gen.LogWin	m_lw;
+		private melvania.lib.Gen.LogWin	m_lw;
 		public void LogClose()
 		{
 			if (m_logfile != null)
@@ -66,7 +66,7 @@ namespace QuabeVel
 			get { return m_logfileName; }
 		}
 
-		public void LogOpen(selviren.Gen.EnvironmentDescription _env, bool qcrypt)
+		public void LogOpen(melvania.lib.Gen.EnvironmentDescription _env, bool qcrypt)
 		{
 			throw new Exception ("Unsupported use of LogOpen in ucConsole");
 		}
@@ -105,9 +105,9 @@ namespace QuabeVel
 
 		void FirstInit()
 		{
-			m_werr 		 = new selviren.Gen.VOut(this, Color.Red,   true);
-			m_wout 		 = new selviren.Gen.VOut(this, Color.Black, true);
-			m_wout_File  = new selviren.Gen.VOut(this, Color.Black, false);
+			m_werr 		 = new melvania.lib.Gen.VOut(this, Color.Red,   true);
+			m_wout 		 = new melvania.lib.Gen.VOut(this, Color.Black, true);
+			m_wout_File  = new melvania.lib.Gen.VOut(this, Color.Black, false);
 			initHandlers();
 			TxtOut.ContextMenu = new RTextContextMenu(TxtOut);
 		}
@@ -302,17 +302,17 @@ namespace QuabeVel
 		}
 
 
-		int selviren.Gen.IProgress.ProgressMax 
+		int melvania.lib.Gen.IProgress.ProgressMax 
 		{
 			get { return 0; }
 			set {}
 		}
 
 
-		void selviren.Gen.IProgress.SetProgress(int val)
+		void melvania.lib.Gen.IProgress.SetProgress(int val)
 		{
 		}
-		void selviren.Gen.IProgress.SetText(string txt)
+		void melvania.lib.Gen.IProgress.SetText(string txt)
 		{
 		}
 
@@ -320,21 +320,21 @@ namespace QuabeVel
 		//
 		// Interface IProgress1
 		//
-		int selviren.Gen.IProgress1.Progress
+		int melvania.lib.Gen.IProgress1.Progress
 		{
 			get	{ return 0; }
 		}
 
-		void selviren.Gen.IProgress1.Increment(int val)
+		void melvania.lib.Gen.IProgress1.Increment(int val)
 		{
 		}
 
-		public selviren.Gen.LogWin LogWin
+		public melvania.lib.Gen.LogWin LogWin
 		{
 			get
 			{
 				if (m_lw == null)
-					m_lw = new selviren.Gen.LogWin(Out, OutEx);
+					m_lw = new melvania.lib.Gen.LogWin(Out, OutEx);
 				return m_lw;
 			}
 		}
@@ -367,19 +367,19 @@ namespace QuabeVel
 			set	{ }
 		}
 
-		private selviren.Gen.FVV bt = null;
-		private selviren.Gen.FVV bu = null;
-		public event selviren.Gen.FVV OnStartCompute
+		private melvania.lib.Gen.FVV bt = null;
+		private melvania.lib.Gen.FVV bu = null;
+		public event melvania.lib.Gen.FVV OnStartCompute
 		{
 			// Lock-free add: the combined delegate is stored only if bt has not changed since it
 			// was read, otherwise the loop retries.
-			add { selviren.Gen.FVV f; do { f = bt; selviren.Gen.FVV n = (selviren.Gen.FVV)Delegate.Combine(f, value); selviren.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bt, n, f); if ((object)o == (object)f) return; } while (true); }
-			remove { selviren.Gen.FVV f; do { f = bt; selviren.Gen.FVV n = (selviren.Gen.FVV)Delegate.Remove(f, value); selviren.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bt, n, f); if ((object)o == (object)f) return; } while (true); }
+			add { melvania.lib.Gen.FVV f; do { f = bt; melvania.lib.Gen.FVV n = (melvania.lib.Gen.FVV)Delegate.Combine(f, value); melvania.lib.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bt, n, f); if ((object)o == (object)f) return; } while (true); }
+			remove { melvania.lib.Gen.FVV f; do { f = bt; melvania.lib.Gen.FVV n = (melvania.lib.Gen.FVV)Delegate.Remove(f, value); melvania.lib.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bt, n, f); if ((object)o == (object)f) return; } while (true); }
 		}
-		public event selviren.Gen.FVV OnStopCompute
+		public event melvania.lib.Gen.FVV OnStopCompute
 		{
-			add { selviren.Gen.FVV f; do { f = bu; selviren.Gen.FVV n = (selviren.Gen.FVV)Delegate.Combine(f, value); selviren.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bu, n, f); if ((object)o == (object)f) return; } while (true); }
-			remove { selviren.Gen.FVV f; do { f = bu; selviren.Gen.FVV n = (selviren.Gen.FVV)Delegate.Remove(f, value); selviren.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bu, n, f); if ((object)o == (object)f) return; } while (true); }
+			add { melvania.lib.Gen.FVV f; do { f = bu; melvania.lib.Gen.FVV n = (melvania.lib.Gen.FVV)Delegate.Combine(f, value); melvania.lib.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bu, n, f); if ((object)o == (object)f) return; } while (true); }
+			remove { melvania.lib.Gen.FVV f; do { f = bu; melvania.lib.Gen.FVV n = (melvania.lib.Gen.FVV)Delegate.Remove(f, value); melvania.lib.Gen.FVV o = System.Threading.Interlocked.CompareExchange(ref bu, n, f); if ((object)o == (object)f) return; } while (true); }
 		}
 
 		public void StartCompute()
@@ -401,8 +401,8 @@ namespace QuabeVel
 			System.Windows.Forms.Application.DoEvents();
 		}
 
-		public selviren.Gen.FCheckUB m_checkUB = null;
-		public virtual selviren.Gen.FCheckUB checkUB	{ get { return m_checkUB; } set	{ m_checkUB = value; } }
+		public melvania.lib.Gen.FCheckUB m_checkUB = null;
+		public virtual melvania.lib.Gen.FCheckUB checkUB	{ get { return m_checkUB; } set	{ m_checkUB = value; } }
 
 		public virtual void OutText(
 					string       x,

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using selviren;
-using selviren.Interfaces;
+using melvania.lib;
+using melvania.lib.Interfaces;
 using norlania.lib;
 using norlania.lib.math;
 using norlania.lib.math.scan;
@@ -205,7 +205,7 @@ namespace SPCViews
         savedCfg = savedPrms.ScanParams.ConfigurationName;
 
       try {
-        selviren.RSParm.VParams prf = ParamsHelper.LoadPrefsFromByteArray(_modelWrapper.m_FormLogs.logErr, _bytes);
+        melvania.lib.RSParm.VParams prf = ParamsHelper.LoadPrefsFromByteArray(_modelWrapper.m_FormLogs.logErr, _bytes);
         _preferencesWrapper = new PreferencesWrapper(prf, _logErr);
         if (!string.IsNullOrEmpty(savedCfg)) {
           Configuration = savedCfg;
@@ -276,7 +276,7 @@ namespace SPCViews
       }
 
       try {
-        selviren.RSParm.VParams prf = ParamsHelper.LoadPrefsFromByteArray(_modelWrapper.m_FormLogs.logErr, _bytes);
+        melvania.lib.RSParm.VParams prf = ParamsHelper.LoadPrefsFromByteArray(_modelWrapper.m_FormLogs.logErr, _bytes);
         _preferencesWrapper = new PreferencesWrapper(prf, _logErr);
 
         Configuration = savedCfg;

@@ -7,8 +7,8 @@ namespace SPCViews
     using System.Threading;
     using System.Windows.Forms;
     using JetBrains.Annotations;
-    using selviren.Files;
-    using selviren.Interfaces;
+    using melvania.lib.Files;
+    using melvania.lib.Interfaces;
     using norlania.lib.math.scan;
     using norlania.lib.log;
     using norlania.valsato.ispc;

@@ -465,7 +465,7 @@ namespace SPCViews
 
         public SPCState GetStateDetails(long pos, out long newPos, out string logData, out int progress, 
             out long paramsTicks, out long imageTicks, out long imageStartedTicks, out long imageUpdateTicks, 
-            out string _id, string oldSessionID, out string _sessionID, out selviren.Interfaces.BatteryInfo _bi, 
+            out string _id, string oldSessionID, out string _sessionID, out melvania.lib.Interfaces.BatteryInfo _bi, 
             out int _scanDelay, out bool _umount)
         {
             lock (this)
@@ -485,7 +485,7 @@ namespace SPCViews
                     paramsTicks = 0; imageTicks = 0; imageStartedTicks = 0; imageUpdateTicks = 0;
                     // A new BatteryInfo is created rather than left null, so callers can read its
                     // members without a null check.
-                    _id = null; _sessionID = null; _bi = new selviren.Interfaces.BatteryInfo();
+                    _id = null; _sessionID = null; _bi = new melvania.lib.Interfaces.BatteryInfo();
                     // _umount is reset to false, so a failure never signals that the device should
                     // be unmounted.
                     _scanDelay = 0; _umount = false;
@@ -1008,7 +1008,7 @@ namespace SPCViews
             }; return 0; 
         }
 
-        public selviren.Interfaces.CameraStatus UpdateCamera()
+        public melvania.lib.Interfaces.CameraStatus UpdateCamera()
         {
             lock (this)
             {
@@ -1021,10 +1021,10 @@ namespace SPCViews
                 {
                     m_logs.LogInfo(string.Format(err_fmt, "UpdateCamera", rx.Message)); 
                 }
-            }; return selviren.Interfaces.CameraStatus.CAMERAOFF; 
+            }; return melvania.lib.Interfaces.CameraStatus.CAMERAOFF; 
         }
 
-        public selviren.Interfaces.CameraStatus GetCameraStatus()
+        public melvania.lib.Interfaces.CameraStatus GetCameraStatus()
         {
             lock (this)
             {
@@ -1036,7 +1036,7 @@ namespace SPCViews
                 {
                     m_logs.LogInfo(string.Format(err_fmt, "GetCameraStatus", rx.Message)); 
                 }
-            }; return selviren.Interfaces.CameraStatus.CAMERAOFF; 
+            }; return melvania.lib.Interfaces.CameraStatus.CAMERAOFF; 
         }
 
         public bool CameraAvailable()

@@ -9,12 +9,12 @@ using System.Reflection;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
 
-using selviren.HWEnv;
-using selviren.Gen;
-using selviren.GUILIB;
-using selviren.Interfaces;
-using selviren.Resources;
-using selviren.Winc;
+using melvania.lib.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.GUILIB;
+using melvania.lib.Interfaces;
+using melvania.lib.Resources;
+using melvania.lib.Winc;
 using melvania.sc.RalvivikBridge;
 
 //////////////////////////////////////////////////////////////////////

@@ -2,17 +2,17 @@ using System.Windows.Forms;
 using System.Management.Instrumentation;
 
 using norlania.lib.ControlSpace;
-using selviren.GUILIB;
-using selviren.MaskView;
-using selviren.Resources;
+using melvania.lib.GUILIB;
+using melvania.lib.MaskView;
+using melvania.lib.Resources;
 using norlania.lib.Log;
 
 using bs.Processing.MFLib;
 using bs.sdkEx.Processing.Process2;
 
 using norlania.lib.Math;
-using selviren.PublishedInterfaces;
-using selviren.RelPRV;
+using melvania.lib.PublishedInterfaces;
+using melvania.lib.RelPRV;
 using melvania.processing.markers;
 using bs.MarkerControls;
 

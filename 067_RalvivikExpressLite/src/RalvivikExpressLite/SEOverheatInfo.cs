@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.sc.ScanLib;
 using melvania.SdkEx.Processing;
 

@@ -11,26 +11,26 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Text;
 
-using selviren.HWEnv;
-using selviren.Gen;
-using selviren.Streaming;
+using melvania.lib.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.Streaming;
 using melvania.jsc.ScanRTControl;
-using selviren.Layers;
-using selviren.Mask;
+using melvania.lib.Layers;
+using melvania.lib.Mask;
 using melvania.jsc.JSTools;
-using selviren.RelPRV;
-using selviren.Resources;
-using selviren.ISPC;
-using selviren.Winc;
-using selviren.PublishedInterfaces;
-using selviren.Team;
-using selviren.MarkerControls;
-using selviren.Interfaces;
+using melvania.lib.RelPRV;
+using melvania.lib.Resources;
+using melvania.lib.ISPC;
+using melvania.lib.Winc;
+using melvania.lib.PublishedInterfaces;
+using melvania.lib.Team;
+using melvania.lib.MarkerControls;
+using melvania.lib.Interfaces;
 
-using selviren.MaskView;
+using melvania.lib.MaskView;
 
 // Torsara additions
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using bs.Processing.MFLib;
 using melvania.jsc.WinConsole;
 using melvania.sc.Deflection;
@@ -42,7 +42,7 @@ using melvania.SdkEx.GUI;
 
 using melvania.scanProc.ScanRTProcess;
 
-using selviren.ModuleMarkersIntf;
+using melvania.lib.ModuleMarkersIntf;
 
 // Torsara Server
 using melvania.sc.HWCore;
@@ -51,7 +51,7 @@ using melvania.sc.RalvivikBridge;
 
 using melvania.sc.ScanLib;
 
-using selviren.RSPShow;
+using melvania.lib.RSPShow;
 
 
 using SysaVio;

@@ -7,15 +7,15 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.IO;
-using selviren.Gen;
-using selviren.GUILib;
-using selviren.RSParm;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.GUILib;
+using melvania.lib.RSParm;
+using melvania.lib.HWEnv;
 using norlania.lib.system;
-using selviren.RSPShow;
-using selviren.Resources;
-using selviren.Winc;
-using selviren.log;
+using melvania.lib.RSPShow;
+using melvania.lib.Resources;
+using melvania.lib.Winc;
+using melvania.lib.log;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
 using melvania.sc.RalvivikBridge;
@@ -984,7 +984,7 @@ namespace RalvivikExpressLite
 
         private void m_aboutItem_Click(object sender, EventArgs e)
         {
-            selviren.Resources.About frm_about = new selviren.Resources.About(s_aboutCaption, s_Verstr);
+            melvania.lib.Resources.About frm_about = new melvania.lib.Resources.About(s_aboutCaption, s_Verstr);
             frm_about.LabelText = s_aboutText;
             frm_about.ShowDialog(this);
             frm_about.Dispose();

@@ -6,19 +6,19 @@ namespace RalvivikExpressLite
 	using System.Drawing;
 	using System.Windows.Forms;
 	using System.Threading;
-	using selviren.Gen;
-	using selviren.RSParm;
-	using selviren.RelPRV;
-	using selviren.Streaming ;
-	using selviren.Winc;
-	using selviren.Interfaces;
+	using melvania.lib.Gen;
+	using melvania.lib.RSParm;
+	using melvania.lib.RelPRV;
+	using melvania.lib.Streaming ;
+	using melvania.lib.Winc;
+	using melvania.lib.Interfaces;
 	
 	using melvania.sc.RalvivikBridge;
 	using melvania.sc.HWCore;
 	using melvania.sc.ScanLib;
 	using melvania.sc.video;
 	
-	using selviren.HWEnv;
+	using melvania.lib.HWEnv;
 	using melvania.sc.Deflection;
 	using melvania.SdkEx.GUI; 
 	using melvania.SdkEx.Processing;    
@@ -395,7 +395,7 @@ namespace RalvivikExpressLite
 			if (!HWDebugging.EmulationMode)
 			{
 				melvania.sc.HWCore.Cygnal.DumpAll();
-				ModuleManager.Instance.m_TSManager.DumpAll(selviren.Gen.Env.log);
+				ModuleManager.Instance.m_TSManager.DumpAll(melvania.lib.Gen.Env.log);
 			}
 			IEMB mb = OperationModeManager.Modules.GetCommunicationModule().Emb;
 			if (!HWDebugging.EmulationMode)
@@ -893,7 +893,7 @@ namespace RalvivikExpressLite
 			sp["WindowWidth"] = (msz > cwx) ? msz : cwx;
 
 			sp = pars.GetSection("FMaskViewToolWindow");
-			sp["WindowWidth"] = selviren.MaskView.FMaskView.ToolWinWidth;
+			sp["WindowWidth"] = melvania.lib.MaskView.FMaskView.ToolWinWidth;
 		}
 		#region Image save part
 		public static string BmpDialog(string defn)

@@ -14,16 +14,16 @@ using melvania.sc.RalvivikBridge;
 
 using melvania.jsc.cmds;
 using melvania.jsc.WinConsole;
-using selviren.PublishedInterfaces;
-using selviren.Layers;
-using selviren.MaskView;
-using selviren.Interfaces;
-using selviren.RSParm;
-using selviren.GUILib;
-using selviren.GUILib.GUIControls;
-using selviren.HWEnv;
-using selviren.Winc;
-using selviren.Gen;
+using melvania.lib.PublishedInterfaces;
+using melvania.lib.Layers;
+using melvania.lib.MaskView;
+using melvania.lib.Interfaces;
+using melvania.lib.RSParm;
+using melvania.lib.GUILib;
+using melvania.lib.GUILib.GUIControls;
+using melvania.lib.HWEnv;
+using melvania.lib.Winc;
+using melvania.lib.Gen;
 using melvania.sc.Deflection;
 using melvania.sc.ScanLib;
 

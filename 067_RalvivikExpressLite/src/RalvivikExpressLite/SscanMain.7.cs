@@ -2,21 +2,21 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using System.Threading;
-using selviren.Winc;
+using melvania.lib.Winc;
 using melvania.SdkEx.Processing;
-using selviren.Gen;
-using selviren.HWEnv;
-using selviren.Streaming;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
+using melvania.lib.Streaming;
 using System.Collections;
 using System.Collections.Generic;
 using melvania.sc.ScanLib;
 using melvania.SdkEx.GUI;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 using System.Management;
-using selviren.Resources;
+using melvania.lib.Resources;
 using melvania.sc.Deflection;
 using norlania.lib.math;
-using selviren.Layers;
+using melvania.lib.Layers;
 using melvania.sc.RalvivikBridge;
 using SLBridge;
 
@@ -620,7 +620,7 @@ namespace RalvivikExpressLite
 
                     case SELCMD.RESETMIRRORFLAG:
                         m_scanner.m_stopMirror = false;
-                        selviren.Interfaces.IMotorAxis mAxis = ((ModuleManager)melvania.sc.RalvivikBridge.Scan.Modules).GetMirrorAxis();
+                        melvania.lib.Interfaces.IMotorAxis mAxis = ((ModuleManager)melvania.sc.RalvivikBridge.Scan.Modules).GetMirrorAxis();
                         mAxis.PowerDown();
                         MirrorDown();
                         break;
@@ -803,7 +803,7 @@ namespace RalvivikExpressLite
         public static void MirrorDown()
         {
             if (HWDebugging.EmulationMode) return;
-            selviren.Interfaces.IMirrorAxis axis = melvania.sc.RalvivikBridge.Scan.Modules.GetMirrorAxis();
+            melvania.lib.Interfaces.IMirrorAxis axis = melvania.sc.RalvivikBridge.Scan.Modules.GetMirrorAxis();
             if (axis == null || !axis.MirrorDownEnabled) return;
 
             IVParams prefs = Inst.ScanPrefParams;

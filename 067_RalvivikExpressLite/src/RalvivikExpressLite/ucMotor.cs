@@ -3,13 +3,13 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 //
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.sc.RalvivikBridge;
 using norlania.lib.math.scan;
 using norlania.lib.log;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.SdkEx.Processing;
-using selviren.RSParm;
+using melvania.lib.RSParm;
 
 namespace RalvivikExpressLite
 {

@@ -28,7 +28,7 @@ namespace RalvivikExpressLite
 
 		public	void	SyncUp(melvania.SdkEx.Processing.GUIScanParameters _params)
 		{
-			selviren.Winc.InvHelper.Call(this,new selviren.Winc.Thread2ThreadCall (_SyncUp),new object[1]{_params});
+			melvania.lib.Winc.InvHelper.Call(this,new melvania.lib.Winc.Thread2ThreadCall (_SyncUp),new object[1]{_params});
 		}
 
 		protected	void	_SyncUp(params object[] _vals)
@@ -130,11 +130,11 @@ namespace RalvivikExpressLite
 
 
 			// Both traces are switched off whichever way the box goes.
-			selviren.HWEnv.HWDebugging.Trace.CBUSTrace =false;
-			selviren.HWEnv.HWDebugging.Trace.EMBtrace =false;
+			melvania.lib.HWEnv.HWDebugging.Trace.CBUSTrace =false;
+			melvania.lib.HWEnv.HWDebugging.Trace.EMBtrace =false;
 
 			// When unchecked, output goes to TextWriter.Null and is discarded.
-			selviren.Gen.Env.SetStream(m_DetailedLog.Checked ? selviren.Gen.LogWin.Default.Log : System.IO.TextWriter.Null);
+			melvania.lib.Gen.Env.SetStream(m_DetailedLog.Checked ? melvania.lib.Gen.LogWin.Default.Log : System.IO.TextWriter.Null);
 		}
 
 		protected void SyncFans()
@@ -167,7 +167,7 @@ namespace RalvivikExpressLite
 
 		private void m_btnMirrorDown_Click(object sender, EventArgs e)
 		{
-			selviren.Interfaces.IMirrorAxis		mirrorAxis =melvania.sc.RalvivikBridge.Scan.Modules.GetMirrorAxis();
+			melvania.lib.Interfaces.IMirrorAxis		mirrorAxis =melvania.sc.RalvivikBridge.Scan.Modules.GetMirrorAxis();
 			// Ignored when there is no mirror axis or mirror-down is not enabled.
 			if(mirrorAxis ==null || mirrorAxis.MirrorDownEnabled ==false)
 				return;
@@ -208,7 +208,7 @@ namespace RalvivikExpressLite
 			// value.
 			if(melvania.sc.RalvivikBridge.OperationModeManager.Instance ==null)
 				return;
-			selviren.Gen.LogWin.Default.Log.WriteLine("Setting Audio "+(checkBox1.Checked ?"On" : "Off"));
+			melvania.lib.Gen.LogWin.Default.Log.WriteLine("Setting Audio "+(checkBox1.Checked ?"On" : "Off"));
 			melvania.sc.RalvivikBridge.OperationModeManager.Instance.SoundOn(checkBox1.Checked);
 			if(m_params !=null)
 				m_params.SoundOn = checkBox1.Checked;
@@ -218,7 +218,7 @@ namespace RalvivikExpressLite
 		{
 			if(melvania.sc.RalvivikBridge.OperationModeManager.Instance ==null)
 				return;
-			selviren.Gen.LogWin.Default.Log.WriteLine("Setting Tilt "+(m_cbTilt.Checked ?"On" : "Off"));
+			melvania.lib.Gen.LogWin.Default.Log.WriteLine("Setting Tilt "+(m_cbTilt.Checked ?"On" : "Off"));
 			melvania.sc.RalvivikBridge.OperationModeManager.Instance.TiltOn(m_cbTilt.Checked);
 			if(m_params !=null)
 				m_params.TiltOn =m_cbTilt.Checked;

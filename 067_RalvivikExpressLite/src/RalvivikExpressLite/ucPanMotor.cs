@@ -5,19 +5,19 @@ using System.Threading;
 using System.IO;
 using System.Timers;
 
-using selviren.Interfaces;
-using selviren.Gen;
-using selviren.Winc;
-using selviren.RSPShow;
-using selviren.MarkerControls;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
+using melvania.lib.Winc;
+using melvania.lib.RSPShow;
+using melvania.lib.MarkerControls;
 
 using melvania.SdkEx.Processing;
 
-using selviren.GUILIB ;
+using melvania.lib.GUILIB ;
 
 using BSIformsControls = norlania.lib.guicontrols.norlaniaForms.Controls;
 
-using selviren.Resources;
+using melvania.lib.Resources;
 
 #endregion
 
@@ -112,7 +112,7 @@ namespace RalvivikExpressLite
             double InitialResultValue = 0;
 
             InitialResultValue = m_Motor.LocateZeroMarkFun(qret);
-            TextWriter Log = selviren.Gen.LogWin.Default.LogEx;
+            TextWriter Log = melvania.lib.Gen.LogWin.Default.LogEx;
             Log.WriteLine("LocateZeroMark {2}: Initial Emb {0:F3}, Initial  Result {1:F3}", InitialEmbValue, InitialResultValue, m_Motor.Name);
             }
 

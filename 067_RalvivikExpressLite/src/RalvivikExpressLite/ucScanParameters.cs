@@ -2,16 +2,16 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using selviren.Interfaces;
-using selviren.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.Gen;
 using melvania.sc.RalvivikBridge;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
 using melvania.SdkEx.DeflectionCorrection; 
 using melvania.sc.Deflection;
 using melvania.sc.PlateDeformation;
-using selviren.RSPShow;
-using selviren.Winc;
+using melvania.lib.RSPShow;
+using melvania.lib.Winc;
 using System.IO;
 
 namespace RalvivikExpressLite

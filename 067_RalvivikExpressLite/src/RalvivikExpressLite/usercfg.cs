@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
-using selviren.Gen;
-using selviren.GUILIB;
-using selviren.Layers;
+using melvania.lib.Gen;
+using melvania.lib.GUILIB;
+using melvania.lib.Layers;
 using bs.Processing.Markers;
-using selviren.PublishedInterfaces;
+using melvania.lib.PublishedInterfaces;
 
 namespace RalvivikExpressLite
 {

@@ -2,11 +2,11 @@ using System;
 using System.Collections;
 using System.Management.Instrumentation;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 
 namespace SLBridge
 {

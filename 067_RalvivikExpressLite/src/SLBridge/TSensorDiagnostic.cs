@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Management.Instrumentation;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace SLBridge
 {

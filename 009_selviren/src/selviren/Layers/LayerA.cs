@@ -2,7 +2,7 @@ using System;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-namespace selviren.Layers {
+namespace melvania.lib.Layers {
 	public class LayerA : Layer {
 		protected LayerA(string name) : base(name) {
 			m_type=LayerSourceType.Numeric;

@@ -2,7 +2,7 @@ using System;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-namespace selviren.Layers {
+namespace melvania.lib.Layers {
 	/// <summary>
 	/// a Boolean layer with GetB methods
 	/// </summary>

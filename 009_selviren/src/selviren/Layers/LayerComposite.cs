@@ -3,7 +3,7 @@ using System.Collections;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-namespace selviren.Layers {
+namespace melvania.lib.Layers {
 	/// <summary>
 	/// A mask built by folding its input masks left to right, operation i-1 joining layer i;
 	/// Operations must hold at least Layers.Count-1 entries.

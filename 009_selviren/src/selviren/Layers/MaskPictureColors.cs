@@ -2,7 +2,7 @@ using System.Collections;
 using System.Drawing;
 
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
 	/// <summary>
 	/// Mask colours kept by name; unknown names get semi-transparent red.

@@ -1,10 +1,10 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
 	/// <summary>
 	/// Wraps a plain Bitmap so it can be shown and zoomed through the same IRGB calls as a layer
@@ -81,7 +81,7 @@ namespace selviren.Layers
 			} 
 			catch(Exception e) 
 			{
-				selviren.Gen.LogWin.Default.Log.WriteLine("Error in IRGB.GetImage: width={0}, height={1}, zoom={2}",
+				melvania.lib.Gen.LogWin.Default.Log.WriteLine("Error in IRGB.GetImage: width={0}, height={1}, zoom={2}",
 					rec_dst.Width,rec_dst.Height,zoom);
 				throw e;
 			}

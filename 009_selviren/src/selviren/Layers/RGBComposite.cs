@@ -4,12 +4,12 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using selviren.Gen;
-using selviren.RSParm;
-using selviren.Winc;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
+using melvania.lib.Winc;
 
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
 	/// <summary>
 	/// Stacks value layers and masks by rank; layers with rank below 1 are kept but not drawn.
@@ -30,7 +30,7 @@ namespace selviren.Layers
 		{
 			MEDTParams par=new MEDTParams();
 			string section="ME_"+name+"_Values";
-			selviren.RSParm.IParams params1=null;
+			melvania.lib.RSParm.IParams params1=null;
 			try 
             {
 				if(Preferences.Prefs!=null)

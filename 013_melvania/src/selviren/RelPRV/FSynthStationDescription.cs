@@ -1,9 +1,9 @@
 using System;
-using selviren.RelPRVClasses;
+using melvania.lib.RelPRVClasses;
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
-    using selviren.Interfaces;
+    using melvania.lib.Interfaces;
 
     /// <summary>
     /// Adds no members of its own; it marks the station as a synthesizer type for callers that test

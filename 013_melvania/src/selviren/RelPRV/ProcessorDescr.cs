@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
 using System.Linq;
-using selviren.RelPRVClasses;
-using selviren.Interfaces;
+using melvania.lib.RelPRVClasses;
+using melvania.lib.Interfaces;
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
     /// <summary>
     /// Builds one station description per station member of the processors element, keyed by

@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Reflection;
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
-    using selviren.Interfaces;
-    using selviren.RelPRVClasses;
+    using melvania.lib.Interfaces;
+    using melvania.lib.RelPRVClasses;
     using norlania.lib.math.geom;
 
     /// <summary>

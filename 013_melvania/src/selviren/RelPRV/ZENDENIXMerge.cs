@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
-using selviren.RelPRVClasses;
+using melvania.lib.RelPRVClasses;
 using System.IO;
 using System.Xml.Serialization;
 using System.Collections;
-using selviren.Gen;
+using melvania.lib.Gen;
 using System.Linq;
 using System.Reflection;
 
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
     // Класс, вся функциональность которого заключается только в том, чтобы объединить два файла в формате ZENDENIX.
     public class ZENDENIXMerge

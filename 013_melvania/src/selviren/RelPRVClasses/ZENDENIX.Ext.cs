@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Xml.Serialization;
 
-namespace selviren.RelPRVClasses
+namespace melvania.lib.RelPRVClasses
 {
     [System.Serializable()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]

@@ -6,7 +6,7 @@ using System.Xml;
 
 using norlania.lib.math;	// for InvDouble;
 
-namespace selviren.RSParm {
+namespace melvania.lib.RSParm {
 //---------------------------------------------------------------------------
 /// <summary>Container for run-time parameters</summary>
 ///
@@ -634,4 +634,4 @@ public void Subscribe (string pName, RSParmEventHandler hf) {et.Subscribe (pName
 // UnSubscribe for events
 public void UnSubscribe (string pName, RSParmEventHandler hf) {et.UnSubscribe (pName, hf);}
 }                    // public class Params
-} // namespace selviren.RSParm
+} // namespace melvania.lib.RSParm

@@ -1,4 +1,4 @@
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /* Base filter being a part of filter chain, e.g. has indirect access to system wide stopEvent()*/
     public abstract class BaseChainedFilter : BaseFilter

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Collections;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /* Samples are processed asynchronously: ProcessSample() is invoked through a delegate,
      * with at most one pending call per input pin. A sample is released only when

@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
 using System.Threading;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using System.IO;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /* generic filter implementation using IPin as a queue interface and a thread here to manage queues */
     public abstract class BaseFilter : IFilter

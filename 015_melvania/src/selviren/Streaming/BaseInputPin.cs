@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using selviren.StreamFormats;
+using melvania.lib.StreamFormats;
 
 
-namespace selviren.Streaming 
+namespace melvania.lib.Streaming 
 { 
     public abstract class BaseInputPin : BasePin
     {

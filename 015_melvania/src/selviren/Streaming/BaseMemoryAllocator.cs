@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /// <summary>
     /// Keeps a pool of up to m_MaxSamples reusable samples. When the pool is empty it creates more

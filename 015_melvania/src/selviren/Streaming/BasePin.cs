@@ -1,6 +1,6 @@
-using selviren.StreamFormats;
+using melvania.lib.StreamFormats;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     public abstract class BasePin : IPin
     {

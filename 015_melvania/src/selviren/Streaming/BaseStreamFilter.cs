@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Threading;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /* Filter processing samples taken from the queues of its input pins */
     public abstract class BaseStreamFilter : BaseChainedFilter

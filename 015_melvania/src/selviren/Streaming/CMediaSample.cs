@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /// <summary>
     /// Base class for pooled samples. Named members live in a hashtable; the owning allocator takes

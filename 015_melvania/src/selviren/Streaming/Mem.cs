@@ -4,7 +4,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
   /// <summary>
   /// Summary description for Mem.

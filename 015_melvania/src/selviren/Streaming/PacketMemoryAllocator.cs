@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /// <summary>
     /// Allocator whose samples are PacketSample buffers of a fixed byte size.

@@ -1,7 +1,7 @@
 using System;
-using selviren.StreamFormats;
+using melvania.lib.StreamFormats;
 
-namespace selviren.Streaming
+namespace melvania.lib.Streaming
 {
     /// <summary>
     /// These attributes declare the sample's named members: "DATA" holds a MemBLite and "DONE"

@@ -3,8 +3,8 @@ using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
 
-using selviren;
-using selviren.RelPRV;
+using melvania.lib;
+using melvania.lib.RelPRV;
 using vfyerror;
 
 using norlania.lib.math;

@@ -1,5 +1,5 @@
-using selviren.Gen;
-using selviren.RelPRV;
+using melvania.lib.Gen;
+using melvania.lib.RelPRV;
 using norlania.lib.math;
 using System;
 using System.Collections;

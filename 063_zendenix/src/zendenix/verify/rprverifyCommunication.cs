@@ -1,6 +1,6 @@
 using System.Xml;
-using selviren.Gen;
-using selviren.RelPRV;
+using melvania.lib.Gen;
+using melvania.lib.RelPRV;
 using norlania.lib.math;
 using System.Collections;
 namespace zendenix.verify

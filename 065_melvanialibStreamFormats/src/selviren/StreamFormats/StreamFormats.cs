@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections;
 
-namespace  selviren.StreamFormats
+namespace  melvania.lib.StreamFormats
 {
 
 	public abstract class StreamProcessorBase: IStreamProcessor

@@ -1,6 +1,6 @@
 using System;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
 /// <summary>Работа с битовыми полями</summary>
 public class BitStream
 {

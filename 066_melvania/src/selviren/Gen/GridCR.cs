@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using norlania.lib.math;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
 public class Val2ColorConst : IVal2Color
 {
 	protected Color min_col;

@@ -1,6 +1,6 @@
 using System;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
 
 /// <summary>Элемент очереди с приоритетами</summary>
 public struct PriQItem

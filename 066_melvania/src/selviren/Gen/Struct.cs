@@ -1,7 +1,7 @@
 using System;
 using norlania.lib.math;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
 /// <summary>Struc of char name and not null type</summary>
 public struct NameInfo : IComparable
 {

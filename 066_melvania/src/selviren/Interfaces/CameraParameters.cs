@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.Serialization;
 
-namespace selviren.Interfaces
+namespace melvania.lib.Interfaces
 {
 	/// <summary>
 	/// Turns battery status into text lines. Time is given in seconds and energy in joules, so they

@@ -2,11 +2,11 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Diagnostics;
-using selviren.HWEnv;
+using melvania.lib.HWEnv;
 using System.Xml;
 using System.IO;
-using selviren.Gen;
-namespace selviren.RSParm
+using melvania.lib.Gen;
+namespace melvania.lib.RSParm
 {
   /// <summary>
   /// Hierarchical Named Parameter set
@@ -473,7 +473,7 @@ namespace selviren.RSParm
             try { this._role = (SectionRole)Enum.Parse(typeof(SectionRole), snm, true); }
             catch (Exception)
             {
-                selviren.Gen.LogWin.Default.Log.WriteLine("Unexpected role {0}", snm);
+                melvania.lib.Gen.LogWin.Default.Log.WriteLine("Unexpected role {0}", snm);
             }
 
         }
@@ -1144,13 +1144,13 @@ namespace selviren.RSParm
             cav2 = pd.ValueFromString(ce);
          }catch(Exception e)
          {
-            selviren.Gen.LogWin.Default.Log.WriteLine("(!!!)Bad parameter {0} value string: {1} \n{2}", xenm, ce, e.Message);
+            melvania.lib.Gen.LogWin.Default.Log.WriteLine("(!!!)Bad parameter {0} value string: {1} \n{2}", xenm, ce, e.Message);
           cav2 = null;
          }
         // sub-type processing; type string must be defined in the XML
         if (!pd.ValueCheck(cav2))
         {
-            selviren.Gen.LogWin.Default.Log.WriteLine("(!!!)Bad parameter {0} value: {1}", xenm, cav2);
+            melvania.lib.Gen.LogWin.Default.Log.WriteLine("(!!!)Bad parameter {0} value: {1}", xenm, cav2);
          cav2 = null;
         }
         base.Add(xenm, cav2);

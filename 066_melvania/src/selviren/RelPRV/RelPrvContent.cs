@@ -8,12 +8,12 @@ using System.Collections.Generic;
 using norlania.lib.math;
 using norlania.lib.math.scan;
 
-using selviren.Gen;
-using selviren.Interfaces;
-using selviren.RelPRVClasses;
+using melvania.lib.Gen;
+using melvania.lib.Interfaces;
+using melvania.lib.RelPRVClasses;
 
 
-namespace selviren.RelPRV {
+namespace melvania.lib.RelPRV {
   /// <summary>
   /// Полное содержимое файла параметров измерений.
   /// Используется для записи/чтения данных в/из файла и дальнейшей работы.
@@ -328,7 +328,7 @@ namespace selviren.RelPRV {
       // rebuilt on each call and null is returned every time.
       if (m_ScannerIdentification != null)
         return m_ScannerIdentification;    // Кэширование объекта
-      selviren.RelPRVClasses.ScannerIdentification ident = m_content.ScannerIdentification;
+      melvania.lib.RelPRVClasses.ScannerIdentification ident = m_content.ScannerIdentification;
       ParameterFileIdentificationType paridentidentification = m_content.ParameterFileIdentification;
       if (ident == null)
         return null;
@@ -359,7 +359,7 @@ namespace selviren.RelPRV {
     public int ScannerID() {
       if (m_content == null)
         return -1;
-      selviren.RelPRVClasses.ScannerIdentification ident = m_content.ScannerIdentification;
+      melvania.lib.RelPRVClasses.ScannerIdentification ident = m_content.ScannerIdentification;
       if (ident == null)
         return -1;
       int id;

@@ -1,4 +1,4 @@
-namespace selviren.RelPRVClasses {
+namespace melvania.lib.RelPRVClasses {
     using System.Xml.Serialization;
 
 

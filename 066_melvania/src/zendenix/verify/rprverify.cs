@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
 using System.Xml;
-using selviren;
+using melvania.lib;
 using norlania.lib.math;
-using DEFLECTIONSYSTEM = selviren.RelPRV.DEFLECTIONSYSTEM;
+using DEFLECTIONSYSTEM = melvania.lib.RelPRV.DEFLECTIONSYSTEM;
 
 namespace zendenix.verify {
 public class rprverify : rprverifyDeflection {

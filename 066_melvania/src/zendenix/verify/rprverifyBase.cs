@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Xml;
 using bs.Plugins;
-using selviren;
+using melvania.lib;
 
 namespace zendenix.verify
 {
@@ -194,7 +194,7 @@ namespace zendenix.verify
                 }
                 catch (Exception e)
                 {
-                    selviren.Gen.LogWin.TraceError(e);
+                    melvania.lib.Gen.LogWin.TraceError(e);
                     m_verrors.RaiseVfyEvent(xn, eventcode.ERROR, "Invalid double value in list: " + xn.Value);
                 }
             }
@@ -237,7 +237,7 @@ namespace zendenix.verify
                 }
                 catch (Exception e)
                 {
-                    selviren.Gen.LogWin.TraceError(e);
+                    melvania.lib.Gen.LogWin.TraceError(e);
                     m_verrors.RaiseVfyEvent(xn, eventcode.ERROR, "Invalid integer value in list: " + xn.Value);
                 }
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Xml;
 using bs.Plugins;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 namespace zendenix.verify
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 namespace zendenix.verify
 {

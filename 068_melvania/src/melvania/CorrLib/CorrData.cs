@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace melvania.CorrLib
 {
-  public class RayInfoEx : selviren.Interfaces.IRayInfoExSetter
+  public class RayInfoEx : melvania.lib.Interfaces.IRayInfoExSetter
   {
     /// <summary>
     /// This is a shared static, so changing it affects every instance.
@@ -18,7 +18,7 @@ namespace melvania.CorrLib
     private double[] m_freqs;
 
     private IRayCorrData[] m_Correctors;
-    private selviren.Interfaces.IRayDeflector m_Defl;
+    private melvania.lib.Interfaces.IRayDeflector m_Defl;
 
     private int m_WWidth;
     private int m_WWidth2;
@@ -52,7 +52,7 @@ namespace melvania.CorrLib
     {
     }
 
-    public RayInfoEx( selviren.RelPRV.IPrvConfiguration conf ) : this()
+    public RayInfoEx( melvania.lib.RelPRV.IPrvConfiguration conf ) : this()
     {
       conf.PushInformation( this );
     }
@@ -191,7 +191,7 @@ namespace melvania.CorrLib
       get { return m_CentralDistance; }
     }
 
-    public selviren.Interfaces.IRayDeflector Deflector
+    public melvania.lib.Interfaces.IRayDeflector Deflector
     {
       get { return m_Defl; }
       set { m_Defl = value; }
@@ -382,7 +382,7 @@ namespace melvania.CorrLib
         m_freqs[ i ] = m_Correctors[ i ].Freq;
     }
 
-    public selviren.Interfaces.IRayCorrSetter MakeFreqSetter( int nf, string passfreqname )
+    public melvania.lib.Interfaces.IRayCorrSetter MakeFreqSetter( int nf, string passfreqname )
     {
       m_FreqPasses[nf] = passfreqname;
       OParCorrData opc = new OParCorrData();
@@ -390,14 +390,14 @@ namespace melvania.CorrLib
       return opc;
     }
 
-    public selviren.Interfaces.ISphericalRayDeflectorSetter MakeSphericalDeflectorSetter()
+    public melvania.lib.Interfaces.ISphericalRayDeflectorSetter MakeSphericalDeflectorSetter()
     {
       SphericalRayDeflector sr = new SphericalRayDeflector();
       Deflector = sr;
       return sr;
     }
 
-    public selviren.Interfaces.IFixedRayDeflectorSetter MakeFixedDeflectorSetter()
+    public melvania.lib.Interfaces.IFixedRayDeflectorSetter MakeFixedDeflectorSetter()
     {
       FixedRayDeflector fr = new FixedRayDeflector();
       Deflector = fr;
@@ -461,7 +461,7 @@ namespace melvania.CorrLib
         corr.ClearCorrections();
     }
   }
-  public class OParCorrData : IRayCorrData, selviren.Interfaces.IRayCorrSetter
+  public class OParCorrData : IRayCorrData, melvania.lib.Interfaces.IRayCorrSetter
   {
     public string m_fidx;
     public ACorrStruct m_acorr;
@@ -573,7 +573,7 @@ namespace melvania.CorrLib
       get { return m_CorrData.MaxXTValue; }
     }
 
-    public void PushInformation( selviren.Interfaces.IRayCorrSetter irs )
+    public void PushInformation( melvania.lib.Interfaces.IRayCorrSetter irs )
     {
       irs.SetFreqIdx( m_fidx );
       irs.SetFreq( m_CorrData.m_Freq );
@@ -803,7 +803,7 @@ namespace melvania.CorrLib
       get { return m_MarkerAngles; }
     }
 
-    public void PushInformation( selviren.Interfaces.ISphericalRayDeflectorSetter irs )
+    public void PushInformation( melvania.lib.Interfaces.ISphericalRayDeflectorSetter irs )
     {
       irs.SetAX( m_AX );
       irs.SetMirror( m_MirrorAxisAngle, m_MirrorAxisShift, m_MirrorAngle,
@@ -1255,7 +1255,7 @@ namespace melvania.CorrLib
               tw.WriteLine( "Statistics:" );
               seheader = true;
             }
-            if( selviren.HWEnv.HWDebugging.Verbose )
+            if( melvania.lib.HWEnv.HWDebugging.Verbose )
             {
               // The statistics row index is printed times 10 as its amplitude label.
               string str = string.Format( "#extInf A: {0} N:{1}", i1 * 10, num );

@@ -1,6 +1,6 @@
 using System;
 
-using selviren.RelPRV;
+using melvania.lib.RelPRV;
 
 using norlania.lib.math;
 

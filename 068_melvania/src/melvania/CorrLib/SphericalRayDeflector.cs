@@ -9,7 +9,7 @@ namespace melvania.CorrLib
 	/// Geometry model of a scanner whose fast mirror angle and slow pan angle are integer units
 	/// with 0x10000000 per full turn. The calibration inputs are in arc seconds.
 	/// </summary>
-	public class SphericalRayDeflector : selviren.Interfaces.IRayDeflector, selviren.Interfaces.IProjPoint, selviren.Interfaces.ISphericalRayDeflectorSetter, selviren.Interfaces.IRayDeflectorSetter
+	public class SphericalRayDeflector : melvania.lib.Interfaces.IRayDeflector, melvania.lib.Interfaces.IProjPoint, melvania.lib.Interfaces.ISphericalRayDeflectorSetter, melvania.lib.Interfaces.IRayDeflectorSetter
 	{
 
 		public double MirrorAxisAngle, MirrorAxisShift, MirrorAngle, MirrorPos, RayDirX, RayDirY, RayShiftX, RayShiftY, MirrorPrec, PanEncoderCoeff;
@@ -479,7 +479,7 @@ namespace melvania.CorrLib
 
 		#region IRayDeflector Members
 
-		public selviren.Interfaces.IRayDeflector Primary()
+		public melvania.lib.Interfaces.IRayDeflector Primary()
 		{
 			return this;
 		}
@@ -714,7 +714,7 @@ namespace melvania.CorrLib
 						for (int i = 0; i <= res.LPanCorr; i++)
 							res.PanCorr[i] = 0;
 					}
-					selviren.Gen.LogWin.Default.LogMaint.WriteLine(
+					melvania.lib.Gen.LogWin.Default.LogMaint.WriteLine(
 						"Correct DPan: res.m_ay={0}, res.m_zpan={1}",
 						res.m_ay, res.m_zpan);
 					for (int i = 0; i <= res.LPanCorr; i++)

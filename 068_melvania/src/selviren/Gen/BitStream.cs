@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 #endregion
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
 /// <summary>
 /// —четчик бит

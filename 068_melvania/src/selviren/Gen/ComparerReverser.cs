@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
    public class ComparerReverser : IComparer
    {

@@ -2,10 +2,10 @@ using System;
 using System.IO;
 
 using System.Text;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
    public class Crunch
    {

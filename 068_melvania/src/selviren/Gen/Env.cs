@@ -4,9 +4,9 @@ using System.IO;
 
 using System.Windows.Forms;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
-   using selviren.HWEnv;
+   using melvania.lib.HWEnv;
    public class Env
    {
       public static bool Trace = true;
@@ -17,7 +17,7 @@ namespace selviren.Gen
 	 {
 	    if (m_log == null || m_log == TextWriter.Null)
 		 if (HWEnv.Log != null)
-		    m_log = selviren.HWEnv.HWEnv.Log;
+		    m_log = melvania.lib.HWEnv.HWEnv.Log;
 		 else
 		    return;
 	    if (bnl)

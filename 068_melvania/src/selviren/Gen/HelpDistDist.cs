@@ -12,7 +12,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 #endregion
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
 /// <summary>
 /// Структура для работы с deltadelta 

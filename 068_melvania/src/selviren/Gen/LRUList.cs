@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
     public interface ISelfCreator {
         bool IsAlive {get;}
         void Clear();

@@ -6,10 +6,10 @@ using System.IO;
 using System.Security.Permissions;
 using System.Drawing;
 
-using selviren;
-using selviren.Gen;
+using melvania.lib;
+using melvania.lib.Gen;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
    public class LogWin : ILogWin, IProgress1, IProgress
    {

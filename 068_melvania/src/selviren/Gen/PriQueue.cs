@@ -10,7 +10,7 @@ using LUtil;
 using norlania.bs20.doc;
 using norlania.lib.math;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
 public struct PriQItem
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using System.Globalization;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
    public class StringNumComparer : IComparer
    {

@@ -4,9 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Drawing;
 
-using selviren.Gen;
+using melvania.lib.Gen;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
    public class VOut : TextWriter
    {

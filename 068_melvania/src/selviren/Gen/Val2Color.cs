@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
 public class Val2ColorConst : IVal2Color
 {

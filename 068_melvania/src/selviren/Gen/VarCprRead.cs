@@ -11,7 +11,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 #endregion
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
 /// <summary>
 /// „итает на декомпресию данные, записанные сжимателем VarCprWrite.

@@ -11,7 +11,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 #endregion
 
-namespace selviren.Gen
+namespace melvania.lib.Gen
 {
 /// <summary>
 /// Сжимает процессом варьирования префикс, выделяемый из сжимаемого значения

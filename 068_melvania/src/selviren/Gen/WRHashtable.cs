@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Collections;
 using System;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
     /// <summary>
     /// Stores values through WeakReference, so entries may vanish after garbage collection. The
     /// root table tracks every named instance for CleanUpAll.

@@ -11,7 +11,7 @@ using System.Collections;
 /// 
 /// </summary>
  
-namespace  selviren.Gen 
+namespace  melvania.lib.Gen 
 {
     public class XmlClassHelper
     {

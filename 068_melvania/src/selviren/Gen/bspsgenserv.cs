@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
     /// <summary>
     /// Runs a set of sync points and bounded connectors on several threads until every sync point
     /// is closed or the abort flag is set.

@@ -5,7 +5,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 
-namespace selviren.Gen {
+namespace melvania.lib.Gen {
     /// <summary>
     /// Holds the manifest resource names of one assembly, with at most one registered instance per
     /// assembly in ms_ht.

@@ -6,7 +6,7 @@ using norlania.lib.system;
 using norlania.lib.console;
 using System.Collections.Generic;
 
-namespace selviren.HWEnv
+namespace melvania.lib.HWEnv
 {
   public static class HWDebugging
   {

@@ -1,4 +1,4 @@
-namespace selviren.Interfaces
+namespace melvania.lib.Interfaces
 {
   //ADC10 parameters
   public class ADC10_Parameter

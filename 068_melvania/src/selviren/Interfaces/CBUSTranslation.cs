@@ -1,4 +1,4 @@
-namespace selviren.Interfaces
+namespace melvania.lib.Interfaces
 {
   //coder between names & ints for CBUS destinations
   public class CbusTranslation

@@ -5,7 +5,7 @@ using System.Text;
 using JetBrains.Annotations;
 using System.Runtime.Serialization;
 
-namespace selviren.Interfaces
+namespace melvania.lib.Interfaces
 {
     public static class BatteryStatic
     {

@@ -1,6 +1,6 @@
 using melvania.sc.ScanLib;
 
-namespace selviren.Interfaces
+namespace melvania.lib.Interfaces
 {
   //scanner sensor info
   public class TSensorDescr

@@ -1,4 +1,4 @@
-namespace selviren.Interfaces
+namespace melvania.lib.Interfaces
 {
   //copy of USB camera description
   public class USBCameraData : IUSBCameraData

@@ -1,4 +1,4 @@
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
 	using norlania.lib.math;
 	using norlania.lib.math.geom;

@@ -1,4 +1,4 @@
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
 	// this can be used to have an event that is sent when we change a Layer
 	public class LayerEvent

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   //representation of image File as Layer
   public class LayerImg : LayerA

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   /// <summary>
   /// List row with fixed subitem slots: 0 name, 1 visibility text, 2 parameter ("-"), 3 type, 4

@@ -1,14 +1,14 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using selviren.Gen;
-using selviren.Layers;
-using selviren.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.Layers;
+using melvania.lib.RSParm;
 using norlania.lib.math;
 using norlania.lib.system;
 using norlania.lib.xml;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class LayerItemB : LayerItem
   {

@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.ComponentModel;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class LayerItemE : LayerItem
   {

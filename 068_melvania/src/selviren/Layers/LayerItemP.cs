@@ -2,7 +2,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class LayerItemP : LayerItem
   {

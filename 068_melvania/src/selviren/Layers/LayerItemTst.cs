@@ -1,9 +1,9 @@
 using System.Windows.Forms;
 using System.Xml;
-using selviren.Gen;
-using selviren.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class LayerItemTst
   {

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
-using selviren.Gen;
+using melvania.lib.Gen;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class LayerItemX : LayerItem
   {

@@ -1,13 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using selviren.Gen;
-using selviren.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.RSParm;
 using melvania.sc.ScanLib;
 using norlania.lib.math;
 
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   //represents parameters of colorisation, Max-Min
 

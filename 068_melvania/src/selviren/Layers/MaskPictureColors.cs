@@ -1,17 +1,17 @@
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using selviren.Gen;
-using selviren.Layers;
-using selviren.RSParm;
+using melvania.lib.Gen;
+using melvania.lib.Layers;
+using melvania.lib.RSParm;
 using norlania.lib.math;
 using norlania.lib.system;
 using norlania.lib.xml;
-using selviren;
-using selviren.HWEnv;
+using melvania.lib;
+using melvania.lib.HWEnv;
 using melvania.sc.ScanLib;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class MaskPictureColors
   {

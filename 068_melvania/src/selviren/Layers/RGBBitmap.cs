@@ -1,13 +1,13 @@
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
-	using selviren.Gen;
-	using selviren.Gen.LogWin;
+	using melvania.lib.Gen;
+	using melvania.lib.Gen.LogWin;
 
 	using System;
 	using System.Drawing;
 	using System.Drawing.Imaging;
 
-	public partial class RGBBitmap : selviren.Layers.IRGB
+	public partial class RGBBitmap : melvania.lib.Layers.IRGB
 	{
 		private Bitmap m_bmp;
 

@@ -1,6 +1,6 @@
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
-	using selviren.Gen;
+	using melvania.lib.Gen;
 	using norlania.lib.math;
 	using System;
 	using System.Collections;
@@ -19,10 +19,10 @@ namespace selviren.Layers
 		{
 			MEDTParams res = new MEDTParams();
 			string section = "ME_" + name + "_Values";
-			selviren.RSParm.IParams p = null;
+			melvania.lib.RSParm.IParams p = null;
 			try {
-				if (selviren.Winc.Preferences.Prefs != null)
-					p = selviren.Winc.Preferences.Prefs.GetSection(section);
+				if (melvania.lib.Winc.Preferences.Prefs != null)
+					p = melvania.lib.Winc.Preferences.Prefs.GetSection(section);
 			}
 			catch (System.Exception) {
 			}
@@ -101,7 +101,7 @@ namespace selviren.Layers
 			m_ny = ny;
 		}
 
-		public void AddILayer(selviren.Layers.ILayer l, IVal2Color c, int r)
+		public void AddILayer(melvania.lib.Layers.ILayer l, IVal2Color c, int r)
 		{
 			m_layers.Add(new LCV(l, c, r));
 			// Kept sorted by ascending Rank, so lower ranks are drawn first and higher ranks end

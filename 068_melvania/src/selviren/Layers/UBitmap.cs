@@ -1,7 +1,7 @@
 using System.Drawing.Imaging;
 using System.Drawing;
 
-namespace selviren.Layers
+namespace melvania.lib.Layers
 {
   public class UBitmap
   {

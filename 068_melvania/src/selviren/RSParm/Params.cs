@@ -4,9 +4,9 @@ using System.IO;
 using System.Xml;
 using System.Text;
 using bs;
-using selviren;
+using melvania.lib;
 
-namespace selviren.RSParm {
+namespace melvania.lib.RSParm {
 	public class Params: IParams, IEnumerable {
 		protected string m_name;
 		protected bool m_changed;

@@ -1,4 +1,4 @@
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
 	public class CheckSum
 	{

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
 	internal abstract class DspParameters : IDspParameters
 	{

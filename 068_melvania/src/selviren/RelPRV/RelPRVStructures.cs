@@ -1,15 +1,15 @@
-using selviren.RelPRVClasses;
+using melvania.lib.RelPRVClasses;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Collections;
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
     class StationDescription : IStationDescription, IParamsDescription
     {
@@ -156,7 +156,7 @@ namespace selviren.RelPRV
         public virtual int Diag { get { return m_pars.DIAG; } }
         public virtual String Name { get { return m_name; } }
         public virtual Int32 SerialNumber { get { return 0; } }
-        public virtual selviren.Interfaces.CBUS_ID ID
+        public virtual melvania.lib.Interfaces.CBUS_ID ID
         {
             get
             {
@@ -166,7 +166,7 @@ namespace selviren.RelPRV
                 return m_pars.CBUS_IDSpecified ? (CBUS_ID)Enum.Parse(typeof(CBUS_ID), m_pars.CBUS_ID.ToString()) : CBUS_ID.CLASS1;
             }
         }
-        public virtual selviren.Interfaces.CBUS_A ADDR
+        public virtual melvania.lib.Interfaces.CBUS_A ADDR
         {
             get
             {
@@ -491,7 +491,7 @@ namespace selviren.RelPRV
             }
         }
     }
-    class FBlockDsp : IFBlockDsp, selviren.Interfaces.IModuleDescription
+    class FBlockDsp : IFBlockDsp, melvania.lib.Interfaces.IModuleDescription
     {
         protected object m_ob;
         internal FBlockDsp(object _ob)

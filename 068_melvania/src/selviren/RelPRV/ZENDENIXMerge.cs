@@ -1,6 +1,6 @@
 using ART_COLLECTIONS;
-using selviren.Gen;
-using selviren.RelPRVClasses;
+using melvania.lib.Gen;
+using melvania.lib.RelPRVClasses;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Xml.Serialization;
 
-namespace selviren.RelPRV
+namespace melvania.lib.RelPRV
 {
     public class ZENDENIXMerge
     {

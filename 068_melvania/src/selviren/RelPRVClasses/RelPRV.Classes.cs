@@ -1,4 +1,4 @@
-namespace selviren.RelPRVClasses
+namespace melvania.lib.RelPRVClasses
 {
 	/// <remarks/>
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]

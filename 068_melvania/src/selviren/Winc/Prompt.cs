@@ -6,7 +6,7 @@ using System.Windows.Forms;
 // The Prompt class provides a static method that can be used
 // to display a simple dialog containing a label, a textbox and
 // Cancel/OK buttons.
-namespace selviren.Winc
+namespace melvania.lib.Winc
 {
 public class Prompt : System.Windows.Forms.Form
 {

@@ -5,8 +5,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using AForge.Video;
 using AForge.Video.DirectShow;
-using selviren.Interfaces;
-using selviren.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.HWEnv;
 
 
 namespace melvania.sc.video
@@ -360,7 +360,7 @@ namespace melvania.sc.video
       try
       {
         path = _path;
-        selviren.Gen.LogWin.Default.Log.WriteLine("Initialize  WindowsVideoDevice for path:{0}", _path);
+        melvania.lib.Gen.LogWin.Default.Log.WriteLine("Initialize  WindowsVideoDevice for path:{0}", _path);
         if (!string.IsNullOrEmpty(_path))
         {
           // Parsing the ids first makes a path without vid/pid fail before any device is opened.
@@ -383,7 +383,7 @@ namespace melvania.sc.video
       }
       catch (Exception ex)
       {
-        selviren.Gen.LogWin.Default.LogEx.WriteLine("***** Exception: WindowsVideoDevice Initialize Error:");
+        melvania.lib.Gen.LogWin.Default.LogEx.WriteLine("***** Exception: WindowsVideoDevice Initialize Error:");
         HWEnv.Log.WriteLine(ex.Message);
         HWEnv.Log.WriteLine(ex.StackTrace);
         return false;

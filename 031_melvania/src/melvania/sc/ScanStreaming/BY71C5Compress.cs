@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using selviren;
-using selviren.HWEnv;
-using selviren.Interfaces;
-using selviren.StreamFormats;
+using melvania.lib;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.StreamFormats;
 
 namespace melvania.sc.ScanStreaming
 {

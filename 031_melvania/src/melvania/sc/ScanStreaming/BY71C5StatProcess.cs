@@ -1,7 +1,7 @@
 using System.IO;
-using selviren;
-using selviren.Interfaces;
-using selviren.StreamFormats;
+using melvania.lib;
+using melvania.lib.Interfaces;
+using melvania.lib.StreamFormats;
 
 namespace melvania.sc.ScanStreaming
 {

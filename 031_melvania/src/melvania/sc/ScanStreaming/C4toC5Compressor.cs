@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using selviren.Interfaces;
-using selviren.StreamFormats;
+using melvania.lib.Interfaces;
+using melvania.lib.StreamFormats;
 using System.Security;
 
 namespace melvania.sc.ScanStreaming

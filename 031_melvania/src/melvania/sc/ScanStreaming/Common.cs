@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
-using selviren.Interfaces;
-using selviren.Streaming;
+using melvania.lib.Interfaces;
+using melvania.lib.Streaming;
 using System.Runtime.CompilerServices;
 using melvania.sc.HWCore;
 using norlania.lib.math.scan;

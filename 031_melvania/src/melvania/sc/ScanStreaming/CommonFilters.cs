@@ -1,10 +1,10 @@
 using System.IO;
 using System;
 using System.Collections;
-using selviren.Streaming;
-using selviren;
-using selviren.Interfaces;
-using selviren.StreamFormats;
+using melvania.lib.Streaming;
+using melvania.lib;
+using melvania.lib.Interfaces;
+using melvania.lib.StreamFormats;
 using System.Runtime.CompilerServices;
 using melvania.sc.HWCore;
 using norlania.lib.math;
@@ -12,10 +12,10 @@ using BYTE = System.Byte;
 using UINT = System.UInt32;
 using LONG = System.Int32;
 using DWORD = System.UInt32;
-using selviren.IntCustomTypes;
+using melvania.lib.IntCustomTypes;
 using norlania.lib.math.scan;
-using selviren.UnmanagedHelpers;
-using selviren.HWEnv;
+using melvania.lib.UnmanagedHelpers;
+using melvania.lib.HWEnv;
 namespace melvania.sc.ScanStreaming
 {
     public class ScanChain : ScanChainBase
@@ -43,7 +43,7 @@ namespace melvania.sc.ScanStreaming
            ScanFilter fil = new ScanFilter(this, m_Helper);
            fil.InitialSkip = m_Helper.InitialSkip;
             m_HeadFilter = fil;
-           if (selviren.HWEnv.HWDebugging.Trace.DumpHexPacket) new TestHexDumpFilter(this);
+           if (melvania.lib.HWEnv.HWDebugging.Trace.DumpHexPacket) new TestHexDumpFilter(this);
        }
     }  
     public class ScanStopChain : ScanChain

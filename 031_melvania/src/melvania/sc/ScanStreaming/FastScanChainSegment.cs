@@ -1,5 +1,5 @@
-using selviren;
-using selviren.Streaming;
+using melvania.lib;
+using melvania.lib.Streaming;
 
 namespace melvania.sc.ScanStreaming
 {

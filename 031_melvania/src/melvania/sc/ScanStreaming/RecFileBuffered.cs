@@ -1,4 +1,4 @@
-using selviren.Streaming;
+using melvania.lib.Streaming;
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

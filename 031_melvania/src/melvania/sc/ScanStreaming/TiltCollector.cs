@@ -1,5 +1,5 @@
 using System;
-using selviren.StreamFormats;
+using melvania.lib.StreamFormats;
 
 namespace melvania.sc.ScanStreaming
 {

@@ -523,7 +523,7 @@ namespace norlania.valsato.ispc {
 
     using System;
     using System.Collections.Generic;
-    using selviren.Interfaces;
+    using melvania.lib.Interfaces;
     using norlania.lib.math.scan;
     using norlania.lib.system;
     using System.Runtime.Serialization;

@@ -287,7 +287,7 @@ namespace norlania.hwlib.modulebb
     /// <summary>
     /// Camera port switch board at address BT. It opens its own HID bus in Init.
     /// </summary>
-    public class BT22Module : module.ModuleABUSOne, selviren.Interfaces.ICameraSwitch
+    public class BT22Module : module.ModuleABUSOne, melvania.lib.Interfaces.ICameraSwitch
     {
         private const byte UBUS_CMD_ERROR = 0;
 
@@ -310,7 +310,7 @@ namespace norlania.hwlib.modulebb
             {
                 try
                 {                    
-                    if (selviren.HWEnv.HWDebugging.EmulationMode == true)
+                    if (melvania.lib.HWEnv.HWDebugging.EmulationMode == true)
                     {
                         return true;
                     }

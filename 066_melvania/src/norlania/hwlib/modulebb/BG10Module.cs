@@ -1,6 +1,6 @@
 using norlania.hwlib.module;
 using norlania.hwlib.bus;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace norlania.hwlib.modulebb
 {

@@ -5,7 +5,7 @@ using System.Text;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.IO;
-using static selviren.Winc.Preferences;
+using static melvania.lib.Winc.Preferences;
 using norlania.lib.wifi;
 
 namespace norlania.valsato.ispc
@@ -528,7 +528,7 @@ namespace norlania.valsato.ispc
         }
         static SSID[] getUserSSDs()
         {
-            selviren.RSParm.IVParams _params = Prefs.GetSection("WiFiSettings");
+            melvania.lib.RSParm.IVParams _params = Prefs.GetSection("WiFiSettings");
             int numsections = _params.SubSections.AllSections.Length;
             if (numsections == 0)
             {
@@ -617,7 +617,7 @@ namespace norlania.valsato.ispc
                 OAD = _OAD;
                 RECONNECT = _RECONNECT;
 
-                selviren.RSParm.IVParams wifiSection = Prefs.GetSection("WiFiSettings");
+                melvania.lib.RSParm.IVParams wifiSection = Prefs.GetSection("WiFiSettings");
                 wifiSection["OAD"] = OAD;
                 wifiSection["RECONNECT"] = RECONNECT;
                 wifiSection["DisconnectCurrent"] = DisconnectCurrent;
@@ -639,14 +639,14 @@ namespace norlania.valsato.ispc
 
                     // AUTOCONNECT and EXACT are stored as bool.ToString text ("True" or "False"),
                     // which getUserSSDs reads back with bool.Parse.
-                    selviren.RSParm.VParams section = new selviren.RSParm.VParams(SSID, default(Guid), "");
+                    melvania.lib.RSParm.VParams section = new melvania.lib.RSParm.VParams(SSID, default(Guid), "");
                     section["AUTOCONNECT"] = AutoStr;
                     section["EXACT"] = ExactStr;
                     wifiSection.SubSections.Add(section);
                 }
                 // The file is saved before the Wi-Fi manager is reinitialized, so the stored
                 // settings are kept even if Init throws.
-                Prefs.Save(Path.Combine(selviren.Winc.Preferences.ApplicationDirectory, "ProcessingPrefs.xml"));
+                Prefs.Save(Path.Combine(melvania.lib.Winc.Preferences.ApplicationDirectory, "ProcessingPrefs.xml"));
                 MWifiManager.Init(SSIDS, CheckPing, DisconnectCurrent);
 
             }

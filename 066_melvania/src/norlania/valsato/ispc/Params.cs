@@ -5,7 +5,7 @@ using System.Drawing;
 
 using norlania.lib.math.scan;
 
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace norlania.valsato.ispc {
   [DataContract]
@@ -112,7 +112,7 @@ namespace norlania.valsato.ispc {
     }
 
     [DataMember]
-    public selviren.Interfaces.CameraParams CameraOptions {
+    public melvania.lib.Interfaces.CameraParams CameraOptions {
       get;
       set;
     }

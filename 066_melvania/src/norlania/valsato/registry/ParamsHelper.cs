@@ -3,8 +3,8 @@ namespace norlania.valsato.registry
     using System;
     using System.IO;
     using System.Text;
-    using selviren.Gen;
-    using selviren.RSParm;
+    using melvania.lib.Gen;
+    using melvania.lib.RSParm;
     using norlania.lib.system;
 
     /// <summary>

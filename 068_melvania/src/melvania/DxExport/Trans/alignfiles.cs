@@ -3,7 +3,7 @@ using System.Collections;
 using System.IO;
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.processing.markers;
 using melvania.processing.markers.io;
 

@@ -4,7 +4,7 @@ using norlania.lib;
 using norlania.lib.math.geom;
 using melvania.processing.markers;
 using melvania.processing.markers.io;
-using selviren.Gen;
+using melvania.lib.Gen;
 using melvania.DxExport.Trans;
 
 namespace melvania.DxExport.Trans {

@@ -3,7 +3,7 @@ namespace melvania.dx.DxMeshProvider
 	using System;
 	using System.IO;
 	using System.Drawing;
-	using selviren.Gen;
+	using melvania.lib.Gen;
 	using melvania.dx.DxControl;
 	using norlania.lib.math;
 	using norlania.lib.math.geom;

@@ -4,7 +4,7 @@ namespace melvania.dx.DxProvider
 	using System.Drawing;
 	using Microsoft.DirectX;
 	using Microsoft.DirectX.Direct3D;
-	using selviren.Gen;
+	using melvania.lib.Gen;
 	using melvania.DxExport;
 	using norlania.lib.math;
 	using norlania.lib.math.geom;

@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using melvania.dx.DxMeshProvider;
 using melvania.dx.DxInterfaces;
-using selviren.Consts;
-using selviren;
+using melvania.lib.Consts;
+using melvania.lib;
 
 namespace melvania.rs.DxMesh
 {

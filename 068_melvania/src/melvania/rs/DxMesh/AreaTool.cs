@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Reflection;
-using selviren.Winc;
+using melvania.lib.Winc;
 
 namespace melvania.rs.DxMesh
 {

@@ -1,8 +1,8 @@
 using System.IO;
 
-using selviren.Winc;
+using melvania.lib.Winc;
 
-using selviren.RSParm;
+using melvania.lib.RSParm;
 
 
 namespace melvania.rs.DxMesh

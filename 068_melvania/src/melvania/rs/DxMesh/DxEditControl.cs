@@ -6,7 +6,7 @@ namespace melvania.rs.DxMesh
 	using System.ComponentModel;
 	using System.Windows.Forms;
 	using System.IO;
-	using selviren;
+	using melvania.lib;
 	using melvania.dx.DxControl;
 	using melvania.dx.DxMeshProvider;
 	using melvania.dx.DxProvider;
@@ -25,9 +25,9 @@ namespace melvania.rs.DxMesh
 									melvania.dx.DxMeshProvider.IMeshViewControl, 
 									melvania.dx.DxControl.IDXControl, 
 									melvania.dx.DxControl.ITargetProvider,
-									selviren.RSParm.ISyncParamsEx,
-									selviren.Gen.IProgress1,
-									selviren.Gen.IProgress,
+									melvania.lib.RSParm.ISyncParamsEx,
+									melvania.lib.Gen.IProgress1,
+									melvania.lib.Gen.IProgress,
 									melvania.DxExport.IVertexEnumerator,
 									System.Collections.IEnumerator
 	{
@@ -177,7 +177,7 @@ namespace melvania.rs.DxMesh
 			this.reBar1.Text = "reBar1";
 			this.Controls.Add (m_mainMenu);
 
-			selviren.Winc.ToolsWindow toolspanel = new selviren.Winc.ToolsWindow();
+			melvania.lib.Winc.ToolsWindow toolspanel = new melvania.lib.Winc.ToolsWindow();
 			toolspanel.Dock = DockStyle.Left;
 
 			m_split = new Splitter();
@@ -929,7 +929,7 @@ namespace melvania.rs.DxMesh
 			}
 			catch (Exception e)
 			{
-				selviren.Gen.LogWin.TraceError (e);
+				melvania.lib.Gen.LogWin.TraceError (e);
 				return Microsoft.DirectX.Matrix.Identity;
 			}
 		}
@@ -1024,7 +1024,7 @@ namespace melvania.rs.DxMesh
 				{
 					m_prv = new melvania.dx.DxMeshProvider.MeshProvider(m_dxCtrl);
 					melvania.dx.DxControl.ucMarkers3d ctrl =  m_dxCtrl.DockingManager.GetToolWindow("Markers") as melvania.dx.DxControl.ucMarkers3d;
-					ctrl.MergeHandler = new selviren.Interfaces.GeneralStringHandler(this.MergeHandler);
+					ctrl.MergeHandler = new melvania.lib.Interfaces.GeneralStringHandler(this.MergeHandler);
 				}
 
 				m_dxCtrl.DXObjects.Remove (m_prv);
@@ -1076,13 +1076,13 @@ namespace melvania.rs.DxMesh
 					case "pld":
 						PointCloudPLD pcld = new PointCloudPLD(fn);
 						pcld.Host = this.m_dxCtrl;
-						DO = new DXObjectVisitorI (pcld, name, selviren.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (world), m_fgColorFixed);
+						DO = new DXObjectVisitorI (pcld, name, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (world), m_fgColorFixed);
 						break;
 					case "mesh":
 					case "msh":
 					case "x":
 					case "stl":
-						DO = new MMI (new CreateMeshHandler (this.CreateMeshHandler), name, selviren.GUIInterfaces.MeshStatus.Fixed, true, Matr.Identity, m_fgColorFixed);
+						DO = new MMI (new CreateMeshHandler (this.CreateMeshHandler), name, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true, Matr.Identity, m_fgColorFixed);
 						break;
 					default:
 					{
@@ -1104,7 +1104,7 @@ namespace melvania.rs.DxMesh
 						if (isimage (fn))
 						{
 							melvania.dx.DxProvider.EnvSphere envs = new melvania.dx.DxProvider.EnvSphere(fn);
-							DO =  new DXObjectVisitorI (envs, name, selviren.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (world), m_fgColorFixed);
+							DO =  new DXObjectVisitorI (envs, name, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (world), m_fgColorFixed);
 							m_dxCtrl.Mode = melvania.dx.DxControl.EMode.ModeSpherical;
 						}
 						else
@@ -1129,7 +1129,7 @@ namespace melvania.rs.DxMesh
 							
 							pc.VertexEnum = ied;
 							
-							DO =  new DXObjectVisitorI (pc, name, selviren.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (world), m_fgColorFixed);
+							DO =  new DXObjectVisitorI (pc, name, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (world), m_fgColorFixed);
 						}
 					}
 					break;
@@ -1193,7 +1193,7 @@ namespace melvania.rs.DxMesh
 				{
 					m_prv = new melvania.dx.DxMeshProvider.MeshProvider(m_dxCtrl);
 					melvania.dx.DxControl.ucMarkers3d ctrl =  m_dxCtrl.DockingManager.GetToolWindow("Markers") as melvania.dx.DxControl.ucMarkers3d;
-					ctrl.MergeHandler = new selviren.Interfaces.GeneralStringHandler(this.MergeHandler);
+					ctrl.MergeHandler = new melvania.lib.Interfaces.GeneralStringHandler(this.MergeHandler);
 				}
 
 				m_dxCtrl.DXObjects.Remove (m_prv);
@@ -1209,7 +1209,7 @@ namespace melvania.rs.DxMesh
 							
 				pc.VertexEnum = iv;
 							
-				DO =  new DXObjectVisitorI (pc, name, selviren.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (Microsoft.DirectX.Matrix.Identity), m_fgColorFixed);
+				DO =  new DXObjectVisitorI (pc, name, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true, DXUtils.Matrix2CTrans (Microsoft.DirectX.Matrix.Identity), m_fgColorFixed);
 				if(DO != null)
 				{
 					DO.OnDxColorChanged += new OnDxColorChangedHandler(this.OnColorChanged);
@@ -1326,7 +1326,7 @@ namespace melvania.rs.DxMesh
 			var mi = m_prv.GetMMI(key);
 			var wm = mi.WM;
 			var meshPath = mi.Name;
-			String fn = selviren.Winc.Shell.ChooseFileForSave("Choose file", "Scene files(*.sc)|*.sc", (String)null);
+			String fn = melvania.lib.Winc.Shell.ChooseFileForSave("Choose file", "Scene files(*.sc)|*.sc", (String)null);
 			if (fn != null)
 			{
 				ScenePreferences cp = new ScenePreferences(fn);
@@ -1726,7 +1726,7 @@ namespace melvania.rs.DxMesh
 		{
 			try
 			{
-				m_ToolStripPanelFile = Path.Combine(selviren.Winc.Preferences.ApplicationDirectory, "Rebar.xml");
+				m_ToolStripPanelFile = Path.Combine(melvania.lib.Winc.Preferences.ApplicationDirectory, "Rebar.xml");
 				if(File.Exists(m_ToolStripPanelFile))
 				{
 					try
@@ -1810,7 +1810,7 @@ namespace melvania.rs.DxMesh
 					}
 					catch(Exception e)
 					{
-						selviren.Gen.LogWin.TraceError(e);
+						melvania.lib.Gen.LogWin.TraceError(e);
 					}
 					finally
 					{
@@ -1829,10 +1829,10 @@ namespace melvania.rs.DxMesh
 				}
 				else
 				{
-					selviren.RSParm.SectionedParams rdloc = new selviren.RSParm.SectionedParams();
+					melvania.lib.RSParm.SectionedParams rdloc = new melvania.lib.RSParm.SectionedParams();
 					System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 					doc.XmlResolver = null;
-					System.IO.Stream source = selviren.Gen.GRes.Inst(typeof(DxView)).ResourceStream("Rebar.xml");
+					System.IO.Stream source = melvania.lib.Gen.GRes.Inst(typeof(DxView)).ResourceStream("Rebar.xml");
 					doc.Load(source);
 					doc.Save(this.m_ToolStripPanelFile);
 
@@ -1841,7 +1841,7 @@ namespace melvania.rs.DxMesh
 			}
 			catch(Exception e)
 			{
-				selviren.Gen.LogWin.TraceError(e);
+				melvania.lib.Gen.LogWin.TraceError(e);
 			}
 		}
 		private void SaveInPanel(System.Windows.Forms.ToolStripPanel t, System.Xml.XmlElement docEl)
@@ -1870,8 +1870,8 @@ namespace melvania.rs.DxMesh
 
 		public void SaveToolBarPosition(System.Windows.Forms.ToolStripContainer rb)
 		{
-			if(!Directory.Exists(selviren.Winc.Preferences.ApplicationDirectory))
-				Directory.CreateDirectory(selviren.Winc.Preferences.ApplicationDirectory);
+			if(!Directory.Exists(melvania.lib.Winc.Preferences.ApplicationDirectory))
+				Directory.CreateDirectory(melvania.lib.Winc.Preferences.ApplicationDirectory);
 			try
 			{
 				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
@@ -1890,7 +1890,7 @@ namespace melvania.rs.DxMesh
 			}
 			catch(Exception e)
 			{
-				selviren.Gen.LogWin.TraceError(e);
+				melvania.lib.Gen.LogWin.TraceError(e);
 			}
 		}
 
@@ -1930,7 +1930,7 @@ namespace melvania.rs.DxMesh
 			get { return m_AlignInfoHandler; }
 			set {m_AlignInfoHandler = value;}
 		}
-		public virtual selviren.Interfaces.GeneralHandler OnLoadHandler
+		public virtual melvania.lib.Interfaces.GeneralHandler OnLoadHandler
 		{
 			get { return m_OnLoadHandler; }
 			set {m_OnLoadHandler = value;}
@@ -2009,7 +2009,7 @@ namespace melvania.rs.DxMesh
 			{ 
 				get { return new melvania.dx.DxMeshProvider.CreateMeshHandler (CreateMeshHandler); }
 			}
-		public virtual selviren.GUIInterfaces.IMLVControl ListView {get{return null;} }
+		public virtual melvania.lib.GUIInterfaces.IMLVControl ListView {get{return null;} }
 		public virtual melvania.dx.DxMeshProvider.MeshProvider MeshProvider
 		{
 			get {return m_prv;}
@@ -2020,7 +2020,7 @@ namespace melvania.rs.DxMesh
   
 		private void m_miAbout_Click (object sender, System.EventArgs e)
 		{
-			using (selviren.Resources.About frmAbout = new selviren.Resources.About ("RalvivikEdit"))
+			using (melvania.lib.Resources.About frmAbout = new melvania.lib.Resources.About ("RalvivikEdit"))
 			{
 				frmAbout.ShowDialog ();
 			}
@@ -2069,7 +2069,7 @@ namespace melvania.rs.DxMesh
 			else
 				chosenName = names[0];
 
-			string fn = selviren.Winc.Shell.ChooseFileForSave("Choose file to export in", "RalvivikModeler files(*.msh)|*.msh|Open Inventor files(*.iv)|*.iv|AutoCAD files(*.dxf)|*.dxf|Obj files(*.obj)|*.obj|Stl files(*.stl)|*.stl|XYZ files(*.xyz)|*.xyz",null);
+			string fn = melvania.lib.Winc.Shell.ChooseFileForSave("Choose file to export in", "RalvivikModeler files(*.msh)|*.msh|Open Inventor files(*.iv)|*.iv|AutoCAD files(*.dxf)|*.dxf|Obj files(*.obj)|*.obj|Stl files(*.stl)|*.stl|XYZ files(*.xyz)|*.xyz",null);
 
 			if(fn == null) return;
 			MeshType to = MeshType.IV;
@@ -2208,7 +2208,7 @@ namespace melvania.rs.DxMesh
 				{
 					m_prv = new melvania.dx.DxMeshProvider.MeshProvider(m_dxCtrl);
 					melvania.dx.DxControl.ucMarkers3d ctrl =  m_dxCtrl.DockingManager.GetToolWindow("Markers") as melvania.dx.DxControl.ucMarkers3d;
-					ctrl.MergeHandler = new selviren.Interfaces.GeneralStringHandler(this.MergeHandler);
+					ctrl.MergeHandler = new melvania.lib.Interfaces.GeneralStringHandler(this.MergeHandler);
 				}
 
 				m_dxCtrl.DXObjects.Remove (m_prv);
@@ -2232,7 +2232,7 @@ namespace melvania.rs.DxMesh
 							
 				pc.VertexEnum = iv;
 							
-				DO =  new DXObjectVisitorI (pc, name, selviren.GUIInterfaces.MeshStatus.Fixed, true, Matr.Identity, m_fgColorFixed);
+				DO =  new DXObjectVisitorI (pc, name, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true, Matr.Identity, m_fgColorFixed);
 
 				if(DO != null)
 				{
@@ -2252,7 +2252,7 @@ namespace melvania.rs.DxMesh
 			}
 			catch(Exception e)
 			{
-				selviren.Gen.LogWin.TraceError(e);
+				melvania.lib.Gen.LogWin.TraceError(e);
 			}
 			finally
 			{
@@ -2586,14 +2586,14 @@ namespace melvania.rs.DxMesh
 
 		private void menu_systemoptions_Click(object sender, System.EventArgs e)
 		{
-			selviren.Winc.RendererOpt frm = new selviren.Winc.RendererOpt();
+			melvania.lib.Winc.RendererOpt frm = new melvania.lib.Winc.RendererOpt();
 			frm.ShowDialog(this);
 		}
 		#region "ISyncParams Members"
 
-		public virtual void SyncUp(selviren.RSParm.IVParams pars)
+		public virtual void SyncUp(melvania.lib.RSParm.IVParams pars)
 		{
-			selviren.RSParm.IVParams lp = pars.GetSection("DxEdit");
+			melvania.lib.RSParm.IVParams lp = pars.GetSection("DxEdit");
 			if(lp.Has("FGDX1_Color"))
 				m_fgColorFixed = Color.FromArgb(lp.GetInt("FGDX1_Color"));
 			if(lp.Has("FGDX2_Color"))
@@ -2607,15 +2607,15 @@ namespace melvania.rs.DxMesh
 			m_dxCtrl.SyncUp(pars);
 		}
 
-		public virtual void SyncDown(selviren.RSParm.IVParams pars)
+		public virtual void SyncDown(melvania.lib.RSParm.IVParams pars)
 		{		
-			selviren.RSParm.IVParams lp = pars.GetSection("DxEdit");
+			melvania.lib.RSParm.IVParams lp = pars.GetSection("DxEdit");
 			lp.Set("FGDX1_Color", m_fgColorFixed.ToArgb());
 			lp.Set("FGDX2_Color", m_fgColorMovable.ToArgb());
 			lp.Set("BGDX_Color", m_dxCtrl.BackColor.ToArgb());
 			lp.Set("MATERIAL_Color", m_fgColorMaterial.ToArgb());
 			lp.Set("Use_units_conversion", menu_useunitsdlg.Checked);
-			selviren.Winc.RendererOpt.SyncDown(lp);
+			melvania.lib.Winc.RendererOpt.SyncDown(lp);
 			m_dxCtrl.SyncDown(pars);
 		}
 		#endregion
@@ -2636,7 +2636,7 @@ namespace melvania.rs.DxMesh
 
 		public void m_miSaveCamDump_Click(object sender, System.EventArgs e)
 		{
-			string fn = selviren.Winc.Shell.ChooseFileForSave("Choose file", "XML files(*.xml)|*.xml", null);
+			string fn = melvania.lib.Winc.Shell.ChooseFileForSave("Choose file", "XML files(*.xml)|*.xml", null);
 			if (fn != null)
 			{
 				CameraPreferences cp = new CameraPreferences(fn);

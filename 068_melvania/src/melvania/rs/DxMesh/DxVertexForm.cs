@@ -156,7 +156,7 @@ namespace melvania.rs.DxMesh
 		}
 	}
 
-	public class ScenePreferences : selviren.Winc.Preferences
+	public class ScenePreferences : melvania.lib.Winc.Preferences
 	{
 		private string m_Name;
 
@@ -171,7 +171,7 @@ namespace melvania.rs.DxMesh
 			// A missing file returns false and leaves only the empty DxScene root.
 			if( System.IO.File.Exists( PreferencesFilePath ) )
 			{
-				selviren.RSParm.RootSVParams sec = new selviren.RSParm.RootSVParams();
+				melvania.lib.RSParm.RootSVParams sec = new melvania.lib.RSParm.RootSVParams();
 				sec.Load( PreferencesFilePath );
 				m_spars.Add( sec );
 				return true;

@@ -4,7 +4,7 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.DxExport;
 using norlania.lib.med;
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.rs.DxMesh
 {
@@ -20,7 +20,7 @@ namespace melvania.rs.DxMesh
         public MemS Amp;
         public GridRect GR;
         public Matr CT;
-        public selviren.Interfaces.IProjPoint IPP;
+        public melvania.lib.Interfaces.IProjPoint IPP;
         public int Small { get { return m_minsize; } set { m_minsize = value; } }
 
         public MRCheckFace CheckFunc, CheckEdge;

@@ -33,11 +33,11 @@ namespace melvania.rs.DxMesh
 		/// Parameterless callbacks set by the owner; a null field means nothing listens, and
 		/// listeners read the new state back through the properties below.
 		/// </summary>
-		public selviren.Interfaces.GeneralHandler GripSizeHandler;
-		public selviren.Interfaces.GeneralHandler SelectionChanged;
-		public selviren.Interfaces.GeneralHandler PickChanged;
-		public selviren.Interfaces.GeneralHandler ClearGripHandler;
-		public selviren.Interfaces.GeneralHandler GripsMergeHandler;
+		public melvania.lib.Interfaces.GeneralHandler GripSizeHandler;
+		public melvania.lib.Interfaces.GeneralHandler SelectionChanged;
+		public melvania.lib.Interfaces.GeneralHandler PickChanged;
+		public melvania.lib.Interfaces.GeneralHandler ClearGripHandler;
+		public melvania.lib.Interfaces.GeneralHandler GripsMergeHandler;
 
 		public PickControl()
 		{

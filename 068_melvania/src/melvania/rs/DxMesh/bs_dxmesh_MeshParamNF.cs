@@ -3,7 +3,7 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.rs.DX;
 using melvania.DxExport;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 
 namespace melvania.rs.DxMesh
 {
@@ -94,7 +94,7 @@ namespace melvania.rs.DxMesh
             m_AMin = mp.m_AMin;
             m_AMax = mp.m_AMax;
         }
-        public void InitNF(selviren.RSParm.IParams pars)
+        public void InitNF(melvania.lib.RSParm.IParams pars)
         {
             m_subsamp = pars.GetBool("SS_UseSubsampling", true);
             m_maxssdepth = pars.GetInt("SS_SubsamplingDepth", 5);
@@ -116,11 +116,11 @@ namespace melvania.rs.DxMesh
         }
 
         static MeshParamNF m_Instance = new MeshParamNF();
-        public MeshParamNF(selviren.RSParm.IParams pars) { Init(pars); }
+        public MeshParamNF(melvania.lib.RSParm.IParams pars) { Init(pars); }
 
         bool m_inited=false;
         public bool IsInited() { return m_inited; }
-        public void Init(selviren.RSParm.IParams pars)
+        public void Init(melvania.lib.RSParm.IParams pars)
         {
             InitNF(pars);
             m_inited=true;
@@ -157,7 +157,7 @@ namespace melvania.rs.DxMesh
         {
             // The amplitude bitmap is written next to the mesh as fn + ".bmp" before the separated
             // mesh is built.
-            using (System.Drawing.Bitmap B = selviren.Layers.RGBComposite.MakeBitmap(((MRMeshBuilder)vfm).Amp, "A"))
+            using (System.Drawing.Bitmap B = melvania.lib.Layers.RGBComposite.MakeBitmap(((MRMeshBuilder)vfm).Amp, "A"))
             { B.Save(fn+".bmp", System.Drawing.Imaging.ImageFormat.Bmp); }
             
             

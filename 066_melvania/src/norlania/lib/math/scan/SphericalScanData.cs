@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using selviren.ppc;
+using melvania.lib.ppc;
 using bs.nsh;
-using selviren.Interfaces;
-using selviren;
+using melvania.lib.Interfaces;
+using melvania.lib;
 using JetBrains.Annotations;
 
 namespace norlania.lib.math.scan

@@ -1,6 +1,6 @@
 using System;
-using selviren.Gen;
-using selviren.HWEnv;
+using melvania.lib.Gen;
+using melvania.lib.HWEnv;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using System.Collections.Generic;

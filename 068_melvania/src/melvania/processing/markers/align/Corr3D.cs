@@ -323,8 +323,8 @@ namespace melvania.processing.markers.align
             }
             catch (Exception e)
             {
-                selviren.Gen.Env.WriteLine(e.Message);
-                selviren.Gen.Env.WriteLine(e.StackTrace);
+                melvania.lib.Gen.Env.WriteLine(e.Message);
+                melvania.lib.Gen.Env.WriteLine(e.StackTrace);
             }
             lc.Sort(CompareByB);
             return lc.ToArray();

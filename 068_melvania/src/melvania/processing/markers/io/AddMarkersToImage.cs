@@ -8,7 +8,7 @@ using System.Drawing.Imaging;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.markers.io {
   public class AddMarkersToImage {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 
-using selviren.Gen;
+using melvania.lib.Gen;
 
 namespace melvania.processing.markers.search {
   /// <summary>

@@ -6,8 +6,8 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.geo;
 using norlania.lib.geo.map.proj;
-using selviren;
-using selviren.Gen;
+using melvania.lib;
+using melvania.lib.Gen;
 using melvania.processing.tex;
 
 namespace melvania.processing.markers.search

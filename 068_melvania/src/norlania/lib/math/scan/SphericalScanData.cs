@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using norlania.BSCodec;
 using System.IO;
-using selviren.Interfaces;
+using melvania.lib.Interfaces;
 using JetBrains.Annotations;
 
 namespace norlania.lib.math.scan
@@ -737,7 +737,7 @@ namespace norlania.lib.math.scan
         /// </summary>
         public bool StopMirrorAfterScan { get; set; }
 
-        public selviren.Interfaces.CameraParams ScanCameraParams { get; set; }
+        public melvania.lib.Interfaces.CameraParams ScanCameraParams { get; set; }
     }
 
 
