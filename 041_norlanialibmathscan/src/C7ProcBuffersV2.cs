@@ -58,8 +58,8 @@ namespace norlania.lib.math.scan {
 		/// </summary>
 		int[] m_bufArea = {
 								0, SuppLim,
-								Const.Mask28 + 1 - SuppLim, Const.Mask28 + 1,
-								Const.Mask28 + 1
+								Const.ANGULAR_MASK + 1 - SuppLim, Const.ANGULAR_MASK + 1,
+								Const.ANGULAR_MASK + 1
 							};
 
 		public void SetSave(Action<IntPtr, int> _save) { m_save = _save; }
@@ -104,24 +104,24 @@ namespace norlania.lib.math.scan {
 
 			if (m_ww != 0) { m_mirrstep = (int)(MaxMirrStep * (long)m_vspeed / m_ww); }
 
-			PanCheckOptions popt = _pancheck & PanCheckOptions.Omit;
-			m_falsemirror = (_pancheck & PanCheckOptions.OmitMirr) != 0;
+			PanCheckOptions popt = _pancheck & PanCheckOptions.PanMask;
+			m_falsemirror = (_pancheck & PanCheckOptions.FalseMirror) != 0;
 			if (m_falsemirror) {
 				///mirror axe is 360 degree
 				m_nmirr = MyMath.IRound(_vdens * 360);
 			}
-			m_falsepan = (popt == PanCheckOptions.Omit);
-			if (popt == PanCheckOptions.Zero) {
+			m_falsepan = (popt == PanCheckOptions.FalsePan);
+			if (popt == PanCheckOptions.ZeroPan) {
 				m_falsepan = m_zeropan = true;
 				m_hspeed = 0;
 			} else {
 				m_zeropan = false;
 				m_hspeed = MyMath.IRound(DegScale / (_hdens * _vdens * 360));
 			}
-			m_areas = new RAreasPtr(_areas, popt == PanCheckOptions.Range, !m_falsemirror);
+			m_areas = new RAreasPtr(_areas, popt == PanCheckOptions.CheckPan, !m_falsemirror);
 			if (_marker != null) {
-				int m0 = (int)(_marker[0] * SecScale) & Const.Mask28;
-				int m1 = ((int)(_marker[1] * SecScale) - m0) & Const.Mask28;
+				int m0 = (int)(_marker[0] * SecScale) & Const.ANGULAR_MASK;
+				int m1 = ((int)(_marker[1] * SecScale) - m0) & Const.ANGULAR_MASK;
 				m_mrkdat = new[] { m0, m1 };
 			}
 			m_lastPan = m_areas.GetStartPan();
@@ -215,6 +215,57 @@ namespace norlania.lib.math.scan {
 		}
 
 		/// <summary>
+		/// Feeds a block of raw records; len is in bytes. A record cut at the end of the block is
+		/// kept in m_RestBuffer and completed with the first words of the next block.
+		/// </summary>
+		public unsafe bool ProcBuffer(long pos, IntPtr buf, int len) {
+			int nw = len / 4;
+			int start = 0;
+			if (m_PtrRestBuffer > 0) {
+				int rest = m_PtrRestBuffer;
+				int take = Math.Min(nw, LRESTBUF - rest);
+				int[] joined = new int[rest + take];
+				Array.Copy(m_RestBuffer, joined, rest);
+				System.Runtime.InteropServices.Marshal.Copy(buf, joined, rest, take);
+				m_PtrRestBuffer = 0;
+				fixed (int* pj = joined) {
+					int done = ProcWords((IntPtr)pj, joined.Length);
+					if (take == nw || done < rest) {
+						KeepRest(pj + done, joined.Length - done);
+						return true;
+					}
+					start = done - rest;
+				}
+			}
+			int* pbuf = (int*)buf;
+			int used = start + ProcWords((IntPtr)(pbuf + start), nw - start);
+			KeepRest(pbuf + used, nw - used);
+			return true;
+		}
+
+		unsafe void KeepRest(int* p, int n) {
+			if (n > LRESTBUF) { return; }
+			for (int i = 0; i < n; i++) { m_RestBuffer[i] = p[i]; }
+			m_PtrRestBuffer = n;
+		}
+
+		/// <summary>
+		/// Runs the workers over nw words at buf and returns how many words they consumed.
+		/// </summary>
+		int ProcWords(IntPtr buf, int nw) {
+			lock (lock_obj) {
+				m_curBuffer = buf;
+				m_curEBuffer = new IntPtr(buf.ToInt64() + nw * 4L);
+				m_procBufferFinished = nw == 0;
+			}
+			Action<int> work = ProcRestBuf;
+			for (int i = 1; i < m_nkern; i++) { m_waitbuf[i] = work.BeginInvoke(i, null, null); }
+			ProcRestBuf(0);
+			for (int i = 1; i < m_nkern; i++) { work.EndInvoke(m_waitbuf[i]); }
+			return (int)((m_curBuffer.ToInt64() - buf.ToInt64()) / 4);
+		}
+
+		/// <summary>
 		/// Worker loop that keeps consuming the current buffer until ProcRec reaches its end; the
 		/// lock is given up around waits and downstream calls.
 		/// </summary>
@@ -281,7 +332,7 @@ namespace norlania.lib.math.scan {
 			// Extrapolates the mirror angle from its last record by speed per m_ww ticks, wrapped
 			// to 28 bits.
 			int dmirr = (int)((long)((time - tmirr) * 2) * speed / (2 * m_ww));
-			return Const.Mask28 & (mirr + dmirr);
+			return Const.ANGULAR_MASK & (mirr + dmirr);
 		}
 
 		long CalcTime(int time) {
@@ -322,7 +373,7 @@ namespace norlania.lib.math.scan {
 		/// </summary>
 		void CheckNewCoil(int mirr0, int mirr1, int kern) {
 			// Puts the mirror end after the start when the group crossed zero.
-			if (mirr1 < mirr0 - OneDegree) { mirr1 += Const.Mask28 + 1; }
+			if (mirr1 < mirr0 - OneDegree) { mirr1 += Const.ANGULAR_MASK + 1; }
 			bool newcoil = false;
 			if (m_NCoil < 0) { m_NCoil = 0; newcoil = true; }
 			if (!newcoil) {
@@ -558,7 +609,7 @@ namespace norlania.lib.math.scan {
 		}
 
 		void GetFalseMirror(ref int mptr) {
-			long curmirr = ((m_curTime / m_ww) * m_vspeed) & Const.Mask28;
+			long curmirr = ((m_curTime / m_ww) * m_vspeed) & Const.ANGULAR_MASK;
 			if (m_MirrPtr == m_RMirr.Length) { UpdateBuf(m_RMirr, ref m_MirrPtr, ref mptr); }
 			m_RMirr[m_MirrPtr] = m_tlastRec;
 			m_RMirr[m_MirrPtr + 1] = (int)curmirr;
@@ -686,7 +737,7 @@ namespace norlania.lib.math.scan {
 						int t1 = angles[_startptr++];
 						int a1 = angles[_startptr++];
 						// Unwraps a step across zero into a positive step.
-						if (a1 - a0 < -0x7FFFFFF) { a1 += Const.Mask28 + 1; }
+						if (a1 - a0 < -0x7FFFFFF) { a1 += Const.ANGULAR_MASK + 1; }
 						int da = a1 - a0;
 						if (da == 0) { continue; }
 						dt = GetTimeDiff(t1 - t0);
@@ -725,14 +776,14 @@ namespace norlania.lib.math.scan {
 		/// </summary>
 		public static bool GoodMirror(int[] areas, int[] mrkdat, int m0, ref int aptr) {
 			if (areas == null || areas.Length < 3) { return false; }
-			if (mrkdat != null && ((m0 - mrkdat[0]) & Const.Mask28) < mrkdat[1]) { return true; }
+			if (mrkdat != null && ((m0 - mrkdat[0]) & Const.ANGULAR_MASK) < mrkdat[1]) { return true; }
 			int n = areas.Length - 1;
 			if (aptr >= n) { aptr = 0; }
 			int m00 = areas[aptr];
 			while (true) {
 				int m01 = areas[aptr + 1];
 				int lw = m01 - m00;
-				int mf = ((m0 - m00) & Const.Mask28);
+				int mf = ((m0 - m00) & Const.ANGULAR_MASK);
 				if (mf <= lw) { return ((aptr & 1) == 0); }
 				m00 = m01;
 				if (++aptr == n) { aptr = 0; m00 = areas[0]; }
@@ -822,7 +873,7 @@ namespace norlania.lib.math.scan {
 						if (tstart >= 0) {
 							int ddt = ((rTime - tstart) << 1) >> 1;
 							int mdt = (int)(ddt * speed);
-							int mirr = (Const.Mask28) & (mirr0 + mdt);
+							int mirr = (Const.ANGULAR_MASK) & (mirr0 + mdt);
 							m_proc.ProcessOther(m_curTime, rectype, recSize, m_lastPan, mirr, new IntPtr(pbuf + rptr));
 						}
 						break;

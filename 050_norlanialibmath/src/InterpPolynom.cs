@@ -1,5 +1,5 @@
 using System;
-using norlania.lib.io;
+
 using norlania.lib.math.geom;
 
 

@@ -6,17 +6,6 @@ using norlania.lib.math.geom;
 
 namespace melvania.lib.Interfaces
 {
-    /// <summary>
-    /// Pairs a temperature sensor role with its index; the parameterless constructor lets XML
-    /// serialization create it.
-    /// </summary>
-    public class TSensorDescr
-    {
-        public TSensorDescr()
-        { ;}
-        public melvania.sc.ScanLib.TSensor Role { get; set; }
-        public Int32 Index { get; set; }
-    };
 
     #region camera
     public interface IUSBCameraData
@@ -146,10 +135,6 @@ namespace melvania.lib.Interfaces
     #endregion
 
     #region IFreqStateSetter
-    public interface IFreqStateSetter
-    {
-        void Close();
-    }
     #endregion
 
     #region IBA83ModuleDescription

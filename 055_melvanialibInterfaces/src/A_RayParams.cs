@@ -6,43 +6,6 @@ namespace melvania.lib.Interfaces
     /// </summary>
     public interface ISphericalRayDeflectorSetter : IRayDeflectorSetter
     {
-        void SetAX(double val); // Threshold
-
-        /// <summary>
-        /// The first three mirror values are in encoder counts and mp is in radians, so mixing
-        /// units here shifts every computed ray.
-        /// </summary>
-        void SetMirror(double maa, double mas, double ma,  // counts
-                        double mp,                         // rad
-                        double rdx, double rdy, double rsx, double rsy, double mpr);
-        void SetMarkerAngles(int[] val); // markers count
-        void SetEncoderCoeff(double val); // virtual count per 2pi
-        void SetPanInverted(bool val, bool mval);
-
-        /// <summary>
-        /// lt is passed separately from arr, so the table length the receiver uses need not equal
-        /// arr.Length.
-        /// </summary>
-        void SetMirrCorrTable(int lt, int[] arr); // deg -> MirrEncoderCounts
-        void SetPanCorrTable(int lt, int[] arr);  // deg -> PanEncoderCounts
-
-        /// <summary>
-        /// Fourier coefficients are in degrees while most other tables use virtual counts;
-        /// converting them would double-scale the angle.
-        /// </summary>
-        void SetFourier(double[] four);           // unit == deg, not Virtual!!!
-        void SetFourierPan(double[] four);             // unit == deg, not Virtual!!!
-
-        /// <summary>
-        /// Pan count comes first, mirror second, the reverse of the mirror-then-pan order used by
-        /// the correction tables above.
-        /// </summary>
-        void SetNPulses(int _panNP, int _mirrNP);
-
-        void SetAngleThermoCorr(double alpha, double beta0, double beta1, double beta2, double beta3, double t0, bool enabled, bool Fourier, double gammax, double gammay);
-
-        void Close();
-
     }
 
 

@@ -42,42 +42,14 @@ namespace melvania.lib.Interfaces
     #endregion
 
     #region IDeflectionParameters
-    // universal parameters for deflection unit
-    // it used while tml_ctrl_driver loads Pan or Mirror settings
-    public interface IDeflectionParameters : IEncoderParameters
-    {
-        // empty
-    }
     #endregion
 
     #region IFSynthStationDescription
     /// Base for 3 types of frequency synthesizer boards (fsyH, fsyLL, fsyHH)
     ///summary overview of Synth module descriptions and former DFBFSynthHDescription
 
-    public interface IFSynthStationDescription : IStationDescription
-    {
-        /// <summary>
-        /// Crystal and grid frequencies that bound the multiplier and divider limits below.
-        /// </summary>
-        Double Fcrystal { get; }
-        Double Fgrd { get; }
-        Double GetNoHet_LowerFrequencyLimit();
-        Double GetUpperFrequencyLimit();
-        Int32 GetMS_MAX();
-        Int32 GetMC_MAX();
-        Int32 GetMR_MAX();
-        Int32 GetADC_MAX();
-        IOscillator GetDefaultOscillator();
-    }
     #endregion
 
     #region IRayDeflectorSetter
-    /// <summary>
-    /// Marker interface so spherical, fixed and prismatic setters share one base type.
-    /// </summary>
-    public interface IRayDeflectorSetter
-    {
-        // empty
-    }
     #endregion
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using Brimeto.BWPointFile;
+using norlania.lib.math.geom;
 using norlania.lib.math.io;
 
 namespace BTX2TZS
@@ -106,9 +107,9 @@ public class SaveTZS
         pi.ApplyUnits  = false;
         pi.UseSections = true;
         pi.GapWidth    = 8;
-        pi.ReadMode    = ReadBTXMode.ReadMode_Float;
+        pi.ReadMode    = ReadBTXHelper.READBTX_AMP;
         // Set before SetSize, because its CreateScene call reads m_meters.
-        m_meters       = pi.Units >= BTXUnit.norlaniaUnitsMeter;
+        m_meters       = pi.Units >= DistUnits.M;
         int ncoil = pi.NColumns;
         int npt   = pi.MaxHSect;
         int ibmin = pi.YMin;

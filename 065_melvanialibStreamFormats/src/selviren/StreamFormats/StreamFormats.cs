@@ -650,7 +650,7 @@ namespace  melvania.lib.StreamFormats
 		public bool SequenceStarted;
 
 
-		public  long [] Counters = new long [(int) RecordV2Counters.STAT_RecordEnd ];
+		public  long [] Counters = new long [(int) RecordV2Counters.MaxCounters ];
 
 		//Tracking the breaks in sequenc of recorgs
 		public bool FirstRecord = true;
@@ -681,7 +681,7 @@ namespace  melvania.lib.StreamFormats
 				// Take care of the Padding if it is here
 				if ( m_FramePadding == FramePaddingType.EndOfFrameV2 &&  ( ind % m_FrameSize >= m_FrameSize- RawStreamFormatDescriptorV1.FramePaddingCountV2 ) )
 				{
-					if ( buf[ind] != 0  )  Counters [(int)RecordV2Counters.STAT_NonZeroPadding]  = Counters [(int)RecordV2Counters.STAT_NonZeroPadding] +1 ;
+					if ( buf[ind] != 0  )  Counters [(int)RecordV2Counters.NonZeroPadding]  = Counters [(int)RecordV2Counters.NonZeroPadding] +1 ;
 					ind++;
 					continue;
 				}
@@ -689,7 +689,7 @@ namespace  melvania.lib.StreamFormats
 				// Newer data stream contains filler zero quads which are counted
 				if ( buf[ind] == 0 )
 				{
-					Counters [(int)RecordV2Counters.STAT_ZeroFillerQuads]  = Counters [(int)RecordV2Counters.STAT_ZeroFillerQuads] +1 ;
+					Counters [(int)RecordV2Counters.ZeroQuadCounter]  = Counters [(int)RecordV2Counters.ZeroQuadCounter] +1 ;
 				}
 
 				ioffset = 0 ;
@@ -715,7 +715,7 @@ namespace  melvania.lib.StreamFormats
 
 						if ( rec.FullLength <=2 ) 
 						{ 
-							Counters [(int)RecordV2Counters.STAT_RecordFormatError]  = Counters [(int)RecordV2Counters.STAT_RecordFormatError] +1 ;
+							Counters [(int)RecordV2Counters.ErrorHeaderLength]  = Counters [(int)RecordV2Counters.ErrorHeaderLength] +1 ;
 							rec.state = RecordState.Unitialized;
 							
 							m_errors.Add ( string.Format ( "VerifyRecords: FormatError at {0} ", ind) );
@@ -728,7 +728,7 @@ namespace  melvania.lib.StreamFormats
 					{
 						//incomplete, broken record
 						rec.state = RecordState.Unitialized;
-						Counters [(int)RecordV2Counters.STAT_RecordOverrun]  = Counters [(int)RecordV2Counters.STAT_RecordOverrun] +1 ;
+						Counters [(int)RecordV2Counters.ErrorPayLoadSign]  = Counters [(int)RecordV2Counters.ErrorPayLoadSign] +1 ;
 
 						//iterate with a new state
 						continue;
@@ -742,9 +742,9 @@ namespace  melvania.lib.StreamFormats
 				{
 					
 					if ( SequenceStarted ) 
-						Counters [(int)RecordV2Counters.STAT_InterRecordNonZeroData]  = Counters [(int)RecordV2Counters.STAT_InterRecordNonZeroData] +1 ;
+						Counters [(int)RecordV2Counters.InterRecordFillers]  = Counters [(int)RecordV2Counters.InterRecordFillers] +1 ;
 					else 
-						Counters [(int)RecordV2Counters.STAT_InterRecordZeroData]  = Counters [(int)RecordV2Counters.STAT_InterRecordZeroData] +1 ;
+						Counters [(int)RecordV2Counters.PreSequenceFillers]  = Counters [(int)RecordV2Counters.PreSequenceFillers] +1 ;
 
 					ind++; //skip all but headers
 				}
@@ -762,20 +762,20 @@ namespace  melvania.lib.StreamFormats
 						{
 							rec.TimeMark = buf[ind];
 
-							if ( rec.TimeMark == 0) Counters [(int)RecordV2Counters.STAT_ZeroTimeMark]  = Counters [(int)RecordV2Counters.STAT_ZeroTimeMark] +1 ;
+							if ( rec.TimeMark == 0) Counters [(int)RecordV2Counters.ErrorZeroTimeMarker]  = Counters [(int)RecordV2Counters.ErrorZeroTimeMarker] +1 ;
 
 							rec.state = RecordState.RecordComplete;
 							ind++;
 
 							//Framing Statistics can be done separately from RawRecord extraction
-							Counters [(int)RecordV2Counters.STAT_Records]  = Counters [(int)RecordV2Counters.STAT_Records] +1 ;
-							Counters [(int)RecordV2Counters.STAT_DataWords]  = Counters [(int)RecordV2Counters.STAT_DataWords] +rec.FullLength ;
+							Counters [(int)RecordV2Counters.TotalRecords]  = Counters [(int)RecordV2Counters.TotalRecords] +1 ;
+							Counters [(int)RecordV2Counters.TotalRecordsSize]  = Counters [(int)RecordV2Counters.TotalRecordsSize] +rec.FullLength ;
 
 							/// 4 tracking the sequence of records
 							if ( !this.FirstRecord )
 								if ( ( this.prevRecordNumber == 0xFFFF && rec.RecordNumber != 0 ) || 
 									( this.prevRecordNumber != 0xFFFF && rec.RecordNumber != (this.prevRecordNumber + 1 ) ) )
-									Counters [(int)RecordV2Counters.STAT_SequenceErrors]  = Counters [(int)RecordV2Counters.STAT_SequenceErrors] +1 ;
+									Counters [(int)RecordV2Counters.ErrorSequenceBreaks]  = Counters [(int)RecordV2Counters.ErrorSequenceBreaks] +1 ;
 							this.prevRecordNumber = rec.RecordNumber;
 							FirstRecord = false;
 							break;
@@ -790,14 +790,14 @@ namespace  melvania.lib.StreamFormats
 					}
 				}
 			}//ind < _count
-			Counters [(int)RecordV2Counters.STAT_InputWords]  = Counters [(int)RecordV2Counters.STAT_InputWords] + ( ind - startind);
+			Counters [(int)RecordV2Counters.TotalDataProcessed]  = Counters [(int)RecordV2Counters.TotalDataProcessed] + ( ind - startind);
 	
 		}//ExtractRecords()
 		
 		public  override void PrintStatistics ( TextWriter _log)
 		{
 			_log.WriteLine("\tRecordsV2Extractor Statistics:");
-			for ( int i = 0; i < (int) RecordV2Counters.STAT_RecordEnd ; i++ )
+			for ( int i = 0; i < (int) RecordV2Counters.MaxCounters ; i++ )
 			{
 				_log.WriteLine("\t\tCounter[{0}] = {1}", ((RecordV2Counters)i).ToString(),
 					Counters[i]);

@@ -65,7 +65,7 @@ namespace melvania.lib.Interfaces
         [DataMember]    public bool ShowColor { get; set; }
         [DataMember]    public int ShowMode { get; set; }
         [DataMember]    public int TWait { get; set; }
-        [DataMember]    public string OptimalBrightness { get; set; }
+        [DataMember]    public int OptimalBrightness { get; set; }
         [DataMember]    public int HorizontalStep { get; set; }
         [DataMember]    public bool ForceHorizontalStep { get; set; }
         [DataMember]    public bool ConnectEveryShot { get; set; }

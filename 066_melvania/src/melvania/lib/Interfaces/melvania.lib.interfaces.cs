@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using norlania.lib;
 using norlania.lib.math;
 using norlania.lib.math.geom;
-using norlania.ndt.ralvivik.client;
 
 namespace melvania.lib.Interfaces
 {
@@ -1024,6 +1023,42 @@ namespace melvania.lib.Interfaces
 
     public interface ISphericalRayDeflectorSetter : IRayDeflectorSetter
 	{
+        void SetAX(double val); // Threshold
+
+        /// <summary>
+        /// The first three mirror values are in encoder counts and mp is in radians, so mixing
+        /// units here shifts every computed ray.
+        /// </summary>
+        void SetMirror(double maa, double mas, double ma,  // counts
+                        double mp,                         // rad
+                        double rdx, double rdy, double rsx, double rsy, double mpr);
+        void SetMarkerAngles(int[] val); // markers count
+        void SetEncoderCoeff(double val); // virtual count per 2pi
+        void SetPanInverted(bool val, bool mval);
+
+        /// <summary>
+        /// lt is passed separately from arr, so the table length the receiver uses need not equal
+        /// arr.Length.
+        /// </summary>
+        void SetMirrCorrTable(int lt, int[] arr); // deg -> MirrEncoderCounts
+        void SetPanCorrTable(int lt, int[] arr);  // deg -> PanEncoderCounts
+
+        /// <summary>
+        /// Fourier coefficients are in degrees while most other tables use virtual counts;
+        /// converting them would double-scale the angle.
+        /// </summary>
+        void SetFourier(double[] four);           // unit == deg, not Virtual!!!
+        void SetFourierPan(double[] four);             // unit == deg, not Virtual!!!
+
+        /// <summary>
+        /// Pan count comes first, mirror second, the reverse of the mirror-then-pan order used by
+        /// the correction tables above.
+        /// </summary>
+        void SetNPulses(int _panNP, int _mirrNP);
+
+        void SetAngleThermoCorr(double alpha, double beta0, double beta1, double beta2, double beta3, double t0, bool enabled, bool Fourier, double gammax, double gammay);
+
+        void Close();
 	}
 	public interface IFixedRayDeflectorSetter : IRayDeflectorSetter
 	{
@@ -1374,6 +1409,11 @@ namespace melvania.lib.Interfaces
         RotateFlipType RotateFlip {get; set;}
     }
 
+    public interface ICameraCapabilities
+    {
+        List<Size> Resolutions { get; set; }
+    }
+
     public interface ICameraVidPid  // ключи выбора
     {
         int Vid {get; set;}
@@ -1463,4 +1503,434 @@ namespace melvania.lib.Interfaces
 
         List<string> FinishSeries(out List<string> _files);
     }
+}
+
+namespace melvania.lib.Interfaces
+{
+    /// <summary>
+    /// Station identifiers; values are not contiguous, so code must not assume every number between
+    /// two members is defined.
+    /// </summary>
+    public enum CBUS_ID : int
+    { // station id
+        Unknown = 0,
+        S3DBv20 = 1,
+        S3DEv40 = 2,
+        S3DEv41 = 3,
+        S3DIv21 = 4,
+        S3DLv54 = 5,
+        S3DLv61 = 6,
+        S3DNv30 = 7,
+        S3DLv70 = 8,
+        S3DOv20 = 9,
+        S3DLv75 = 10,
+        S3DQv61 = 13,
+        S3DRv25 = 14,
+        S3DWv20 = 21,
+        S3DCv40 = 24,
+        S3DOv30 = 29,
+        S3DCv41 = 30,
+        S3DCv42 = 31,
+        S3DQv62 = 33,
+        S3DCv43 = 34,
+        S3DLv77 = 36,
+        S3DLv80 = 37,
+        /// <summary>
+        /// Values 11, 12, 15 to 20 and others below are unassigned; casting such an int still
+        /// yields a CBUS_ID value that matches no name.
+        /// </summary>
+        S3DCv80 = 38,   // Enhanced Synth Control
+        S3DHv41x12 = 39,
+        
+        // HV Pan board
+        S3DEv50 = 40,   // modular version (HV at ext. board)
+
+        S3DP_0 = 50,   // HV Pan
+        S3DP_1 = 51,   
+
+        //Laser
+        S3DLv85_0 = 52,
+        S3DLv85_1 = 53,
+        S3DLv85_2 = 54,
+
+        //Optical unit
+        S3DQv70_0 = 55,
+        S3DQv70_1 = 56,
+
+        S3DPv48_0 = 57, // HV Mirr
+        S3DPv48_1 = 58,
+
+        S3DPv50_0 = 59, // HV Pan add RF input for spectrometer
+        S3DPv50_1 = 60,
+
+        //BP05 - HV Scanner, on-board HV generation
+        BP05_1 = 61,
+        BX05 = 62,
+
+        MHZ210_0 = 63,
+        MHZ210_1 = 64,
+
+        // BW55 - BV05B (Board for Laser in Measurement box, single channel)
+        BW55 = 65,
+        LSFTY = 66,
+
+        // BP05 HV - Mirror Scanner with HV generation instead of external HV supply
+        BP05_HV = 67,
+
+        // BW56 - BM03 (13-ch measuring box) Board
+        BW56 = 68,
+
+        // BL92 - BM03 Laser Board
+        BL92_1 = 69,
+
+        // BR16 - BM03 RF Board
+        BR16_0 = 70,
+        BR16_1 = 71,
+
+        // BR15 - BM03 Spectroscope RF Board
+        BR15_0 = 72,
+        BR15_1 = 73,
+
+        // BT36 - Temperature board (plugged to all BT36 supported boxes) 
+        BT36 = 74,
+        // BT38 - Temperature board v2 (DS2482 1-Wire, 4-ch)
+        BT38 = 75,
+
+        // BW57 - BM03 power module
+        BW57 = 76,
+
+        // BX62 for BX61C
+        BX62 = 77,
+
+        // BR17 BM03 HV RF Generator
+        BR17_0 = 78,
+        BR17_1 = 79,
+        BR17_2 = 80,
+
+        //BW58 - PBC MADC Generator for BX61
+        BW58 = 81,
+
+        // BV in Measurement Box
+        BV30 = 82,
+
+        // BP06 - AWG Multiscan Solid-state Laser driver board (B04-board)
+        BP06_1 = 83,
+
+        // BR18 - BM04 HV RF Generator board
+        BR18_0 = 84,
+        BR18_1 = 85,
+        BR18_2 = 86,
+
+        // BP06B - AWG Multiscan Solid-state Laser driver board (B05-board)
+        BP06B_1 = 87,
+        BP06B_0 = 88,
+
+        // BL93 - Enhanced Laser board
+        BL93_0 = 89,
+        BL93_1 = 90,
+
+        // BL92B - Modified Laser board, Pol3pPrism special
+        BL92B_1 = 91,
+
+        // BR17B - Extended RF generator, Pol3pPrism special
+        BR17B_2 = 92,
+
+        // BP05B - Extended V/O control, Pol3pPrism special
+        BP05B_1 = 93,
+
+        // BL93D - Mixed Laser board, Pol3pPrism special
+        BL93D_1 = 94,
+
+        // BX62B - measurement box demonstration model
+        BX62B = 95,
+
+        // BL93 - Enhanced Laser board
+        BL93G_1 = 96,
+
+        // BL93 - Enhanced Laser board
+        BL93C_1 = 97,
+
+        // BL93 - Enhanced Laser board
+        BL93E_1 = 98,
+
+        // BL93 - Enhanced Laser board
+        BL93F_1 = 99,
+
+        // BL93 - Enhanced Laser board
+        BL93H_1 = 100,
+
+        // BX62C - measurement box special
+        BX62C = 101,
+
+        // BW58B - MADC for BX61C_Z measurement box
+        BW58B = 102,
+
+        // BL95 - Extended Laser board
+        BL95_0 = 103,
+
+        // BL95G
+        BL95G_1 = 104,
+
+        // BL95H
+        BL95H_1 = 105,
+
+        // BL92H board
+        BL92H_1 = 106,
+
+        // BX61C_Z
+        BX61C = 107,
+
+        // BL94H board
+        BL94H_1 = 108,
+
+        // BT3804A
+        BT3804 = 109,
+
+        BM01 = 110,
+
+        BK01 = 111,
+
+        BM01T = 112,
+
+        BW61 = 113,
+
+        BX63C = 114,
+
+        BK02 = 115,
+
+        BX63B = 116,
+
+        BX65C = 117,
+
+        BX65B = 118,
+
+        BX66C = 121,
+
+        BX66B = 122,
+
+        // BA87 - CBUS module
+        BA87 = 126,
+
+        // BR19 - BM05 HV RF Generator board
+        BR19_0 = 127,
+        BR19_1 = 128,
+        BR19_2 = 129,
+
+        // BP07 - BM05 enhanced V/O control
+        BP07A = 130,
+        BP07B = 131,
+
+        // BT43E - BM05 temperature control port expander
+        BT43E = 132,
+
+        // BW62 - BX59C 12-ch Measuring Box board
+        BW62 = 133,
+
+        // BX59C - BX59C 12-ch Measuring Box
+        BX59C = 134,
+        BX59B = 135,
+
+        // BM02 - control board for BX59C Measuring Box
+        BM02 = 136,
+
+        // BW63 - control BX58C Measuring Box
+        BW63 = 137,
+
+        // BL96 - BX58C 4-ch solid state Laser driver
+        BL96 = 138,
+
+        // BV03A - BX59C 3-ch laser V/O control
+        BV03A = 139,
+
+        // BL97 - BX58C 5-ch laser profile modulator
+        BL97 = 140,
+
+        //BL20 - BX58C RF Frequency generation card
+        BL20 = 141,
+
+        // BX58C - 6-ch Measuring Box
+        BX58C = 142,
+        BX58B = 143,
+
+        // BW64 - BX58C measuring box board
+        BW64 = 144,
+
+        // BR20 - BM05 HV RF Generator board for 150-200 MHz
+        BR20_0 = 145,
+        BR20_1 = 146,
+        BR20_2 = 147,
+
+        // BL81 - BILDR_SubD9
+        BL81 = 201,
+
+        // Expansion box BX04K
+        EXP = 202,
+
+        BX57C = 203,
+        BX57B = 204,
+
+        BX58E = 205,
+        BX58D = 206,
+
+        BP11 = 207,
+
+        BL80 = 208,
+        
+        BL40 = 209,
+        BX40B = 210,
+        BX40C = 211,
+
+        BL82 = 212,
+
+        BX57E = 213,
+        BX57D = 214,
+        BP11B = 215,
+        BP11C = 216,
+        BV06A = 217,
+        BV07A = 218,
+
+        BP12A = 219,
+        BP12B = 220,
+        BX41B = 221,
+        BX41C = 222,
+        BX41D = 223,
+        BX41E = 224,
+        BT48A = 225,
+        BT49A = 226,
+
+        BP14A = 227,
+        BT43A = 228,
+
+        // extended id
+        EXTID = 250,
+        CLDR = 255,
+
+        /// <summary>
+        /// Extended identifiers start at 256 + 769, above the byte range used by the ids below
+        /// EXTID, so they cannot be stored in a single byte.
+        /// </summary>
+        BX41T0 = 256 + 769,
+
+        BT49T = 256 + 770,
+        BP15A = 256 + 771,
+        BP16A = 256 + 772,
+        BP16B = 256 + 773,
+        BI10A = 256 + 774,
+        BT50A = 256 + 775,
+
+        BT51A = 256 + 776,
+        BL40B = 256 + 777,
+
+        BP14B = 256 + 778,
+        BP15B = 256 + 779,
+        BL82B = 256 + 780,
+
+        BP12C = 256 + 781,
+        BP12D = 256 + 782,
+        
+        BL97B = 256 + 783,
+
+        BP07C = 256 + 784,
+
+        /// <summary>
+        /// Sentinel placed at the top of the int range so it cannot clash with any real identifier.
+        /// </summary>
+        Invalid = Int32.MaxValue
+
+    }
+
+    public enum Activity : int
+    {
+        Exclusive = 0,
+        Concurrent = 1
+    }
+
+    public enum CBUSParams : int
+    {
+        E_V,
+        E_C,
+        L0_A,
+        L0_P0,
+        L0_P1,
+        L1_A,
+        L1_P0,
+        L1_P1,
+        Q_P,
+        Q_K,
+        P1_A,
+        Generic,
+        L2_A,
+        L3_A,
+        L0_B,
+        L0_R,
+        L1_B,
+        A_0,
+        C_A0,
+        C_A1,
+        C_A2,
+        C_A3,
+        Q_L,
+        Q_M,
+        Q_S,
+        Q_D,
+        Q_W,
+        Q_C
+    }
+}
+
+namespace melvania.lib.Interfaces
+{
+    public interface IFreqStateSetter
+    {
+        void Close();
+    }
+}
+
+namespace melvania.lib.Interfaces
+{
+    // universal parameters for deflection unit
+    // it used while tml_ctrl_driver loads Pan or Mirror settings
+    public interface IDeflectionParameters : IEncoderParameters
+    {
+        // empty
+    }
+
+    public interface IFSynthStationDescription : IStationDescription
+    {
+        /// <summary>
+        /// Crystal and grid frequencies that bound the multiplier and divider limits below.
+        /// </summary>
+        Double Fcrystal { get; }
+        Double Fgrd { get; }
+        Double GetNoHet_LowerFrequencyLimit();
+        Double GetUpperFrequencyLimit();
+        Int32 GetMS_MAX();
+        Int32 GetMC_MAX();
+        Int32 GetMR_MAX();
+        Int32 GetADC_MAX();
+        IOscillator GetDefaultOscillator();
+    }
+
+    /// <summary>
+    /// Marker interface so spherical, fixed and prismatic setters share one base type.
+    /// </summary>
+    public interface IRayDeflectorSetter
+    {
+        // empty
+    }
+}
+
+namespace melvania.lib.Interfaces
+{
+    /// <summary>
+    /// Pairs a temperature sensor role with its index; the parameterless constructor lets XML
+    /// serialization create it.
+    /// </summary>
+    public class TSensorDescr
+    {
+        public TSensorDescr()
+        { ;}
+        public melvania.sc.ScanLib.TSensor Role { get; set; }
+        public Int32 Index { get; set; }
+    };
 }

@@ -227,35 +227,6 @@ namespace norlania.lib.guicontrols {
     public delegate void WarnTime();
 }
 
-namespace norlania.lib.log {
-
-    using System;
-
-	public delegate void			LogWriteLine(string str);
-
-	/// <summary>
-	/// This is a bit mask, so several message types can be combined in one filter.
-	/// </summary>
-	[Flags]
-	public enum LogMessageType {
-		FATAL	= 1,
-		ERROR	= 2,
-		WARN	= 4,
-		INFO	= 8,
-		TRACE	= 16,
-		DEBUG	= 32,
-		/// <summary>
-		/// ALL is 63, the sum 1+2+4+8+16+32 of every type. A new type needs a new power of two, and
-		/// ALL must grow with it.
-		/// </summary>
-		ALL		= 63,
-		/// <summary>
-		/// ALLERRORS is 7, which is FATAL | ERROR | WARN. WARN is included.
-		/// </summary>
-		ALLERRORS=7,
-	}
-}
-
 namespace norlania.lib.math.geom {
 
 	public delegate VD3 FGetPoint(int aFast, int aSlow, double dist);
@@ -330,84 +301,6 @@ namespace norlania.lib.math.io {
 	}
 }
 
-namespace norlania.lib.math.scan {
-
-    using System;
-
-	/// <summary>
-	/// Here ALL is its own bit (0x10), not the union of ONCE, BEFORE and AFTER. Code that tests for
-	/// ALL does not match a value of 0x07, so keep these values separate from
-	/// ScanCalibrationOptions.
-	/// </summary>
-	[Flags]
-	public enum CalibrSect {
-		NONE			= 0x00, 
-		ONCE			= 0x01, 
-		BEFORE			= 0x02, 
-		AFTER			= 0x04,
-		ALL				= 0x10,
-		LASERSHUTTER	= 0x08,
-	}
-
-	public enum CheckDensityError {
-		NoError = 0,
-		LowHDensity,
-		HighHDensity,
-		LowVDensity,
-		HighVDensity,
-	}
-		
-    /// <summary>
-    /// This is a data contract, and each member is serialized under its field name. Renaming a
-    /// field changes the wire name, so a peer built with the old name leaves that field at its
-    /// default.
-    /// </summary>
-    [System.Runtime.Serialization.DataContract]
-    public struct ConfigModeParams {
-        [System.Runtime.Serialization.DataMember]
-        public int NPass;
-        [System.Runtime.Serialization.DataMember]
-        public string configName;
-        [System.Runtime.Serialization.DataMember]
-        public double BytesPerPoint;
-        [System.Runtime.Serialization.DataMember]
-        public double PointsRate;
-        [System.Runtime.Serialization.DataMember]
-        public double CompressCf;
-    }
-
-	/// <summary>
-	/// Both faces are selected by Front | Back, which is 3.
-	/// </summary>
-	[Flags]
-	public enum PreviewMask : int {
-		Front	= 1,
-		Back	= 2
-	}
-
-	/// <summary>
-	/// The low three bits are the calibration choices. The other bits are independent switches that
-	/// can be OR-ed with them. For example, CALIBR_BEFORE | CREATE_2D_IMAGE is 0x12.
-	/// </summary>
-	[Flags]
-	public enum ScanCalibrationOptions : int {
-		NONE	 = 0x00, 
-		CALIBR_ONCE= 0x01, 
-		CALIBR_BEFORE = 0x02, 
-		CALIBR_AFTER = 0x04,
-		/// <summary>
-		/// CALIBR_ALL is 0x07, the union ONCE | BEFORE | AFTER. Adding another calibration bit
-		/// means updating this value as well.
-		/// </summary>
-		CALIBR_ALL = 0x07,
-		PAN_RETURN2ORIG = 0x08,
-		CREATE_2D_IMAGE	= 0x0010,
-		RESET_PAN_TOZERO= 0x0020,
-		ForceRTImage  = 0x0040
-	}
-
-}
-
 namespace norlania.lib.support {
 
     using System;
@@ -422,84 +315,6 @@ namespace norlania.lib.support {
     }
     internal delegate void ListCompleteDel(List<String> files, int statusCode);
     internal delegate void UploadCompleteDel(int statusCode, Object state);
-}
-namespace norlania.lib.system {
-
-    using System;
-
-    /// <summary>
-    /// The product IDs are consecutive, from 0x2064 to 0x206A. FindTheHid takes one of them
-    /// together with a vendor ID.
-    /// </summary>
-    public enum HID_PIDS {
-        PID_BB = 0x2064,
-        PID_BC = 0x2065,
-        PID_BT = 0x2066,
-        PID_BY = 0x2067,
-        PID_BE = 0x2068,
-        PID_BG = 0x2069,
-        PID_BH = 0x206A,
-    }
-
-    public enum HID_SIGNALS {
-        F_SYSPWR   = 17,
-        F_USBM     = 19,
-        F_CPUGO    = 21,
-        F_CPUON    = 24,
-        F_ESW0     = 26,
-        F_ESW1     = 27,
-        F_ESW2     = 28,
-        F_LINKOK   = 31,
-        F_MBOOT    = 34,
-        F_SW0      = 36,
-        F_BT1      = 37,
-        F_BT2      = 38,
-        F_CAM0     = 40,
-        F_CAM1     = 41,
-        F_LinkRDY  = 42,
-        F_UENB     = 50,
-        F_URXRDY   = 51,
-        F_UTXRDY   = 52,
-        F_URXD     = 53,
-        F_UTXD     = 54,
-        F_UOVF     = 55,
-        F_USBCAB   = 60
-    }
-
-    public interface IEnvironmentDescription {
-        string CompanyName { get; }
-        string Version { get; }
-        string CompanyDirectory { get; }
-        string ApplicationDirectory { get; set; }
-        string AppName { get; }
-        string RegistryFolderPath { get; }
-        string RegistryFilePath { get; }
-        string RegistryFileName { get; }
-        string Caption { get; set; }
-        string FullVersion { get; }
-        bool Embedded { get; set; }
-        string TemporaryFolderPath { get; }
-    }
-
-    public interface IHID {
-        bool FindTheHid(Int16 VID, HID_PIDS PID);
-        bool WriteOutputReport(Byte[] outputReportBuffer);
-        bool Report(ref byte vout);
-        bool Ready();
-    }
-
-    public interface IWatchDogControl {
-        void Stop();
-        void Start();
-        void MarkActive();
-    }
-
-    public interface IXmlConfig {
-        void SetFileName(string fn);
-        string GetFileName();
-        bool Save();
-        void OnLoaded();
-    }
 }
 namespace norlania.lib.wifi {
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using System.Xml.Serialization;
-using norlania.BSCodec;
 using System.IO;
 using melvania.lib.Interfaces;
 using JetBrains.Annotations;
