@@ -1,0 +1,58 @@
+#!/usr/bin/env bash
+# ./build.sh        restore and build everything (native stand-in, library, programs, tests)
+# ./build.sh test   build, then run the tests under Mono; last line: "N passed, N failed"
+set -euo pipefail
+cd "$(dirname "$0")"
+export DOTNET_NOLOGO=1 DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_SKIP_FIRST_TIME_EXPERIENCE=1
+
+NATIVE=stubs/BWPointFile80
+SO=$NATIVE/libBWPointFile80.so
+TESTDIR=tests/melvania.Tests/bin/Release
+
+# 1. native stand-in for BWPointFile80.dll
+if [ -f "$NATIVE/Makefile" ]; then
+    make -s -C "$NATIVE"
+else
+    echo "build.sh: $NATIVE not there, skipping the native stand-in"
+fi
+
+# 2. managed code
+dotnet restore melvania.sln -v q -nologo
+dotnet build melvania.sln -c Release --no-restore -v q -nologo -tl:off -clp:ErrorsOnly
+
+# 3. the native library beside every program (bin/NAME/) and the tests
+if [ -f "$SO" ]; then
+    for d in bin/*/ "$TESTDIR/"; do
+        [ -d "$d" ] && cp -f "$SO" "$d"
+    done
+fi
+echo "build.sh: build done; programs in bin/NAME/"
+
+[ "${1:-}" = test ] || exit 0
+
+# 4. tests under Mono with the xunit console runner from the NuGet package folder
+PKGS=${NUGET_PACKAGES:-$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')}
+RUNNER=${PKGS%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+[ -f "$RUNNER" ] || { echo "build.sh: xunit console runner not found at $RUNNER" >&2; exit 1; }
+XML=tests/results.xml
+rm -f "$XML"
+# -noshadow: a shadow copy would hide the native .so that sits beside the test assembly
+export MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/$NATIVE${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
+XVFB=()
+if [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null; then XVFB=(xvfb-run -a); fi
+rc=0
+"${XVFB[@]}" mono "$RUNNER" "$TESTDIR/melvania.Tests.dll" -xml "$XML" -nologo -noshadow || rc=$?
+
+[ -f "$XML" ] || { echo "build.sh: the test run failed and left no $XML (exit $rc)" >&2; exit 1; }
+counts=$(python3 - "$XML" <<'PY'
+import sys, xml.etree.ElementTree as ET
+p = f = 0
+for a in ET.parse(sys.argv[1]).getroot().iter("assembly"):
+    p += int(a.get("passed", 0))
+    f += int(a.get("failed", 0)) + int(a.get("errors", 0))
+print(p, f)
+PY
+) || { echo "build.sh: cannot read $XML (test run exit $rc)" >&2; exit 1; }
+read -r passed failed <<<"$counts"
+echo "$passed passed, $failed failed"
+[ "$rc" -eq 0 ] && [ "$failed" -eq 0 ]
