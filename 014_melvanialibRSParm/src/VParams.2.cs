@@ -7,11 +7,6 @@ namespace melvania.lib.RSParm
 	/// these sections are inside the object's tree (no roots).
 	/// Minimal interface, no implementation.
 	/// </summary>
-	public interface IRefSection
-	{
-		string Name { get; }
-		string Path { get; }
-	}
 	/// <summary>
 	/// class supporting unknown types when uploading libraries
 	/// </summary>

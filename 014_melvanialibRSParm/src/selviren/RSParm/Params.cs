@@ -25,7 +25,6 @@ namespace melvania.lib.RSParm {
 ///</remarks>
 
 	// Add or change event: call with new value pass
-public delegate void RSParmEventHandler (string chgParam, object val);
 
 public class Params : IParams, IEnumerable
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using melvania.lib.Gen;
-using M = melvania.lib.Gen.Msg;
 
 namespace melvania.lib.RSParm
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using M = melvania.lib.Gen.Msg; 
 
 namespace melvania.lib.RSParm
 {

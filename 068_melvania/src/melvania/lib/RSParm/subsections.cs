@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using M = melvania.lib.Gen.Msg;
 
 namespace melvania.lib.RSParm
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using M = melvania.lib.Gen.Msg;
 using melvania.lib.Gen;
 
 namespace melvania.lib.Resources
