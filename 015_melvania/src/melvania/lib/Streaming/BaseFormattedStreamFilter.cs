@@ -1,4 +1,3 @@
-using melvania.lib.HWEnv.DirectShowUtils;
 using melvania.lib.StreamFormats;
 
 namespace melvania.lib.Streaming {

@@ -1,5 +1,3 @@
-using melvania.lib.HWEnv.DirectShowUtils;
-
 namespace melvania.lib.Streaming {
     public abstract class BasePacketFilter : BaseFormattedStreamFilter {
         public BasePacketFilter(string name, IFilterChain _chain) : base(name, _chain) { }

@@ -50,4 +50,13 @@ public class DeclareInPin : DeclarePinAttr {
                       null, null, args) as IPin;
     }
 }
+[AttributeUsage(AttributeTargets.Class,
+    Inherited = true, AllowMultiple = true)]
+public class DeclareBaseOutPin : DeclarePinAttr {
+    public DeclareBaseOutPin(string name) : base(name, typeof(BaseOutputPin)) {
+    }
+    override public IPin Instance(IFilter host) {
+        return new BaseOutputPin(host, m_Name);
+    }
+}
 }

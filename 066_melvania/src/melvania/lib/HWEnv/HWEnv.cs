@@ -458,11 +458,4 @@ namespace melvania.lib.HWEnv
 		}
 	}
 
-	public class InvalidHandleException : System.ApplicationException
-	{
-		public InvalidHandleException( string _msg )
-			: base( _msg )
-		{
-		}
-	}
 }

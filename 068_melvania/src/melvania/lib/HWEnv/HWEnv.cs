@@ -808,3 +808,14 @@ namespace melvania.lib.HWEnv
 
   }
 }
+
+namespace melvania.lib.HWEnv
+{
+	public class InvalidHandleException : System.ApplicationException
+	{
+		public InvalidHandleException( string _msg )
+			: base( _msg )
+		{
+		}
+	}
+}
