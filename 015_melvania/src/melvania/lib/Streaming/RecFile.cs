@@ -15,13 +15,17 @@ public class RecFile : IRecFile {
     public const uint chunk = 0x00120000;
 
     private BinaryWriter fs;
+    private FileStream file;
     private string _fname;
 
     public RecFile(string path) {
-        fs = new BinaryWriter(File.Create(path, BufSize, FileOptions.None));
+        file = File.Create(path, BufSize, FileOptions.None);
+        fs = new BinaryWriter(file);
         _fname = path;
     }
     ~RecFile() {
+        if (fs == null)
+            return;
         fs.Close();
         fs.Dispose();
     }
@@ -29,8 +33,7 @@ public class RecFile : IRecFile {
 
     public int BufSize { get { return 0x00100000; } }
     public bool Closed() {
-        // Returns true while the stream is still writable.
-        return fs.BaseStream.CanWrite; 
+        return !file.CanWrite;
     }
     public void Close() {
         fs.Close();
