@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using melvania.lib.StreamFormats;
 using melvania.lib.Streaming;
 using norlania.lib.math.scan;
 using Xunit;
@@ -77,6 +78,39 @@ namespace melvania.Tests
                 Assert.Equal(data, all.Skip(8));
             }
             finally { File.Delete(fn); }
+        }
+
+        [Fact]
+        public void RecordingChainSavesTheStreamInSectionsWithTheRestAtEndOfStream()
+        {
+            string src = Path.GetTempFileName(), fn = Path.GetTempFileName();
+            try
+            {
+                using (var fs = File.Create(src))
+                {
+                    new SequentialTestStreamDescriptorBY().Serialize(fs);
+                    for (int i = 0; i < 252; i++) fs.WriteByte((byte)i);
+                }
+                var chain = new FilterChain();
+                var reader = new FormattedFileReadFilter(chain, new FileStream(src, FileMode.Open), 0);
+                reader.ReadDescriptor();
+                var rf = new RecFile(fn);
+                new RawSaveFilter(chain) { RecFile = rf, RecType = RecType.R_Work, SectionSize = 100 };
+                Assert.Equal(1, chain.AddConnection("FileReader.OUT=SAVE.IN;"));
+                chain.RunSync();
+                rf.Close();
+
+                var records = new List<int[]>(); // type, length, first payload byte
+                using (var br = new BinaryReader(File.OpenRead(fn)))
+                    while (br.BaseStream.Position < br.BaseStream.Length)
+                    {
+                        int ty = br.ReadInt32(), len = br.ReadInt32();
+                        records.Add(new[] { ty, len, br.ReadBytes(len)[0] });
+                    }
+                Assert.Equal(new[] { "4 100 0", "4 100 100", "4 52 200" },
+                    records.Select(r => string.Join(" ", r)));
+            }
+            finally { File.Delete(src); File.Delete(fn); }
         }
 
         [Fact]
