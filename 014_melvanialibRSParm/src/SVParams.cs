@@ -29,12 +29,17 @@ namespace melvania.lib.RSParm
 		}
 		public override object Clone() { return new SVParams(this, ID); }
 
+		/// <summary>
+		/// Signs the present contents: the set counts as unchanged afterwards, so saving keeps the
+		/// new identity (Unchanged drops the identity of a set changed since it was signed).
+		/// </summary>
 		public void SetIdentity(Guid guid, string hid, string comment)
 		{
 			m_identity.m_FormatID = VersionSupport.Version;
 			m_identity.m_guid = guid;
 			m_identity.m_id = hid;
 			AddHistory(hid, comment);
+			m_changed = false;
 		}
 		public void SetIdentity(string hid, string comment)
 		{
