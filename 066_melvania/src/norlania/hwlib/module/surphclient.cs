@@ -223,10 +223,6 @@ namespace norlania.hwlib.unit {
     }
 }
 
-namespace norlania.lib.guicontrols {               
-    public delegate void WarnTime();
-}
-
 namespace norlania.lib.math.geom {
 
 	public delegate VD3 FGetPoint(int aFast, int aSlow, double dist);

@@ -1,0 +1,3 @@
+namespace norlania.lib.guicontrols {               
+    public delegate void WarnTime();
+}
