@@ -223,10 +223,6 @@ namespace norlania.hwlib.unit {
     }
 }
 
-namespace norlania.lib.guicontrols {               
-    public delegate void WarnTime();
-}
-
 namespace norlania.lib.math.geom {
 
 	public delegate VD3 FGetPoint(int aFast, int aSlow, double dist);
@@ -301,21 +297,6 @@ namespace norlania.lib.math.io {
 	}
 }
 
-namespace norlania.lib.support {
-
-    using System;
-    using System.Collections.Generic;
-
-    internal delegate void CreateDirCompleteDel(int statusCode);
-    internal delegate void DeleteCompleteDel(int statusCode);
-    internal delegate void DownloadCompleteDel(int statusCode);
-    public interface IInfoMessageDeliverer {
-        bool Deliver(InfoMessage _msg);
-        string Name();
-    }
-    internal delegate void ListCompleteDel(List<String> files, int statusCode);
-    internal delegate void UploadCompleteDel(int statusCode, Object state);
-}
 namespace norlania.lib.wifi {
 
     /// <summary>
