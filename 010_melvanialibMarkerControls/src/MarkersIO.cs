@@ -7,7 +7,6 @@ using System.Globalization;
 using melvania.lib.Gen;
 using melvania.processing.markers;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using System.IO;
 
 namespace melvania.lib.MarkerControls

@@ -34,7 +34,7 @@ namespace melvania.processing.markers
 			m_Sync = false;
 		}
 		public Marker(string name)
-			: base(name, 0, 0, 0, MarkerType.Obj)
+			: base(name, 0, 0, 0, MarkerType.Unknown)
 		{
 			// Photo and 3D positions both start at zero, so they are taken to agree.
 			m_Sync = true;
@@ -45,7 +45,7 @@ namespace melvania.processing.markers
 		//*    pt - положение маркера на фотографии                              *
 		//************************************************************************
 		public Marker(string name, Point pt)
-			: base(name, 0, 0, 0, MarkerType.Obj)
+			: base(name, 0, 0, 0, MarkerType.Unknown)
 		{
 			m_Sync = false;
 			Pt2D = pt;
@@ -56,7 +56,7 @@ namespace melvania.processing.markers
 		//*    pt - положение маркера на фотографии                              *
 		//************************************************************************
 		public Marker(string name, VD2 pt)
-			: base(name, 0, 0, 0, MarkerType.Obj)
+			: base(name, 0, 0, 0, MarkerType.Unknown)
 		{
 			m_Sync = false;
 			FPoint = pt;
@@ -67,7 +67,7 @@ namespace melvania.processing.markers
 		//*    pt - положение маркера в 3D                                       *
 		//************************************************************************
 		public Marker(string name, VD3 pt)
-			: base(name, pt.X, pt.Y, pt.Z, MarkerType.Obj)
+			: base(name, pt.X, pt.Y, pt.Z, MarkerType.Unknown)
 		{
 			// The photo position is left at (0, 0), so the marker starts unsynced.
 			m_Sync = false;
@@ -79,7 +79,7 @@ namespace melvania.processing.markers
 		//*   pt3D - положение маркера в 3D                                      *
 		//************************************************************************
 		public Marker(string name, Point pt, VD3 pt3D)
-			: base(name, pt3D.X, pt3D.Y, pt3D.Z, MarkerType.Obj)
+			: base(name, pt3D.X, pt3D.Y, pt3D.Z, MarkerType.Unknown)
 		{
 			Pt2D = pt;
 			// Must follow the Pt2D assignment, whose setter clears Sync.
@@ -92,7 +92,7 @@ namespace melvania.processing.markers
 		//*   pt3D - положение маркера в 3D                                      *
 		//************************************************************************
 		public Marker(string name, VD2 pt, VD3 pt3D)
-			: base(name, pt3D.X, pt3D.Y, pt3D.Z, MarkerType.Obj)
+			: base(name, pt3D.X, pt3D.Y, pt3D.Z, MarkerType.Unknown)
 		{
 			FPoint = pt;
 			// Must follow the FPoint assignment, whose setter clears Sync.

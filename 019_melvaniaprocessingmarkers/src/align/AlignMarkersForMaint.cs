@@ -159,7 +159,7 @@ namespace melvania.processing.markers.align
                 double disti = best_d + _dist[i];
                 if (_WL != 0 && disti > _WL) disti -= _WL;
                 VD3 pt = _defl.GetPointByFS(_mrks[i, 1], _mrks[i, 0], disti);
-                fmarkers[i] = new MarkerAA("$" + i, pt.X, pt.Y, pt.Z, MarkerType.User);
+                fmarkers[i] = new MarkerAA("$" + i, pt.X, pt.Y, pt.Z, MarkerType.Rectangular);
             }
             MarkerAA[] bmarkers = new MarkerAA[nm];
             for (int i = 0; i < nm; i++) bmarkers[i] = hbase[good[i]];

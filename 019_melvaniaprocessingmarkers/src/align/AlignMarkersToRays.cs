@@ -109,7 +109,7 @@ namespace melvania.processing.markers.align
                 VD3 v = mrk.Point3D-ctr;
                 double k = R / v.Length();
                 v = v * k + ctr;
-                ret.Add(new MarkerAA(mrk.Name, v.X, v.Y, v.Z, MarkerType.User));
+                ret.Add(new MarkerAA(mrk.Name, v.X, v.Y, v.Z, MarkerType.Rectangular));
             }
             return ret;
         }
@@ -121,7 +121,7 @@ namespace melvania.processing.markers.align
             {
                 VD3 v = ClosestPoint(rays[i],R,ctr);
                 string nm = "$" + i;
-                ret.Add(new MarkerAA(nm, v.X, v.Y, v.Z, MarkerType.User));
+                ret.Add(new MarkerAA(nm, v.X, v.Y, v.Z, MarkerType.Rectangular));
             }
             return ret;
         }

@@ -284,7 +284,7 @@ namespace melvania.processing.markers.align
         MyMath.ToSphere(p.X, p.Y, p.Z, out _rr, out _ph, out _th);
 
         int th = (int)(_ph * 42722829.72352698);
-        int ph = (int)((_th / MyMath.TPI + 0.25) * 268435456.0);//ph= - 2*pi/4,
+        int ph = (int)((_th / Const.RADIANS_PER_CIRCLE + 0.25) * 268435456.0);//ph= - 2*pi/4,
 
         sa[2 * ii, 0] = th;
         sa[2 * ii, 1] = ph;
@@ -357,7 +357,7 @@ namespace melvania.processing.markers.align
 
         VD3 p = _rsp.GetPoint(xx, yy, _dist);
 
-        rc[ii] = new MarkerAA("$" + (ii + 1), p.X, p.Y, p.Z, MarkerType.Center);
+        rc[ii] = new MarkerAA("$" + (ii + 1), p.X, p.Y, p.Z, MarkerType.Rectangular);
         // The pixel radius is scaled to a size by the distance and the grid step.
         rc[ii].p1 = _mrks[ii, 2] * _dist * _scale;
         rc[ii].px = xx;
@@ -408,7 +408,7 @@ namespace melvania.processing.markers.align
       if (_allmrks != null && _allmrks.Count() > 0)
         mbase = _allmrks.ToArray();
       else
-        mbase = _mbase.Where(x => { return x.Type == MarkerType.Center; }).ToArray();
+        mbase = _mbase.Where(x => { return x.Type == MarkerType.Rectangular; }).ToArray();
 
       if (HWDebugging.Verbose)
       {
@@ -493,7 +493,7 @@ namespace melvania.processing.markers.align
           ll.Add(_mrk);
         }
 
-        MarkerIO.Save(ll, _fnmrk);
+        MarkerIO.Save(ll, _fnmrk, 0, null);
       }
       return _ptap;
     }
@@ -650,7 +650,7 @@ namespace melvania.processing.markers.align
 
           lm.Add(new MarkerAA(found[ii].Name,
             0.5 * (vv1.X + vv2.X), 0.5 * (vv1.Y + vv2.Y), 0.5 * (vv1.Z + vv2.Z),
-            MarkerType.Center));
+            MarkerType.Rectangular));
         }
       }
 

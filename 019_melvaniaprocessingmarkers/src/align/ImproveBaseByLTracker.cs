@@ -122,9 +122,9 @@ namespace melvania.processing.markers.align
                     ln_y[LMatr] = p1.Y - p2.Y;
                     ln_z[LMatr] = p1.Z - p2.Z;
 
-                    A.AddLine(ln_x);
-                    A.AddLine(ln_y);
-                    A.AddLine(ln_z);
+                    A.AddLine(ln_x, 1.0);
+                    A.AddLine(ln_y, 1.0);
+                    A.AddLine(ln_z, 1.0);
 
                 }
                 // Weak rows of weight 0.01 pull the range terms toward zero, so they stay

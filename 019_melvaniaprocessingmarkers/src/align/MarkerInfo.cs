@@ -30,7 +30,7 @@ namespace melvania.processing.markers.align
         /// <summary>
         /// Тип маркера
         /// </summary>
-		internal MarkerType Type = MarkerType.Reflecting;
+		internal MarkerType Type = MarkerType.Rectangular;
         /// <summary>
         /// Сумма
         /// </summary>
@@ -176,7 +176,7 @@ namespace melvania.processing.markers.align
 			var nmrk = 0;
 			var sc = new VD3(0.0,0.0,0.0);
 			string name = null;
-			var mt = MarkerType.Surface;
+			var mt = MarkerType.Unknown;
 			var sph = new VD3(0.0,0.0,0.0);
 			
 			foreach (var b in _base)

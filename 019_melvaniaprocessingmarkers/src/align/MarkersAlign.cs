@@ -533,12 +533,12 @@ namespace melvania.processing.markers.align
             mset.Trans = M;
             foreach( MarkerCorr mk in mset.Markers )
             {
-                if( mk.status >= MarkerCorr.STATUS.STATUS_NORMALALIGNMENT )
+                if( mk.status >= MarkerCorr.STATUS.STATUS_BADNORMAL )
                 {
                     VD3 mgiv = mk.MBase.Point3D;
                     mk.MGiven.Point3D = M.Apply( ref mgiv );
                     mk.SetDist();
-                    if( mk.status >= MarkerCorr.STATUS.STATUS_SPHERICALALIGNMENT )
+                    if( mk.status >= MarkerCorr.STATUS.STATUS_FARDIST )
                     {
                         if( mk.dist > mset.ddmax )
                         {

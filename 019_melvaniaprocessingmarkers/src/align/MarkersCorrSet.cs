@@ -222,8 +222,8 @@ namespace melvania.processing.markers.align
                 var spgb = GetSpt(middle, _defl, true);
                 var spgf = GetSpt(fpt, _defl, true);
 
-                M.MBase = new MarkerAA(sName, MarkerType.MRK_UNKNOWN, middle, spgb);
-                M.MGiven = new MarkerAA(sName, MarkerType.MRK_UNKNOWN, fpt, spgf);
+                M.MBase = new MarkerAA(sName, MarkerType.Unknown, middle, spgb);
+                M.MGiven = new MarkerAA(sName, MarkerType.Unknown, fpt, spgf);
                 M.status = MarkerCorr.STATUS.STATUS_ACCEPTED;
                 nlist.Add(M);
             }
@@ -367,7 +367,7 @@ namespace melvania.processing.markers.align
                 {
                     // A placeholder found marker keeps names aligned when no found marker has this
                     // name.
-                    Markers[i].MFound = new MarkerAA(nam, 0, 0, 0, MarkerType.MRK_NOTDEFINED);
+                    Markers[i].MFound = new MarkerAA(nam, 0, 0, 0, MarkerType.Nomarker);
                     Markers[i].status = MarkerCorr.STATUS.STATUS_NOTFOUND;
                     continue;
                 }
@@ -388,12 +388,12 @@ namespace melvania.processing.markers.align
             for (int i = 0; i < Markers.Length; i++)
             {
                 Markers[i].MFound = new MarkerAA(mrk[i]);
-                if (mrk[i].Type == MarkerType.MRK_NOTDEFINED)
+                if (mrk[i].Type == MarkerType.Nomarker)
                     Markers[i].status = MarkerCorr.STATUS.STATUS_NOTFOUND;
                 else
                 {
                     Markers[i].SetDist();
-                    if (mrk[i].Type == MarkerType.MRK_POINT)
+                    if (mrk[i].Type == MarkerType.Rectangular)
                     {
                         if (mrk[i].qual > qual_max)
                             Markers[i].status = MarkerCorr.STATUS.STATUS_REJECTED;

@@ -93,7 +93,7 @@ namespace melvania.processing.markers.io
             continue;
           }
 
-        _mrk.Add(new MarkerAA(_l[_namecol], InvDouble.Parse(_l[_xcol]), InvDouble.Parse(_l[_ycol]), InvDouble.Parse(_l[_zcol]), MarkerType.Scan));
+        _mrk.Add(new MarkerAA(_l[_namecol], InvDouble.Parse(_l[_xcol]), InvDouble.Parse(_l[_ycol]), InvDouble.Parse(_l[_zcol]), MarkerType.Rectangular));
         }
       }
 
@@ -414,7 +414,7 @@ namespace melvania.processing.markers.io
     var y = InvDouble.Parse(ll[ind + 1]) * scale;
     var z = InvDouble.Parse(ll[ind + 2]) * scale;
 
-    return new MarkerAA(name, x, y, z, MarkerType.Scan);
+    return new MarkerAA(name, x, y, z, MarkerType.Rectangular);
     }
   //***********************************************************************
   public static List<MarkerAA> ReadFileBin(FileStream inp)
@@ -446,9 +446,9 @@ namespace melvania.processing.markers.io
 
       switch (_ty)
         {
-        case 'R': _t = MarkerType.Scan; break;
-        case 'S': _t = MarkerType.Screw; break;
-        case 'C': _t = MarkerType.Cross; break;
+        case 'R': _t = MarkerType.Rectangular; break;
+        case 'S': _t = MarkerType.Spherical; break;
+        case 'C': _t = MarkerType.Circular; break;
         }
 
       var _bt = _rdr.ReadByte();
@@ -523,9 +523,9 @@ namespace melvania.processing.markers.io
       char _t = 'U';
       switch (_mk.Type)
         {
-        case MarkerType.Scan: _t = 'R'; break;
-        case MarkerType.Cross: _t = 'C'; break;
-        case MarkerType.Screw: _t = 'S'; break;
+        case MarkerType.Rectangular: _t = 'R'; break;
+        case MarkerType.Circular: _t = 'C'; break;
+        case MarkerType.Spherical: _t = 'S'; break;
         }
 
       _wtr.Write((byte)_t);

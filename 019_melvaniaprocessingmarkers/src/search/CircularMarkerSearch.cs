@@ -301,7 +301,7 @@ namespace melvania.processing.markers.search
             double D = m_Dis[p.X, p.Y];
             if (D <= 0) D += 4294967296.0;
             var P = m_RSP.GetPoint(p.X, p.Y, D);
-            var mrk = new MarkerAA("", P.X, P.Y, P.Z, MarkerType.Vertical)
+            var mrk = new MarkerAA("", P.X, P.Y, P.Z, MarkerType.Circular)
             {
                 p1 = r * D * m_cf,
                 px = p.X,

@@ -52,7 +52,7 @@ namespace melvania.processing.markers.search
                 XX = (new VD3(x, y, _R)).FromSpherical();
                 // The prefix increment numbers the names from "$$1" in array order, and each point
                 // is typed Calc, not Obj.
-                l.Add(new MarkerAA("$$" + ++j, XX.X, XX.Y, XX.Z, MarkerType.Calc));
+                l.Add(new MarkerAA("$$" + ++j, XX.X, XX.Y, XX.Z, MarkerType.Rectangular));
             }
             return l;
         }        

@@ -369,7 +369,7 @@ namespace melvania.processing.markers.search
                 LogWin.Default.Log.WriteLine("Marker: {7} {8} C: {0} R: {1:F0} npt: {2} part: {6:F3} disp: {3:F0} axcf: {4:F6} qual: {5:F6}",
                     s.Ctr, s.R, s.npt, s.disp, s.axcoeff, s.mqual, s.spart, s.x, s.y);
 
-                resm[i] = new MarkerAA("", s.Ctr.X, s.Ctr.Y, s.Ctr.Z, MarkerType.Sphere)
+                resm[i] = new MarkerAA("", s.Ctr.X, s.Ctr.Y, s.Ctr.Z, MarkerType.Spherical)
                 {
                     qual = s.mqual, 
                     PointSph = s.SphCtr, 
