@@ -171,7 +171,9 @@ namespace nsMarkersAlign2 {
 
             foreach (MrkSet set in m_sets)
                 set.SaveTraFile();
-            SaveNewBase();
+            // Without -output there is no new base file (and no csv report) to write.
+            if (m_outname != null)
+                SaveNewBase();
             LogWin.Default.LogEx.WriteLine("Align Markers - ready: {0:G}, {1} markers found", DateTime.Now, m_newbase.Count);
         }
         private void SetBestFileAsNewBase() {
