@@ -400,7 +400,7 @@ namespace melvania.processing.markers.align
     public static int[,] Find3DMarkersByBase(MarkerAA[] _mbase,
       RSPadCS _rsp, bool _dbl, out string[] _bref, string _fnmrk = null)
     {
-      // Base markers with "P" in their name are preferred; without any, all Center markers are
+      // Base markers with "P" in their name are preferred; without any, all Rectangular markers are
       // used.
       var _allmrks = _mbase.Where(x => { return x.Name.IndexOf("P") >= 0; });
 

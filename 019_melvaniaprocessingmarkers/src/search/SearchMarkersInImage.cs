@@ -51,7 +51,7 @@ namespace melvania.processing.markers.search
                 y = _gr.YGrid.IToD(m.Y);
                 XX = (new VD3(x, y, _R)).FromSpherical();
                 // The prefix increment numbers the names from "$$1" in array order, and each point
-                // is typed Calc, not Obj.
+                // is typed Rectangular.
                 l.Add(new MarkerAA("$$" + ++j, XX.X, XX.Y, XX.Z, MarkerType.Rectangular));
             }
             return l;
