@@ -17,58 +17,8 @@ namespace melvania.lib.Interfaces
         Double DirAngle { get; }
     }
 
-    /// <summary>
-    /// Copies every field from another IUSBCameraData; a null argument throws
-    /// NullReferenceException.
-    /// </summary>
-    public class USBCameraData : IUSBCameraData
-    {
-        public USBCameraData(IUSBCameraData _in)
-        {
-            Type = _in.Type;
-            Name = _in.Name;
-            SelectKey = _in.SelectKey;
-            HAngle = _in.HAngle;
-            DirAngle = _in.DirAngle;
-        }
-
-        #region IUSBCameraData Members
-
-        public String Type { get; set; }
-
-        public String Name { get; set; }
-
-        public String SelectKey { get; set; }
-
-        public Double HAngle { get; set; }
-
-        public Double DirAngle { get; set; }
-
-        #endregion
-    }
     #endregion
     #region BNO Control
-    /// <summary>
-    /// Holds one ADC10 channel's scaling pair A and B with its units and description.
-    /// </summary>
-    public class ADC10_Parameter
-    {
-
-        public ADC10_Parameter(double _A, double _B, int _Channel, string _Units, string _Descr)
-        {
-            A = _A;
-            B = _B;
-            Channel = _Channel;
-            Units = _Units;
-            Descr = _Descr;
-        }
-
-        public double A;
-        public double B;
-        public int Channel;
-        public string Units;
-        public string Descr;
-    }
     #endregion
 
     #region IModuleDescription

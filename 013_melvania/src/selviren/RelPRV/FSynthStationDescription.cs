@@ -133,6 +133,20 @@ namespace melvania.lib.RelPRV
         {
             m_f = _f;
         }
+
+        #region IFilterRange Members
+
+        public double FreqHigh
+        {
+            get { return m_f.HighFrequency; }
+        }
+
+        public double FreqLow
+        {
+            get { return m_f.LowFrequency; }
+        }
+
+        #endregion
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using melvania.lib;
 using melvania.lib.RelPRV;
-using vfyerror;
 
 using norlania.lib.math;
 
@@ -1931,7 +1930,7 @@ namespace zendenix.verify
 
 			XmlNode refnodeforerr = ExtractCommonTopNodes();
 			m_deflection = CheckDeflectionSystemType(refnodeforerr);
-			if(m_deflection == DEFLECTIONSYSTEM.NOTDEFINED)
+			if(m_deflection == DEFLECTIONSYSTEM.UNDEF)
 			{
 				m_verrors.RaiseVfyEvent(refnodeforerr, eventcode.MINOR_ERROR, "Deflection system type not defined");
 			}
@@ -2003,16 +2002,16 @@ namespace zendenix.verify
 		{
 			XmlNode n;
 
-			// The Cartesian system needs no correction group. Both spherical variants share the
-			// same group.
+			// A scanner without a deflection system needs no correction group. The spherical and
+			// OEMDeflectionA systems share the same group.
 			switch(m_deflection)
 			{
 					
-			case DEFLECTIONSYSTEM.CARTESIAN_ONESTEP_DUPLEX: return;
-			case DEFLECTIONSYSTEM.SPHERICAL_TWOSTEP_DUPLEX: 
+			case DEFLECTIONSYSTEM.None: return;
+			case DEFLECTIONSYSTEM.SPHERICAL: 
 				n = (XmlNode) m_topnodest["corrgrp:corr:SphericalDeflectionSystemGroup"];
 				break;
-			case DEFLECTIONSYSTEM.SPHERICAL_TWOSTEP_SIMPLEX:
+			case DEFLECTIONSYSTEM.OEMDeflectionA:
 				n = (XmlNode) m_topnodest["corrgrp:corr:SphericalDeflectionSystemGroup"];
 				break;
 			default: 

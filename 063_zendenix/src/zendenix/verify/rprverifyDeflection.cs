@@ -40,13 +40,13 @@ namespace zendenix.verify
 						switch (xat.Value)
 						{
 						case "None":
-							retVal = DEFLECTIONSYSTEM.DSNONE;
+							retVal = DEFLECTIONSYSTEM.None;
 							break;
 						case "Spherical":
-							retVal = DEFLECTIONSYSTEM.DSSPHERICAL;
+							retVal = DEFLECTIONSYSTEM.SPHERICAL;
 							break;
 						case "OEMDeflectionA":
-							retVal = DEFLECTIONSYSTEM.DSOEMDEFLECTIONA;
+							retVal = DEFLECTIONSYSTEM.OEMDeflectionA;
 							break;
 						default:
 							retVal = (DEFLECTIONSYSTEM)(-1);

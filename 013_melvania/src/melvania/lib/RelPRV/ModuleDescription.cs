@@ -4,8 +4,6 @@ using System.Reflection;
 
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRVClasses;
-using melvania.lib.HWT;
-using melvania.lib.HWU;
 
 namespace melvania.lib.RelPRV
 {
@@ -793,10 +791,10 @@ namespace melvania.lib.RelPRV
 		{
 			get
 			{
-				// An empty or missing mode means BYPASS; any other unknown text makes Enum.Parse
+				// An empty or missing mode means A0; any other unknown text makes Enum.Parse
 				// throw.
 				if(m_pars.ConvolutionMode=="" || m_pars.ConvolutionMode==null)
-					return CONVMODE.BYPASS;
+					return CONVMODE.A0;
 
 				return (CONVMODE) Enum.Parse(typeof(CONVMODE), m_pars.ConvolutionMode);
 			}

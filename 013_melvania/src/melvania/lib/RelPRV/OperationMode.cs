@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace melvania.lib.RelPRV
 {
-	public class OperationMode : melvania.lib.Interfaces.IOperationMode
+	public class OperationMode : IOperationMode
 	{
 
 		PARAMETERS m_zendenix=null;

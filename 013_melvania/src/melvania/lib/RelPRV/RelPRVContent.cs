@@ -619,7 +619,7 @@ namespace melvania.lib.RelPRV
                 return ba8xm.ConvMode;
             }
             // Defaults used when no BA8X module is configured.
-            return CONVMODE.PHASE;
+            return CONVMODE.A0;
         }
         public double GetFCrystal()
         {

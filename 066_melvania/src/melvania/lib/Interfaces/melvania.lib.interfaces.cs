@@ -1895,20 +1895,13 @@ namespace melvania.lib.Interfaces
         // empty
     }
 
+    /// <summary>
+    /// Marks a station as a frequency synthesizer board (fsyH, fsyLL, fsyHH); its implementers
+    /// (FSynthStationDescription) add no members of their own.
+    /// </summary>
     public interface IFSynthStationDescription : IStationDescription
     {
-        /// <summary>
-        /// Crystal and grid frequencies that bound the multiplier and divider limits below.
-        /// </summary>
-        Double Fcrystal { get; }
-        Double Fgrd { get; }
-        Double GetNoHet_LowerFrequencyLimit();
-        Double GetUpperFrequencyLimit();
-        Int32 GetMS_MAX();
-        Int32 GetMC_MAX();
-        Int32 GetMR_MAX();
-        Int32 GetADC_MAX();
-        IOscillator GetDefaultOscillator();
+        // empty
     }
 
     /// <summary>
@@ -1933,4 +1926,62 @@ namespace melvania.lib.Interfaces
         public melvania.sc.ScanLib.TSensor Role { get; set; }
         public Int32 Index { get; set; }
     };
+}
+
+namespace melvania.lib.Interfaces
+{
+    /// <summary>
+    /// Copies every field from another IUSBCameraData; a null argument throws
+    /// NullReferenceException.
+    /// </summary>
+    public class USBCameraData : IUSBCameraData
+    {
+        public USBCameraData(IUSBCameraData _in)
+        {
+            Type = _in.Type;
+            Name = _in.Name;
+            SelectKey = _in.SelectKey;
+            HAngle = _in.HAngle;
+            DirAngle = _in.DirAngle;
+        }
+
+        #region IUSBCameraData Members
+
+        public String Type { get; set; }
+
+        public String Name { get; set; }
+
+        public String SelectKey { get; set; }
+
+        public Double HAngle { get; set; }
+
+        public Double DirAngle { get; set; }
+
+        #endregion
+    }
+}
+
+namespace melvania.lib.Interfaces
+{
+    /// <summary>
+    /// Holds one ADC10 channel's scaling pair A and B with its units and description.
+    /// </summary>
+    public class ADC10_Parameter
+    {
+
+        public ADC10_Parameter(double _A, double _B, int _Channel, string _Units, string _Descr)
+        {
+            A = _A;
+            B = _B;
+            Channel = _Channel;
+            Units = _Units;
+            Descr = _Descr;
+        }
+
+        public double A;
+        public double B;
+        public int Channel;
+        public string Units;
+        public string Descr;
+    }
 }

@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using melvania.lib.RSParm;
-using norlania.hwlib.bus;
 
 using norlania.lib.math.scan;
 
-using melvania.sc.ScanLib;
 
 using melvania.lib.Interfaces;
 
@@ -18,7 +15,7 @@ namespace melvania.lib.RelPRV {
     /// DeflectionSystemIdentificationType, where None is 0, so values cannot be cast between the
     /// two.
     /// </summary>
-    public enum DEFLECTIONSYSTEM {UNDEF=-1,SPHERICAL,OEMDeflectionA,None};
+    public enum DEFLECTIONSYSTEM {UNDEF=-1,SPHERICAL,OEMDeflectionA,None,HiSpeed};
 
     /// <summary>
     /// Read-only description of the deflection unit a configuration uses.

@@ -1637,3 +1637,11 @@ namespace melvania.lib.RelPRV
         }
     }
 }
+
+namespace melvania.lib.RelPRV
+{
+    public interface IExtractable
+    {
+        PARAMETERS RootNode { get; }
+    }
+}

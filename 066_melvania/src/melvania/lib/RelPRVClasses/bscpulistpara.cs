@@ -1722,3 +1722,772 @@ namespace melvania.lib.RelPRVClasses
 		}
 	}
 }
+
+namespace melvania.lib.RelPRVClasses
+{
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class FBOlympusCameraType  {
+        
+        private string typeField;
+        
+        private string nameField;
+        
+        private double hAngleField;
+        
+        private double dirAngleField;
+        
+        public FBOlympusCameraType() {
+            this.dirAngleField = 0;
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Type {
+            get {
+                return this.typeField;
+            }
+            set {
+                this.typeField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Name {
+            get {
+                return this.nameField;
+            }
+            set {
+                this.nameField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double HAngle {
+            get {
+                return this.hAngleField;
+            }
+            set {
+                this.hAngleField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.ComponentModel.DefaultValueAttribute(0D)]
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double DirAngle {
+            get {
+                return this.dirAngleField;
+            }
+            set {
+                this.dirAngleField = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class FBTmlActivatorType  {
+        
+        private bool enabledField;
+        
+        private bool enabledFieldSpecified;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool Enabled {
+            get {
+                return this.enabledField;
+            }
+            set {
+                this.enabledField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool EnabledSpecified {
+            get {
+                return this.enabledFieldSpecified;
+            }
+            set {
+                this.enabledFieldSpecified = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class FBFreqType  {
+        
+        private bool enabledField;
+        
+        private bool enabledFieldSpecified;
+        
+        private double dfField;
+        
+        private bool dfFieldSpecified;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool Enabled {
+            get {
+                return this.enabledField;
+            }
+            set {
+                this.enabledField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool EnabledSpecified {
+            get {
+                return this.enabledFieldSpecified;
+            }
+            set {
+                this.enabledFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double DF {
+            get {
+                return this.dfField;
+            }
+            set {
+                this.dfField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool DFSpecified {
+            get {
+                return this.dfFieldSpecified;
+            }
+            set {
+                this.dfFieldSpecified = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class HVParametersType  {
+        
+        private double hV_AField;
+        
+        private double hV_BField;
+        
+        private double hV_T0Field;
+        
+        private int hV_V0Field;
+        
+        private string opModeKeyField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double HV_A {
+            get {
+                return this.hV_AField;
+            }
+            set {
+                this.hV_AField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double HV_B {
+            get {
+                return this.hV_BField;
+            }
+            set {
+                this.hV_BField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double HV_T0 {
+            get {
+                return this.hV_T0Field;
+            }
+            set {
+                this.hV_T0Field = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int HV_V0 {
+            get {
+                return this.hV_V0Field;
+            }
+            set {
+                this.hV_V0Field = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string OpModeKey {
+            get {
+                return this.opModeKeyField;
+            }
+            set {
+                this.opModeKeyField = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class HVCorrectionPCType  {
+        
+        private HVParametersType[] parametersField;
+        
+        private bool enabledField;
+        
+        private bool enabledFieldSpecified;
+        
+        private bool autoField;
+        
+        private bool autoFieldSpecified;
+        
+        private bool hasAutoModeField;
+        
+        private bool hasAutoModeFieldSpecified;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("Parameters")]
+        public HVParametersType[] Parameters {
+            get {
+                return this.parametersField;
+            }
+            set {
+                this.parametersField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool Enabled {
+            get {
+                return this.enabledField;
+            }
+            set {
+                this.enabledField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool EnabledSpecified {
+            get {
+                return this.enabledFieldSpecified;
+            }
+            set {
+                this.enabledFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool Auto {
+            get {
+                return this.autoField;
+            }
+            set {
+                this.autoField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool AutoSpecified {
+            get {
+                return this.autoFieldSpecified;
+            }
+            set {
+                this.autoFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public bool HasAutoMode {
+            get {
+                return this.hasAutoModeField;
+            }
+            set {
+                this.hasAutoModeField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool HasAutoModeSpecified {
+            get {
+                return this.hasAutoModeFieldSpecified;
+            }
+            set {
+                this.hasAutoModeFieldSpecified = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class CBUSModuleType  {
+        
+        private ProcessorsType processorsField;
+        
+        private ModuleNameType nAMEField;
+        
+        private SynthTypes fS_TypeField;
+        
+        private bool fS_TypeFieldSpecified;
+        
+        private string mODULE_DESCRField;
+        
+        private string mODULE_IDField;
+        
+        private int hWModifyNField;
+        
+        private bool hWModifyNFieldSpecified;
+        
+        private int mODULE_SNField;
+        
+        private bool mODULE_SNFieldSpecified;
+        
+        private int mODULE_VERField;
+        
+        private bool mODULE_VERFieldSpecified;
+        
+        private MODULE_STRUCTURE_Type mODULE_STRUCTUREField;
+        
+        private bool mODULE_STRUCTUREFieldSpecified;
+        
+        private MODULE_PROTOCOL_Type mODULE_PROTOCOLField;
+        
+        private bool mODULE_PROTOCOLFieldSpecified;
+        
+        /// <remarks/>
+        public ProcessorsType Processors {
+            get {
+                return this.processorsField;
+            }
+            set {
+                this.processorsField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public ModuleNameType NAME {
+            get {
+                return this.nAMEField;
+            }
+            set {
+                this.nAMEField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public SynthTypes FS_Type {
+            get {
+                return this.fS_TypeField;
+            }
+            set {
+                this.fS_TypeField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool FS_TypeSpecified {
+            get {
+                return this.fS_TypeFieldSpecified;
+            }
+            set {
+                this.fS_TypeFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string MODULE_DESCR {
+            get {
+                return this.mODULE_DESCRField;
+            }
+            set {
+                this.mODULE_DESCRField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string MODULE_ID {
+            get {
+                return this.mODULE_IDField;
+            }
+            set {
+                this.mODULE_IDField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int HWModifyN {
+            get {
+                return this.hWModifyNField;
+            }
+            set {
+                this.hWModifyNField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool HWModifyNSpecified {
+            get {
+                return this.hWModifyNFieldSpecified;
+            }
+            set {
+                this.hWModifyNFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int MODULE_SN {
+            get {
+                return this.mODULE_SNField;
+            }
+            set {
+                this.mODULE_SNField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool MODULE_SNSpecified {
+            get {
+                return this.mODULE_SNFieldSpecified;
+            }
+            set {
+                this.mODULE_SNFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public int MODULE_VER {
+            get {
+                return this.mODULE_VERField;
+            }
+            set {
+                this.mODULE_VERField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool MODULE_VERSpecified {
+            get {
+                return this.mODULE_VERFieldSpecified;
+            }
+            set {
+                this.mODULE_VERFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public MODULE_STRUCTURE_Type MODULE_STRUCTURE {
+            get {
+                return this.mODULE_STRUCTUREField;
+            }
+            set {
+                this.mODULE_STRUCTUREField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool MODULE_STRUCTURESpecified {
+            get {
+                return this.mODULE_STRUCTUREFieldSpecified;
+            }
+            set {
+                this.mODULE_STRUCTUREFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public MODULE_PROTOCOL_Type MODULE_PROTOCOL {
+            get {
+                return this.mODULE_PROTOCOLField;
+            }
+            set {
+                this.mODULE_PROTOCOLField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool MODULE_PROTOCOLSpecified {
+            get {
+                return this.mODULE_PROTOCOLFieldSpecified;
+            }
+            set {
+                this.mODULE_PROTOCOLFieldSpecified = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="hwc")]
+    public class CameraType  {
+        
+        private object itemField;
+        
+        private ItemChoiceType itemElementNameField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("FBOlympusHWSwitchBt22", typeof(FBOlympusCameraType))]
+        [System.Xml.Serialization.XmlElementAttribute("FBBlueFox3CameraSet", typeof(FBBlueFox3CameraSetType))]
+        [System.Xml.Serialization.XmlElementAttribute("FBDMMCameraSet", typeof(FBDMMCameraSetType))]
+        [System.Xml.Serialization.XmlElementAttribute("FbOlympusHwSwitch", typeof(FBOlympusCameraType))]
+        [System.Xml.Serialization.XmlChoiceIdentifierAttribute("ItemElementName")]
+        public object Item {
+            get {
+                return this.itemField;
+            }
+            set {
+                this.itemField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public ItemChoiceType ItemElementName {
+            get {
+                return this.itemElementNameField;
+            }
+            set {
+                this.itemElementNameField = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="corr")]
+    public class CameraParamsType  {
+        
+        private double[] positionField;
+        
+        private double[] parametersField;
+        
+        private string idField;
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double[] Position {
+            get {
+                return this.positionField;
+            }
+            set {
+                this.positionField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double[] Parameters {
+            get {
+                return this.parametersField;
+            }
+            set {
+                this.parametersField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Id {
+            get {
+                return this.idField;
+            }
+            set {
+                this.idField = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="corr")]
+    public class TiltSensorType  {
+        
+        private double coeffXField;
+        
+        private double coeffYField;
+        
+        private double angleXField;
+        
+        private double angleYField;
+        
+        private double delayField;
+        
+        private string tCorrField;
+        
+        public TiltSensorType() {
+            this.delayField = 0;
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double CoeffX {
+            get {
+                return this.coeffXField;
+            }
+            set {
+                this.coeffXField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double CoeffY {
+            get {
+                return this.coeffYField;
+            }
+            set {
+                this.coeffYField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double AngleX {
+            get {
+                return this.angleXField;
+            }
+            set {
+                this.angleXField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double AngleY {
+            get {
+                return this.angleYField;
+            }
+            set {
+                this.angleYField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        [System.ComponentModel.DefaultValueAttribute(0D)]
+        public double Delay {
+            get {
+                return this.delayField;
+            }
+            set {
+                this.delayField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string TCorr {
+            get {
+                return this.tCorrField;
+            }
+            set {
+                this.tCorrField = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="corr")]
+    public class DelayInfoType  {
+        
+        private double absDelayField;
+        
+        private double coeffDelayField;
+
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double AbsDelay {
+            get {
+                return this.absDelayField;
+            }
+            set {
+                this.absDelayField = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public double CoeffDelay {
+            get {
+                return this.coeffDelayField;
+            }
+            set {
+                this.coeffDelayField = value;
+            }
+        }
+    }
+}

@@ -134,7 +134,7 @@ namespace melvania.sc.registry
 			sScanGuid = "{" + sScanGuid + "}"; 
 
 			string sScanType = "Torsara";
-			if (ent.DeflectionSystem == melvania.lib.RelPRV.DeflectionSystem.HiSpeed)
+			if (ent.DeflectionSystem == melvania.lib.RelPRV.DEFLECTIONSYSTEM.HiSpeed)
 			{
 				sScanType = "TorsaraHS";
 			}
@@ -181,7 +181,7 @@ namespace melvania.sc.registry
 			rsFile.file = sZendenix;
 			rsFile.ps = ent.ProcessingClass;
 
-			if (ent.DeflectionSystem == melvania.lib.RelPRV.DeflectionSystem.HiSpeed)
+			if (ent.DeflectionSystem == melvania.lib.RelPRV.DEFLECTIONSYSTEM.HiSpeed)
 			{
 				sScanType = "TorsaraHS";
 			}

@@ -8,10 +8,6 @@ using melvania.lib.RelPRVClasses;
 
 namespace melvania.lib.RelPRV
 {
-    public interface IExtractable
-    {
-        PARAMETERS RootNode { get; }
-    }
 
     public class ZENDENIXMerge
     {
