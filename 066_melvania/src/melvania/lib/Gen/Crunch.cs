@@ -179,8 +179,8 @@ namespace melvania.lib.Gen
 
 			byte last = pswd[0];
 			int k = 0;					// string pointer
-			int c = pswd.Length;
-			int da = s.Length-c;
+			int c = 0;					// password index, as in InCrunch
+			int da = s.Length-pswd.Length;
 			char [] chs = new char[da];
 
 			while( k<da )
