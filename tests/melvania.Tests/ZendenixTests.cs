@@ -54,8 +54,14 @@ namespace melvania.Tests
 
             var again = new RelPrvContent(saved);
             Assert.Equal(7, PhZ(again.Content, "HQ;MQ", "FH0"));
-            Assert.Equal(35, PhZ(again.Content, "HQ;MQ", "FL"));
-            Assert.Equal("Standard", again.DefaultConfigName);
+
+            // Everything else the file holds comes back as it was.
+            var expected = new XmlDocument();
+            expected.Load(Scanner);
+            ((XmlAttribute)expected.SelectSingleNode("//*[local-name()='C.PhaseInfo'][@FreqTypeKey='FH0']/@PhZ")).Value = "7";
+            var actual = new XmlDocument();
+            actual.Load(saved);
+            Assert.Equal(expected.DocumentElement.OuterXml, actual.DocumentElement.OuterXml);
         }
 
         [Fact]
