@@ -17,16 +17,22 @@ namespace melvania.Tests
     /// Input: zendenix/scanner.zendenix (scanner 4711, modes HQ and MQ, two phase corrections,
     /// with its CheckSum) and zendenix/correction.cor (one phase correction for HQ/FH0).
     /// </summary>
-    public class ZendenixTests
+    public class ZendenixTests : IDisposable
     {
         static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix");
         static string Scanner { get { return Path.Combine(Data, "scanner.zendenix"); } }
 
-        static string TempFile(string name)
+        readonly string m_tmp = Path.Combine(Path.GetTempPath(), "melvania.Tests." + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "melvania.Tests." + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return Path.Combine(dir, name);
+            if (Directory.Exists(m_tmp)) Directory.Delete(m_tmp, true);
+        }
+
+        string TempFile(string name)
+        {
+            Directory.CreateDirectory(m_tmp);
+            return Path.Combine(m_tmp, name);
         }
 
         static int PhZ(PARAMETERS p, string mode, string freq)
