@@ -48,6 +48,21 @@ namespace melvania.lib.Interfaces
     /// Base for 3 types of frequency synthesizer boards (fsyH, fsyLL, fsyHH)
     ///summary overview of Synth module descriptions and former DFBFSynthHDescription
 
+    public interface IFSynthStationDescription : IStationDescription
+    {
+        /// <summary>
+        /// Crystal and grid frequencies that bound the multiplier and divider limits below.
+        /// </summary>
+        Double Fcrystal { get; }
+        Double Fgrd { get; }
+        Double GetNoHet_LowerFrequencyLimit();
+        Double GetUpperFrequencyLimit();
+        Int32 GetMS_MAX();
+        Int32 GetMC_MAX();
+        Int32 GetMR_MAX();
+        Int32 GetADC_MAX();
+        IOscillator GetDefaultOscillator();
+    }
     #endregion
 
     #region IRayDeflectorSetter
