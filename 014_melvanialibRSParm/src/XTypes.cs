@@ -14,25 +14,18 @@ namespace melvania.lib.RSParm
   //   <Parm name="Axes"><Vector separator="," maxsize="3"><Double/></Vector></Parm>
   // </DEFINE>
 
-  /// <remarks/>
   [XmlRoot("DEFINE", IsNullable = false)]
   public class XParmGroupT
   {
-    /// <remarks/>
     [XmlElement("Parm")]
     public XParmT[] Parm;
   }
 
-  /// <remarks/>
   public class XParmT
   {
-    /// <remarks/>
     public string Description;
-    /// <remarks/>
     public string Render;
-    /// <remarks/>
     public string Units;
-    /// <remarks/>
     [XmlElement("Bool", typeof(XTypeBoolT))]
     [XmlElement("Int", typeof(XTypeIntT))]
     [XmlElement("Emb", typeof(XTypeEmbT))]
@@ -43,104 +36,76 @@ namespace melvania.lib.RSParm
     [XmlElement("TextEnum", typeof(XTypeTextEnumT))]
     [XmlElement("IntEnum", typeof(XTypeIntEnumT))]
     public XTypeT Item;
-    /// <remarks/>
     [XmlAttribute]
     public string name;
   }
 
-  /// <remarks/>
   public class XTypeT
   {
   }
 
-  /// <remarks/>
   public class XTypeBoolT : XTypeT
   {
-    /// <remarks/>
     [XmlAttribute]
     public bool @default;
-    /// <remarks/>
     [XmlIgnore]
     public bool defaultSpecified;
   }
 
-  /// <remarks/>
   public class XTypeIntT : XTypeT
   {
-    /// <remarks/>
     [XmlAttribute]
     public int @default;
-    /// <remarks/>
     [XmlIgnore]
     public bool defaultSpecified;
-    /// <remarks/>
     [XmlAttribute]
     public int minval;
-    /// <remarks/>
     [XmlIgnore]
     public bool minvalSpecified;
-    /// <remarks/>
     [XmlAttribute]
     public int maxval;
-    /// <remarks/>
     [XmlIgnore]
     public bool maxvalSpecified;
   }
 
-  /// <remarks/>
   public class XTypeEmbT : XTypeIntT
   {
   }
 
-  /// <remarks/>
   public class XTypeDoubleT : XTypeT
   {
-    /// <remarks/>
     [XmlAttribute]
     public double @default;
-    /// <remarks/>
     [XmlIgnore]
     public bool defaultSpecified;
-    /// <remarks/>
     [XmlAttribute]
     public double minval;
-    /// <remarks/>
     [XmlIgnore]
     public bool minvalSpecified;
-    /// <remarks/>
     [XmlAttribute]
     public double maxval;
-    /// <remarks/>
     [XmlIgnore]
     public bool maxvalSpecified;
   }
 
-  /// <remarks/>
   public class XTypeTextT : XTypeT
   {
-    /// <remarks/>
     [XmlAttribute]
     public string @default;
-    /// <remarks/>
     [XmlAttribute]
     public int minlen;
-    /// <remarks/>
     [XmlIgnore]
     public bool minlenSpecified;
-    /// <remarks/>
     [XmlAttribute]
     public int maxlen;
-    /// <remarks/>
     [XmlIgnore]
     public bool maxlenSpecified;
   }
 
-  /// <remarks/>
   public class XTypeFilenameT : XTypeTextT
   {
   }
 
-  /// <remarks/>
   public class XTypeVectorT : XTypeT
   {
     public XTypeVectorT()
@@ -157,39 +122,29 @@ namespace melvania.lib.RSParm
     [XmlElement("TextEnum", typeof(XTypeTextEnumT))]
     [XmlElement("IntEnum", typeof(XTypeIntEnumT))]
     public XTypeT Item;
-    /// <remarks/>
     [XmlAttribute]
     [DefaultValue(",")]
     public string separator;
-    /// <remarks/>
     [XmlAttribute]
     public int minsize;
-    /// <remarks/>
     [XmlIgnore]
     public bool minsizeSpecified;
-    /// <remarks/>
     [XmlAttribute]
     public int maxsize;
-    /// <remarks/>
     [XmlIgnore]
     public bool maxsizeSpecified;
   }
 
-  /// <remarks/>
   public class XTypeTextEnumT : XTypeT
   {
-    /// <remarks/>
     [XmlElement("EnumValue")]
     public string[] EnumValue;
-    /// <remarks/>
     [XmlAttribute]
     public string @default;
   }
 
-  /// <remarks/>
   public class XTypeIntEnumT : XTypeT
   {
-    /// <remarks/>
     [XmlElement("EnumValue")]
     public XTypeIntEnumTEnumValue[] EnumValue;
     /// <remarks>label of the default value</remarks>
@@ -197,10 +152,8 @@ namespace melvania.lib.RSParm
     public string @default;
   }
 
-  /// <remarks/>
   public class XTypeIntEnumTEnumValue
   {
-    /// <remarks/>
     [XmlAttribute]
     public int number;
     /// <remarks>label</remarks>
