@@ -1,7 +1,6 @@
 using System;
 
 using melvania.lib.Interfaces;
-using melvania.lib.Collections ;
 using melvania.sc.ScanLib;
 using melvania.sc.Deflection;
 using melvania.sc.HWCore;

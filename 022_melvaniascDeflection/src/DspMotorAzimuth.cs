@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms ;
 
-using bsdebug;
 using melvania.lib.Interfaces;
 using melvania.sc.HWCore ;
 using melvania.sc.ScanLib;

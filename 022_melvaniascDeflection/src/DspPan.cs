@@ -2,11 +2,9 @@ using System;
 using System.Windows.Forms ;
 
 using melvania.lib.Interfaces;
-using melvania.lib.StopWatch ;
 using melvania.sc.ScanLib ;
 using melvania.sc.HWCore ;
 using melvania.sc.Deflection ;
-using melvania.sc.Analyzer ;
 
 
 namespace melvania.sc.Deflection

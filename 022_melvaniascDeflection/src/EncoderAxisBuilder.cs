@@ -1,6 +1,4 @@
-using bsdebug;
 using melvania.lib.Interfaces;
-using melvania.lib.Collections ;
 using melvania.sc.ScanLib;
 using melvania.sc.Deflection;
 using melvania.sc.HWCore;

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 
-using melvania.lib.Comm;
-using melvania.lib.Helpers;
-using melvania.lib.Typing;
 
 using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;

@@ -1,7 +1,6 @@
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
 using melvania.lib;
-using norlania.interop;
 using melvania.sc;
 using melvania.lib.Interfaces;
 

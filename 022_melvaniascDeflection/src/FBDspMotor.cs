@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using melvania.sc.HWCore;
 using melvania.sc.DspInfo;
 using melvania.lib.Interfaces;
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.HWEnv;
 
 namespace melvania.sc.Deflection

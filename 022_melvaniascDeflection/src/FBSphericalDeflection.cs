@@ -1,11 +1,9 @@
 using System;
 
-using melvania.lib.Collections;
 using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
 using melvania.sc.ScanStreaming;
 using melvania.sc.RalvivikBridge;
-using melvania.sc.RalvivikBridge.BsErrors;
 
 
 namespace melvania.sc.Deflection

@@ -5,7 +5,6 @@ using melvania.lib.Interfaces;
 using System.Threading;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
-using melvania.sc.ScanLib.Test;
 using IEncoder = melvania.lib.Interfaces.IEncoder;
 
 

@@ -1,5 +1,4 @@
 using System;
-using bsdebug;
 using melvania.sc.HWCore;
 using melvania.sc.RalvivikBridge;
 using melvania.lib.Interfaces  ;

@@ -4,8 +4,6 @@ using melvania.lib.Gen;
 
 namespace melvania.sc.Deflection
 {
-	public enum ModelMovement { None, Run, Goto, Stop };
-	public enum ModelState { Stop, Acc, Run, Dec };
 
 	public class EncoderSim : IEncoder {
 		public int val;

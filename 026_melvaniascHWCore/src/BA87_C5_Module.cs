@@ -3,10 +3,7 @@
 using System.Timers;
 
 using melvania.lib.HWEnv;
-using melvania.lib.system;
-using melvania.lib.calc.math;
 using melvania.lib;
-using melvania.lib.formats;
 
 #endregion // using
 namespace melvania.sc.HWCore

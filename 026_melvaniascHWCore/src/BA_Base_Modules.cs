@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 
 using melvania.lib.HWEnv;
-using melvania.lib.HWEnv.McBsp;
 using StrCnv = System.Convert;
 using Trace = melvania.lib.HWEnv.HWDebugging.Trace;
 

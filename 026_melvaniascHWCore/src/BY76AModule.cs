@@ -4,7 +4,6 @@ using norlania.lib.system;
 using melvania.lib.Gen;
 using melvania.lib.Interfaces;
 using LibUsbDotNet;
-using StreamFormats;
 
 namespace melvania.sc.HWCore
 {

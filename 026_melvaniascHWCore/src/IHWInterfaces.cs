@@ -204,8 +204,6 @@ namespace melvania.sc.HWCore
          
     }
     //--------------------------------------------------------------------------
-    public delegate void DeviceStateChanged(INotifiable dev,bool ready);
-    //--------------------------------------------------------------------------
     public delegate bool AngleCallback(int ctr, int time);
     //--------------------------------------------------------------------------
     public interface INotifiable

@@ -4,7 +4,6 @@ using melvania.lib.HWEnv;
 
 using LibUsbDotNet;
 using LibUsbDotNet.Main;
-using LibUsbDotNet.Descriptors;
 
 using System.Threading;
 

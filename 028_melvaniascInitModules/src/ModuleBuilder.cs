@@ -4,7 +4,6 @@ using melvania.lib.Interfaces;
 using System;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
-using melvania.lib.PublishedInterfaces;
 
 #endregion
 

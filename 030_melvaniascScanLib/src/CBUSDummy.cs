@@ -1,7 +1,5 @@
-using StreamFormats;
 
 using melvania.lib.Interfaces;
-using melvania.lib.system;
 
 namespace melvania.sc.ScanLib
 {

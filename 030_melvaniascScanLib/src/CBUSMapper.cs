@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using norlania.hw.cbuslib;
 using melvania.lib.Interfaces;
 
 namespace melvania.sc.ScanLib

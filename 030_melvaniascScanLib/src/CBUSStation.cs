@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using melvania.sc.HWCore;
-using melvania.lib.Hardware.CBUS;
 
 namespace melvania.sc.ScanLib
 {

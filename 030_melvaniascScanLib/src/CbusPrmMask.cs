@@ -1,7 +1,5 @@
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
-using melvania.sc.HWCore.TypedParameters;
-using melvania.sc.HWCore.TypedModules;
 
 namespace melvania.sc.ScanLib
 {

@@ -8,9 +8,6 @@ namespace melvania.sc.ScanLib
 	using melvania.lib.Interfaces;
 	using melvania.lib.RelPRV;
 	using norlania.lib.math.scan;
-using melvania.sc.HWCore.TypedParameters;
-using melvania.sc.HWCore.TypedModules;
-using melvania.sc.ScanLib.Instruments;
 using melvania.lib.Gen;
 
 

@@ -1,8 +1,5 @@
 using melvania.lib.Gen;
 using melvania.sc.ScanStreaming;
-using melvania.sc.HWCore.TypedParameters;
-using melvania.sc.HWCore.TypedResources;
-using melvania.sc.HWCore.TypedModules;
 
 namespace melvania.sc.ScanLib
 {

@@ -4,8 +4,6 @@ namespace melvania.sc.ScanLib
 {
     using HWCore;
 	using melvania.lib.Interfaces;
-using melvania.sc.HWCore.TypedParameters;
-using melvania.sc.HWCore.TypedModules;
 
 	/// <summary>
 	/// Fan block on a bus station. In emulation mode it keeps the state locally instead of talking

@@ -1,8 +1,6 @@
 namespace melvania.sc.ScanLib
 {
     using HWCore;
-using melvania.sc.HWCore.TypedParameters;
-using melvania.sc.HWCore.TypedModules;
 
 
 	public class FBModulation : CBUSFunctionalBlock

@@ -4,8 +4,6 @@
 using System;
 using melvania.sc.HWCore;
 using melvania.lib.HWEnv;
-using melvania.lib.Utils;
-using norlania.ScannerBase;
 using melvania.lib.Gen;
 
 

@@ -1,5 +1,4 @@
 using melvania.sc.HWCore;
-using norlania.ScannerBase;
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 

@@ -1,7 +1,6 @@
 using System;
 using melvania.sc.HWCore;
 using System.IO.Ports;
-using norlania.valsato.hwpanel;
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 

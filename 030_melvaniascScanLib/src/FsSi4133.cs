@@ -1,11 +1,9 @@
 using System;
 using melvania.sc.HWCore;
 using System.IO.Ports;
-using norlania.valsato.hwpanel;
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
-using melvania.sc.ScanComponent;
 
 namespace melvania.sc.ScanLib
 {

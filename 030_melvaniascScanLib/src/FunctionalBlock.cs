@@ -3,7 +3,6 @@ using System.Collections;
 using System.Timers;
 
 using melvania.sc.HWCore;
-using melvania.lib.Hardware.CBUS;
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 

@@ -3,7 +3,6 @@ using System.Collections;
 namespace melvania.sc.ScanLib
 {
 	using melvania.lib.HWEnv;
-using melvania.sc.HWCore.TypedParameters;
 
 	/// <summary>
 	/// Parameter table keyed by name. A duplicate name throws on add.

@@ -5,16 +5,11 @@ namespace melvania.sc.ScanLib
 {
 	using melvania.lib.HWEnv;
 	using melvania.lib.RelPRV;
-	using BY71;
 	using System.ComponentModel.Design;
 using norlania.lib.math.scan;
 using melvania.lib.Interfaces;
-using melvania.sc.ScanLib.BMpsChain;
-using melvania.sc.ScanLib.Instruments;
 using melvania.lib.Gen;
-using melvania.sc.HWCore.Types;
 using melvania.sc.HWCore;
-using melvania.sc.HWCore.TypedModules;
 
 /// <summary>
 /// Singleton-style registry of functional blocks and stations. The most recently constructed

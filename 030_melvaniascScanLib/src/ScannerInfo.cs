@@ -3,7 +3,6 @@ using melvania.sc.HWCore;
 using melvania.lib.Streaming;
 using System.IO.Ports;
 using norlania.lib.system;
-using norlania.valsato.hwpanel;
 using melvania.lib.Gen;
 using melvania.lib.HWEnv;
 using melvania.lib.RelPRV;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Drawing.Imaging;
 
-using norlania.valsato.hwpanel;
 using melvania.sc.ScanLib;
 using melvania.lib.Gen;
 using norlania.lib.math;

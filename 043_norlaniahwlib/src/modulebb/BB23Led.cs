@@ -1,3 +1,4 @@
+using norlania.hwlib.module;
 using norlania.hwlib.unit;
 
 namespace norlania.hwlib.modulebb

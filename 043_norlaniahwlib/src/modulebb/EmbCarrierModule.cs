@@ -41,7 +41,21 @@ namespace norlania.hwlib.modulebb
 		MP_STATE2 = 41,
 
 		MP_LIGHT0 = 42,
-		MP_LIGHT1 = 43
+		MP_LIGHT1 = 43,
+
+		// power, switch and link pins (Port("SCPWR"), Port("ESW0"), ...)
+		SYPWR = 17,
+		SCPWR = 18,
+		USBM = 19,
+		OVER = 20,
+		CPUGO = 21,
+		ESW0 = 26,
+		ESW1 = 27,
+		ESW2 = 28,
+		LinkBEOK = 31,
+		BT0 = 36,
+		BT1 = 37,
+		BT2 = 38
 	}
 
 	/// <summary>
@@ -67,7 +81,27 @@ namespace norlania.hwlib.modulebb
 		ESW2 = 5,
 		ESW3 = 6,
 		CPUOK = 7,
-		AC_OK = 8
+		AC_OK = 8,
+
+		// the packed button bits above (BB23Module), read as one signal like BB22Module's signal 7
+		BUTTONS = 7,
+
+		// power, switch and link pins (Port("SCPWR"), Port("BEEP"), ...)
+		EVTN = 15,
+		WiFi = 16,
+		SYPWR = 17,
+		SCPWR = 18,
+		USBM = 19,
+		OVER = 20,
+		CPUGO = 21,
+		BEEP = 22,
+		SDCARD = 23,
+		CPUON = 24,
+		ESW0 = 26,
+		IGNORE = 30,
+		LinkOK = 31,
+		SDINS = 32,
+		BT = 33
 	};
 
 	/// <summary>
@@ -81,7 +115,12 @@ namespace norlania.hwlib.modulebb
 		BTN_ABORT = 38,
 		
 		SC_DAT0_PU = 27,
-		SC_DAT0_OPEN_DRAIN = 28
+		SC_DAT0_OPEN_DRAIN = 28,
+
+		ESW1 = 27,
+		ESW2 = 28,
+		BT1 = 37,
+		BT2 = 38
 	};
 
 #endregion

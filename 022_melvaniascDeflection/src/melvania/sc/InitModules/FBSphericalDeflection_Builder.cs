@@ -4,11 +4,9 @@ using System.Windows.Forms;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
 
-using bsdebug;
 using melvania.lib.RelPRV;
 using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
-using melvania.sc.Laser;
 using melvania.sc.Deflection;
 using melvania.sc.ScanLib;
 using melvania.sc.RalvivikBridge;

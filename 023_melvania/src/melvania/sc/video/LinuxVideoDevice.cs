@@ -4,7 +4,6 @@ using AForge.Video;
 using AForge.Video.DirectShow;
 using melvania.lib.Interfaces;
 using melvania.lib.HWEnv;
-using melvania.Gen;
 
 namespace melvania.sc.video
 {

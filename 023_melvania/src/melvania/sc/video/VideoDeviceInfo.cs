@@ -7,7 +7,6 @@ namespace melvania.sc.video
 {
     using melvania.lib;
     using AForge.Video.DirectShow;
-    using melvania.lib.HWEnv.video;
 
     /// <summary>
     /// Enumerates DirectShow video input devices; the moniker string serves as the device path

@@ -1,6 +1,5 @@
 using System;
 using St = melvania.lib.Streaming;
-using norlania.ScanTypes;
 using melvania.lib.Streaming;
 using melvania.lib.HWEnv;
 using norlania.lib.math;

@@ -12,9 +12,7 @@ using BYTE = System.Byte;
 using UINT = System.UInt32;
 using LONG = System.Int32;
 using DWORD = System.UInt32;
-using melvania.lib.IntCustomTypes;
 using norlania.lib.math.scan;
-using melvania.lib.UnmanagedHelpers;
 using melvania.lib.HWEnv;
 namespace melvania.sc.ScanStreaming
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using norlania.ban;
 
 
 namespace norlania.hwlib.module {
