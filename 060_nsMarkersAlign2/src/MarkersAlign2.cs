@@ -88,7 +88,7 @@ namespace nsMarkersAlign2 {
             m_sets = files.ConvertAll(x => new MrkSet(x));
             // At least 3 markers are needed to define a 3D transformation, so smaller sets are
             // dropped.
-            m_sets = m_sets.FindAll(x => x.Mrks.Count >= 3);    // remove MrkSets with count < 3
+            m_sets = m_sets.FindAll(x => x.Mrks != null && x.Mrks.Count >= 3);    // remove empty MrkSets and those with count < 3
             m_outname = outname;
 
             if (xbase != null) {

@@ -128,6 +128,40 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void MarkersAlign2_BaseInMetresWithoutUnitsLine()
+        {
+            // the units found by the first matching pass stand when the second ('^') pass has no markers
+            MarkerIO.SaveFile(F("base.mrk"), Seen(new Matr(), "R", 0, 1, 2, 3, 4, 5, 6, 7, 8, 9).ConvertAll(m => m * 1e-6), null, false);
+            MarkerIO.SaveFile(F("a.mrk"), Seen(TA, "A", 0, 1, 2, 3, 4, 5, 6, 7), null, false);
+            MarkerIO.SaveFile(F("b.mrk"), Seen(TB, "B", 2, 3, 4, 5, 6, 7, 8, 9), null, false);
+            MarkerIO.SaveFile(F("c.mrk"), Seen(TA * TB, "C", 1, 3, 5, 7, 9), null, false);
+            RunMarkersAlign2("-base:" + F("base.mrk") + "::m", "-output:" + F("newbase.mrk"), F("a.mrk"), F("b.mrk"), F("c.mrk"));
+            AssertSameMatr(TA, Matr.LoadMatr(F("a.tra")), 10);
+            AssertSameMatr(TA * TB, Matr.LoadMatr(F("c.tra")), 10);
+        }
+
+        [Fact]
+        public void MarkersAlign2_DropsEmptyMarkerFile()
+        {
+            MarkerIO.SaveFile(F("base.mrk"), Seen(new Matr(), "R", 0, 1, 2, 3, 4, 5, 6, 7, 8, 9), null, false);
+            MarkerIO.SaveFile(F("a.mrk"), Seen(TA, "A", 0, 1, 2, 3, 4, 5, 6, 7), null, false);
+            MarkerIO.SaveFile(F("b.mrk"), Seen(TB, "B", 2, 3, 4, 5, 6, 7, 8, 9), null, false);
+            File.WriteAllText(F("e.mrk"), "");
+            RunMarkersAlign2("-base:" + F("base.mrk"), "-output:" + F("newbase.mrk"), F("a.mrk"), F("e.mrk"), F("b.mrk"));
+            AssertSameMatr(TB, Matr.LoadMatr(F("b.tra")), 10);
+            Assert.False(File.Exists(F("e.tra")));
+        }
+
+        [Fact]
+        public void Constellations_NoMatchGivesNoTransform()
+        {
+            Constell3DReport rep;
+            MarkerAA[,] corr;
+            Assert.Null(Constellations3D.FindBestTrans(Seen(new Matr(), "B", 0, 1), Seen(TA, "D", 2, 3), 50000, 0, true, true, out rep, out corr));
+            Assert.Null(corr);
+        }
+
+        [Fact]
         public void CrossSearch_FindsDrawnMarkerCentres()
         {
             int[,] C = { { 100, 80 }, { 300, 200 }, { 520, 150 }, { 650, 300 } };

@@ -34,7 +34,7 @@ namespace melvania.processing.markers.align
 		}
 		/// <summary>
 		/// Joins the results of both passes. Column 0 already indexes _M1, and column 1 is remapped
-		/// from a sublist index to an _M2 index. A null input contributes no rows.
+		/// from a sublist index to an _M2 index. A null input contributes no rows; no rows at all give null.
 		/// </summary>
 		int[,] ConstructAllPairs(int[,] pairs0, int[,] pairs1, List<MarkerAA> _M)
 		{
@@ -44,6 +44,7 @@ namespace melvania.processing.markers.align
 			if (pairs0 != null) nPairs0 += pairs0.GetLength(0);
 			if (pairs1 != null) nPairs1 += pairs1.GetLength(0);
 			nPairs = nPairs0 + nPairs1;
+			if (nPairs == 0) return null;
 			int[,] ret = new int[nPairs, 2];
 			int i = 0;
 			for ( ; i < nPairs0; i++)
@@ -92,14 +93,17 @@ namespace melvania.processing.markers.align
 					M2c.RemoveAll ( ( MarkerAA x ) => x.Name.IndexOf ( '^' ) < 0 );
 					_P2 = M2c.ConvertAll<VD3> ( TO );
 				}
+				double cf = 1.0;
 				if (_useAngles)
 				{
-					pairs = Corr3D.GetCorr ( P1,  _P2, _lim * 1e7, _vlim, true, out unitCf );
+					pairs = Corr3D.GetCorr ( P1,  _P2, _lim * 1e7, _vlim, true, out cf );
 				}
 				else
 				{
-					pairs = _usePos?Corr3D.Get3DByPos ( P1, _P2, _lim ):Corr3D.GetCorr ( P1,  _P2, _lim, _vlim, _setUnits, out unitCf );
+					pairs = _usePos?Corr3D.Get3DByPos ( P1, _P2, _lim ):Corr3D.GetCorr ( P1,  _P2, _lim, _vlim, _setUnits, out cf );
 				}
+				// The unit factor is the one of the pass that matched.
+				if (pairs != null && pairs.Length > 0) unitCf = cf;
 				if (ik == 0)
 				{
 					pairs0 = pairs;

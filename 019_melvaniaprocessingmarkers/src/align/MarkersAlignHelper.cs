@@ -355,8 +355,8 @@ namespace melvania.processing.markers.align
             files = files.FindAll(delegate(string x) { return File.Exists(x); });
             m_sets = files.ConvertAll<MrkSet>(delegate(string x)
                 { return new MrkSet(x,m_log); });
-            // Sets with fewer than three markers cannot define a transform, so they are dropped.
-            m_sets = m_sets.FindAll(delegate(MrkSet x) { return x.Mrks.Count >= 3; });
+            // Empty sets and those with fewer than three markers cannot define a transform, so they are dropped.
+            m_sets = m_sets.FindAll(delegate(MrkSet x) { return x.Mrks != null && x.Mrks.Count >= 3; });
             m_outname = outname;
             if ( xbase != null)
             {
