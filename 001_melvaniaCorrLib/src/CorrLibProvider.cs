@@ -45,8 +45,8 @@ namespace melvania.CorrLib
             CSv = new float[ANGS_PER_TURN, 2];
             for (int ax = 0; ax < ANGS_PER_TURN; ax++)
             {
-                double cx = Math.Cos(ax * MyMath.PI2 / ANGS_PER_TURN);
-                double sx = Math.Sin(ax * MyMath.PI2 / ANGS_PER_TURN);
+                double cx = Math.Cos(ax * Const.RADIANS_PER_CIRCLE / ANGS_PER_TURN);
+                double sx = Math.Sin(ax * Const.RADIANS_PER_CIRCLE / ANGS_PER_TURN);
                 CSv[ax, 0] = (float)cx;
                 CSv[ax, 1] = (float)sx;
             }

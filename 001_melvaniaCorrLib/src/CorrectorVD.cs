@@ -1,4 +1,3 @@
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.Interfaces;
 using norlania.lib.math;
 using System;

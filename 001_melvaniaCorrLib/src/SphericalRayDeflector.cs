@@ -174,7 +174,7 @@ namespace melvania.CorrLib
 
 		private void SetGeometry()
 		{
-			double CS = Const.ANGLE_SEC_TO_RAD;
+			double CS = Const.RADIANS_PER_CIRCLE / Const.ARCSEC_PER_CIRCLE;
 
 			AxPt.Y = AxPt.Z = 0;
 			AxPt.X = MirrorAxisShift;
@@ -230,7 +230,7 @@ namespace melvania.CorrLib
 							2.0*cAx*sAx*Fourier[i*FOURIER_LENGTH+4];
 				}
 
-				double	CS = Const.ANGLE_SEC_TO_RAD;
+				double	CS = Const.RADIANS_PER_CIRCLE / Const.ARCSEC_PER_CIRCLE;
 				double	y = ppbuf[1] * CS;
 				double	z = ppbuf[0] * CS;
 
@@ -312,7 +312,7 @@ namespace melvania.CorrLib
 
 			if ( FourierPan!=null )
 			{
-				double CS = Const.ANGLE_SEC_TO_RAD;
+				double CS = Const.RADIANS_PER_CIRCLE / Const.ARCSEC_PER_CIRCLE;
 				// The pan harmonic correction is phased relative to the pan zero (m_ay plus
 				// m_zpan), so it follows the same zero as the pan table.
 				double	CX = MyMath.CosFromUnits( oay-m_ay-m_zpan );
@@ -668,7 +668,7 @@ namespace melvania.CorrLib
 						for( int j=0; j<corr.DPan.Length/2; j++ )
 							x += (corr.DPan[2*j]*Math.Cos( ph*(j+1) ) + 
 								corr.DPan[2*j+1]*Math.Sin( ph*(j+1) ))
-							* Const.ONE_SEC_UNITS;
+							* Const.UNITS_PER_ARCSEC;
 						inst.PanCorr[i] += MyMath.Round(x);
 					}
 				}
@@ -689,7 +689,7 @@ namespace melvania.CorrLib
 
 		public void SetAX(double val)
 		{
-			m_ax = Const.ExpandAngleSign( MyMath.IRound(val*Const.ONE_SEC_UNITS) );
+			m_ax = Const.ExpandAngleSign( MyMath.IRound(val*Const.UNITS_PER_ARCSEC) );
 		}
 
 		public void SetEncoderCoeff(double val)
@@ -746,7 +746,7 @@ namespace melvania.CorrLib
 			// start without a range check.
 			MirrCorr = new int[lv+1];
 			for( int i=0; i<lv; i++ )
-				MirrCorr[i] = MyMath.IRound( v[i]*Const.ONE_SEC_UNITS );
+				MirrCorr[i] = MyMath.IRound( v[i]*Const.UNITS_PER_ARCSEC );
 			MirrCorr[lv] = MirrCorr[0];
 			LMirrCorr = lv;
 		}
@@ -754,7 +754,7 @@ namespace melvania.CorrLib
 		{
 			PanCorr = new int[lv+1];
 			for( int i=0; i<lv; i++ )
-				PanCorr[i] = MyMath.IRound( v[i]*Const.ONE_SEC_UNITS );
+				PanCorr[i] = MyMath.IRound( v[i]*Const.UNITS_PER_ARCSEC );
 			PanCorr[lv] = PanCorr[0];
 			LPanCorr = lv;
 		}
@@ -774,7 +774,7 @@ namespace melvania.CorrLib
 		/// </summary>
 		public double GetAX()
 		{
-			return m_ax/Const.ONE_SEC_UNITS;
+			return m_ax/Const.UNITS_PER_ARCSEC;
 		}
 
 		public bool HavePanZero()
@@ -800,7 +800,7 @@ namespace melvania.CorrLib
 				return null;
 			int[] res = new int[LMirrCorr];
 			for (int i = 0; i < LMirrCorr; i++)
-				res[i] = MyMath.IRound(MirrCorr[i] / Const.ONE_SEC_UNITS);
+				res[i] = MyMath.IRound(MirrCorr[i] / Const.UNITS_PER_ARCSEC);
 			return res;
 		}
 		/// <summary>
@@ -813,7 +813,7 @@ namespace melvania.CorrLib
 				return null;
 			int[] res = new int[LPanCorr];
 			for (int i = 0; i < LPanCorr; i++)
-				res[i] = MyMath.IRound(PanCorr[i] / Const.ONE_SEC_UNITS);
+				res[i] = MyMath.IRound(PanCorr[i] / Const.UNITS_PER_ARCSEC);
 			return res;
 		}
 		/// <summary>

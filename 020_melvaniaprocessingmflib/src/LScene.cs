@@ -5,13 +5,11 @@ using System.Drawing.Imaging;
 
 using melvania.lib.RelPRV;
 using melvania.lib.Interfaces;
-using melvania.lib.PublishedInterfaces;
 
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.math.scan;
 using VD3=norlania.lib.math.geom.VD3;
-using PSeq=System.Collections.Generic.IEnumerable<melvania.lib.Gen.IPoint>;
 
 namespace melvania.processing.mflib
 {

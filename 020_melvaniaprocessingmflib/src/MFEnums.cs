@@ -1,5 +1,4 @@
 using System;
-using melvania.lib.config;
 using melvania.lib.Gen;
 using melvania.lib.RelPRV;
 using norlania.lib.math;

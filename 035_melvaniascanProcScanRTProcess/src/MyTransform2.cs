@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.HWEnv;
 using norlania.lib.math.geom;
 using norlania.lib.math;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.HWEnv;
 using norlania.lib.math.geom;
 using norlania.lib.math;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using melvania.lib.RelPRV;
-using melvania.lib.math.scan;
 
 
 namespace melvania.processing.mflib.common

@@ -6,6 +6,12 @@ using norlania.lib.math.geom;
 
 namespace melvania.processing.mflib.common
 {
+	/// <summary>
+	/// A task for one pass over the scan (MFHelper.BuildPack); the subscene picks the chain by its type.
+	/// </summary>
+	public interface IMFParamsPack
+	{
+	}
 }
 
 namespace melvania.processing.mflib.work

@@ -60,6 +60,10 @@ namespace melvania.processing.mflib.common {
 	
 	public struct MFResolvedPoint {
 		public int Flag;
+		// Flag bits, as PTFlags numbers them
+		public const int Ready = (int)PTFlags.PT_Set, FilteredP = (int)PTFlags.PT_ExportMask, UserMask = (int)PTFlags.PT_UserMask,
+			AMinFilter = (int)PTFlags.PT_AMin, AMaxFilter = (int)PTFlags.PT_AMax, DMinFilter = (int)PTFlags.PT_DMin, DMaxFilter = (int)PTFlags.PT_DMax,
+			CrackFlag = (int)PTFlags.PT_Crack, SmallArea = (int)PTFlags.PT_MinArea, CorrData = (int)PTFlags.PT_Contr, CorrAmp = (int)PTFlags.PT_ContrAmp;
 		public int AX, AY, Amp, Dist;
 		
 		public void Clear() {

@@ -6,7 +6,6 @@ using System.Collections;
 using melvania.CorrLib;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.Gen;
 using melvania.processing.mflib.work;
 

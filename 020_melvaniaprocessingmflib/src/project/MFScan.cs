@@ -247,7 +247,7 @@ namespace melvania.processing.mflib.project
                 ((IProgress)LogWin.Default).SetText("Ready");
                 LogWin.Default.Log.WriteLine("Marker Processing: done. Time={0}", DateTime.Now - start);
                 m_procTail[pass].GetMarkerInfo();
-                Tube.SortedPointers freqs = Conf.FreqsForPass(pass);
+                int[] freqs = Conf.FreqsForPass(pass);
                 foreach (int f in freqs)
                     ret.AddRange(m_procTail[pass].GetMarkerLog(f));
             }
@@ -406,7 +406,7 @@ namespace melvania.processing.mflib.project
                 ret[k, k] = 1;
             double d; double z;
             // tilt
-            if ((_orient & (int)OrientConst.MXScanTilt) != 0 && HaveTilt)
+            if ((_orient & (int)CloudOrientation.UseTilt) != 0 && HaveTilt)
             {
                 // d is the horizontal length of the tilt vector; when it is 0 the tilt is vertical
                 // and no rotation is applied.
@@ -421,7 +421,7 @@ namespace melvania.processing.mflib.project
                 }
             }
             // roll
-            if ((_orient & (int)OrientConst.MXRoll) != 0)
+            if ((_orient & (int)CloudOrientation.AbsPan) != 0)
             {
                 SphericalAngle upz = Head.GetUPZ();
                 // Roll is the UPZ angle minus ZPI, with the sign flipped for an inverted pan.
@@ -430,8 +430,8 @@ namespace melvania.processing.mflib.project
                     d = -d;
                 _rt(ret, 0, 1, Math.Cos(d), Math.Sin(d));
             }
-            bool xytop = ((_orient & (int)OrientConst.MXScanTop) != 0);
-            bool zview = ((_orient & (int)OrientConst.MXScanView) != 0);
+            bool xytop = ((_orient & (int)CloudOrientation.YUp) != 0);
+            bool zview = ((_orient & (int)CloudOrientation.Alternative) != 0);
             if (xytop || zview)
             {
                 if (m_przup) {
@@ -524,7 +524,7 @@ namespace melvania.processing.mflib.project
                         sp.SetTiltSetter(SetTilt);
                     sp.SetXTSetter(SetXTalk);
                 }
-                MFSingleProcessPoint spp = new MFSingleProcessPoint(Conf, support: true);
+                MFSingleProcessPoint spp = new MFSingleProcessPoint(Conf, true);
                 sp.SetProcessor(spp);
                 spp.AddArea(area);
                 m_procTail[npass] = spp;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 
 using melvania.CorrLib;
+using melvania.lib.Interfaces;
 using melvania.lib.Gen;
 using melvania.processing.markers;
 using melvania.processing.mflib.common;
@@ -49,7 +50,7 @@ namespace melvania.processing.mflib.project {
          }
       }
       private void _SetAngles(ScanAreas areas) {
-         SphericalResolution Rez = Scan.PStart;
+         int Rez = Scan.PStart;
          Angles = UniteVert(areas.Angles);
          NAreas = Angles.GetLength(0);
          SetResolvedPoints();
@@ -136,19 +137,19 @@ namespace melvania.processing.mflib.project {
          if (coord.Length == 0) {
             return new MarkerAA[] { };
          }
-         SysaVio.Deflector Dfl = Scan.Conf.Deflector;
+         IRayDeflector Dfl = Scan.Conf.Deflector;
          int N = coord.Length;
          List<SphericalAngle> v = new List<SphericalAngle>();
          int nareas = 0;
          LogWin.Default.Log.WriteLine("Start Searching by coord {0}", N);
-         int MaxNMarkers = _opt.RMax;
+         int MaxNMarkers = (int)_opt.RMax;
 
          int Rch = _opt.SSize / 2;
 
          for (int j = 0; j < N; j++) {
             MarkerAA ma = coord[j];
             ma.DisplayString(20);
-            SphericalCoordinates spc = ma.PointSph;
+            VD3 spc = ma.PointSph;
 
             int dAlpha = Rch;
             int dBeta = Rch;
@@ -159,7 +160,7 @@ namespace melvania.processing.mflib.project {
             double distribute = ma.p1;
             // Only flat disks keep the base window. Every other marker type gets three times the
             // width, e.g. SSize 10 gives Rch 5, then 15.
-            if (ma.Type != MarkerType.FlatDisk) {
+            if (ma.Type != MarkerType.Rectangular) {
                dAlpha *= 3;
             }
             // A nonzero p1 can widen the window but never narrow it. The spread divided by 0.67 of
@@ -219,11 +220,11 @@ namespace melvania.processing.mflib.project {
             return;
          }
          foreach (MarkerAA m in ma) {
-            if (m.Type == MarkerType.Circle) {
+            if (m.Type == MarkerType.Circular) {
                NC++;
-            } else if (m.Type == MarkerType.FlatDisk) {
+            } else if (m.Type == MarkerType.Rectangular) {
                NR++;
-            } else if (m.Type == MarkerType.Sphere) {
+            } else if (m.Type == MarkerType.Spherical) {
                NS++;
             }
          }

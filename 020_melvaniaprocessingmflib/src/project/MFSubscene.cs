@@ -436,7 +436,7 @@ namespace melvania.processing.mflib.project
 	    pack.DFunc = null;
 	    pack.MaxNPoints = int.MaxValue;
 	    // Converts the requested angle step into points per unit angle.
-	    pack.PPD =  Constants.RADperDEG/_res;
+	    pack.PPD =  Math.PI / 180/_res;
 	    pack.SphericalCS = true;
 	    BuildPack(pack);
 	    return pack.Result.RSP;
@@ -513,7 +513,7 @@ namespace melvania.processing.mflib.project
 
 	    for (int i = 0; i < N; i++)
 	    {
-		if ((pd[i].Flag & MFProcessResolvedPoint.DEVICE_VISIBLE) != 0 )
+		if ((pd[i].Flag & MFProcessResolvedPoints.DEVICE_VISIBLE) != 0 )
 		{
 		    // Upper 16 bits of the amplitude form the histogram bin.
 		    int ii = pd[i].Amp >> 16;

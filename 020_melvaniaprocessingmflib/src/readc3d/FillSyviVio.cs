@@ -48,7 +48,7 @@ namespace melvania.processing.mflib.readc3d
 			pars.Name = m_fname;
 			MFC3DFile head = new MFC3DFile(m_fname);
 			head.SetProcessor(this);
-			MFProcHead.Loop(head);
+			MFProcHead.Loop(new MFProcHead[] { head });
 			head.EndProcess();
 		}
 		//======================================================

@@ -462,7 +462,7 @@ namespace melvania.processing.mflib.readc3d
         {
             wantIt = false;
 
-            if(type == MFPtsLineType.MFT_POINT)
+            if(type == MFPtsLineType.Conv)
             {
                 // Marker testing runs before the distance correction, so markers see the
                 // uncorrected distances.

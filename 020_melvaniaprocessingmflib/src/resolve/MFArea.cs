@@ -21,7 +21,7 @@ namespace melvania.processing.mflib.resolve
 
         int[] m_pts;
         int m_lpts, m_lp, m_ic;
-        MFPtsLineType m_pttype = MFPtsLineType.Distance;
+        MFPtsLineType m_pttype = MFPtsLineType.Conv;
         double VRes;
 
         int pstart, pend;       // first and last points of uni-sequence, needed to activate IntPoint, AvgPoint

@@ -117,14 +117,14 @@ namespace melvania.processing.mflib.resolve
 	    
 	    for(int i=0;i<N;i++)
 	    {
-		if((pd[i*lnp] & MFProcessResolvedPoint.DEVICE_VISIBLE) ==0)
+		if((pd[i*lnp] & MFProcessResolvedPoints.DEVICE_VISIBLE) ==0)
 		    continue;
 		// The remembered line from the previous point may be invisible here, so the search
 		// restarts at the first buffered line.
-		if((m_pts[il0].Points[i*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) ==0)
+		if((m_pts[il0].Points[i*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) ==0)
 	        {
 		    il0 = 0; //Search from the beginning, may be time wasting   
-		    for(;(m_pts[il0].Points[i*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) ==0;
+		    for(;(m_pts[il0].Points[i*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) ==0;
 			)
 			if(++il0 == m_nline)
 			{
@@ -142,7 +142,7 @@ namespace melvania.processing.mflib.resolve
 		    for(il0++;il0<m_nline;il0++)
 		    {
 			// check next el
-			if((m_pts[il0].Points[i*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) ==0)
+			if((m_pts[il0].Points[i*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) ==0)
 			    continue;
                         db = pd[i * lnp + 2] - m_pts[il0].Points[i * lpd + 2];
 			if(db < 0)
@@ -170,7 +170,7 @@ namespace melvania.processing.mflib.resolve
 		    while(il00 >= 0)
 		    {
 			// check next el
-			if((m_pts[il00].Points[i*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) ==0)
+			if((m_pts[il00].Points[i*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) ==0)
 			{
 			    il00--;
 			    continue;
@@ -201,14 +201,14 @@ namespace melvania.processing.mflib.resolve
 		if(p1[i*lpd+1] > d0)
 		{
 		// point are on the different sides of bar		
-		    if(i != 0 && (p1[(i-1)*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) != 0)
+		    if(i != 0 && (p1[(i-1)*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) != 0)
 			ri1--;
 		    else
 			goto ignore; // Not compartable - different corners
 		}
 		else
 		{
-		    if(i != N-1 && (p1[(i+1)*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) != 0)
+		    if(i != N-1 && (p1[(i+1)*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) != 0)
 			;
 		    else 
 			goto ignore; // Not compartable - different corners
@@ -222,14 +222,14 @@ namespace melvania.processing.mflib.resolve
 		if(p2[i*lpd+1] > d0)
 		{
 		// point are on the different sides of bar		
-		    if(i != 0  && (p2[(i-1)*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) != 0)
+		    if(i != 0  && (p2[(i-1)*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) != 0)
 			ri2--;
 		    else
 			goto ignore; // Not compartable - different corners
 		}
 		else
 		{
-		    if(i != N-1 && (p2[(i+1)*lpd] & MFProcessResolvedPoint.DEVICE_VISIBLE) != 0)
+		    if(i != N-1 && (p2[(i+1)*lpd] & MFProcessResolvedPoints.DEVICE_VISIBLE) != 0)
 			;
 		    else 
 			goto ignore; // Not compartable - different corners

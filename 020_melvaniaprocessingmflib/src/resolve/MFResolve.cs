@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using melvania.lib.Gen;
-using melvania.lib.PublishedInterfaces.PV;
 using norlania.lib.math;
 using melvania.CorrLib;
-using melvania.CorrLib.WaveLib;
 using melvania.processing.mflib.common;
 
 namespace melvania.processing.mflib.resolve
@@ -184,7 +182,7 @@ namespace melvania.processing.mflib.resolve
             int toff = lpt - 2;
             const double LOW_FR = 0.25;
 
-            if (pts.Type == MFPtsLineType.Distance)
+            if (pts.Type == MFPtsLineType.Conv)
             {
                 int fphase = MyMath.FPack15bitX(LOW_FR);
                 #region Find distinguished between near points "in" and "out" and save results in 32768-channel
@@ -383,7 +381,7 @@ namespace melvania.processing.mflib.resolve
                         }
 
                         AmpDistPT cadpt = new AmpDistPT((double)pt[jj].Amp, dist);
-                        cadpt = m_cvdMain.CorrectAD(cadpt, CorrectionOperation.Amplitude);
+                        cadpt = m_cvdMain.CorrectAD(cadpt, CorrectionOperation.CDistAmpl);
                         pt[jj].Dist = MyMath.Round(cadpt.Dist);
                     }
             }

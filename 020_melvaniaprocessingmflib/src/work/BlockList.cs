@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using norlania.lib.math.io;
 using norlania.lib.math;
-using melvania.lib.PublishedInterfaces;
 
 namespace melvania.processing.mflib.work
 {

@@ -59,7 +59,7 @@ namespace melvania.processing.mflib.work
 			VD3 p = corr.GetPointByFS(arr[ma][pa].AX, arr[ma][pa].AY, arr[ma][pa].Dist);
 			VD3 pDir = p.Normalize();
 			LogWin.Default.Log.WriteLine("*** FindCircular: ax={0:F3}, ay={1:F3}, NX={2}, NY={3}"
-				, arr[ma][pa].AX / (Const.Units360 / 360.0), arr[ma][pa].AY / (Const.Units360 / 360.0), NX, NY);
+				, arr[ma][pa].AX / (Const.UNITS_PER_CIRCLE / 360.0), arr[ma][pa].AY / (Const.UNITS_PER_CIRCLE / 360.0), NX, NY);
 			ArrayList mlist = new ArrayList();
 			int[] lims = FindALimits();
 			// Each amplitude threshold is tried in turn, so the same marker can be found more than
@@ -90,7 +90,7 @@ namespace melvania.processing.mflib.work
 						mark.PointSph = SphCtr;
 						mark.Norm = Norm;
 						mark.qual = Quality * qq;
-						mark.Type = MarkerType.Marker348;
+						mark.Type = MarkerType.Circular;
 						mark.p1 = R;
 						mark.AvgAmp = m_avgamp;
 						mlist.Add(mark);
@@ -211,9 +211,9 @@ namespace melvania.processing.mflib.work
 			bool Ok1 = corr.BackCalc(true, fx, rx, tx, out px1, out py1, out pz1);
 			bool Ok2 = corr.BackCalc(false, fx, rx, tx, out px2, out py2, out pz2);
 			if(Ok1)
-				px1 = MyMath.RFraction(px1, ap0, Const.Units360);
+				px1 = MyMath.RFraction(px1, ap0, Const.UNITS_PER_CIRCLE);
 			if(Ok2)
-				px2 = MyMath.RFraction(px2, ap0, Const.Units360);
+				px2 = MyMath.RFraction(px2, ap0, Const.UNITS_PER_CIRCLE);
 			if(Ok1 || Ok2)
 			{
 				double d1 = Ok1 ? MyMath.sqr(ap0 - MyMath.IRound(px1)) + MyMath.sqr(am0 - MyMath.IRound(py1)) : double.MaxValue;
@@ -375,7 +375,7 @@ namespace melvania.processing.mflib.work
 					c[3] = p.X * p.X + p.Y * p.Y;
 					if(pass > 0 && Math.Abs(best[0] + c[1] * best[1] + c[2] * best[2] - c[3]) > moff)
 						continue;
-					mtr.AddLine(c);
+					mtr.AddLine(c, 1);
 				}
 				mtr.GetBest(best);
 				double mm = 0;
@@ -424,7 +424,7 @@ namespace melvania.processing.mflib.work
 						c[1] = pp.Y;
 						c[2] = pp.Z;
 						c[3] = 1;
-						mtr.AddLine(c);
+						mtr.AddLine(c, 1);
 					}
 				}
 				mtr.GetBest(best);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using bs;
 using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
 using norlania.lib.math;
@@ -259,7 +258,7 @@ namespace melvania.processing.mflib.readc3d
             inf[i] = p[kLInfo++];
             int RM14;
             bool useHR;
-            m_unpack = MFUnpackC5Record.GetProcessor(MFUnpackC5Mode.ExtrOnly, kConst, ndark,
+            m_unpack = MFUnpackC5Record.GetProcessor(MFUnpackC5Mode.FULL_PHP, kConst, ndark,
               m_WindowLength, m_NEnc, 1, out m_LenPt, out RM14, out useHR);
             int kBegin = 0, kEnd = 0;
             int w, n;

@@ -15,7 +15,7 @@ namespace melvania.processing.mflib.work {
                 // From the second value on, each angle is reduced against the current mean with
                 // period TwoPI before it is summed. This keeps angles on both sides of the wrap
                 // from looking far apart.
-                x = MyMath.RFraction(x, d, MyMath.TwoPI);
+                x = MyMath.RFraction(x, d, Const.RADIANS_PER_CIRCLE);
             }
             s += x;
             ss += x * x;

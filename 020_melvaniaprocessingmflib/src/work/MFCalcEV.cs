@@ -111,7 +111,7 @@ namespace melvania.processing.mflib.work
             {
                 // Raw lines carry all frequencies, so the main one is picked; other line types
                 // hold a single value at index 0.
-                int k = type == MFPtsLineType.PT_RAW ? m_mainfr : 0;
+                int k = type == MFPtsLineType.Conv ? m_mainfr : 0;
                 // Amplitude is cut to short; values beyond its range wrap, and negative ones abort
                 // with an exception.
                 short val = (short)pt[k].Amp;
@@ -164,6 +164,14 @@ namespace melvania.processing.mflib.work
 
         }
         public override void Abort() { }
+
+        /// <summary>
+        /// The express view with its scan rectangle; its points come from the deflector.
+        /// </summary>
+        public RSPadCS GetRSPad()
+        {
+            return new RSPadCS(m_rsp, m_cs, m_conf.Deflector.GetPointByFS);
+        }
 
     }
 }

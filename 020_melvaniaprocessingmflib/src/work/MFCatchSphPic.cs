@@ -52,7 +52,7 @@ namespace melvania.processing.mflib.work
 			for(int i=0;i<pts.LPts;i++){
 				int fl=pts.Points[i].Flag;
 
-				if((fl&ResolveFlags.ResolveSuccess)==0){
+				if((fl&MFResolvedPoint.Ready)==0){
 					last=-2;
 					continue;
 				}

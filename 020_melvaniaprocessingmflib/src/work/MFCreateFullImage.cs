@@ -54,7 +54,7 @@ namespace melvania.processing.mflib.work
 			for(int i=0;i<pts.LPts;i++){
 				int fl=p[i].Flag;
 
-				if((fl&ResolveFlags.ResolveSuccess)==0)
+				if((fl&MFResolvedPoint.Ready)==0)
 					continue;
 
 				v=conf.Deflector.GetPointByFS(p[i].AX,p[i].AY,p[i].Dist);

@@ -52,7 +52,7 @@ namespace melvania.processing.mflib.work{
      // coord axis: Z=ray from scanner to point, X -- central horizontal, Y-- centlam vertic
      // Grid ptr
      double Alpha= Grid.XGrid.IToD(uX);// horizontal coord, rad
-     double Beta= Grid.YGrid.IToD(uY)-MyMath.pih;// vert coord
+     double Beta= Grid.YGrid.IToD(uY)-Math.PI / 2;// vert coord
      VD3 P1d=new VD3(Alpha, Beta, iD);
      VD3 Pt1;
      _defl.FromProj(ref P1d,out Pt1);
@@ -131,19 +131,6 @@ namespace melvania.processing.mflib.work{
 
  }
 
- struct BRef:IComparable<BRef> {
-  internal int ind;
-  internal int len;
-  internal short kd, kx, ky;
-  internal short active;
-  public int CompareTo(BRef other){
-   // Sorted by descending length.
-   return -len.CompareTo(other.len);
-  }
-  public int Dist(ref BRef other){
-   return Math.Abs(kd-other.kd)+Math.Abs(kx-other.kx)+Math.Abs(ky-other.ky);
-  }
- }
 
 
 }

@@ -1,5 +1,4 @@
 using System;
-using melvania.processing.mflib.recon;
 using melvania.processing.mflib.common;
 using melvania.lib.Gen;
 using norlania.lib.math;

@@ -1,8 +1,7 @@
 namespace melvania.sc.ScanLib
 {
     /// <summary>
-    /// Sensor roles; values 15 to 17 and 20 to 24 are unassigned and NullRole marks a sensor
-    /// without a role.
+    /// Sensor roles; values 23 and 24 are unassigned and NullRole marks a sensor without a role.
     /// </summary>
     public enum TSensor : int
     {
@@ -21,8 +20,14 @@ namespace melvania.sc.ScanLib
         Exper3 = 12,
         Exper4 = 13,
         Exper5 = 14,
+        Contrast = 15,
+        Lamp1 = 16,
+        Lamp2 = 17,
         Tilt = 18,
         LPWR = 19,
+        CPU = 20,
+        OpticBlock350 = 21,
+        OpticBlock650 = 22,
         NullRole = 25
     }
 }
