@@ -1,0 +1,136 @@
+// Scan processing as the converter joins it: MFHelper.Init reads the header and the parameter file
+// embedded in the scan, BuildPack runs the cloud, point and picture tasks in one pass over the scan
+// (MFC3DFile -> MFSinglePass -> MFSingleProcessPoint -> MFArea -> MFResolve -> MFFiltering ->
+// MF_BTXPartV2/SaveBTXv2, MFSavePoints, MFCreatePartRSP). The outputs are read back and checked
+// against the synthetic wall the scan was made of.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using melvania.processing.mflib.common;
+using melvania.processing.mflib.helper;
+using norlania.lib.math;
+using norlania.lib.math.geom;
+using norlania.lib.math.io;
+using Xunit;
+
+namespace melvania.Tests
+{
+    public class ScanProcessingTests : IClassFixture<ScanProcessingTests.Run>
+    {
+        public class Run : IDisposable
+        {
+            public readonly string Dir = Path.Combine(Path.GetTempPath(), "scanproc-" + Guid.NewGuid().ToString("N"));
+            public readonly MFSavePointCloudPack Btx, Ptb;
+            public readonly MFBuildPicturePack Pic;
+            /// <summary>Air refraction the processing divides the distances by.</summary>
+            public readonly double Refr;
+
+            public Run()
+            {
+                Directory.CreateDirectory(Dir);
+                string c3d = Path.Combine(Dir, "wall.c3d");
+                SyntheticScan.Write(c3d);
+                var h = new MFHelper();
+                h.Init(c3d, null, Dir);
+                Refr = h.GetDefaultRefraction(0.0);
+                h.SetRefraction(Refr);
+                Btx = new MFSavePointCloudPack { Name = Path.Combine(Dir, "wall_ex.btx"), Fmt = "btx" };
+                Ptb = new MFSavePointCloudPack { Name = Path.Combine(Dir, "wall_ex.ptb"), Fmt = "ptb" };
+                Pic = new MFBuildPicturePack { PPD = SyntheticScan.Density, SaveDistance = true };
+                h.BuildPack(new List<IMFParamsPack> { Btx, Ptb, Pic });
+                h.Close();
+            }
+
+            public void Dispose() { Directory.Delete(Dir, true); }
+        }
+
+        readonly Run run;
+        public ScanProcessingTests(Run r) { run = r; }
+
+        // A point (µm) of the processed scan lies on the wall; bright ones lie on a marker (one
+        // grid step of slack at the marker edges).
+        void AssertOnWall(double x, double y, double z, bool bright, double tol)
+        {
+            Assert.InRange(x * run.Refr, SyntheticScan.WallX - tol, SyntheticScan.WallX + tol);
+            if (bright)
+                Assert.True(NearMarker(y * run.Refr, z * run.Refr), $"bright point ({y:F0}, {z:F0}) off the markers");
+        }
+
+        static bool NearMarker(double y, double z)
+        {
+            double slack = SyntheticScan.WallX * Math.PI / 180 / SyntheticScan.Density;
+            foreach (double[] m in SyntheticScan.Markers)
+                if (Math.Abs(y - m[0]) <= SyntheticScan.MarkerHalf + slack && Math.Abs(z - m[1]) <= SyntheticScan.MarkerHalf + slack)
+                    return true;
+            return false;
+        }
+
+        [Fact]
+        public void CloudSavedAsBtxLiesOnTheWall()
+        {
+            Assert.True(run.Btx.Ready);
+            IReadBTX r = ReadBTXHelper.OpenFile(run.Btx.Name);
+            int n = 0, bright = 0;
+            try
+            {
+                BTXPoint[] buf;
+                int col, y0, len;
+                while (r.ReadNextSegmentFloat(out buf, out col, out y0, out len))
+                    for (int i = 0; i < len; i++)
+                    {
+                        if (buf[i].Empty3D) continue;
+                        // Intensity is the squared stored amplitude: markers saturate, the wall does not.
+                        bool b = buf[i].Intensity > 1e9;
+                        AssertOnWall(buf[i].X, buf[i].Y, buf[i].Z, b, 100);
+                        n++;
+                        if (b) bright++;
+                    }
+            }
+            finally { r.Close(); }
+            Assert.True(n > 5000, $"{n} points");
+            Assert.True(bright > 60, $"{bright} marker points");
+        }
+
+        [Fact]
+        public void PointsSavedAsPtbLieOnTheWall()
+        {
+            Assert.True(run.Ptb.Ready);
+            // PTB: 28-byte header (tag, 0, 8, point count, unit in µm, 1, data size), then 12 bytes
+            // per point: x, y, z as 24-bit integers of the unit and a 16-bit intensity.
+            byte[] b = File.ReadAllBytes(run.Ptb.Name);
+            int n = BitConverter.ToInt32(b, 12), unit = BitConverter.ToInt32(b, 16);
+            Assert.Equal(28 + 12 * n, b.Length);
+            Assert.True(n > 5000, $"{n} points");
+            for (int i = 0; i < n; i++)
+            {
+                int o = 28 + 12 * i;
+                int x = b[o] | b[o + 1] << 8 | (sbyte)b[o + 2] << 16;
+                int y = b[o + 3] | b[o + 4] << 8 | (sbyte)b[o + 5] << 16;
+                int z = b[o + 6] | b[o + 7] << 8 | (sbyte)b[o + 8] << 16;
+                int a = BitConverter.ToUInt16(b, o + 9);
+                AssertOnWall((double)x * unit, (double)y * unit, (double)z * unit, a == 32767, unit);
+            }
+        }
+
+        [Fact]
+        public void AmplitudePictureShowsTheWallAndItsMarkers()
+        {
+            RSPadCS pic = run.Pic.Result;
+            Assert.NotNull(pic);
+            var A = (MemS)pic.RSP.GetBedArray("A");
+            var D = (MemI)pic.RSP.GetBedArray("D");
+            int wall = 0, bright = 0;
+            for (int x = 0; x < A.NX; x++)
+                for (int y = 0; y < A.NY; y++)
+                {
+                    if (A[x, y] == 0) continue;
+                    bool b = A[x, y] > (SyntheticScan.WallAmp + SyntheticScan.MarkerAmp) / 2;
+                    VD3 p = pic.GetPoint(x, y, D[x, y]);
+                    AssertOnWall(p.X, p.Y, p.Z, b, 2000);
+                    if (b) bright++; else wall++;
+                }
+            Assert.True(wall > 4000, $"{wall} wall pixels");
+            Assert.True(bright > 60, $"{bright} marker pixels");
+        }
+    }
+}
