@@ -1,6 +1,5 @@
 using melvania.lib.RelPRV;
 using melvania.sc.ScanLib;
-using MP = melvania.sc.ScanLib.FBBuilderProps;
 
 namespace melvania.sc.Deflection
 {

@@ -4,7 +4,6 @@ using melvania.sc.Deflection;
 using melvania.sc.DspInfo;
 using melvania.lib.HWEnv;
 using melvania.lib.Gen;
-using MF = melvania.sc.ScanLib.FBBuilderProps;
 
 namespace melvania.sc.Deflection
 {

@@ -1,5 +1,6 @@
 using melvania.lib.Interfaces;
 using melvania.sc.ScanLib;
+using melvania.sc.HWCore;
 
 namespace melvania.sc.Deflection
 {

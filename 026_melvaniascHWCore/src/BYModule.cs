@@ -1,7 +1,6 @@
 using melvania.lib.StreamFormats;
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
-using SN = melvania.lib.HWEnv.SN;
 using HW = melvania.lib.HWEnv.HWEnv;
 namespace melvania.sc.HWCore
 {

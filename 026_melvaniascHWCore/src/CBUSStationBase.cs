@@ -2,7 +2,6 @@ using System;
 using Microsoft.Win32.SafeHandles;
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
-using SN = melvania.lib.HWEnv.SN;
 using HW = melvania.lib.HWEnv.HWEnv;
 
 namespace melvania.sc.HWCore

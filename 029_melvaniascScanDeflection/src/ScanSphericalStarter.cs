@@ -112,7 +112,7 @@ namespace melvania.sc.ScanDeflection
                     foreach (string angle in angles)
                     {
                         string str = "ShotTime=" + angle;
-                        RecFileCS.AddCommentToStream(stream, str);
+                        RecFile.AddCommentToStream(stream, str);
                     }
                 }
             }

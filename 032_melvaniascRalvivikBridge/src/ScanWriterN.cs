@@ -6,11 +6,9 @@ using melvania.lib.Gen;
 using melvania.lib.Interfaces;
 using melvania.lib.RelPRV;
 using melvania.lib.Streaming;
-using melvania.sc.Format;
 using melvania.sc.ScanStreaming;
 using norlania.valsato.ispc;
-using norlania.valsato.media;
-using RecFile=melvania.sc.ScanStreaming.RecFileCS;
+using RecFile=melvania.lib.Streaming.RecFile;
 
 // ReSharper disable once CheckNamespace
 namespace melvania.sc.RalvivikBridge
@@ -107,7 +105,7 @@ namespace melvania.sc.RalvivikBridge
     {
       try
       {
-        var rfile = new RecFileCS(fn);
+        var rfile = new RecFile(fn);
         rfile.NeedAlign = true;
         return rfile;
       }

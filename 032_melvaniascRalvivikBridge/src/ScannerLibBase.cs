@@ -10,7 +10,6 @@ using melvania.sc.ScanLib;
 using melvania.sc.ScanStreaming;
 using melvania.lib.Interfaces;
 using melvania.lib.Streaming;
-using melvania.lib.PublishedInterfaces;
 
 namespace melvania.sc.RalvivikBridge
 {

@@ -14,6 +14,12 @@ public class RecFile : IRecFile {
 
     public const uint chunk = 0x00120000;
 
+    /// <summary>
+    /// When set, each record added ends on a 4096-byte boundary, padded by a type-0 filler record
+    /// (a gap of 8 bytes or less gets 4096 more, as in RecFileBuffered).
+    /// </summary>
+    public bool NeedAlign;
+
     private BinaryWriter fs;
     private FileStream file;
     private string _fname;
@@ -51,6 +57,17 @@ public class RecFile : IRecFile {
     public void Add(RecType ty, IntPtr data, int len) {
         WriteHeader(ty, len);
         AddRaw(data, len);
+        FillAlign();
+    }
+    private void FillAlign() {
+        int i = (int)(file.Position % 4096);
+        if (!NeedAlign || i == 0)
+            return;
+        i = 4096 - i;
+        if (i <= 8)
+            i += 4096;
+        WriteHeader(RecType.R_Comment, i - 8);
+        fs.Write(new byte[i - 8]);
     }
     unsafe private IntPtr AddToPtr(IntPtr buf, uint offset) {
         return (IntPtr)((byte*)buf+offset);
@@ -98,6 +115,18 @@ public class RecFile : IRecFile {
         WriteHeader(RecType.R_Comment, System.Text.Encoding.UTF8.GetByteCount(name)+c.Length);
         WriteString(name);
         fs.Write(c);
+    }
+
+    /// <summary>
+    /// Appends a comment record to an open scan file.
+    /// </summary>
+    public static void AddCommentToStream(Stream stream, string s) {
+        byte[] substr = System.Text.Encoding.UTF8.GetBytes(s);
+        var w = new BinaryWriter(stream);
+        w.Write((int)RecType.R_Comment);
+        w.Write(substr.Length);
+        w.Write(substr);
+        w.Flush();
     }
 
     private void WriteString(string s) {
