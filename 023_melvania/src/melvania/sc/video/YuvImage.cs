@@ -29,6 +29,27 @@ namespace melvania.sc.video
         }
 
         /// <summary>
+        /// YUYV (4:2:2, two pixels in four bytes Y0 U Y1 V) to RGB; bpl is the byte length of a
+        /// row.
+        /// </summary>
+        public static Bitmap ToRgbBitmap(byte[] data, int width, int height, int bpl)
+        {
+            Bitmap im = new Bitmap(width, height);
+            for (int row = 0; row < height; ++row)
+            {
+                for (int col = 0; col < width; ++col)
+                {
+                    int p = row * bpl + (col >> 1) * 4;
+                    int c = data[p + ((col & 1) << 1)] - 16;
+                    int d = data[p + 1] - 128;
+                    int e = data[p + 3] - 128;
+                    im.SetPixel(col, row, Color.FromArgb(Clip(298 * c + 409 * e), Clip(298 * c - 100 * d - 208 * e), Clip(298 * c + 516 * d)));
+                }
+            }
+            return im;
+        }
+
+        /// <summary>
         /// Turns a value scaled by 256 into a rounded byte: 76800 (300 * 256) gives 300, clamped to
         /// 255; -512 gives -2, clamped to 0.
         /// </summary>
