@@ -3,7 +3,6 @@ using System.Diagnostics;
 
 using melvania.lib.HWEnv;
 using StrCnv = System.Convert;
-using Trace = melvania.lib.HWEnv.HWDebugging.Trace;
 
 namespace melvania.sc.HWCore
 {
@@ -57,12 +56,12 @@ namespace melvania.sc.HWCore
             bool NoTrace = false;
             // When table tracing is off, SPI and EMB tracing are silenced for the bulky table
             // transfer, and the trace state is restored before returning.
-            if (!Trace.TraceConvolutionTable)
+            if (!HWDebugging.Trace.TraceConvolutionTable)
             {
                 HWDebugging.PushTrace();
                 NoTrace = true;
-                Trace.SPItrace = false;
-                Trace.EMBtrace = false;
+                HWDebugging.Trace.SPItrace = false;
+                HWDebugging.Trace.EMBtrace = false;
             }
 
             bool rv = false;
@@ -83,7 +82,7 @@ namespace melvania.sc.HWCore
 
                 HWEnv.WriteErrorLine("LoadConvolutionTable failed attempt{0}", i2);
             }
-            if (rv && Trace.VerifyConvolutionTable)
+            if (rv && HWDebugging.Trace.VerifyConvolutionTable)
                 rv = VerifyConvolutionTable(node);
 
             if (NoTrace)

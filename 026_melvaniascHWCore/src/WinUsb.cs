@@ -137,4 +137,17 @@ namespace melvania.sc.HWCore
     }
 
     #endregion SafeWinUsbHandle class
+
+    /// <summary>
+    /// The setup packet of a control transfer, as winusb takes it.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct WINUSB_SETUP_PACKET
+    {
+        public byte RequestType;
+        public byte Request;
+        public ushort Value;
+        public ushort Index;
+        public ushort Length;
+    }
 }
