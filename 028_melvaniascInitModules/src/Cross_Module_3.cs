@@ -4,6 +4,7 @@ using melvania.lib.Interfaces;
 using melvania.sc.HWCore;
 using melvania.lib.HWEnv;
 using System.Collections;
+using melvania.lib.RelPRV;
 
 namespace melvania.sc.InitModules
 {
