@@ -351,7 +351,7 @@ namespace melvania.sc.InitModules
         public override void InstantiateFB()
         {
             AggregateFunctionalBlock fb = null;
-            CommunicationModule comm = manager.GetCommunicationModule();
+            FBCommunicationModule comm = manager.GetCommunicationModule();
             CBUSFunctionalBlock digNet = comm.m_digital;
             // This needs RF_FreqSynthesizer1 to be registered before it runs. If the lookup yields
             // null, no frequency block is built and nothing is reported. A registered block that

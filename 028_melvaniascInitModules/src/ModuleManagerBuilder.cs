@@ -276,7 +276,7 @@ namespace melvania.sc.InitModules
         {
             // A name without an assembly is searched only in the calling assembly and mscorlib, so
             // CBUSModuleBuilder must be in this assembly.
-            Type base_builder_type = Type.GetType("bs.sc.InitModules.CBUSModuleBuilder");
+            Type base_builder_type = Type.GetType("melvania.sc.InitModules.CBUSModuleBuilder");
             Hashtable module_builders = EnumerateProperSubclasses(base_builder_type);
         	object[] args;
     		// Slot 1 is left empty for the module description, filled per module.
@@ -294,7 +294,7 @@ namespace melvania.sc.InitModules
         
         protected void InstantiateAggregateFB(Hashtable prm)
         {
-            Type base_builder_type = Type.GetType("bs.sc.InitModules.FunctionalBlockBuilder");
+            Type base_builder_type = Type.GetType("melvania.sc.InitModules.FunctionalBlockBuilder");
             Hashtable fbblder = EnumerateProperSubclasses(base_builder_type);
         	FunctionalBlockBuilder builder = null;
        	 	foreach(DictionaryEntry de in prm)
