@@ -321,6 +321,15 @@ namespace melvania.sc.ScanLib
         int Max_Q_L { get; }
     }
  	#endregion
+	#region Interface IFState
+    /// <summary>
+    /// Common type of the frequency states of one scan pass; the frequency drivers cast it to
+    /// the state class they program.
+    /// </summary>
+    public interface IFState : IFreqStateSetter
+    {
+    }
+	#endregion // Interface IFState
 	#region Interface IFStateLL
     public interface IFStateLL : IFState, IFreqStateSetterLL, IFreqStateSetter
     {
@@ -443,6 +452,15 @@ namespace melvania.sc.ScanLib
 		
 	}
 	#endregion // Interface IFStateBR18
+
+	#region Interface IFBCommunicationBlock
+    /// <summary>
+    /// Marks the functional block that wraps the scanner's communication module.
+    /// </summary>
+    public interface IFBCommunicationBlock
+    {
+    }
+	#endregion // Interface IFBCommunicationBlock
 
 	#region Interface IFFreq
  	public interface IFFreq : IFunctionalBlock

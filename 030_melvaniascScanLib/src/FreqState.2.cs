@@ -188,6 +188,13 @@ namespace melvania.sc.ScanLib
 		#endregion
 
 		#region Overrides
+		/// <summary>
+		/// A frequency state holds no resources, so closing the setter leaves nothing to release.
+		/// </summary>
+		public void Close()
+		{
+		}
+
 		public override string ToString()
 		{
 			return string.Format(
@@ -434,6 +441,13 @@ namespace melvania.sc.ScanLib
 			// 260 gives MS 5. MH keeps the earlier MS−MH difference.
 			m_MS = (int)System.Math.Round(f/(m_MainFrequency/(m_RDA * m_MR)));
 			m_MH = m_MS - DF;
+		}
+
+		/// <summary>
+		/// A frequency state holds no resources, so closing the setter leaves nothing to release.
+		/// </summary>
+		public void Close()
+		{
 		}
 
 		public override string ToString()
@@ -1150,6 +1164,13 @@ namespace melvania.sc.ScanLib
 		#endregion
 
 		#region Overrides
+		/// <summary>
+		/// A frequency state holds no resources, so closing the setter leaves nothing to release.
+		/// </summary>
+		public void Close()
+		{
+		}
+
 		public override string ToString()
 		{
 			return string.Format(

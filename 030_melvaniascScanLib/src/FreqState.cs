@@ -206,6 +206,13 @@ namespace melvania.sc.ScanLib
 			m_MH = m_MS-dmh;
 		}
 
+		/// <summary>
+		/// A frequency state holds no resources, so closing the setter leaves nothing to release.
+		/// </summary>
+		public void Close()
+		{
+		}
+
 		public override string ToString(){
 			return String.Format("Frequency State {4}: LF {0} {1} HF {2} {3}",GetLFreq(),LFActive,GetHFreq(),HFActive,GetType());
 		}
@@ -668,6 +675,13 @@ namespace melvania.sc.ScanLib
 				m_MS1 = (int)Math.Round(f/(m_MainFrequency/(m_RDA*m_MR1)));
 				m_MH1 = m_MS1-dmh;
 			}
+		}
+
+		/// <summary>
+		/// A frequency state holds no resources, so closing the setter leaves nothing to release.
+		/// </summary>
+		public void Close()
+		{
 		}
 
 		public override string ToString(){

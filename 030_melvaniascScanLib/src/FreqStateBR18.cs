@@ -193,6 +193,12 @@ namespace melvania.sc.ScanLib
             }
         }
 
+        /// <summary>
+        /// A frequency state holds no resources, so closing the setter leaves nothing to release.
+        /// </summary>
+        public void Close() {
+        }
+
         #region State information
 
         /// <summary>

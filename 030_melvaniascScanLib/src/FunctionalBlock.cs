@@ -169,13 +169,13 @@ namespace melvania.sc.ScanLib
                 }
         }
 
-        public static FBRole RoleFromTSensor(melvania.sc.HWCore.TSensor tsr)
+        public static FBRole RoleFromTSensor(TSensor tsr)
         {
             switch (tsr)
             {
                 case TSensor.SIG:
                     return FBRole.ReceiverTemperatureSensor;
-                case melvania.sc.HWCore.TSensor.RF:
+                case TSensor.RF:
                     return FBRole.NullRole;
                 default:
                     return FBRole.NullRole;

@@ -11,7 +11,7 @@ using melvania.lib.HWEnv;
 using melvania.lib.Streaming;
 using System.Drawing;
 using JetBrains.Annotations;
-using StreamFormats;
+using melvania.lib.StreamFormats;
 
 using melvania.sc.ScanStreaming;
 using melvania.sc.ScanLib;

@@ -23,7 +23,7 @@ using norlania.lib.system;
 using norlania.lib.math;
 using norlania.hwlib;
 
-using StreamFormats;
+using melvania.lib.StreamFormats;
 using Microsoft.Win32;
 using melvania.lib;
 

@@ -320,6 +320,16 @@ namespace melvania.sc.ScanStreaming
             *((int*)(m_outptr + m_AnglesPlace) - 1) = tp;
         }
 
+        public void InitFormat(System.Collections.Generic.List<C5RecordV2Descriptor> mtype)
+        {
+            throw new NotSupportedException();
+        }
+
+        public unsafe void ProcessBuffer(uint* buf, int count)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Allocates coders for the maximum channel counts once; StartSection re-initialises only
         /// the ones in use.

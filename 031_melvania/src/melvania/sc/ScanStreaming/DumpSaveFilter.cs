@@ -94,7 +94,7 @@ namespace melvania.sc.ScanStreaming
             lvds.Dump.DUMPCSR.ID.SValue = (uint)m_id;
             lvds.Dump.DUMPCSR.DECIMATOR.SValue = decF;
 
-            Digital.IsoMode = IsoType.IM_16;
+            Digital.IsoMode = IsoType.Work;
             return false;
         }
         public override void PrintDescription(TextWriter _log)
@@ -113,11 +113,11 @@ namespace melvania.sc.ScanStreaming
         }
 
         /// <summary>
-        /// Only sets 8-bit isochronous mode; returns false, as the dump helper also does.
+        /// Only sets the sequential test stream mode; returns false, as the dump helper also does.
         /// </summary>
         public override bool PrepareForScan()
         {
-            this.Digital.IsoMode = IsoType.IM_8;
+            this.Digital.IsoMode = IsoType.SequentialTest;
             return false;
         }
         public override void PrintDescription(TextWriter _log)

@@ -115,6 +115,14 @@ namespace melvania.sc.ScanStreaming
 
 		public void SetSectionType (int tp) { }
 
+		public void InitFormat (System.Collections.Generic.List<C5RecordV2Descriptor> mtype) {
+			throw new NotSupportedException ();
+		}
+
+		public unsafe void ProcessBuffer (uint* buf, int count) {
+			throw new NotSupportedException ();
+		}
+
 		public double[] GetResult () { return result; }
 
 	}
