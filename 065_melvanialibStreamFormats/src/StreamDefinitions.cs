@@ -8,6 +8,7 @@ namespace melvania.lib.StreamFormats
     public enum DeviceType : int
     {
         BA83 = 0,
+        UNKNOWN = 1,
     }
 
     public enum FormatDescriptorVersions : int

@@ -1,7 +1,7 @@
 namespace melvania.sc.ScanLib
 {
     /// <summary>
-    /// Sensor roles; values 23 and 24 are unassigned and NullRole marks a sensor without a role.
+    /// Sensor roles; NullRole marks a sensor without a role.
     /// </summary>
     public enum TSensor : int
     {
@@ -28,6 +28,21 @@ namespace melvania.sc.ScanLib
         CPU = 20,
         OpticBlock350 = 21,
         OpticBlock650 = 22,
-        NullRole = 25
+        SIG = 23,
+        HV = 24,
+        NullRole = 25,
+        UnassignedForPSA = 26,
+        NONE = 27,
+        Unknown = 28,
+        Module = 29,
+        LASER_OPTICAL_REAR = 30,
+        LASER_OPTICAL_FRONT = 31,
+        LASER_OPTICAL_ISOLATED = 32,
+        LASER_HOUSING_REAR = 33,
+        LASER_HOUSING_FRONT = 34,
+        AMPLIFIER_HOUSING = 35,
+        AMPLIFIER_OPTICAL = 36,
+        SCANNER_HOUSING = 37,
+        ISOLATED_MEASUREMENT = 38
     }
 }
