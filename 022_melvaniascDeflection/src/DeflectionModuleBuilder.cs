@@ -19,7 +19,7 @@ namespace melvania.sc.Deflection
 		public DeflectionModuleBuilder(IModuleDescription moddescr) : base(moddescr)
 		{
 			FBCommunicationModule commfb=manager.GetCommunicationModule();
-			module=((ModuleFunctionalBlock)commfb).parent;
+			HwModule=((ModuleFunctionalBlock)commfb).parent;
 		}
 		
 		public override void InitModule()

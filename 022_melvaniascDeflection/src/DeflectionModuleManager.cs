@@ -15,7 +15,7 @@ namespace melvania.sc.Deflection
 		{
 			// The cast throws InvalidCastException if the block registered under this role does
 			// not implement ILaserAggregate.
-			return (ILaserAggregate) Fblocks[FBRole.tergetLaserAggregate] ;
+			return (ILaserAggregate) Fblocks[FBRole.FBLaserAggregate] ;
 		}
 
 		public override norlania.lib.math.scan.GlobalScannerData SetScannerParams(melvania.lib.RelPRV.RelPrvContent _prv)

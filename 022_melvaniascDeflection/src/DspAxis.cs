@@ -37,7 +37,7 @@ namespace melvania.sc.Deflection
 
         public static DspAxis MakeMirror(FBDspController c)
         {
-            return new DspAxis(c, (int)DspRegMap.RmoBegin, (int)DspRegMap.RmoEnd) { 
+            return new DspAxis(c, DspDesc.M0, DspDesc.M1) { 
                 CvSpeed = c.CvSpeed0, CvAngle = c.CvAngle0, CvTime = c.CvTime0, CvInputSpeed = c.CvSpeed0 };
         }
 
@@ -45,7 +45,7 @@ namespace melvania.sc.Deflection
         {
             // Output speed and angle are multiplied by the gearbox ratio; the input-side factors
             // use the motor's own values.
-            return new DspAxis(c, (int)DspRegMap.RazBeginWithInput, (int)DspRegMap.RazEndWithInput) { 
+            return new DspAxis(c, DspDesc.M1, DspDesc.ME) { 
                 CvSpeed = c.CvSpeed1 * GearBox, 
                 CvAngle = c.CvAngle1 * GearBox, 
                 CvTime = c.CvTime1, 
@@ -93,29 +93,29 @@ namespace melvania.sc.Deflection
         public double RrcPair(RM r) { return Contr.RrcPair(RegNum(r)); }
         public void WrcPair(RM r, double v) { Contr.WrcPair(RegNum(r), v); }
 
-        public ST GetStatus() { return (ST)Rreg(RM.Status); }
+        public ST GetStatus() { return (ST)Rreg(RM.STATUS); }
 
-        public void Command(CMD c) { Wreg(RM.Command, (int)c); }
+        public void Command(CMD c) { Wreg(RM.CMD, (int)c); }
 
-        public ERR GetError() { return (ERR)Rreg(RM.Error); }
+        public ERR GetError() { return (ERR)Rreg(RM.ERROR); }
 
-        public void SetAcceleration(double acceleration) { Wreg(RM.AccLimit, acceleration * CvSpeed); }
+        public void SetAcceleration(double acceleration) { Wreg(RM.ACC, acceleration * CvSpeed); }
 
         /// <summary>
         /// Speed is written as a register pair scaled by 2^32, i.e. 32.32 fixed point.
         /// </summary>
-        public void SetSpeed(double speed) { WregPair(RM.SpeedLimit, speed * CvSpeed * (1 << 16) * (1 << 16)); }
+        public void SetSpeed(double speed) { WregPair(RM.TVELL, speed * CvSpeed * (1 << 16) * (1 << 16)); }
 
-        public double GetSpeed() { return RregPair(RM.SpeedLimit) / CvSpeed / (1 << 16) / (1 << 16); }
+        public double GetSpeed() { return RregPair(RM.TVELL) / CvSpeed / (1 << 16) / (1 << 16); }
 
-        public void SetTimeout(double sec) { Wreg(RM.TimeLimit, sec * CvTime); }
+        public void SetTimeout(double sec) { Wreg(RM.TIMEOUT, sec * CvTime); }
 
-        public double GetActualSpeed() { return RregPair(RM.Velocity) / CvSpeed / (1 << 16) / (1 << 16); }
+        public double GetActualSpeed() { return RregPair(RM.VELL) / CvSpeed / (1 << 16) / (1 << 16); }
 
-        public double GetPos() { return (double)Rreg(RM.Position) / CvAngle; }
+        public double GetPos() { return (double)Rreg(RM.ANG) / CvAngle; }
 
-        public void SetTravel(double rpos) { WregPair(RM.Travel, rpos * CvAngle); }
+        public void SetTravel(double rpos) { WregPair(RM.TRAVL, rpos * CvAngle); }
 
-        public double GetActualInputSpeed() { return RregPair(RM.Velocity) / CvInputSpeed / (1 << 16) / (1 << 16); }
+        public double GetActualInputSpeed() { return RregPair(RM.VELL) / CvInputSpeed / (1 << 16) / (1 << 16); }
     }
 }

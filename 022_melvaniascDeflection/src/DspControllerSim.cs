@@ -41,10 +41,10 @@ namespace melvania.sc.Deflection
 
         public DspControllerSim()
             {
-            Wr(AZ_STAT, (int)(ST.CRUN | ST.EMERG));
+            Wr(AZ_STAT, (int)(ST.RUN | ST.STOP));
             Wr(AZ_COM, (int)CMD.STOP);
 
-            Wr(MIR_STAT, (int)(ST.CRUN | ST.EMERG));
+            Wr(MIR_STAT, (int)(ST.RUN | ST.STOP));
             Wr(MIR_COM, (int)CMD.STOP);
             }
 
@@ -90,7 +90,7 @@ namespace melvania.sc.Deflection
                 case MIR_FLG:
                     // Writing the flag register restarts the mirror only when the MM register
                     // equals 1.
-                    if(Rd(MIRROR, RM.MM) == 1) MirrorCommand(CMD.RUN);
+                    if(Rd(MIRROR, RM.ACTTAB) == 1) MirrorCommand(CMD.RUN);
                     break;
 
                 case MIR_HOM: mirini = true; break;
@@ -158,11 +158,11 @@ namespace melvania.sc.Deflection
             mir.Now();
             var st = Status(mir.State);
             if(mirini)
-                st |= ST.INI;
+                st |= ST.INITOK;
             if(miridx)
-                st |= ST.DIWRT;
+                st |= ST.INDEX1;
             if(mir.Vel == 0)
-                st |= ST.RSPUL;
+                st |= ST.READY;
             return (int)st;
             }
 
@@ -171,19 +171,19 @@ namespace melvania.sc.Deflection
             ST bs = 0;
             switch(st) {
                 case ModelState.Run:
-                    bs = ST.CRUN | ST.DIOUT;
+                    bs = ST.RUN | ST.READY;
                     break;
 
                 case ModelState.Acc:
-                    bs = ST.CACC;
+                    bs = ST.ACC;
                     break;
 
                 case ModelState.Dec:
-                    bs = ST.CDEC | ST.MCEND;
+                    bs = ST.DCC | ST.OK;
                     break;
 
                 case ModelState.Stop:
-                    bs = ST.EMERG;
+                    bs = ST.STOP;
                     break;
                 }
             return bs;
@@ -197,14 +197,14 @@ namespace melvania.sc.Deflection
                 case CMD.RUN:
                     // The acceleration pair is scaled by 2^32, which is 4.29496729600E9, before
                     // the speed conversion. A CVS of 0 makes the divisor zero.
-                    mir.Run(RdPair(MIRROR, RM.TACC_E) / CvSpeed0 / 4.29496729600E9, Rd(MIRROR, RM.VEL_E) / CvSpeed0);
+                    mir.Run(RdPair(MIRROR, RM.TVELL) / CvSpeed0 / 4.29496729600E9, Rd(MIRROR, RM.ACC) / CvSpeed0);
                     break;
 
-                case CMD.QSTOP:
+                case CMD.STOP:
                     mir.Stop(FreeDeceleration);
                     break;
 
-                case CMD.INIT:
+                case CMD.ROTIND1:
                     mir.NoMovement();
                     miridx = true;
                     break;
@@ -215,14 +215,14 @@ namespace melvania.sc.Deflection
             {
             az.Now();
             var st = Status(az.State);
-            if(azini) st |= ST.INI;
-            if(azidx) st |= ST.DIWRT;
-            if(az.Vel == 0.0) st |= ST.RSPUL;
+            if(azini) st |= ST.INITOK;
+            if(azidx) st |= ST.INDEX1;
+            if(az.Vel == 0.0) st |= ST.READY;
             return (int)st;
             }
 
-        protected double CvSpeed1 { get { return 4E-3 * Rd(AZIMUTH, RM.CVS); } }
-        protected double CvAngle1 { get { return Rd(AZIMUTH, RM.CVS) / 360.0; } }
+        protected double CvSpeed1 { get { return 4E-3 * Rd(AZIMUTH, RM.ANGMAX); } }
+        protected double CvAngle1 { get { return Rd(AZIMUTH, RM.ANGMAX) / 360.0; } }
 
         protected void AzimuthCommand(CMD cmd)
             {
@@ -230,20 +230,20 @@ namespace melvania.sc.Deflection
                 case CMD.RUN:
                     // A RUN on the azimuth is a relative move by ANG_E degrees, converted through
                     // CvAngle1.
-                    az.MoveBy(RdPair(AZIMUTH, RM.TACC_E) / CvSpeed1 / 4.29496729600E9, Rd(AZIMUTH, RM.VEL_E) / CvSpeed1, Rd(AZIMUTH, RM.ANG_E) / CvAngle1);
+                    az.MoveBy(RdPair(AZIMUTH, RM.TVELL) / CvSpeed1 / 4.29496729600E9, Rd(AZIMUTH, RM.ACC) / CvSpeed1, Rd(AZIMUTH, RM.TRAVL) / CvAngle1);
                     break;
 
-                case CMD.QSTOP:
-                    az.Stop(Rd(AZIMUTH, RM.VEL_E) / CvSpeed1);
+                case CMD.STOP:
+                    az.Stop(Rd(AZIMUTH, RM.ACC) / CvSpeed1);
                     break;
 
-                case CMD.INIT:
+                case CMD.ROTIND1:
                     az.NoMovement();
                     azidx = true;
                     break;
 
-                case CMD.RSTOP:
-                    az.Stop(Rd(AZIMUTH, RM.VEL_E) / CvSpeed1);
+                case CMD.ABORT:
+                    az.Stop(Rd(AZIMUTH, RM.ACC) / CvSpeed1);
                     break;
                 }
             }

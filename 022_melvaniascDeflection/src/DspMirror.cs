@@ -28,7 +28,7 @@ namespace melvania.sc.Deflection
 			EncPar.Name="Mirror";
 			EncPar.Channel=MirrorAxisChannel;
 			IEncoder _tmlI=new XilBYEncoderAxis(EncPar);
-			dsp=new FBDspMirrorSIGNUM(module, _tmlI);
+			dsp=new FBDspMirrorSIGNUM(HwModule, _tmlI);
          fb = dsp;
       }
 
@@ -60,7 +60,7 @@ namespace melvania.sc.Deflection
 			EncPar.Name="Mirror";
 			EncPar.Channel = MirrorAxisChannel;
 			IEncoder _tmlI = new XilBYEncoderAxis(EncPar);
-			dsp=new FBDspMirrorSIGNUM(module, _tmlI);
+			dsp=new FBDspMirrorSIGNUM(HwModule, _tmlI);
          fb = dsp;
       }
    }

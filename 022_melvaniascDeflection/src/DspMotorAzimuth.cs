@@ -39,7 +39,7 @@ namespace melvania.sc.Deflection
 				XilBYEncoderAxis _inp=new XilBYEncoderAxis(EncPar);
             MakeInputEncPar (par, comm);
 				IEncoder _outp=new XilBYEncoderAxis(EncPar);
-				dsp=new FBDspAzimuthFull(module, _outp, _inp);
+				dsp=new FBDspAzimuthFull(HwModule, _outp, _inp);
 			}
 			else
 			{
@@ -47,7 +47,7 @@ namespace melvania.sc.Deflection
 				EncPar.DataPacketsP= true ;
 				XilBYEncoderAxis _tmlbw=new XilBYEncoderAxis(EncPar);
 				// With no input encoder count, one encoder object serves as both output and input.
-				dsp=new FBDspAzimuthFull(module, _tmlbw, _tmlbw) ;
+				dsp=new FBDspAzimuthFull(HwModule, _tmlbw, _tmlbw) ;
 			}
          fb = dsp;
       }

@@ -47,7 +47,7 @@ namespace melvania.sc.Deflection {
 		/// <summary>
 		/// Built once because SReset bypasses Wreg and so needs its own trace text.
 		/// </summary>
-		string SResetMessage = String.Format ("DSP Write {0}({1}) = {2} (0x{2:X}:{3})", "G_CMD", 0, (int)DSP.CMD.S_RESET, DSP.CMD.S_RESET);
+		string SResetMessage = String.Format ("DSP Write {0}({1}) = {2} (0x{2:X}:{3})", "G_CMD", 0, (int)DSP.CMD.SRESET, DSP.CMD.SRESET);
 
 		#region Hardware Configuration
 		public double CvSpeed0 = 1.0; // counts/per_second per speed unit
@@ -88,7 +88,7 @@ namespace melvania.sc.Deflection {
 		public DspControllerSim Sim;
 
 		public FBDspController() {
-			pwr = manager.Fblocks[FBRole.POWER] as FBPower;
+			pwr = manager.Fblocks[FBRole.Power] as FBPower;
 			InitOrder = 45;
 			digital = manager.GetCommunicationModule().m_digital;
 			dat = digital.Registers.DATCSR;
@@ -123,8 +123,8 @@ namespace melvania.sc.Deflection {
 
 		public void Reset() {
 			// Power is disabled and then enabled, which resets the board before autobaud.
-			pwr.Station.SendCmd("PWR DSB", CBUS_CMD.PWR_DSB, 0, 0);
-			pwr.Station.SendCmd("PWR ENB", CBUS_CMD.PWR_ENB, 0, 0);
+			pwr.Station.SendCmd("PWR DSB", CBUS_CMD.DSB, 0, 0);
+			pwr.Station.SendCmd("PWR ENB", CBUS_CMD.ENB, 0, 0);
 		}
  
 		public void MotorsOn() {
@@ -278,14 +278,14 @@ namespace melvania.sc.Deflection {
 			// setup rot. meters encoders circles
 			if (Mirror != null) {
 				EncM = Mirror.EncCircle;
-				Wreg((int)DSP.RG.RM_ENCCIRCLE, EncM);
+				Wreg(DSP.DspDesc.M0 + (int)DSP.RM.ANGMAX, EncM);
 			}
 			if (Azimuth != null) {
 				EncA = Azimuth.EncCircle;
 				EncR = Azimuth.InputEncCircle;
 				// The rotation register gets the input encoder circle (EncR), not the output one
 				// (EncA).
-				Wreg((int)DSP.RG.RA_ENCCIRCLE, EncR);
+				Wreg(DSP.DspDesc.M1 + (int)DSP.RM.ANGMAX, EncR);
 			}
 			// SendMask only take effect after G_RESET
 			SReset();
@@ -375,7 +375,7 @@ namespace melvania.sc.Deflection {
 			return unchecked ((int)x);
 		}
 		public void ClrErr() {
-			Wreg((int)DSP.RG.G_CMD, (int)DSP.CMD.E_CLEAR);
+			Wreg((int)DSP.RG.CMD, (int)DSP.CMD.CLRERR);
 		}
 		public void SReset() {
 			if (TraceWreg) {
@@ -385,10 +385,10 @@ namespace melvania.sc.Deflection {
 			while (true) {
 				try {
 					if (!HWDebugging.EmulationMode) {
-						pr.WriteRegisterNoAnswer((byte)DSP.RG.G_CMD, (ushort)DSP.CMD.S_RESET);
+						pr.WriteRegisterNoAnswer((byte)DSP.RG.CMD, (ushort)DSP.CMD.SRESET);
 
 					} else {
-						Sim.Wreg(0, (int)DSP.CMD.S_RESET);
+						Sim.Wreg(0, (int)DSP.CMD.SRESET);
 					}
 					break;
 				} catch (Exception) {
@@ -409,16 +409,15 @@ namespace melvania.sc.Deflection {
 		#region Register Conversion
 
 		public int M0(DSP.RM r) {  
-			// M0 accepts up to RM_END exclusive, while M1 stops at RM_FVELD inclusive, so M1 has
-			// fewer meta registers.
-			if (r < DSP.RM.RM_EPI || r >= DSP.RM.RM_END)
+			// Both accept the motor register offsets, CMD to KEEPTIME.
+			if (r < DSP.RM.CMD || (int)r >= DSP.DspDesc.M1 - DSP.DspDesc.M0)
 				throw new ArgumentOutOfRangeException("r", "M0 register number out of range");
-			return (int)DSP.RG.M0META + (int)r;
+			return DSP.DspDesc.M0 + (int)r;
 		}
 		public int M1(DSP.RM r) {  
-			if (r < DSP.RM.RM_EPI || r > DSP.RM.RM_FVELD)
+			if (r < DSP.RM.CMD || r > DSP.RM.KEEPTIME)
 				throw new ArgumentOutOfRangeException("r", "M1 register number out of range");
-			return (int)DSP.RG.M1META + (int)r;
+			return DSP.DspDesc.M1 + (int)r;
 		}
 		public void CheckReg(int r) {
 			if (r < 0 || r > 255)
@@ -495,27 +494,27 @@ namespace melvania.sc.Deflection {
 		}
 		public double FactorOrZero(DSP.RI ri) {
 			switch (DSP.DspDesc.Kind(ri)) {
-			case DSP.RI.NONE:
+			case DSP.RI.Number:
 				return 0.0;
-			case DSP.RI.ANG:
+			case DSP.RI.Angle:
 				// The array index comes from the register's axis number: 0 mirror, 1 rotation
 				// input, 2 azimuth output, matching SetConversion.
 				return CvAngle[DSP.DspDesc.AxisNum(ri)];
-			case DSP.RI.SPD:
-			case DSP.RI.SPEED:
+			case DSP.RI.Speed:
+			case DSP.RI.Acceleration:
 				return CvSpeed[DSP.DspDesc.AxisNum(ri)];
-			case DSP.RI.TIME:
+			case DSP.RI.Time:
 				// Time registers are indexed by motor number, 0 or 1, into CvTime.
 				return CvTime[DSP.DspDesc.MNum(ri)];
-			case DSP.RI.CURRENT:
+			case DSP.RI.Current:
 				return CvCurrent;
-			case DSP.RI.CURRENTM:
+			case DSP.RI.CurrentM:
 				return CvCurrentM;
-			case DSP.RI.VOLTS:
+			case DSP.RI.V12:
 				return CvV12;
 			case DSP.RI.V20:
 				return CvV20;
-			case DSP.RI.ACCELM:
+			case DSP.RI.AccelM:
 				return CvAccelM[DSP.DspDesc.AxisNum(ri)];
 			default:
 				return 0.0;
@@ -555,13 +554,13 @@ namespace melvania.sc.Deflection {
 		}
 
 		public double Power12V() {
-			return Rreg((int)DSP.RG.N12V)/CvV12;
+			return Rreg((int)DSP.RG.V12)/CvV12;
 		}
 		public double Power20V() {
-			return Rreg((int)DSP.RG.N20V)/CvV20;
+			return Rreg((int)DSP.RG.V20)/CvV20;
 		}
 		public double Current() {
-			return Rreg((int)DSP.RG.NCURRENT)/CvCurrent;
+			return Rreg((int)DSP.RG.CUR)/CvCurrent;
 		}
 		#endregion
 
@@ -627,9 +626,7 @@ namespace melvania.sc.Deflection {
 			DSP.RI ri = DSP.DspDesc.Info[n];
 			uint u = ToUint(v);
 			switch (DSP.DspDesc.Kind(ri)) {
-			case DSP.RI.NONE:
-			case DSP.RI.NOP:
-			case DSP.RI.FRACTION:
+			case DSP.RI.Number:
 				return "";
 			case DSP.RI.CMD:
 				return Enum.GetName(typeof(DSP.CMD),u);

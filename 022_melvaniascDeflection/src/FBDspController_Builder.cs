@@ -31,7 +31,7 @@ namespace melvania.sc.Deflection
 				return;
 			}
 
-            FBPower fbPower = manager.Fblocks[FBRole.AbsPower] as FBPower;
+            FBPower fbPower = manager.Fblocks[FBRole.Power] as FBPower;
             if (fbPower == null)
             {
                 HWEnv.WriteErrorLine("FBPower is not available during Dsp controller creation");

@@ -111,15 +111,15 @@ namespace melvania.sc.Deflection
             if (Blocked)
                 return MotorState.Blocked;
             ST st = GetStatus();
-            if ((st &ST.STATUS_ERROR)!=0)
+            if ((st &ST.FAIL)!=0)
                 return MotorState.Error;
-            if (((st & ST.STATUS_ON_PLUS_HW_LIMIT) != 0))
+            if (((st & ST.CURLIM) != 0))
                 return MotorState.LimitPos;
-            if (((st & ST.STATUS_ON_MINUS_HW_LIMIT) != 0))
+            if (((st & ST.VLIM) != 0))
                 return MotorState.LimitNeg;
-            if (((st & ST.STATUS_ON_SW_LIMIT) != 0))
+            if (((st & ST.VMAX) != 0))
                 return MotorState.LimitSw;
-            if ((st & ST.STATUS_EXECUTION) == 0)
+            if ((st & ST.RUN) == 0)
                 return MotorState.Stopped;
             return MotorState.Moving;
         }
@@ -205,12 +205,12 @@ namespace melvania.sc.Deflection
             ShowStatus();
 
             ShowErrors("before setup");
-            RunCommand(CMD.CMD_SETUP);
+            RunCommand(CMD.SPHASE);
 
 			// A negative PhaseOffset leaves the Q-offset register as CMD_SETUP left it.
 			if (PhaseOffset >= 0)
 			{
-                mot.Wreg(RM.X401_Q_OFFSET_setup, PhaseOffset);
+                mot.Wreg(RM.PHASE4, PhaseOffset);
 			}
 
             ShowStatus();
@@ -246,11 +246,11 @@ namespace melvania.sc.Deflection
             {
                 if (HallMap != 0)
                 {
-                    mot.Wreg(RM.X501_HALL_TRANS, HallMap);
+                    mot.Wreg(RM.HALLMAP, HallMap);
                 }
 
 
-                int AF = mot.Rreg(RM.X481_AFLAGS);
+                int AF = mot.Rreg(RM.AFLAGS);
                 HWEnv.WriteLine("Dsp AFLAGS: {0} (0x{1:X})", FlagsToStr(typeof(AFlags), (uint)AF), AF);
                 // With hall sensors the index-place flag is cleared first, then hall commutation
                 // is enabled. A later successful FindROTIND1 does the reverse.
@@ -268,23 +268,23 @@ namespace melvania.sc.Deflection
         }
         public void EnableIndex()
         {
-            int AF = mot.Rreg(RM.X481_AFLAGS);
+            int AF = mot.Rreg(RM.AFLAGS);
             AF = AF | (int)AFlags.af_IndexPlaceKnown;
-            mot.Wreg(RM.X481_AFLAGS,AF);
+            mot.Wreg(RM.AFLAGS,AF);
 			HWEnv.WriteLine("EnableIndex");
 		}
 
         public void DisableIndex()
         {
-            int AF = mot.Rreg(RM.X481_AFLAGS);
+            int AF = mot.Rreg(RM.AFLAGS);
             AF = AF & ~(int)AFlags.af_IndexPlaceKnown;
-            mot.Wreg(RM.X481_AFLAGS, AF);
+            mot.Wreg(RM.AFLAGS, AF);
 			HWEnv.WriteLine("DisableIndex");
 		}
 
         public void EnableHall()
         {
-            int AF = mot.Rreg(RM.X481_AFLAGS);
+            int AF = mot.Rreg(RM.AFLAGS);
 
             // The CosFi flag is set when the hall correction read from register 65 is below half
             // of HallPeriod, that is below 5, and cleared at 5 or above. The NoQOffset flag is
@@ -295,17 +295,17 @@ namespace melvania.sc.Deflection
                 AF = AF & ~(int)AFlags.af_CosFi; // fflags12cosfi, fflags13cosfi;
 
             AF = AF & ~(int)AFlags.af_NoQOffset;
-            mot.Wreg(RM.X481_AFLAGS, AF);
+            mot.Wreg(RM.AFLAGS, AF);
 			HWEnv.WriteLine("EnableHall");
 		}
 
         public void DisableHall()
         {
-            int AF = mot.Rreg(RM.X481_AFLAGS);
+            int AF = mot.Rreg(RM.AFLAGS);
             // This is the reverse of EnableHall: CosFi is cleared and NoQOffset is set.
             AF = AF & ~(int)AFlags.af_CosFi;
             AF = AF | (int)AFlags.af_NoQOffset;
-            mot.Wreg(RM.X481_AFLAGS, AF);
+            mot.Wreg(RM.AFLAGS, AF);
 			HWEnv.WriteLine("DisableHall");
 		}
         #endregion
@@ -321,9 +321,9 @@ namespace melvania.sc.Deflection
             bool bres = false;
             int attempts = 0;
             bool cancel = TrySleep(0); // if already cancelled
-            int rotvel = mot.Rreg(RM.X12_FVEL);
-            int sforce = mot.Rreg(RM.X14_MFORCE);
-            int defforce = mot.Rreg(RM.X67_DFORCE);
+            int rotvel = mot.Rreg(RM.ROTVEL);
+            int sforce = mot.Rreg(RM.SFORCE);
+            int defforce = mot.Rreg(RM.FLIMIT);
             // There are at most 10 attempts, stopping early on success or cancellation. From the
             // second attempt on, the start force grows by 1.5x per attempt, capped at 80 % of the
             // register 67 force. The speed cycles through 1.5x, 1/8, 2x and 1/4 of the original,
@@ -388,8 +388,8 @@ namespace melvania.sc.Deflection
             }
             // The original speed is restored afterwards. MFORCE, however, is written back with the
             // last grown value, not the value read at entry.
-            mot.Wreg(RM.X12_FVEL, rotvel);
-            mot.Wreg(RM.X14_MFORCE, sforce);
+            mot.Wreg(RM.ROTVEL, rotvel);
+            mot.Wreg(RM.SFORCE, sforce);
             if (!bres)
             {
                 string s;
@@ -409,15 +409,15 @@ namespace melvania.sc.Deflection
         public bool FindROTIND1(int rotvel, int sforce)
         {
             bool ires = true;
-            int currDefForce = mot.Rreg(RM.X15_UDEFFOR);
-            mot.Wreg(RM.X14_MFORCE, sforce);
-            mot.Wreg(RM.X12_FVEL, rotvel);
+            int currDefForce = mot.Rreg(RM.TIMEOUT);
+            mot.Wreg(RM.SFORCE, sforce);
+            mot.Wreg(RM.ROTVEL, rotvel);
             // While the search runs, UDEFFOR is set to six times the search speed magnitude. The
             // original value is written back after the wait, but only if the wait did not throw.
-            mot.Wreg(RM.X15_UDEFFOR, System.Math.Abs(rotvel) * 6);
+            mot.Wreg(RM.TIMEOUT, System.Math.Abs(rotvel) * 6);
             int oldnrev = Encoder.NRevol();
             LogPosIdx("ROTIND1 start (not using Hall sensors)");
-            RunCommand(CMD.CMD_IFIND);
+            RunCommand(CMD.ROTIND1);
             WaitFor(() =>
             {
                 bool b = StatusReadyOrFail();
@@ -427,13 +427,13 @@ namespace melvania.sc.Deflection
             }, 120, null);
             LogPosIdx("ROTIND1 end");
 
-            mot.Wreg(RM.X15_UDEFFOR, currDefForce);
+            mot.Wreg(RM.TIMEOUT, currDefForce);
 
             int newnrev = Encoder.NRevol();
             // Success needs both the controller's FIND_INDEX_OK flag and a change in the encoder
             // revolution count. If only one side shows the index, the attempt counts as failed.
-            bool indexFound = (LastStatus & ST.STATUS_FIND_INDEX_OK) != 0;
-            if ((LastStatus & ST.STATUS_WARNING_INIT) != 0 && !indexFound)
+            bool indexFound = (LastStatus & ST.INDEX1) != 0;
+            if ((LastStatus & ST.NOIND) != 0 && !indexFound)
             {
                 HWEnv.WriteLine("***DSP {0}: find index command failed", RoleName);
                 ShowStatus(LastStatus);
@@ -566,7 +566,7 @@ namespace melvania.sc.Deflection
         public void ClrErr()
         {
 			HWEnv.WriteLine("DSP {0}: CLRERROR", Name);
-			mot.Command(CMD.CMD_CLRERROR);
+			mot.Command(CMD.CLRERR);
         }
 
         public string GetError(ERR _er)
@@ -637,13 +637,13 @@ namespace melvania.sc.Deflection
             // Only STATUS_ERROR makes this return true. Before returning, the axis error is
             // cleared, and the controller error is also cleared when the global error bit is set,
             // so the caller sees a cleared controller afterwards.
-            if ((st & ST.STATUS_ERROR) == 0)
+            if ((st & ST.FAIL) == 0)
                 return false;
 			HWEnv.WriteLine("*****DSP {0}: Error {1}", Name, msg);
 			ShowStatus(st);
 			ShowError();
             DumpRegisters("error");
-            if ((st & ST.STATUS_GLOBAL_ERROR) != 0)
+            if ((st & ST.HARDF) != 0)
             {
                 ShowGlobalStatus();
                 ShowGlobalError();
@@ -697,7 +697,7 @@ namespace melvania.sc.Deflection
         public bool StatusReadyOrFail()
         {
             LastStatus = (ST)GetStatus();
-            return 0 != (LastStatus & (ST.STATUS_READY | ST.STATUS_ERROR));
+            return 0 != (LastStatus & (ST.READY | ST.FAIL));
         }
 
         public bool StatusStop()
@@ -744,7 +744,7 @@ namespace melvania.sc.Deflection
             catch
             {
                 ST st = GetStatus();
-                if ((st & ST.STATUS_ERROR_SMARG) != 0)
+                if ((st & ST.BADCMD) != 0)
                 {
                     ShowStatus(st);
                     throw;
@@ -752,7 +752,7 @@ namespace melvania.sc.Deflection
             }
             // A travel of 0 makes CMD_MOVE a constant-speed motion rather than a relative move.
             mot.SetTravel(0); // constant speed motion
-            RunCommand(CMD.CMD_MOVE);
+            RunCommand(CMD.RUN);
         }
 
 
@@ -769,24 +769,24 @@ namespace melvania.sc.Deflection
             // The axis counts as idle only when READY is set and both IN_MOTION and CCW_MOVEMENT
             // are clear. Any other combination, including neither flag set and READY clear, is
             // reported as movement.
-            return ((st & (ST.STATUS_IN_MOTION | ST.STATUS_CCW_MOVEMENT | ST.STATUS_READY)) != ST.STATUS_READY);
+            return ((st & (ST.RUN | ST.ACC | ST.READY)) != ST.READY);
         }
         public bool StSoftInMovement(ST st)
         {
 
             // Unlike StInMovement, this ignores READY and only looks at the motion flags.
             // WaitAxisReady uses it to decide whether to send Stop before waiting for ready.
-            return ((st & (ST.STATUS_IN_MOTION |
-                                ST.STATUS_CCW_MOVEMENT)
+            return ((st & (ST.RUN |
+                                ST.ACC)
                     ) != 0);
         }
         public bool StStop(ST st)
         {
-            return ((st & (ST.STATUS_ON_STOP)) != 0);
+            return ((st & (ST.STOP)) != 0);
         }
         public bool StReady(ST st)
         {
-            return ((st & (ST.STATUS_READY)) != 0);
+            return ((st & (ST.READY)) != 0);
         }
 
 
@@ -1012,7 +1012,7 @@ namespace melvania.sc.Deflection
                 // The command goes straight to the controller, not through RunCommand, because
                 // readiness was already polled above. A start error is then handled by retrying
                 // from the current angle rather than by throwing.
-                mot.Command(CMD.CMD_MOVE);
+                mot.Command(CMD.RUN);
 
                 this.Sleep(4);
                 st = GetStatus();
@@ -1114,12 +1114,12 @@ namespace melvania.sc.Deflection
             double timeEstimate = PrepareToMove(rpos, speed, acceleration);
 
             ShowStartPos();
-			RunCommand(CMD.CMD_MOVE);
+			RunCommand(CMD.RUN);
 			return timeEstimate;
         }
         public void BeforeStart()
         {
-            mot.Wreg(RM.X57_DEVCNTRS, 0);		// clean counters
+            mot.Wreg(RM.CURMAX, 0);		// clean counters
         }
         public double PrepareToMove(double rpos, double speed, double acceleration)
         {
@@ -1146,7 +1146,7 @@ namespace melvania.sc.Deflection
             mot.SetTravel(rpos);
 
             // calculate estimated movement time according to Dsp motion calculator
-            double dspest = mot.Rrc(RM.C77_PRED_TIME);
+            double dspest = mot.Rrc(RM.ESTTIME);
             // and according to our software calulator
             double estimate = MotorCalc.MovementTime(rpos, speed, acceleration);
             // our timeout limit is 50% more than the software motion estimate plus 20s
@@ -1231,7 +1231,7 @@ namespace melvania.sc.Deflection
 
         public void FastStop()
         {
-            mot.Command(CMD.CMD_INCSTOP);
+            mot.Command(CMD.STOP);
 
         }
 
@@ -1379,7 +1379,7 @@ namespace melvania.sc.Deflection
         {
             LogStateInfo();
             HWEnv.WriteLine("Stop {0}",Name);
-            mot.Command(CMD.CMD_STOP);
+            mot.Command(CMD.STOP);
         }
 
 
@@ -1394,7 +1394,7 @@ namespace melvania.sc.Deflection
         public void DriverOff()
         {
             HWEnv.WriteLine("DSP {0}: Motor Drivers OFF", RoleName);
-            mot.Command(CMD.CMD_DRIVE_OFF);
+            mot.Command(CMD.ABORT);
         }
 
 
@@ -1522,7 +1522,7 @@ namespace melvania.sc.Deflection
                 throw new System.ApplicationException("Motor initalization failed for "+Name);
             if (this.PhaseOffset >= 0)
             {
-                mot.Wreg(RM.X401_Q_OFFSET_setup, PhaseOffset);
+                mot.Wreg(RM.PHASE4, PhaseOffset);
             }
         }
 
@@ -1560,7 +1560,7 @@ namespace melvania.sc.Deflection
             {
                 ST st = GetStatus();
                 ShowStatus(st);
-                if ((st & ST.STATUS_ERROR_SMARG) != 0)
+                if ((st & ST.BADCMD) != 0)
                 {
                     melvania.sc.DspInfo.ERR err =mot.GetError();
                     HWEnv.WriteLine("*****Dsp Error in ChangeSpeedRps {0}", GetError(err));
@@ -1577,7 +1577,7 @@ namespace melvania.sc.Deflection
         {
             ST st = GetStatus();
             ShowStatus(st);
-            if (HasWarning(st) || (st & ST.STATUS_ERROR) != 0)
+            if (HasWarning(st) || (st & ST.FAIL) != 0)
             {
                 ShowError();
                 HWEnv.WriteLine("DSP {0} Clear Error", Name);
@@ -1640,7 +1640,7 @@ public override bool SpeedUp( double rps)
 			double speed = ActualSpeedRps();
 			// This loop has no timeout. It keeps polling every 200 ms while the controller reports
 			// acceleration or slowing.
-			while ((st & (ST.STATUS_MOTOR_ACCELERATING | ST.STATUS_MOTOR_SLOWING)) != 0)
+			while ((st & (ST.ACC | ST.DCC)) != 0)
 			{
 				// wait while we are accelerating or slowing
 				st = GetStatus();

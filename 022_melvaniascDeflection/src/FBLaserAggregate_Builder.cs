@@ -34,7 +34,7 @@ namespace melvania.sc.Deflection
 
             manager
                 .Fblocks
-                .AddFunctionalBlock( FBRole.LaserAggregate, laserAggregate );
+                .AddFunctionalBlock( FBRole.FBLaserAggregate, laserAggregate );
         }
     }
 }

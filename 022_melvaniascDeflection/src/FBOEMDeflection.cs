@@ -65,7 +65,7 @@ namespace melvania.sc.Deflection
 
 
         public override void Init() {
-            manager.Fblocks.AddFunctionalBlock(FBRole.Deflection,this);
+            manager.Fblocks.AddFunctionalBlock(FBRole.DeflectionSystem,this);
             }
 
 

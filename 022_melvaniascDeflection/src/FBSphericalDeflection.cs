@@ -20,7 +20,7 @@ namespace melvania.sc.Deflection
 		}
 		public override void InitializeHardware()
 		{
-			m_Pan=manager.Fblocks[FBRole.AzimuthAxis] as IAzimuthAxis;
+			m_Pan=manager.Fblocks[FBRole.PanAxis] as IAzimuthAxis;
 
 			m_Mirror=manager.Fblocks[FBRole.MirrorAxis] as IMirrorAxis;
 		}

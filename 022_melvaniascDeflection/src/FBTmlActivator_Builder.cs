@@ -14,7 +14,7 @@ namespace melvania.sc.Deflection
 
         public override void InstantiateFB()
         {
-            FunctionalBlock fb_activator = manager.Fblocks[FBRole.FBDEFLECTOR];
+            FunctionalBlock fb_activator = manager.Fblocks[FBRole.FBTmlActivator];
             if (fb_activator != null) return; // FBTmlActivator already instantiated earlier - nothing to do
             //create FBActivator
             FBCommunicationModule cm = manager.GetCommunicationModule();
@@ -30,7 +30,7 @@ namespace melvania.sc.Deflection
 
             // Registered under FBDEFLECTOR before enabling, so the check above returns early on
             // later calls.
-            this.manager.Fblocks.AddFunctionalBlock(FBRole.FBDEFLECTOR, fb_activator1);
+            this.manager.Fblocks.AddFunctionalBlock(FBRole.FBTmlActivator, fb_activator1);
             fb_activator1.FBlockEnabled = true;
         }
 

@@ -41,7 +41,7 @@ namespace melvania.sc.Deflection
 
         public override void PreTmlActivate()
         {
-            IPowerActivator pa = manager.Fblocks[FBRole.POWERACTIVATOR] as IPowerActivator;
+            IPowerActivator pa = manager.Fblocks[FBRole.FBTmlActivator] as IPowerActivator;
             // This is only a warning. The Hall settings below are still written.
             if (pa.IsTMLActive())
                 HWEnv.WriteErrorLine("PowerActivator -*WARNING*- Motor Controllers are active in Mirror PreTmlActivate");
@@ -56,7 +56,7 @@ namespace melvania.sc.Deflection
         public override void InitializeHardware()
         {
             Env.WriteLine("Initialize Hardware for :" + Name);
-            IPowerActivator pa = manager.Fblocks[FBRole.POWERACTIVATOR] as IPowerActivator;
+            IPowerActivator pa = manager.Fblocks[FBRole.FBTmlActivator] as IPowerActivator;
             if (!pa.IsTMLActive())
                 HWEnv.WriteErrorLine("PowerActivator -*WARNING*- Motor Controllers are not active in Mirror Initialize Hardware");
 

@@ -118,7 +118,7 @@ namespace melvania.sc.Deflection
         /// </summary>
         public override void PreTmlActivate()
         {
-            IPowerActivator pwact = manager.Fblocks[FBRole.TmlPowerActivator] as IPowerActivator;
+            IPowerActivator pwact = manager.Fblocks[FBRole.FBTmlActivator] as IPowerActivator;
             if (pwact.IsTMLActive())
             {
                 HWEnv.WriteErrorLine("PowerActivator -*WARNING*- Motor Controllers are active in Azimuth PreTmlActivate");
@@ -130,7 +130,7 @@ namespace melvania.sc.Deflection
 
         public FBPower GetFBPower()
         {
-            FBPower pwr = manager.Fblocks[FBRole.ScannerPowerSrv] as FBPower;
+            FBPower pwr = manager.Fblocks[FBRole.Power] as FBPower;
             return pwr;
         }
         /// <summary>
@@ -141,7 +141,7 @@ namespace melvania.sc.Deflection
         {
             LogEncoderInformation("Before InitializeHardware");
 
-            IPowerActivator pwact = manager.Fblocks[FBRole.TmlPowerActivator] as IPowerActivator;
+            IPowerActivator pwact = manager.Fblocks[FBRole.FBTmlActivator] as IPowerActivator;
             if (pwact == null)
             {
                 HWEnv.WriteErrorLine("PowerActivator -*WARNING*- no TmlPowerActivator in zendenix");

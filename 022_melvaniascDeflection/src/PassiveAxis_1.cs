@@ -48,7 +48,7 @@ namespace melvania.sc.Deflection
 			EncPar.XilDivider=0;
 			EncPar.EncoderDivider=1;
 			XilBYEncoderAxis enc=new XilBYEncoderAxis(EncPar);
-			FBPassiveAzimuthAxis fbparbase=new FBPassiveAzimuthAxis(module, enc);
+			FBPassiveAzimuthAxis fbparbase=new FBPassiveAzimuthAxis(HwModule, enc);
 			fb=fbparbase;
 		}
 	}

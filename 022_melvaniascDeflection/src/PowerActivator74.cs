@@ -21,9 +21,9 @@ namespace melvania.sc.Deflection
 
 		public PowerActivatorBase()
 		{
-			pwrFB=manager.Fblocks[FBRole.AbsPower] as FBPower;
-			mirror=manager.Fblocks[FBRole.Mirror] as FBTmlMirrorBase;
-			azimuth=manager.Fblocks[FBRole.Azimuth] as FBTmlPanBase;
+			pwrFB=manager.Fblocks[FBRole.Power] as FBPower;
+			mirror=manager.Fblocks[FBRole.MirrorAxis] as FBTmlMirrorBase;
+			azimuth=manager.Fblocks[FBRole.PanAxis] as FBTmlPanBase;
 			InitOrder=40;
 		}
 
@@ -106,7 +106,7 @@ namespace melvania.sc.Deflection
 			else 
 			{
 				Cygnal.DumpAll();
-				FBTmlMotor mirror=manager.Fblocks[FBRole.Mirror] as FBTmlMotor;
+				FBTmlMotor mirror=manager.Fblocks[FBRole.MirrorAxis] as FBTmlMotor;
 				if (mirror!=null)
 				{
 					mirror.PowerDown();

@@ -109,12 +109,12 @@ namespace melvania.sc.Deflection
 				he.SSEL_Code=(ushort)TmlPar.HallEmulationCode;
 				if (!TmlPar.HallEmulationCodePresent)
 					throw new System.ApplicationException("Hall Emulation Code not provided in zendenix for Mirror Encoder");
-				fbpar=new FBTmlMirrorHE(module, he);
+				fbpar=new FBTmlMirrorHE(HwModule, he);
 			}
 			else
 			{
 				IEncoder enc=new XilBYEncoderAxis(EncPar);
-				fbpar=new FBTmlMirrorSIGNUM(module, enc);
+				fbpar=new FBTmlMirrorSIGNUM(HwModule, enc);
 			}
 			fb=fbpar;
 			fbpar.Tml.TmlPort=TmlPar.TmlPort;
@@ -223,12 +223,12 @@ namespace melvania.sc.Deflection
 				he.SSEL_Code=(ushort)TmlPar.HallEmulationCode;
 				if (!TmlPar.HallEmulationCodePresent)
 					throw new System.ApplicationException("Hall Emulation Code not provided in zendenix for Mirror Encoder");
-				fbpar=new FBTmlMirrorHE(module, he);
+				fbpar=new FBTmlMirrorHE(HwModule, he);
 			}
 			else
 			{
 				IEncoder enc=new XilBYEncoderAxis(EncPar);
-				fbpar=new FBTmlMirrorSIGNUM(module, enc);
+				fbpar=new FBTmlMirrorSIGNUM(HwModule, enc);
 			}
 			fb=fbpar;
 			fbpar.Tml.TmlPort=TmlPar.TmlPort;
@@ -265,7 +265,7 @@ namespace melvania.sc.Deflection
 				EncPar.EnableIndex=false;
 				EncPar.DataPacketsP=true;
 				XilBYEncoderAxis enc=new XilBYEncoderAxis(EncPar);
-				fbparbase=new FBTmlPanFull(module, enc);
+				fbparbase=new FBTmlPanFull(HwModule, enc);
 			}
 			else
 			{
@@ -301,7 +301,7 @@ namespace melvania.sc.Deflection
 				he.MagneticOffset=(ushort)TmlPar.HallEmulationOffset;
 				he.SSEL_Code=(ushort)TmlPar.HallEmulationCode;
 
-				fbparbase=new FBTmlPanHE(module, he, enc);
+				fbparbase=new FBTmlPanHE(HwModule, he, enc);
 			}
 			fb=fbparbase;
 			fbparbase.Tml.TmlPort=TmlPar.TmlPort;

@@ -69,17 +69,42 @@ namespace melvania.sc.HWCore
         }
     }
     //--------------------------------------------------------------------------
-    // Microcode version of the ADC board: high byte version, low byte revision
+    // Version word and latched timer of the ADC board, read the way RegisterVERnum reads the
+    // digital board's: a selector written to WDATA, the word read from RDATA
     //--------------------------------------------------------------------------
     public class RegisterVERnumADC : ADCRegister
     {
         protected CSRFieldRO RDATA;
+        protected CSRFieldWO WDATA;
         public RegisterVERnumADC(ADCRegisters mm, string _name, int _offset) : base(mm, _name, (UInt32)_offset)
         {
             RDATA = new CSRFieldRO(this, "RDATA", 0, 16);
+            WDATA = new CSRFieldWO(this, "WDATA", 0, 16);
         }
-        public UInt32 VerL { get { return RDATA.HValue & 0xff; } }
-        public UInt32 VerH { get { return (RDATA.HValue >> 8) & 0xff; } }
+        public UInt32 VerL { get { WDATA.ForcedValue = 0; return RDATA.HValue & 0xff; } }
+        public UInt32 VerH { get { WDATA.ForcedValue = 0; return (RDATA.HValue >> 8) & 0xff; } }
+        public void PreLatch()
+        {
+            WDATA.ForcedValue = 0x6;
+            WDATA.ForcedValue = 0x100 | 0x6;
+        }
+        /// <summary>
+        /// Ends the latch pulse PreLatch started: the timer is latched.
+        /// </summary>
+        public void DoLatch()
+        {
+            WDATA.ForcedValue = 0x6;
+        }
+        public UInt64 GetTIMlatched()
+        {
+            WDATA.ForcedValue = 3;
+            UInt64 t0 = RDATA.HValue;
+            WDATA.ForcedValue = 4;
+            UInt64 t1 = RDATA.HValue;
+            WDATA.ForcedValue = 5;
+            UInt64 t2 = RDATA.HValue;
+            return t0 + (t1 << 16) + (t2 << 32);
+        }
     }
     //--------------------------------------------------------------------------
     // One setting of the ADC clock phase shifter: shiftV single steps in direction shiftD

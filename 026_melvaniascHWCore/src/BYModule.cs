@@ -236,7 +236,7 @@ namespace melvania.sc.HWCore
 
 		public FramePaddingType FramePadding()
 		{
-			return FramePaddingType.FrontPadded; // We trim leading 0's! ??
+			return FramePaddingType.FrameStartV1; // We trim leading 0's! ??
 		}
 
 		public void Zero_LVDSstatisticsWork()

@@ -117,7 +117,53 @@ namespace melvania.sc.HWCore
         DBGD=0x4A,	     /* Run debugger*/
         ENB=0x4B,	     /* Enable CBUS responses*/
         DSB=0x4C,	     /* Disable CBUS responses*/
-        DATA = 0xfe		 /* Data to put in the echo buffer during processing (doublebuffered)   .      .   .       .      .       .*/
+        DATA = 0xfe,		 /* Data to put in the echo buffer during processing (doublebuffered)   .      .   .       .      .       .*/
+        /// <summary>
+        /// Commands of particular stations (vector write, lasers, shutters, fans, one-wire sensors,
+        /// batteries, ...) that the functional blocks send. Their codes are not given in the
+        /// sources; they take free values from 0x80 on.
+        /// </summary>
+        WSIMM = 0x80,
+        STB = 0x81,
+        RDVNC = 0x82,
+        RDADC = 0x83,
+        PWR_MOT = 0x84,
+        CCMD_RRR = 0x85,
+        CCMD_VCSR = 0x86,
+        CCMD_SG_L = 0x87,
+        CCMD_NNN = 0x88,
+        SHUTTER_SOL_OPEN = 0x89,
+        SHUTTER_SOL_CLOSE = 0x8A,
+        CBSTATUS = 0x8B,
+        SFTY = 0x8C,
+        LSFTY = 0x8D,
+        LSFTYM = 0x8E,
+        RQLSFTY = 0x8F,
+        GET_OBSERVATIONS = 0x90,
+        LASER_QUERY = 0x91,
+        GET_BATTERY = 0x92,
+        CygnalSetup = 0x93,
+        CygnalStart = 0x94,
+        CygnalWait = 0x95,
+        CygnalRead = 0x96,
+        SelectOwTree = 0x97,
+        ReceiverOwReset = 0x98,
+        ReceiverOwPutData = 0x99,
+        ReceiverOwCmd = 0x9A,
+        PutData = 0x9B,
+        LockDeviceIDAndSendCmd = 0x9C,
+        CBUS_RD_TEXT = 0x9D,
+        CBUS_RD_KBYTE = 0x9E,
+        CBUS_RD_CMDSTAT = 0x9F,
+        SINGLE_WR_TO = 0xA0,
+        SINGLE_WR = 0xA1,
+        SINGLE_RD = 0xA2,
+        RD_OW_INPUT = 0xA3,
+        CONFIGURE = 0xA4,
+        mtrdrv_ = 0xA5,
+        _mtrdrv_ = 0xA6,
+        _flsh_ = 0xA7,
+        CMD_TRIGGER = 0xA8
     };
     //--------------------------------------------------------------------------
     ///<summary>Known CBUS params<br>
@@ -189,7 +235,8 @@ namespace melvania.sc.HWCore
         /// BASE lies far outside the other addresses here.
         /// </summary>
         BASE    =   0x1a00, /* Default address when using CBUS Tunneling */
-        CYGNAL_TSENSOR = 0x10 /* Cygnal Temperature sensor internal, reading EE only */
+        CYGNAL_TSENSOR = 0x10, /* Cygnal Temperature sensor internal, reading EE only */
+        NOTFOUND = -1 /* parameter with no EEPROM address (EEPRMa gives -1) */
     }
     //--------------------------------------------------------------------------
     ///<summary>Status of CYGNAL registers available trough CBUS</summary>
@@ -223,6 +270,9 @@ namespace melvania.sc.HWCore
         CBUS_MD_CLST  =0x0002, 
        ///<summary>Extension Mode via pin, No serial bus, Request for more</summary>
         CBUS_MD_EXT   =0x0003, 
+        ///<summary>Arguments of the vector write (CBUSWrite22): byte load, and auto load (sets the auto load bit of CRM5); values not given in the sources</summary>
+        CMODE         =0x0000,
+        AMODE         =0x0001,
     }
     //--------------------------------------------------------------------------
     ///<summary>Version of BY7301 electronics</summary>

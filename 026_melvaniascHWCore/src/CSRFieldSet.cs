@@ -149,9 +149,9 @@ namespace melvania.sc.HWCore
 			while (i.MoveNext())
 			{
 				CSRField f = (CSRField)i.Value;
-				// Read-only and Other fields are never written, so a missing shadow value is only
+				// Read-only and no-access fields are never written, so a missing shadow value is only
 				// reported for writable fields.
-				if (f.Access == AccessMode.RO || f.Access == AccessMode.Other)
+				if (f.Access == AccessMode.RO || f.Access == AccessMode.NONE)
 				{
 					continue;
 				}

@@ -32,7 +32,7 @@ namespace melvania.sc.InitModules
 				cbusDS.FBlockEnabled = FBDataStreamDescr.Enabled;			
 				if (cbusDS.FBlockEnabled)
 				{
-					FBRole role = FBRole.LSDde_Ad16;
+					FBRole role = FBRole.Inclinometer;
 					manager.Fblocks.AddFunctionalBlock(role, cbusDS);					
 				}	
 			}

@@ -82,7 +82,7 @@ namespace melvania.sc.InitModules
 			CreateFBBattery(descr, station);
 			
 			// add power FB
-			FBRole role = FBRole.FBPwr;
+			FBRole role = FBRole.Power;
 			// The power block is always registered under FBPwr, whatever the description says;
 			// only its type varies through CreatePowerFB.
 			FBPower fpwr = CreatePowerFB(station);
@@ -154,7 +154,7 @@ namespace melvania.sc.InitModules
 			if (ifbd != null && ifbd.Enabled)
 			{
 				FBAudioIndicator fai = new FBAudioIndicator(st);
-				manager.Fblocks.AddFunctionalBlock(FBRole.FBAudioIndicator, fai);
+				manager.Fblocks.AddFunctionalBlock(FBRole.AudioIndicator, fai);
 			}
 		}		
     }

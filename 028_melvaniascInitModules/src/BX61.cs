@@ -24,7 +24,7 @@ namespace melvania.sc.InitModules
 			// description.
 			FunctionalBlock fb = manager.CreateFBLaserSafety(station);
 			fb.FBlockEnabled = descr.Enabled;
-			manager.Fblocks.AddFunctionalBlock(FBRole.FBLaserSafety, fb);
+			manager.Fblocks.AddFunctionalBlock(FBRole.LaserSafety, fb);
 			CreateFan(descr, station);
 			CreateThermo(descr, station);
 			CreateShutter(descr, station);

@@ -22,7 +22,7 @@ namespace melvania.sc.InitModules
 			if (ifbd == null || ifbd.Enabled)
 			{
 				FunctionalBlock fb = new FB_APD_Shutter(station);
-				FBRole role = FBRole.APD_Shutter;
+				FBRole role = FBRole.ReceiverShutter;
 				manager.Fblocks.AddFunctionalBlock(role, fb);
 			}
 		}

@@ -68,7 +68,7 @@ namespace melvania.sc.InitModules
 		{
 			FunctionalBlock fblock = new FBoptAmpCBUS(qs);
 			fblock.FBlockEnabled = true;
-			manager.Fblocks.AddFunctionalBlock(FBRole.OptAmplifier , fblock);
+			manager.Fblocks.AddFunctionalBlock(FBRole.FBOptAmp , fblock);
 		}
 
         /// <summary>
@@ -249,10 +249,10 @@ namespace melvania.sc.InitModules
 
             FBFSynth fs = new FsSi4133(qs, FSynthRole.Signal, descr.GetOscillators());
             this.InitFSynth(fs, prm as IFSynthStationDescription);
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_FreqSynthesizer1, fs);
+            manager.Fblocks.AddFunctionalBlock(FBRole.Signal, fs);
 
             FBModulation fbm = new FBModulation(qs, ModulationFilterMode.PhaseAmplitude);
-            manager.Fblocks.AddFunctionalBlock(FBRole.Modulator, fbm);
+            manager.Fblocks.AddFunctionalBlock(FBRole.ModulationControl, fbm);
             // Two level masks, indices 0 and 1, each modLevelBits wide. The width is read when
             // this method runs, so Cross_Module_BR19's 7 applies to it.
             this.AddCBUSHParameter(new CbusPrmMask(CBUSParams.prmEnMod0sh, fbm, 0, this.modLevelBits));
@@ -266,15 +266,15 @@ namespace melvania.sc.InitModules
             IFSynthStationDescriptionEx descr = prm as IFSynthStationDescriptionEx;
             FBIFGain fbg = new FBGain_6b(qs);
             this.AddCBUSHParameter(new FBIFGain.CbusPrmAMP(CBUSParams.prmAMP1LF, fbg));
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_PrimaryRFAmplifier, fbg);
+            manager.Fblocks.AddFunctionalBlock(FBRole.IFGainSignal, fbg);
 
-            FBFSynth fs = new FsSi4133(qs, FSynthRole.LO, descr.GetOscillators());
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_FreqSynthesizer2, fs);
+            FBFSynth fs = new FsSi4133(qs, FSynthRole.Heterodyne, descr.GetOscillators());
+            manager.Fblocks.AddFunctionalBlock(FBRole.Heterodyne, fs);
             InitFSynth(fs, prm as IFSynthStationDescription);
 
             FBIFGain fbgLF = new FBGain_6b(qs, "_LF");
             this.AddCBUSHParameter(new FBIFGain.CbusPrmAMP(CBUSParams.prmAMPLFsh, fbgLF, 0));
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_LFAmplifier, fbgLF);
+            manager.Fblocks.AddFunctionalBlock(FBRole.IFGainLowReceived, fbgLF);
         }
 
     }
@@ -325,16 +325,16 @@ namespace melvania.sc.InitModules
             IFSynthStationDescriptionEx descr = prm as IFSynthStationDescriptionEx;
             FBIFGain fbg = new FBGain_7b(qs);
             this.AddCBUSHParameter(new FBIFGain.CbusPrmAMP(CBUSParams.prmAMP1LF, fbg));
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_PrimaryRFAmplifier, fbg);
+            manager.Fblocks.AddFunctionalBlock(FBRole.IFGainSignal, fbg);
 
-            FBFSynth fs = new FsSi4133(qs, FSynthRole.LO, descr.GetOscillators());
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_FreqSynthesizer2, fs);
+            FBFSynth fs = new FsSi4133(qs, FSynthRole.Heterodyne, descr.GetOscillators());
+            manager.Fblocks.AddFunctionalBlock(FBRole.Heterodyne, fs);
 
             this.InitFSynth(fs, prm as IFSynthStationDescription);
 
             FBIFGain fbgLF = new FBGain_7b(qs, "_LF");
             this.AddCBUSHParameter(new FBIFGain.CbusPrmAMP(CBUSParams.prmAMPLFsh, fbgLF, 0));
-            manager.Fblocks.AddFunctionalBlock(FBRole.RF_LFAmplifier, fbgLF);
+            manager.Fblocks.AddFunctionalBlock(FBRole.IFGainLowReceived, fbgLF);
         }
 
     }
@@ -356,13 +356,13 @@ namespace melvania.sc.InitModules
             // This needs RF_FreqSynthesizer1 to be registered before it runs. If the lookup yields
             // null, no frequency block is built and nothing is reported. A registered block that
             // isn't an IFSynth makes the cast throw InvalidCastException.
-            IFSynth fsSignal = (IFSynth)manager.Fblocks[FBRole.RF_FreqSynthesizer1];
+            IFSynth fsSignal = (IFSynth)manager.Fblocks[FBRole.Signal];
             if (fsSignal != null)
             {
                 FSynthType tp = fsSignal.GetFSynthType();
                 // Only SI4133 signal synthesizers are supported. Any other type aborts with
                 // ApplicationException.
-                if (tp == FSynthType.SI4133)
+                if (tp == FSynthType.Si4133)
                 {
                     fb = new FBFreqBASiLabs();
                 }
@@ -402,7 +402,7 @@ namespace melvania.sc.InitModules
             fbot38.Init();
 
             FBLoopback lb = new FBLoopback(qs32);
-            manager.Fblocks.AddFunctionalBlock(FBRole.Loopback, lb);
+            manager.Fblocks.AddFunctionalBlock(FBRole.LoopBack, lb);
 
             // Loopback bits 0 to 3 each map to a one-bit mask on the same block.
             AddCBUSHParameter(new CbusPrmMask(CBUSParams.prmLoopback0sh, lb, 0, 1));
@@ -423,7 +423,7 @@ namespace melvania.sc.InitModules
             CBUSStation qs = AddCBUS_Station(prm);
             CBUSFunctionalBlock hv = new HiVoltage16(qs);
             AddCBUSHParameter(new CbusPrmE16NoConvert(CBUSParams.prmE16sh, hv, 1));
-            manager.Fblocks.AddFunctionalBlock(FBRole.PhotoReceiverHV, hv);
+            manager.Fblocks.AddFunctionalBlock(FBRole.HV, hv);
             Hashtable optpar = prm.OptionalParameters() as Hashtable;
             Hashtable adc10Pars = prm.ADC10Parameters();
 
@@ -483,10 +483,10 @@ namespace melvania.sc.InitModules
                 // or does not name a StreamPacketId member.
                 dataStreamVerifier.PID = (StreamPacketId)Enum.Parse(typeof(StreamPacketId), cbusDS.PacketId);
 				dataStreamVerifier.FBlockEnabled = cbusDS.Enabled;
-				// A disabled verifier is not registered, so FBRole.CBUSDataStream stays unset.
+				// A disabled verifier is not registered, so FBRole.CrossModuleData stays unset.
 				if(dataStreamVerifier.FBlockEnabled)
 				{
-					FBRole fbr = FBRole.CBUSDataStream;
+					FBRole fbr = FBRole.CrossModuleData;
 					manager.Fblocks.AddFunctionalBlock(fbr, dataStreamVerifier);
 				}
 			}

@@ -51,7 +51,7 @@ namespace melvania.sc.InitModules
             oc.HAngle  = ((IFBCameraData)FBDescr).HAngle ;
             // The helper is bound to the pan axis the manager holds at this moment.
             FBCameraHelper cm = new FBCameraHelper(oc, manager.GetPanAxis());
-            manager.Fblocks.AddFunctionalBlock(FBRole.Camera, cm);
+            manager.Fblocks.AddFunctionalBlock(FBRole.FBCameraHelper, cm);
 
         }
         
@@ -71,7 +71,7 @@ namespace melvania.sc.InitModules
             USBCameraData[] usbcams = ((IFBCameraSetData)FBDescr).Cameras;
             FBCameraBase oc = new FBDMMCameraSet(usbcams);
             FBCameraHelper cm = new FBCameraHelper(oc , manager.GetPanAxis() );
-            manager.Fblocks.AddFunctionalBlock(FBRole.Camera, cm);
+            manager.Fblocks.AddFunctionalBlock(FBRole.FBCameraHelper, cm);
         }
     }
 
@@ -119,7 +119,7 @@ namespace melvania.sc.InitModules
             AddBWCygnals( CygnalStationName , cb , sd );
 
             FBBA87Download fbd = new FBBA87Download(cb);
-            FBRole role =  FBRole.BA87Downloader;
+            FBRole role =  FBRole.FBBA87Download;
             // The download block is registered before the LVDS type check, so it stays in
             // manager.Fblocks if that check throws.
             manager.Fblocks.AddFunctionalBlock( role , fbd );

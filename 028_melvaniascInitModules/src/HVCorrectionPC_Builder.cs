@@ -27,7 +27,7 @@ namespace melvania.sc.InitModules
 			InitializeHVData((IHVData)FBDescr);
 			fb.FBlockEnabled = fb.FBlockSInitialized;
 			
-			manager.Fblocks.AddFunctionalBlock(FBRole.HVLoopControl, fb);
+			manager.Fblocks.AddFunctionalBlock(FBRole.HV_Correction, fb);
 		}
 		
 		public void InitializeHVData(IHVData hvp)
@@ -47,7 +47,7 @@ namespace melvania.sc.InitModules
 			catch (Exception ex)
 			{
 				ModuleManager.ErrHandler.NotifyError("Parameters access failure in HVCorrectionPC", ex,
-														ErrorLevel.errorLow, ErrorLocation.errhSWonSC);
+														ErrorLevel.Warning, ErrorLocation.Processing);
 			}			
 		}
 	}

@@ -28,7 +28,7 @@ namespace melvania.sc.InitModules
             CBUSStation qs = AddCBUS_Station(qsd);
             CreateThermo(qs, qsd);
             CBUSFunctionalBlock lfb = CreateFBLaser(qs);
-            manager.Fblocks.AddFunctionalBlock(FBRole.LaserQ_FB, lfb);
+            manager.Fblocks.AddFunctionalBlock(FBRole.Laser, lfb);
             AddCBUSParameters(lfb);
             AddCygnalADCs(qs, qsd);
             // CPU1 goes last, and through a virtual hook, so a variant can drop it by overriding
@@ -50,7 +50,7 @@ namespace melvania.sc.InitModules
                 {
                     FunctionalBlock fb = new FB_LaserShutter(qs);
                     fb.FBlockEnabled = sh.Enabled;
-                    FBRole role = FBRole.LaserShutter_FB;
+                    FBRole role = FBRole.LaserShutter;
                     manager.Fblocks.AddFunctionalBlock(role, fb);
                 }
             }

@@ -26,7 +26,7 @@ namespace melvania.sc.InitModules
             CBUSStation qs = AddCBUS_Station(qsd);
             CreateThermo(qs, qsd);
             CBUSFunctionalBlock lfb = CreateFBLaser(qs);
-            manager.Fblocks.AddFunctionalBlock(FBRole.LaserQ_FB, lfb);
+            manager.Fblocks.AddFunctionalBlock(FBRole.Laser, lfb);
             AddCBUSParameters(lfb);
             AddCygnalADCs(qs, qsd);
             // The as-cast yields null for a missing or differently typed description. The stream
@@ -42,7 +42,7 @@ namespace melvania.sc.InitModules
                 // Unlike the shutter, a disabled stream is never registered.
                 if (fbds.FBlockEnabled)
                 {
-                    manager.Fblocks.AddFunctionalBlock(FBRole.CBUSDataStream_FB, fbds);
+                    manager.Fblocks.AddFunctionalBlock(FBRole.LaserData, fbds);
                 }
             }
         }

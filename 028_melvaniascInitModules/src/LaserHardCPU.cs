@@ -22,7 +22,7 @@ namespace melvania.sc.InitModules
             IStationDescription LaserDescr = ProcessorDescr.GetStation("S3DQ");
             CBUSStation Laser = AddCBUS_Station(LaserDescr);
             CBUSFunctionalBlock lfb = new FBLaser_1(Laser);
-            manager.Fblocks.AddFunctionalBlock(FBRole.LaserQ_FB, lfb);
+            manager.Fblocks.AddFunctionalBlock(FBRole.Laser, lfb);
             // Same DAC channels 0 and 1 as Laser_2.
             AddCBUSHParameter(new CbusPrmDAC(CBUSParams.LaserCurrent_I, lfb, 0));
             AddCBUSHParameter(new CbusPrmDAC(CBUSParams.LaserPhotodiode_I, lfb, 1));

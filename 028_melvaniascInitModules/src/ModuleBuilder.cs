@@ -23,7 +23,7 @@ namespace melvania.sc.InitModules
     public abstract class ModuleBuilder
     {
         protected IModuleDescription ModuleDescription; //!< Compiled or configuration instance of Module description interface 
-        protected ModuleBase baseModule;                //!< Not being used
+        protected ModuleBase HwModule;                  //!< Hardware module the builder makes (board builders) or hangs its blocks on (deflection)
         protected ModuleManager manager;                //!< Short alias for ModuleManager
         protected CBUSMapper Mapping;                   //!< Short alias for CBUSMapper static singleton
 
@@ -152,7 +152,7 @@ namespace melvania.sc.InitModules
                 // Failures are reported at Message level and swallowed. The station keeps the
                 // fields assigned before the failing one, and the caller still adds it to the
                 // module.
-                ModuleManager.ErrHandler.NotifyError( "Invalid CBUS Station description: " + prm.Name , e , ErrorLevel.Message, ErrorLocation.HW );
+                ModuleManager.ErrHandler.NotifyError( "Invalid CBUS Station description: " + prm.Name , e , ErrorLevel.Warning, ErrorLocation.Hardware );
             }
 
         }
@@ -178,7 +178,7 @@ namespace melvania.sc.InitModules
             {
                 // As in the description overload, the error is only reported and the caller still
                 // adds the station.
-                ModuleManager.ErrHandler.NotifyError( "Invalid CBUS Station description: " + _name , e , ErrorLevel.Message, ErrorLocation.HW );
+                ModuleManager.ErrHandler.NotifyError( "Invalid CBUS Station description: " + _name , e , ErrorLevel.Warning, ErrorLocation.Hardware );
             }
 
         }

@@ -226,7 +226,7 @@ namespace melvania.sc.InitModules
 				    ; 
 				if(!ModuleBuilders.Contains(de.Key))
 				{
-					ModuleManager.ErrHandler.NotifyError("Unknown module type found : " + de.Key, ErrorLevel.errorLow, ErrorLocation.errhSWonSC);
+					ModuleManager.ErrHandler.NotifyError("Unknown module type found : " + de.Key, ErrorLevel.Warning, ErrorLocation.Processing);
 					continue;
 				}
 				Type ty = (Type)ModuleBuilders[de.Key] ;
@@ -259,13 +259,13 @@ namespace melvania.sc.InitModules
                 catch(Exception ex)
                 {
                 	ModuleManager.ErrHandler.NotifyError("Failed to initialize module: " + de.Key, ex, 
-                											ErrorLevel.errorLow, ErrorLocation.errhSWonSC);
+                											ErrorLevel.Warning, ErrorLocation.Processing);
                 	continue;
                 }
                 if (module_builder == null)
                 {
-                	ModuleManager.ErrHandler.NotifyError("Failed to initialize module: " + de.Key, ErrorLevel.errorLow,
-                															  ErrorLocation.errhSWonSC);
+                	ModuleManager.ErrHandler.NotifyError("Failed to initialize module: " + de.Key, ErrorLevel.Warning,
+                															  ErrorLocation.Processing);
 					continue;
                 }
                 module_builder.InitModule();
@@ -307,7 +307,7 @@ namespace melvania.sc.InitModules
        	 		// "HVCorrectionPC" selects HVCorrectionPC_Builder.
        	 		if(!fbblder.Contains(name + "_Builder"))
        	 		{
-					ModuleManager.ErrHandler.NotifyError("Failed to initialize module: " + aim.Name, ErrorLevel.errorLow, ErrorLocation.errhSWonSC);
+					ModuleManager.ErrHandler.NotifyError("Failed to initialize module: " + aim.Name, ErrorLevel.Warning, ErrorLocation.Processing);
 					continue;
                 }
                 object[] args = new object[]{manager, aim};
@@ -323,14 +323,14 @@ namespace melvania.sc.InitModules
 	            catch (Exception ex)
 	            {
 	            	ModuleManager.ErrHandler.NotifyError("Failed to initialize functional block: " + name, ex, 
-																	ErrorLevel.errorLow, ErrorLocation.errhSWonSC);
+																	ErrorLevel.Warning, ErrorLocation.Processing);
 					continue;
 	            }
 	            
                 if (builder == null)
                 {
                 	ModuleManager.ErrHandler.NotifyError("Failed to initialize functional block: " + aim.Name, 
-                													ErrorLevel.errorLow, ErrorLocation.errhSWonSC);
+                													ErrorLevel.Warning, ErrorLocation.Processing);
 					continue;
                 }
 	            

@@ -26,7 +26,7 @@ namespace melvania.sc.InitModules
             CBUSFunctionalBlock hv = new HiVoltage16(cb);
             AddCBUSHParameter(new CbusPrmE16(CBUSParams.Unknown, hv, 0));
 
-            manager.Fblocks.AddFunctionalBlock( FBRole.HiVoltage , hv );
+            manager.Fblocks.AddFunctionalBlock( FBRole.HV , hv );
 
             // The ID checks are independent. A station whose ID matches none of them gets the
             // high-voltage block and parameter but no ADC cygnals.
@@ -77,7 +77,7 @@ namespace melvania.sc.InitModules
             CBUSFunctionalBlock hv = new HiVoltage12(cb);
             AddCBUSHParameter(new CbusPrmE12(CBUSParams.Unknown, hv, 0));
 
-            manager.Fblocks.AddFunctionalBlock( FBRole.HiVoltage , hv );
+            manager.Fblocks.AddFunctionalBlock( FBRole.HV , hv );
         }
 
 
@@ -140,7 +140,7 @@ namespace melvania.sc.InitModules
             // create shutter functional block unless explicitly told to skip 
             if ( isd == null || isd.Enabled ) {
                 FunctionalBlock fb =  new FB_APD_Shutter( cb  );
-                FBRole role = FBRole.Shutter;
+                FBRole role = FBRole.ReceiverShutter;
                 manager.Fblocks.AddFunctionalBlock(  role , fb );
             }
 
@@ -180,7 +180,7 @@ namespace melvania.sc.InitModules
             // instead of CbusPrmE16 with 0.
             AddCBUSHParameter(new CbusPrmE16NoConvert(CBUSParams.Unknown, hv, 1));
 
-            manager.Fblocks.AddFunctionalBlock(FBRole.HiVoltage, hv);
+            manager.Fblocks.AddFunctionalBlock(FBRole.HV, hv);
 
             Hashtable hash = prm.OptionalParameters() as Hashtable;
 
@@ -230,7 +230,7 @@ namespace melvania.sc.InitModules
                 // create shutter functional block unless explicitly told to skip 
                 if (isd == null || isd.Enabled) {
                     FunctionalBlock fb = new FB_APD_Shutter(cb);
-                    FBRole role = FBRole.Shutter;
+                    FBRole role = FBRole.ReceiverShutter;
                     manager.Fblocks.AddFunctionalBlock(role, fb);
                 }
             }

@@ -36,7 +36,7 @@ namespace melvania.sc.InitModules
          FBSphericalDeflection deflection = new FBSphericalDeflection();
          
          deflection.MEncoderData = encinfo;
-         Scan.Modules.Fblocks.AddFunctionalBlock(FBRole.Deflection, deflection);
+         Scan.Modules.Fblocks.AddFunctionalBlock(FBRole.DeflectionSystem, deflection);
       }
 
       #region Protected
@@ -109,7 +109,7 @@ namespace melvania.sc.InitModules
          FBOEMDeflection deflection = new FBOEMDeflection();
          // The block is registered before MEncoderData is assigned, so anything reading it right
          // at registration sees no encoder data.
-         Scan.Modules.Fblocks.AddFunctionalBlock(FBRole.Deflection, deflection);
+         Scan.Modules.Fblocks.AddFunctionalBlock(FBRole.DeflectionSystem, deflection);
          deflection.MEncoderData = encinfo;
       }
    }
