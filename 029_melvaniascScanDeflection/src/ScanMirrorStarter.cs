@@ -151,7 +151,7 @@ public abstract class ScanMirrorStarter : ScanStarterBase
         }//catch
         finally
         {
-            RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.Stopped,
+            RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan,
                 "Scan Stopped", m_scanData.ScanFileName));
             LogWin.Default.LogEx.WriteLine("***Scan stopped***");
         }//finally
@@ -253,7 +253,7 @@ public abstract class ScanMirrorStarter : ScanStarterBase
                         VRes = ScanInfo.VRes,
                         HRes = ScanInfo.HRes,
                         CheckPanOptions = ScanInfo.CheckPan,
-                        ScanTermination = ScanTerminationOptions.DataCountOnly,
+                        ScanTermination = ScanTerminationOptions.NoTermination,
                         IsMaint = IsMaint,
                         EnableProgress = false
                     };
@@ -262,7 +262,7 @@ public abstract class ScanMirrorStarter : ScanStarterBase
                     
 
                 RaiseEventScanSectionCompleted(
-                    new ScanPhaseEventArgs(ScanPhaseEvent.ScanSegmentCalibrationBlockCompleted,
+                    new ScanPhaseEventArgs(ScanPhaseEvent.ZCalibration,
                     "Calibration section completed: " + idx, m_scanData.ScanFileName));
             }
             catch

@@ -125,8 +125,8 @@ namespace melvania.sc.ScanDeflection
 			{
 				switch(m_cm)
 				{
-					case melvania.lib.Interfaces.CONVMODE.PTHHVVVC:
-					case melvania.lib.Interfaces.CONVMODE.PTHHVVC:
+					case melvania.lib.Interfaces.CONVMODE.C7:
+					case melvania.lib.Interfaces.CONVMODE.C5:
 					case melvania.lib.Interfaces.CONVMODE.MULTSAMP:
 						return (20.0/76.0);
 					case melvania.lib.Interfaces.CONVMODE.PTHSYNC:
@@ -147,9 +147,9 @@ namespace melvania.sc.ScanDeflection
 			switch(m_cm)
 			{
 				// These two modes return a fixed size and skip the window-length terms below.
-				case melvania.lib.Interfaces.CONVMODE.PTHHVVC:
+				case melvania.lib.Interfaces.CONVMODE.C5:
 					return 32.0;
-				case melvania.lib.Interfaces.CONVMODE.PTHHVVVC:
+				case melvania.lib.Interfaces.CONVMODE.C7:
 					return 40.0;
 				case melvania.lib.Interfaces.CONVMODE.PTHSYNC:
 					sum=16.0; break;
@@ -201,7 +201,7 @@ namespace melvania.sc.ScanDeflection
 		/// <param name="_spd"></param>
 		public override bool Run(SphericalScanData _spd)
 		{
-			LogWin lw = LogWin.Default;
+			ILogWin lw = LogWin.Default;
 			TextWriter w = lw.Log;
 			DateTime t1 = DateTime.Now, t0 = DateTime.Now;
 			BA_BBUS_Module bbm=null;
@@ -319,7 +319,7 @@ namespace melvania.sc.ScanDeflection
 		{
 			TextWriter w = LogWin.Default.Log;
 			DateTime start = DateTime.Now;
-			TextWriterWithTime log = LogWin.Default.LogEx;
+			TextWriter log = LogWin.Default.LogEx;
 			try
 			{
 				this.LaserScan();
@@ -351,7 +351,7 @@ namespace melvania.sc.ScanDeflection
 						PanEnd = 0,
 						areas = GetAreas(45.0), 
 						EnableProgress = false,
-						ScanTermination = ScanTerminationOptions.None,
+						ScanTermination = ScanTerminationOptions.NoTermination,
 						IsMaint = this.IsMaint,
 						CheckPanOptions = ScanInfo.CheckPan,
 						UseAbsoluteAzimuth = ScanInfo.UseAbsoluteAzimuth,
@@ -370,7 +370,7 @@ namespace melvania.sc.ScanDeflection
 			}
 			finally
 			{
-				this.RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.Cancelled, "Stop Scan requested", m_scanData.ScanFileName));
+				this.RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan, "Stop Scan requested", m_scanData.ScanFileName));
 			}
 			// Reached only when streaming finished without an exception.
 			ScanMirrorStarter.FirstCalibr = 0;
@@ -443,7 +443,7 @@ namespace melvania.sc.ScanDeflection
 				ax.SpeedUp(this.scaninfo.PanSpeed, ax.Acceleration);
 			}
 			this.LaserScan();
-			OperationModeManager.CMEAS();
+			melvania.sc.RalvivikBridge.OperationModeManager.CMEAS();
 			return TimeStamp.Zero;
 		}
 

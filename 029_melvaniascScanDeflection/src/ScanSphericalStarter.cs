@@ -211,8 +211,8 @@ namespace melvania.sc.ScanDeflection
                     a1, a2, ar1, ar2);
 
                 double[][] aao = GetAreasArray(0);
-				CommunicationModule cm = Scan.Modules.GetCommunicationModule();
-                I_CM_FB_FG_Digital_Direct d0 = cm.m_digital;
+				FBCommunicationModule cm = Scan.Modules.GetCommunicationModule();
+                IMCBspModule d0 = cm.m_digital;
                 RecType stream_name = RecTypes.WorkTypeMFC(idx);
                 if (SavePrecomputedStream)
                 {
@@ -258,7 +258,7 @@ namespace melvania.sc.ScanDeflection
                         PanStart = a1,
                         PanEnd = a2,
                         areas = aao,
-                        ScanTermination = ScanTerminationOptions.TimeOut,
+                        ScanTermination = ScanTerminationOptions.CheckTime,
                         IsMaint = IsMaint,
                         CheckPanOptions = ScanInfo.CheckPan,
                         UseAbsoluteAzimuth = ScanInfo.UseAbsoluteAzimuth,
@@ -269,7 +269,7 @@ namespace melvania.sc.ScanDeflection
                     double posAfter = modules.GetPanAxis().GetPosition();
                     HWEnv.Log.WriteLine("After StreamingReceive Expected End angle {0:F2} observed {1:F2}",
                         _params.PanEnd + 3, posAfter);
-                    if (_params.ScanStatus.ScanStatus != ScanTerminationStatus.Success)
+                    if (_params.ScanStatus.ScanStatus != ScanStatusData.STATUS_OK)
                     {
                         FBDspController.DiagDump();
                     }
@@ -290,7 +290,7 @@ namespace melvania.sc.ScanDeflection
                 // checked and the axis brought to a stop in every case.
                 OnAfterScanSection(idx, iarea);
             }
-            RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.WorkSectionCompleted, "Work section completed: " + idx, m_scanData.ScanFileName));
+            RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.Work, "Work section completed: " + idx, m_scanData.ScanFileName));
             Env.WriteLine("End pass {0} area {1}", idx, iarea);
             FirstCalibr = 0;
             return (!(m_Cancel == true));
@@ -444,7 +444,7 @@ idx, iarea, expected_end_angle, actual_value);
                 }
 
                 // v3.7 add option to reset zero position
-                if ((_spd.m_ScanOptions & SphericalEnumProc.ResetZero) != 0)
+                if ((_spd.m_ScanOptions & ScanCalibrationOptions.RESET_PAN_TOZERO) != 0)
                 {
                     IAzimuthAxis ax = modules.GetPanAxis();
                     if (ax != null)
@@ -495,7 +495,7 @@ idx, iarea, expected_end_angle, actual_value);
                 // Perform all measurements
                 if (m_cameraHelper == null)
                 {
-                    m_cameraHelper = (FBCameraHelper)Scan.Modules.Fblocks[FBRole.Camera];
+                    m_cameraHelper = (FBCameraHelper)Scan.Modules.Fblocks[FBRole.FBCameraHelper];
                 }
 
                 if (m_cameraHelper != null && _spd.ScanCameraParams != null &&
@@ -783,7 +783,7 @@ idx, iarea, expected_end_angle, actual_value);
                 // The head returns to the position it had at the start only when ReturnAzimuth is
                 // set and the scan was not cancelled. Either way the pan axis is powered down
                 // afterwards.
-                if ((m_scanData.m_ScanOptions & SphericalEnumProc.ReturnAzimuth) != 0
+                if ((m_scanData.m_ScanOptions & ScanCalibrationOptions.PAN_RETURN2ORIG) != 0
                     && m_Cancel == false)
                 {
                     defl.MovePanTo(m_start_pos);

@@ -6,6 +6,14 @@ using melvania.sc.HWCore;
 namespace melvania.sc.ScanLib
 {
 	/// <summary>
+	/// Role a station takes on the bus while it is active.
+	/// </summary>
+	public enum StationRole
+	{
+		CBUS_MASTER = 1
+	}
+
+	/// <summary>
 	/// CBUSStation extends CBUSStationBase by adding a number 
 	/// of parameters and a reference to the parent module.
 	/// </summary>
@@ -55,6 +63,16 @@ namespace melvania.sc.ScanLib
 		    _EmulationMode = true;
             Diag = _st.Diag;
 		}
+
+        public int Activate(StationRole role)
+        {
+            return Activate((int)role, 0);
+        }
+
+        public int Deactivate(StationRole role)
+        {
+            return Deactivate((int)role, 0);
+        }
 
         public void Register(CBUSHParameter par)
 		{

@@ -1,6 +1,15 @@
 namespace melvania.sc.ScanLib
 {
     using HWCore;
+
+    /// <summary>
+    /// Parameter the flush command sends: the sound enable parameter (10).
+    /// </summary>
+    public enum SndFlshScS
+    {
+        ScND = 10
+    }
+
     /// <summary>
     /// Audio block. Sound is off after init and after each scan, and is on during a scan only when
     /// SoundEnabled is set.

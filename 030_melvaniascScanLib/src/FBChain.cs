@@ -44,12 +44,12 @@ namespace melvania.sc.ScanLib
     }
     /// <summary>
     /// Builds the scan chain with a dump helper that uses the shared digital module and source code
-    /// Dump_BA83.
+    /// CDS_D.
     /// </summary>
     public override ScanChain CreateScanChain()
     {
       return CreateScanChain(new DumpHelperBA83(m_digital,
-          melvania.lib.StreamFormats.RecordSourceCode.Dump_BA83));
+          melvania.lib.StreamFormats.RecordSourceCode.CDS_D));
     }
 
     public override bool CheckHardwarePresence()

@@ -250,10 +250,10 @@ namespace melvania.sc.ScanLib
                     // source 0 for Q_P, 3 for Q_L. Any other name reads source 0. For example,
                     // lo=0x34 and hi=0x12 give 0x1234. The low byte is not masked, so any high
                     // bits it carries remain in the result.
-                    int v = Station.SendCmd("REGD", CBUS_CMD.GET_OBSERVATIONS, 0, observationsSrc);
+                    int v = Station.SendCmd("REGD", CBUS_CMD.REGD, 0, observationsSrc);
                     if (v < 0) return -1;
                     val = v;
-                    v = Station.SendCmd("REGD", CBUS_CMD.GET_OBSERVATIONS, 1, observationsSrc);
+                    v = Station.SendCmd("REGD", CBUS_CMD.REGD, 1, observationsSrc);
                     if (v < 0) return -1;
                     val |= (v & 0xff) << 8;
                     return val;

@@ -317,7 +317,7 @@ namespace melvania.sc.ScanLib
         {
             get
             {
-                return ((ICommunicationModule) m_digital).Emb[EMB.EMB_XILVER ];
+                return ((ICommunicationModule) m_digital).Emb[EMB.XILVER];
             }
         }
 
@@ -325,7 +325,7 @@ namespace melvania.sc.ScanLib
         {
             get
             {
-                return ((ICommunicationModule) m_digital).Emb[EMB.EMB_DSPVER];
+                return ((ICommunicationModule) m_digital).Emb[EMB.DSPVER];
             }
         }
 
@@ -333,7 +333,7 @@ namespace melvania.sc.ScanLib
         {
             get
             {
-                return ((ICommunicationModule) m_digital).Emb[EMB.EMB_PGMVER ];
+                return ((ICommunicationModule) m_digital).Emb[EMB.PGMVER];
             }
         }
 
@@ -341,7 +341,7 @@ namespace melvania.sc.ScanLib
         {
             get
             {
-                return ((ICommunicationModule) m_digital).Emb[EMB.EMB_VERNUM];
+                return ((ICommunicationModule) m_digital).Emb[EMB.VERNUM];
             }
         }
 

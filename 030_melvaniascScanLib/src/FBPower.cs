@@ -43,7 +43,7 @@ namespace melvania.sc.ScanLib
 		/// </summary>
 		public void CMEAS()
 		{
-			Station.SendCmd( "", CBUS_CMD._cmeas_,0);
+			Station.SendCmd( "", CBUS_CMD.CMEAS, 0, 0);
 		}
 	}
 

@@ -78,6 +78,7 @@ namespace melvania.sc.ScanLib
         , FBCameraHelper = 57
         , FBBattery = 58
         , FBOptAmp = 59
+        , Thermal = 60
     }
 
     public enum FSynthType
@@ -90,7 +91,8 @@ namespace melvania.sc.ScanLib
         FilterAuto = 0,
         FilterLow,
         FilterHigh,
-        FilterFixed
+        FilterFixed,
+        PhaseAmplitude
     }
 
     public enum FSynthRole

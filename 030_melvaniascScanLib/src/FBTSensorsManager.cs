@@ -85,7 +85,7 @@ namespace melvania.sc.ScanLib
             ts.TSensorRole = role;
             if (m_FBSensorsByRole.Contains(role))
                 ErrHandler.NotifyError("Conflicting role: " + role + ": "
-                    + ts.Id + " assignment is ignored", melvania.lib.HWEnv.ErrorLevel.Error,
+                    + ts.Id + " assignment is ignored", ErrorLevel.Error,
                         ErrorLocation.ParameterFile);
             else
                 m_FBSensorsByRole.Add(role, ts);

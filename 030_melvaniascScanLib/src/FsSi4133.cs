@@ -127,7 +127,7 @@ namespace melvania.sc.ScanLib
                         // Before the last retry the laser is switched off.
                         if(attempt==1)
                         {
-                            FBLaser las = manager.GetLaser();
+                            ILaser las = manager.GetLaser();
                             if(las!=null) las.Off();
                         }
                         // Releasing bus mastership and resetting laser safety come before the next

@@ -84,11 +84,11 @@ namespace melvania.sc.ScanLib
 			if ( !m_Auto || m_hv == null )
 				return -1;
 			int bits = 0;
-			int par = m_hv.Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 0, 0);
+			int par = m_hv.Station.SendCmd("REGD", CBUS_CMD.REGD, 0, 0);
 			if ( par < 0 )
 				return -1;
 			bits = par;
-			par = m_hv.Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 1, 0);
+			par = m_hv.Station.SendCmd("REGD", CBUS_CMD.REGD, 1, 0);
 			if ( par < 0 )
 				return -1;
 			bits |= (par & 0xff) << 8;
@@ -99,11 +99,11 @@ namespace melvania.sc.ScanLib
 			if ( !m_Auto || m_hv == null )
 				return -1.0;
 			int bits = 0;
-			int par = m_hv.Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 2, 0);
+			int par = m_hv.Station.SendCmd("REGD", CBUS_CMD.REGD, 2, 0);
 			if ( par < 0 )
 				return -1.0;
 			bits = par;
-			par = m_hv.Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 3, 0);
+			par = m_hv.Station.SendCmd("REGD", CBUS_CMD.REGD, 3, 0);
 			if ( par < 0 )
 				return -1.0;
 			bits |= (par & 0xff) << 8;

@@ -122,11 +122,11 @@ namespace melvania.sc.ScanLib
 						inp = 0;
 					}
 					int bits = 0;
-					int par = Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 0, inp);
+					int par = Station.SendCmd("REGD", CBUS_CMD.REGD, 0, inp);
 					if (par < 0)
 						return -1;
 					bits = par;
-					par = Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 1, inp);
+					par = Station.SendCmd("REGD", CBUS_CMD.REGD, 1, inp);
 					if (par < 0)
 						return -1;
 					bits |= (par & 0xff) << 8;
@@ -166,11 +166,11 @@ namespace melvania.sc.ScanLib
 						inp = 3;
 					
 					int bits = 0;
-					int par = Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 0, inp);
+					int par = Station.SendCmd("REGD", CBUS_CMD.REGD, 0, inp);
 					if (par < 0)
 						return -1;
 					bits = par;
-					par = Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 1, inp);
+					par = Station.SendCmd("REGD", CBUS_CMD.REGD, 1, inp);
 					if (par < 0)
 						return -1;
 					bits |= (par & 0xff) << 8;
@@ -296,11 +296,11 @@ namespace melvania.sc.ScanLib
 						return Max_Q_L;
 
 					int bits = 0;
-					int par = Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 0, inp);
+					int par = Station.SendCmd("REGD", CBUS_CMD.REGD, 0, inp);
 					if (par < 0)
 						return -1;
 					bits = par;
-					par = Station.SendCmd("REGD", CBUS_CMD.CCMD_RRR, 1, inp);
+					par = Station.SendCmd("REGD", CBUS_CMD.REGD, 1, inp);
 					if (par < 0)
 						return -1;
 					bits |= (par & 0xff) << 8;

@@ -25,11 +25,11 @@ namespace melvania.sc.RalvivikBridge
         {
             IFState alF = null;
             double lFreq = ModuleManager.Instance.GetMainFrequency();
-            IFSynth ifc = (IFSynth)ModuleManager.Instance.Fblocks[FBRole.SignalSynthesizer];
+            IFSynth ifc = (IFSynth)ModuleManager.Instance.Fblocks[FBRole.Signal];
             if (ifc != null)
             {
                 FSynthType fsType = ifc.GetFSynthType();
-                if (fsType == FSynthType.LHH)		//  mf,rf, CM
+                if (fsType == FSynthType.Si4133)		//  mf,rf, CM
                 {
                     alF = new FreqStateLHH_Ex(lFreq);
                 }

@@ -375,19 +375,19 @@ namespace melvania.sc.RalvivikBridge
 			int ret = 0;
 			switch (_cm)
 			{
-				case CONVMODE.CONVMODE_NONE:
+				case CONVMODE.A0:
 					ret = 0;
 					break;
-				case CONVMODE.CONVMODE_2POINT:
+				case CONVMODE.C2:
 					ret = 2;
 					break;
-				case CONVMODE.CONVMODE_4POINT_FULL:
+				case CONVMODE.C4:
 					ret = 4;
 					break;
-				case CONVMODE.CONVMODE_4POINT_COMP:
+				case CONVMODE.C5:
 					ret = 5;
 					break;
-				case CONVMODE.CONVMODE_8POINT_COMP:
+				case CONVMODE.C7:
 					ret = 7;
 					break;
 			}
@@ -544,7 +544,7 @@ namespace melvania.sc.RalvivikBridge
 
 
 			FBCommunicationModule fbcm = Modules.GetCommunicationModule();
-			IADCDigitalBase adc = fbcm.m_digital;
+			IMCBspModule adc = fbcm.m_digital;
 
 			IConvParameters[] convp = StartSignalGeneration(idx);
 			// Without a frequency driver the helper is still built, with an empty conversion list.
@@ -1036,7 +1036,7 @@ namespace melvania.sc.RalvivikBridge
             
             SetCBUSConfiguration();
 
-			HVCorrectionPC hpc = Scan.Modules.Fblocks[FBRole.HVCORR] as HVCorrectionPC;
+			HVCorrectionPC hpc = Scan.Modules.Fblocks[FBRole.HV_Correction] as HVCorrectionPC;
 			if (hpc != null)
 				hpc.SetHVcorrParams(HVCorr);
             

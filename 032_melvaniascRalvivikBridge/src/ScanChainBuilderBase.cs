@@ -8,7 +8,7 @@ namespace melvania.sc.RalvivikBridge
 {
     /// <summary>
     /// Builds processing chains for a scan or a tilt calibration from the ADC chain builder
-    /// registered under FBRole.ADCChB.
+    /// registered under FBRole.ADC.
     /// </summary>
     public class ScanChainBuilderBase : IChainBuilderBase
     {
@@ -27,7 +27,7 @@ namespace melvania.sc.RalvivikBridge
             {
                 // If the registered block is not an FBADCChainBuilder, bu is null and the
                 // resulting exception is caught and logged below.
-                FBADCChainBuilder bu = ModuleManager.Instance.Fblocks[FBRole.ADCChB] as FBADCChainBuilder;
+                FBADCChainBuilder bu = ModuleManager.Instance.Fblocks[FBRole.ADC] as FBADCChainBuilder;
                 ScanChainBase src=null;
                 if (!melvania.lib.HWEnv.HWDebugging.EmulationMode)
                 {
@@ -65,7 +65,7 @@ namespace melvania.sc.RalvivikBridge
             ChainSegment seg = null;
             try
             {
-                FBADCChainBuilder bu = ModuleManager.Instance.Fblocks[FBRole.ADCChB] as FBADCChainBuilder;
+                FBADCChainBuilder bu = ModuleManager.Instance.Fblocks[FBRole.ADC] as FBADCChainBuilder;
                 ScanChainBase src = bu.ScanExtractStopChain(0, _Helper);
                 seg = bu.CalcTiltSegment(src, sparm, scanner);
             }

@@ -316,7 +316,7 @@ namespace melvania.sc.RalvivikBridge
             try
             {
                 IPowerActivator pw;
-                pw = ScannerEnv.Modules.Fblocks[FBRole.Feedback] as IPowerActivator;
+                pw = ScannerEnv.Modules.Fblocks[FBRole.FBTmlActivator] as IPowerActivator;
                 if (pw == null)
                     return;
                 pw.PowerDownOnStart();

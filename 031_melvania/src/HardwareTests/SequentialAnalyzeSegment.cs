@@ -21,7 +21,7 @@ namespace HardwareTests
             base.BuildChainComponents();
             // The filter attaches itself to this segment in its constructor, so the result needs
             // no storing.
-            new SequentialTestFilter(this, m_tester);
+            new TestRecordAnalysisFilter(this, m_tester);
         }
         public override void PrintStatistics(TextWriter _log)
         {

@@ -38,7 +38,7 @@ namespace melvania.sc.RalvivikBridge.SLSupport
             try
             {
 
-                FBADCChainBuilder fb = ModuleManager.Instance.Fblocks[FBRole.FBADC] as FBADCChainBuilder;
+                FBADCChainBuilder fb = ModuleManager.Instance.Fblocks[FBRole.ADC] as FBADCChainBuilder;
 
                 IFilterBuilder fbf = fb as IFilterBuilder;
 

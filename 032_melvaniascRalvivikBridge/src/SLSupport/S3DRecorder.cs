@@ -230,7 +230,7 @@ namespace melvania.sc.RalvivikBridge.SLSupport
 				// Overrides the mode test, so the compressed type is always used whatever the
 				// mode.
 				cmp = true;
-				rtype = cmp ? RecTypes.PmCmpType : RecTypes.PmType;
+				rtype = cmp ? RecTypes.WorkTypeMFC(0) : RecTypes.WorkTypeMF(0);
 				
 				ScanRecordParams sparm =
 						new ScanRecordParams
@@ -257,11 +257,11 @@ namespace melvania.sc.RalvivikBridge.SLSupport
 			}
 			else
 			{
-				if (m_mode == RecordMode.DigitalOnly || m_mode == RecordMode.DumpWithFormat)
+				if (m_mode == RecordMode.Dump || m_mode == RecordMode.DumpWithFormat)
 				{
 					StreamScanHelper sh = null;
 					IMCBspModule m = Scan.Modules.GetCommunicationModule().m_digital;
-					sh = new DumpHelperBA83(m, RecordSourceCode.BSCANDEV);
+					sh = new DumpHelperBA83(m, RecordSourceCode.CDS_D);
 					
 					(sh as DumpHelperBA83).SetRefDividerC = false;
 					OperationModeManager.Instance.SetFreqPass(0);
@@ -286,7 +286,7 @@ namespace melvania.sc.RalvivikBridge.SLSupport
 				else
 				{
 					
-					FBADCChainBuilder fb = ModuleManager.Instance.Fblocks[FBRole.FBADC] as FBADCChainBuilder;
+					FBADCChainBuilder fb = ModuleManager.Instance.Fblocks[FBRole.ADC] as FBADCChainBuilder;
 					
 					IFilterBuilder fbf = fb as IFilterBuilder;
 					ScanChainBase src = null;

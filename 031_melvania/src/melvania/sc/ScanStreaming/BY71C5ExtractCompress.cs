@@ -198,7 +198,7 @@ namespace melvania.sc.ScanStreaming
             uint* buf = (uint*)((PacketSample)_buf).GetIntPtrBuf();
             m_logerr.SetBuf(buf, (int)_count);
 
-            if (m_PaddingType != FramePaddingType.InFrameEnd)
+            if (m_PaddingType != FramePaddingType.EndOfFrameV2)
             {
                 ProcessBuf1(buf, 0, (int)_count);
             }

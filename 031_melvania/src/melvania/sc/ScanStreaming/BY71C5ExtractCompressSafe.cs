@@ -31,7 +31,7 @@ namespace melvania.sc.ScanStreaming
             m_logerrSafe.SetBuf(ScanBuf, (int)_count);
             try
             {
-                if (m_PaddingType != FramePaddingType.InFrameEnd)
+                if (m_PaddingType != FramePaddingType.EndOfFrameV2)
                 {
                     ProcessBuf1(ScanBuf, 0, (int)_count);
                 }

@@ -29,7 +29,7 @@ namespace melvania.sc.ScanStreaming
             m_Filter = new CalcTiltFilter(this, m_Data);
             m_iupd.SetProgressHandler(m_Filter);
             // add Empty Terminator
-            new EmptyTerminator(this);
+            new HardwareTests.TestTerminatorFilter(this, "Terminator");
         }
         public CalcTiltFilter CalcTiltFilter { get { return m_Filter; } }
 	}

@@ -20,7 +20,7 @@ namespace melvania.sc.ScanStreaming
         public IRecFile rFile;
 
         public RecType rType;
-        public ScanTerminationOptions ScanTermination = ScanTerminationOptions.Full;
+        public ScanTerminationOptions ScanTermination = ScanTerminationOptions.CheckTime | ScanTerminationOptions.CheckPanSpeed;
         public bool EnableProgress = true;
         public double[][] areas;
         public int areaNumber;

@@ -89,7 +89,7 @@ namespace melvania.sc.ScanStreaming
         public override void BuildChainComponents()
         {
             base.BuildChainComponents();
-            new EmptyTerminator(this);
+            new HardwareTests.TestTerminatorFilter(this, "Terminator");
         }
     }
     [DeclareBaseOutPin("OUT")]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using melvania.lib.Streaming;
 using melvania.sc.HWCore;
 
@@ -124,5 +125,14 @@ namespace melvania.sc.ScanStreaming
         {
             _log.WriteLine("SequentialTestHelper : ");
         }
+    }
+
+    /// <summary>
+    /// Native file write of DumpSaveFilter (Windows).
+    /// </summary>
+    public static class FileUtils
+    {
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool WriteFile(IntPtr hFile, IntPtr lpBuffer, uint nNumberOfBytesToWrite, ref uint lpNumberOfBytesWritten, IntPtr lpOverlapped);
     }
 }

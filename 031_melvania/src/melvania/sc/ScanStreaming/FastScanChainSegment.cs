@@ -23,7 +23,7 @@ namespace melvania.sc.ScanStreaming
 			if (m_sparm.rFile != null)
 				new UnformattedSaveFilter (this, m_sparm.rFile);
 			else 
-				new EmptyTerminator (this);
+				new HardwareTests.TestTerminatorFilter(this, "Terminator");
 		}
 
 		public FastScanFilter FastScanFilter { get { return m_Filter; } }

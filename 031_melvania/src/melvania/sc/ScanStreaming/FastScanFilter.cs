@@ -198,7 +198,7 @@ namespace melvania.sc.ScanStreaming
                 WriteToLog(string.Format("UseAbsoluteAzimuth: {0}, ZeroPanAngle: {1:F3}", m_sparm.UseAbsoluteAzimuth, m_ZeroPanIndex / ((double)(1 << 28) / 360.0)));
 
 				// A pan check takes over the scan, so time-based progress reporting is turned off.
-				if (m_sparm.CheckPanOptions != PanCheckOptions.None) m_sparm.EnableProgress = false;
+				if (m_sparm.CheckPanOptions != PanCheckOptions.CheckPan) m_sparm.EnableProgress = false;
 
                 if( !CheckTime()) 
                 {
@@ -439,10 +439,10 @@ namespace melvania.sc.ScanStreaming
         {
             if (_enc == null) 
             { 
-                if(m_sparm.CheckPanOptions == (PanCheckOptions.None)) 
+                if(m_sparm.CheckPanOptions == (PanCheckOptions.CheckPan)) 
                 {
                     HWEnv.WriteErrorLine("*** Inconsistent Encoder / PanCheckOption ");
-                    m_sparm.CheckPanOptions = PanCheckOptions.Loose;
+                    m_sparm.CheckPanOptions = PanCheckOptions.NoCheckPan;
                     m_sparm.ScanTermination &= ~ScanTerminationOptions.CheckPanSpeed;
                 }            
             }

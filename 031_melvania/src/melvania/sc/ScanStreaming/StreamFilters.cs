@@ -266,4 +266,28 @@ namespace melvania.sc.ScanStreaming
             return true;
         }
     }
+
+    /// <summary>
+    /// End of a scan chain: the packets already hold whole records, which go into the rec file
+    /// as they are.
+    /// </summary>
+    [DeclareInPin("IN", typeof(PacketInputPin), 50)]
+    public class UnformattedSaveFilter : BasePacketFilter
+    {
+        protected IRecFile m_File;
+
+        public UnformattedSaveFilter(IFilterChain _chain, IRecFile _file)
+            : base("UnformattedSave", _chain)
+        {
+            m_File = _file;
+        }
+
+        protected override bool ProcessSample(PacketSample smp)
+        {
+            int size = (int)smp.PayLoadCountBytes;
+            if (size > 0)
+                m_File.AddRaw(smp.GetIntPtrBuf(), size);
+            return true;
+        }
+    }
 }
