@@ -43,6 +43,8 @@ namespace melvania.sc.ScanLib
         AMPLIFIER_HOUSING = 35,
         AMPLIFIER_OPTICAL = 36,
         SCANNER_HOUSING = 37,
-        ISOLATED_MEASUREMENT = 38
+        ISOLATED_MEASUREMENT = 38,
+        TSensorTMB = 39,
+        panelT = 40
     }
 }

@@ -132,6 +132,9 @@ namespace melvania.lib.Interfaces
         C4 = 3,
         C5 = 4,
         C7 = 5,
+        MULTSAMP = 6,
+        PTHSYNC = 7,
+        PWIDERES = 8,
     }
 
 
@@ -174,7 +177,9 @@ namespace melvania.lib.Interfaces
         OLYMPUS = 2,
         MVISION = 3,
         DMM1313Camera = 4,
-        IDSCamera = 5
+        IDSCamera = 5,
+        OutOfRange = 6,
+        On = 7
     }
 
     public enum MODULE_ID
