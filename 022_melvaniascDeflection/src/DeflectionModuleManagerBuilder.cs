@@ -1,5 +1,6 @@
 using melvania.lib.RelPRV;
 using melvania.sc.ScanLib;
+using melvania.sc.InitModules;
 
 namespace melvania.sc.Deflection
 {
@@ -56,7 +57,7 @@ namespace melvania.sc.Deflection
 
         protected void InstantiateLaserAggregateFB()
         {
-            DeflectionModuleBuilder LaserAggregateFBBuilder = new FBLaserAggregate_Builder(manager, null);
+            FunctionalBlockBuilder LaserAggregateFBBuilder = new FBLaserAggregate_Builder(manager, null);
             (LaserAggregateFBBuilder as FBLaserAggregate_Builder).InstantiateFB();
         }
     }

@@ -114,14 +114,14 @@ namespace melvania.sc.Deflection
             if ((st &ST.FAIL)!=0)
                 return MotorState.Error;
             if (((st & ST.CURLIM) != 0))
-                return MotorState.LimitPos;
+                return MotorState.Error;
             if (((st & ST.VLIM) != 0))
-                return MotorState.LimitNeg;
+                return MotorState.Error;
             if (((st & ST.VMAX) != 0))
-                return MotorState.LimitSw;
+                return MotorState.Error;
             if ((st & ST.RUN) == 0)
-                return MotorState.Stopped;
-            return MotorState.Moving;
+                return MotorState.On;
+            return MotorState.Run;
         }
 
         public override bool CheckHardwarePresence()
@@ -251,7 +251,7 @@ namespace melvania.sc.Deflection
 
 
                 int AF = mot.Rreg(RM.AFLAGS);
-                HWEnv.WriteLine("Dsp AFLAGS: {0} (0x{1:X})", FlagsToStr(typeof(AFlags), (uint)AF), AF);
+                HWEnv.WriteLine("Dsp AFLAGS: {0} (0x{1:X})", FlagsToStr(typeof(DspInfo.AF), (uint)AF), AF);
                 // With hall sensors the index-place flag is cleared first, then hall commutation
                 // is enabled. A later successful FindROTIND1 does the reverse.
                 DisableIndex();
@@ -269,7 +269,7 @@ namespace melvania.sc.Deflection
         public void EnableIndex()
         {
             int AF = mot.Rreg(RM.AFLAGS);
-            AF = AF | (int)AFlags.af_IndexPlaceKnown;
+            AF = AF | (int)DspInfo.AF.INDOK;
             mot.Wreg(RM.AFLAGS,AF);
 			HWEnv.WriteLine("EnableIndex");
 		}
@@ -277,7 +277,7 @@ namespace melvania.sc.Deflection
         public void DisableIndex()
         {
             int AF = mot.Rreg(RM.AFLAGS);
-            AF = AF & ~(int)AFlags.af_IndexPlaceKnown;
+            AF = AF & ~(int)DspInfo.AF.INDOK;
             mot.Wreg(RM.AFLAGS, AF);
 			HWEnv.WriteLine("DisableIndex");
 		}
@@ -290,11 +290,11 @@ namespace melvania.sc.Deflection
             // of HallPeriod, that is below 5, and cleared at 5 or above. The NoQOffset flag is
             // always cleared here, so the Q offset stays in use with hall sensors.
             if (m_HallCor < HallPeriod / 2)
-                AF = AF | (int)AFlags.af_CosFi; // fflags12cosfi, fflags13cosfi;
+                AF = AF | (int)DspInfo.AF.FHALL; // fflags12cosfi, fflags13cosfi;
             else
-                AF = AF & ~(int)AFlags.af_CosFi; // fflags12cosfi, fflags13cosfi;
+                AF = AF & ~(int)DspInfo.AF.FHALL; // fflags12cosfi, fflags13cosfi;
 
-            AF = AF & ~(int)AFlags.af_NoQOffset;
+            AF = AF & ~(int)DspInfo.AF.NOHALL;
             mot.Wreg(RM.AFLAGS, AF);
 			HWEnv.WriteLine("EnableHall");
 		}
@@ -303,8 +303,8 @@ namespace melvania.sc.Deflection
         {
             int AF = mot.Rreg(RM.AFLAGS);
             // This is the reverse of EnableHall: CosFi is cleared and NoQOffset is set.
-            AF = AF & ~(int)AFlags.af_CosFi;
-            AF = AF | (int)AFlags.af_NoQOffset;
+            AF = AF & ~(int)DspInfo.AF.FHALL;
+            AF = AF | (int)DspInfo.AF.NOHALL;
             mot.Wreg(RM.AFLAGS, AF);
 			HWEnv.WriteLine("DisableHall");
 		}

@@ -10,6 +10,16 @@ using melvania.sc.ScanStreaming;
 namespace melvania.sc.Deflection
 {
 	/// <summary>
+	/// Parameters of the laser-safety station read here: the time slice is parameter 2 (LogSpeed
+	/// names it so, beside the speed limit, parameter 3); the galvo velocity takes parameter 1.
+	/// </summary>
+	public enum LaserSafetyPRM
+	{
+		VELOCITY = 1,
+		SCAN_SPEED = 2
+	}
+
+	/// <summary>
 	/// Control class for the FB_LaserSafety.
 	/// </summary>
 	public class FBLaserSafety : FBLaserSafetyNoDeflection
@@ -29,16 +39,16 @@ namespace melvania.sc.Deflection
         {
             // The velocity parameter is requested first and then read back from data slot 0; the
             // read must follow the command.
-            S.SendCmd("", CBUS_CMD.RPRM, (int)LaserSafetyPRM.VELOCITY, 0);
-			int x = S.RDAT(0);
+            Station.SendCmd("", CBUS_CMD.RPRM, (int)LaserSafetyPRM.VELOCITY, 0);
+			int x = Station.RDAT(0);
             return x;
 		}
 
         /// <summary>Reads the current velocity parameter of the station</summary>
         public int GetBSReading()
         {
-            S.SendCmd("", CBUS_CMD.RPRM, (int)LaserSafetyPRM.VELOCITY, 0);
-            int x = S.RDAT(0);
+            Station.SendCmd("", CBUS_CMD.RPRM, (int)LaserSafetyPRM.VELOCITY, 0);
+            int x = Station.RDAT(0);
             return x;
         }
 
@@ -66,7 +76,7 @@ namespace melvania.sc.Deflection
             System.Threading.Thread.Sleep(2);
 
             int xlim = GetSpeedLimit();
-            int timeslice = S.RPRM((int)LaserSafetyPRM.SCAN_SPEED);
+            int timeslice = Station.RPRM((int)LaserSafetyPRM.SCAN_SPEED);
             int freq = 24500000;
             int div = 180000; // assume fixed for now
             // Time slice register counts up to 65536 in steps of 12 clock ticks; e.g. timeslice

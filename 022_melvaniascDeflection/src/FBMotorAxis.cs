@@ -208,7 +208,7 @@ namespace melvania.sc.Deflection
         {
             // Blocked is false in the base, so this reports Free unless a derived axis overrides
             // Blocked.
-            var st = Blocked ? MotorState.Locked : MotorState.Free;
+            var st = Blocked ? MotorState.Blocked : MotorState.On;
             LogAPI("GetState() => {0}", st);
             return st;
         }

@@ -128,14 +128,14 @@ namespace melvania.sc.Deflection
         public MotorState DoGetState()
         {
             if (Blocked)
-                return MotorState.moBlocked;
+                return MotorState.Blocked;
             var sta = m_tml.MSR;
             var isOn = (sta & MotorStatus.t_ASON) != 0;
             // TMFLG clear means a motion is still in progress.
             var inMove = (sta & MotorStatus.t_TMFLG) == 0;
             if (!isOn)
-                return MotorState.moOff;
-            return inMove ? MotorState.moMoving : MotorState.moIdle;
+                return MotorState.Off;
+            return inMove ? MotorState.Run : MotorState.On;
         }
         public override bool DetailedLog
         {

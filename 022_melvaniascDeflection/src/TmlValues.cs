@@ -105,4 +105,22 @@ namespace melvania.sc.Deflection
         THTST = 642,
         TINCTST = 643
     }
+
+    /// <summary>
+    /// Bits of the controller's motion status register (MSR): axis on (0x2000) and motion
+    /// complete (0x200), as TmlSupport and TmlControllerSim use them.
+    /// </summary>
+    public static class MotorStatus
+    {
+        public const int t_TMFLG = 0x200;
+        public const int t_ASON = 0x2000;
+    }
+
+    /// <summary>
+    /// Bit of the controller's fault status register (SRH) that reports an alarm.
+    /// </summary>
+    public static class FaultStatus
+    {
+        public const int ALARM = 0x8000;
+    }
 }

@@ -216,6 +216,7 @@ namespace melvania.sc.HWCore
         public CSRBitWO WDIV;
         public CSRBitWO BREAK;
         public CSRFieldRO RCV;
+        public CSRBitRO BIT9RCV;
         public CSRBitRO PARERR;
         public CSRBitRO VALID;
         public RegisterUARTXDAT(MCBspRegisterSet mm, string _name, int _offset)
@@ -227,6 +228,7 @@ namespace melvania.sc.HWCore
             WDIV = new CSRBitWO(this, "WDIV", 9);
             BREAK = new CSRBitWO(this, "BREAK", 10);
             RCV = new CSRFieldRO(this, "RCV", 0, 8);
+            BIT9RCV = new CSRBitRO(this, "BIT9RCV", 8);
             PARERR = new CSRBitRO(this, "PARERR", 14);
             VALID = new CSRBitRO(this, "VALID", 15);
         }

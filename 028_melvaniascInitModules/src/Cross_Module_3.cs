@@ -352,7 +352,7 @@ namespace melvania.sc.InitModules
         {
             AggregateFunctionalBlock fb = null;
             FBCommunicationModule comm = manager.GetCommunicationModule();
-            CBUSFunctionalBlock digNet = comm.m_digital;
+            IMCBspModule digNet = comm.m_digital;
             // This needs RF_FreqSynthesizer1 to be registered before it runs. If the lookup yields
             // null, no frequency block is built and nothing is reported. A registered block that
             // isn't an IFSynth makes the cast throw InvalidCastException.
@@ -422,7 +422,7 @@ namespace melvania.sc.InitModules
         {
             CBUSStation qs = AddCBUS_Station(prm);
             CBUSFunctionalBlock hv = new HiVoltage16(qs);
-            AddCBUSHParameter(new CbusPrmE16NoConvert(CBUSParams.prmE16sh, hv, 1));
+            AddCBUSHParameter(new CbusPrmE16NoConvert(CBUSParams.E_V, hv, 1));
             manager.Fblocks.AddFunctionalBlock(FBRole.HV, hv);
             Hashtable optpar = prm.OptionalParameters() as Hashtable;
             Hashtable adc10Pars = prm.ADC10Parameters();

@@ -93,7 +93,7 @@ namespace melvania.sc.InitModules
             // Defaults for this processor. A derived constructor runs after this one and before
             // InitModule, so it can change both before CreateStations reads them.
             CygnalStationName = "BA87CBUS";
-            RequiredStationId = CBUS_ID.MpsCommunicationModule;
+            RequiredStationId = CBUS_ID.BA87;
 
         }
 

@@ -65,7 +65,7 @@ namespace melvania.sc.InitModules
         }
         protected virtual void AddCBUSParameters(CBUSFunctionalBlock lfb)
         {
-            AddCBUSHParameter(new CbusPrmDAC(CBUSParams.LaserCurrent_I, lfb, 0));
+            AddCBUSHParameter(new CbusPrmDAC(CBUSParams.Q_P, lfb, 0));
             AddCBUSHParameter(new CbusPrmDAC(CBUSParams.LaserPhotodiode_I, lfb, 1));
         }
         protected virtual void AddCygnalADCs(CBUSStation qs, IStationDescription isd)
@@ -93,7 +93,7 @@ namespace melvania.sc.InitModules
         protected override void AddCBUSParameters(CBUSFunctionalBlock lfb)
         {
             // Replaces the base setpoints. The photodiode moves from channel 1 to channel 2.
-            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserCurrent_I, lfb, QPAdr(), 16, 20));
+            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.Q_P, lfb, QPAdr(), 16, 20));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserPhotodiode_I, lfb, 2));
         }
         protected override void AddCygnalADCs(CBUSStation qs, IStationDescription isd)

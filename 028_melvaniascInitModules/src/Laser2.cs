@@ -17,7 +17,7 @@ namespace melvania.sc.InitModules
 		}
         protected override void AddCBUSParameters(CBUSFunctionalBlock lfb)
 		{
-            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserCurrent_I, lfb, QPAdr(), 16, 20));
+            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.Q_P, lfb, QPAdr(), 16, 20));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserPhotodiode_I, lfb, 2));
             // The number pairs run 16-20, 21-25, then 26-30 for QHat3_U in later variants.
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.QHat2_U, lfb, 4, 21, 25));
@@ -39,7 +39,7 @@ namespace melvania.sc.InitModules
         protected override void AddCBUSParameters(CBUSFunctionalBlock lfb)
         {
             // Channel 7 is literal, so overriding QPAdr does not move it.
-            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserCurrent_I, lfb, 7, 16, 20));
+            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.Q_P, lfb, 7, 16, 20));
         }
     }
     /// <summary>
@@ -58,7 +58,7 @@ namespace melvania.sc.InitModules
         }
         protected override void AddCBUSParameters(CBUSFunctionalBlock lfb)
         {
-            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserCurrent_I, lfb, 7, 16, 20));
+            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.Q_P, lfb, 7, 16, 20));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.QHat2_U, lfb, 4, 21, 25));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.QHat3_U, lfb, 5, 26, 30));
         }

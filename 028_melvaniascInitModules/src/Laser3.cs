@@ -17,7 +17,7 @@ namespace melvania.sc.InitModules
 		}
         protected override void AddCBUSParameters(CBUSFunctionalBlock lfb)
 		{
-            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserCurrent_I, lfb, QPAdr(), 16, 20));
+            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.Q_P, lfb, QPAdr(), 16, 20));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserPhotodiode_I, lfb, 2));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.QHat2_U, lfb, 4, 21, 25));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.QHat3_U, lfb, 5, 26, 30));
@@ -39,7 +39,7 @@ namespace melvania.sc.InitModules
         }
         protected override void AddCBUSParameters(CBUSFunctionalBlock lfb)
         {
-            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.LaserCurrent_I, lfb, 7, 16, 20));
+            AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.Q_P, lfb, 7, 16, 20));
             AddCBUSHParameter(new CbusPrmDACNoConvert(CBUSParams.QHat2_U, lfb, 4, 21, 25));
         }
     }

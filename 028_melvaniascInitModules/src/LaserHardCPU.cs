@@ -24,7 +24,7 @@ namespace melvania.sc.InitModules
             CBUSFunctionalBlock lfb = new FBLaser_1(Laser);
             manager.Fblocks.AddFunctionalBlock(FBRole.Laser, lfb);
             // Same DAC channels 0 and 1 as Laser_2.
-            AddCBUSHParameter(new CbusPrmDAC(CBUSParams.LaserCurrent_I, lfb, 0));
+            AddCBUSHParameter(new CbusPrmDAC(CBUSParams.Q_P, lfb, 0));
             AddCBUSHParameter(new CbusPrmDAC(CBUSParams.LaserPhotodiode_I, lfb, 1));
         }
     }

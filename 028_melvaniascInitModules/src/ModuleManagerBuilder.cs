@@ -168,8 +168,8 @@ namespace melvania.sc.InitModules
 		protected Hashtable EnumerateProperSubclasses(Type type)
 		{
 			Type t = this.GetType();
-			Module this_module = t.Module;
-			Module the_module = type.Module;
+			System.Reflection.Module this_module = t.Module;
+			System.Reflection.Module the_module = type.Module;
 			
 			Type[] modBuilders = this_module.FindTypes(new TypeFilter(InterfaceFilter), type);
 			Hashtable result = new Hashtable();

@@ -24,7 +24,7 @@ namespace melvania.sc.InitModules
         {
             CBUSStation cb = AddCBUS_Station(prm);
             CBUSFunctionalBlock hv = new HiVoltage16(cb);
-            AddCBUSHParameter(new CbusPrmE16(CBUSParams.Unknown, hv, 0));
+            AddCBUSHParameter(new CbusPrmE16(CBUSParams.E_V, hv, 0));
 
             manager.Fblocks.AddFunctionalBlock( FBRole.HV , hv );
 
@@ -75,7 +75,7 @@ namespace melvania.sc.InitModules
         {
             CBUSStation cb = AddCBUS_Station(sect);
             CBUSFunctionalBlock hv = new HiVoltage12(cb);
-            AddCBUSHParameter(new CbusPrmE12(CBUSParams.Unknown, hv, 0));
+            AddCBUSHParameter(new CbusPrmE12(CBUSParams.E_V, hv, 0));
 
             manager.Fblocks.AddFunctionalBlock( FBRole.HV , hv );
         }
@@ -178,7 +178,7 @@ namespace melvania.sc.InitModules
             CBUSFunctionalBlock hv = new HiVoltage16(cb);
             // Unlike the base version, this uses CbusPrmE16NoConvert with 1 as the last argument
             // instead of CbusPrmE16 with 0.
-            AddCBUSHParameter(new CbusPrmE16NoConvert(CBUSParams.Unknown, hv, 1));
+            AddCBUSHParameter(new CbusPrmE16NoConvert(CBUSParams.E_V, hv, 1));
 
             manager.Fblocks.AddFunctionalBlock(FBRole.HV, hv);
 

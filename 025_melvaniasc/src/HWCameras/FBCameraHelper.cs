@@ -426,7 +426,7 @@ namespace melvania.sc.HWCameras
             }
             
 			HWEnv.WriteLine("======= Camera Settings: =======");
-			m_cameraParams.WriteAllProperties( HWEnv.Log);
+			StructTools.WriteAllProperties(m_cameraParams, HWEnv.Log);
 			HWEnv.WriteLine("================================");
 
 			HWEnv.WriteLine("MakeSeries stabilization twait:{0}; accuracy:{1}; count:{2}",

@@ -498,9 +498,9 @@ namespace melvania.sc.HWCameras
         {
             InitializeHardware();
             if (m_cams == null)
-                m_cameraStatus = CameraStatus.CameraUnavailable;
+                m_cameraStatus = CameraStatus.NOCAMERA;
             else
-                m_cameraStatus = CameraStatus.Ready;
+                m_cameraStatus = CameraStatus.DMM1313Camera;
             return !(m_cams == null);
         }
 
@@ -540,14 +540,14 @@ namespace melvania.sc.HWCameras
                     HWEnv.WriteErrorLine("******DMMCamera not detected");
                     m_connected = false;
                     m_Initialized = false;
-                    m_cameraStatus = CameraStatus.CameraUnavailable;
+                    m_cameraStatus = CameraStatus.NOCAMERA;
                     m_cams = list;
                     return;
                 }
-                // Only the DMM VID/PID type counts as real hardware; any other type, such as IDS,
-                // is reported as Simulated.
-                m_cameraStatus = ((DmmVid_Pid is DMMCameraVidPid)) ? CameraStatus.Ready : CameraStatus.Simulated;
-                if (m_cameraStatus == CameraStatus.Ready && list.Count < 2)
+                // The status names the camera type: DMM for the DMM VID/PID type, IDS for any
+                // other.
+                m_cameraStatus = ((DmmVid_Pid is DMMCameraVidPid)) ? CameraStatus.DMM1313Camera : CameraStatus.IDSCamera;
+                if (m_cameraStatus == CameraStatus.DMM1313Camera && list.Count < 2)
                 {
                     HWEnv.WriteErrorLine("******DMMCamera wrong camera count (should be 2) {0}", list.Count);
                 }
@@ -622,7 +622,7 @@ namespace melvania.sc.HWCameras
             {
                 // Ready and Simulated are final; only an unavailable status triggers another
                 // detection.
-                if (m_cameraStatus == CameraStatus.Ready || m_cameraStatus == CameraStatus.Simulated) return m_cameraStatus;
+                if (m_cameraStatus == CameraStatus.DMM1313Camera || m_cameraStatus == CameraStatus.IDSCamera) return m_cameraStatus;
 
                 // In emulation mode, when no camera names were found, a full InitHw is tried again
                 // instead of refilling the list.
@@ -634,9 +634,9 @@ namespace melvania.sc.HWCameras
                 CheckCameraOn();
                 m_cams = UsbCamera.FillList(m_Name0, m_Name1);
                 if (m_cams.Count > 0)
-                    return (m_cameraStatus = CameraStatus.Ready);
+                    return (m_cameraStatus = CameraStatus.DMM1313Camera);
                 else
-                    return (m_cameraStatus = CameraStatus.CameraUnavailable);
+                    return (m_cameraStatus = CameraStatus.NOCAMERA);
             }
         }
         public void CameraOn(int ind)
@@ -658,7 +658,7 @@ namespace melvania.sc.HWCameras
         {
             get
             {
-                return !(m_cameraStatus == CameraStatus.CameraUnavailable);
+                return !(m_cameraStatus == CameraStatus.NOCAMERA);
             }
         }
 

@@ -140,7 +140,7 @@ namespace melvania.sc.HWCameras
                 available = (GetAllFileNames(true, false) != null);
             }
 
-            m_cameraStatus = available ? CameraStatus.Available : CameraStatus.NotAvailable;
+            m_cameraStatus = available ? CameraStatus.OLYMPUS : CameraStatus.NOCAMERA;
             return available;
         }
 
@@ -486,7 +486,7 @@ namespace melvania.sc.HWCameras
                 //if in emulation mode then no need to check status
                 if (HWDebugging.EmulationMode)
                 {
-                    m_cameraStatus = CameraStatus.Available;
+                    m_cameraStatus = CameraStatus.OLYMPUS;
                     return m_cameraStatus;
                 }
 
@@ -499,10 +499,10 @@ namespace melvania.sc.HWCameras
                     if (CheckCameraOn())
                     {
                         _lastCameraUpdate = t;
-                        return m_cameraStatus = CameraStatus.Available;
+                        return m_cameraStatus = CameraStatus.OLYMPUS;
                     }
 
-                    return m_cameraStatus = CameraStatus.NotAvailable;
+                    return m_cameraStatus = CameraStatus.NOCAMERA;
                 }
                 return m_cameraStatus;
             }
@@ -516,7 +516,7 @@ namespace melvania.sc.HWCameras
         public bool CameraAvailable
         {
             // Any status other than NotAvailable counts as available.
-            get { return m_cameraStatus != CameraStatus.NotAvailable; }
+            get { return m_cameraStatus != CameraStatus.NOCAMERA; }
         }
 
         public override void SetParameters(CameraParams _cPars)

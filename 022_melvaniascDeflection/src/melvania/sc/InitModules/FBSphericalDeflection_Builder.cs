@@ -28,7 +28,7 @@ namespace melvania.sc.InitModules
          ScannerIdentification scanner=ScannerEnv.PrvContent.ScannerIdentification ();
          // Returns without adding a block unless scanner identification is present and reports the
          // TMS deflection system.
-         if (scanner == null || scanner.DeflectionSystem != DEFLECTIONSYSTEM.DEFLECTION_TMS)
+         if (scanner == null || scanner.DeflectionSystem != DEFLECTIONSYSTEM.SPHERICAL)
 				return ;
 
          ScanStreaming.EncoderData encinfo = InitEncoderData();
@@ -101,7 +101,7 @@ namespace melvania.sc.InitModules
          ScannerIdentification scanner=ScannerEnv.PrvContent.ScannerIdentification ();
          // Mirrors the TMS builder, but it checks for the OEM deflection system and does not
          // create the spherical block.
-         if (scanner == null || scanner.DeflectionSystem != DEFLECTIONSYSTEM.DEFLECTION_OEM)
+         if (scanner == null || scanner.DeflectionSystem != DEFLECTIONSYSTEM.OEMDeflectionA)
             return ; // OEM  scanner ONLY
 
          ScanStreaming.EncoderData encinfo = InitEncoderData();

@@ -1836,6 +1836,52 @@ namespace melvania.lib.Interfaces
         BL97B = 256 + 783,
 
         BP07C = 256 + 784,
+        /// <summary>
+        /// Boxes and stations the module builders check for (cross modules, photodiode and receiver
+        /// boards, BX boxes); their numbers are not given in the sources, they follow the extended
+        /// identifiers from 256 + 800.
+        /// </summary>
+        BX55A = 256 + 800,
+        BX55B = 256 + 801,
+        BX55C = 256 + 802,
+        BX61 = 256 + 803,
+        BX61B = 256 + 804,
+        BX76 = 256 + 805,
+        CC4X = 256 + 806,
+        CC4X1 = 256 + 807,
+        CC4X2 = 256 + 808,
+        CC63 = 256 + 809,
+        CC64 = 256 + 810,
+        CC6X = 256 + 811,
+        CC6Y = 256 + 812,
+        CC8X = 256 + 813,
+        CC90 = 256 + 814,
+        CC95 = 256 + 815,
+        CC9X = 256 + 816,
+        CC9Y = 256 + 817,
+        CY9G = 256 + 818,
+        CY9R = 256 + 819,
+        CrossModule2 = 256 + 820,
+        MpsAPD24 = 256 + 821,
+        MpsAPD24B = 256 + 822,
+        MpsBPCx6_1 = 256 + 823,
+        MpsBPSx6_1 = 256 + 824,
+        MpsBiasBPCx6_1 = 256 + 825,
+        PD14 = 256 + 826,
+        PD14A = 256 + 827,
+        PD14W = 256 + 828,
+        PD14b = 256 + 829,
+        PD15G = 256 + 830,
+        PD15R = 256 + 831,
+        PD18A = 256 + 832,
+        PD1B = 256 + 833,
+        PD1X = 256 + 834,
+        PD1X8 = 256 + 835,
+        PD1XX = 256 + 836,
+        PD20X = 256 + 837,
+        PD9X = 256 + 838,
+        S1CG = 256 + 839,
+        S1CR = 256 + 840,
 
         /// <summary>
         /// Sentinel placed at the top of the int range so it cannot clash with any real identifier.
@@ -1879,7 +1925,22 @@ namespace melvania.lib.Interfaces
         Q_S,
         Q_D,
         Q_W,
-        Q_C
+        Q_C,
+        /// <summary>
+        /// Parameters the module builders register with no counterpart above (photodiode DAC,
+        /// laser heads, modulation enables, IF amplifiers, loopback switches).
+        /// </summary>
+        LaserPhotodiode_I,
+        QHat2_U,
+        QHat3_U,
+        prmEnMod0sh,
+        prmEnMod1sh,
+        prmAMP1LF,
+        prmAMPLFsh,
+        prmLoopback0sh,
+        prmLoopback1sh,
+        prmLoopback2sh,
+        prmLoopback3sh
     }
 }
 
