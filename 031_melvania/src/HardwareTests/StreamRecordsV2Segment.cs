@@ -14,7 +14,7 @@ namespace HardwareTests
         public override void BuildChainComponents()
         {
             base.BuildChainComponents();
-            new TestRecordAnalysisFilter(this, m_Extractor);
+            new TestRecordV2Filter(this, m_Extractor);
         }
         public override void PrintStatistics(TextWriter _log)
         {

@@ -60,6 +60,50 @@ namespace HardwareTests
     }
 
     /// <summary>
+    /// Cuts the stream into V2 records with the extractor, which counts them; a record may span
+    /// packets. Packets pass on unchanged.
+    /// </summary>
+    [DeclareBaseOutPin("OUT")]
+    [DeclareInPin("IN", typeof(PacketInputPin), 50)]
+    public class TestRecordV2Filter : BasePacketFilter
+    {
+        public RecordV2Extractor m_Extractor;
+        protected BaseOutputPin m_OutPin;
+        private BYRecord m_Record = new BYRecord();
+
+        public TestRecordV2Filter(IFilterChain _chain, RecordV2Extractor _ex) :
+            base("RECORDV2", _chain)
+        {
+            m_Extractor = _ex;
+            m_OutPin = OutPins["OUT"] as BaseOutputPin;
+        }
+
+        public override void OnInPinAfterReceiveConnection(IPin _in)
+        {
+            base.OnInPinAfterReceiveConnection(_in);
+            m_Extractor.StreamFormat = _in.Format;
+            m_OutPin.Format = _in.Format;
+            m_OutPin.m_PacketSize = _in.PacketSize;
+        }
+
+        protected override bool ProcessSample(PacketSample _pkt)
+        {
+            uint count = _pkt.PayLoadCountQuads;
+            uint ind = 0;
+            while (ind < count)
+            {
+                m_Extractor.ExtractRecord(_pkt, ref ind, m_Record, count);
+                if (m_Record.state == RecordState.RecordComplete)
+                    m_Record.Reset();
+            }
+            PacketSample _buf2 = m_OutPin.GetDeliveryBuffer() as PacketSample;
+            _buf2.SwapBuffers(_pkt);
+            m_OutPin.Deliver(_buf2);
+            return true;
+        }
+    }
+
+    /// <summary>
     /// Sink filter that only counts packets, so a chain can be ended and its throughput checked.
     /// </summary>
     [DeclareInPin("IN", typeof(PacketInputPin), 50)]
