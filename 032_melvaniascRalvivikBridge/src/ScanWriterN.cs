@@ -8,6 +8,7 @@ using melvania.lib.RelPRV;
 using melvania.lib.Streaming;
 using melvania.sc.ScanStreaming;
 using norlania.valsato.ispc;
+using norlania.valsato.media;
 using RecFile=melvania.lib.Streaming.RecFile;
 
 // ReSharper disable once CheckNamespace
