@@ -8,8 +8,8 @@ namespace melvania.sc.InitModules
 {
     /// <summary>
     /// Builder for an ADC (LVDS) board on the communication module's digital board: creates the
-    /// board module of its version and conversion mode, and registers the matching ADC chain
-    /// builder as the ADC block.
+    /// board module of its version and conversion mode, registers the matching ADC chain builder
+    /// as the ADC block and the board's crystal as the main generator.
     /// </summary>
     public class Module_BA83 : ModuleBuilder
     {
@@ -57,6 +57,9 @@ namespace melvania.sc.InitModules
         {
             HwModule = lvds;
             manager.Fblocks.AddFunctionalBlock(FBRole.ADC, chain);
+            double fc = ((IBA83ModuleDescription)ModuleDescription).Fcrystal;
+            manager.Fblocks.AddFunctionalBlock(FBRole.MainGenerator,
+                new FBMainGenerator((ICommunicationModule)manager.GetCommunicationModule().m_digital, fc, lvds));
             manager.Add(HwModule);
         }
     }
