@@ -279,6 +279,8 @@ namespace melvania.lib.RelPRVClasses {
         public int FIRMWARE_CSM { get; set; }
         [XmlIgnore]
         public bool FIRMWARE_CSMSpecified { get; set; }
+        [XmlElement("TSENSOR")]
+        public TSENSORType[] TSENSOR { get; set; }
     }
 
     /// <summary>
@@ -287,6 +289,12 @@ namespace melvania.lib.RelPRVClasses {
     [XmlType(Namespace="hwc")]
     public class ProcessorsType {
         public LSFTYType LSFTY { get; set; }
+        public CPU1Type CPU0 { get; set; }
+        public CPU1Type CPU1 { get; set; }
+        public PWRType PWR { get; set; }
+        public S3DFType S3DC1 { get; set; }
+        public SYNTHESIZERType S3DL0 { get; set; }
+        public SYNTHESIZERType S3DL1 { get; set; }
     }
 
     [XmlType(Namespace="hwc")]
@@ -307,10 +315,16 @@ namespace melvania.lib.RelPRVClasses {
 
     [XmlType(Namespace="hwc")]
     public class CPU1Type : CBUSStationType {
+        public FunctionalBlockType FBShutter { get; set; }
     }
 
     [XmlType(Namespace="hwc")]
     public class PWRType : CBUSStationType {
+        public FBFanType FBFan { get; set; }
+        public FBBatteryType FBBattery { get; set; }
+        public FBAudioIndicatorType FBAudioIndicator { get; set; }
+        [XmlElement("ADC10_Parameters")]
+        public ADC10_ParametersType[] ADC10_Parameters { get; set; }
     }
 
     [XmlType(Namespace="hwc")]
