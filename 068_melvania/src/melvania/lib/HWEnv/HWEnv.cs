@@ -765,8 +765,9 @@ namespace melvania.lib.HWEnv
     private static void NoteWs()
     {
       wsok = GetWs();
-      ShowWs();
-      if (!wsok)
+      if (wsok)
+        ShowWs();
+      else
         HWEnv.WriteLine("Can't get working set\r");
     }
 
@@ -783,8 +784,17 @@ namespace melvania.lib.HWEnv
     private static bool GetWs()
     {
       System.Diagnostics.Process p = System.Diagnostics.Process.GetCurrentProcess();
-      wsmin = (uint)p.MinWorkingSet;
-      wsmax = (uint)p.MaxWorkingSet;
+      // The working-set bounds are a Windows notion; where the system keeps none (Linux) the
+      // read throws and the working set counts as not available.
+      try
+      {
+        wsmin = (uint)p.MinWorkingSet;
+        wsmax = (uint)p.MaxWorkingSet;
+      }
+      catch (Exception)
+      {
+        return false;
+      }
       // Success is judged only by WorkingSet64 being non-zero.
       return p.WorkingSet64 != 0;
     }
