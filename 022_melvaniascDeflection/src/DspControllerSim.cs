@@ -30,6 +30,9 @@ namespace melvania.sc.Deflection
         private const int AZ_ACT = 131;
         private const int AZ_VEL = 173;
 
+        private const double CvTime0 = 10000.0;    // time register ticks per second, as the controller
+        private const double CvTime1 = 500.0;
+
         public readonly int[] reg = new int[256];
         public bool miridx, azidx;
         public bool mirini, azini;
@@ -123,6 +126,15 @@ namespace melvania.sc.Deflection
                         }
                     break;
 
+                case MIR_BASE + (int)RM.ESTTIME:
+                    v = EstimatedTime(MIRROR, CvSpeed0, CvAngle0, CvTime0);
+                    reg[addr] = v;
+                    break;
+                case AZ_BASE + (int)RM.ESTTIME:
+                    v = EstimatedTime(AZIMUTH, CvSpeed1, CvAngle1, CvTime1);
+                    reg[addr] = v;
+                    break;
+
                 case AZ_STAT:
                     v = AzimuthStatus();
                     reg[addr] = v;
@@ -156,7 +168,7 @@ namespace melvania.sc.Deflection
         protected int MirrorStatus()
             {
             mir.Now();
-            var st = Status(mir.State);
+            var st = Status(mir.State, mir.Movement);
             if(mirini)
                 st |= ST.INITOK;
             if(miridx)
@@ -166,12 +178,16 @@ namespace melvania.sc.Deflection
             return (int)st;
             }
 
-        protected ST Status(ModelState st)
+        /// <summary>
+        /// At constant speed a run is ready for the next command; a relative move is not, until
+        /// it stops.
+        /// </summary>
+        protected ST Status(ModelState st, ModelMovement mv)
             {
             ST bs = 0;
             switch(st) {
                 case ModelState.Run:
-                    bs = ST.RUN | ST.READY;
+                    bs = mv == ModelMovement.Goto ? ST.RUN : ST.RUN | ST.READY;
                     break;
 
                 case ModelState.Acc:
@@ -190,14 +206,49 @@ namespace melvania.sc.Deflection
             }
 
         protected double CvSpeed0 { get { return 2E-4 * Rd(MIR_CVS); } }
+        protected double CvAngle0 { get { return Rd(MIR_CVS) / 360.0; } }
+
+        /// <summary>
+        /// The controller's prediction of the prepared relative move (travel, speed and
+        /// acceleration registers), in time register ticks.
+        /// </summary>
+        protected int EstimatedTime(int m, double cvSpeed, double cvAngle, double cvTime)
+            {
+            double acc = Rd(m, RM.ACC) / cvSpeed;
+            if(acc <= 0 || cvAngle == 0)
+                return 0;
+            double speed = RdPair(m, RM.TVELL) / cvSpeed / 4.29496729600E9;
+            return (int)Math.Round(MotorCalc.MovementTime(Rd(m, RM.TRAVL) / cvAngle, speed, acc) * cvTime);
+            }
+
+        /// <summary>
+        /// Index search: the rotor turns at the search speed (ROTVEL) onto the next index mark,
+        /// which sits at angle 0; with no search speed set it finds the index where it stands.
+        /// </summary>
+        protected void IndexSearch(MotorModel model, int m, double cvSpeed)
+            {
+            model.Now();
+            double v = Rd(m, RM.ROTVEL) / cvSpeed;
+            model.NoMovement();
+            if(v == 0)
+                return;
+            double rpos = v > 0 ? 360 - model.Angle : -model.Angle;
+            if(rpos == 0)
+                rpos = v > 0 ? 360 : -360;
+            model.MoveBy(Math.Abs(v), Math.Abs(v), rpos);
+            }
 
         protected void MirrorCommand(CMD cmd)
             {
             switch(cmd) {
                 case CMD.RUN:
-                    // The acceleration pair is scaled by 2^32, which is 4.29496729600E9, before
-                    // the speed conversion. A CVS of 0 makes the divisor zero.
-                    mir.Run(RdPair(MIRROR, RM.TVELL) / CvSpeed0 / 4.29496729600E9, Rd(MIRROR, RM.ACC) / CvSpeed0);
+                    // The speed pair is scaled by 2^32, which is 4.29496729600E9, before the
+                    // speed conversion. A CVS of 0 makes the divisor zero. With a travel set the
+                    // run is a relative move, as on the azimuth; travel 0 runs at constant speed.
+                    if(Rd(MIRROR, RM.TRAVL) != 0)
+                        mir.MoveBy(Math.Abs(RdPair(MIRROR, RM.TVELL) / CvSpeed0 / 4.29496729600E9), Rd(MIRROR, RM.ACC) / CvSpeed0, Rd(MIRROR, RM.TRAVL) / CvAngle0);
+                    else
+                        mir.Run(RdPair(MIRROR, RM.TVELL) / CvSpeed0 / 4.29496729600E9, Rd(MIRROR, RM.ACC) / CvSpeed0);
                     break;
 
                 case CMD.STOP:
@@ -205,7 +256,7 @@ namespace melvania.sc.Deflection
                     break;
 
                 case CMD.ROTIND1:
-                    mir.NoMovement();
+                    IndexSearch(mir, MIRROR, CvSpeed0);
                     miridx = true;
                     break;
                 }
@@ -214,7 +265,7 @@ namespace melvania.sc.Deflection
         protected int AzimuthStatus()
             {
             az.Now();
-            var st = Status(az.State);
+            var st = Status(az.State, az.Movement);
             if(azini) st |= ST.INITOK;
             if(azidx) st |= ST.INDEX1;
             if(az.Vel == 0.0) st |= ST.READY;
@@ -238,7 +289,7 @@ namespace melvania.sc.Deflection
                     break;
 
                 case CMD.ROTIND1:
-                    az.NoMovement();
+                    IndexSearch(az, AZIMUTH, CvSpeed1);
                     azidx = true;
                     break;
 

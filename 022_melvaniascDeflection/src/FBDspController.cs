@@ -141,7 +141,9 @@ namespace melvania.sc.Deflection {
 		public override void InitializeHardware() {
 			HWEnv.WriteLine("InitializeHardware for {0}", name());
 
-			if (HWDebugging.EmulationMode) {
+			// One simulator for the controller's life: the axes' encoder simulators keep the motor
+			// models they were given, so a re-initialization must not replace them.
+			if (HWDebugging.EmulationMode && Sim == null) {
 				Sim = new DspControllerSim();
 			}
 				

@@ -33,12 +33,12 @@ namespace melvania.sc.Deflection {
     /// logged and thrown so that initialization stops.
     /// </summary>
     public override void DoInitializeHardware() {
-      ctr = InitEncoder(ctr, null);
       if (Contr == null) {
         string msg = "Null controller in Azimuth HardwareInitialize";
         HWEnv.HWEnv.WriteErrorLine(msg);
         throw new Exception(msg);
       }
+      ctr = InitEncoder(ctr, Contr.MirrorSim);
       mot = DspAxis.MakeMirror(Contr);
       if (mot == null) {
         string msg = "Null motorAxis in Azimuth HardwareInitialize";

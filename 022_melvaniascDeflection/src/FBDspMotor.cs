@@ -415,7 +415,7 @@ namespace melvania.sc.Deflection
             // While the search runs, UDEFFOR is set to six times the search speed magnitude. The
             // original value is written back after the wait, but only if the wait did not throw.
             mot.Wreg(RM.TIMEOUT, System.Math.Abs(rotvel) * 6);
-            int oldnrev = Encoder.NRevol();
+            int oldnrev = GetIndexCount();
             LogPosIdx("ROTIND1 start (not using Hall sensors)");
             RunCommand(CMD.ROTIND1);
             WaitFor(() =>
@@ -429,7 +429,7 @@ namespace melvania.sc.Deflection
 
             mot.Wreg(RM.TIMEOUT, currDefForce);
 
-            int newnrev = Encoder.NRevol();
+            int newnrev = GetIndexCount();
             // Success needs both the controller's FIND_INDEX_OK flag and a change in the encoder
             // revolution count. If only one side shows the index, the attempt counts as failed.
             bool indexFound = (LastStatus & ST.INDEX1) != 0;
