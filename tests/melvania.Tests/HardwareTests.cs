@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.sc.Deflection;
+using melvania.sc.HWCameras;
+using melvania.sc.RalvivikBridge;
+using melvania.sc.ScanLib;
+using melvania.sc.video;
+using Xunit;
+
+namespace melvania.Tests
+{
+    /// <summary>
+    /// The scanner library in the code's own emulation mode (HWDebugging.EmulationMode, the
+    /// SDK.EmulationMode key), started the way the SDK's ScannerSpherical starts it, on
+    /// zendenix/hardware.zendenix: a BY76A digital board, a BA88 ADC board, DSP-driven mirror and
+    /// azimuth (the controller simulator), power/fan/battery, laser safety, laser with shutter,
+    /// RF synthesizers and a DMM camera set. The camera power-up wait (Camera.Delay) is set to 0.
+    /// </summary>
+    [Collection("Scanner hardware")]
+    public class HardwareTests
+    {
+        static void Start()
+        {
+            HWDebugging.EmulationMode = true;
+            HWDebugging.CameraDelay = 0;
+            string prv = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "hardware.zendenix");
+            Assert.True(ScannerEnv.SetPrvContent(File.ReadAllBytes(prv)));
+            ScannerLibBase.InitScannerLib();
+            ScannerLibBase.InitErrorHandler = new ErrorHandler();
+            Assert.True(new ScannerLibBase().InitParameters(new DeflectionModuleManagerBuilder()));
+            Assert.True(ScannerLibBase.DeviceInit());
+        }
+
+        [Fact]
+        public void LibraryStartBuildsTheModulesOfTheParameterFile()
+        {
+            Start();
+            try
+            {
+                ModuleManager mm = ScannerEnv.Modules;
+                Assert.IsType<DeflectionModuleManager>(mm);
+                Assert.IsType<BA87_C7_ChainBuilder>(mm.Fblocks[FBRole.ADC]);
+                Assert.Equal(40.0, mm.GetMainFrequency());
+                Assert.IsType<FBSphericalDeflection>(mm.Fblocks[FBRole.DeflectionSystem]);
+                Assert.IsType<FBDspMirrorSIGNUM>(mm.GetMirrorAxis());
+                Assert.IsType<FBDspAzimuthFull>(mm.GetPanAxis());
+                Assert.IsType<FBPowerDsp>(mm.Fblocks[FBRole.Power]);
+                Assert.IsType<FBLaserSafety>(mm.Fblocks[FBRole.LaserSafety]);
+                Assert.IsType<FBLaser_2>(mm.Fblocks[FBRole.Laser]);
+                Assert.IsType<FsSi4133>(mm.Fblocks[FBRole.Heterodyne]);
+                Assert.IsType<FBFreqBASiLabs>(mm.Fblocks[FBRole.Freq]);
+                Assert.IsType<FBCameraHelper>(mm.Fblocks[FBRole.FBCameraHelper]);
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+            Assert.Null(ScannerEnv.Modules);
+        }
+
+        [Fact]
+        public void DeflectionHomesRunsMovesParksAndPowersDownOnTheSimulator()
+        {
+            Start();
+            try
+            {
+                IDeflectionModuleManager dm = (IDeflectionModuleManager)ScannerEnv.Modules;
+                IMirrorAxis mirror = dm.GetMirrorAxis();
+                IAzimuthAxis pan = dm.GetPanAxis();
+                FBSphericalDeflection deflection = (FBSphericalDeflection)ScannerEnv.Modules.DeflectionSystemEx();
+
+                deflection.PowerUp();
+                Assert.True(mirror.FindAxisIndex(true));
+                Assert.True(pan.FindAxisIndex(true));
+                Assert.True(pan.GetZeroPanIndexFound());
+
+                Assert.True(mirror.SpeedUp(10));
+                Assert.InRange(mirror.GetActualSpeedRps(), 9.9, 10.1);
+
+                pan.MoveRelative(30, 0.1, 0.5);
+                Assert.InRange(pan.GetPosition(), 29.9, 30.1);
+                Assert.Equal(0, pan.GetActualSpeedRps());
+
+                Assert.True(mirror.MirrorDown());
+                Assert.Equal(0, mirror.GetActualSpeedRps());
+                Assert.InRange(Math.Abs(Math.IEEERemainder(mirror.GetPosition(), 360)), 0, 0.1);
+
+                deflection.PowerDown();
+                Assert.Equal(MotorState.On, mirror.GetState());
+                Assert.Equal(MotorState.On, pan.GetState());
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
+        public void PeripheralBlocksReportAndChangeTheirStates()
+        {
+            Start();
+            try
+            {
+                ModuleManager mm = ScannerEnv.Modules;
+                ILaser laser = mm.GetLaser();
+                laser.On();
+                Assert.True(laser.IsOn);
+                laser.Off();
+                Assert.False(laser.IsOn);
+
+                FB_Shutter shutter = (FB_Shutter)mm.Fblocks[FBRole.LaserShutter];
+                shutter.Open();
+                Assert.True(shutter.IsOpen);
+                shutter.Close();
+                Assert.True(shutter.IsClosed);
+
+                FBFan fan = (FBFan)mm.Fblocks[FBRole.MotorFan];
+                fan.State = true;
+                Assert.True(fan.State);
+                fan.State = false;
+                Assert.False(fan.State);
+
+                FBBatteryCBUS battery = (FBBatteryCBUS)mm.Fblocks[FBRole.FBBattery];
+                Assert.True(battery.b.Available);
+
+                FBTSensor sensor = mm.m_TSManager.GetSensorByRole(TSensor.Power);
+                Assert.Equal(ThermoSensor.Unknown, sensor.Result());
+
+                FsSi4133 signal = (FsSi4133)mm.Fblocks[FBRole.Signal];
+                Assert.Equal(FSynthType.Si4133, signal.GetFSynthType());
+                Assert.Single(signal.m_DOsc);
+                FOscState osc = new FOscState { m_Divider = 8, m_Multiplier = 100, m_Enabled = true };
+                signal.SetFSynthState(new FSynthStateSi4133(osc, new FOscState()));
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
+        public void CamerasTakeTheNoCameraPath()
+        {
+            Start();
+            try
+            {
+                Assert.Empty(new VideoDeviceInfo().GetNames());
+                Assert.Empty(IDSVideoDevice.CameraDeviceIDList());
+
+                FBCameraHelper helper = (FBCameraHelper)ScannerEnv.Modules.Fblocks[FBRole.FBCameraHelper];
+                Assert.IsType<FBDMMCameraSet>(helper.GetCamera());
+                helper.SetCameraScanParams(new CameraParams());
+                string folder = Path.Combine(Path.GetTempPath(), "melvania-camera-" + Guid.NewGuid().ToString("N"));
+                helper.NewScan(folder);
+                List<string> files;
+                List<string> shots = helper.MakeSingleShot(out files);
+                Assert.Empty(shots);
+                Assert.Empty(files);
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+    }
+}
