@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections;
 using System.Runtime.InteropServices;
-using norlania.RadCommon.FensanixRadTest;
 using norlania.valsato.resources;
 
 namespace BmpView

@@ -5,11 +5,6 @@ namespace BmpView
 	using System.Drawing;
 
 	/// <summary>
-	/// Обработчик события FrameTool.OnMoveFrameTool
-	/// </summary>
-	public delegate void MoveFrameToolHandler(FrameTool tool);
-
-	/// <summary>
 	/// Инструмент видового окна
 	/// </summary>
 	public class FrameTool : Tool

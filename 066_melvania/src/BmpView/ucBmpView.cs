@@ -2,10 +2,10 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
+using melvania.lib.Winc;
 
 namespace BmpView
 {
-	public delegate void BrightnessChangedHandler(bool pls);
 	public class ucBmpView : System.Windows.Forms.UserControl
 	{
         public BrightnessChangedHandler OnBrightness = null;
@@ -539,7 +539,6 @@ namespace BmpView
         }
     }
 
-    public delegate void BitmapZoomHandler(double v);
 	public class ucNavZoom : System.Windows.Forms.UserControl
 	{
 		private BitmapZoomHandler hv;

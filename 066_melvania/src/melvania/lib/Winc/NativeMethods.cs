@@ -54,6 +54,19 @@ namespace melvania.lib.Winc
       public byte[] bmiColors;
     }
 
+    /// <summary>
+    /// A GDI colour, 0x00BBGGRR.
+    /// </summary>
+    public struct COLORREF
+    {
+      public uint ColorDWORD;
+
+      public COLORREF(System.Drawing.Color c)
+      {
+        ColorDWORD = (uint)c.R | ((uint)c.G << 8) | ((uint)c.B << 16);
+      }
+    }
+
     [StructLayout(LayoutKind.Sequential)]
     public struct RGBQUAD
     {
@@ -99,6 +112,8 @@ namespace melvania.lib.Winc
     public static extern int GetPaletteEntries(int hpal, int iStartIndex, int nEntries, byte[] lppe);
     [DllImport("gdi32.dll")]
     public static extern int CreatePen(int fnPenStyle, int nWidth, int crColor);
+    [DllImport("gdi32.dll")]
+    public static extern int CreatePen(int fnPenStyle, int nWidth, uint crColor);
     [DllImport("gdi32.dll")]
     public static extern int SetROP2(int hdc, int fnDrawMode);
     [DllImport("gdi32.dll")]
