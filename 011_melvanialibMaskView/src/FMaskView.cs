@@ -6,7 +6,6 @@ using melvania.lib.Gen;
 using melvania.lib.Layers;
 using melvania.lib.Interfaces;
 using melvania.lib.GUIInterfaces;
-using melvania.lib.JobInterfaces;
 
 namespace melvania.lib.MaskView
 {

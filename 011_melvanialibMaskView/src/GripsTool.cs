@@ -3,17 +3,11 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using melvania.lib.Gen;
-using melvania.lib.GUILIB;
 using melvania.lib.Layers;
-using melvania.lib.SEG;
 using norlania.lib.math;
-using norlania.lib.math.matrix;
-using norlania.lib.utility;
-using norlania.lib.wc;
 using norlania.lib.math.geom;
-using melvania.Processing.Markers;
+using melvania.processing.markers;
 using Size = System.Drawing.Size;
-using melvania.dx.DxControl;
 
 namespace melvania.lib.MaskView
 {

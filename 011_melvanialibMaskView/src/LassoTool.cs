@@ -62,7 +62,7 @@ namespace melvania.lib.MaskView
 			foreach (RectangleF item in regionScans)
 			{
 				// Region scans are truncated to whole pixels.
-				FillRectangle(msk, (int)item.X, (int)item.Y, (int)item.Width, (int)item.Height, fill: true);
+				FillRectangle(msk, (int)item.X, (int)item.Y, (int)item.Width, (int)item.Height, true);
 			}
 		}
 

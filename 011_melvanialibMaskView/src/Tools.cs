@@ -142,7 +142,6 @@ namespace melvania.lib.MaskView
 		}
 
 	}
-	public delegate void MoveFrameToolHandler( FrameTool ft);
 
 	/// <summary>
 	/// Movable rectangle overlay. m_rec is stored in screen size at the current zoom but moved in
@@ -302,8 +301,6 @@ namespace melvania.lib.MaskView
 			set { m_rec = value; }
 		}
 	}
-	public delegate void CornerFoundHandler( MaskView obj, CornerTool ct);
-	public delegate void CornerClearHandler( MaskView obj, CornerTool ct, int index);
 
 	/// <summary>
 	/// Collects up to four corner points in global coordinates; left click adds, right click
@@ -452,8 +449,6 @@ namespace melvania.lib.MaskView
 			m_zoom = zoom;
 		}
 	}
-	public delegate void AnchorSetHandler( MaskView obj, AnchorTool at);
-	public delegate void AnchorClearHandler( MaskView obj, AnchorTool at);
 
 	public class AnchorTool:Tool
 	{

@@ -9,12 +9,11 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Windows.Forms.PropertyGridInternal;
 
-using melvania.lib.gui;
 using melvania.lib.Layers;
 using melvania.lib.Interfaces;
 using melvania.lib.Gen;
 using melvania.lib.Winc;
-using melvania.Processing.Markers;
+using melvania.processing.markers;
 using norlania.lib.math.geom;
 
 namespace melvania.lib.MaskView
@@ -63,6 +62,36 @@ namespace melvania.lib.MaskView
 			m_ucNavZoom.Clear();
 			if (m_ucMasks != null)
 				m_ucMasks.Clear();
+		}
+		/// <summary>
+		/// Shows a picture and its masks: the background and mask pages take the content, the view
+		/// and the overview show its background, and the overview's frame scrolls the view.
+		/// </summary>
+		public void SetContent(IMaskViewContent mvc)
+		{
+			m_mvc = mvc;
+			m_acbg = mvc.ActiveBackGround;
+			if (m_ucBackGround != null)
+				m_ucBackGround.SetContent(mvc);
+			if (m_ucBackGroundS != null)
+				m_ucBackGroundS.SetContent(mvc);
+			if (m_ucMasks != null)
+				m_ucMasks.SetContent(View, mvc, m_MVPars);
+			View.SetBackground(mvc.BackGround);
+			View.MouseMove -= new MouseEventHandler(ViewInfo);
+			View.MouseMove += new MouseEventHandler(ViewInfo);
+			PreView.SetBackground(mvc.BackGround);
+			if (mvc.BackGround != null)
+				PreView.Zoom = (double)PreView.Width / System.Math.Max(mvc.BackGround.NX, mvc.BackGround.NY);
+			if (!(PreView.GetActiveTool() is FrameTool))
+			{
+				FrameTool fr = new FrameTool(Point.Empty, Size.Empty);
+				fr.OnZoom(PreView, PreView.Zoom);
+				PreView.AddTool("frame", fr);
+				PreView.SetActiveTool(fr);
+				SetMoveCallback();
+			}
+			OnZoomSizeChanged(View);
 		}
 		public bool Readonly
 		{
@@ -133,7 +162,7 @@ namespace melvania.lib.MaskView
 				m_ucMasks.Dock = DockStyle.Fill;
 				m_tabPageEditMask.Controls.Add(m_ucMasks);
 				m_ucMasks.OnClearByBackground=new ClearByBackgroundHandler(ClearByBackground);
-				m_ucMasks.OnSetAll=new melvania.lib.Layers.SetAllHandler(SetAll);
+				m_ucMasks.OnSetAll=new SetAllHandler(SetAll);
 
 				m_ucMeOptions = new ucMeOptions();
 				m_ucMeOptions.Dock = DockStyle.Fill;
@@ -145,7 +174,7 @@ namespace melvania.lib.MaskView
 				m_ucBackGround = new ucBackGround();
 				m_ucBackGround.Dock = DockStyle.Fill;
 				m_tabPageBG.Controls.Add(m_ucBackGround);
-				m_ucBackGround.OnReDrawBackground=new melvania.lib.Layers.ReDrawBackgroundHandler(OnReDrawBackground);
+				m_ucBackGround.OnReDrawBackground=new ReDrawBackgroundHandler(OnReDrawBackground);
 			}
             if (bAddBgS)
             {
@@ -937,6 +966,4 @@ namespace melvania.lib.MaskView
         }
         private CheckBox m_ZW=null;
 	}
-	public delegate void CoordinatesValuesHandler(string s);
-	public delegate void ViewContextMenuHandler(MaskView view, Point pt, bool bDown, ref ContextMenu m_menu);
 }

@@ -7,8 +7,6 @@ using melvania.lib.Layers;
 
 namespace melvania.lib.MaskView
 {
-	public delegate void ZoomHandler(double zoom);
-
 	/// <summary>
 	/// Zoom panel. It keeps an uncorrected level m_zoom plus a correction m_zcorr, and only m_zoom
 	/// is stored.
