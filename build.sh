@@ -5,27 +5,29 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export DOTNET_NOLOGO=1 DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_SKIP_FIRST_TIME_EXPERIENCE=1
 
-NATIVE=stubs/BWPointFile80
-SO=$NATIVE/libBWPointFile80.so
+NATIVES="stubs/BWPointFile80 stubs/gdi32"
 TESTDIR=tests/melvania.Tests/bin/Release
 
-# 1. native stand-in for BWPointFile80.dll
-if [ -f "$NATIVE/Makefile" ]; then
-    make -s -C "$NATIVE"
-else
-    echo "build.sh: $NATIVE not there, skipping the native stand-in"
-fi
+# 1. native stand-ins (BWPointFile80.dll, gdi32.dll)
+for NATIVE in $NATIVES; do
+    if [ -f "$NATIVE/Makefile" ]; then
+        make -s -C "$NATIVE"
+    else
+        echo "build.sh: $NATIVE not there, skipping the native stand-in"
+    fi
+done
 
 # 2. managed code
 dotnet restore melvania.sln -v q -nologo
 dotnet build melvania.sln -c Release --no-restore -v q -nologo -tl:off -clp:ErrorsOnly
 
-# 3. the native library beside every program (bin/NAME/) and the tests
-if [ -f "$SO" ]; then
+# 3. the native libraries beside every program (bin/NAME/) and the tests
+for SO in stubs/BWPointFile80/libBWPointFile80.so stubs/gdi32/libgdi32.so; do
+    [ -f "$SO" ] || continue
     for d in bin/*/ "$TESTDIR/"; do
         [ -d "$d" ] && cp -f "$SO" "$d"
     done
-fi
+done
 echo "build.sh: build done; programs in bin/NAME/"
 
 [ "${1:-}" = test ] || exit 0
@@ -37,7 +39,7 @@ RUNNER=${PKGS%/}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 XML=tests/results.xml
 rm -f "$XML"
 # -noshadow: a shadow copy would hide the native .so that sits beside the test assembly
-export MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/$NATIVE${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
+export MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/stubs/BWPointFile80:$PWD/stubs/gdi32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 XVFB=()
 if [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null; then XVFB=(xvfb-run -a); fi
 rc=0

@@ -10,7 +10,7 @@ if [ ! -f "$EXE" ]; then
     EXE=$(find "$ROOT" -path "*/bin/Release/$NAME.exe" -print -quit)
 fi
 [ -n "$EXE" ] && [ -f "$EXE" ] || { echo "run.sh: $NAME.exe not found; run ./build.sh first" >&2; exit 1; }
-export MONO_IOMAP=all LD_LIBRARY_PATH=$ROOT/stubs/BWPointFile80${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
+export MONO_IOMAP=all LD_LIBRARY_PATH=$ROOT/stubs/BWPointFile80:$ROOT/stubs/gdi32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
 if [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null; then
     exec xvfb-run -a mono "$EXE" "$@"
 fi

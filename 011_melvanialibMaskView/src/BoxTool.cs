@@ -223,7 +223,7 @@ namespace melvania.lib.MaskView
 			NativeMethods.SetROP2(hdc, result);
 			NativeMethods.SelectObject(hdc, num);
 			NativeMethods.DeleteObject(hObject);
-			graphics.ReleaseHdc((IntPtr)hdc);
+			graphics.ReleaseHdc();
 			graphics.Dispose();
 		}
 

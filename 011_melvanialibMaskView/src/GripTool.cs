@@ -102,7 +102,7 @@ namespace melvania.lib.MaskView
 			NativeMethods.SelectObject(hdc, hgdiobj);
 			NativeMethods.DeleteObject(hObject);
 			// g belongs to the caller and is not disposed here.
-			g.ReleaseHdc((IntPtr)hdc);
+			g.ReleaseHdc();
 		}
 
 		public override void SetActive(MaskView c, bool v)

@@ -148,14 +148,15 @@ namespace melvania.lib.MaskView
 			{
 				if (m_pts.Count > 1)
 				{
-					// Path point type 0 starts the figure and 1 draws a line. The Region treats
-					// the figure as closed when filling it.
+					// Path point type 0 starts the figure and 1 draws a line; the last point
+					// closes the figure (0x80), which the Region fills.
 					byte[] array = new byte[m_pts.Count];
 					array[0] = 0;
 					for (int i = 1; i < array.Length; i++)
 					{
 						array[i] = 1;
 					}
+					array[array.Length - 1] |= 0x80;
 					GraphicsPath path = new GraphicsPath((Point[])m_pts.ToArray(typeof(Point)), array);
 					return new Region(path);
 				}
@@ -195,7 +196,7 @@ namespace melvania.lib.MaskView
 				NativeMethods.SetROP2(hdc, result);
 				NativeMethods.SelectObject(hdc, hgdiobj);
 				NativeMethods.DeleteObject(hObject);
-				graphics.ReleaseHdc((IntPtr)hdc);
+				graphics.ReleaseHdc();
 				graphics.Dispose();
 			}
 		}

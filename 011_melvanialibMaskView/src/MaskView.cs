@@ -14,7 +14,7 @@ namespace melvania.lib.MaskView
 	/// <summary>
 	/// The zoomable, scrollable picture of the mask editor: the background image (IRGB) with the
 	/// edited mask (Edt) drawn over it in ActiveColor, a grid, and the tools (pen, erase, box, fill,
-	/// lasso, grip, corners, scroll, zoom window) that change the mask or mark points. Mask row 0 is
+	/// lasso, grip, scroll, zoom window) that change the mask or mark points. Mask row 0 is
 	/// the bottom of the picture. Zoom, scrolling and drawing come from BmpView.BmpViewControl.
 	/// </summary>
 	public class MaskView : BmpView.BmpViewControl, IUndo
@@ -44,7 +44,6 @@ namespace melvania.lib.MaskView
 			AddTool("fill", new FillTool());
 			AddTool("lasso", new LassoTool(false));
 			AddTool("scanner to point", new GripTool());
-			AddTool("corners", new CornerTool2(4, 2));
 			AddTool("scroll", new ScrollTool());
 			ZoomWindowTool zw = new ZoomWindowTool(false);
 			zw.OnDragEnd += new DragStopHandler(ZoomToBox);
@@ -263,7 +262,7 @@ namespace melvania.lib.MaskView
 
 		public void AddPaintToolbar(ToolStripPanel bar)
 		{
-			PaintBar = AddBar(bar, "Paint", "Pen", "Erase", "Box", "Fill", "Lasso", "Scanner to Point", "Corners");
+			PaintBar = AddBar(bar, "Paint", "Pen", "Erase", "Box", "Fill", "Lasso", "Scanner to Point");
 			foreach (ToolStripButton b in PaintBar.Items)
 				b.Click += new EventHandler(toolBar_OnTool);
 		}

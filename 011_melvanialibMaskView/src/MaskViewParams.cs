@@ -70,7 +70,7 @@ namespace melvania.lib.MaskView
 	{
 		public byte PenSize = 1;
 		public byte EraseSize = 1;
-		public byte GridSize = 1;
+		public byte GridSize = 10;
 		public bool DrawCircle;
 		public bool ShowGrid;
 	}

@@ -134,7 +134,7 @@ namespace BmpView
             NativeMethods.SetROP2(hdc, old2);
             NativeMethods.SelectObject(hdc, old);
             NativeMethods.DeleteObject(pen);
-            gc.ReleaseHdc(new IntPtr(hdc));
+            gc.ReleaseHdc();
             gc.Dispose();
         }
 
