@@ -75,8 +75,8 @@ namespace melvania.processing.camera {
 
 				// Parameters and position are space-separated numbers; the position holds the 12
 				// values of a 3x4 matrix.
-				double[] arpar = cmr.parameters.StringToDoubleList(' ').ToArray();
-				double[] arr = cmr.position.StringToDoubleList(' ').ToArray();
+				double[] arpar = InvDouble.StringToDoubleList(cmr.parameters, ' ').ToArray();
+				double[] arr = InvDouble.StringToDoubleList(cmr.position, ' ').ToArray();
 
 				m_Cameras[i] = new SingleCamera(cmr.id, arpar, Matr.FromArray12(arr), Path.Combine(_PhotoDir, cmr.id + _ext));
 			}
@@ -310,7 +310,7 @@ namespace melvania.processing.camera {
 			Func<double, double> F = r_ => a * r_ + b;
 			double rms = 0;
 			for (int i=0; i<m; ++i) {
-				rms += (F(ls[i]) - ls2[i]).sqr();
+				rms += MyMath.sqr(F(ls[i]) - ls2[i]);
 			}
 			rms = Math.Sqrt(rms / m);
 			res = new[] { a, b };
@@ -438,7 +438,7 @@ namespace melvania.processing.camera {
 		/// </summary>
 		unsafe internal VD3[] FindMarkers(int _nmrk,out VD3 _ctr, bool local = false) {
 			_ctr = m_position.Displacement;
-			String baseName = m_picFile.GetFullNameWithoutExtension();
+			String baseName = IO.GetFullNameWithoutExtension(m_picFile);
 			String markFileName = baseName + "_mrk.txt";
 			if (File.Exists(markFileName)) {
 				List<VD2> markListVd2 = melvania.processing.markers.io.MarkerIO.ReadVD2Markers(markFileName, 1);
@@ -573,11 +573,11 @@ namespace melvania.processing.camera {
 			double dn = 2 * Math.PI / width;
 			int i_min = (int)Math.Ceiling(ang0 / dn);
 			int i_max = (int)Math.Floor(ang1 / dn);
-			int cnt = (i_max - i_min).Mod(width);
+			int cnt = MyMath.Mod(i_max - i_min, width);
 			VD3 ptCtr = m_position.Displacement;
 			const double dist = 1.0e7;
 			for (int i = 0; i <= cnt; ++i) {
-				int ix = (i + i_min).Mod(width);
+				int ix = MyMath.Mod(i + i_min, width);
 				double ang = (ix + 0.5) * dn;
 				double x = -Math.Cos(ang);
 				double y = Math.Sin(ang);
@@ -595,7 +595,7 @@ namespace melvania.processing.camera {
 		/// <summary>
 		/// Returns the unit direction plus half central differences across one pixel in x and y.
 		/// </summary>
-		public VD3[] GetGrad(int _ix, int _iy, bool _global, bool _useOrt) {
+		public VD3[] GetGrad(int _ix, int _iy, bool _global = false, bool _useOrt = false) {
 			int ort = _useOrt ? m_ort : 0;
 			_iy = m_bmp.Height - 1 - _iy;
 			double x0 = (double)(_ix - m_hwidth) / (double)m_hsize;

@@ -5,14 +5,11 @@ using melvania.lib.Gen;
 using System.Drawing;
 using System.Drawing.Imaging;
 using norlania.lib.math.io;
-using norlania.lib.math.draw;
 using norlania.lib.math;
 using Marker = norlania.lib.math.geom.MarkerAA;
 using System.Threading;
 using System.Linq;
-using norlania.lib.math.transform;
-using norlania.nc.geom;
-using melvania.Processing.Markers;
+using melvania.processing.markers;
 using System.IO;
 using System.Numerics;
 
@@ -44,7 +41,7 @@ namespace melvania.processing.camera
                     {
                         s += ",";
                     }
-                    s += x.toString();
+                    s += InvDouble.toString(x);
                 }
                 item.position = s;
                 s = "";
@@ -55,7 +52,7 @@ namespace melvania.processing.camera
                     {
                         s += " ";
                     }
-                    s += x.toString();
+                    s += InvDouble.toString(x);
                 }
                 item.parameters = s;
                 item.id = c.Id;
@@ -87,7 +84,7 @@ namespace melvania.processing.camera
                     {
                         s += ",";
                     }
-                    s += x.toString();
+                    s += InvDouble.toString(x);
                 }
                 item.position = s;
                 s = "";
@@ -98,7 +95,7 @@ namespace melvania.processing.camera
                     {
                         s += " ";
                     }
-                    s += x.toString();
+                    s += InvDouble.toString(x);
                 }
                 item.parameters = s;
                 item.id = c.Id;

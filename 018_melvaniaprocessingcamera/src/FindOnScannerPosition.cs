@@ -8,9 +8,7 @@ using norlania.lib.math.geom;
 using norlania.lib.math.io;
 using melvania.lib.Interfaces;
 using melvania.processing.markers;
-using norlania.lib.re.main;
 using System.IO;
-using melvania.lib.rel.prv;
 using System.Numerics;
 
 namespace melvania.processing.camera
