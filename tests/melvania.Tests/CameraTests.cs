@@ -1,0 +1,68 @@
+// Issue 7 job of processing.camera: colour from photos through a camera model made from a camera xml.
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using melvania.lib.Streaming;
+using melvania.processing.camera;
+using norlania.lib.math.geom;
+using Xunit;
+
+namespace melvania.Tests
+{
+    public class CameraTests : IDisposable
+    {
+        readonly string m_dir = Path.Combine(Path.GetTempPath(), "camera-" + Guid.NewGuid().ToString("N"));
+        public CameraTests() { Directory.CreateDirectory(m_dir); }
+        public void Dispose() { Directory.Delete(m_dir, true); }
+        string F(string name) { return Path.Combine(m_dir, name); }
+
+        static void Photo(string path, Color left, Color right)
+        {
+            using (var b = new Bitmap(64, 48))
+            {
+                using (var g = Graphics.FromImage(b))
+                {
+                    g.FillRectangle(new SolidBrush(left), 0, 0, 32, 48);
+                    g.FillRectangle(new SolidBrush(right), 32, 0, 32, 48);
+                }
+                b.Save(path, ImageFormat.Jpeg);
+            }
+        }
+
+        static void AssertNear(Color want, Color got)
+        {
+            Assert.True(Math.Abs(want.R - got.R) < 40 && Math.Abs(want.G - got.G) < 40 && Math.Abs(want.B - got.B) < 40, $"want {want}, got {got}");
+        }
+
+        [Fact]
+        public void CameraProcessing_OnScannerCameraColoursPointsFromThePhotosOfTheScan()
+        {
+            // one fisheye camera on the scanner (plain stereographic lens), looking along +X at pan 0;
+            // the scan took a photo at pan 0 and one at pan 180, each drawn with a left and a right half
+            string photos = F("scan_img");
+            Directory.CreateDirectory(photos);
+            Photo(Path.Combine(photos, "p0.jpg"), Color.Red, Color.Lime);
+            Photo(Path.Combine(photos, "p180.jpg"), Color.Blue, Color.Yellow);
+            string scan = F("scan.c3d");
+            var rf = new RecFile(scan);
+            rf.AddComment("ShotTime=1700000000:0:p0.jpg:cam1");
+            rf.AddComment("ShotTime=1700000030:180:p180.jpg:cam1");
+            rf.Close();
+            string xml = F("onscanner.xml");
+            File.WriteAllText(xml, "<?xml version=\"1.0\"?>\n<CameraSetData type=\"onscanner\">\n" +
+                "  <camera id=\"cam1\" position=\"0,-1,0,0,0,1,-1,0,0,0,0,0\" parameters=\"0 0 1 0 1 0 0 0\" />\n</CameraSetData>\n");
+
+            ICamera cam = CameraProcessing.CreateCamera(photos, xml, scan);
+            Assert.IsType<OnScannerCamera>(cam);
+            bool ok;
+            // +X, to the left (+Y) and to the right (-Y) of the first photo's view
+            AssertNear(Color.Red, cam.GetColor(new VD3(5e6, 1e6, 0), out ok)); Assert.True(ok);
+            AssertNear(Color.Lime, cam.GetColor(new VD3(5e6, -1e6, 2e5), out ok)); Assert.True(ok);
+            // -X: the second photo, its left is -Y
+            AssertNear(Color.Blue, cam.GetColor(new VD3(-5e6, -1e6, 0), out ok)); Assert.True(ok);
+            AssertNear(Color.Yellow, cam.GetColor(new VD3(-5e6, 1e6, -2e5), out ok)); Assert.True(ok);
+            cam.Dispose();
+        }
+    }
+}
