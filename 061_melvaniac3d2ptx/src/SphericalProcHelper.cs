@@ -210,12 +210,12 @@ namespace melvania.c3d2ptx {
       SphericalResolution res = new SphericalResolution();
       res.PPD = ppd;
       string fnn = ttt;
-      melvania.DxExport.MeshType tp = melvania.DxExport.MeshType.UNDEF;
+      melvania.DxExport.MeshType tp = melvania.DxExport.MeshType.PLAIN;
       if (!ttt.EndsWith("msh")) {
         fnn = ttt + "_";
         string ext = Path.GetExtension(ttt).ToLower().TrimStart('.');
         switch (ext) {
-          case "dxfm": tp = melvania.DxExport.MeshType._3DS; break;
+          case "dxfm": tp = melvania.DxExport.MeshType.DXF; break;
           case "stl": tp = melvania.DxExport.MeshType.STL; break;
           case "obj": tp = melvania.DxExport.MeshType.OBJ; break;
           case "ply": tp = melvania.DxExport.MeshType.PLY; break;

@@ -3,10 +3,9 @@ using System.IO;
 using System.Diagnostics;
 using System.Drawing;
 
-using melvania.cl;
 using melvania.lib;
 using melvania.lib.Gen;
-using melvania.gr;
+using norlania.lib.math;
 
 namespace pts2pld
 {
@@ -1028,7 +1027,7 @@ namespace pts2pld
         int x = (int) p1.X / 100; 
         int y = (int) p1.Y / 100; 
         int z = (int) p1.Z / 100; 
-        int a = FPack15bit( p1.A ) + 0x400;
+        int a = MyMath.FPack15bit( p1.A ) + 0x400;
         return new IntPt( x, y, z, a );
       }
 
@@ -1038,7 +1037,7 @@ namespace pts2pld
       int y0 = (int) p0.Y / 100;
       int z0 = (int) p0.Z / 100;
       // Points without amplitude all get the same value.
-      int a0 = FPack15bit( 10000.0 ) + 0x400;
+      int a0 = MyMath.FPack15bit( 10000.0 ) + 0x400;
 
       return new IntPt( x0, y0, z0, a0 );
     }

@@ -4,8 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using melvania;
-using melvania.mac;
-using melvania.Gr;
 
 namespace melvania.DxExport
 {

@@ -8,7 +8,6 @@ using melvania.lib.Gen;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using Geom = norlania.lib.math.geom;
-using melvania.BOut;
 using pts2pld;
 using melvania.lib.Interfaces;
 

@@ -68,6 +68,59 @@ namespace melvania.DxExport {
         }
         }
 
+        /// <summary>
+        /// Streams points into pts, refilling the internal buffer as needed, and skips points whose
+        /// Z equals the invalid value. Returns the count written, which is 0 only when no points
+        /// remain.
+        /// </summary>
+        public unsafe int ReadBuf(FPointA[] pts, int lbuf)
+        {
+            int ptr = 0;
+            while (ptr < lbuf && m_curpt < m_ncoil * m_npt)
+            {
+                //SetBuffer
+                if (m_ptr >= m_lbuf)
+                {
+                    int l2read = Math.Min(m_ncoil * m_npt - m_curpt, m_bufpts);
+                    m_br.Seek(m_offData + m_curpt * 12, SeekOrigin.Begin);
+                    m_br.Read(m_buf, 0, l2read * 12);
+                    m_br.Seek(m_offColor + m_curpt * m_color, SeekOrigin.Begin);
+                    m_br.Read(m_colbuf, 0, l2read * m_color);
+                    m_ptr = 0; m_lbuf = l2read;
+                }
+                
+                fixed (byte* bp = m_buf)
+                {
+                    float* fp = (float*)bp;
+                    while (m_ptr < m_lbuf)
+                    {
+                        int m = m_ptr++;
+                        m_curpt++;
+                        // m_ptr has already been incremented, so m_ptr*3-3 is the X value of point
+                        // m.
+                        if (fp[m_ptr * 3 - 1] == m_IllValue) continue;
+
+                        pts[ptr].X = fp[m_ptr * 3 - 3] * m_scale;
+                        pts[ptr].Y = fp[m_ptr * 3 - 2] * m_scale;
+                        pts[ptr].Z = fp[m_ptr * 3 - 1] * m_scale;
+                        if (m_color == 1)
+                        {
+                            double a = m_colbuf[m] / 255.0;
+                            // Intensity is squared and then scaled to the range 0 to 20000.
+                            pts[ptr].A = (int)((double)(a * a) * 20000);
+                        }
+                        else
+                            pts[ptr].SetRGB(m_colbuf[m * m_color], m_colbuf[m * m_color + 1], m_colbuf[m * m_color + 2]);
+                          
+                        ptr++;
+                        if (ptr == lbuf) return ptr;
+
+                    }
+                }
+            }
+            return ptr;
+        }
+
         public void Close() {
             m_br.Close();
             m_br = null;

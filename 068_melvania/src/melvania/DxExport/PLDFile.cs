@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Drawing;
+using PositionColored = Microsoft.DirectX.Direct3D.CustomVertex.PositionColored;
 using melvania.DxExport;
 using norlania.lib.math;
 

@@ -4,6 +4,7 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using melvania.lib.Gen;
 using melvania.processing.markers;
+using melvania.processing.markers.align;
 
 namespace melvania.DxExport.Trans
 {
@@ -112,7 +113,7 @@ namespace melvania.DxExport.Trans
 
 		public void AddPair(ref VD3 fix, ref VD3 mov, double W)
 		{
-			VecPair p;
+			VecPair p = new VecPair();
 			p.fix = fix;
 			p.mov = mov;
 			p.W = W;
