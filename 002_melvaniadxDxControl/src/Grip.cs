@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using S3 = bs.dxd;
+using S3 = melvania.dx.DxControl;
 using norlania.lib.math.geom;
 namespace melvania.dx.DxControl
 {
@@ -158,7 +158,7 @@ namespace melvania.dx.DxControl
 		/// </summary>
 		public override void Render( S3.S3DirectX s3Device )
 		{	float a, d, e, r;
-			if(s3Device.ProjectionType==S3.ProjType.PROJ_PERSPECTIVE)
+			if(s3Device.ProjectionType==S3.ProjectionType.Perspective)
 			{
 				a = s3Device.Camera.Angle/s3Device.height;
 				d = (PVec - s3Device.Camera.CameraPosition).Length();
@@ -200,7 +200,7 @@ namespace melvania.dx.DxControl
 		public override void Render( S3.S3DirectX s3Device )
 		{
 			float a, d, e, r;
-			if(s3Device.ProjectionType==S3.ProjType.PROJ_PERSPECTIVE)
+			if(s3Device.ProjectionType==S3.ProjectionType.Perspective)
 			{
 				a = s3Device.Camera.Angle/s3Device.height;
 				d = (PVec - s3Device.Camera.CameraPosition).Length();

@@ -1,7 +1,6 @@
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using System.Drawing;
-using bs.dxd;
 namespace melvania.dx.DxControl
 {
 	public class gLine : DXObject

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 
-using norlania.lib.winc;
 using melvania.lib.Interfaces;
 using melvania.lib.Winc;
 using melvania.dx.DxControl;
@@ -17,7 +16,6 @@ using melvania.lib.MarkerControls;
 using norlania.lib.math;
 using melvania.lib.Gen;
 using melvania.lib.RSParm;
-using ThreeD;
 using melvania.DxExport;
 
 namespace melvania.dx.DxControl {
@@ -463,7 +461,7 @@ namespace melvania.dx.DxControl {
             // width per pixel. Perspective view scales by the view angle per pixel times the
             // marker's distance from the camera, so a drag moves the marker about the same amount
             // on screen at any depth.
-            if (scene.ProjectionType == melvania.dx.DxControl.S3DirectX.ProjectionTypes.ORTHO) {
+            if (scene.ProjectionType == ProjectionType.Orthogonal) {
                 k1 = camera.OrtParam / scene.width;
                 k2 = 1f;
             } else {
@@ -707,7 +705,7 @@ namespace melvania.dx.DxControl {
                     Cursor = Cursors.WaitCursor;
 
                     //here we transform coordinates to user units
-                    float scale = UNITSHelper.GetUnitValue((UNITS)dlg.use_units);
+                    float scale = UNITSHelper.GetUnitValue((UNITS)dlg.use_units, 1);
 
                     StreamWriter sw = new System.IO.StreamWriter(filename, false);
                     sw.Write("999\n");
@@ -729,7 +727,7 @@ namespace melvania.dx.DxControl {
                             fp.Z /= scale;
                         } else {
                             FPoint fpt = (FPoint)obj;
-                            fp = new FPointA(fpt.X / scale, fpt.Y / scale, fpt.Z / scale);
+                            fp = new FPointA(fpt.X / scale, fpt.Y / scale, fpt.Z / scale, 0);
                         }
 
                         // The handle numbering starts at 1. CurrentName matches the enumerator

@@ -8,10 +8,7 @@ using melvania.lib.RSParm;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
-using melvania.lib.Types;
-using melvania.dx.DxControl.DxObject;
 using melvania.lib.Winc;
-using melvania.lib.PropertyPages;
 
 namespace melvania.dx.DxControl
 {
