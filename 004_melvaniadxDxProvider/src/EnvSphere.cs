@@ -8,6 +8,7 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
+using Matrix = Microsoft.DirectX.Matrix;
 
 using melvania.dx.DxControl;
 using norlania.lib.math;
@@ -418,7 +419,7 @@ namespace melvania.dx.DxProvider
 				// Looks up the distance cell for the ray's sphere angles; the second angle is
 				// shifted by PI/2 to match the grid's row origin. If the cell is outside the grid,
 				// dist stays 0 and picking fails.
-				bool success = rsp.Grid.DToI(ay, az + Math.PI / 2, ref ix, ref iy);
+				bool success = rsp.Grid.DToI(ay, az + Math.PI / 2, out ix, out iy);
 
 				if (success)
 				{
