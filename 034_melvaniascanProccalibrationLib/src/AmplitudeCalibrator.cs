@@ -19,7 +19,6 @@ using melvania.processing.markers.io;
 
 using MemF = norlania.lib.math.MemF;
 using MemS = norlania.lib.math.MemS;
-using MemC = norlania.lib.math.MemC;
 using MemX = norlania.lib.math.MemX<short> ;
 
 
@@ -303,7 +302,7 @@ namespace melvania.scanProc.calibrationLib
             short[,] adist = new short[nMrk, nfr];
             for (int i = 0; i < nfr; i++)
             {
-                MemS pha = (MemS)tb.RSP.GetBedArray("A" + i), phf = ToMemI((MemS)tb.RSP.GetBedArray("Ph" + i));
+                MemS pha = (MemS)tb.RSP.GetBedArray("A" + i); MemI phf = ToMemI((MemS)tb.RSP.GetBedArray("Ph" + i));
                 for (int j = 0; j < nMrk; j++)
                 {
                     // Phase distances are short values on a 65536-per-wavelength scale.
@@ -366,7 +365,7 @@ namespace melvania.scanProc.calibrationLib
             foreach (VD3 pnt in coords)
             {
                 res[0] = pnt.X; res[1] = pnt.Y; res[2] = pnt.Z; res[3] = 1;
-                mat.AddLine(res);
+                mat.AddLine(res, 1);
                 _avPt += pnt;
             }
             // Найдем собственный вектор матрицы, соответствующий минимальному собственному значению

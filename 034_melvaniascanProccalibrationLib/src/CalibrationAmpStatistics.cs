@@ -54,8 +54,8 @@ namespace melvania.scanProc.calibrationLib
             // TStat columns: 0 the amplitude of the table point, 1 the correction delta written to
             // the .cor and .csv files, 2 the sum of squared errors (turned into an RMS by
             // CloseTbl), 3 the point count.
-            this.TStat = new double[CalibrateAmpCorrBase.NamPoints, 4];
-            for (int i = 0; i < CalibrateAmpCorrBase.NamPoints; i++)
+            this.TStat = new double[CalibrateAmpCorrBase.AmpLTbl, 4];
+            for (int i = 0; i < CalibrateAmpCorrBase.AmpLTbl; i++)
                 this.TStat[i, 0] = CalibrateAmpCorrBase.GetAmpByInd(i, sqr);
 
             m_pherrsum = new double[nampstep, nphstep];
@@ -102,7 +102,7 @@ namespace melvania.scanProc.calibrationLib
             SetErr(m_newErr, m_newHist, x, y, amp, ddis);
             // TStat - statistics of corrections based on amplitudes
             int i = CalibrateAmpCorrBase.GetIndByAmp(amp, m_sqr);
-            if (i >= 0 && i < CalibrateAmpCorrBase.NamPoints) 
+            if (i >= 0 && i < CalibrateAmpCorrBase.AmpLTbl) 
             {
                 this.TStat[i, 2] += MyMath.sqr(ddis);
                 this.TStat[i, 3] += 1;
@@ -150,7 +150,7 @@ namespace melvania.scanProc.calibrationLib
         }
         internal double[,] CloseTbl()
         {
-            for (int i = 0; i < CalibrateAmpCorrBase.NamPoints; i++)
+            for (int i = 0; i < CalibrateAmpCorrBase.AmpLTbl; i++)
             {
                 // Points with no samples keep their zero sum, and GetLimits later trims them as
                 // empty.

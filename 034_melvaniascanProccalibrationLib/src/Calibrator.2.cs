@@ -5,7 +5,6 @@ using System.Linq;
 using melvania.CorrLib;
 using melvania.lib.Gen;
 using melvania.lib.Interfaces;
-using melvania.lib.PublishedInterfaces;
 using melvania.processing.markers;
 using melvania.processing.markers.align;
 using melvania.processing.markers.io;
@@ -64,8 +63,8 @@ namespace melvania.scanProc.calibrationLib
             }
 
             /// <summary>
-            /// Writes a "_new.mrk" file next to the scan. It holds the base markers that aligned at
-            /// least at Full status, plus markers seen in the scan whose names are not in mbase.
+            /// Writes a "_new.mrk" file next to the scan. It holds the base markers that were accepted
+            /// in the alignment, plus markers seen in the scan whose names are not in mbase.
             /// Points are mapped back through the inverse of the alignment transform, so they are
             /// stored in base coordinates.
             /// </summary>
@@ -127,8 +126,7 @@ namespace melvania.scanProc.calibrationLib
                 w.NewLine = "\r\n";
                 foreach (MarkerCorr cmr in mset.Markers)
                 {
-                    // STATUS is compared by order: Full and every status ranked above it pass.
-                    if (cmr.status >= MarkerCorr.STATUS.Full)
+                    if (cmr.status >= MarkerCorr.STATUS.STATUS_ACCEPTED)
                     {
                         MarkerAA m = new MarkerAA(cmr.MFound);
                         VD3 p = cmr.MFound.Point3D;
@@ -140,7 +138,7 @@ namespace melvania.scanProc.calibrationLib
                 {
                     foreach (MarkerCorr cmr in addMSet.Markers)
                     {
-                        if (cmr.status >= MarkerCorr.STATUS.Full)
+                        if (cmr.status >= MarkerCorr.STATUS.STATUS_ACCEPTED)
                         {
                             MarkerAA m = new MarkerAA(cmr.MFound);
                             VD3 p = cmr.MFound.Point3D;
@@ -302,9 +300,8 @@ namespace melvania.scanProc.calibrationLib
                     List<MarkerAA> markers = new List<MarkerAA>();
                     foreach (MarkerCorr cmr in mset.Markers)
                     {
-                        // Only markers whose status is exactly Found are drawn. Statuses ranked
-                        // above it, such as Full, are skipped.
-                        if (cmr.status != MarkerCorr.STATUS.Found)
+                        // Only accepted markers are drawn.
+                        if (cmr.status != MarkerCorr.STATUS.STATUS_ACCEPTED)
                             continue;
                         string markerName = cmr.MBase.Name;
                         // Keeps the first match per base name so a label is drawn once.

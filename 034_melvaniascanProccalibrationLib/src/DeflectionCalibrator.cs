@@ -135,7 +135,7 @@ namespace melvania.scanProc.calibrationLib
 			// the alignment but are left out of the deflection fit.
 			if (sphOnly)
 			{
-				this.m_mbase = Array.FindAll(this.m_mbase, xf => xf.Type == MarkerType.SphMarker);
+				this.m_mbase = Array.FindAll(this.m_mbase, xf => xf.Type == MarkerType.Spherical);
 				LogWin.Default.LogMaint.WriteLine("Markers after filtering: " + this.m_mbase.Length);
 				Calibrator.CalibrationLog.WriteLine("Markers after filtering: " + this.m_mbase.Length);
 			}
@@ -174,7 +174,7 @@ namespace melvania.scanProc.calibrationLib
 					VD3 _msph = _m.PointSph;
 					// Status values from BADMARKER upward count as matched, and markers with no
 					// spherical position are skipped.
-					if (!_msph.IsZero() && ((int)msc.status) >= (int)MarkerCorr.STATUS.BADMARKER) // for good and matched only
+					if (!_msph.IsZero() && ((int)msc.status) >= (int)MarkerCorr.STATUS.STATUS_BADNORMAL) // for good and matched only
 					{
 
 						_m = new MarkerAA(_m, msc.MGiven.Name);
@@ -224,7 +224,7 @@ namespace melvania.scanProc.calibrationLib
 							_m.py = (int)yy;
 						}
 					}
-					Bitmap bmp = SaveAmpPicture.ConvertToBMP(zph);
+					Bitmap bmp = SaveAmpPicture.ConvertToBMP(zph, 1.0);
 					AddMarkersToImage.AddMarkersToBitmapByCS(mlist, mrk, m_rsp.CS, bmp, 5);
 					string fname = Path.Combine(Path.GetDirectoryName(scan.ScanName), Path.GetFileNameWithoutExtension(scan.ScanName) + "_mrk.jpg");
 					bmp.Save(fname, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -497,7 +497,7 @@ namespace melvania.scanProc.calibrationLib
 			foreach (MarkerCorr msc in mset.Markers)
 			{
 				// Only markers with ADDEDMARKER status are written to the main marker file.
-				if (msc.status == MarkerCorr.STATUS.ADDEDMARKER)
+				if (msc.status == MarkerCorr.STATUS.STATUS_ACCEPTED)
 				{
 					MarkerAA _m = new MarkerAA(msc.MFound, msc.MGiven.Name);
 					if (mlist.Exists(a => a.Name == _m.Name))
@@ -505,7 +505,7 @@ namespace melvania.scanProc.calibrationLib
 					mlist.Add(_m);
 				}
 			}
-			MarkerIO.Save(mlist, s);
+			MarkerIO.Save(mlist, s, 1, null);
 		}
 		void SaveMarkersWithUV(MarkersCorrSet mset, bool _base = false)
 		{
@@ -527,7 +527,7 @@ namespace melvania.scanProc.calibrationLib
 					mlist.Add(_m);
 				}
 			}
-			MarkerIO.Save(mlist, s);
+			MarkerIO.Save(mlist, s, 1, null);
 		}
 		CalibrationDeflectionStatistics SaveMarkersStatistics(MarkersCorrSet _mset, SphericalRayDeflector _defl1, bool _ChDefl)
 		{

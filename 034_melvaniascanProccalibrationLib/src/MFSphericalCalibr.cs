@@ -69,7 +69,7 @@ namespace melvania.scanProc.calibrationLib {
     /// </summary>
     public static  void SetSphMarkersExtra(MarkersCorrSet mset,SphericalRayDeflector rays,MFExtraSphCorr ext) {
       foreach(MarkerCorr mk in mset.Markers) {
-        if(mk.status>=MarkerCorr.STATUS.FndCorr){
+        if(mk.status>=MarkerCorr.STATUS.STATUS_BADNORMAL){
           VD3 ps=mk.MFound.PointSph;
           double _prd=2.3406689268274554e-8;
           double pan=207.1261234567901;
@@ -97,11 +97,11 @@ namespace melvania.scanProc.calibrationLib {
       log.WriteLine("{0} markers, lim={1:F6}",mset.NGoodMarkers(),mset.ddmax);
       MarkerStat stat=new MarkerStat(), stat1=new MarkerStat();
       foreach(MarkerCorr mk in mset.Markers) {
-        if(mk.status>=MarkerCorr.STATUS.FndCorr){
+        if(mk.status>=MarkerCorr.STATUS.STATUS_BADNORMAL){
           // The last argument marks markers whose rounded axis angle is non-negative, which
           // separates the two scanner faces.
           MarkerDiff md= new MarkerDiff(mk.MFound.Point3D, mk.MGiven.Point3D,  (MyMath.IRound(mk.MGiven.PointSph.Y)>=0));
-          if(mk.status==MarkerCorr.STATUS.Ok){
+          if(mk.status==MarkerCorr.STATUS.STATUS_ACCEPTED){
             stat.AddMarkerDiff(ref md);
           }
           else{
@@ -122,19 +122,19 @@ namespace melvania.scanProc.calibrationLib {
       calibr.SetDCorrData(DDStart,DDStep);
       double sdd=0; int cnt=0;
       foreach(MarkerCorr mk in mset.Markers) {
-        if(verb && mk.status!=MarkerCorr.STATUS.Ok) {
+        if(verb && mk.status!=MarkerCorr.STATUS.STATUS_ACCEPTED) {
           MarkerAA mf = mk.MFound;
           LogWin.Default.LogMaint.WriteLine("Rejected: {0} status={1}, Amp={2:F2}, Angle={3:F2}, Dist={4:F0} Qual={5:F4}",
             mf.Name,mk.status,mf.AvgAmp/65536.0, mf.NormAngle*180.0/Math.PI,mf.Point3D.Length(), mf.qual);
         }
         // Base names beginning with '&' are excluded from the fit.
-        if(mk.status>=MarkerCorr.STATUS.FndCorr && mk.MBase.Name[0]!='&') {
+        if(mk.status>=MarkerCorr.STATUS.STATUS_BADNORMAL && mk.MBase.Name[0]!='&') {
           bool mirror;
           MarkerCorr mk1=mset.GetConjugate(mk,out mirror);
           // A marker whose conjugate exists but was rejected is skipped, so one-sided observations
           // do not bias the fit.
-          bool hasDual=(mk1!=null) && mk1.status!=MarkerCorr.STATUS.Ok;
-          if(mk.status==MarkerCorr.STATUS.Ok && !hasDual ) {
+          bool hasDual=(mk1!=null) && mk1.status!=MarkerCorr.STATUS.STATUS_ACCEPTED;
+          if(mk.status==MarkerCorr.STATUS.STATUS_ACCEPTED && !hasDual ) {
           sdd+=mk.MFound.Point3D.Dist2(mk.MGiven.Point3D); cnt++;
             VD3 scan0 = mk.MFound.Point3D;
             VD3 targ0 = mk.MGiven.Point3D;

@@ -126,6 +126,27 @@ namespace melvania.processing.mflib.project {
          LogWin.Default.Log.WriteLine("Collecting disparities: done");
          return md.GetResult();
       }
+      /// <summary>
+      /// Builds the trace beds of area npart (AX, AY, D and, per frequency, A, Ph and E) in one
+      /// pass over the scan; grid units are 1/8192 of the angle units, as MFBuildTBProc lays
+      /// them out.
+      /// </summary>
+      public RSPadCS TrialBuild(int npart) {
+         Parent.ClearChain();
+         ArrayList heads = new ArrayList();
+         MFResolve r = AddChainForced(npart, null, heads);
+         RayInfoEx Rays = Parent.Conf;
+         SphericalArea spa = Angles[npart];
+         int[] angs = { spa.Left.Units, spa.Right.Units, spa.Bottom.Units, spa.Top.Units };
+         int[] wl = new int[Rays.NFreqs()];
+         for (int i = 0; i < wl.Length; i++)
+            wl[i] = Rays.GetWaveLength(i);
+         MFBuildTBProc tb = new MFBuildTBProc(angs, Parent.Head.GetHRes().UnitsPerPoint, VRes, wl.Length, false, 0, wl);
+         r.SetTBProc(tb);
+         MFProcHead.Loop(heads.ToArray());
+         RSPadM rsp = tb.CloseRes(Rays.GetMainFreq());
+         return new RSPadCS(rsp, ScanRect.FromGridRect(rsp.Grid, Const.UNITS_PER_CIRCLE / 8192.0), Rays.Deflector.GetPointByFS);
+      }
       public MarkerAA[] FindMarkersByCoord(MarkerAA[] coord, MFMarkersOptions _opt, MFFiltersExt _filts, bool _exactrad) {
          Hashtable h;
          return FindMarkersByCoord(coord, false, out h, _opt, _exactrad, _filts);

@@ -142,6 +142,69 @@ namespace melvania.processing.mflib.work
 		}
 
         /// <summary>
+        /// Fits the tilt sensor coefficients and angles of td (as MFTiltStat reads them: the
+        /// horizontal part of the vertical is (1/Coeff)·e^(i·Angle) times the reading Y - iX) to
+        /// the vertical of the marker base seen in each scan. Without useBase the base vertical is
+        /// fitted too, as a small rotation (VDirX, VDirY). Errors are in arc seconds; null when the
+        /// scans do not determine the fit.
+        /// </summary>
+        public TiltCalibrationStatistics Calibrate(bool useBase, RaysTiltData td)
+        {
+            int nu = useBase ? 4 : 6;
+            if (NTilt == 0 || (!useBase && NTilt < 2))
+                return null;
+            SQMatr sq = new SQMatr(nu);
+            double[] line = new double[nu + 1];
+            VD3 ez = new VD3(0, 0, 1);
+            for (int i = 0; i < NTilt; i++)
+            {
+                Matr mi = Trans[i].Inverse();
+                VD3 w = mi.ApplyToVector1(ez), e1 = mi.ApplyToVector1(new VD3(1, 0, 0)), e2 = mi.ApplyToVector1(new VD3(0, 1, 0));
+                for (int s = 0; s < 2; s++)
+                {
+                    double x = Tilt[i, 2 * s], y = Tilt[i, 2 * s + 1];
+                    Array.Clear(line, 0, line.Length);
+                    line[2 * s] = y; line[2 * s + 1] = x;
+                    if (!useBase) { line[4] = -e1.Y; line[5] = -e2.Y; }
+                    line[nu] = w.Y;
+                    sq.AddLine(line, 1);
+                    Array.Clear(line, 0, line.Length);
+                    line[2 * s] = -x; line[2 * s + 1] = y;
+                    if (!useBase) { line[4] = e1.X; line[5] = e2.X; }
+                    line[nu] = -w.X;
+                    sq.AddLine(line, 1);
+                }
+            }
+            double[] res = new double[nu];
+            if (!sq.GetBest(res))
+                return null;
+            td.CoeffX = 1 / MyMath.pyth(res[0], res[1]);
+            td.AngleX = Math.Atan2(res[1], res[0]);
+            td.CoeffY = 1 / MyMath.pyth(res[2], res[3]);
+            td.AngleY = Math.Atan2(res[3], res[2]);
+            double u = useBase ? 0 : res[4], v = useBase ? 0 : res[5];
+            const double k = 206264.80624709636;
+            TiltCalibrationStatistics stat = new TiltCalibrationStatistics { VDirX = u * k, VDirY = v * k };
+            Matr rot = MkRot(u, v);
+            for (int i = 0; i < NTilt; i++)
+            {
+                VD3 vt = Trans[i].Inverse().ApplyToVector1(rot.ApplyToVector1(ez));
+                double ex = 0, ey = 0;
+                for (int s = 0; s < 2; s++)
+                {
+                    double x = Tilt[i, 2 * s], y = Tilt[i, 2 * s + 1], p = res[2 * s], q = res[2 * s + 1];
+                    ex += (-(q * y - p * x) - vt.X) / 2;
+                    ey += (p * y + q * x - vt.Y) / 2;
+                }
+                stat.AvErrX += Math.Abs(ex) * k / NTilt;
+                stat.AvErrY += Math.Abs(ey) * k / NTilt;
+                stat.MaxErrX = Math.Max(stat.MaxErrX, Math.Abs(ex) * k);
+                stat.MaxErrY = Math.Max(stat.MaxErrY, Math.Abs(ey) * k);
+            }
+            return stat;
+        }
+
+        /// <summary>
         /// Builds a small-angle rotation from u and v, orthonormalized by Gram-Schmidt over the
         /// columns and embedded in a 4x4 homogeneous matrix.
         /// </summary>
