@@ -56,46 +56,80 @@ namespace melvania.Tests
         public static int Write(string path)
         {
             string xml = File.ReadAllText(ZendenixPath);
-            RayInfoEx conf = MFHelper.ReadConfig(RelPrvContent.FromString(xml), Configuration);
-            var defl = (SphericalRayDeflector)conf.Deflector;
+            var defl = Deflector(xml);
+            var rf = Begin(path, xml, Density, new[] { "LeftAngle=" + Inv(PanStart), "RightAngle=" + Inv(PanEnd) });
+            int total = WriteSections(rf, defl, PanStart, (int)Math.Round((PanEnd - PanStart) * Density), Density,
+                new[] { MirrStart, MirrEnd }, 0, 1, (st, dir) =>
+                {
+                    if (dir.X <= 1e-6)
+                        return null;
+                    double t = (WallX - st.X) / dir.X;
+                    VD3 p = st + dir * t;
+                    return new[] { OnMarker(p.Y, p.Z) ? MarkerAmp : WallAmp, t };
+                });
+            rf.Close();
+            return total;
+        }
 
+        static SphericalRayDeflector Deflector(string xml)
+        {
+            RayInfoEx conf = MFHelper.ReadConfig(RelPrvContent.FromString(xml), Configuration);
+            return (SphericalRayDeflector)conf.Deflector;
+        }
+
+        /// <summary>
+        /// Header comments, all before the data: scan time, parameter file name, configuration,
+        /// scanner, density, the given extra ones, then the parameter file itself.
+        /// </summary>
+        static RecFile Begin(string path, string xml, double density, string[] extra)
+        {
             var rf = new RecFile(path);
             rf.AddComment("ScanTime=" + new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc));
             rf.AddComment("PrvName=" + Path.GetFileName(ZendenixPath));
             rf.AddComment("Configuration=" + Configuration);
             rf.AddComment("ScannerId=" + ScannerId);
-            rf.AddComment("HDens=" + Inv(Density));
-            rf.AddComment("VDens=" + Inv(Density));
-            rf.AddComment("LeftAngle=" + Inv(PanStart));
-            rf.AddComment("RightAngle=" + Inv(PanEnd));
+            rf.AddComment("HDens=" + Inv(density));
+            rf.AddComment("VDens=" + Inv(density));
+            foreach (string c in extra)
+                rf.AddComment(c);
             rf.AddComment("PrvFile=", System.Text.Encoding.UTF8.GetBytes(xml));
+            return rf;
+        }
 
-            double step = Const.UNITS_PER_DEGREE / Density;
-            int ncol = (int)Math.Round((PanEnd - PanStart) * Density);
-            int nrow = (int)Math.Round((MirrEnd - MirrStart) * Density);
-            int m0 = (int)Math.Round(MirrStart * Const.UNITS_PER_DEGREE);
+        /// <summary>
+        /// One section per pan column from panStart on, one column per mirror turn: the points of
+        /// the mirror bands (pairs of start and end angles, degrees), a quarter step into each
+        /// grid step. hit(start, direction) gives {amplitude, distance µm} of the ray or null.
+        /// The rays are taken at the recorded mirror angle plus mirrErr (angle units): a scanner
+        /// whose mirror index is off by that much. Distances are written as the light runs them in
+        /// air of refraction index refr. Returns the number of points written.
+        /// </summary>
+        static int WriteSections(RecFile rf, SphericalRayDeflector defl, double panStart, int ncol, double density,
+            double[] bands, int mirrErr, double refr, Func<VD3, VD3, double[]> hit)
+        {
+            double step = Const.UNITS_PER_DEGREE / density;
             int total = 0;
             for (int c = 0; c < ncol; c++)
             {
-                int[] w = new int[12 + 4 * nrow];
+                var w = new System.Collections.Generic.List<int>(new int[12]);
                 int n = 0;
-                for (int r = 0; r < nrow; r++)
+                for (int bd = 0; bd < bands.Length; bd += 2)
                 {
-                    int mirr = Const.ExpandAngleSign(m0 + (int)Math.Round((r + 0.25) * step));
-                    // The pan turns on by one column step per mirror turn.
-                    int pan = (int)Math.Round(PanStart * Const.UNITS_PER_DEGREE + (c + mirr / Const.UNITS_PER_CIRCLE) * step);
-                    VD3 st, dir;
-                    defl.GetRawRay(mirr, pan, out st, out dir);
-                    if (dir.X <= 1e-6)
-                        continue;
-                    double t = (WallX - st.X) / dir.X;
-                    VD3 p = st + dir * t;
-                    double a = OnMarker(p.Y, p.Z) ? MarkerAmp : WallAmp;
-                    int k = 12 + 4 * n++;
-                    w[k] = pan;
-                    w[k + 1] = mirr;
-                    w[k + 2] = (int)Math.Round(a * 65536);
-                    w[k + 3] = (int)Math.Round(t);
+                    int nrow = (int)Math.Round((bands[bd + 1] - bands[bd]) * density);
+                    int m0 = (int)Math.Round(bands[bd] * Const.UNITS_PER_DEGREE);
+                    for (int r = 0; r < nrow; r++)
+                    {
+                        int mirr = Const.ExpandAngleSign(m0 + (int)Math.Round((r + 0.25) * step));
+                        // The pan turns on by one column step per mirror turn.
+                        int pan = (int)Math.Round(panStart * Const.UNITS_PER_DEGREE + (c + mirr / Const.UNITS_PER_CIRCLE) * step);
+                        VD3 st, dir;
+                        defl.GetRawRay(mirr + mirrErr, pan, out st, out dir);
+                        double[] h = hit(st, dir);
+                        if (h == null)
+                            continue;
+                        w.AddRange(new[] { pan, mirr, (int)Math.Round(h[0] * 65536), (int)Math.Round(h[1] * refr) });
+                        n++;
+                    }
                 }
                 w[6] = w[13];
                 w[7] = w[12 + 4 * (n - 1) + 1];
@@ -104,16 +138,118 @@ namespace melvania.Tests
                 w[10] = c;
                 w[11] = n;
                 byte[] b = new byte[48 + 16 * n];
-                Buffer.BlockCopy(w, 0, b, 0, b.Length);
+                Buffer.BlockCopy(w.ToArray(), 0, b, 0, b.Length);
                 BitConverter.GetBytes(MAGIC).CopyTo(b, 0);
                 BitConverter.GetBytes((long)c * n * 1000).CopyTo(b, 16);
-                GCHandle h = GCHandle.Alloc(b, GCHandleType.Pinned);
-                try { rf.Add(RecType.R_PrecomputedWork, h.AddrOfPinnedObject(), b.Length); }
-                finally { h.Free(); }
+                GCHandle h2 = GCHandle.Alloc(b, GCHandleType.Pinned);
+                try { rf.Add(RecType.R_PrecomputedWork, h2.AddrOfPinnedObject(), b.Length); }
+                finally { h2.Free(); }
                 total += n;
             }
+            return total;
+        }
+
+        // The calibration room: both mirror faces over RoomPan degrees of pan see the front and
+        // the back of the scanner, in a band of ±RoomBand degrees about the horizon. Spheres and
+        // checkerboard probes stand around it at known places in front of the walls of a box room.
+
+        public const double RoomDensity = 3, RoomBand = 12, RoomPan = 130, RoomHalf = 6000000, SphereRadius = 200000, ProbeHalf = 300000;
+        public const double SphereAmp = 12000, ProbeBright = 25000, ProbeDark = 800;
+
+        /// <summary>Sphere centres and probe centres (µm) of the room, by azimuth (degrees from +Y
+        /// towards +X), elevation (degrees) and range (µm).</summary>
+        public static readonly VD3[] RoomSpheres = Place(new double[,] {
+            { 30, 7, 4.2e6 }, { 60, -7, 5.0e6 }, { 90, 6, 4.5e6 }, { 120, -6, 5.3e6 }, { 210, 7, 4.0e6 }, { 240, -7, 4.8e6 },
+            { 270, 6, 5.1e6 }, { 300, -6, 4.3e6 }, { 15, 9, 4.6e6 }, { 75, -9, 4.4e6 }, { 195, -9, 5.2e6 }, { 255, 9, 4.7e6 } });
+        public static readonly VD3[] RoomProbes = Place(new double[,] {
+            { 15, -2, 5.0e6 }, { 45, 2, 4.8e6 }, { 75, -2, 5.2e6 }, { 105, 2, 4.7e6 },
+            { 195, -2, 5.1e6 }, { 225, 2, 4.9e6 }, { 255, -2, 4.6e6 }, { 285, 2, 5.0e6 } });
+
+        static VD3[] Place(double[,] a)
+        {
+            var r = new VD3[a.GetLength(0)];
+            for (int i = 0; i < r.Length; i++)
+            {
+                double az = a[i, 0] * Math.PI / 180, el = a[i, 1] * Math.PI / 180;
+                r[i] = new VD3(Math.Cos(el) * Math.Sin(az), Math.Cos(el) * Math.Cos(az), Math.Sin(el)) * a[i, 2];
+            }
+            return r;
+        }
+
+        /// <summary>
+        /// Writes the scan of the calibration room made by a scanner whose mirror index is off by
+        /// mirrErr arc seconds; returns the number of points written.
+        /// </summary>
+        public static int WriteRoom(string path, double mirrErr)
+        {
+            string xml = File.ReadAllText(ZendenixPath);
+            var rf = Begin(path, xml, RoomDensity, new[] { "LeftAngle=0", "RightAngle=" + Inv(RoomPan),
+                "ScanAreas=0," + Inv(RoomPan) + "," + Inv(90 - RoomBand) + "," + Inv(90 + RoomBand) + ",0,"
+                    + Inv(RoomPan) + "," + Inv(-90 - RoomBand) + "," + Inv(-90 + RoomBand) });
+            int total = WriteSections(rf, Deflector(xml), 0, (int)Math.Round(RoomPan * RoomDensity), RoomDensity,
+                new[] { -90 - RoomBand, -90 + RoomBand, 90 - RoomBand, 90 + RoomBand },
+                (int)Math.Round(mirrErr * Const.UNITS_PER_ARCSEC), new melvania.processing.mflib.common.MFFiltersExt().AirRefr, RoomHit);
             rf.Close();
             return total;
+        }
+
+        /// <summary>Nearest hit of the ray in the room: {amplitude, distance} or null.</summary>
+        static double[] RoomHit(VD3 st, VD3 dir)
+        {
+            double best = double.MaxValue, amp = 0;
+            // walls of the box
+            double[] d = { dir.X, dir.Y, dir.Z };
+            double[] o = { st.X, st.Y, st.Z };
+            for (int k = 0; k < 3; k++)
+                if (Math.Abs(d[k]) > 1e-9)
+                {
+                    double t = ((d[k] > 0 ? RoomHalf : -RoomHalf) - o[k]) / d[k];
+                    if (t > 0 && t < best) { best = t; amp = WallAmp; }
+                }
+            foreach (VD3 c in RoomSpheres)
+            {
+                VD3 oc = st - c;
+                double b = oc.CMul(dir), q = b * b - (oc.CMul(oc) - SphereRadius * SphereRadius);
+                if (q < 0) continue;
+                double t = -b - Math.Sqrt(q);
+                if (t > 0 && t < best) { best = t; amp = SphereAmp; }
+            }
+            foreach (VD3 c in RoomProbes)
+            {
+                // a square facing the scanner, its sides horizontal and vertical
+                VD3 n = c * (1 / c.Length());
+                VD3 u = new VD3(n.Y, -n.X, 0);
+                u = u * (1 / u.Length());
+                VD3 v = new VD3(n.Y * u.Z - n.Z * u.Y, n.Z * u.X - n.X * u.Z, n.X * u.Y - n.Y * u.X);
+                double dn = dir.CMul(n);
+                if (Math.Abs(dn) < 1e-9) continue;
+                double t = (c - st).CMul(n) / dn;
+                if (t <= 0 || t >= best) continue;
+                VD3 p = st + dir * t - c;
+                double pu = p.CMul(u), pv = p.CMul(v);
+                if (Math.Abs(pu) > ProbeHalf || Math.Abs(pv) > ProbeHalf) continue;
+                best = t;
+                amp = pu * pv > 0 ? ProbeBright : ProbeDark;
+            }
+            return best == double.MaxValue ? null : new[] { amp, best };
+        }
+
+        /// <summary>
+        /// The marker base of the room as a marker file: probes P1.. (rectangular) for the first
+        /// alignment, spheres S1.. (spherical, radius in p1); only the spheres are calibrated on.
+        /// </summary>
+        public static void WriteRoomBase(string path)
+        {
+            var m = new System.Collections.Generic.List<MarkerAA>();
+            for (int i = 0; i < RoomProbes.Length; i++)
+                m.Add(new MarkerAA("P" + (i + 1), RoomProbes[i].X, RoomProbes[i].Y, RoomProbes[i].Z, MarkerType.Rectangular));
+            for (int i = 0; i < RoomSpheres.Length; i++)
+            {
+                var s = new MarkerAA("S" + (i + 1), RoomSpheres[i].X, RoomSpheres[i].Y, RoomSpheres[i].Z, MarkerType.Spherical);
+                s.p1 = SphereRadius;
+                m.Add(s);
+            }
+            melvania.processing.markers.io.MarkerIO.SaveFile(path, m, new[] { "#SphericalOnly" }, false);
         }
 
         /// <summary>True where the wall point (y, z) lies on a marker.</summary>

@@ -7,6 +7,7 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.math.scan;
 using melvania.processing.mflib.common;
+using melvania.processing.markers.search;
 // ReSharper disable InconsistentNaming
 // ReSharper disable BadExpressionBracesLineBreaks
 
@@ -58,6 +59,18 @@ namespace melvania.processing.mflib.work
           QLim = _info.Opt.SphQLim; // Объявление точки ненадежной
           HRes = _hres; // Разрешение в угловых ед/градус
           VRes = _vres;
+      }
+      /// <summary>
+      /// Spheres of the collected lines; each found centre is taken back to scan angles and
+      /// range, on the mirror face nearest to the point where it was seen.
+      /// </summary>
+      internal MarkerAA[] FindBestMarkers()
+      {
+          SpheresSearch ss = new SpheresSearch { RMin = RMin, RMax = RMax, QLim = QLim, UseCenter = UseCenter };
+          MarkerAA[] res = ss.Search(new AmpDistRasterByList(arr, HRes, VRes, corr.GetPointByFS), 1);
+          foreach (MarkerAA m in res)
+              RestoreCenter(m, MyMath.IRound(m.PointSph.X), MyMath.IRound(m.PointSph.Y));
+          return res;
       }
       private void RestoreCenter(MarkerAA mrk, int ap0, int am0)
       {

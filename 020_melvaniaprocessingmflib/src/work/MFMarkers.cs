@@ -99,7 +99,7 @@ public class MFMarkers : MFProcessResolvedPoints {
 
     /// <summary>
     /// Searches the collected lines for the marker of the requested type: circles through
-    /// CheckMarkers4, spheres through SpheresSearch; other types give no candidates.
+    /// CheckMarkers4, spheres through CheckMarkers5; other types give no candidates.
     /// </summary>
     public override void DoClose() {
         if(nline == 0)
@@ -107,12 +107,7 @@ public class MFMarkers : MFProcessResolvedPoints {
         if(m_info.Mode == MarkerType.Circular) {
             Res = new CheckMarkers4(arr, nline, npts, corr, m_info).FindBestMarkers();
         } else if(m_info.Mode == MarkerType.Spherical) {
-            SpheresSearch ss = new SpheresSearch();
-            ss.RMin = m_info.ExactRad && m_info.R != 0 ? m_info.R : m_info.Opt.RMin;
-            ss.RMax = m_info.ExactRad && m_info.R != 0 ? m_info.R : m_info.Opt.RMax;
-            ss.QLim = m_info.Opt.SphQLim;
-            ss.UseCenter = m_info.Opt.UseCenter;
-            Res = ss.Search(new AmpDistRasterByList(arr.ToArray(), m_hres, m_vres, corr.GetPointByFS), 1);
+            Res = new CheckMarkers5(arr, nline, npts, corr, m_hres, m_vres, m_info).FindBestMarkers();
         }
     }
 
