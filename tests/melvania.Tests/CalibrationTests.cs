@@ -83,5 +83,73 @@ namespace melvania.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        /// <summary>
+        /// The operator of the primary calibration: points at the images of the top marker, the
+        /// two largest clusters of bright pixels of the view.
+        /// </summary>
+        static int[,] PointAtTopMarker(norlania.lib.math.geom.RSPadCS view)
+        {
+            var A = (norlania.lib.math.MemS)view.RSP.GetBedArray("A");
+            int max = 0;
+            for (int x = 0; x < A.NX; x++)
+                for (int y = 0; y < A.NY; y++)
+                    max = Math.Max(max, (int)A[x, y]);
+            var cl = new System.Collections.Generic.List<double[]>();   // sum x, sum y, count
+            for (int x = 0; x < A.NX; x++)
+                for (int y = 0; y < A.NY; y++)
+                {
+                    if (A[x, y] < max / 2) continue;
+                    var c = cl.Find(k => Math.Abs(k[0] / k[2] - x) < 100 && Math.Abs(k[1] / k[2] - y) < 100);
+                    if (c == null) cl.Add(c = new double[3]);
+                    c[0] += x; c[1] += y; c[2]++;
+                }
+            cl.Sort((p, q) => q[2].CompareTo(p[2]));
+            var r = new int[Math.Min(2, cl.Count), 2];
+            for (int i = 0; i < r.GetLength(0); i++)
+            {
+                r[i, 0] = (int)Math.Round(cl[i][0] / cl[i][2]);
+                r[i, 1] = (int)Math.Round(cl[i][1] / cl[i][2]);
+            }
+            return r;
+        }
+
+        [Fact]
+        public void PrimaryCalibrationOnTheCalibrationPanelSetsTheMirrorIndex()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "calib-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "proj"));
+            try
+            {
+                string c3d = Path.Combine(dir, "top.c3d"), zen = Path.Combine(dir, "TS4711_007.zendenix");
+                SyntheticScan.WriteTop(c3d, 1800);
+                File.Copy(SyntheticScan.ZendenixPath, zen);
+                // as the panel does: the scan's project, a calibrator on its scene, the wizard
+                var h = new MFHelper();
+                h.Init(c3d, zen, Path.Combine(dir, "proj"));
+                h.InitScene();
+                var calibr = new Calibrator(h.Scene, new CalibrationParams { AutoCalibration = false })
+                {
+                    AskMarkers = PointAtTopMarker, Operator = "Tester", Workplace = "Bench",
+                };
+                string corrected = Path.Combine(dir, "TS4711_008.zendenix");
+                var steps = new System.Collections.Generic.List<string>();
+                calibr.PrimaryCalibration(lines =>
+                {
+                    steps.Add(lines[1]);
+                    return lines[0] == "Step 1" || lines[0] == "Step 4" ? CalibrationWizardResult.PROCESS : CalibrationWizardResult.SKIP;
+                }, corrected);
+                calibr.Close();
+                h.Close();
+
+                Assert.Equal(new[] { "Correct AX", "Select Reflective Markers", "Select PanInverted", "All Done" }, steps);
+                var prv = new RelPrvContent(corrected, false);
+                var defl = (SphericalRayDeflector)MFHelper.ReadConfig(prv, SyntheticScan.Configuration).Deflector;
+                Assert.InRange(defl.GetAX(), 1800 - 30, 1800 + 30);
+                Assert.Contains(prv.Content.History.Item, i => i.OperationEpisodeID == "Calibrate_AX" && i.OperatorID == "Tester" && i.WorkPlace == "Bench");
+                Assert.True(File.Exists(Path.Combine(dir, "ax_top.cor")));
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }

@@ -234,6 +234,36 @@ namespace melvania.Tests
             return best == double.MaxValue ? null : new[] { amp, best };
         }
 
+        /// <summary>Bright disk on the ceiling near the zenith (µm): seen by both mirror faces of the
+        /// top scan, half a pan turn apart.</summary>
+        public static readonly VD3 TopMarker = Place(new double[,] { { 10, 75, 3.5e6 } })[0];
+        public const double TopMarkerRadius = 150000;
+
+        /// <summary>
+        /// Writes the top of the room, 30 degrees about the zenith on both mirror faces over 200
+        /// degrees of pan, made by a scanner whose mirror index is off by mirrErr arc seconds.
+        /// </summary>
+        public static int WriteTop(string path, double mirrErr)
+        {
+            string xml = File.ReadAllText(ZendenixPath);
+            const double density = 2, pan = 200;
+            var rf = Begin(path, xml, density, new[] { "LeftAngle=0", "RightAngle=" + Inv(pan),
+                "ScanAreas=0," + Inv(pan) + ",150,180,0," + Inv(pan) + ",-180,-150" });
+            int total = WriteSections(rf, Deflector(xml), 0, (int)Math.Round(pan * density), density,
+                new double[] { -180, -150, 150, 180 }, (int)Math.Round(mirrErr * Const.UNITS_PER_ARCSEC),
+                new melvania.processing.mflib.common.MFFiltersExt().AirRefr, (st, dir) =>
+                {
+                    double[] h = RoomHit(st, dir);
+                    VD3 n = TopMarker * (1 / TopMarker.Length());
+                    double t = (TopMarker - st).CMul(n) / dir.CMul(n);
+                    if (t > 0 && (st + dir * t - TopMarker).Length() < TopMarkerRadius && (h == null || t < h[1]))
+                        return new[] { ProbeBright, t };
+                    return h;
+                });
+            rf.Close();
+            return total;
+        }
+
         /// <summary>
         /// The marker base of the room as a marker file: probes P1.. (rectangular) for the first
         /// alignment, spheres S1.. (spherical, radius in p1); only the spheres are calibrated on.
