@@ -329,7 +329,7 @@ namespace melvania.scanProc.calibrationLib
             c3dName = calib.scanName;
             // The output base name is "am_" plus the scan name, placed in the scan's own folder;
             // every output file adds its suffix to this base.
-            ampFName = c3dName.Substring(0, c3dName.LastIndexOf('\\') + 1) + "am_" + Path.GetFileNameWithoutExtension(c3dName);
+            ampFName = c3dName.Substring(0, c3dName.LastIndexOf(Path.DirectorySeparatorChar) + 1) + "am_" + Path.GetFileNameWithoutExtension(c3dName);
             NF = rays.NFreqs();
             opmodes = rays.OpModes();
             frpass = rays.FreqPasses();

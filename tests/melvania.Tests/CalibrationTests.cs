@@ -151,5 +151,41 @@ namespace melvania.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        [Fact]
+        public void AmplitudeCalibrationInFolderFindsTheAmplitudeDependentRangeError()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "calib-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string c3d = Path.Combine(dir, "board.c3d"), zen = Path.Combine(dir, "TS4711_007.zendenix");
+                string mrk = Path.Combine(dir, "board.mrk"), drifts = Path.Combine(dir, "Drifts");
+                // the scanner measures 2 mm too long at amplitude 0, falling by 2 mm every 7000
+                SyntheticScan.WriteBoard(c3d, amp => 2000 * (1 - amp / 7000));
+                SyntheticScan.WriteBoardMarkers(mrk);
+                File.Copy(SyntheticScan.ZendenixPath, zen);
+
+                var cf = new FolderCalibration(dir, zen, new CalibrationParams { AmpMarkerFileName = mrk }, drifts);
+                var pics = new System.Collections.Generic.List<string>();
+                cf.CalibrateAmpCorr(c3d, pics);
+                string corrected, report = "";
+                cf.Close(out corrected, ref report);
+
+                // The corrected parameter file takes the amplitude correction of the fine frequency:
+                // it rises by 2000 µm from amplitude 3000 to 10000, and the step is in its history.
+                var prv = new RelPrvContent(corrected, false);
+                RayInfoEx rays = MFHelper.ReadConfig(prv, SyntheticScan.Configuration);
+                ACorrStruct ac = rays.Corrector(rays.GetFreqNumber("0.FH0")).ACorr;
+                Assert.InRange(ac.GetCorr(10000) - ac.GetCorr(3000), 1900, 2100);
+                Assert.Contains(prv.Content.History.Item, i => i.OperationEpisodeID == "AmpDependency");
+                // The correction file, the table and the pictures beside the scan, the report.
+                Assert.Contains(Path.Combine(dir, "am_board.cor"), pics);
+                Assert.True(pics.All(File.Exists));
+                Assert.Contains("Deviation after AmpCorr:", report);
+                Assert.True(File.Exists(Path.Combine(drifts, "AmpCalibErrors.csv")));
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }

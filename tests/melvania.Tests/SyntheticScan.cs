@@ -10,6 +10,10 @@
 // The scene: a flat wall, the plane x = WallX (µm), in front of a scanner with the geometry of
 // zendenix/wall.zendenix; rectangular bright markers on it. Distances are computed with the
 // deflector the scan's own parameter file gives, so the processed points lie on the wall.
+//
+// For the calibration: a room with spheres and checkerboard probes seen by both mirror faces
+// (WriteRoom), its top with a marker near the zenith (WriteTop), and an amplitude target board
+// written as C5 stream sections (tag 1204) with phases per frequency (WriteBoard).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -149,6 +153,146 @@ namespace melvania.Tests
             return total;
         }
 
+        /// <summary>
+        /// C5 stream sections (tag 1204, R_WorkMFC5), one per pan column, as MFC5SectReader reads
+        /// them: the header {1, 64, 0, NConv, NEnc 2, window WW, frequency mask, mirror and pan
+        /// pulses per turn, 4 x int.MinValue, record type 5, 3 words}, then the stream: encoder
+        /// records {header 0x40 mirror / 0x41 pan, count, time} and point records {header 0xA5,
+        /// 31-bit words of channel values, time of the first point}. Points follow each other a
+        /// window apart; every channel value goes in absolute form (flag bit 1, 16-bit companded
+        /// code), sine halves first; frequency k of the pass is on channel k+1 (mask 1|4, no
+        /// high-frequency channel). The phase of frequency k is the distance the light runs, less
+        /// its zero phase, in its wavelength; rangeErr(amplitude) is added to that distance.
+        /// </summary>
+        static int WriteC5Sections(RecFile rf, RayInfoEx conf, double panStart, int ncol, double density,
+            double[] bands, double refr, Func<double, double> rangeErr, Func<VD3, VD3, double[]> hit)
+        {
+            var defl = (SphericalRayDeflector)conf.Deflector;
+            const int WW = 4096, NP = 1 << 23, PerRec = 16;
+            const int wd2 = WW / 2;   // the reader's delay when the parameter file sets none: half a window
+            int[] fr = conf.FreqsForPass(0);
+            double step = Const.UNITS_PER_DEGREE / density;
+            int total = 0;
+            for (int c = 0; c < ncol; c++)
+            {
+                var w = new System.Collections.Generic.List<int> { 1, 64, 0, fr.Length, 2, WW, 5, NP, NP,
+                    int.MinValue, int.MinValue, int.MinValue, int.MinValue, 5, 3, 0, 0, 0 };
+                int time = 1000;
+                for (int bd = 0; bd < bands.Length; bd += 2)
+                {
+                    int nrow = (int)Math.Round((bands[bd + 1] - bands[bd]) * density);
+                    double m0 = bands[bd] * Const.UNITS_PER_DEGREE;
+                    Func<double, double> pan = m => panStart * Const.UNITS_PER_DEGREE + (c + m / Const.UNITS_PER_CIRCLE) * step;
+                    var bits = new C5Bits();
+                    int first = time;
+                    for (int r = 0; r <= nrow; r++, time += WW)
+                    {
+                        double m = m0 + (r + 0.25) * step;
+                        if (r % PerRec == 0 || r == nrow)
+                        {
+                            bits.Flush(w, first);
+                            first = time;
+                            Encoder(w, 0x40, m, time - wd2);
+                            Encoder(w, 0x41, pan(m), time - wd2);
+                        }
+                        if (r == nrow)
+                            break;
+                        VD3 st, dir;
+                        defl.GetRawRay(Const.ExpandAngleSign((int)Math.Round(m)), (int)Math.Round(pan(m)), out st, out dir);
+                        double[] h = hit(st, dir);
+                        double a = h == null ? 0 : h[0], d = h == null ? 0 : h[1] * refr + rangeErr(a);
+                        var ch = new int[8];
+                        for (int k = 0; k < fr.Length; k++)
+                        {
+                            IRayCorrData cd = conf.Corrector(fr[k]);
+                            double ph = 2 * Math.PI * (d - cd.ZPhase) / cd.WaveLength;
+                            ch[k + 1] = C5Code(a * 65536 * Math.Sin(ph));
+                            ch[k + 5] = C5Code(a * 65536 * Math.Cos(ph));
+                        }
+                        foreach (int v in ch)
+                            bits.Add(1 | (v & 0xFFFF) << 1, 17);
+                        bits.Points++;
+                        if (h != null) total++;
+                    }
+                    // the mirror turns on to the next band
+                    time += 64 * WW;
+                }
+                byte[] b = new byte[4 * w.Count];
+                Buffer.BlockCopy(w.ToArray(), 0, b, 0, b.Length);
+                GCHandle h2 = GCHandle.Alloc(b, GCHandleType.Pinned);
+                try { rf.Add(RecType.R_WorkMFC5, h2.AddrOfPinnedObject(), b.Length); }
+                finally { h2.Free(); }
+            }
+            return total;
+        }
+
+        /// <summary>Encoder record: the angle (2^28 units) as a count of NP pulses per turn.</summary>
+        static void Encoder(System.Collections.Generic.List<int> w, int key, double angle, int time)
+        {
+            double a = angle / Const.UNITS_PER_CIRCLE;
+            a -= Math.Floor(a);
+            w.AddRange(new[] { unchecked((int)0x80000000) | 3 << 24 | key << 16, (int)Math.Round(a * (1 << 23)) & 0x7FFFFF, time });
+        }
+
+        /// <summary>The 16-bit code whose decompanded value (MFUnpackC5Record, shift 14 for C5) is nearest v.</summary>
+        static int C5Code(double v)
+        {
+            if (Cvt == null)
+            {
+                Cvt = new long[0x8000];
+                for (int i = 0; i < 0x2000; i++) Cvt[i] = (long)i << 14;
+                for (int i = 0x2000; i < 0x3000; i++) Cvt[i] = Cvt[i - 0x1000] * 2 + 1;
+                for (int i = 0x3000; i < 0x8000; i++) Cvt[i] = Cvt[i - 0x1000] << 1;
+            }
+            // negative values: code 0xFFFF - c stands for ~Cvt[c] = -Cvt[c] - 1
+            double u = v >= 0 ? v : -v - 1;
+            int lo = Array.BinarySearch(Cvt, (long)Math.Round(u));
+            if (lo < 0)
+            {
+                lo = ~lo;
+                if (lo == Cvt.Length || (lo > 0 && u - Cvt[lo - 1] < Cvt[lo] - u)) lo--;
+            }
+            return v >= 0 ? lo : 0xFFFF - lo;
+        }
+        static long[] Cvt;
+
+        /// <summary>Bit stream of a point record: 31 bits a word, lowest first.</summary>
+        class C5Bits
+        {
+            readonly System.Collections.Generic.List<int> words = new System.Collections.Generic.List<int>();
+            long acc;
+            int nacc;
+            public int Points;
+
+            public void Add(int v, int n)
+            {
+                acc |= (long)(v & ((1 << n) - 1)) << nacc;
+                nacc += n;
+                while (nacc >= 31)
+                {
+                    words.Add((int)(acc & 0x7FFFFFFF));
+                    acc >>= 31;
+                    nacc -= 31;
+                }
+            }
+
+            /// <summary>Writes the record of the points added (time: that of the first) and starts anew.</summary>
+            public void Flush(System.Collections.Generic.List<int> w, int time)
+            {
+                if (Points == 0)
+                    return;
+                if (nacc > 0)
+                    words.Add((int)acc);
+                w.Add(unchecked((int)0x80000000) | (words.Count + 2) << 24 | 0xA5 << 16);
+                w.AddRange(words);
+                w.Add(time);
+                words.Clear();
+                acc = 0;
+                nacc = 0;
+                Points = 0;
+            }
+        }
+
         // The calibration room: both mirror faces over RoomPan degrees of pan see the front and
         // the back of the scanner, in a band of ±RoomBand degrees about the horizon. Spheres and
         // checkerboard probes stand around it at known places in front of the walls of a box room.
@@ -280,6 +424,82 @@ namespace melvania.Tests
                 m.Add(s);
             }
             melvania.processing.markers.io.MarkerIO.SaveFile(path, m, new[] { "#SphericalOnly" }, false);
+        }
+
+        // The amplitude target: a board BoardDist in front of the scanner (along +X), facing it,
+        // before the walls of the room. Its background has amplitude WallAmp; two horizontal
+        // stripes run across it whose amplitude rises from StripeLow at the left edge to
+        // StripeHigh at the right; four checkerboard crosses mark its corners. The scanner adds
+        // an amplitude-dependent error to the distances it measures.
+
+        public const double BoardDist = 3000000, StripeLow = 600, StripeHigh = 14000, CrossHalf = 30000;
+        /// <summary>Cross centres (u, v on the board, µm: u to the left of the scanner's view, v up).</summary>
+        public static readonly double[][] BoardCrosses =
+        {
+            new double[] { -135000, -90000 }, new double[] { 135000, -90000 }, new double[] { 135000, 90000 }, new double[] { -135000, 90000 },
+        };
+        /// <summary>Corners of the calibrated area (u, v, µm) and the stripes (v from, to).</summary>
+        public static readonly double[][] BoardArea =
+        {
+            new double[] { -105000, -70000 }, new double[] { 105000, -70000 }, new double[] { 105000, 70000 }, new double[] { -105000, 70000 },
+        };
+        static readonly double[][] Stripes = { new double[] { -50000, -20000 }, new double[] { 20000, 50000 } };
+
+        /// <summary>Board point (u, v) in the scanner's frame.</summary>
+        public static VD3 OnBoard(double u, double v) { return new VD3(BoardDist, u, v); }
+
+        static double[] BoardHit(VD3 st, VD3 dir)
+        {
+            double[] h = RoomHit(st, dir);
+            if (dir.X <= 1e-6) return h;
+            double t = (BoardDist - st.X) / dir.X;
+            VD3 p = st + dir * t;
+            double u = p.Y, v = p.Z;
+            if (Math.Abs(u) > 170000 || Math.Abs(v) > 125000 || (h != null && h[1] < t)) return h;
+            // the crosses' edges are blurred over the footprint of the beam
+            foreach (double[] c in BoardCrosses)
+                if (Math.Abs(u - c[0]) <= CrossHalf && Math.Abs(v - c[1]) <= CrossHalf)
+                    return new[] { (ProbeBright + ProbeDark + (ProbeBright - ProbeDark) * Math.Tanh((u - c[0]) / 1500) * Math.Tanh((v - c[1]) / 1500)) / 2, t };
+            foreach (double[] sv in Stripes)
+                if (v >= sv[0] && v <= sv[1] && Math.Abs(u) <= 120000)
+                    return new[] { StripeLow + (StripeHigh - StripeLow) * (u + 120000) / 240000, t };
+            return new[] { WallAmp, t };
+        }
+
+        /// <summary>
+        /// Writes the C5 scan of the amplitude target (7 x 6 degrees at 60 points per degree)
+        /// made by a scanner that measures distances too long by rangeErr(amplitude) µm.
+        /// </summary>
+        public static int WriteBoard(string path, Func<double, double> rangeErr)
+        {
+            string xml = File.ReadAllText(ZendenixPath);
+            const double density = 60;
+            var rf = Begin(path, xml, density, new[] { "LeftAngle=86.5", "RightAngle=93.5", "ScanAreas=86.5,93.5,87,93" });
+            int total = WriteC5Sections(rf, MFHelper.ReadConfig(RelPrvContent.FromString(xml), Configuration), 86.5,
+                (int)Math.Round(7 * density), density, new double[] { 87, 93 },
+                new melvania.processing.mflib.common.MFFiltersExt().AirRefr, rangeErr, BoardHit);
+            rf.Close();
+            return total;
+        }
+
+        /// <summary>
+        /// The amplitude markers of the target: the crosses (C1..) and the corners of the
+        /// calibrated area (P1.., in order round it).
+        /// </summary>
+        public static void WriteBoardMarkers(string path)
+        {
+            var m = new System.Collections.Generic.List<MarkerAA>();
+            for (int i = 0; i < BoardCrosses.Length; i++)
+            {
+                VD3 p = OnBoard(BoardCrosses[i][0], BoardCrosses[i][1]);
+                m.Add(new MarkerAA("C" + (i + 1), p.X, p.Y, p.Z, MarkerType.Rectangular));
+            }
+            for (int i = 0; i < BoardArea.Length; i++)
+            {
+                VD3 p = OnBoard(BoardArea[i][0], BoardArea[i][1]);
+                m.Add(new MarkerAA("P" + (i + 1), p.X, p.Y, p.Z, MarkerType.Rectangular));
+            }
+            melvania.processing.markers.io.MarkerIO.SaveFile(path, m, new string[0], false);
         }
 
         /// <summary>True where the wall point (y, z) lies on a marker.</summary>
