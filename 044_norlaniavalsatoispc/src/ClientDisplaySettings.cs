@@ -16,12 +16,12 @@ namespace norlania.valsato.ispc
         public int VDensityShowStyle { get; set; } // Must be converted to an enum type ShowResolutionMode 
 
         /// <summary>
-        /// Only AngleStepDeg and PointSep_mm are scaled by the central distance; every other mode
+        /// Only PPI and PointSep_mm are scaled by the central distance; every other mode
         /// returns 1.0. A CentralDistance of zero makes the result infinite.
         /// </summary>
         public double GetDensCoeff(ShowResolutionMode _mode)
         {
-            if (_mode == ShowResolutionMode.AngleStepDeg || _mode == ShowResolutionMode.PointSep_mm)
+            if (_mode == ShowResolutionMode.PPI || _mode == ShowResolutionMode.PointSep_mm)
             {
                 const double cf = 9.144e6;
                 // Divides the constant by the circumference for CentralDistance. With

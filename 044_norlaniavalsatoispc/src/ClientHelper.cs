@@ -54,7 +54,7 @@ namespace norlania.valsato.ispc
         /// </summary>
         public static bool IsConnectionPossible()
         {
-            bool wifi = WiFiManager.State == WIFI_STATE.Connected;
+            bool wifi = WiFiManager.State == WIFI_STATE.CONNECTED;
             if (wifi)
                 return true;
             else
@@ -71,7 +71,7 @@ namespace norlania.valsato.ispc
         //use for the version check and the client initialization in the main apps 
         public static ISPCModel ConnectModel(TextWriter _output)
         {
-            bool wifi = WiFiManager.State == WIFI_STATE.Connected;
+            bool wifi = WiFiManager.State == WIFI_STATE.CONNECTED;
             
             ISPCModel model = null;
             int errcode = 0;
@@ -632,7 +632,7 @@ namespace norlania.valsato.ispc
                     var aName = SSIDS[i].Name;
                     var aAuto = SSIDS[i].Auto.ToString();
                     var aExact = SSIDS[i].Exact.ToString();
-                    VParams aVParams = new VParams(aName);
+                    VParams aVParams = new VParams(aName, default(Guid), "");
                     aVParams["AUTOCONNECT"] = aAuto;
                     aVParams["EXACT"] = aExact;
                     wifis.SubSections.Add(aVParams);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using JetBrains.Annotations;
-using melvania.lib.PublishedInterfaces;
 using norlania.lib.log;
 using norlania.lib.system;
 using norlania.valsato.ispc;

@@ -61,7 +61,7 @@ namespace norlania.valsato.registry
 			get
 			{
 				return m_ivpar.GetInt("ScanParameters/HDensityShowStyle",
-									  (int)ShowResolutionMode.ResolutionMM);
+									  (int)ShowResolutionMode.PointSep_mm);
 			}
 			set
 			{
@@ -74,7 +74,7 @@ namespace norlania.valsato.registry
 			get
 			{
 				return m_ivpar.GetInt("ScanParameters/VDensityShowStyle",
-									  (int)ShowResolutionMode.ResolutionMM);
+									  (int)ShowResolutionMode.PointSep_mm);
 			}
 			set
 			{
@@ -653,7 +653,7 @@ namespace norlania.valsato.registry
 		
 		public double GetDensCoeff(ShowResolutionMode _mode)
 		{
-			if(_mode == ShowResolutionMode.ResolutionMRAD || _mode == ShowResolutionMode.ResolutionMILLIDEGREE)
+			if(_mode == ShowResolutionMode.PPI || _mode == ShowResolutionMode.PointSep_mm)
 			{
 				// The coefficient depends only on CentralDistance. For example, with
 				// CentralDistance = 1e7 it is 9.144e6 / (2π·1e7) ≈ 0.1455. A CentralDistance of

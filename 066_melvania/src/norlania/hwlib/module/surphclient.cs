@@ -168,11 +168,6 @@ namespace norlania.hwlib.unit {
     }
 }
 
-namespace norlania.valsato.gui {
-
-    public delegate bool ValidateFun(System.Object sender);
-}
-
 namespace norlania.valsato.ispc {
 
     using System;
