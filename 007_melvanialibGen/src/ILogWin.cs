@@ -53,4 +53,32 @@ namespace melvania.lib.Gen
         void StartCompute();
         void StopCompute();
     }
+
+    /// <summary>
+    /// Start/stop of a computation and the user-break check of a log window.
+    /// </summary>
+    public interface ICompute
+    {
+        event FVV OnStartCompute;
+        event FVV OnStopCompute;
+        FCheckUB checkUB { get; set; }
+    }
+
+    /// <summary>
+    /// The log file behind a log window: a named file, or the dated log on the program's media.
+    /// </summary>
+    public interface ILog
+    {
+        void LogOpen(string fn, bool qcrypt);
+        void LogOpen(EnvironmentDescription _env, bool qcrypt);
+        norlania.valsato.ispc.IGetLogData GetLogWrapper();
+        void LogClose();
+    }
+
+    /// <summary>
+    /// A log window with its progress, computation and log file (ucConsole, ConsoleForm, ucLogWin).
+    /// </summary>
+    public interface ILogWinEx : ILogWin, ICompute, ILog
+    {
+    }
 }
