@@ -15,6 +15,7 @@ using MaintClient.Properties;
 using MelreVio;
 
 using melvania.lib;
+using Winc = melvania.lib.Winc;
 using norlania.lib.system;
 using norlania.lib.wifi;
 using norlania.lib.guicontrols;
@@ -67,7 +68,7 @@ namespace MaintClient {
     public bool m_status = false;
     public bool m_incmd = false;
     public CONNECTION_STATE m_on = CONNECTION_STATE.UNDEFINED;
-    public OPER m_cmd = OPER.DONT_USE;
+    public OPER m_cmd = OPER.Undefined;
     public string m_arg = null;
     public object m_oarg = null;
     public IMaintOperations m_cl;
@@ -495,7 +496,7 @@ namespace MaintClient {
     private void ThreadExceptionEventHandler( object sender, System.Threading.ThreadExceptionEventArgs ex ) {
       m_log.WriteLine( "Unhandled exception: " );
       m_log.Write( ex.Exception.Message );
-      InfoMessageBox.DialogResp resp = InfoMessageBox.Default.ShowInfoBox( this,
+      InfoMessageBoxAction resp = InfoMessageBox.Default.ShowInfoBox( this,
               ex.Exception.Message, 30, ex.Exception );
       if ( resp.Stop ) {
         Application.Exit();
@@ -551,8 +552,8 @@ namespace MaintClient {
       //  WCF stuff
       //---------------------------------------------------
 
-      string ip = "192.168.123.1";
-      EndpointAddress address = new EndpointAddress( "http://" + ip + ":8080/" );
+      string ip = AppConfig.GetString( "MaintServer.IP", "192.168.123.1" );
+      EndpointAddress address = new EndpointAddress( "http://" + ip + ":" + AppConfig.GetInt( "MaintServer.Port", 8080 ) + "/" );
       BasicHttpBinding binding = CreateBinding( false );
       binding.OpenTimeout = new TimeSpan( 100 );
       binding.SendTimeout = binding.ReceiveTimeout = new TimeSpan( 0, 40, 0 );
@@ -652,7 +653,7 @@ namespace MaintClient {
       bwifiConnected = ClientHelper.State == WIFI_STATE.CONNECTED;
       if ( m_on == CONNECTION_STATE.UNDEFINED && bwifiConnected && !m_incmd ) {
         SetStatus( "Connecting " + ClientHelper.ConnectedSSID, Color.Red );
-        m_cmd = OPER.HELLO;
+        m_cmd = OPER.InterfaceVersion;
         work();
       }
       else if ( !bwifiConnected ) {
@@ -676,7 +677,7 @@ namespace MaintClient {
         //-------------------------------
         //  hid mode
         //-------------------------------
-        if ( m_cmd == OPER.SETHIBOOT && PID != HID_PIDS.UNKNOWN ) {
+        if ( m_cmd == OPER.NextBoot && PID != HID_PIDS.UNKNOWN ) {
           int boot = short.Parse( m_arg );
           UBusOverHid so = new UBusOverHid();
           if ( !so.Init( (short)norlania.lib.system.HID_IDS.NORLANIA_VID, PID ) ) {
@@ -717,23 +718,23 @@ namespace MaintClient {
         //  WCF mode
         //-------------------------------
         switch ( m_cmd ) {
-          case OPER.TRANSFER:
+          case OPER.Transfer:
           m_status = Transfer( m_arg );
           break;
 
-          case OPER.GET_FILES:
+          case OPER.GetFiles:
           m_status = GetFiles( m_arg, (List<string>)m_oarg );
           break;
 
-        case OPER.SETTIME:
+        case OPER.SetTime:
           m_status = m_cl.SetTime( m_arg );
           break;
 
-        case OPER.SETZONE:
+        case OPER.SetZone:
           m_status = m_cl.SetZone( m_arg );
           break;
 
-        case OPER.MAINT_UPDATE:
+        case OPER.NewSoft:
           string[] arg = m_arg.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
           m_status = Transfer( arg[0] );
           if ( m_status ) {
@@ -743,39 +744,39 @@ namespace MaintClient {
           }
           break;
 
-        case OPER.SETNEXTBOOT:
+        case OPER.NextBoot:
           m_status = m_cl.NextBoot( m_arg );
           break;
 
-          case OPER.SETWIFION:
+          case OPER.SetWiFiOn:
           m_status = m_cl.SetWiFiOn( m_arg == "true" );
           break;
 
-        case OPER.ENABLE_EXFAT:
+        case OPER.EnableExFat:
           m_status = m_cl.EnableExFat();
           break;
 
-        case OPER.SETSSID:
+        case OPER.SetSSID:
           m_status = m_cl.SetSSID( m_arg );
           break;
 
-        case OPER.SETMAC:
+        case OPER.SetMac:
           m_status = m_cl.SetMac( m_arg );
           break;
 
-        case OPER.SETWIFIMODE:
+        case OPER.SetWiFiMode:
           m_status = m_cl.SetWiFiMode( m_arg );
           break;
 
-        case OPER.SETPASS:
+        case OPER.SetPass:
           m_status = m_cl.SetPass( m_arg );
           break;
 
-        case OPER.SETIPADDR:
+        case OPER.SetIp:
           m_status = m_cl.SetIp( m_arg );
           break;
 
-        case OPER.RESTORE:
+        case OPER.Restore:
           // download file to imaging station
           m_status = m_cl.Restore( m_arg );
           if ( m_status ) {
@@ -784,24 +785,24 @@ namespace MaintClient {
           }
           break;
 
-        case OPER.BACKUP:
+        case OPER.Backup:
           m_status = m_cl.Backup( m_arg );
           break;
 
-        case OPER.IS_INSTALLED:
+        case OPER.Test:
           m_status = m_cl.Test( m_arg );
           break;
 
-        case OPER.PING:
+        case OPER.Ping:
           m_status = m_cl.Ping();
           break;
 
-        case OPER.GETVERSION:
+        case OPER.GetVersion:
           string data = m_cl.GetVersion( );
           m_status = !String.IsNullOrEmpty( data );
           break;
 
-        case OPER.HELLO:
+        case OPER.InterfaceVersion:
           //reset version: increment with each version change
           // decrement if minimum version level has changed and service restarts
           //    1: original
@@ -842,17 +843,17 @@ namespace MaintClient {
           }
           break;
 
-        case OPER.ISINSTALLED:
+        case OPER.SystemInstalled:
           m_system_installed = m_cl.SystemInstalled();
           m_status = true;
           break;
 
-        case OPER.SHUTDOWN:
+        case OPER.ShutDown:
           bool flag = bool.Parse( m_arg );
           m_status = m_cl.ShutDown( flag );
           break;
 
-        case OPER.NEW_ZENDENIX:
+        case OPER.NewZendenix:
           m_status = Transfer( m_arg );
           if ( m_status ) {
             var str = m_cl.TransferedFileName();
@@ -861,15 +862,15 @@ namespace MaintClient {
 
           break;
 
-        case OPER.SETCHANNEL:
+        case OPER.SetChannel:
           m_status = m_cl.SetChannel( int.Parse(m_arg) );
           break;
 
-        case OPER.CHANGE_WIFI:
+        case OPER.UpdateWiFi:
           m_status = m_cl.UpdateWiFi( m_arg );
           break;
 
-        case OPER.INSTALL_PACKAGE:
+        case OPER.Debian:
           m_status = Transfer( m_arg );
           if ( m_status ) {
             var str = m_cl.TransferedFileName();
@@ -883,7 +884,7 @@ namespace MaintClient {
           AddText( mserver_log, true );
         }
 
-        if ( m_cmd == OPER.MAINT_UPDATE && m_status ) {
+        if ( m_cmd == OPER.NewSoft && m_status ) {
           m_status = m_cl.NextBoot( "0" );
           AddText( String.Format( "Reboot command sent" ) );
         }
@@ -894,7 +895,7 @@ namespace MaintClient {
       }
       catch ( Exception ex ) {
         //  until the client connects to the service, ignore excess failures.
-        if ( m_cmd != OPER.MAINT_UPDATE && m_on != CONNECTION_STATE.ON && m_errcnt < 2 ) {
+        if ( m_cmd != OPER.NewSoft && m_on != CONNECTION_STATE.ON && m_errcnt < 2 ) {
           m_errcnt++;
           return;
         }
@@ -973,7 +974,7 @@ namespace MaintClient {
     }
 
     Thread m_serviceThread;
-    private void work() {
+    internal void work() {
       m_serviceThread = new Thread( doService );
       m_serviceThread.Start();
       Thread.Sleep( 1000 );
@@ -1193,7 +1194,7 @@ namespace MaintClient {
       int ch = IntegerDialog.ShowDialog( "Enter new cnannel", "Change WiFi cnannel", 1, 12, m_cl.GetChannel() );
       if ( ch < 1 )
         return;
-      m_cmd = OPER.SETCHANNEL;
+      m_cmd = OPER.SetChannel;
       m_arg = ch.ToString();
       work();
     }
@@ -1231,7 +1232,7 @@ namespace MaintClient {
       if ( string.IsNullOrEmpty( m_arg ) )
         return;
 
-      m_cmd = OPER.SETSSID;
+      m_cmd = OPER.SetSSID;
       work();
     }
     private void menuSetPass_Click( object sender, EventArgs e ) {
@@ -1240,7 +1241,7 @@ namespace MaintClient {
         return;
       }
 
-      m_cmd = OPER.SETPASS;
+      m_cmd = OPER.SetPass;
       work();
     }
     private void menuSetIP_Click( object sender, EventArgs e ) {
@@ -1248,7 +1249,7 @@ namespace MaintClient {
       m_arg = StringDialog.ShowDialog( "Enter new AP ip address", "Change IP", ip, ValidateIP );
       if ( string.IsNullOrEmpty( m_arg ) )
         return;
-      m_cmd = OPER.SETIPADDR;
+      m_cmd = OPER.SetIp;
       work();
     }
 
@@ -1257,7 +1258,7 @@ namespace MaintClient {
       if ( String.IsNullOrEmpty( m_arg ) ) {
         return;
       }
-      m_cmd = OPER.BACKUP;
+      m_cmd = OPER.Backup;
       work();
     }
     private void menuRestore_Click( object sender, EventArgs e ) {
@@ -1275,7 +1276,7 @@ namespace MaintClient {
       if ( String.IsNullOrEmpty( m_arg ) ) {
         return;
       }
-      m_cmd = OPER.RESTORE;
+      m_cmd = OPER.Restore;
       work();
     }
     private void menuBootFrom_Click( object sender, EventArgs e ) {
@@ -1283,7 +1284,7 @@ namespace MaintClient {
       if ( String.IsNullOrEmpty( m_arg ) ) {
         return;
       }
-      m_cmd = OPER.SETNEXTBOOT;
+      m_cmd = OPER.NextBoot;
       work();
     }
     private void menuTimeZone_Click( object sender, EventArgs e ) {
@@ -1346,7 +1347,7 @@ namespace MaintClient {
         }
       }
       m_arg = fn + " " + maint_too.ToString();
-      m_cmd = OPER.MAINT_UPDATE;
+      m_cmd = OPER.NewSoft;
       work();
     }
 
@@ -1364,7 +1365,7 @@ namespace MaintClient {
       }
       if ( fn != null ) {
         m_arg = fn;
-        m_cmd = OPER.NEW_ZENDENIX;
+        m_cmd = OPER.NewZendenix;
         work();
       }
     }
@@ -1384,7 +1385,7 @@ namespace MaintClient {
       if ( fn != null ) {
         try {
           m_arg = fn;
-          m_cmd = OPER.INSTALL_PACKAGE;
+          m_cmd = OPER.Debian;
           work();
         }
         catch ( Exception ex ) {
@@ -1394,7 +1395,7 @@ namespace MaintClient {
     }
 
     private void menuShutdown_Click( object sender, EventArgs e ) {
-      m_cmd = OPER.SHUTDOWN;
+      m_cmd = OPER.ShutDown;
       m_arg = "false";
       work();
     }
@@ -1436,7 +1437,7 @@ namespace MaintClient {
           }
           m_oarg = fl;
           m_arg = folder;
-          m_cmd = OPER.GET_FILES;
+          m_cmd = OPER.GetFiles;
           work();
         }
       }
@@ -1454,7 +1455,7 @@ namespace MaintClient {
         if ( wifi < 1 ) {
           return;
         }
-        m_cmd = OPER.SETWIFION;
+        m_cmd = OPER.SetWiFiOn;
         m_arg = wifi == 1 ? "true" : "false";
         work();
       }
@@ -1490,7 +1491,7 @@ namespace MaintClient {
 
     private void menuEnableExFat_Click( object sender, EventArgs e ) {
       m_arg = null;
-      m_cmd = OPER.ENABLE_EXFAT;
+      m_cmd = OPER.EnableExFat;
       work();
     }
 
@@ -1514,7 +1515,7 @@ namespace MaintClient {
         if ( string.IsNullOrEmpty( last ) )
           return;
         m_arg = frst + last;
-        m_cmd = OPER.SETMAC;
+        m_cmd = OPER.SetMac;
         work();
       }
       catch ( Exception ex ) {

@@ -108,6 +108,9 @@ namespace norlania.hwlib.bus {
 
         EEW,EEF,
 
+        // Sets one signal (P0) of the addressed board to a byte value (P1) (maintenance client).
+        SET_BYTE,
+
 
         /// <summary>
         /// Fixed at 254, outside the implicit run.
@@ -159,7 +162,7 @@ namespace norlania.hwlib.bus {
     /// <summary>
     /// Values start at 100, apart from the ABUS_A range; UNKNOWN matches ABUS_A.UNKNOWN at 256.
     /// </summary>
-    public enum UBUS_A {BB=100, BC, BT, BY, BE, BG, BH, UNKNOWN=256 }
+    public enum UBUS_A {BB=100, BC, BT, BY, BE, BG, BH, SELF, UNKNOWN=256 }
 
     #endregion ubus;
 

@@ -14,6 +14,20 @@ namespace norlania.lib.system {
         PID_BE = 0x2068,
         PID_BG = 0x2069,
         PID_BH = 0x206A,
+        // The maintenance client's names: no board found yet, the BE manager board, and the BE
+        // board in its PFC and ARM flashing modes. The flashing modes' ids stand in no file of the
+        // tree; they take the next free numbers.
+        UNKNOWN = 0,
+        BE_MANAGER_PID = PID_BE,
+        BE_FLASH_PFC_PID = 0x206B,
+        BE_FLASH_ARM_PID = 0x206C,
+    }
+
+    /// <summary>
+    /// USB vendor ids of the boards (PRODUCTID.VID).
+    /// </summary>
+    public enum HID_IDS {
+        NORLANIA_VID = PRODUCTID.VID,
     }
 
     public enum HID_SIGNALS {
@@ -38,7 +52,12 @@ namespace norlania.lib.system {
         F_URXD     = 53,
         F_UTXD     = 54,
         F_UOVF     = 55,
-        F_USBCAB   = 60
+        F_USBCAB   = 60,
+        // Boot-drive choice, switch into the system and shutdown of the BE board, set by the
+        // maintenance client; their numbers stand in no file of the tree and follow F_USBCAB.
+        HIBOOT     = 61,
+        PUT_IN_SYS = 62,
+        BE_SHUTDOWN = 63
     }
 
     public interface IEnvironmentDescription {
