@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using norlania.lib.math.scan;
-using melvania.Processing.MF;
 using norlania.lib.system;
 using System.Diagnostics;
-using melvania.lib.gen;
+using melvania.lib.Gen;
 using System.IO;
 using System.Threading;
 

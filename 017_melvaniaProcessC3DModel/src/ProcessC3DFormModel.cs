@@ -1094,7 +1094,7 @@ namespace melvania.ProcessC3DModel
         /// </summary>
         public bool CheckCameraParamsInC3D(string c3dName)
         {
-            var zendenix = melvania.c3d2ptx.getrpr.GetScannerZendenixFromFile(c3dName);
+            var zendenix = getrpr.GetScannerZendenixFromFile(c3dName);
             return zendenix.Contains("<corr:CameraSet>");
         }
 

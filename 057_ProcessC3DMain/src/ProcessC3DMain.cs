@@ -1,6 +1,5 @@
 using System;
 using System.IO.Pipes;
-using bs.fco;
 using melvania.c3d2ptx;
 using melvania.lib.Gen;
 

@@ -8,7 +8,6 @@ using melvania.processing.mflib.work;
 using melvania.DxExport;
 using melvania.processing.camera;
 using melvania.lib.Interfaces;
-using melvania.processing.camera.draw;
 
 namespace melvania.c3d2ptx
 {

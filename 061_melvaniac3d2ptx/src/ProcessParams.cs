@@ -10,7 +10,6 @@ using melvania.processing.mflib.work;
 using melvania.processing.mflib.helper;
 using melvania.processing.camera;
 using melvania.DxExport;
-using melvania.processing.camera.draw;
 using melvania.lib.Interfaces;
 using melvania.lib.Gen;
 using melvania.processing.markers.io;

@@ -15,7 +15,6 @@ using melvania.processing.mflib.readc3d;
 
 using melvania.processing.camera;
 
-using melvania.lib.math.diem;
 using SysaVio;
 
 using melvania.lib.Gen;

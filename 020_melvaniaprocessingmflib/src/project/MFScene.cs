@@ -258,6 +258,35 @@ namespace melvania.processing.mflib.project {
          }
          return MarkersP;
       }
+      /// <summary>
+      /// Markers in an amplitude picture of the scene (with its distance bed): rectangular ones by
+      /// the cross search, placed at the average distance around them; circular ones by the circle
+      /// search, refined on the scan points around each. Markers more than _topAngle degrees above
+      /// the nadir are dropped; the best _maxNMarkers unique ones come back, best (lowest qual) first.
+      /// </summary>
+      public List<MarkerAA> GetMarkersFromPic(RSPadCS _pic, int _maxNMarkers, double _topAngle, MFFiltersExt _filts, MFMarkersOptions _opt) {
+         PrintMarkersOptions(_opt, _maxNMarkers);
+         List<MarkerAA> res = new List<MarkerAA>();
+         if (_opt.SearchRect) {
+            MarkerInPic[] found = new melvania.processing.markers.search.CrossMarkerSearch(_pic.RSP).FindMarkers(_maxNMarkers, 7.0, _opt.UseCenter);
+            MarkerAA[] rect = melvania.processing.markers.align.AlignRectMarkers.GetAvgPoints(ExtractXY(found), _pic, 0, 4294967296.0, false);
+            double[] val = ExtractVal(found);
+            for (int i = 0; i < rect.Length; i++) {
+               rect[i].qual = val[i];
+               res.Add(rect[i]);
+            }
+         }
+         if (_opt.SearchCirc) {
+            MarkerAA[] circ = new melvania.processing.markers.search.CircularMarkerSearch(_pic).FindMarkers();
+            res.AddRange(FindMarkersByCoord(circ, _opt, _filts, false).Where(m => m.Type != MarkerType.Unknown));
+         }
+         res = res.FindAll(m => new VD3(0, 0, -1).Angle(m.Point3D) * 180 / Math.PI <= _topAngle);
+         int NR, NS, NC;
+         GetMarkersType(res, out NR, out NS, out NC);
+         LogWin.Default.Log.WriteLine("Markers found: {0} rectangular, {1} spherical, {2} circular", NR, NS, NC);
+         res = GetUniqueMarkers(res);
+         return res.GetRange(0, Math.Min(res.Count, _maxNMarkers));
+      }
       public void AddChain(int npart, MFProcessResolvedPoints proc, ArrayList heads) {
          if (m_ResolvedFilesChains == null) { //allocate structure
             m_ResolvedFilesChains = new MFReadCloud[NAreas];
