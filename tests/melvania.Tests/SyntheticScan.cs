@@ -34,7 +34,7 @@ namespace melvania.Tests
         /// <summary>The wall: plane x = WallX, in µm.</summary>
         public const double WallX = 4000000;
         /// <summary>Amplitude of the wall and of the markers (before the 16.16 scaling).</summary>
-        public const double WallAmp = 3000, MarkerAmp = 30000;
+        public const double WallAmp = 3000, MarkerAmp = 30000, DarkAmp = 300;
         /// <summary>Markers on the wall: centre (y, z) and half size, in µm.</summary>
         public static readonly double[][] Markers =
         {
@@ -53,7 +53,14 @@ namespace melvania.Tests
         /// <summary>
         /// Writes the scan to path; returns the number of points written.
         /// </summary>
-        public static int Write(string path)
+        public static int Write(string path) => Write(path, false);
+
+        /// <summary>
+        /// As Write(path); with checker the markers are checkerboards (bright where (y - yc)(z - zc)
+        /// &gt; 0, dark elsewhere), the targets the cross search looks for; comments go into the
+        /// header after the scan parameters (e.g. "ShotTime=...").
+        /// </summary>
+        public static int Write(string path, bool checker, params string[] comments)
         {
             string xml = File.ReadAllText(ZendenixPath);
             RayInfoEx conf = MFHelper.ReadConfig(RelPrvContent.FromString(xml), Configuration);
@@ -68,6 +75,8 @@ namespace melvania.Tests
             rf.AddComment("VDens=" + Inv(Density));
             rf.AddComment("LeftAngle=" + Inv(PanStart));
             rf.AddComment("RightAngle=" + Inv(PanEnd));
+            foreach (string c in comments)
+                rf.AddComment(c);
             rf.AddComment("PrvFile=", System.Text.Encoding.UTF8.GetBytes(xml));
 
             double step = Const.UNITS_PER_DEGREE / Density;
@@ -90,7 +99,7 @@ namespace melvania.Tests
                         continue;
                     double t = (WallX - st.X) / dir.X;
                     VD3 p = st + dir * t;
-                    double a = OnMarker(p.Y, p.Z) ? MarkerAmp : WallAmp;
+                    double a = !OnMarker(p.Y, p.Z) ? WallAmp : !checker || Bright(p.Y, p.Z) ? MarkerAmp : DarkAmp;
                     int k = 12 + 4 * n++;
                     w[k] = pan;
                     w[k + 1] = mirr;
@@ -122,6 +131,15 @@ namespace melvania.Tests
             foreach (double[] m in Markers)
                 if (Math.Abs(y - m[0]) <= MarkerHalf && Math.Abs(z - m[1]) <= MarkerHalf)
                     return true;
+            return false;
+        }
+
+        /// <summary>True where the wall point (y, z) lies on a bright quarter of a checkerboard marker.</summary>
+        public static bool Bright(double y, double z)
+        {
+            foreach (double[] m in Markers)
+                if (Math.Abs(y - m[0]) <= MarkerHalf && Math.Abs(z - m[1]) <= MarkerHalf)
+                    return (y - m[0]) * (z - m[1]) > 0;
             return false;
         }
 

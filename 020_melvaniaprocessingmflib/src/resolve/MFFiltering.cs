@@ -426,12 +426,12 @@ namespace melvania.processing.mflib.resolve {
             }
         }
         public override void DoClose () {
-            // Labels any lines not yet labelled, then flushes while more than one line is buffered
-            // and tells every processor to end.
+            // Labels any lines not yet labelled, then flushes every buffered line and tells every
+            // processor to end.
             while (m_lastsmall < m_curline - 1) {
                 SetSmallAreas (m_lastsmall + 1);
             }
-            while (m_curline > 1) {
+            while (m_curline > 0) {
                 if (FlushLine ()) break;
             }
             foreach (MFProcessResolvedPoints p in m_proc) {

@@ -205,7 +205,9 @@ namespace pts2pld
       PC.Close( Math.Min( NPoints/100, 100000 ) );
       Console.WriteLine("PointCount: {0} items filled", PC.NItems );
       
-      NAreas = PC.NAreas;
+      // Cells too small to be areas of their own belong to area 0, which stands even when no
+      // cell is large enough.
+      NAreas = Math.Max( PC.NAreas, 1 );
       int[] Asize = PC.ASize;
       int LFrag = 6000000;
       int NFrag = (int) ( NPoints * ( 3L ) / LFrag  + 1 );

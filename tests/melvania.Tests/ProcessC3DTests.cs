@@ -1,0 +1,158 @@
+// Issue 7 jobs of the C3D converter ProcessC3DMain: C3d2Ptx.ProcessC3DMain -> SphericalProcHelper ->
+// MFHelper.BuildPack -> SaveCloudPrm (SavePTX, PtbExporter, RunExtraPrograms), SavePicturePrm,
+// SearchMarkersPrm, MakeMesh (MeshConverter), on synthetic scans of a wall 4 m in front of the
+// scanner (SyntheticScan). Outputs are read back and checked against the wall.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using melvania.c3d2ptx;
+using melvania.DxExport;
+using melvania.processing.markers.io;
+using melvania.processing.mflib.helper;
+using norlania.lib.math.geom;
+using Xunit;
+
+namespace melvania.Tests
+{
+    public class ProcessC3DTests : IDisposable
+    {
+        readonly string m_dir = Path.Combine(Path.GetTempPath(), "c3d-" + Guid.NewGuid().ToString("N"));
+        public ProcessC3DTests() { Directory.CreateDirectory(m_dir); }
+        public void Dispose() { Directory.Delete(m_dir, true); }
+        string F(string name) { return Path.Combine(m_dir, name); }
+
+        /// <summary>Number of points of a synthetic scan.</summary>
+        const int NPts = 5400;
+        /// <summary>Wall distance in m; the air refraction brings it about 1 mm closer.</summary>
+        const double X = SyntheticScan.WallX * 1e-6, Tol = 0.002;
+
+        string Scan(string name = "wall.c3d", bool checker = false, params string[] comments)
+        {
+            SyntheticScan.Write(F(name), checker, comments);
+            return F(name);
+        }
+
+        static void Run(params string[] args) { C3d2Ptx.ProcessC3DMain(args); }
+
+        static double[] Num(string line)
+        {
+            return line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+        }
+
+        /// <summary>Points of an output file through the project's readers (Ver3AEnum, Ver3Enum).</summary>
+        static List<VD3> Read(string file)
+        {
+            IVertexEnumerator e = Ver3AEnum.CreateInstance(file, PtbExporter.FormatFromFileName(file), 1.0, 0);
+            var res = new List<VD3>();
+            e.Reset();
+            while (e.MoveNext())
+            {
+                if (e.Current is FPointA a)
+                    res.Add(new VD3(a.X, a.Y, a.Z));
+                else
+                {
+                    FPoint f = (FPoint)e.Current;
+                    res.Add(new VD3(f.X, f.Y, f.Z));
+                }
+            }
+            return res;
+        }
+
+        /// <summary>Points of a PTX with the matrix of its header applied, and their colours.</summary>
+        static List<VD3> ReadPtx(string file, List<Color> colours = null)
+        {
+            string[] l = File.ReadAllLines(file);
+            var res = new List<VD3>();
+            for (int i = 0; i < l.Length;)
+            {
+                int n = int.Parse(l[i]) * int.Parse(l[i + 1]);
+                Matr m = new Matr(new double[4, 4]);
+                double[,] d = new double[4, 4];
+                for (int r = 0; r < 4; r++)
+                {
+                    double[] v = Num(l[i + 6 + r]);
+                    for (int c = 0; c < 4; c++) d[r, c] = v[c];
+                }
+                m = new Matr(d);
+                for (int k = 0; k < n; k++)
+                {
+                    double[] v = Num(l[i + 10 + k]);
+                    if (v[0] == 0 && v[1] == 0 && v[2] == 0) continue;
+                    res.Add(m.Apply1(new VD3(v[0], v[1], v[2])));
+                    colours?.Add(v.Length == 7 ? Color.FromArgb((int)v[4], (int)v[5], (int)v[6]) : Color.Empty);
+                }
+                i += 10 + n;
+            }
+            return res;
+        }
+
+        /// <summary>All points lie on the wall (x = 4 m in the output unit).</summary>
+        static void OnWall(List<VD3> pts, double unit, int n, string what)
+        {
+            Assert.True(pts.Count == n, $"{what}: {pts.Count} points, want {n}");
+            foreach (VD3 p in pts)
+                Assert.True(Math.Abs(p.X / unit - X) < Tol, $"{what}: point {p} off the wall");
+        }
+
+        // Reader of the TZS stand-in (signatures of Brimeto/Native/UnsafeNativeMethods.cs)
+        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
+        static extern int BWPAPI_Open(string pszFilename, bool bWrite);
+        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
+        static extern UInt16 BWPAPI_GetNumberColumns();
+        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
+        static extern UInt16 BWPAPI_GetNumberRows();
+        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
+        static extern int BWPAPI_GetColumn(int colIndex, [Out] IntensityPoint[] ptr);
+        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
+        static extern int BWPAPI_Close();
+
+        static List<VD3> ReadTzs(string file)
+        {
+            Assert.Equal(1, BWPAPI_Open(file, false));
+            var res = new List<VD3>();
+            try
+            {
+                var col = new IntensityPoint[BWPAPI_GetNumberRows()];
+                for (int c = 0; c < BWPAPI_GetNumberColumns(); c++)
+                {
+                    Assert.Equal(1, BWPAPI_GetColumn(c, col));
+                    res.AddRange(col.Where(p => p.x != 0 || p.y != 0 || p.z != 0).Select(p => new VD3(p.x, p.y, p.z)));
+                }
+            }
+            finally { BWPAPI_Close(); }
+            return res;
+        }
+
+        [Fact]
+        public void EveryPointFormatHoldsThePointsOfTheWall()
+        {
+            string c3d = Scan();
+            foreach (string fmt in new[] { "ptx", "pts", "xyz", "btx", "btxv2", "ptb", "pld", "tzs", "e57" })
+                Run("-c3d:" + c3d, "-rprc3d", "-export:" + fmt, "-out:" + F("w_" + fmt));
+            // las has no -export keyword; the format comes from the output name
+            Run("-c3d:" + c3d, "-rprc3d", "-out:" + F("w_las.las"));
+
+            OnWall(ReadPtx(F("w_ptx.ptx")), 1, NPts, "ptx");
+            OnWall(Read(F("w_pts.pts")), 1, NPts, "pts");
+            OnWall(Read(F("w_xyz.xyz")), 1, NPts, "xyz");
+            // btx, ptb and pld keep the µm of the scan
+            OnWall(Read(F("w_btx.btx")), 1e6, NPts, "btx");
+            OnWall(Read(F("w_btxv2.btx")), 1e6, NPts, "btxv2");
+            OnWall(Read(F("w_ptb.ptb")), 1e6, NPts, "ptb");
+            OnWall(Read(F("w_pld.pld")), 1e6, NPts, "pld");
+            OnWall(ReadTzs(F("w_tzs.tzs")), 1, NPts, "tzs");
+            // the e57/las stand-in writes the points of the BTX it is given as text, in its µm
+            OnWall(File.ReadAllLines(F("w_e57.e57")).Select(l => { var v = Num(l); return new VD3(v[0], v[1], v[2]); }).ToList(), 1e6, NPts, "e57");
+            OnWall(File.ReadAllLines(F("w_las.las")).Select(l => { var v = Num(l); return new VD3(v[0], v[1], v[2]); }).ToList(), 1e6, NPts, "las");
+            // no temporary file is left beside the outputs
+            Assert.Empty(Directory.GetFiles(m_dir).Where(f => f.Contains("_ex.")));
+        }
+    }
+}
