@@ -93,7 +93,7 @@ namespace melvania.Tests
             return res;
         }
 
-        /// <summary>All points lie on the wall (x = 4 m in the output unit).</summary>
+        /// <summary>All points lie on the wall (x = 4 m; unit: output units per metre).</summary>
         static void OnWall(List<VD3> pts, double unit, int n, string what)
         {
             Assert.True(pts.Count == n, $"{what}: {pts.Count} points, want {n}");
@@ -153,6 +153,60 @@ namespace melvania.Tests
             OnWall(File.ReadAllLines(F("w_las.las")).Select(l => { var v = Num(l); return new VD3(v[0], v[1], v[2]); }).ToList(), 1e6, NPts, "las");
             // no temporary file is left beside the outputs
             Assert.Empty(Directory.GetFiles(m_dir).Where(f => f.Contains("_ex.")));
+        }
+
+        [Fact]
+        public void OptionsChangeTheOutputAsTheirCodeSays()
+        {
+            string c3d = Scan();
+            Func<string, string[], List<VD3>> xyz = (name, opts) =>
+            {
+                Run(new[] { "-c3d:" + c3d, "-export:xyz", "-out:" + F(name + ".xyz") }.Concat(opts).ToArray());
+                return Read(F(name + ".xyz"));
+            };
+            // default: the parameter file in the scan, metres, Y up (y is the scanner's z, z its -y)
+            List<VD3> rpr = xyz("rpr", new[] { "-rprc3d" });
+            OnWall(rpr, 1, NPts, "rprc3d");
+            Assert.InRange(rpr.Max(p => Math.Abs(p.Y)), 2.3, 2.6);
+            Assert.InRange(rpr.Max(p => Math.Abs(p.Z)), 1.3, 1.6);
+            // the same parameter file given by name
+            xyz("zen", new[] { "-zendenix:" + SyntheticScan.ZendenixPath });
+            Assert.Equal(File.ReadAllText(F("rpr.xyz")), File.ReadAllText(F("zen.xyz")));
+            // Z up: the scanner's own axes
+            List<VD3> zup = xyz("zup", new[] { "-rprc3d", "-ZUp" });
+            OnWall(zup, 1, NPts, "ZUp");
+            Assert.InRange(zup.Max(p => Math.Abs(p.Y)), 1.3, 1.6);
+            Assert.InRange(zup.Max(p => Math.Abs(p.Z)), 2.3, 2.6);
+            // millimetres
+            OnWall(xyz("mm", new[] { "-rprc3d", "-units:mm" }), 1e3, NPts, "mm");
+            // an extra matrix (µm of the scan) moving the cloud 1 m along x
+            File.WriteAllText(F("t.tra"), "1,0,0,0,1,0,0,0,1,1000000,0,0\n");
+            foreach (VD3 p in xyz("tra", new[] { "-rprc3d", "-trans:" + F("t.tra") }))
+                Assert.True(Math.Abs(p.X - X - 1) < Tol, "moved point " + p);
+            // filters: only points up to 4.5 m away; only points brighter than the wall (the markers)
+            List<VD3> near = xyz("dmax", new[] { "-rprc3d", "-filtpars:dmax:4.5" });
+            Assert.InRange(near.Count, 1000, NPts - 500);
+            Assert.All(near, p => Assert.True(p.Length() < 4.5, "far point " + p));
+            var pp = new SysaVio.ProjectParameters();
+            pp.Filters.UseAMin = true;
+            pp.Filters.AMin = 10000;
+            MFFiltersParametersHelper.SaveToFile(pp, F("filters.xml"));
+            List<VD3> bright = xyz("amin", new[] { "-rprc3d", "-filters:" + F("filters.xml") });
+            Assert.InRange(bright.Count, 50, 200);
+            Assert.All(bright, p => Assert.True(NearMarker(-p.Z * 1e6, p.Y * 1e6), "dim point " + p));
+            // pan 80..100 only, given as a sector or as an area
+            List<VD3> sector = xyz("sector", new[] { "-rprc3d", "-sector:80:100:45:315" });
+            Assert.InRange(sector.Count, NPts / 2 - 200, NPts / 2 + 200);
+            Assert.All(sector, p => Assert.True(Math.Abs(p.Z) < X * Math.Tan(10.5 * Math.PI / 180), "point out of the sector " + p));
+            xyz("areas", new[] { "-rprc3d", "-areas:80:100:45:315" });
+            Assert.Equal(File.ReadAllText(F("sector.xyz")), File.ReadAllText(F("areas.xyz")));
+        }
+
+        /// <summary>Within one scan step of a marker (µm on the wall).</summary>
+        static bool NearMarker(double y, double z)
+        {
+            double slack = SyntheticScan.WallX * Math.PI / 180 / SyntheticScan.Density;
+            return SyntheticScan.Markers.Any(m => Math.Abs(y - m[0]) <= SyntheticScan.MarkerHalf + slack && Math.Abs(z - m[1]) <= SyntheticScan.MarkerHalf + slack);
         }
     }
 }

@@ -559,16 +559,13 @@ namespace melvania.DxExport
                     if (o is FPointA)
                     {
                         pa = (FPointA)o;
-                        pa.X *= (float)scale;
-                        pa.Y *= (float)scale;
-                        pa.Z *= (float)scale;
                     }
                     else
                     {
                         p = (FPoint)o;
                         // Plain points get a fixed amplitude of 10000, stored in the high 16 bits
                         // to match enumerated FPointA values.
-                        pa = new FPointA (p.X * scale, p.Y * scale, p.Z * scale, 65536 * 10000);
+                        pa = new FPointA (p.X, p.Y, p.Z, 65536 * 10000);
                     }
                     // Amplitude is brought down to its low range before colouring and for text
                     // outputs; PTB with RGB input keeps the raw packed value.
@@ -576,8 +573,8 @@ namespace melvania.DxExport
                     {
                         pa.A >>= 16;
                     }
-                    // Colouring is done on scaled but untransformed coordinates, because the
-                    // matrix is applied only after this.
+                    // Colouring is done on the input's own coordinates; the matrix (in the input's
+                    // units) and then the scale are applied after this.
                     if (_bmp != null)
                     {
                         SetColor(ref pa, _bmp, _bUseG);
@@ -590,6 +587,9 @@ namespace melvania.DxExport
                         pa.Y = (float)vd.Y;
                         pa.Z = (float)vd.Z;
                     }
+                    pa.X *= (float)scale;
+                    pa.Y *= (float)scale;
+                    pa.Z *= (float)scale;
                     switch (expn)
                     {
                         case PtsExportFormat.MNS:
