@@ -202,6 +202,78 @@ namespace melvania.Tests
             Assert.Equal(File.ReadAllText(F("sector.xyz")), File.ReadAllText(F("areas.xyz")));
         }
 
+        [Fact]
+        public void MeshFormatsHoldAMeshOfTheWall()
+        {
+            string c3d = Scan();
+            foreach (string fmt in new[] { "obj", "stl", "ply", "msh", "dxfm" })
+                Run("-c3d:" + c3d, "-rprc3d", "-export:" + fmt, "-ppd:2", "-out:" + F("m." + fmt));
+            // a grid of 2 points per degree over the scanned 40 x 60 degrees, two triangles a cell
+            Action<List<VD3>, int, double, string> wall = (v, nf, unit, what) =>
+            {
+                Assert.InRange(v.Count, 80 * 110, 82 * 122);
+                Assert.InRange(nf, 2 * 79 * 109, 2 * 81 * 121);
+                Assert.All(v, p => Assert.True(Math.Abs(p.X / unit - X) < 0.005, $"{what}: vertex {p} off the wall"));
+            };
+            string[] obj = File.ReadAllLines(F("m.obj"));
+            wall(obj.Where(l => l.StartsWith("v ")).Select(l => { var x = Num(l.Substring(2)); return new VD3(x[0], x[1], x[2]); }).ToList(),
+                obj.Count(l => l.StartsWith("f ")), 1, "obj");
+            using (var br = new BinaryReader(File.OpenRead(F("m.stl"))))
+            {
+                br.ReadBytes(80);
+                int n = br.ReadInt32();
+                var v = new List<VD3>();
+                for (int i = 0; i < n; i++)
+                {
+                    br.ReadBytes(12);
+                    for (int k = 0; k < 3; k++) v.Add(new VD3(br.ReadSingle(), br.ReadSingle(), br.ReadSingle()));
+                    br.ReadUInt16();
+                }
+                Assert.Equal(br.BaseStream.Length, br.BaseStream.Position);
+                Assert.All(v, p => Assert.True(Math.Abs(p.X - X) < 0.005, "stl: vertex off the wall " + p));
+                Assert.InRange(n, 2 * 79 * 109, 2 * 81 * 121);
+            }
+            using (var br = new BinaryReader(File.OpenRead(F("m.ply"))))
+            {
+                var head = new List<string>();
+                for (string l = ""; l != "end_header";)
+                {
+                    l = "";
+                    for (char c; (c = (char)br.ReadByte()) != '\n';) l += c;
+                    head.Add(l);
+                }
+                int nv = int.Parse(head.First(h => h.StartsWith("element vertex ")).Substring(15));
+                var v = new List<VD3>();
+                for (int i = 0; i < nv; i++)
+                {
+                    v.Add(new VD3(br.ReadSingle(), br.ReadSingle(), br.ReadSingle()));
+                    br.ReadBytes(15); // normal, colour
+                }
+                wall(v, int.Parse(head.First(h => h.StartsWith("element face ")).Substring(13)), 1, "ply");
+            }
+            using (var br = new BinaryReader(File.OpenRead(F("m.msh"))))
+            {
+                MeshPart[] parts;
+                int rgb;
+                Assert.True(ReadMeshFile.ReadMesh(br, out parts, out rgb));
+                var v = parts.SelectMany(m => Enumerable.Range(0, m.NV).Select(i => new VD3(m.V[i].X, m.V[i].Y, m.V[i].Z))).ToList();
+                wall(v, parts.Sum(m => m.NF), 1e6, "msh"); // µm
+            }
+            // DXF faces: corners 10/20/30 .. 13/23/33, the wall at y = 4 m in DXF's axes
+            string[] dxf = File.ReadAllLines(F("m.dxfm"));
+            var ys = new List<double>();
+            string entity = null;
+            for (int i = 0; i + 1 < dxf.Length; i += 2)
+            {
+                string code = dxf[i].Trim();
+                if (code == "0") entity = dxf[i + 1].Trim();
+                else if (entity == "3DFACE" && code.Length == 2 && code[0] == '2')
+                    ys.Add(double.Parse(dxf[i + 1], CultureInfo.InvariantCulture));
+            }
+            Assert.Equal(4 * dxf.Count(l => l.Trim() == "3DFACE"), ys.Count);
+            Assert.All(ys, y => Assert.True(Math.Abs(y - X) < 0.005, "dxf: corner off the wall " + y));
+        }
+
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
         static bool NearMarker(double y, double z)
         {
