@@ -14,6 +14,7 @@ using System.Runtime.InteropServices;
 using melvania.c3d2ptx;
 using melvania.DxExport;
 using melvania.processing.markers.io;
+using norlania.lib.math;
 using melvania.processing.mflib.helper;
 using norlania.lib.math.geom;
 using Xunit;
@@ -272,6 +273,59 @@ namespace melvania.Tests
             }
             Assert.Equal(4 * dxf.Count(l => l.Trim() == "3DFACE"), ys.Count);
             Assert.All(ys, y => Assert.True(Math.Abs(y - X) < 0.005, "dxf: corner off the wall " + y));
+        }
+
+        [Fact]
+        public void PictureMarkersAndAlignmentToABase()
+        {
+            // checkerboard markers; the processing is kept to the part of the wall around them
+            string c3d = Scan("chk.c3d", true);
+            const string Sector = "-sector:76:104:76:104", Front = "-front";
+            Run("-c3d:" + c3d, "-rprc3d", "-export:none", "-saveimage:png", "-ppd:5", "-findmarkers:mrk", Sector, Front);
+
+            // the picture: 28 x 28 degrees at 5 points per degree, the wall grey, the markers' bright quarters white
+            using (var bmp = new Bitmap(F("chk.png")))
+            {
+                Assert.InRange(bmp.Width, 135, 145);
+                Assert.InRange(bmp.Height, 135, 145);
+                int white = 0, grey = 0;
+                for (int x = 0; x < bmp.Width; x++)
+                    for (int y = 0; y < bmp.Height; y++)
+                    {
+                        int v = bmp.GetPixel(x, y).G;
+                        if (v > 240) white++; else if (v > 20) grey++;
+                    }
+                Assert.True(white > 100 && grey > 10000, $"{white} white, {grey} grey pixels");
+            }
+
+            // the markers found, in the Y-up frame of the output, lie on the centres placed (3 cm)
+            List<MarkerAA> found = MarkerIO.ReadFile(F("chk.mrk"));
+            Assert.Equal(SyntheticScan.Markers.Length, found.Count);
+            foreach (double[] m in SyntheticScan.Markers)
+                Assert.Contains(found, f => f.Point3D.Dist(new VD3(SyntheticScan.WallX, m[1], -m[0])) < 30000);
+
+            // a base: the marker centres as a survey elsewhere sees them (turned 30 degrees, moved)
+            var T = new Matr(Math.PI / 6, new VD3(0, 0, 1), new VD3(1e6, 2e6, 3e5));
+            var base0 = SyntheticScan.Markers.Select((m, i) => new MarkerAA("B" + i, SyntheticScan.WallX, m[0], m[1], MarkerType.Rectangular)).ToList();
+            MarkerIO.Save(base0.Select(b => { var p = b.Point3D; var q = T.Apply(ref p); return new MarkerAA(b.Name, q.X, q.Y, q.Z, MarkerType.Rectangular); }).ToList(), F("base.mrk"), 1, null);
+            File.Delete(F("chk.mrk"));
+            Run("-c3d:" + c3d, "-rprc3d", "-export:xyz", "-out:" + F("a.xyz"), "-findmarkers:mrk", "-autoalign:" + F("base.mrk"), "-baseunits:um", Sector, Front);
+            // the cloud comes out in the frame of the base: brought back, it lies on the wall
+            Matr Ti = T.Inverse();
+            List<VD3> pts = Read(F("a.xyz"));
+            Assert.True(pts.Count > 1000, pts.Count + " points");
+            foreach (VD3 p in pts)
+            {
+                VD3 q = p * 1e6;
+                Assert.True(Math.Abs(Ti.Apply(ref q).X - SyntheticScan.WallX) < 5000, "aligned point off the wall " + p);
+            }
+            // and so do the markers saved
+            found = MarkerIO.ReadFile(F("a.mrk"));
+            foreach (MarkerAA b in base0)
+            {
+                VD3 p = b.Point3D;
+                Assert.Contains(found, f => f.Point3D.Dist(T.Apply(ref p)) < 30000);
+            }
         }
 
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
