@@ -328,6 +328,38 @@ namespace melvania.Tests
             }
         }
 
+        /// <summary>Runs the program ProcessC3DMain.exe (beside the tests) under this runtime; its output.</summary>
+        static string RunProgram(params string[] args)
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProcessC3DMain.exe");
+            var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
+                "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var p = Process.Start(psi))
+            {
+                string outp = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, outp);
+                return outp;
+            }
+        }
+
+        [Fact]
+        public void ProgramTakesAFolderOfScansPrintsItsUsageAndReportsAMissingScan()
+        {
+            Directory.CreateDirectory(F("scans"));
+            Scan(Path.Combine("scans", "a.c3d"));
+            Scan(Path.Combine("scans", "b.c3d"));
+            RunProgram("-c3d:" + F("scans"), "-rprc3d", "-export:xyz");
+            foreach (string s in new[] { "a", "b" })
+                OnWall(Read(F(Path.Combine("scans", s + ".xyz"))), 1, NPts, s);
+
+            Assert.Contains("Usage:", RunProgram());
+            string missing = RunProgram("-c3d:" + F("none.c3d"), "-rprc3d");
+            Assert.Contains("none.c3d", missing);
+            Assert.DoesNotContain("Exception", missing);
+        }
+
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
         static bool NearMarker(double y, double z)
         {
