@@ -116,9 +116,9 @@ namespace melvania.c3d2ptx
 					bool b = m_CamData.SetLocalPosition( lsm, m_nmrk, false ); 
 					if( b == false )
 					{
-						// If the camera cannot be placed from the markers it is dropped, and the
-						// clouds are then saved uncoloured.
-						m_CamData.Dispose();
+						// If the camera cannot be placed from the markers it is dropped (its
+						// owner, SphericalProcHelper, disposes it), and the clouds are then saved
+						// uncoloured.
 						m_CamData = null;
 					}
 				}

@@ -360,6 +360,55 @@ namespace melvania.Tests
             Assert.DoesNotContain("Exception", missing);
         }
 
+        [Fact]
+        public void PointsTakeTheColoursOfThePhotos()
+        {
+            // one fisheye camera 10 cm above the scanner looking along +X at pan 0 (as in CameraTests);
+            // the scan took one photo there, drawn red on its left half (+Y) and green on its right (-Y)
+            string photos = F("wall_img");
+            Directory.CreateDirectory(photos);
+            using (var b = new Bitmap(640, 480))
+            {
+                using (var g = Graphics.FromImage(b))
+                {
+                    g.FillRectangle(Brushes.Red, 0, 0, 320, 480);
+                    g.FillRectangle(Brushes.Lime, 320, 0, 320, 480);
+                }
+                b.Save(Path.Combine(photos, "p0.jpg"), ImageFormat.Jpeg);
+            }
+            File.WriteAllText(F("onscanner.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"onscanner\">\n" +
+                "  <camera id=\"cam1\" position=\"0,-1,0,0,0,1,-1,0,0,0,0,100000\" parameters=\"0 0 1 0 1 0 0 0\" />\n</CameraSetData>\n");
+            string c3d = Scan("wall.c3d", false, "ShotTime=1700000000:0:p0.jpg:cam1");
+
+            Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-onscannerparams:" + F("onscanner.xml"));
+            var colours = new List<Color>();
+            List<VD3> pts = ReadPtx(F("c.ptx"), colours);
+            OnWall(pts, 1, NPts, "ptx");
+            int red = 0, green = 0;
+            for (int i = 0; i < pts.Count; i++)
+            {
+                // a column of points either side of the middle is left out (the seam of the photo)
+                if (Math.Abs(pts[i].Y) < 0.1) continue;
+                Color want = pts[i].Y > 0 ? Color.Red : Color.Lime, got = colours[i];
+                Assert.True(Math.Abs(want.R - got.R) < 60 && Math.Abs(want.G - got.G) < 60 && got.B < 60, $"point {pts[i]}: want {want}, got {got}");
+                if (want == Color.Red) red++; else green++;
+            }
+            Assert.True(red > 2400 && green > 2400, $"{red} red, {green} green points");
+
+            // a fisheye camera is placed by the markers of the scan (here the .mrk beside it) seen
+            // in its photos; these show none, so the camera is dropped and the cloud saved uncoloured
+            MarkerIO.Save(SyntheticScan.Markers.Select((m, i) => new MarkerAA("M" + i, SyntheticScan.WallX, m[0], m[1], MarkerType.Rectangular)).ToList(), F("wall.mrk"), 1, null);
+            var old = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try { Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("f.ptx"), "-photos:" + photos, "-fisheyeparams:" + F("onscanner.xml")); }
+            finally { Console.SetOut(old); }
+            Assert.Contains("SavePoints Status: True", log.ToString());
+            colours.Clear();
+            OnWall(ReadPtx(F("f.ptx"), colours), 1, NPts, "uncoloured ptx");
+            Assert.All(colours, c => Assert.Equal(Color.Empty, c));
+        }
+
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
         static bool NearMarker(double y, double z)
         {
