@@ -14,7 +14,6 @@ using System.Runtime.InteropServices;
 using melvania.c3d2ptx;
 using melvania.DxExport;
 using melvania.processing.markers.io;
-using norlania.lib.math;
 using melvania.processing.mflib.helper;
 using norlania.lib.math.geom;
 using Xunit;
@@ -74,14 +73,13 @@ namespace melvania.Tests
             for (int i = 0; i < l.Length;)
             {
                 int n = int.Parse(l[i]) * int.Parse(l[i + 1]);
-                Matr m = new Matr(new double[4, 4]);
                 double[,] d = new double[4, 4];
                 for (int r = 0; r < 4; r++)
                 {
                     double[] v = Num(l[i + 6 + r]);
                     for (int c = 0; c < 4; c++) d[r, c] = v[c];
                 }
-                m = new Matr(d);
+                Matr m = new Matr(d);
                 for (int k = 0; k < n; k++)
                 {
                     double[] v = Num(l[i + 10 + k]);
