@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using melvania.lib.Winc;
 
 namespace BmpView
 {
@@ -133,7 +134,7 @@ namespace BmpView
             NativeMethods.SetROP2(hdc, old2);
             NativeMethods.SelectObject(hdc, old);
             NativeMethods.DeleteObject(pen);
-            gc.ReleaseHdc(new IntPtr(hdc));
+            gc.ReleaseHdc();
             gc.Dispose();
         }
 
