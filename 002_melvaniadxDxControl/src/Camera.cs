@@ -35,6 +35,8 @@ namespace melvania.dx.DxControl
 		public string Name = "Camera";
 		public float Angle { get; set; } = DefaultAngle;
 		public float OrtParam { get; set; } = 10;
+		/// <summary>The size of the scene seen by the camera (the largest extent of the objects).</summary>
+		public float W = 1;
 		public Vector3 Center;
 		public bool ShowCenter;
 		public bool Active = true;
@@ -64,14 +66,32 @@ namespace melvania.dx.DxControl
 		}
 
 		/// <summary>
-		/// The rotation (axis, angle in radians) of a drag by dx, dy pixels: about the camera's up
-		/// axis for dx and its right axis for dy, angle per pixel as the field of view per pixel.
+		/// The rotation (axis, angle in radians) of a drag by (dx, dy) that starts at (x, y), all in
+		/// the same units about the view's centre: XYZ_rotate turns about the camera's up axis for dx
+		/// and its right axis for dy; Arcball rolls a unit ball under the start point.
 		/// </summary>
-		public static void GetRotate(out Vector3 axis, out float angle, Camera cam, float dx, float dy, int height, RotateMode mode)
+		public static void GetRotate(out Vector3 axis, out float angle, Camera cam, float x, float y, float dx, float dy, RotateMode rmode, EMode mode)
 		{
-			Vector3 a = cam.Up * dx + cam.Right * dy;
-			angle = a.Length() * cam.Angle / Math.Max(1, height);
-			axis = angle == 0 ? cam.Up : Vector3.Normalize(a);
+			Vector3 a;
+			if (rmode == RotateMode.Arcball)
+			{
+				Vector3 p0 = Ball(x, y), p1 = Ball(x + dx, y + dy);
+				Vector3 c = Vector3.Cross(p0, p1);
+				a = cam.Right * c.X + cam.Up * c.Y + cam.Forward * c.Z;
+				angle = (float)Math.Acos(Math.Max(-1, Math.Min(1, Vector3.Dot(p0, p1))));
+			}
+			else
+			{
+				a = cam.Up * dx + cam.Right * dy;
+				angle = a.Length();
+			}
+			axis = a.Length() == 0 ? cam.Up : Vector3.Normalize(a);
+		}
+
+		private static Vector3 Ball(float x, float y)
+		{
+			float d = x * x + y * y;
+			return d > 1 ? Vector3.Normalize(new Vector3(x, -y, 0)) : new Vector3(x, -y, (float)Math.Sqrt(1 - d));
 		}
 
 		/// <summary>Turns the camera by angle about axis through pivot (eye and point looked at alike).</summary>

@@ -15,9 +15,9 @@ namespace melvania.dx.DxControl
 	public enum EMode { Undef, ModeWalk, ModeExamine, ModeSpherical }
 
 	/// <summary>What a mouse drag acts on.</summary>
-	public enum ETarget { TargetNone, TargetPoint, TargetPointNRotate }
+	public enum ETarget { TargetNone, TargetPoint, TargetPointNRotate, TargetMesh, TargetGrip }
 
-	public enum EAction { ActionXMove, ActionYMove, ActionZMove, ActionXRotate, ActionYRotate, ActionZRotate, ActionZoom }
+	public enum EAction { ActionXMove, ActionYMove, ActionZMove, ActionXRotate, ActionYRotate, ActionZRotate, ActionZoom, ActionPan }
 
 	public enum ECameraPosition { PositionNear, PositionFar, PositionLeft, PositionRight, PositionUp, PositionDown }
 
@@ -36,6 +36,33 @@ namespace melvania.dx.DxControl
 
 	/// <summary>Units of shown coordinates.</summary>
 	public enum UNITS { AUTO, UM, MM, M, IN, FT }
+
+	/// <summary>The grips of a box: none or the one on a face.</summary>
+	public enum GripType { none, left, right, top, bottom, front, back }
+
+	/// <summary>A mesh vertex as S3DirectX.Create3DMesh lays it out: position, normal, colour.</summary>
+	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+	public struct MYVERTEX
+	{
+		public Vector3 p;
+		public Vector3 n;
+		public int dc;
+		public const VertexFormats Format = VertexFormats.Position | VertexFormats.Normal | VertexFormats.Diffuse;
+	}
+
+	public class MemMYVERTEX : norlania.lib.math.MemX<MYVERTEX>
+	{
+		public MemMYVERTEX(int n) : base(n) { }
+
+		protected override unsafe int ElSize() { return sizeof(MYVERTEX); }
+
+		protected override object Alloc(int n) { return new MYVERTEX[n]; }
+	}
+
+	/// <summary>A provider of the scene's points.</summary>
+	public interface IPoints
+	{
+	}
 
 	public delegate void OnTargetChangedEvent(ETarget newtrg);
 	public delegate void OnPositionChangedHandler(Camera cam);
@@ -68,6 +95,7 @@ namespace melvania.dx.DxControl
 		S3DirectX Scene { get; }
 		ArrayList DXObjects { get; }
 		EMode Mode { get; set; }
+		void SetSceneChanged();
 	}
 
 	/// <summary>A tool window of the 3D view that shows the view's state.</summary>
@@ -89,6 +117,8 @@ namespace melvania.dx.DxControl
 		bool Shift { get; }
 		bool Control { get; }
 		bool Alt { get; }
+		/// <summary>Whether the same keys are down as in k.</summary>
+		bool Eq(IKeysProvider k);
 	}
 
 	/// <summary>The modifier keys as they are now.</summary>
@@ -102,6 +132,7 @@ namespace melvania.dx.DxControl
 		public bool Shift { get { return (m_keys & Keys.Shift) != 0; } }
 		public bool Control { get { return (m_keys & Keys.Control) != 0; } }
 		public bool Alt { get { return (m_keys & Keys.Alt) != 0; } }
+		public bool Eq(IKeysProvider k) { return k != null && Shift == k.Shift && Control == k.Control && Alt == k.Alt; }
 	}
 
 	/// <summary>Device settings of a window mode (saved with the view's settings).</summary>

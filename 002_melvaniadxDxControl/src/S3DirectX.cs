@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using melvania.lib.RSParm;
+using norlania.lib.math;
 
 namespace melvania.dx.DxControl
 {
@@ -14,9 +15,14 @@ namespace melvania.dx.DxControl
 	/// matrices, and the mouse navigation. Screen points map to pick rays and back through the
 	/// inverse of View * Projection.
 	/// </summary>
-	public class S3DirectX
+	/// <summary>What every scene has: its Direct3D device.</summary>
+	public class DxBase
 	{
 		public Device Renderer;
+	}
+
+	public class S3DirectX : DxBase
+	{
 		public Control RenderTarget;
 		public Control ourRenderTarget;
 		public int width = 1, height = 1;
@@ -231,11 +237,62 @@ namespace melvania.dx.DxControl
 				default:
 					Vector3 axis;
 					float angle;
-					Camera.GetRotate(out axis, out angle, c, UseYAxis ? d.Width : 0, UseXAxis ? d.Height : 0, height, Camera.RotateMode.XYZ_rotate);
+					float f = c.Angle / height;
+					Camera.GetRotate(out axis, out angle, c, 0, 0, (UseYAxis ? d.Width : 0) * f, (UseXAxis ? d.Height : 0) * f, Camera.RotateMode.XYZ_rotate, mode);
 					c.Rotate(mode == EMode.ModeExamine ? c.Center : c.CameraPosition, axis, angle);
 					break;
 			}
 			SceneChanged = true;
+		}
+		#endregion
+
+		#region meshes
+		/// <summary>
+		/// A mesh of nVert vertices (position, normal, colour: MYVERTEX) and nIdx / 3 triangles;
+		/// a multiresolution (progressive) one when multiRes is set.
+		/// </summary>
+		public static BaseMesh Create3DMesh(Device d, int nVert, MemMYVERTEX verts, int nIdx, MemUS faces, bool multiRes)
+		{
+			Mesh m = new Mesh(nIdx / 3, nVert, MeshFlags.Managed, MYVERTEX.Format, d);
+			MYVERTEX[] v = (MYVERTEX[])m.LockVertexBuffer(typeof(MYVERTEX), LockFlags.None, nVert);
+			for (int i = 0; i < nVert; i++)
+				v[i] = verts[i];
+			m.UnlockVertexBuffer();
+			ushort[] ix = (ushort[])m.LockIndexBuffer(typeof(ushort), LockFlags.None, nIdx);
+			for (int i = 0; i < nIdx; i++)
+				ix[i] = faces[i];
+			m.UnlockIndexBuffer();
+			return multiRes ? Mesh2Progressive(m) : m;
+		}
+
+		public static BaseMesh Mesh2Progressive(BaseMesh m)
+		{
+			return new ProgressiveMesh(m);
+		}
+
+		/// <summary>A plain mesh of all the faces of m.</summary>
+		public static Mesh Progressive2Mesh(Device d, BaseMesh m)
+		{
+			int nv = m.NumberVertices, nf = m.NumberFaces;
+			ProgressiveMesh pm = m as ProgressiveMesh;
+			if (pm != null)
+			{
+				nf = pm.NumberFaces;
+				pm.NumberFaces = int.MaxValue;
+				int all = pm.NumberFaces;
+				pm.NumberFaces = nf;
+				nf = all;
+			}
+			Mesh r = new Mesh(nf, nv, MeshFlags.Managed, m.VertexFormat, d);
+			Array v = m.LockVertexBuffer(typeof(MYVERTEX), LockFlags.ReadOnly, nv);
+			m.UnlockVertexBuffer();
+			v.CopyTo(r.LockVertexBuffer(typeof(MYVERTEX), LockFlags.None, nv), 0);
+			r.UnlockVertexBuffer();
+			Array ix = m.LockIndexBuffer(typeof(ushort), LockFlags.ReadOnly, nf * 3);
+			m.UnlockIndexBuffer();
+			ix.CopyTo(r.LockIndexBuffer(typeof(ushort), LockFlags.None, nf * 3), 0);
+			r.UnlockIndexBuffer();
+			return r;
 		}
 		#endregion
 

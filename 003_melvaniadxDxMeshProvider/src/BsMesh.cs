@@ -398,7 +398,7 @@ public class BsMesh : DXObject
     {
         int NFTri = 0;
         MemIF fs = null;
-        ReadMeshFile.ConvertIVtoTriangles(NF, F, ref NFTri, ref fs);
+        ReadMeshFile.ConvertIVtoTriangles(NF, F, out NFTri, out fs);
         return Create(NV, V, NFTri, fs);
     }
 

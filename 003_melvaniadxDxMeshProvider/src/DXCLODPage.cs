@@ -7,7 +7,6 @@ using melvania.dx.DxInterfaces;
 using melvania.lib.Gen;
 using melvania.lib.GUIInterfaces;
 using melvania.lib.Winc;
-using melvania.lib.GUILIB;
 using melvania.dx.DxProvider;
 using melvania.DxExport;
 using melvania.lib.RSParm;

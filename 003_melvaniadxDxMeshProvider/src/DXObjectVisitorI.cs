@@ -2,7 +2,6 @@ using melvania.dx.DxControl;
 using norlania.lib.math.geom;
 using melvania.lib.GUIInterfaces;
 using System.Drawing;
-using melvania.lib.GUILIB;
 using Microsoft.DirectX;
 
 namespace melvania.dx.DxMeshProvider

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using melvania.lib.Gen;
 using melvania.lib.GUIInterfaces;
 using melvania.lib.Interfaces;
-using melvania.lib.GUILIB;
 using norlania.lib.math.geom;
 using melvania.dx.DxControl;
 using melvania.dx.DxProvider;

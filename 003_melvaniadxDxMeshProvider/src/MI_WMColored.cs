@@ -15,7 +15,7 @@ namespace melvania.dx.DxMeshProvider
 		protected Color m_color;
 
 		OnColorConverterChangedHandler m_OnColorConverterChangedHandler;
-		ColorConverterType m_ConverterType = ColorConverterType.Alpha;
+		ColorConverterType m_ConverterType = ColorConverterType.Count;
 		/// <summary>
 		/// метод поиска цветов цвету, относительно факторов сцены
 		/// </summary>
@@ -94,7 +94,7 @@ namespace melvania.dx.DxMeshProvider
 		/// <summary>
 		/// Clearing this flag always sets AbleToCreate, so any earlier non-movable status is lost.
 		/// </summary>
-		public bool IsMovable { get { return Status == MeshStatus.Movable; } set { if (value)Status = MeshStatus.Movable; else Status = MeshStatus.AbleToCreate; } }
+		public bool IsMovable { get { return Status == MeshStatus.Movable; } set { if (value)Status = MeshStatus.Movable; else Status = MeshStatus.Fixed; } }
 
 		Stack m_undo = new Stack();
 		Stack m_redo = new Stack();

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.IO;
 using norlania.lib;
 using melvania.lib;
+using melvania.lib.Gen;
 using Microsoft.DirectX;
 using melvania.dx.DxControl;
 
@@ -79,11 +80,11 @@ namespace melvania.dx.DxMeshProvider
 		BsMesh CreateMesh(MMI mi)
 		{
 			BsMesh msh = new BsMesh(m_color);
-			MemFPT fpt = new MemFPT();
-			MemIF iff = new MemIF();
-			MemI vm = new MemI();
+			MemFPT fpt;
+			MemIF iff;
+			MemI vm;
 			// The vertex map filled into vm is discarded and not stored in m_VMap.
-			m_ci(ref fpt, ref iff, ref vm);
+			m_ci(out fpt, out iff, out vm);
 			msh.Create(fpt, iff);
 			return msh;
 		}

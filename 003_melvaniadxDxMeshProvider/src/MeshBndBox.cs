@@ -200,8 +200,8 @@ namespace melvania.dx.DxMeshProvider
 			DxControl.IKeysProvider keys, DxControl.EMode mode, 
 			Point pt, Size delta)
 		{
-			if (Visible && target == DxControl.ETarget.o
-					&& action == DxControl.EAction.shift)
+			if (Visible && target == DxControl.ETarget.TargetGrip
+					&& action == DxControl.EAction.ActionPan)
 			{
 				DxControl.Camera cam = scene.Camera;
 				float xx, zz;

@@ -5,6 +5,7 @@ namespace melvania.dx.DxMeshProvider
 {
 	public delegate void AfterCreateMeshHandler( MMI mi);
 	public delegate BsMesh CreateMeshHandler(MMI mi);
+	public delegate void ConstructInfo(out melvania.DxExport.MemFPT fp, out MemIF F, out norlania.lib.math.MemI vm);
 	public delegate void AlignInfoHandler( int NumBtn);
 	/// <summary>
 	/// For the bool-returning handlers, a multicast invocation yields only the last subscriber's

@@ -159,9 +159,9 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
         foreach (String key in MeshKeys)
         {
             MI m = GetMMI(key);
-            if (st == MeshStatus.Active && m.Status == MeshStatus.Mobil ||
-                st == MeshStatus.Mobil && m.Status == MeshStatus.Active ||
-                st == MeshStatus.Passive && m.Status == MeshStatus.Active
+            if (st == MeshStatus.Fixed && m.Status == MeshStatus.Movable ||
+                st == MeshStatus.Movable && m.Status == MeshStatus.Fixed ||
+                st == MeshStatus.Excluded && m.Status == MeshStatus.Fixed
                 )
             {
                 return m;
@@ -198,13 +198,13 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 			return base.UserChangeStatus(key);
 		}
 
-		PageContainer pages = vc.Pages;
+		DXPAGES pages = vc.Pages;
 
 		MeshStatus oldStatus = base.UserChangeStatus(key);
 
 		if (vc.SwapMoveHandler != null)
 		{
-			vc.SwapMoveHandler(vc, key, oldStatus == MeshStatus.Mobil);
+			vc.SwapMoveHandler(vc, key, oldStatus == MeshStatus.Movable);
 		}
 
 		return oldStatus;
@@ -220,7 +220,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
             return base.UserSetStatus(key, newSta);
         }
 
-        PageContainer pages = vc.Pages;
+        DXPAGES pages = vc.Pages;
 
         MeshStatus oldStatus = newSta;
 
@@ -228,7 +228,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 
         if (vc.SwapMoveHandler != null)
         {
-            vc.SwapMoveHandler(vc, key, oldStatus == MeshStatus.Mobil);
+            vc.SwapMoveHandler(vc, key, oldStatus == MeshStatus.Movable);
         }
 
         return oldStatus;
@@ -260,7 +260,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 
 	public bool IsMovable(String key)
 	{
-        return GetStatus(key) == MeshStatus.Mobil;
+        return GetStatus(key) == MeshStatus.Movable;
 	}
 
 	private bool ContainsKey(String new_name)
@@ -1397,7 +1397,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
     /// </summary>
     public bool OnAction(S3DirectX scene, EAction action, ETarget target, IKeysProvider keys, EMode mode, Point pt, Size delta)
 	{
-        if (target == ETarget.Model)
+        if (target == ETarget.TargetMesh)
         {
             bool bMobilFound = false;
             foreach (String key in MeshKeys)
@@ -1439,12 +1439,12 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
             // cd*(2-1) = cd, y = 0 gives 0, and y = -200 gives -cd/2.
             float shft = cd * (float)(Math.Pow(2, y/200d)-1);
 
-			if (action == EAction.Zoom)
+			if (action == EAction.ActionZoom)
 			{
 				return false;
 			}
 
-			if (action == EAction.Push)
+			if (action == EAction.ActionZMove)
 			{
 				Vector3 res;
 				Camera.GetShift(out res, camera, 0, 0, -shft);
@@ -1454,7 +1454,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 				return true;
 			}
 
-			if (action == EAction.Pan)
+			if (action == EAction.ActionPan)
 			{
 				// The pan speed converts pixels to world units. It uses the ortho extent per width
 				// in parallel projection, or the view angle per height scaled by camera distance
@@ -1502,7 +1502,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 				// rotation is about the origin.
 				Vector3 shift = camera.PointToLookAt;
 
-				if (mode != EMode.FixLights)
+				if (mode != EMode.ModeSpherical)
 				{
 					MkShift(ref shift, undo);
 				}
@@ -1511,7 +1511,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 
 				shift = -shift;
 
-				if (mode != EMode.FixLights)
+				if (mode != EMode.ModeSpherical)
 				{
 					MkShift(ref shift, false);
 

@@ -236,7 +236,7 @@ namespace melvania.dx.DxMeshProvider
         {
             int NT = 0;
             MemIF ms = null;
-            ReadMeshFile.ConvertIVtoTriangles(NF, F, ref NT, ref ms);
+            ReadMeshFile.ConvertIVtoTriangles(NF, F, out NT, out ms);
 
             return Create(NV, V, NT, ms, null);
         }
@@ -309,7 +309,7 @@ namespace melvania.dx.DxMeshProvider
         {
             int n = 0;
             MeshPart[] mp = null;
-            return ReadMeshFile.ReadMesh(fp, ref mp, ref n) && Create(mp);
+            return ReadMeshFile.ReadMesh(fp, out mp, out n) && Create(mp);
         }
 
         public bool FromMeshFile(string fn)

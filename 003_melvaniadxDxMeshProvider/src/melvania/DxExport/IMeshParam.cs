@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using melvania.lib.RSParm;
 using melvania.lib.Gen;
 using melvania.lib.Winc;
-using melvania.lib.GUILIB;
 
 namespace melvania.DxExport
 {
