@@ -12,10 +12,7 @@ using melvania.dx.DxMeshProvider;
 
 using melvania.lib.Interfaces;
 using melvania.lib.GUIInterfaces;
-using melvania.lib.Math_;
-using melvania.lib.Markers;
 using melvania.lib.Layers;
-using melvania.lib.RSIfaces;
 using melvania.lib.RSParm;
 
 namespace melvania.rs.DxMesh

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing;
-using melvania.lib.GUILIB;
 using melvania.dx.DxMeshProvider;
 using melvania.lib.Layers;
 

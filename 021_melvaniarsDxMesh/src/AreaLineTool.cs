@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using melvania.lib.GUILIB;
 using melvania.dx.DxMeshProvider;
 using melvania.lib.Layers;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using melvania.lib.GUILIB;
 using melvania.dx.DxMeshProvider;
 using melvania.lib.Layers;
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Collections;
-using melvania.lib.GUILIB;
 using melvania.dx.DxMeshProvider;
 using melvania.lib.Layers;
 

@@ -11,7 +11,6 @@ using Microsoft.DirectX.Direct3D;
 
 using melvania.dx.DxControl;
 using melvania.dx.DxProvider;
-using melvania.lib.GUILIB;
 using melvania.dx.DxMeshProvider;
 using melvania.lib.GUIInterfaces;
 using melvania.lib.RSParm;

@@ -6,7 +6,6 @@ namespace melvania.rs.DxMesh
 	using System.Windows.Forms;
 	using System.Collections;
 
-	using melvania.lib.GUILIB;
 	using melvania.lib.Gen;
     using melvania.lib.RSParm;
     using melvania.lib.Resources;

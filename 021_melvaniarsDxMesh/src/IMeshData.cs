@@ -13,11 +13,9 @@ using norlania.lib.math;
 
 using melvania;
 using melvania.lib.RSParm;
-using melvania.lib.ImageLib;
 using melvania.lib.Gen;
 using melvania.lib.Winc;
 using melvania.lib.Resources;
-using melvania.lib.LayersLoc;
 using melvania.lib.GUIInterfaces;
 
 using melvania.dx;

@@ -9,7 +9,8 @@ using melvania.lib.Interfaces;
 using Microsoft.DirectX.Direct3D;
 
 using melvania.DxExport;
-using bs.Processing.Markers;
+using melvania.processing.markers;
+using melvania.dx.DxMeshProvider;
 
 using MelreVio;
 

@@ -9,21 +9,12 @@ using D3D = Microsoft.DirectX.Direct3D;
 using melvania.dx.DxInterfaces;
 using melvania.dx.DxControl;
 using melvania.dx.DxMeshProvider;
-using melvania.lib.KeysM;
-using StrCont = melvania.lib.Str.StrCont;
 
 using melvania.lib.Interfaces;
 using melvania.lib.GUIInterfaces;
-using melvania.lib.Math_;
-using melvania.lib.Markers;
 using melvania.lib.Layers;
-using melvania.lib.RSIfaces;
 using melvania.lib.RSParm;
 
-using GS = melvania.lib.GPoints.GenPointF3;
-using RMath3 = melvania.lib.Math_.RMath_F3;
-using AM_F3 = melvania.lib.Math_.AngMeas_F3;
-using GSP = melvania.lib.GPoints.GenPointPath;
 
 namespace melvania.rs.DxMesh
 {

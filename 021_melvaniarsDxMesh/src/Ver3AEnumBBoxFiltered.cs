@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Microsoft.DirectX;
 using melvania.DxExport;
-using melvania.Gui;
 
 using melvania.dx.DxMeshProvider;
 
