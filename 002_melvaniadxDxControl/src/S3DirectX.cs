@@ -40,7 +40,7 @@ namespace melvania.dx.DxControl
 		public bool UseShaders = true;
 		public bool SceneChanged = true;
 
-		public float znear = 0.1f, zfar = 1e6f, zfar_ratio = 1e5f;
+		public float znear = 1000f, zfar = 1e9f, zfar_ratio = 1e5f;
 		public bool dynamic_znear;
 
 		public float KeyboardShiftStep = 100000f, KeyboardRotateStep = 1f, KeyboardZoomStep = 1.5f;
