@@ -115,17 +115,25 @@ namespace melvania.dx.DxControl
 		/// <summary>Nearer to the point looked at by the factor (orthogonal: a narrower view).</summary>
 		public void ZoomO(float factor)
 		{
+			ZoomO(factor, true);
+		}
+
+		/// <summary>The orthogonal view narrower by the factor; with eye set, the eye nearer too.</summary>
+		public void ZoomO(float factor, bool eye)
+		{
 			if (factor <= 0)
 				return;
-			m_pos = m_look - (m_look - m_pos) * (1 / factor);
+			if (eye)
+				m_pos = m_look - (m_look - m_pos) * (1 / factor);
 			OrtParam /= factor;
 			Changed();
 		}
 
-		public void ChangeDistance(float d)
+		/// <summary>The eye at distance d from the point looked at, or moved by d towards it (relative).</summary>
+		public void ChangeDistance(bool relative, float d)
 		{
 			Vector3 f = Forward;
-			m_pos = m_look - f * d;
+			m_pos = relative ? m_pos + f * d : m_look - f * d;
 			Changed();
 		}
 

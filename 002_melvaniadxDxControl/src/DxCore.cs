@@ -15,7 +15,7 @@ namespace melvania.dx.DxControl
 	public enum EMode { Undef, ModeWalk, ModeExamine, ModeSpherical }
 
 	/// <summary>What a mouse drag acts on.</summary>
-	public enum ETarget { TargetNone, TargetPoint, TargetPointNRotate, TargetMesh, TargetGrip }
+	public enum ETarget { TargetNone, TargetPoint, TargetPointNRotate, TargetMesh, TargetGrip, TargetCamera, TargetPOV }
 
 	public enum EAction { ActionXMove, ActionYMove, ActionZMove, ActionXRotate, ActionYRotate, ActionZRotate, ActionZoom, ActionPan }
 
@@ -128,6 +128,7 @@ namespace melvania.dx.DxControl
 
 		public KeyboardState() { m_keys = System.Windows.Forms.Control.ModifierKeys; }
 		public KeyboardState(KeyEventArgs e) { m_keys = e.Modifiers; }
+		public KeyboardState(MouseEventArgs e) : this() { }
 
 		public bool Shift { get { return (m_keys & Keys.Shift) != 0; } }
 		public bool Control { get { return (m_keys & Keys.Control) != 0; } }

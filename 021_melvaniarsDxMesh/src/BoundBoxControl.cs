@@ -321,17 +321,17 @@ namespace melvania.rs.DxMesh
 			{
 				GripType gpt;
 				if (m_rbBack.Checked)
-					gpt = GripType.SouthFace;
+					gpt = GripType.back;
 				else if (m_rbBottom.Checked)
-					gpt = GripType.WestFace;
+					gpt = GripType.bottom;
 				else if (m_rbTop.Checked)
-					gpt = GripType.EastFace;
+					gpt = GripType.top;
 				else if (m_rbFront.Checked)
-					gpt = GripType.NorthFace;
+					gpt = GripType.front;
 				else if (m_rbLeft.Checked)
-					gpt = GripType.BottomFace;
+					gpt = GripType.left;
 				else 
-					gpt = GripType.TopFace;
+					gpt = GripType.right;
 				m_SetViewHandler(gpt);
 			}
 		}

@@ -114,32 +114,32 @@ namespace melvania.rs.DxMesh
 			Matrix wm = b.WM;
 			switch(tp)
 			{
-				case melvania.dx.DxControl.GripType.Front:
+				case melvania.dx.DxControl.GripType.front:
 					vcam = vptr = 	DXUtils.ApplyMatrix(b.FrontPoint, ref wm);
 					vcam.Y = vptr.Y+(dx+dz);
 					this.SetUpVector(0,0,1);
 					break;
-				case melvania.dx.DxControl.GripType.Back:
+				case melvania.dx.DxControl.GripType.back:
 					vcam = vptr = 	DXUtils.ApplyMatrix(b.BackPoint, ref wm);
 					vcam.Y = vptr.Y-(dx+dz);
 					this.SetUpVector(0,0,1);
 					break;
-				case melvania.dx.DxControl.GripType.Right:
+				case melvania.dx.DxControl.GripType.right:
 					vcam = vptr = 	DXUtils.ApplyMatrix(b.RightPoint, ref wm);
 					vcam.X = vptr.X-(dy+dz);
 					this.SetUpVector(0,1,0);
 					break;
-				case melvania.dx.DxControl.GripType.Left:
+				case melvania.dx.DxControl.GripType.left:
 					vcam = vptr = 	DXUtils.ApplyMatrix(b.LeftPoint, ref wm);
 					vcam.X = vptr.X+(dy+dz);
 					this.SetUpVector(0,1,0);
 					break;
-				case melvania.dx.DxControl.GripType.Top:
+				case melvania.dx.DxControl.GripType.top:
 					vcam = vptr = 	DXUtils.ApplyMatrix(b.TopPoint, ref wm);
 					vcam.Z = vptr.Z+(dx+dy);
 					this.SetUpVector(0,1,0);
 					break;
-				case melvania.dx.DxControl.GripType.Bottom:
+				case melvania.dx.DxControl.GripType.bottom:
 					vcam = vptr = 	DXUtils.ApplyMatrix(b.BottomPoint, ref wm);
 					vcam.Z = vptr.Z-(dx+dy);
 					this.SetUpVector(0,1,0);

@@ -30,7 +30,7 @@ namespace melvania.rs.DxMesh
 		{
 			if (File.Exists(PreferencesFilePath))
 			{
-				melvania.lib.RSParm.RootSVParams rsp = new melvania.lib.RSParm.RootSVParams();
+				melvania.lib.RSParm.RootVParams rsp = new melvania.lib.RSParm.RootVParams();
 				rsp.Load(PreferencesFilePath);
 				m_spars.Add(rsp);
 				return true;

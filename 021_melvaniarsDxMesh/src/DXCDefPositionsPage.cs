@@ -324,32 +324,32 @@ namespace melvania.rs.DxMesh
 				if (sender == btnBackIn || sender == btnBackOut)
 				{
 					sceneCamera.Park(m_dxCtrl.DXObjects, 
-						ECameraPosition.eBack, sender == btnBackIn);
+						ECameraPosition.PositionFar, sender == btnBackIn);
 				}
 				if (sender == btnFrontIn || sender == btnFrontOut)
 				{
 					sceneCamera.Park(m_dxCtrl.DXObjects,
-						ECameraPosition.eFront, sender == btnFrontIn);
+						ECameraPosition.PositionNear, sender == btnFrontIn);
 				}
 				if (sender == btnLeftIn || sender == btnLeftOut)
 				{
 					sceneCamera.Park(m_dxCtrl.DXObjects,
-						ECameraPosition.eLeft, sender == btnLeftIn);
+						ECameraPosition.PositionLeft, sender == btnLeftIn);
 				}
 				if (sender == btnRightIn || sender == btnRightOut)
 				{
 					sceneCamera.Park(m_dxCtrl.DXObjects,
-						ECameraPosition.eRight, sender == btnRightIn);
+						ECameraPosition.PositionRight, sender == btnRightIn);
 				}
 				if (sender == btnUpIn || sender == btnUpOut)
 				{
 					sceneCamera.Park(m_dxCtrl.DXObjects,
-						ECameraPosition.eUp, sender == btnUpIn);
+						ECameraPosition.PositionUp, sender == btnUpIn);
 				}
 				if (sender == btnDownIn || sender == btnDownOut)
 				{
 					sceneCamera.Park(m_dxCtrl.DXObjects,
-						ECameraPosition.eDown, sender == btnDownIn);
+						ECameraPosition.PositionDown, sender == btnDownIn);
 				}
 			
 				// Reached only when a camera was found.

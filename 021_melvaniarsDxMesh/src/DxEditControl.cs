@@ -169,7 +169,7 @@ namespace melvania.rs.DxMesh
     int LastRebarW;
     string m_ToolStripPanelFile;
 
-    ETarget m_thisTarget = ETarget.Camera;
+    ETarget m_thisTarget = ETarget.TargetCamera;
     /// <summary>
     /// Every assignment raises OnTargetChanged, even when the value has not changed. Writing
     /// m_thisTarget directly skips the event.
@@ -240,12 +240,12 @@ namespace melvania.rs.DxMesh
       toolBarEx1.ImageList = imageList1;
       
 			System.Collections.Hashtable map = new System.Collections.Hashtable();
-      map.Add( DXControl.EToolbarButton.ModelSingle, 0);
-      map.Add( DXControl.EToolbarButton.View360Mode, 1);
-      map.Add( DXControl.EToolbarButton.Multiple, 2);
+      map.Add( DXControl.EToolbarButton.ESolid, 0);
+      map.Add( DXControl.EToolbarButton.EWireframe, 1);
+      map.Add( DXControl.EToolbarButton.EPoints, 2);
 
       this.SuspendLayout();
-			m_dxCtrl.Mode = EMode.None;
+			m_dxCtrl.Mode = EMode.Undef;
       m_dxCtrl.AddToHostToolbar(toolBarEx1, map );
       m_dxCtrl.AddPositionsToolbar(reBar1);
       m_dxCtrl.AddMetricToolbar(reBar1);
@@ -284,7 +284,7 @@ namespace melvania.rs.DxMesh
     /// </summary>
     private void ProcessOnTargetChaged( ETarget newtarget )
     {
-      if ( newtarget != ETarget.BBoxResize )
+      if ( newtarget != ETarget.TargetGrip )
         this.m_itemBBoxResize.Checked = false;
     }
 
@@ -468,7 +468,7 @@ namespace melvania.rs.DxMesh
       if ( !m_BBox.Visible && m_itemBBoxResize.Checked )
 			{
 				m_itemBBoxResize.Checked = false;
-        ThisTarget = ETarget.Camera;
+        ThisTarget = ETarget.TargetCamera;
 			}
 
       m_dxCtrl.SetSceneChanged();
@@ -487,11 +487,11 @@ namespace melvania.rs.DxMesh
 
       if ( but.Checked == true )
       {
-        ThisTarget = ETarget.BBoxResize;
+        ThisTarget = ETarget.TargetGrip;
       }
       else
       {
-        ThisTarget = ETarget.Camera;
+        ThisTarget = ETarget.TargetCamera;
       }
 
       m_dxCtrl.SetSceneChanged();
@@ -1022,7 +1022,7 @@ namespace melvania.rs.DxMesh
       if ( names.Length <= 0 )
         return;
 
-      bool doinit = (m_dxCtrl.Mode == EMode.None) ? true : false;
+      bool doinit = (m_dxCtrl.Mode == EMode.Undef) ? true : false;
       Cursor oldcur = Cursor;
       this.Cursor = Cursors.WaitCursor;
 
@@ -1083,7 +1083,7 @@ namespace melvania.rs.DxMesh
         {
           para = new EnvSphere( name );
           m_dxCtrl.DXObjects.Add( para );
-          m_dxCtrl.Mode = EMode.View360;
+          m_dxCtrl.Mode = EMode.ModeSpherical;
 
           imgname = name;
         }
@@ -1175,7 +1175,7 @@ namespace melvania.rs.DxMesh
 					case "pld":
 						PointCloudPLD pld = new PointCloudPLD( fn );
 						pld.Host = m_dxCtrl;
-						instance = new DXObjectVisitorI( pld, finalKey, MeshStatus.ALVMStatus_Fixed, true, DXUtils.Matrix2CTrans(world), m_fgColorFixed );
+						instance = new DXObjectVisitorI( pld, finalKey, MeshStatus.Fixed, true, DXUtils.Matrix2CTrans(world), m_fgColorFixed );
 					break;
 
 					case "mesh":
@@ -1187,7 +1187,7 @@ namespace melvania.rs.DxMesh
 								// instance.WM.
 								instance = new MMI( new CreateMeshHandler(CreateMeshHandler),
 						finalKey,
-						MeshStatus.ALVMStatus_Fixed, true,
+						MeshStatus.Fixed, true,
 						Matr.Identity, m_fgColorFixed );
 						//World allways identity!!!!!!!!!!!!!
 					break;
@@ -1198,8 +1198,8 @@ namespace melvania.rs.DxMesh
             if ( bdxflines && ext.TrimStart('.') == "dxf" )
             {
               gLines.FromDxfR12( m_dxCtrl, fn, scale );
-              if ( m_dxCtrl.Mode == EMode.None )
-                m_dxCtrl.Mode = EMode.DXObjects;
+              if ( m_dxCtrl.Mode == EMode.Undef )
+                m_dxCtrl.Mode = EMode.ModeExamine;
 
               m_dxCtrl.SetSceneChanged();
 
@@ -1213,9 +1213,9 @@ namespace melvania.rs.DxMesh
             {
               EnvSphere para = new EnvSphere( fn );
               instance = new DXObjectVisitorI( para, finalKey,
-                MeshStatus.ALVMStatus_Fixed, true, DXUtils.Matrix2CTrans(world),
+                MeshStatus.Fixed, true, DXUtils.Matrix2CTrans(world),
                 m_fgColorFixed );
-              m_dxCtrl.Mode = EMode.View360;
+              m_dxCtrl.Mode = EMode.ModeSpherical;
             }
             else
             {
@@ -1240,7 +1240,7 @@ namespace melvania.rs.DxMesh
               pc.VertexEnum = iv;
 
               instance = new DXObjectVisitorI( pc, finalKey,
-                MeshStatus.ALVMStatus_Fixed, true,
+                MeshStatus.Fixed, true,
                 DXUtils.Matrix2CTrans( world ), m_fgColorFixed );
             }
           break;
@@ -1254,8 +1254,8 @@ namespace melvania.rs.DxMesh
           instance.OnDxColorChanged += new OnDxColorChangedHandler( OnColorChanged );
 
           MeshProvider.AddMMI( instance );
-          if ( m_dxCtrl.Mode == EMode.None )
-            m_dxCtrl.Mode = EMode.DXObjects;
+          if ( m_dxCtrl.Mode == EMode.Undef )
+            m_dxCtrl.Mode = EMode.ModeExamine;
 
           m_dxCtrl.SetSceneChanged();
         }
@@ -1332,15 +1332,15 @@ namespace melvania.rs.DxMesh
 				PointCloud pc = new PointCloud();
         pc.VertexEnum = iv;
 
-				instance = new DXObjectVisitorI( pc, fn, MeshStatus.ALVMStatus_Fixed, true, DXUtils.Matrix2CTrans( Matrix.Identity ), m_fgColorFixed );
+				instance = new DXObjectVisitorI( pc, fn, MeshStatus.Fixed, true, DXUtils.Matrix2CTrans( Matrix.Identity ), m_fgColorFixed );
 
         if ( instance != null )
         {
           instance.OnDxColorChanged += new OnDxColorChangedHandler( OnColorChanged );
 
           MeshProvider.AddMMI( instance );
-          if ( m_dxCtrl.Mode == EMode.None )
-						m_dxCtrl.Mode = EMode.DXObjects;
+          if ( m_dxCtrl.Mode == EMode.Undef )
+						m_dxCtrl.Mode = EMode.ModeExamine;
 
           m_dxCtrl.SetSceneChanged();
         }
@@ -1533,7 +1533,7 @@ namespace melvania.rs.DxMesh
           }
         }
 
-				ThisTarget = ETarget.Mesh;
+				ThisTarget = ETarget.TargetMesh;
       }
       else
       {
@@ -1541,7 +1541,7 @@ namespace melvania.rs.DxMesh
         mm.IsMovable = false;
         mm.DxColor = m_fgColorFixed;
 
-				ThisTarget = ETarget.Camera;
+				ThisTarget = ETarget.TargetCamera;
       }
 
       m_dxCtrl.SetSceneChanged();
@@ -1605,9 +1605,9 @@ namespace melvania.rs.DxMesh
         foreach ( Camera c in m_dxCtrl.Scene.Cameras )
         {
           if ( c.Active )
-            c.Park( m_dxCtrl.DXObjects, ECameraPosition.All, m_dxCtrl.Mode != EMode.DXObjects );
+            c.Park( m_dxCtrl.DXObjects, ECameraPosition.PositionFar, m_dxCtrl.Mode != EMode.ModeExamine );
           else
-            c.Park( m_dxCtrl.DXObjects, ECameraPosition.Centered, false );
+            c.Park( m_dxCtrl.DXObjects, ECameraPosition.PositionUp, false );
         }
       }
 
@@ -1654,10 +1654,10 @@ namespace melvania.rs.DxMesh
       ResetBoundBoxToolbar();
       this.m_BBoxMode = EBBoxSelectionMode.None;
 
-      m_thisTarget = ETarget.Camera;
+      m_thisTarget = ETarget.TargetCamera;
 
       imgname = null;
-      m_dxCtrl.Mode = EMode.None; 
+      m_dxCtrl.Mode = EMode.Undef; 
     }
 
     private Color GetColor(Color c)
@@ -1945,7 +1945,7 @@ namespace melvania.rs.DxMesh
 
     public virtual DXPAGES Pages
     {
-      get { return DXPAGES.Mesh | DXPAGES.Meshes | DXPAGES.Light | DXPAGES.Markers | DXPAGES.BoundBox | DXPAGES.Settings | DXPAGES.Dump; }
+      get { return DXPAGES.ALL; }
       set { }
     }
 
@@ -2037,34 +2037,34 @@ namespace melvania.rs.DxMesh
       if ( newname == null )
         return;
 
-      MeshType mt = MeshType.Iv;
+      MeshType mt = MeshType.IV;
       string ext = Path.GetExtension( newname.ToLower() );
       double scale = 1000;
       switch( ext.TrimStart( '.' ) )
       {
         case "dxf":
-          mt = MeshType.Dxf;
+          mt = MeshType.DXF;
           break;
 
         case "obj":
-          mt = MeshType.Obj;
+          mt = MeshType.OBJ;
           break;
 
         case "msh":
           scale = 1;
-          mt = MeshType.Msh8;
+          mt = MeshType.XYZ;
           break;
 
         case "stl":
-          mt = MeshType.Stl;
+          mt = MeshType.STL;
           break;
 
         case "ply":
-          mt = MeshType.Ply4;
+          mt = MeshType.PLY;
           break;
 
         case "xyz":
-          mt = MeshType.Xyz;
+          mt = MeshType.XYZ;
           break;
       }
 
@@ -2151,7 +2151,7 @@ namespace melvania.rs.DxMesh
 
       try
       {
-        PtsExportFormat fmt = PtsExportFormat.Default;
+        PtsExportFormat fmt = PtsExportFormat.UNKNOWN;
         string w = PtbExporter.ChooseOutputFile( "", ref fmt );
         if ( w != null )
           PtbExporter.Export( this, w );
@@ -2214,7 +2214,7 @@ namespace melvania.rs.DxMesh
 
     private void OnHomeClicked()
     {
-      m_dxCtrl.Scene.Camera.Park( m_dxCtrl.DXObjects, ECameraPosition.All, m_miNormal.DefaultItem != true );
+      m_dxCtrl.Scene.Camera.Park( m_dxCtrl.DXObjects, ECameraPosition.PositionFar, m_miNormal.DefaultItem != true );
       m_dxCtrl.SetSceneChanged();
     }
 
@@ -2808,7 +2808,7 @@ namespace melvania.rs.DxMesh
       // Here we are assuming only one "view-settings", I don't know
       // if it make sense (?) if we have more than one "views" of the
       // same scene in Markers57 (in fact the related window shoud not be open)
-      bool doinit = (m_dxCtrl.Mode == EMode.None) ? true : false;
+      bool doinit = (m_dxCtrl.Mode == EMode.Undef) ? true : false;
       Cursor oldcur = Cursor;
       try
       {
@@ -2840,7 +2840,7 @@ namespace melvania.rs.DxMesh
         pc.VertexEnum = iv;
 
         instance = new DXObjectVisitorI( pc, finalKey,
-          MeshStatus.ALVMStatus_Fixed, true,
+          MeshStatus.Fixed, true,
           Matr.Identity, m_fgColorFixed );
 
         if ( instance != null )
@@ -2851,8 +2851,8 @@ namespace melvania.rs.DxMesh
           instance.OnDxColorChanged += new OnDxColorChangedHandler( OnColorChanged );
 
           MeshProvider.AddMMI( instance );
-          if ( m_dxCtrl.Mode == EMode.None )
-            m_dxCtrl.Mode = EMode.DXObjects;
+          if ( m_dxCtrl.Mode == EMode.Undef )
+            m_dxCtrl.Mode = EMode.ModeExamine;
 
           m_dxCtrl.SetSceneChanged();
         }

@@ -871,7 +871,7 @@ namespace melvania.rs.DxMesh
         }
         private void menu_addpoints_Click(object sender, System.EventArgs e)
         {
-            melvania.DxExport.PtsExportFormat pef = melvania.DxExport.PtsExportFormat.center;
+            melvania.DxExport.PtsExportFormat pef = melvania.DxExport.PtsExportFormat.PTB;
             // ChooseInputFile may change pef through ref. The vx format turns on the second
             // addfiles argument.
             string name = melvania.DxExport.PtbExporter.ChooseInputFile("",ref pef);
@@ -886,7 +886,7 @@ namespace melvania.rs.DxMesh
                 }
                 else if (string.IsNullOrEmpty(ActiveMdiChild.Text))
                     ActiveMdiChild.Text = name;
-                dxc.addfiles(new string[] { name }, pef == PtsExportFormat.vx);
+                dxc.addfiles(new string[] { name }, pef == PtsExportFormat.DXFLINE);
                 Status.Text = "Ready...";
             }
         }
@@ -932,7 +932,7 @@ namespace melvania.rs.DxMesh
         }
         private void menu_setpoints_Click(object sender, System.EventArgs e)
         {
-            melvania.DxExport.PtsExportFormat pef = melvania.DxExport.PtsExportFormat.center;
+            melvania.DxExport.PtsExportFormat pef = melvania.DxExport.PtsExportFormat.PTB;
             string name = melvania.DxExport.PtbExporter.ChooseInputFile("",ref pef);
             if (name != null)
             {
@@ -945,7 +945,7 @@ namespace melvania.rs.DxMesh
                 }
                 else
                     ActiveMdiChild.Text = name;
-                dxc.setfiles(new string[] { name }, pef == PtsExportFormat.vx);
+                dxc.setfiles(new string[] { name }, pef == PtsExportFormat.DXFLINE);
                 Status.Text = "Ready...";
             }
         }
@@ -1183,7 +1183,7 @@ namespace melvania.rs.DxMesh
         public virtual melvania.dx.DxMeshProvider.DXPAGES Pages
         {
             // A fixed page set; the setter ignores its value.
-            get { return (melvania.dx.DxMeshProvider.DXPAGES.INFO | melvania.dx.DxMeshProvider.DXPAGES.EDIT | DXPAGES.LIGHT | DXPAGES.MODES | DXPAGES.POINT | DXPAGES.SOW | DXPAGES.VIEW); }
+            get { return DXPAGES.ALL; }
             set {}
         }
         public virtual ColorObject ColorSheme

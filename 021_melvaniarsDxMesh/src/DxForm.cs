@@ -156,7 +156,7 @@ namespace melvania.rs.DxMesh
 			InitializeComponent();
 
 			m_PickModeSelector = new DxPickModeSelector();
-			m_PickModeSelector.AddMode("Ask point", (int)Processing.ToolMark.CheckMode.Point);
+			m_PickModeSelector.AddMode("Ask point", 1);
 			m_pick.DropDownMenu = m_PickModeSelector;
 			m_pick.Style = ToolBarButtonStyle.DropDownButton;
 			// Picking a mode from the drop-down also switches pick mode on.
@@ -693,32 +693,32 @@ namespace melvania.rs.DxMesh
 			if(e.Button == m_solid)
 			{
 				SetActiveMode(e.Button);
-				m_dxCtrl.Scene.RenderFillMode = FillMode.D3DFILL_SOLID;
+				m_dxCtrl.Scene.RenderFillMode = FillMode.SOLID;
 			}
 			else if(e.Button == m_wireframe)
 			{
 				SetActiveMode(e.Button);
-				m_dxCtrl.Scene.RenderFillMode = FillMode.D3DFILL_WIREFRAME;
+				m_dxCtrl.Scene.RenderFillMode = FillMode.WIREFRAME;
 			}
 			else if(e.Button == m_points)
 			{
 				SetActiveMode(e.Button);
-				m_dxCtrl.Scene.RenderFillMode = FillMode.D3DFILL_POINT;
+				m_dxCtrl.Scene.RenderFillMode = FillMode.POINT;
 			}
 			else if(e.Button == m_explore)
 			{
 				SetActiveTag(e.Button);
-				ThisTarget = ETarget.ALL;
+				ThisTarget = ETarget.TargetCamera;
 			}
 			else if(e.Button == m_vpoint)
 			{
 				SetActiveTag(e.Button);
-				ThisTarget = ETarget.CAMERA;
+				ThisTarget = ETarget.TargetCamera;
 			}
 			else if(e.Button == m_second)
 			{
 				SetActiveTag(e.Button);
-				ThisTarget = ETarget.SECOND;
+				ThisTarget = ETarget.TargetPOV;
 			}
 			else if(e.Button == m_pick)
 			{
@@ -775,7 +775,7 @@ namespace melvania.rs.DxMesh
 			m_dxCtrl.MouseUp += new MouseEventHandler(MouseEvt);
 			m_dxCtrl.MouseDown += new MouseEventHandler(MouseEvt);
 			System.Windows.Forms.Application.Idle += new System.EventHandler(IdleHandler);
-			ThisTarget = ETarget.ALL;
+			ThisTarget = ETarget.TargetCamera;
 		}
 
 		/// <summary>
@@ -850,7 +850,7 @@ namespace melvania.rs.DxMesh
 
 		private void LoadMesh(string sFile)
 		{
-			MMI mi = new MMI(CreateMeshHandler, sFile, MeshStatus.VISIBLE, true, Matr.Identity, this.m_fgColor1);
+			MMI mi = new MMI(CreateMeshHandler, sFile, MeshStatus.Fixed, true, Matr.Identity, this.m_fgColor1);
 			SetMeshInfo(mi);
 		}
 
@@ -987,17 +987,17 @@ namespace melvania.rs.DxMesh
 			else if(e.Button == MouseButtons.Left)
 			{
 				// A left press on a bound-box grip moves the box instead of the current target.
-				if(GetBoundBox().GripType != GripType.NONE)
+				if(GetBoundBox().GripType != GripType.none)
 				{
-					ThisTarget = ETarget.BOUNDBOX;
+					ThisTarget = ETarget.TargetGrip;
 				}
 			}
-			else if(ThisTarget == ETarget.BOUNDBOX && e.Button != MouseButtons.Left)
+			else if(ThisTarget == ETarget.TargetGrip && e.Button != MouseButtons.Left)
 			{
 				// After a non-left event, the target falls back to the second mesh or to all
 				// meshes, following the pushed tag button, and the grip is released.
-				ThisTarget = (m_acttag == m_second) ? ETarget.SECOND : ETarget.ALL;
-				GetBoundBox().GripType = GripType.NONE;
+				ThisTarget = (m_acttag == m_second) ? ETarget.TargetPOV : ETarget.TargetCamera;
+				GetBoundBox().GripType = GripType.none;
 			}
 
 			// Any page returning false consumes the event. The DX control then skips it and the
@@ -1093,7 +1093,7 @@ namespace melvania.rs.DxMesh
 			String sFile = FOpen();
 			if(sFile != null)
 			{
-				MMI mi = new MMI(CreateMeshHandler, sFile, MeshStatus.VISIBLE, true, Matr.Identity, this.m_fgColor1);
+				MMI mi = new MMI(CreateMeshHandler, sFile, MeshStatus.Fixed, true, Matr.Identity, this.m_fgColor1);
 				SetMeshInfo(mi);
 			}
 		}
@@ -1107,7 +1107,7 @@ namespace melvania.rs.DxMesh
 			if(sFile != null)
 			{
 				MeshProvider.ClearMeshs();
-				MMI mi = new MMI(CreateMeshHandler, sFile, MeshStatus.VISIBLE, true, Matr.Identity, this.m_fgColor1);
+				MMI mi = new MMI(CreateMeshHandler, sFile, MeshStatus.Fixed, true, Matr.Identity, this.m_fgColor1);
 				SetMeshInfo(mi);
 			}
 		}
@@ -1286,7 +1286,7 @@ namespace melvania.rs.DxMesh
 
 		public virtual void SetMeshInfoItem(string name, bool show, bool movable)
 		{
-			m_properties.MLV.AddMesh(name, show, movable ? MeshStatus.VISIBLE_MOVABLE : MeshStatus.VISIBLE);
+			m_properties.MLV.AddMesh(name, show, movable ? MeshStatus.Movable : MeshStatus.Fixed);
 		}
 
 		private BeforeCleareHandler m_BeforeCleareHandler;

@@ -159,19 +159,19 @@ namespace melvania.rs.DxMesh
 		/// has no flag and always stays.
 		/// </summary>
 		public DXPAGES PagesToShow { set {
-				if ((value&DXPAGES.PP_BBOX) == 0)
+				if ((value&DXPAGES.BOX) == 0)
 					tabControl1.TabPages.Remove(m_BoundPage);
-				if ((value&DXPAGES.PP_MASKS) == 0)
+				if ((value&DXPAGES.MASK) == 0)
 					tabControl1.TabPages.Remove(m_maskPage);
-				if ((value&DXPAGES.PP_PICK) == 0)
+				if ((value&DXPAGES.PICK) == 0)
 					tabControl1.TabPages.Remove(m_PickPage);
-				if ((value&DXPAGES.PP_ALGNINFO) == 0)
+				if ((value&DXPAGES.ALIGN) == 0)
 					tabControl1.TabPages.Remove(m_AlignInfoPage);
-				if ((value&DXPAGES.PP_SHOWHIDE) == 0)
+				if ((value&DXPAGES.SHOW) == 0)
 					tabControl1.TabPages.Remove(m_showPage);
-				if ((value&DXPAGES.PP_PARAMS) == 0)
+				if ((value&DXPAGES.PARS) == 0)
 					tabControl1.TabPages.Remove(m_ParamsPage);
-				if ((value&DXPAGES.PP_ALIGNCTRL) == 0)
+				if ((value&DXPAGES.ACTRL) == 0)
 					tabControl1.TabPages.Remove(m_AlCtrlPage);
 			}
 		}

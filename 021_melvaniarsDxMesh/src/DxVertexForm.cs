@@ -66,9 +66,9 @@ namespace melvania.rs.DxMesh
       foreach (Camera cam in m_dxCtrl.Scene.Cameras)
       {
         if (cam.Active)
-          cam.Park(m_dxCtrl.DXObjects, ECameraPosition.cpPLAN, false);
+          cam.Park(m_dxCtrl.DXObjects, ECameraPosition.PositionNear, false);
         else
-          cam.Park(m_dxCtrl.DXObjects, ECameraPosition.cpFRONT, false);
+          cam.Park(m_dxCtrl.DXObjects, ECameraPosition.PositionUp, false);
       }
 
       m_dxCtrl.SetSceneChanged();
@@ -106,15 +106,15 @@ namespace melvania.rs.DxMesh
     /// <summary> Aktuelles Zielobjekt-Bearbeitungstyp (Punkt,Face,Mesh,Knoten,Blöcke,Zone,Terrain)</summary>
     public ETarget ThisTarget
     {
-      get { return ETarget.tgENTITY; }
+      get { return ETarget.TargetMesh; }
       // The assigned value is ignored, so listeners always receive tgENTITY.
       set 
       { 
         if (m_OnTargetChanged!=null)
-          m_OnTargetChanged.Invoke(ETarget.tgENTITY);	// automatisches Update der Toolbar
+          m_OnTargetChanged.Invoke(ETarget.TargetMesh);	// automatisches Update der Toolbar
       }
     }
-    public ETarget LastTarget { get{return ETarget.tgENTITY;} }
+    public ETarget LastTarget { get{return ETarget.TargetMesh;} }
 
     private void MouseEvt(object sender, MouseEventArgs e)
     {

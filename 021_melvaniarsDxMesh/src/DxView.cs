@@ -204,13 +204,13 @@ namespace melvania.rs.DxMesh
 
 			Hashtable themap = new Hashtable();
 
-			themap.Add( DXControl.EToolbarButton.Pan, 0 );
-			themap.Add( DXControl.EToolbarButton.Orbit, 1 );
-			themap.Add( DXControl.EToolbarButton.Zoom, 2 );
+			themap.Add( DXControl.EToolbarButton.ESolid, 0 );
+			themap.Add( DXControl.EToolbarButton.EWireframe, 1 );
+			themap.Add( DXControl.EToolbarButton.EPoints, 2 );
 
 			// The view starts in rotate mode; clearobjects later sets it to NONE, which the
 			// loaders use to detect an empty view.
-			m_dxCtrl.Mode = EMode.ROT;
+			m_dxCtrl.Mode = EMode.ModeExamine;
 
 			this.SuspendLayout();
 			m_dxCtrl.AddToHostToolbar( toolBarEx1, themap );
@@ -254,7 +254,7 @@ namespace melvania.rs.DxMesh
 		/// </summary>
 		private void ProcessOnTargetChaged( ETarget newtarget )
 		{
-			if( newtarget != ETarget.MODEL )
+			if( newtarget != ETarget.TargetMesh )
 			{
 				m_itemBBoxResize.Checked = false;
 			}
@@ -473,11 +473,11 @@ namespace melvania.rs.DxMesh
 
 			if( true == btnSelected.Checked )
 			{
-				ThisTarget = ETarget.MODEL;
+				ThisTarget = ETarget.TargetMesh;
 			}
 			else
 			{
-				ThisTarget = ETarget.GENERAL;
+				ThisTarget = ETarget.TargetCamera;
 			}
 
 			// notify App (Draw)
@@ -1050,7 +1050,7 @@ namespace melvania.rs.DxMesh
 				{
 					EnvSphere env = new EnvSphere( name );
 					m_dxCtrl.DXObjects.Add( env );
-					m_dxCtrl.Mode = EMode.ENV;
+					m_dxCtrl.Mode = EMode.ModeExamine;
 
 					imgname = name;
 				}
@@ -1143,7 +1143,7 @@ namespace melvania.rs.DxMesh
 						PointCloudPLD pldpc = new PointCloudPLD( fn );
 						pldpc.Host = this.m_dxCtrl;
 
-						dxi = new DXObjectVisitorI( pldpc, rfn, MeshStatus.Loaded, true, norlania.lib.math.geom.Matr.Identity, m_fgColorFixed );
+						dxi = new DXObjectVisitorI( pldpc, rfn, MeshStatus.Fixed, true, norlania.lib.math.geom.Matr.Identity, m_fgColorFixed );
 
 						break;
 					case "dxf":
@@ -1180,8 +1180,8 @@ namespace melvania.rs.DxMesh
 									// a colour handler.
 									gLines.FromDxfR12( this.m_dxCtrl, fn, scale );
 
-									if( m_dxCtrl.Mode == EMode.NONE )
-										m_dxCtrl.Mode = EMode.ROT;
+									if( m_dxCtrl.Mode == EMode.Undef )
+										m_dxCtrl.Mode = EMode.ModeExamine;
 
 									this.m_dxCtrl.SetSceneChanged();
 									return ( true );
@@ -1207,7 +1207,7 @@ namespace melvania.rs.DxMesh
 							env = new Ver3AEnumBBoxFiltered( env );
 							dxopc = new PointCloud();
 							dxopc.VertexEnum = env;
-							dxi = new DXObjectVisitorI( dxopc, rfn, MeshStatus.Loaded, true, norlania.lib.math.geom.Matr.Identity, m_fgColorFixed );
+							dxi = new DXObjectVisitorI( dxopc, rfn, MeshStatus.Fixed, true, norlania.lib.math.geom.Matr.Identity, m_fgColorFixed );
 						}
 						break;
 					case "mesh":
@@ -1215,7 +1215,7 @@ namespace melvania.rs.DxMesh
 					case "x":
 					case "stl":
 						// load file into mesh
-						dxi = new MMI( new CreateMeshHandler( this.CreateMeshHandler ), rfn, MeshStatus.Loaded, true, norlania.lib.math.geom.Matr.Identity, m_fgColorFixed );
+						dxi = new MMI( new CreateMeshHandler( this.CreateMeshHandler ), rfn, MeshStatus.Fixed, true, norlania.lib.math.geom.Matr.Identity, m_fgColorFixed );
 						break;
 					default:
 						throw new Exception( "Unknown extention" );
@@ -1228,8 +1228,8 @@ namespace melvania.rs.DxMesh
 					dxi.Name = fn;
 					dxi.OnDxColorChanged += new OnDxColorChangedHandler( this.OnColorChanged );
 					this.MeshProvider.AddMMI( dxi );
-					if( m_dxCtrl.Mode == EMode.NONE )
-						m_dxCtrl.Mode = EMode.ROT;
+					if( m_dxCtrl.Mode == EMode.Undef )
+						m_dxCtrl.Mode = EMode.ModeExamine;
 					this.m_dxCtrl.SetSceneChanged();
 				}
 			}
@@ -1370,11 +1370,11 @@ namespace melvania.rs.DxMesh
 				{
 					if( cam.Active )
 					{
-						cam.Park( m_dxCtrl.DXObjects, ECameraPosition.Isometric, false );
+						cam.Park( m_dxCtrl.DXObjects, ECameraPosition.PositionUp, false );
 					}
 					else
 					{
-						cam.Park( m_dxCtrl.DXObjects, ECameraPosition.Horizontal, false );
+						cam.Park( m_dxCtrl.DXObjects, ECameraPosition.PositionUp, false );
 					}
 				}
 			}
@@ -1417,10 +1417,10 @@ namespace melvania.rs.DxMesh
 
 			m_BBox = null;
 			m_BBoxMode = EBBoxSelectionMode.None;
-			m_thisTarget = ETarget.GENERAL;
+			m_thisTarget = ETarget.TargetCamera;
 
 			imgname = null;
-			m_dxCtrl.Mode = EMode.NONE;
+			m_dxCtrl.Mode = EMode.Undef;
 		}
 
 		/// <summary>
@@ -1433,12 +1433,12 @@ namespace melvania.rs.DxMesh
 			if( names.Length <= 0 )
 				return;
 
-			if( m_dxCtrl.Mode == EMode.ENV || hasimage( names ) )
+			if( m_dxCtrl.Mode == EMode.ModeExamine || hasimage( names ) )
 			{
 				clearobjects();
 			}
 
-			bool initcam = m_dxCtrl.Mode == EMode.NONE;
+			bool initcam = m_dxCtrl.Mode == EMode.Undef;
 
 			Cursor currentCursor = this.Cursor;
 
@@ -1455,7 +1455,7 @@ namespace melvania.rs.DxMesh
                         melvania.dx.DxControl.UnitsDlg dlg = new melvania.dx.DxControl.UnitsDlg(name);
 						dlg.ShowDialog();
 						this.Cursor = Cursors.WaitCursor;
-                        scale = melvania.dx.DxControl.UNITSHelper.GetUnitValue(dlg.use_units, 0);
+                        scale = melvania.dx.DxControl.UNITSHelper.GetUnitValue((UNITS)dlg.use_units, 0);
 					}
 
 					if( isimage( name ) )
@@ -1854,7 +1854,7 @@ namespace melvania.rs.DxMesh
 		{
 			get
 			{
-				return DXPAGES.DEFAULT;
+				return DXPAGES.ALL;
 			}
 			set { }
 		}
@@ -2109,7 +2109,7 @@ namespace melvania.rs.DxMesh
 		private void OnHomeClicked()
 		{
 			// Spherical homing is used whenever Normal is not the default item.
-			m_dxCtrl.Scene.Camera.Park( m_dxCtrl.DXObjects, ECameraPosition.Isometric, !m_miNormal.DefaultItem );
+			m_dxCtrl.Scene.Camera.Park( m_dxCtrl.DXObjects, ECameraPosition.PositionUp, !m_miNormal.DefaultItem );
 			m_dxCtrl.SetSceneChanged();
 		}
 

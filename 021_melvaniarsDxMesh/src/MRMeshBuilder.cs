@@ -336,10 +336,10 @@ namespace melvania.rs.DxMesh
                     fits = false;
               // Check borders - face codes
               for (j1 = 0; j1 < fsize && fits; j1 += fsMax)
-                if (i > 0 && Math.Max(Faces[i - fsMax, j + j1], 2) < fcMax ||
-                  j > 0 && Math.Max(Faces[i + j1, j - fsMax], 2) < fcMax ||
-                  i < NX - fsize - 1 && Math.Max(Faces[i + fsize, j + j1], 2) < fcMax ||
-                  j < NY - fsize - 1 && Math.Max(Faces[i + j1, j + fsize], 2) < fcMax)
+                if (i > 0 && Math.Max((int)Faces[i - fsMax, j + j1], 2) < fcMax ||
+                  j > 0 && Math.Max((int)Faces[i + j1, j - fsMax], 2) < fcMax ||
+                  i < NX - fsize - 1 && Math.Max((int)Faces[i + fsize, j + j1], 2) < fcMax ||
+                  j < NY - fsize - 1 && Math.Max((int)Faces[i + j1, j + fsize], 2) < fcMax)
                   fits = false;
               if (fits && (CheckFunc == null || CheckFunc(i, j, fsize, fsMax)))
               {

@@ -279,10 +279,10 @@ namespace melvania.rs.DxMesh
 				AREA op;
 				// The mapping is Reserved to ZoneOut, Uncertain to ZoneIn, Normal to DataIn, and
 				// Free (the remaining button) to DataOut.
-				if(m_rbClOut.Checked) op = AREA.ZoneOut;
-				else if(m_rbClIn.Checked) op = AREA.ZoneIn;
-				else if(m_rbSetIn.Checked) op = AREA.DataIn;
-				else op = AREA.DataOut;
+				if(m_rbClOut.Checked) op = AREA.RESERVED;
+				else if(m_rbClIn.Checked) op = AREA.SET_UNCERTAIN;
+				else if(m_rbSetIn.Checked) op = AREA.SET_NORMAL;
+				else op = AREA.SET_FREE;
 
 				AreaTool at = GetActiveTool();
 				if(at!=null) at.OnMouse(e, m_MeshView, op);

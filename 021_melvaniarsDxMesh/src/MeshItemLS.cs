@@ -110,7 +110,7 @@ namespace melvania.rs.DxMesh
 			melvania.lib.Interfaces.IProjPoint pproj = GetPProj();
 			// Points are filtered by the mask bits named "ExportMask". m_mp must be a MeshParamNF,
 			// or the cast throws InvalidCastException.
-			uint bedMask = rsp.GetBedBitMask("ExportMask");
+			BitMask bedMask = rsp.GetBedBitMask("ExportMask");
 
 			return ((MeshParamNF)m_mp).MMBuild(rsp, pproj, null, bedMask, null);
 		}

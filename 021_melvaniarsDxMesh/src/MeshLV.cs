@@ -677,9 +677,9 @@ namespace melvania.rs.DxMesh {
 		private class MLVItem : ListViewItem {
 			private static string _staString(MeshStatus sta) {
 				switch(sta) {
-					case MeshStatus.EXCLUDED: return "X";
-					case MeshStatus.FIXED: return "F";
-					case MeshStatus.MOVABLE: return "M";
+					case MeshStatus.Excluded: return "X";
+					case MeshStatus.Fixed: return "F";
+					case MeshStatus.Movable: return "M";
 					default: return "?";
 				}
 			}
@@ -779,19 +779,19 @@ namespace melvania.rs.DxMesh {
 			internal void fixedSta() {
 				foreach(string name in m_names) {
 					m_ic.SetMeshStatus(name,
-						m_ip.UserSetStatus(name,MeshStatus.FIXED));
+						m_ip.UserSetStatus(name,MeshStatus.Fixed));
 				}
 			}
 			internal void movableSta() {
 				foreach(string name in m_names) {
 					m_ic.SetMeshStatus(name,
-						m_ip.UserSetStatus(name,MeshStatus.MOVABLE));
+						m_ip.UserSetStatus(name,MeshStatus.Movable));
 				}
 			}
 			internal void excludedSta() {
 				foreach(string name in m_names) {
 					m_ic.SetMeshStatus(name,
-						m_ip.UserSetStatus(name,MeshStatus.EXCLUDED));
+						m_ip.UserSetStatus(name,MeshStatus.Excluded));
 				}
 			}
 			internal void addMesh() {

@@ -471,12 +471,12 @@ namespace melvania.rs.DxMesh
                 if (!m_PickControl.PickChecked)
                 {
 					{
-						BoundBox bbox = m_MeshView.GetBoundBox();
+						MeshBndBox bbox = m_MeshView.GetBoundBox();
                         // Bound box grips are not hit-tested when the target is a mesh group.
-                        if (bbox.Visible && (((ITargetProvider)m_MeshView).ThisTarget != ETarget.MeshGroup))
+                        if (bbox.Visible && (((ITargetProvider)m_MeshView).ThisTarget != ETarget.TargetMesh))
                         {
                             bbox.GripType = m_MeshView.GetBoundBox().IsPicked(((IDXControl)m_MeshView).Scene, e.X, e.Y);
-                            if (bbox.GripType != GripType.Undefined)
+                            if (bbox.GripType != GripType.none)
                             {
                                 if (m_Ctrl.Cursor != System.Windows.Forms.Cursors.SizeAll)
                                 {

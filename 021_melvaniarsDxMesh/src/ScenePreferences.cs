@@ -20,7 +20,7 @@ namespace melvania.rs.DxMesh
       if(File.Exists(this.PreferencesFilePath))
       {
         // private Preferences!
-        RootSVParams fs = new RootSVParams();
+        RootVParams fs = new RootVParams();
         fs.Load(this.PreferencesFilePath);
         m_spars.Add(fs);
         return true;

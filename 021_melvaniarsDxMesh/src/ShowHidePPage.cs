@@ -295,21 +295,21 @@ namespace melvania.rs.DxMesh
 					m = m_MeshView.GetMeshInfo( name );
 					if( m == null )
 						continue;
-					radioAmp.Enabled   = (bool)m.IsColorConverterSupported( ColorConverterType.VERTEX_PRESSURE );
-					radioSolid.Enabled = (bool)m.IsColorConverterSupported( ColorConverterType.SOLID_COLOR );
-					radioTex.Enabled   = (bool)m.IsColorConverterSupported( ColorConverterType.TEXTURE );
+					radioAmp.Enabled   = (bool)m.IsColorConverterSupported( ColorConverterType.Amplitude );
+					radioSolid.Enabled = (bool)m.IsColorConverterSupported( ColorConverterType.Solid );
+					radioTex.Enabled   = (bool)m.IsColorConverterSupported( ColorConverterType.Texture );
 					// A converter type other than these three leaves the radio state as it was.
 					switch( m.ConverterType )
 					{ 
-						case ColorConverterType.SOLID_COLOR:
+						case ColorConverterType.Solid:
 							// Checking a radio here raises its CheckedChanged handler, which
 							// assigns the same type back to the mesh.
 							radioSolid.Checked = true;
 							break;
-						case ColorConverterType.TEXTURE:
+						case ColorConverterType.Texture:
 							radioTex.Checked = true;
 							break;
-						case ColorConverterType.VERTEX_PRESSURE:
+						case ColorConverterType.Amplitude:
 							radioAmp.Checked = true;
 							break;
 					}
@@ -363,7 +363,7 @@ namespace melvania.rs.DxMesh
 					m = m_MeshView.GetMeshInfo( name );
 					if( m == null )
 						continue;
-					m.ConverterType	= ColorConverterType.SOLID_COLOR;
+					m.ConverterType	= ColorConverterType.Solid;
 				}
 			}
 		}
@@ -381,7 +381,7 @@ namespace melvania.rs.DxMesh
 					m = m_MeshView.GetMeshInfo( name );
 					if( m == null )
 						continue;
-					m.ConverterType	= ColorConverterType.VERTEX_PRESSURE;
+					m.ConverterType	= ColorConverterType.Amplitude;
 				}
 			}
 		}
@@ -399,7 +399,7 @@ namespace melvania.rs.DxMesh
 					m = m_MeshView.GetMeshInfo( name );
 					if( m == null )
 						continue;
-					m.ConverterType	= ColorConverterType.TEXTURE;
+					m.ConverterType	= ColorConverterType.Texture;
 				}
 			}
 		}

@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using melvania.lib.RSParm;
 
 namespace melvania.lib.Winc
 {
@@ -13,6 +14,23 @@ namespace melvania.lib.Winc
 		{
 			get { return ms_mode; }
 			set { ms_mode = value; }
+		}
+
+		public static void SyncUp(IParams pars)
+		{
+			ms_mode = (ToolStripRenderMode)pars.GetInt("ToolStripRenderMode", (int)ms_mode);
+		}
+
+		public static void SyncDown(IParams pars)
+		{
+			pars.Set("ToolStripRenderMode", (int)ms_mode);
+		}
+
+		/// <summary>Draws the tool strips with the chosen renderer (a custom one is installed by UserColorTable).</summary>
+		public static void Set()
+		{
+			if (ms_mode != ToolStripRenderMode.Custom)
+				ToolStripManager.RenderMode = (ToolStripManagerRenderMode)ms_mode;
 		}
 	}
 }
