@@ -29,7 +29,7 @@ namespace melvania.lib.Winc
 		/// <summary>Draws the tool strips with the chosen renderer (a custom one is installed by UserColorTable).</summary>
 		public static void Set()
 		{
-			if (ms_mode != ToolStripRenderMode.Custom)
+			if (ms_mode != ToolStripRenderMode.Custom && ms_mode != ToolStripRenderMode.ManagerRenderMode)
 				ToolStripManager.RenderMode = (ToolStripManagerRenderMode)ms_mode;
 		}
 	}
