@@ -54,5 +54,34 @@ namespace melvania.Tests
             }
             finally { form.Close(); }
         }
+
+        static Matrix FindTransform(Vector3[] fix, Vector3[] mov)
+        {
+            // RalvivikEdit's pick and bounding-box pages align a moved copy onto the fixed one with it
+            var m = typeof(melvania.rs.DxMesh.BoundBoxPPage).Assembly.GetType("melvania.rs.DxMesh.GripAlign").GetMethod("FindTransform");
+            return (Matrix)m.Invoke(null, new object[] { fix, mov, false });
+        }
+
+        [Fact]
+        public void AlignmentOfPointPairsFindsTheTransformThatMovedTheCopy()
+        {
+            Matrix moved = Matrix.RotationAxis(new Vector3(1, 2, 3), 0.7f) * Matrix.Translation(1500, -800, 300);
+            Vector3[] mov = { new Vector3(100, 200, 300), new Vector3(2100, 250, 320), new Vector3(150, 1800, 900) };
+            Vector3[] fix = Array.ConvertAll(mov, p => Vector3.TransformCoordinate(p, moved));
+
+            Matrix m = FindTransform(fix, mov);
+            float[] a = { m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44 };
+            float[] b = { moved.M11, moved.M12, moved.M13, moved.M14, moved.M21, moved.M22, moved.M23, moved.M24, moved.M31, moved.M32, moved.M33, moved.M34, moved.M41, moved.M42, moved.M43, moved.M44 };
+            for (int i = 0; i < 16; i++)
+                Assert.True(Math.Abs(a[i] - b[i]) < (i >= 12 ? 0.5f : 1e-4f), "M" + (i / 4 + 1) + (i % 4 + 1) + ": " + a[i] + " != " + b[i]);
+
+            // two pairs: the first point and the direction to the second are matched
+            m = FindTransform(new[] { fix[0], fix[1] }, new[] { mov[0], mov[1] });
+            Assert.True((Vector3.TransformCoordinate(mov[0], m) - fix[0]).Length() < 0.5f);
+            Assert.True((Vector3.TransformCoordinate(mov[1], m) - fix[1]).Length() < 0.5f);
+            // one pair: the shift between them
+            m = FindTransform(new[] { fix[2] }, new[] { mov[2] });
+            Assert.True((Vector3.TransformCoordinate(mov[2], m) - fix[2]).Length() < 1e-3f);
+        }
     }
 }
