@@ -18,8 +18,8 @@ namespace melvania.dx.DxControl
 	/// <summary>
 	/// The eye of the scene: where it stands, where it looks, its up direction, its field of view
 	/// (Angle, radians, for the perspective projection) and the width it sees in the orthogonal one
-	/// (OrtParam). Center is the point it turns about when examining the scene. Axes: forward from
-	/// the eye to the point looked at, right = up x forward (left-handed), up = forward x right.
+	/// (OrtParam). Center is the point it turns about when examining the scene. Axes (right-handed
+	/// view): forward from the eye to the point looked at, right = forward x up, up = right x forward.
 	/// </summary>
 	public class Camera : IDXCamera
 	{
@@ -56,8 +56,8 @@ namespace melvania.dx.DxControl
 		}
 
 		public Vector3 Forward { get { return Vector3.Normalize(m_look - m_pos); } }
-		public Vector3 Right { get { return Vector3.Normalize(Vector3.Cross(m_up, Forward)); } }
-		public Vector3 Up { get { return Vector3.Cross(Forward, Right); } }
+		public Vector3 Right { get { return Vector3.Normalize(Vector3.Cross(Forward, m_up)); } }
+		public Vector3 Up { get { return Vector3.Cross(Right, Forward); } }
 
 		/// <summary>The scene shift of a move by dx to the right, dy down (screen) and dz forward.</summary>
 		public static void GetShift(out Vector3 v, Camera cam, float dx, float dy, float dz)

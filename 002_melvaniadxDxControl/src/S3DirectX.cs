@@ -12,7 +12,7 @@ namespace melvania.dx.DxControl
 	/// <summary>
 	/// The scene of a 3D view: the Direct3D device drawing into the view (RenderTarget, an
 	/// IDXControl whose DXObjects it renders), the cameras and lights, the view and projection
-	/// matrices, and the mouse navigation. Screen points map to pick rays and back through the
+	/// matrices (right-handed, as the culling of the views expects), and the mouse navigation. Screen points map to pick rays and back through the
 	/// inverse of View * Projection.
 	/// </summary>
 	/// <summary>What every scene has: its Direct3D device.</summary>
@@ -112,15 +112,15 @@ namespace melvania.dx.DxControl
 		public void BuildMatrices(Device d)
 		{
 			Camera c = Camera;
-			d.Transform.View = Matrix.LookAtLH(c.CameraPosition, c.PointToLookAt, c.UpVector);
+			d.Transform.View = Matrix.LookAtRH(c.CameraPosition, c.PointToLookAt, c.UpVector);
 			float aspect = (float)width / height;
 			float zn = znear, zf = zfar;
 			if (dynamic_znear)
 				zn = Math.Max(zf / zfar_ratio, 1e-6f);
 			if (ProjectionType == ProjectionType.Perspective)
-				d.Transform.Projection = Matrix.PerspectiveFovLH(c.Angle, aspect, zn, zf);
+				d.Transform.Projection = Matrix.PerspectiveFovRH(c.Angle, aspect, zn, zf);
 			else
-				d.Transform.Projection = Matrix.OrthoLH(c.OrtParam, c.OrtParam / aspect, -zf, zf);
+				d.Transform.Projection = Matrix.OrthoRH(c.OrtParam, c.OrtParam / aspect, -zf, zf);
 		}
 
 		public void SetupWorldMatrix(Matrix m)

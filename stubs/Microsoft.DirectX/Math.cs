@@ -119,10 +119,10 @@ namespace Microsoft.DirectX
             return m;
         }
 
-        /// <summary>Left-handed view matrix of an eye at eye looking at at.</summary>
-        public static Matrix LookAtLH(Vector3 eye, Vector3 at, Vector3 up)
+        /// <summary>Right-handed view matrix of an eye at eye looking at at (it looks along -z).</summary>
+        public static Matrix LookAtRH(Vector3 eye, Vector3 at, Vector3 up)
         {
-            Vector3 z = Vector3.Normalize(at - eye);
+            Vector3 z = Vector3.Normalize(eye - at);
             Vector3 x = Vector3.Normalize(Vector3.Cross(up, z));
             Vector3 y = Vector3.Cross(z, x);
             Matrix m = Identity;
@@ -133,23 +133,23 @@ namespace Microsoft.DirectX
             return m;
         }
 
-        /// <summary>Left-handed perspective projection (depth 0 at zn, 1 at zf).</summary>
-        public static Matrix PerspectiveFovLH(float fovy, float aspect, float zn, float zf)
+        /// <summary>Right-handed perspective projection (depth 0 at zn, 1 at zf).</summary>
+        public static Matrix PerspectiveFovRH(float fovy, float aspect, float zn, float zf)
         {
             float ys = (float)(1 / Math.Tan(fovy / 2));
             Matrix m = new Matrix();
             m.M11 = ys / aspect; m.M22 = ys;
-            m.M33 = zf / (zf - zn); m.M34 = 1;
-            m.M43 = -zn * zf / (zf - zn);
+            m.M33 = zf / (zn - zf); m.M34 = -1;
+            m.M43 = zn * zf / (zn - zf);
             return m;
         }
 
-        /// <summary>Left-handed orthogonal projection of a w x h view (depth 0 at zn, 1 at zf).</summary>
-        public static Matrix OrthoLH(float w, float h, float zn, float zf)
+        /// <summary>Right-handed orthogonal projection of a w x h view (depth 0 at zn, 1 at zf).</summary>
+        public static Matrix OrthoRH(float w, float h, float zn, float zf)
         {
             Matrix m = Identity;
             m.M11 = 2 / w; m.M22 = 2 / h;
-            m.M33 = 1 / (zf - zn); m.M43 = -zn / (zf - zn);
+            m.M33 = 1 / (zn - zf); m.M43 = zn / (zn - zf);
             return m;
         }
 

@@ -55,6 +55,70 @@ namespace melvania.Tests
             finally { form.Close(); }
         }
 
+        [Fact]
+        public void RalvivikEditLoadsAPointFileIntoATabAndARectangleMakesASubsetTab()
+        {
+            // settings as the program starts them, without the units dialog
+            melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxEditMain).Assembly, "PrefDescr.xml");
+            var prefs = new melvania.lib.RSParm.RootVParams();
+            prefs.SubSections.NAdd("DxEdit", null);
+            prefs.SubSections.NAdd("DxControl", null);
+            prefs.GetSection("DxControl").SubSections.NAdd("3DTabWindow", null);
+            prefs.GetSection("DxControl/3DTabWindow").Set("WindowWidth", 270);
+            prefs.GetSection("DxEdit").Set("Use_units_conversion", false);
+            melvania.lib.Winc.Preferences.Prefs = prefs;
+
+            string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
+            using (var sw = new StreamWriter(fn))
+                for (int x = -3; x <= 3; x++)
+                    for (int y = -3; y <= 3; y++)
+                        sw.WriteLine("{0} {1} {2}", x * 1000, y * 1000, 5000);
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                main.Show();
+                Application.DoEvents();
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                Assert.Single(main.MdiChildren);
+                var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
+                DXControl dx = tab.GetDxControl();
+                S3DirectX scene = dx.Scene;
+
+                // the rectangle round the projections of the points with x >= 1000, y >= 0
+                Rectangle r = Rectangle.Empty;
+                int inside = 0;
+                foreach (var p in new[] { new Vector3(1000, 0, 5000), new Vector3(3000, 3000, 5000) })
+                {
+                    Vector3 px = scene.ProjectPoint(p, Matrix.Identity);
+                    Rectangle one = new Rectangle((int)px.X - 3, (int)px.Y - 3, 6, 6);
+                    r = r.IsEmpty ? one : Rectangle.Union(r, one);
+                }
+                for (int x = -3; x <= 3; x++)
+                    for (int y = -3; y <= 3; y++)
+                    {
+                        Vector3 px = scene.ProjectPoint(new Vector3(x * 1000, y * 1000, 5000), Matrix.Identity);
+                        if (r.Contains((int)px.X, (int)px.Y)) inside++;
+                    }
+                Assert.Equal(12, inside);
+                typeof(melvania.rs.DxMesh.DxEditMain).GetMethod("Subset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(main, new object[] { tab, r });
+                Application.DoEvents();
+                Assert.Equal(2, main.MdiChildren.Length);
+                var sub = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[1].Controls[0];
+                int n = 0;
+                foreach (object o in sub.GetDxControl().DXObjects)
+                    if (o is melvania.dx.DxMeshProvider.MeshProvider)
+                        foreach (IVertexEnumerator en in ((melvania.dx.DxMeshProvider.MeshProvider)o).PointEnums)
+                        {
+                            en.Reset();
+                            while (en.MoveNext()) n++;
+                        }
+                Assert.Equal(inside, n);
+            }
+            finally { main.Dispose(); File.Delete(fn); }
+        }
+
         static Matrix FindTransform(Vector3[] fix, Vector3[] mov)
         {
             // RalvivikEdit's pick and bounding-box pages align a moved copy onto the fixed one with it
