@@ -115,6 +115,13 @@ namespace melvania.Tests
                             while (en.MoveNext()) n++;
                         }
                 Assert.Equal(inside, n);
+
+                // "Save All Points" of the subset tab, as the menu hands the chosen file to the exporter
+                string xyz = Path.ChangeExtension(fn, ".pts");
+                Assert.True(PtbExporter.Export(sub, xyz));
+                string[] lines = File.ReadAllLines(xyz);
+                File.Delete(xyz);
+                Assert.Equal(inside, Array.FindAll(lines, l => l.Trim().Split(' ').Length >= 3).Length);
             }
             finally { main.Dispose(); File.Delete(fn); }
         }
