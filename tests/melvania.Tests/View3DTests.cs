@@ -126,6 +126,36 @@ namespace melvania.Tests
             finally { main.Dispose(); File.Delete(fn); }
         }
 
+        [Fact]
+        public void TheBoundingBoxClipExportsJustThePointsInsideIt()
+        {
+            string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
+            string pts = Path.ChangeExtension(fn, ".pts");
+            try
+            {
+                using (var sw = new StreamWriter(fn))
+                    for (int x = -3; x <= 3; x++)
+                        for (int y = -3; y <= 3; y++)
+                            sw.WriteLine("{0} {1} {2}", x * 1000, y * 1000, 5000);
+                var box = new melvania.dx.DxMeshProvider.MeshBndBox();
+                box.Init(new norlania.lib.math.geom.VD3(-1500, -1500, 4000), new norlania.lib.math.geom.VD3(1500, 2500, 6000), Color.Red);
+                var clip = new melvania.rs.DxMesh.Ver3AEnumBBoxFiltered(new Ver3Enum(fn, 1, 0));
+
+                clip.RefreshVisibility(box, Matrix.Identity, melvania.rs.DxMesh.EBBoxSelectionMode.Intersection);
+                Assert.True(PtbExporter.Export(clip, pts));
+                string[] lines = Array.FindAll(File.ReadAllLines(pts), l => l.Trim().Split(' ').Length >= 3);
+                Assert.Equal(12, lines.Length);   // x in -1000..1000, y in -1000..2000
+
+                // the cloud's world matrix places it before the box test: lifted by 2000 it is above the box
+                clip.RefreshVisibility(box, Matrix.Translation(0, 0, 2000), melvania.rs.DxMesh.EBBoxSelectionMode.Intersection);
+                int n = 0;
+                clip.Reset();
+                while (clip.MoveNext()) n++;
+                Assert.Equal(0, n);
+            }
+            finally { File.Delete(fn); File.Delete(pts); }
+        }
+
         static Matrix FindTransform(Vector3[] fix, Vector3[] mov)
         {
             // RalvivikEdit's pick and bounding-box pages align a moved copy onto the fixed one with it
