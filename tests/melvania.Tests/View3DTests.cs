@@ -156,6 +156,55 @@ namespace melvania.Tests
             finally { File.Delete(fn); File.Delete(pts); }
         }
 
+        [Fact]
+        public void RalvivikViewOpensAPointFileAndShowsItWithItsSettingsPages()
+        {
+            melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxView).Assembly, "PrefDescr.xml");
+            var prefs = new melvania.lib.RSParm.RootVParams();
+            prefs.SubSections.NAdd("DxView", null);
+            prefs.SubSections.NAdd("DxControl", null);
+            melvania.lib.Winc.Preferences.Prefs = prefs;
+            string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
+            using (var sw = new StreamWriter(fn))
+                for (int x = -3; x <= 3; x++)
+                    sw.WriteLine("{0} {1} {2}", x * 1000, 0, 5000);
+            var view = new melvania.rs.DxMesh.DxView { Size = new Size(900, 700) };
+            // the units dialog the view asks first is answered with its default
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
+            };
+            try
+            {
+                view.Show();
+                Application.DoEvents();
+                answer.Start();
+                view.addfiles(new[] { fn });
+                answer.Stop();
+                Application.DoEvents();
+                DXControl dx = null;
+                foreach (Control c in AllControls(view))
+                    if (c is DXControl) dx = (DXControl)c;
+                Assert.NotNull(dx);
+                Assert.NotEmpty(dx.DXObjects);
+                foreach (string page in new[] { "Settings", "Navigation", "Picture" })
+                    Assert.NotNull(dx.DockingManager.GetToolWindow(page));
+            }
+            finally { answer.Dispose(); view.Dispose(); File.Delete(fn); }
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
+        {
+            foreach (Control k in c.Controls)
+            {
+                yield return k;
+                foreach (Control g in AllControls(k))
+                    yield return g;
+            }
+        }
+
         static Matrix FindTransform(Vector3[] fix, Vector3[] mov)
         {
             // RalvivikEdit's pick and bounding-box pages align a moved copy onto the fixed one with it
