@@ -126,6 +126,27 @@ namespace melvania.processing.mflib.project {
          LogWin.Default.Log.WriteLine("Collecting disparities: done");
          return md.GetResult();
       }
+      /// <summary>
+      /// Builds the trace beds of area npart (AX, AY, D and, per frequency, A, Ph and E) in one
+      /// pass over the scan; grid units are 1/8192 of the angle units, as MFBuildTBProc lays
+      /// them out.
+      /// </summary>
+      public RSPadCS TrialBuild(int npart) {
+         Parent.ClearChain();
+         ArrayList heads = new ArrayList();
+         MFResolve r = AddChainForced(npart, null, heads);
+         RayInfoEx Rays = Parent.Conf;
+         SphericalArea spa = Angles[npart];
+         int[] angs = { spa.Left.Units, spa.Right.Units, spa.Bottom.Units, spa.Top.Units };
+         int[] wl = new int[Rays.NFreqs()];
+         for (int i = 0; i < wl.Length; i++)
+            wl[i] = Rays.GetWaveLength(i);
+         MFBuildTBProc tb = new MFBuildTBProc(angs, Parent.Head.GetHRes().UnitsPerPoint, VRes, wl.Length, false, 0, wl);
+         r.SetTBProc(tb);
+         MFProcHead.Loop(heads.ToArray());
+         RSPadM rsp = tb.CloseRes(Rays.GetMainFreq());
+         return new RSPadCS(rsp, ScanRect.FromGridRect(rsp.Grid, Const.UNITS_PER_CIRCLE / 8192.0), Rays.Deflector.GetPointByFS);
+      }
       public MarkerAA[] FindMarkersByCoord(MarkerAA[] coord, MFMarkersOptions _opt, MFFiltersExt _filts, bool _exactrad) {
          Hashtable h;
          return FindMarkersByCoord(coord, false, out h, _opt, _exactrad, _filts);
@@ -257,6 +278,35 @@ namespace melvania.processing.mflib.project {
             MarkersP[i] = _mrks[i].Val;
          }
          return MarkersP;
+      }
+      /// <summary>
+      /// Markers in an amplitude picture of the scene (with its distance bed): rectangular ones by
+      /// the cross search, placed at the average distance around them; circular ones by the circle
+      /// search, refined on the scan points around each. Markers more than _topAngle degrees above
+      /// the nadir are dropped; the best _maxNMarkers unique ones come back, best (lowest qual) first.
+      /// </summary>
+      public List<MarkerAA> GetMarkersFromPic(RSPadCS _pic, int _maxNMarkers, double _topAngle, MFFiltersExt _filts, MFMarkersOptions _opt) {
+         PrintMarkersOptions(_opt, _maxNMarkers);
+         List<MarkerAA> res = new List<MarkerAA>();
+         if (_opt.SearchRect) {
+            MarkerInPic[] found = new melvania.processing.markers.search.CrossMarkerSearch(_pic.RSP).FindMarkers(_maxNMarkers, 7.0, _opt.UseCenter);
+            MarkerAA[] rect = melvania.processing.markers.align.AlignRectMarkers.GetAvgPoints(ExtractXY(found), _pic, 0, 4294967296.0, false);
+            double[] val = ExtractVal(found);
+            for (int i = 0; i < rect.Length; i++) {
+               rect[i].qual = val[i];
+               res.Add(rect[i]);
+            }
+         }
+         if (_opt.SearchCirc) {
+            MarkerAA[] circ = new melvania.processing.markers.search.CircularMarkerSearch(_pic).FindMarkers();
+            res.AddRange(FindMarkersByCoord(circ, _opt, _filts, false).Where(m => m.Type != MarkerType.Unknown));
+         }
+         res = res.FindAll(m => new VD3(0, 0, -1).Angle(m.Point3D) * 180 / Math.PI <= _topAngle);
+         int NR, NS, NC;
+         GetMarkersType(res, out NR, out NS, out NC);
+         LogWin.Default.Log.WriteLine("Markers found: {0} rectangular, {1} spherical, {2} circular", NR, NS, NC);
+         res = GetUniqueMarkers(res);
+         return res.GetRange(0, Math.Min(res.Count, _maxNMarkers));
       }
       public void AddChain(int npart, MFProcessResolvedPoints proc, ArrayList heads) {
          if (m_ResolvedFilesChains == null) { //allocate structure
