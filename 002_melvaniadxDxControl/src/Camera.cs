@@ -18,8 +18,8 @@ namespace melvania.dx.DxControl
 	/// <summary>
 	/// The eye of the scene: where it stands, where it looks, its up direction, its field of view
 	/// (Angle, radians, for the perspective projection) and the width it sees in the orthogonal one
-	/// (OrtParam). Center is the point it turns about when examining the scene. Axes: forward from
-	/// the eye to the point looked at, right = up x forward (left-handed), up = forward x right.
+	/// (OrtParam). Center is the point it turns about when examining the scene. Axes (right-handed
+	/// view): forward from the eye to the point looked at, right = forward x up, up = right x forward.
 	/// </summary>
 	public class Camera : IDXCamera
 	{
@@ -35,6 +35,8 @@ namespace melvania.dx.DxControl
 		public string Name = "Camera";
 		public float Angle { get; set; } = DefaultAngle;
 		public float OrtParam { get; set; } = 10;
+		/// <summary>The size of the scene seen by the camera (the largest extent of the objects).</summary>
+		public float W = 1;
 		public Vector3 Center;
 		public bool ShowCenter;
 		public bool Active = true;
@@ -54,8 +56,8 @@ namespace melvania.dx.DxControl
 		}
 
 		public Vector3 Forward { get { return Vector3.Normalize(m_look - m_pos); } }
-		public Vector3 Right { get { return Vector3.Normalize(Vector3.Cross(m_up, Forward)); } }
-		public Vector3 Up { get { return Vector3.Cross(Forward, Right); } }
+		public Vector3 Right { get { return Vector3.Normalize(Vector3.Cross(Forward, m_up)); } }
+		public Vector3 Up { get { return Vector3.Cross(Right, Forward); } }
 
 		/// <summary>The scene shift of a move by dx to the right, dy down (screen) and dz forward.</summary>
 		public static void GetShift(out Vector3 v, Camera cam, float dx, float dy, float dz)
@@ -64,14 +66,32 @@ namespace melvania.dx.DxControl
 		}
 
 		/// <summary>
-		/// The rotation (axis, angle in radians) of a drag by dx, dy pixels: about the camera's up
-		/// axis for dx and its right axis for dy, angle per pixel as the field of view per pixel.
+		/// The rotation (axis, angle in radians) of a drag by (dx, dy) that starts at (x, y), all in
+		/// the same units about the view's centre: XYZ_rotate turns about the camera's up axis for dx
+		/// and its right axis for dy; Arcball rolls a unit ball under the start point.
 		/// </summary>
-		public static void GetRotate(out Vector3 axis, out float angle, Camera cam, float dx, float dy, int height, RotateMode mode)
+		public static void GetRotate(out Vector3 axis, out float angle, Camera cam, float x, float y, float dx, float dy, RotateMode rmode, EMode mode)
 		{
-			Vector3 a = cam.Up * dx + cam.Right * dy;
-			angle = a.Length() * cam.Angle / Math.Max(1, height);
-			axis = angle == 0 ? cam.Up : Vector3.Normalize(a);
+			Vector3 a;
+			if (rmode == RotateMode.Arcball)
+			{
+				Vector3 p0 = Ball(x, y), p1 = Ball(x + dx, y + dy);
+				Vector3 c = Vector3.Cross(p0, p1);
+				a = cam.Right * c.X + cam.Up * c.Y + cam.Forward * c.Z;
+				angle = (float)Math.Acos(Math.Max(-1, Math.Min(1, Vector3.Dot(p0, p1))));
+			}
+			else
+			{
+				a = cam.Up * dx + cam.Right * dy;
+				angle = a.Length();
+			}
+			axis = a.Length() == 0 ? cam.Up : Vector3.Normalize(a);
+		}
+
+		private static Vector3 Ball(float x, float y)
+		{
+			float d = x * x + y * y;
+			return d > 1 ? Vector3.Normalize(new Vector3(x, -y, 0)) : new Vector3(x, -y, (float)Math.Sqrt(1 - d));
 		}
 
 		/// <summary>Turns the camera by angle about axis through pivot (eye and point looked at alike).</summary>
@@ -95,17 +115,25 @@ namespace melvania.dx.DxControl
 		/// <summary>Nearer to the point looked at by the factor (orthogonal: a narrower view).</summary>
 		public void ZoomO(float factor)
 		{
+			ZoomO(factor, true);
+		}
+
+		/// <summary>The orthogonal view narrower by the factor; with eye set, the eye nearer too.</summary>
+		public void ZoomO(float factor, bool eye)
+		{
 			if (factor <= 0)
 				return;
-			m_pos = m_look - (m_look - m_pos) * (1 / factor);
+			if (eye)
+				m_pos = m_look - (m_look - m_pos) * (1 / factor);
 			OrtParam /= factor;
 			Changed();
 		}
 
-		public void ChangeDistance(float d)
+		/// <summary>The eye at distance d from the point looked at, or moved by d towards it (relative).</summary>
+		public void ChangeDistance(bool relative, float d)
 		{
 			Vector3 f = Forward;
-			m_pos = m_look - f * d;
+			m_pos = relative ? m_pos + f * d : m_look - f * d;
 			Changed();
 		}
 

@@ -5,18 +5,24 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using melvania.lib.RSParm;
+using norlania.lib.math;
 
 namespace melvania.dx.DxControl
 {
 	/// <summary>
 	/// The scene of a 3D view: the Direct3D device drawing into the view (RenderTarget, an
 	/// IDXControl whose DXObjects it renders), the cameras and lights, the view and projection
-	/// matrices, and the mouse navigation. Screen points map to pick rays and back through the
+	/// matrices (right-handed, as the culling of the views expects), and the mouse navigation. Screen points map to pick rays and back through the
 	/// inverse of View * Projection.
 	/// </summary>
-	public class S3DirectX
+	/// <summary>What every scene has: its Direct3D device.</summary>
+	public class DxBase
 	{
 		public Device Renderer;
+	}
+
+	public class S3DirectX : DxBase
+	{
 		public Control RenderTarget;
 		public Control ourRenderTarget;
 		public int width = 1, height = 1;
@@ -34,7 +40,7 @@ namespace melvania.dx.DxControl
 		public bool UseShaders = true;
 		public bool SceneChanged = true;
 
-		public float znear = 0.1f, zfar = 1e6f, zfar_ratio = 1e5f;
+		public float znear = 1000f, zfar = 1e9f, zfar_ratio = 1e5f;
 		public bool dynamic_znear;
 
 		public float KeyboardShiftStep = 100000f, KeyboardRotateStep = 1f, KeyboardZoomStep = 1.5f;
@@ -106,15 +112,15 @@ namespace melvania.dx.DxControl
 		public void BuildMatrices(Device d)
 		{
 			Camera c = Camera;
-			d.Transform.View = Matrix.LookAtLH(c.CameraPosition, c.PointToLookAt, c.UpVector);
+			d.Transform.View = Matrix.LookAtRH(c.CameraPosition, c.PointToLookAt, c.UpVector);
 			float aspect = (float)width / height;
 			float zn = znear, zf = zfar;
 			if (dynamic_znear)
 				zn = Math.Max(zf / zfar_ratio, 1e-6f);
 			if (ProjectionType == ProjectionType.Perspective)
-				d.Transform.Projection = Matrix.PerspectiveFovLH(c.Angle, aspect, zn, zf);
+				d.Transform.Projection = Matrix.PerspectiveFovRH(c.Angle, aspect, zn, zf);
 			else
-				d.Transform.Projection = Matrix.OrthoLH(c.OrtParam, c.OrtParam / aspect, -zf, zf);
+				d.Transform.Projection = Matrix.OrthoRH(c.OrtParam, c.OrtParam / aspect, -zf, zf);
 		}
 
 		public void SetupWorldMatrix(Matrix m)
@@ -231,11 +237,62 @@ namespace melvania.dx.DxControl
 				default:
 					Vector3 axis;
 					float angle;
-					Camera.GetRotate(out axis, out angle, c, UseYAxis ? d.Width : 0, UseXAxis ? d.Height : 0, height, Camera.RotateMode.XYZ_rotate);
+					float f = c.Angle / height;
+					Camera.GetRotate(out axis, out angle, c, 0, 0, (UseYAxis ? d.Width : 0) * f, (UseXAxis ? d.Height : 0) * f, Camera.RotateMode.XYZ_rotate, mode);
 					c.Rotate(mode == EMode.ModeExamine ? c.Center : c.CameraPosition, axis, angle);
 					break;
 			}
 			SceneChanged = true;
+		}
+		#endregion
+
+		#region meshes
+		/// <summary>
+		/// A mesh of nVert vertices (position, normal, colour: MYVERTEX) and nIdx / 3 triangles;
+		/// a multiresolution (progressive) one when multiRes is set.
+		/// </summary>
+		public static BaseMesh Create3DMesh(Device d, int nVert, MemMYVERTEX verts, int nIdx, MemUS faces, bool multiRes)
+		{
+			Mesh m = new Mesh(nIdx / 3, nVert, MeshFlags.Managed, MYVERTEX.Format, d);
+			MYVERTEX[] v = (MYVERTEX[])m.LockVertexBuffer(typeof(MYVERTEX), LockFlags.None, nVert);
+			for (int i = 0; i < nVert; i++)
+				v[i] = verts[i];
+			m.UnlockVertexBuffer();
+			ushort[] ix = (ushort[])m.LockIndexBuffer(typeof(ushort), LockFlags.None, nIdx);
+			for (int i = 0; i < nIdx; i++)
+				ix[i] = faces[i];
+			m.UnlockIndexBuffer();
+			return multiRes ? Mesh2Progressive(m) : m;
+		}
+
+		public static BaseMesh Mesh2Progressive(BaseMesh m)
+		{
+			return new ProgressiveMesh(m);
+		}
+
+		/// <summary>A plain mesh of all the faces of m.</summary>
+		public static Mesh Progressive2Mesh(Device d, BaseMesh m)
+		{
+			int nv = m.NumberVertices, nf = m.NumberFaces;
+			ProgressiveMesh pm = m as ProgressiveMesh;
+			if (pm != null)
+			{
+				nf = pm.NumberFaces;
+				pm.NumberFaces = int.MaxValue;
+				int all = pm.NumberFaces;
+				pm.NumberFaces = nf;
+				nf = all;
+			}
+			Mesh r = new Mesh(nf, nv, MeshFlags.Managed, m.VertexFormat, d);
+			Array v = m.LockVertexBuffer(typeof(MYVERTEX), LockFlags.ReadOnly, nv);
+			m.UnlockVertexBuffer();
+			v.CopyTo(r.LockVertexBuffer(typeof(MYVERTEX), LockFlags.None, nv), 0);
+			r.UnlockVertexBuffer();
+			Array ix = m.LockIndexBuffer(typeof(ushort), LockFlags.ReadOnly, nf * 3);
+			m.UnlockIndexBuffer();
+			ix.CopyTo(r.LockIndexBuffer(typeof(ushort), LockFlags.None, nf * 3), 0);
+			r.UnlockIndexBuffer();
+			return r;
 		}
 		#endregion
 
