@@ -31,18 +31,18 @@ namespace melvania.ProcessC3DModel
             {
                 ProcessC3DLog.WriteToLog("*****Null RunProcess in GetStatus");
                 ProcessC3DLog.ReportTask(this);
-                return BsProcessApi.ProcStatus.Failed;
+                return BsProcessApi.ProcStatus.FAILED;
             }
-            if (!RunProcess.HasExited) return BsProcessApi.ProcStatus.Running;
+            if (!RunProcess.HasExited) return BsProcessApi.ProcStatus.WORK;
             // The exit code is not checked. A missing result file is the only thing that marks an
             // exited task as Failed.
             foreach( string s in ResFiles)
                 if (!File.Exists(s))
                 {
                     ProcessC3DLog.WriteToLog("*****File is not present after task exited: "+s);
-                    return BsProcessApi.ProcStatus.Failed;
+                    return BsProcessApi.ProcStatus.FAILED;
                 }
-            return BsProcessApi.ProcStatus.Finished;
+            return BsProcessApi.ProcStatus.READY;
         }
     }
   
@@ -497,9 +497,9 @@ namespace melvania.ProcessC3DModel
             foreach (RunningTask t in m_runtask)
             {
                 BsProcessApi.ProcStatus status = t.GetStatus();
-                if (status == BsProcessApi.ProcStatus.Failed || status == BsProcessApi.ProcStatus.Finished)
+                if (status == BsProcessApi.ProcStatus.FAILED || status == BsProcessApi.ProcStatus.READY)
                 {
-                    string sex = (status == BsProcessApi.ProcStatus.Finished ? "Ready: " : "Failed: ") + t.Name;
+                    string sex = (status == BsProcessApi.ProcStatus.READY ? "Ready: " : "Failed: ") + t.Name;
                     ProcessC3DLog.WriteToLog(string.Format("Task {0} {1} finished as {2}", t.Task, Path.GetFileNameWithoutExtension(t.Name), sex));
                     // Inserted at the front, so the Ready list shows the newest results first.
                     m_ready.Insert(0, sex);

@@ -3,15 +3,9 @@ using norlania.lib.log;
 using norlania.lib.math;
 using norlania.lib.system;
 using norlania.lib.math.geom;
-using norlania.lib.math.transform;
 using norlania.lib.math.scan;
-using norlania.lib.math.orient;
-using norlania.processing.mflib;
-using norlania.processing.mflib.common;
-using norlania.processing.mflib.BtxTools;
 using melvania.processing.camera;
 using melvania.processing.mflib.common;
-using melvania.processing.mflib.Markers;
 using melvania.lib;
 using melvania.lib.Interfaces;
 

@@ -1,14 +1,9 @@
 using System;
-using norlania.lib.double3x3;
 using norlania.lib.log;
 using norlania.lib.math;
 using norlania.lib.system;
 using norlania.lib.math.geom;
-using norlania.lib.math.transform;
 using norlania.lib.math.scan;
-using norlania.processing.mflib.BtxTools;
-using norlania.processing.mflib.common;
-using norlania.processing.mflib;
 
 
 namespace BsProcessApi {

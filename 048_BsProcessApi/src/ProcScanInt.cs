@@ -319,7 +319,7 @@ namespace BsProcessApi
             // The extension without its dot selects the image format; a file name without an
             // extension would throw here.
             string ext = Path.GetExtension(fname).Substring(1).ToLower();
-            BedArray ba = res.RSP.GetBedArray("A");
+            Mem ba = res.RSP.GetBedArray("A");
             MemS a = ba as MemS;
             if (a == null)
                 return null;
@@ -628,7 +628,7 @@ namespace BsProcessApi
             {
                 // A missing transform means the identity.
                 Matr MM = (m == null) ? Matr.Identity : new Matr(m);
-                IVertexEnumerator e = Ver3AEnum.CreateInstance(InputName, PtsExportFormat.PLY, 1, 0);
+                IVertexEnumerator e = Ver3AEnum.CreateInstance(InputName, PtsExportFormat.BTX, 1, 0);
                 if (GetCol == null)
                     PtbExporter.Export(e, OutName, MM.ToDouble(), 1.0 / Scale);
                 else
@@ -654,7 +654,7 @@ namespace BsProcessApi
 
 
             string mshname = SaveFormat;
-            MeshType ft = MeshType.MESH;
+            MeshType ft = MeshType.PLAIN;
 
             if (!SaveFormat.EndsWith("msh"))
             {
@@ -664,7 +664,7 @@ namespace BsProcessApi
                 String ext = Path.GetExtension(SaveFormat).ToLower().TrimStart('.');
                 switch (ext)
                 {
-                    case "dxfm": ft = MeshType.DXFM; break;
+                    case "dxfm": ft = MeshType.DXF; break;
                     case "stl": ft = MeshType.STL; break;
                     case "ply": ft = MeshType.PLY; break;
                     case "obj": ft = MeshType.OBJ; break;
@@ -775,7 +775,7 @@ namespace BsProcessApi
             RSPadCS res = GetRSPByPictureID(PictureId);
             if (res == null)
                 return;
-            BedArray ba = res.RSP.GetBedArray("A");
+            Mem ba = res.RSP.GetBedArray("A");
             MemS a = ba as MemS;
             if (a == null)
                 return;
@@ -877,7 +877,7 @@ namespace BsProcessApi
             }
 
             Matr MM = (m == null) ? Matr.Identity : new Matr(m);
-            IVertexEnumerator e = Ver3AEnum.CreateInstance(InputName, PtsExportFormat.PLY, 1, 0);
+            IVertexEnumerator e = Ver3AEnum.CreateInstance(InputName, PtsExportFormat.BTX, 1, 0);
             if (getCol == null)
                 PtbExporter.Export(e, OutName, MM.ToDouble(), 1.0 / Scale);
             else

@@ -206,11 +206,11 @@ areas L1:R1:B1:T1:L2:R2:B2:T2:...    - select areas for processing (default is
                                        full scan). Angles in degrees.
 base basefile.mrk::units[:E]         - select file for scene registration. 
                                        if :E specified then expand_base
-mrkmode MaxNMarkers:[R][S:RMin:RMax][C:Threshhold] - set maximal number of markers to search
+mrkmode MaxNMarkers[:R:Qual][:S:Qual:RMin:RMax][:C:Threshhold] - set maximal number of markers to search
                                      and search type (rectangular, spherical, circular), 
                                      limits of radius are in millimeters,Threshhold - 1-2000. 
-camera xml_file::photo_folder::camera_type[:[I][D]] - set camera parameters. 
-                                       Possible types: istar, onscanner. I to 
+camera xml_file::photo_folder::[I][D][:contrast:saturation] - set camera parameters. 
+                                       The type comes from xml_file. I to 
                                        impove positions, D to save difference.
 filters <filter value>               - set values of filters. Example:
                   amin:100:amax:10000:dmin:0.5:dmax:100:alim:5:asize:200:gap:5

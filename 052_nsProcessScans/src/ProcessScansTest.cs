@@ -60,7 +60,7 @@ namespace nsProcessScans
             // markers.
             int piccontext = ps.SetPictureExport(picturePPD, false, true);
             ProcStatus res = ps.ExecuteTasks(ppars);
-            if (res != ProcStatus.Success)
+            if (res != ProcStatus.READY)
                 Console.WriteLine("Processing failed");
             else
             {
@@ -114,7 +114,7 @@ namespace nsProcessScans
             // Factors of 1 keep every point, unlike the reduced export in the first test.
             ps.SetBTXExport(tmp, 1, 1, false, -1); // Export all points
             ProcStatus res = ps.ExecuteTasks(ppars);
-            if (res != ProcStatus.Success)
+            if (res != ProcStatus.READY)
                 Console.WriteLine("Processing failed");
             else
             {

@@ -256,11 +256,12 @@ namespace norlania.lib.math.scan {
       return Path.GetFullPath(FileName) + "::" + Format + ":" + Units;
     }
     internal bool FillFromString(string fname, string[] args) {
-      if(args.Length < 2) return false;
+      // "file::units" or "file::format:units"; without a format the extension of the file gives it
+      if(args.Length < 1) return false;
 
       FileName = fname;
-      Format = args[0];
-      Units = args[1];
+      Format = args.Length > 1 ? args[0] : null;
+      Units = args[args.Length - 1];
       return true;
     }
   }
@@ -334,18 +335,18 @@ namespace norlania.lib.math.scan {
     }
     internal bool FillFromString(string fname, string[] args) {
       int narg = args.Length;
-      // At least three arguments are required, so the narg > 1 and narg > 2 checks always hold
-      // here.
-      if(narg < 3) return false;
+      // "file::ppd[:maxnpoints][:code]"; without a code the intensity image is saved.
+      if(narg < 1) return false;
 
       FileName = fname;
       Resolution = InvDouble.Parse(args[0]);
       MaxNPoints = 1.0e10;
       Spherical = false;
+      SaveIntensityImage = true;
       if(narg > 1) MaxNPoints = InvDouble.Parse(args[1]);
       if(narg > 2) {
-        // An unrecognised code leaves SaveIntensityImage and SaveColoredImage as they were before
-        // the call.
+        // An unrecognised code leaves the intensity image saved and SaveColoredImage as it was
+        // before the call.
         string codes = args[2].ToUpper();
         if(codes == "C") // Both intensity and color images
         {
