@@ -47,7 +47,7 @@ namespace melvania.Tests
         }
 
         /// <summary>Points of an output file through the project's readers (Ver3AEnum, Ver3Enum).</summary>
-        static List<VD3> Read(string file)
+        internal static List<VD3> Read(string file)
         {
             IVertexEnumerator e = Ver3AEnum.CreateInstance(file, PtbExporter.FormatFromFileName(file), 1.0, 0);
             var res = new List<VD3>();
@@ -66,7 +66,7 @@ namespace melvania.Tests
         }
 
         /// <summary>Points of a PTX with the matrix of its header applied, and their colours.</summary>
-        static List<VD3> ReadPtx(string file, List<Color> colours = null)
+        internal static List<VD3> ReadPtx(string file, List<Color> colours = null)
         {
             string[] l = File.ReadAllLines(file);
             var res = new List<VD3>();

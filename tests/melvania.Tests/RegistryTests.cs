@@ -10,6 +10,7 @@ namespace melvania.Tests
     /// the registry where the program keeps it (on Linux under /home/scanner/TorsaraData); the test
     /// takes its entry and file out again afterwards.
     /// </summary>
+    [Collection("scanner registry")]
     public class RegistryTests
     {
         [Fact]
