@@ -20,6 +20,8 @@ namespace nsProcessScans
             AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionHandler;
             try
             {
+                // The error log falls back to the environment's company folder in both modes.
+                ScannerHelper.sEnvironment = new melvania.lib.Gen.EnvironmentDescriptionTorsaraDesktop();
                 // With no arguments the tool runs interactively, reading commands until "exit" or
                 // end of input.
                 if (args.Length == 0)
@@ -57,7 +59,6 @@ namespace nsProcessScans
                     // so errors land beside the input files.
                     dir = FindScanDir(args);
                   
-                    ScannerHelper.sEnvironment = new melvania.lib.Gen.EnvironmentDescriptionTorsaraDesktop();
 
                     ProcScanHelper server = new ProcScanHelper();
                     bool wait = false;
