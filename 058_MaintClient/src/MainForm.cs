@@ -161,6 +161,8 @@ namespace MaintClient {
       // 
       this.toolStripContainer1.TopToolStripPanel.Controls.Add( this.toolStrip1 );
       this.toolStripContainer1.TopToolStripPanel.Controls.Add( this.menuStrip1 );
+      // Room for both rows (toolbar 28, menu 24): Mono sizes an auto-sized panel to its first row
+      this.toolStripContainer1.TopToolStripPanel.MinimumSize = new System.Drawing.Size( 0, 52 );
       // 
       // statusStrip1
       // 
