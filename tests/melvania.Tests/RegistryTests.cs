@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using melvania.sc.registry;
+using melvania.lib.Gen;
+using norlania.valsato.registry;
 using Xunit;
 
 namespace melvania.Tests
@@ -34,6 +36,29 @@ namespace melvania.Tests
                 reg.Save();
                 File.Delete(Path.Combine(folder, "scanner.zendenix"));
             }
+        }
+
+        // The scanner server's registry (047): the parameter file the client sends is registered
+        // in the program's own registry folder and found again by scanner id, with its file name.
+        [Fact]
+        public void ServerRegistersTheParameterFileAndFindsItByScannerId()
+        {
+            string zendenix = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scanner.zendenix");
+            string dir = Path.Combine(Path.GetTempPath(), "spcreg-" + Guid.NewGuid().ToString("N"));
+            var env = new EnvironmentDescriptionTorsaraDesktop { ApplicationDirectory = dir, Embedded = true };
+            ParamsHelper.SEnvironment = env;
+            var reg = new SPCZendenixProviderRegistry { logX = new StringWriter() };
+            try
+            {
+                Assert.True(reg.SetZENDENIX("4711", zendenix));
+                string shortName;
+                string found = reg.GetZENDENIX("4711", out shortName);
+                Assert.Equal(Path.Combine(env.RegistryFolderPath, "scanner.zendenix"), found);
+                Assert.Equal("scanner.zendenix", shortName);
+                Assert.Equal(File.ReadAllText(zendenix), File.ReadAllText(found));
+                Assert.Null(reg.GetZENDENIX("4712", out shortName));
+            }
+            finally { Directory.Delete(dir, true); }
         }
     }
 }

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using melvania.jsc.JSTools;
+using melvania.jsc.WinConsole;
+using melvania.lib.Gen;
+using Xunit;
+
+namespace melvania.Tests
+{
+    /// <summary>
+    /// Script console (006 ucConsole): a line typed into the input box is evaluated by the script
+    /// evaluator when Return is pressed (Execute); the line and its result go to the output box and
+    /// to the console's log, a dated file in the program's Log folder written through the media log
+    /// (045 m_Log on FixedMedia), which GetLogData reads back.
+    /// </summary>
+    public class ConsoleTests
+    {
+        class Console : ucConsole
+        {
+            public void Enter(string line)
+            {
+                TxtIn.Text = line;
+                Execute();
+            }
+        }
+
+        [Fact]
+        public void TypedLinesEvaluateAndGoToTheOutputAndTheLog()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "console-" + Guid.NewGuid().ToString("N"));
+            var c = new Console();
+            try
+            {
+                c.CreateControl();
+                c.LogOpen(new EnvironmentDescriptionTorsaraDesktop { ApplicationDirectory = dir }, false);
+                int errc;
+                c.evaluator = JSEvaluator.FromCmd(new[] { "-d-" }, out errc, TextWriter.Null);
+
+                c.Enter("var n = 6");
+                c.Enter("n * 7");
+                c.Enter("n * (");
+
+                Assert.Contains("n * 7\n42\n", c.TxtOut.Text);
+                Assert.Contains("Eval: ", c.TxtOut.Text);
+                Assert.EndsWith("Line: n * (\n", c.TxtOut.Text);
+                Assert.Equal("n * (", c.TxtIn.Text);          // the failed line stays for editing
+                Assert.Equal(2, c.History.Count);
+                Assert.Equal("n * 7", c.History.Prev());
+
+                long pos;
+                string log = c.GetLogWrapper().GetLogData(0, out pos);
+                Assert.Equal(Path.Combine(dir, "Log"), Path.GetDirectoryName(c.LogFileName));
+                Assert.Contains("n * 7\r\n42\r\n", log);
+                Assert.Contains("Line: n * (", log);
+            }
+            finally
+            {
+                c.LogClose();
+                c.Dispose();
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
+            }
+        }
+    }
+}

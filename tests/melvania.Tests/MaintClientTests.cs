@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using System.Windows.Forms;
+using MaintClient;
+using MaintServer;
+using norlania.lib.system;
+using Xunit;
+
+namespace melvania.Tests
+{
+    /// <summary>
+    /// Maintenance client (058) against the stand-in maintenance server on this machine, at the
+    /// address of the client's settings (MaintServer.IP/Port, this project's app.config). The
+    /// program is started as run.sh starts it (its Main, in an application domain of its own), then
+    /// Log File Transfer runs as its menu runs it: the internal PC's log folder is listed and each
+    /// file is fetched in chunks on a worker thread, with the hash the server sends at the end
+    /// checked (MainForm.GetFiles).
+    /// </summary>
+    public class MaintClientTests
+    {
+        [Fact]
+        public void LogFileTransferFetchesTheServersLogFiles()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "maint-" + Guid.NewGuid().ToString("N"));
+            string local = Path.Combine(root, "local");
+            string logs = Path.Combine(root, "home", "bs", "Log");
+            ServiceHost host = MaintService.Open(AppConfig.GetInt("MaintServer.Port", 0), root);
+            AppDomain client = null;
+            try
+            {
+                var big = new byte[150000];                    // three chunks of the server
+                new Random(5).NextBytes(big);
+                File.WriteAllBytes(Path.Combine(logs, "scan.xlog"), big);
+                File.WriteAllText(Path.Combine(logs, "scan.log"), "scan started\nscan done\n");
+                Directory.CreateDirectory(local);
+
+                client = AppDomain.CreateDomain("MaintClient", null, AppDomain.CurrentDomain.SetupInformation);
+                client.SetData("root", root);
+                client.DoCallBack(SetUser);
+                string exe = typeof(MainForm).Assembly.Location;
+                var ui = new Thread(() => client.ExecuteAssembly(exe));
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                client.DoCallBack(TransferLogs);
+                ui.Join(30000);
+
+                Assert.True((bool)client.GetData("status"));
+                Assert.Equal(new[] { "scan.log", "scan.xlog" },
+                             Directory.GetFiles(local).Select(Path.GetFileName).Where(f => f.StartsWith("scan")).OrderBy(f => f));
+                Assert.Equal(big, File.ReadAllBytes(Path.Combine(local, "scan.xlog")));
+                Assert.Equal("scan started\nscan done\n", File.ReadAllText(Path.Combine(local, "scan.log")));
+                Assert.Contains("Sending /home/bs/Log/scan.xlog", (string)client.GetData("serverlog"));
+            }
+            finally
+            {
+                if (client != null)
+                {
+                    client.DoCallBack(RemoveUser);
+                    AppDomain.Unload(client);
+                }
+                host.Close();
+                Directory.Delete(root, true);
+            }
+        }
+
+        // A user of their own, who has closed the SSID dialog's "open on start" option.
+        static void SetUser()
+        {
+            AppDomain.CurrentDomain.SetData("company", Environment.GetEnvironmentVariable("CompanyName"));
+            Environment.SetEnvironmentVariable("CompanyName", "maint-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(Path.Combine(melvania.lib.Winc.Preferences.ApplicationDirectory, "ProcessingPrefs.xml"),
+                "<PARAMETERS NAME=\"MaintClient\"><SECTION NAME=\"WiFiSettings\"><PRMELEMENT NAME=\"OAD\">False</PRMELEMENT></SECTION></PARAMETERS>");
+        }
+
+        static void RemoveUser()
+        {
+            Directory.Delete(melvania.lib.Winc.Preferences.CompanyDirectory, true);
+            Environment.SetEnvironmentVariable("CompanyName", (string)AppDomain.CurrentDomain.GetData("company"));
+        }
+
+        // In the client's domain: wait for its window, fetch the logs, close it.
+        static void TransferLogs()
+        {
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            while (Application.OpenForms.Count == 0 && wait.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(100);
+            var form = (MainForm)Application.OpenForms[0];
+            string root = (string)AppDomain.CurrentDomain.GetData("root");
+            var files = form.m_cl.GetFileList("/home/bs/Log").Split(',').ToList();
+            AppDomain.CurrentDomain.SetData("status", form.GetFiles(Path.Combine(root, "local"), files));
+            AppDomain.CurrentDomain.SetData("serverlog", form.m_cl.GetLog());
+            form.Invoke(new MethodInvoker(form.Close));
+        }
+    }
+}
