@@ -25,8 +25,8 @@ namespace norlania.valsato.model
 
 		public SPCState GetState()
 		{
-			// Reports INITIALIZATION until Model is assigned.
-			if (Model == null) return SPCState.INITIALIZATION;
+			// Reports HardwareInitInProgress until Model is assigned.
+			if (Model == null) return SPCState.HardwareInitInProgress;
 			return Model.GetState();
 		}
 
@@ -38,12 +38,12 @@ namespace norlania.valsato.model
 
 		public void DspMirrorFindIndexOnInit(bool f)
 		{
-			RalvivikBridge.Scan.Modules.GetMirrorAxis().FindIndexOnInit = f;
+			melvania.sc.RalvivikBridge.Scan.Modules.GetMirrorAxis().FindIndexOnInit = f;
 		}
 
 		public void DspAzimuthFindIndexOnInit(bool f)
 		{
-			RalvivikBridge.Scan.Modules.GetPanAxis().FindIndexOnInit = f;
+			melvania.sc.RalvivikBridge.Scan.Modules.GetPanAxis().FindIndexOnInit = f;
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace norlania.valsato.model
 			ModuleManager dev = ModuleManager.Instance;
 			if (dev == null)
 				return null;
-			return dev.Fblocks[FBRole.DSP_STANDARD_CONTROLLER] as FBDspController;
+			return dev.Fblocks[FBRole.DspController] as FBDspController;
 		}
 	}
 }

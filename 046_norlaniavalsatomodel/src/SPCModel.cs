@@ -31,7 +31,7 @@ namespace norlania.valsato.model
 			LogInfo("Power down");
 			try
 			{
-				State = SPCState.SHUTDOWN;
+				State = SPCState.PowerDownInProgress;
 
 				// The shutdown runs on its own thread so the caller returns at once; State is
 				// already SHUTDOWN before it starts.
@@ -135,7 +135,7 @@ namespace norlania.valsato.model
 		public void HoldPan(bool on)
 		{
 			const int C_KEEP_TIME_OFS = 79;
-			var pan = RalvivikBridge.Scan.Modules.DeflectionSystem().PanAxis;
+			var pan = ((IDeflectionSpherical)melvania.sc.RalvivikBridge.Scan.Modules.DeflectionSystem()).PanAxis;
 			FBDspMotor mot = (FBDspMotor)pan;
 			DspAxis axis = mot.mot;
 			FBDspController dsp = mot.Contr;

@@ -58,10 +58,10 @@ namespace norlania.valsato.model
                 fba.Station.SetParam("SND1", 6, msOn);
                 fba.Station.SetParam("SND0", 7, msOff);
                 fba.Station.SetParam("Sound", 10, 1);
-                fba.Station.SendCmd("Sound", CBUS_CMD.FWD, 5, 1);
+                fba.Station.SendCmd("Sound", CBUS_CMD._flsh_, 5, 1);
                 Thread.Sleep(ms);
                 fba.Station.SetParam("Sound", 10, 0);
-                fba.Station.SendCmd("Sound", CBUS_CMD.FWD, 5, 0);
+                fba.Station.SendCmd("Sound", CBUS_CMD._flsh_, 5, 0);
             }
         }
 
@@ -82,7 +82,7 @@ namespace norlania.valsato.model
                 fba.Station.SetParam("SND1", 6, msOn);
                 fba.Station.SetParam("SND0", 7, msOff);
                 fba.Station.SetParam("Sound", 10, 1);
-                fba.Station.SendCmd("Sound", CBUS_CMD.FWD, 5, 1);
+                fba.Station.SendCmd("Sound", CBUS_CMD._flsh_, 5, 1);
             }
         }
 
@@ -92,7 +92,7 @@ namespace norlania.valsato.model
             if (fba != null)
             {
                 fba.Station.SetParam("Sound", 10, 0);
-                fba.Station.SendCmd("Sound", CBUS_CMD.FWD, 5, 0);
+                fba.Station.SendCmd("Sound", CBUS_CMD._flsh_, 5, 0);
             }
         }
 
@@ -334,7 +334,7 @@ namespace norlania.valsato.model
                 LogError("Error in GetRemovableDrive: " + Ex.Message);
                 return;
             }
-            State &= ~(SPCState.ScanComplete | SPCState.PreviewReady);
+            State &= ~(SPCState.Scanned | SPCState.Previewed);
             scanNewFileName(true);
             ScannerSpherical.NewScan();
         }
@@ -386,10 +386,10 @@ namespace norlania.valsato.model
 
             if (ssd.ConfigData.PointsRate > 0.3 && Environment.OSVersion.Platform == System.PlatformID.Unix)
             {
-                ssd.m_ScanOptions &= ~(ScanCalibrationOptions.Reflectance | ScanCalibrationOptions.Humidity);
+                ssd.m_ScanOptions &= ~(ScanCalibrationOptions.ForceRTImage | ScanCalibrationOptions.CREATE_2D_IMAGE);
                 HWEnv.WriteLine("***Disabling RTImage for HP Mode");
             }
-            else ssd.m_ScanOptions |= ScanCalibrationOptions.Humidity;
+            else ssd.m_ScanOptions |= ScanCalibrationOptions.CREATE_2D_IMAGE;
             ssd.CalibrationOptions = ScannerBase.ConvertCalibrOptions(ssd.m_ScanOptions);
             IScanner ss = scanner as IScanner;
             IScannerCalculator cCalc = GetCalculator();
@@ -409,7 +409,7 @@ namespace norlania.valsato.model
         bool scanReady()
         {
             if ((State & SPCState.Scanning) != 0 ||
-              (State & SPCState.Stopping) != 0) return false;
+              (State & SPCState.Aborting) != 0) return false;
             return true;
         }
 
@@ -465,7 +465,7 @@ namespace norlania.valsato.model
                     }
                     else 
                     {
-                        if (dFormat == DriveFormat.fat32 || dFormat == DriveFormat.vfat)
+                        if (dFormat == DriveFormat.FAT32 || dFormat == DriveFormat.MSDOS)
                         {
                             const long maxSize = 4096;
                             if (spaceForScan > maxSize)
@@ -477,7 +477,7 @@ namespace norlania.valsato.model
                         }
                         else
                         {
-                            if (dFormat == DriveFormat.fat16)
+                            if (dFormat == DriveFormat.FAT16)
                             {
                                 const long maxSize = 2048;
                                 if (spaceForScan > maxSize)
@@ -554,10 +554,10 @@ namespace norlania.valsato.model
 
         void scanFillOptions()
         {
-            scanOptions = ScanCalibrationOptions.PanReturn;
+            scanOptions = ScanCalibrationOptions.PAN_RETURN2ORIG;
             if (!MTorsaraParams.SecondaryOptions.PanRet)
-                scanOptions ^= ScanCalibrationOptions.PanReturn;
-            scanOptions |= ScanCalibrationOptions.Temperature;
+                scanOptions ^= ScanCalibrationOptions.PAN_RETURN2ORIG;
+            scanOptions |= ScanCalibrationOptions.CALIBR_ONCE;
         }
 
 
@@ -691,17 +691,17 @@ namespace norlania.valsato.model
             scanFillOptions();
             if (_scanPars.IsPreview)
             {
-                scanOptions |= ScanCalibrationOptions.IsPreview;
+                scanOptions |= ScanCalibrationOptions.RESET_PAN_TOZERO;
             }
             if (!scanCheckFreeSpace(_scanPars))
             {
                 State &= ~SPCState.Scanning;
-                State &= ~SPCState.ScanComplete;
-                State |= SPCState.NotEnoughSpace;
+                State &= ~SPCState.Scanned;
+                State |= SPCState.NotSufficientSpace;
                 LogInfo("*****SPCState:Not enough space for scanning...");
                 return false;
             }
-            State &= ~SPCState.NotEnoughSpace;
+            State &= ~SPCState.NotSufficientSpace;
 
             try
             {
@@ -714,7 +714,7 @@ namespace norlania.valsato.model
                 }
                 else scanPath = getScanNamePath(GetScanFileName());
                 State |= SPCState.Scanning;
-                State &= ~SPCState.ScanComplete;
+                State &= ~SPCState.Scanned;
                 LogInfo("SPCState:Start scanning...");
                 try{
                     SaveCurrentPreferences();
@@ -877,8 +877,6 @@ namespace norlania.valsato.model
             }
             ss.ParkAzimuth();
             State |= SPCState.Parking;
-            State &= ~SPCState.Moving;
-            State &= ~SPCState.LocatingZero;
             Progress = 0;
         } // End of Park
 	
@@ -976,8 +974,7 @@ namespace norlania.valsato.model
             else
                 LogInfo("Azimuth index mark not found");
             if ((State & SPCState.Parking) == 0 &&
-              (State & SPCState.Scanning) == 0 &&
-              (State & SPCState.MovingPan) == 0)
+              (State & SPCState.Scanning) == 0)
                 ThreadEnded();
         } // End of m_scan_OnZeroMarkFound
 
@@ -993,20 +990,20 @@ namespace norlania.valsato.model
         {
             lock (this)
             {
-                State &= ~SPCState.Initializing;
+                State &= ~SPCState.HardwareInitInProgress;
                 var fa = _args as EVHWInitedArgs;
                 if (fa.bOk)
                 {
 
                     InitParamsFromPreferences();
                     CreateCalculator();
-                    State |= SPCState.Initialized;
+                    State |= SPCState.HardwareInitialized;
                     UpdateCamera();
                     LogInfo("Initialize success");
                 }
                 else
                 {
-                    State &= ~SPCState.Initialized;
+                    State &= ~SPCState.HardwareInitialized;
                     LogInfo("Initialize failed");
                 }
                 ThreadEnded();
@@ -1101,7 +1098,7 @@ namespace norlania.valsato.model
             LogInfo("Scan Stopped");
             in_preview = false;
             State &= ~SPCState.Scanning;
-            State &= ~(SPCState.NotEnoughSpace | SPCState.InPreview | SPCState.CameraBusy);
+            State &= ~(SPCState.NotSufficientSpace | SPCState.CameraOn | SPCState.TakingImage);
             LogInfo("SPCState: Stop scanning");
 
             if (MTorsaraParams.SecondaryOptions.MirrorDown)
@@ -1143,9 +1140,9 @@ namespace norlania.valsato.model
             if (MTorsaraParams.SecondaryOptions.MirrorDown)
                 scanner.MirrorDown();
             
-            State |= SPCState.ScanComplete;
+            State |= SPCState.Scanned;
             State &= ~SPCState.Scanning;
-            State &= ~(SPCState.NotEnoughSpace | SPCState.InPreview | SPCState.CameraBusy);
+            State &= ~(SPCState.NotSufficientSpace | SPCState.CameraOn | SPCState.TakingImage);
             LogError("SPCState:Stop scanning 2...");
 
             ThreadEnded();
@@ -1272,21 +1269,21 @@ namespace norlania.valsato.model
             switch (_arg.Status)
             {
                 case 0:
-                    State &= ~SPCState.CameraError;
-                    State |= SPCState.CameraBusy;
+                    State &= ~SPCState.CameraFailed;
+                    State |= SPCState.TakingImage;
                     break;
                 case 1:
-                    State &= ~SPCState.CameraBusy;
+                    State &= ~SPCState.TakingImage;
                     break;
                 case 2:
-                    State |= SPCState.InPreview;
+                    State |= SPCState.CameraOn;
                     break;
                 case 3:
-                    State &= ~SPCState.InPreview;
+                    State &= ~SPCState.CameraOn;
                     break;
                 case 4:
-                    State &= ~(SPCState.InPreview | SPCState.CameraBusy);
-                    State |= SPCState.CameraError;
+                    State &= ~(SPCState.CameraOn | SPCState.TakingImage);
+                    State |= SPCState.CameraFailed;
                     break;
             }
         }
@@ -1316,7 +1313,7 @@ namespace norlania.valsato.model
                     LogInfo("Media Disconnected");
                     if ((State & SPCState.Scanning) != 0)
                         Stop();
-                    State |= SPCState.MediaError;
+                    State |= SPCState.NoMediaError;
                     DoCloseLogFiles(0);
                     ErrorDisconnectedNotified = true;
                     ConnectedNotified = false;
@@ -1341,15 +1338,15 @@ namespace norlania.valsato.model
                 {
                     media.CheckDisk();
                     media.SetMediaConnectionState(true);
-                    State &= ~SPCState.MediaWriteProtected;
-                    State &= ~SPCState.MediaError;
+                    State &= ~SPCState.MediaIsWriteProtected;
+                    State &= ~SPCState.NoMediaError;
                     if (!scanCheckFreeSpace(MTorsaraParams.ScanParams))
                     {
-                        State |= SPCState.NotEnoughSpace;
+                        State |= SPCState.NotSufficientSpace;
                     }
                     else
                     {
-                        State &= ~SPCState.NotEnoughSpace;
+                        State &= ~SPCState.NotSufficientSpace;
                     }
                     ErrorDisconnectedNotified = false;
                     ConnectedNotified = true;
@@ -1372,8 +1369,8 @@ namespace norlania.valsato.model
 
         void NotifyWriteProtected()
         {
-            State |= SPCState.MediaWriteProtected;
-            State &= ~SPCState.MediaError;
+            State |= SPCState.MediaIsWriteProtected;
+            State &= ~SPCState.NoMediaError;
             media.SetMediaConnectionState(false);
             if (!ErrorDisconnectedNotified)
                 LogInfo("Media is Write Protected!");
@@ -1419,8 +1416,8 @@ namespace norlania.valsato.model
             if (media == null) return null;
             if (!media.IsMediaReady()) return null;
             if ((State & SPCState.Scanning) != 0) return null;
-            if ((State & SPCState.InPreview) != 0) return null;
-            if ((State & SPCState.Initializing) != 0) return null;
+            if ((State & SPCState.CameraOn) != 0) return null;
+            if ((State & SPCState.HardwareInitInProgress) != 0) return null;
             if ((logErrorWrapper.IsLogOpen() || logXWrapper.IsLogOpen() || logInfWrapper.IsLogOpen()))
                 return null;
             if (!RemovableFlushed) return null;
@@ -1478,19 +1475,19 @@ namespace norlania.valsato.model
 
                         ChekMediaStateChange();
                     }
-                    if ((State & SPCState.ScannerInitialized) != 0)
+                    if ((State & SPCState.Connected) != 0)
                     {
                         lock(this)
                         {
-                            if ((State & SPCState.Initializing) == 0
-                                && (State & SPCState.ZENDENIXProviderNotSpecified) == 0
-                                && (State & SPCState.Initialized) == 0)
+                            if ((State & SPCState.HardwareInitInProgress) == 0
+                                && (State & SPCState.NoZENDENIXFileError) == 0
+                                && (State & SPCState.HardwareInitialized) == 0)
                             {
-                                State |= SPCState.Initializing;
+                                State |= SPCState.HardwareInitInProgress;
                                 bool b = InitHardware();
                                 if (!b)
                                 {
-                                    State &= ~SPCState.Initializing;
+                                    State &= ~SPCState.HardwareInitInProgress;
                                 }
                             }
                         }
@@ -1518,7 +1515,7 @@ namespace norlania.valsato.model
             updateThread.Name = "SPCModel";
             updateThread.IsBackground = true;
             if (EmulationMode && AutoConnect && AutoConnectID > 0)
-                State |= SPCState.ScannerInitialized;
+                State |= SPCState.Connected;
             updateThread.Start();
         }
         #endregion
@@ -1586,16 +1583,16 @@ namespace norlania.valsato.model
                 {
                     media.CheckDisk(); //Must be called if error is enabled in driver
                     media.SetMediaConnectionState(true);
-                    State &= ~SPCState.MediaWriteProtected;
-                    State &= ~SPCState.MediaError;
+                    State &= ~SPCState.MediaIsWriteProtected;
+                    State &= ~SPCState.NoMediaError;
                 }
                 else
                 {
                     media.SetMediaConnectionState(false);
-                    State |= SPCState.MediaWriteProtected;
+                    State |= SPCState.MediaIsWriteProtected;
                 }
             }
-            else State |= SPCState.MediaError;
+            else State |= SPCState.NoMediaError;
         }
 
         public CameraStatus UpdateCamera()
@@ -1603,8 +1600,8 @@ namespace norlania.valsato.model
             var cScanner = scanner as SPHScanner;
             if (cScanner == null)
             {
-                UpdateModelCameraStatus(CameraStatus.None);
-                return CameraStatus.None;
+                UpdateModelCameraStatus(CameraStatus.NOCAMERA);
+                return CameraStatus.NOCAMERA;
             }
             var cameraStatus = cScanner.GetAndUpdateCameraStatus();
             UpdateModelCameraStatus(cameraStatus);
@@ -1621,17 +1618,17 @@ namespace norlania.valsato.model
         {
             switch (_st)
             {
-                case CameraStatus.None:
-                    State &= ~SPCState.CameraPresent;
+                case CameraStatus.NOCAMERA:
+                    State &= ~SPCState.CameraOff;
                     State &= ~SPCState.CameraActive;
                     break;
-                case CameraStatus.Connected:
-                    State &= ~SPCState.CameraPresent;
+                case CameraStatus.On:
+                    State &= ~SPCState.CameraOff;
                     State |= SPCState.CameraActive;
                     break;
-                case CameraStatus.Error:
-                case CameraStatus.Disconnected:
-                    State |= SPCState.CameraPresent;
+                case CameraStatus.OutOfRange:
+                case CameraStatus.CAMERAOFF:
+                    State |= SPCState.CameraOff;
                     State &= ~SPCState.CameraActive;
                     break;
             }
@@ -1640,7 +1637,7 @@ namespace norlania.valsato.model
         public CameraStatus GetCameraStatus()
         {
             var cScanner = scanner as SPHScanner;
-            return cScanner == null ? CameraStatus.None : cScanner.GetCameraStatus();
+            return cScanner == null ? CameraStatus.NOCAMERA : cScanner.GetCameraStatus();
         }
 
         #endregion
@@ -1650,7 +1647,7 @@ namespace norlania.valsato.model
             LogInfo("Service Shutdown");
             try
             {
-                State = SPCState.ShuttingDown;
+                State = SPCState.PowerDownInProgress;
                 var t = new Thread(_ShutDown) {Name = "ThreadShutDown"};
                 t.Start();
             }
@@ -1681,13 +1678,13 @@ namespace norlania.valsato.model
             var logType = _log;
             switch (logType)
             {
-                case LogType.Dev:
+                case LogType.UserLog:
                     logInf.WriteLine(s, clientID, _msg);
                     break;
-                case LogType.XMl:
+                case LogType.XLog:
                     logX.WriteLine(s, clientID, _msg);
                     break;
-                case LogType.Errors:
+                case LogType.ELog:
                     logError.WriteLine(s, clientID, _msg);
                     break;
             }
@@ -1698,7 +1695,7 @@ namespace norlania.valsato.model
             bxml = null;
             if (zendenixProvider == null)
             {
-                State |= SPCState.ZENDENIXProviderNotSpecified;
+                State |= SPCState.NoZENDENIXFileError;
                 return false;
             }
             string _short;
@@ -1811,7 +1808,7 @@ namespace norlania.valsato.model
                     if (!UseRegistryForZENDENIX)
                     {
                         LogInfo(string.Format("Failed to load zendenix for {0} - can  not initialize", id));
-                        State |= SPCState.ZENDENIXProviderNotSpecified;
+                        State |= SPCState.NoZENDENIXFileError;
                         return false;
                     }
                     LogInfo(string.Format("Failed to load zendenix for {0} - will try to get zendenix from registry", id));
@@ -1822,7 +1819,7 @@ namespace norlania.valsato.model
                 if (!GetZendenixFromRegistry(id, out m_bxml))
                 {
                     LogInfo(string.Format("No zendenix information available in registry for Scanner {0} - can  not initialize", id));
-                    State |= SPCState.ZENDENIXProviderNotSpecified;
+                    State |= SPCState.NoZENDENIXFileError;
                     return false;
                 }
                 LogInfo("Scanner configuration file data loaded");
@@ -1831,11 +1828,11 @@ namespace norlania.valsato.model
                 {
                     m_bxml = null;
                     LogInfo(string.Format("Failed to load zendenix from registry for {0} - can  not initialize", id));
-                    State |= SPCState.ZENDENIXProviderNotSpecified;
+                    State |= SPCState.NoZENDENIXFileError;
                     return false;
                 }
                 LogInfo("Zendenix file content inited");
-                State &= ~SPCState.ZENDENIXProviderNotSpecified;
+                State &= ~SPCState.NoZENDENIXFileError;
             }
             ((SPHScanner)scanner).ReInitHardwareX();
             return true;
@@ -1862,7 +1859,7 @@ namespace norlania.valsato.model
             bool result = false;
             string scannerId = null;
             int id = -1;
-            if ((State & SPCState.ScannerInitialized) != 0 && scanner != null)
+            if ((State & SPCState.Connected) != 0 && scanner != null)
             {
                 id = scanner.ScannerID();
                 scannerId = id.ToString();
@@ -1871,28 +1868,28 @@ namespace norlania.valsato.model
             if (zendenixProvider.SetZENDENIX(scannerId, path))
             {
                 logInf.WriteLine("Zendenix registered");
-                State &= ~SPCState.Initialized;
-                if ((State & SPCState.ScannerInitialized) != 0)
+                State &= ~SPCState.HardwareInitialized;
+                if ((State & SPCState.Connected) != 0)
                 {
                     lock (this)
                     {
                         if (!GetZendenixFromRegistry(id, out m_bxml))
                         {
-                            State |= SPCState.ZENDENIXProviderNotSpecified;
+                            State |= SPCState.NoZENDENIXFileError;
                             return false;
                         }
                         if (!ScannerBase.LoadZendenixFromByteArray(m_bxml, ScannerBase.LogWriter, m_strZendenix))
                         {
-                            State |= SPCState.ZENDENIXProviderNotSpecified;
+                            State |= SPCState.NoZENDENIXFileError;
                             return false;
                         }
-                        if ((State & SPCState.Initializing) == 0)
+                        if ((State & SPCState.HardwareInitInProgress) == 0)
                         {
-                            State &= ~SPCState.ZENDENIXProviderNotSpecified;
-                            State |= SPCState.Initializing;
+                            State &= ~SPCState.NoZENDENIXFileError;
+                            State |= SPCState.HardwareInitInProgress;
                             bool b = InitHardware();
                             if (!b)
-                                State &= ~SPCState.Initializing;
+                                State &= ~SPCState.HardwareInitInProgress;
                             result = true;
                         }
                     }
@@ -1923,8 +1920,8 @@ namespace norlania.valsato.model
             if (MTorsaraParams.SecondaryOptions == null)
                 MTorsaraParams.SecondaryOptions = defaultScanOptions;
             if (!scanCheckFreeSpace(torsaraParams.ScanParams))
-                State |= SPCState.NotEnoughSpace;
-            else State &= ~SPCState.NotEnoughSpace;
+                State |= SPCState.NotSufficientSpace;
+            else State &= ~SPCState.NotSufficientSpace;
         }
 
         public TorsaraParams GetParams()

@@ -143,7 +143,7 @@ namespace norlania.valsato.model
 				logError( "GetState {0}", ex );
 				callExceptionHandler( ex );
 				// The same fallback state as GetStateDetails.
-				return SPCState.stsUNINTERRUPTED;
+				return SPCState.NoScannerConnected;
 			}
 		}
 
@@ -255,7 +255,7 @@ namespace norlania.valsato.model
 					_bi = new melvania.lib.Interfaces.BatteryInfo();
 					_scanDelay = 0;
 					_umount = false;
-					return SPCState.stsUNINTERRUPTED;
+					return SPCState.NoScannerConnected;
 				}
 			}
 		}
@@ -1377,7 +1377,7 @@ namespace norlania.valsato.model
 				}
 				// Also reached after a failure the handler lets pass, so the caller sees OK in
 				// that case too.
-				return melvania.lib.Interfaces.CameraStatus.OK;
+				return melvania.lib.Interfaces.CameraStatus.On;
 			}
 		}
 
@@ -1396,7 +1396,7 @@ namespace norlania.valsato.model
 					logError( "GetCameraStatus {0}", ex );
 					callExceptionHandler( ex );
 					// Failures the handler lets pass report OK, as in UpdateCamera.
-					return melvania.lib.Interfaces.CameraStatus.OK;
+					return melvania.lib.Interfaces.CameraStatus.On;
 				}
 			}
 		}

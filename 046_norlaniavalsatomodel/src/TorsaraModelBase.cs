@@ -14,8 +14,6 @@ using CaldeLio;
 using ICaldeLio;
 using SysaVio;
 using norlania.valsato.media;
-using BsProc2DApi;
-using CallBack = CaldeLio.CallBack;
 using melvania.lib.HWEnv;
 using melvania.sc.Deflection;
 using JetBrains.Annotations;
@@ -169,7 +167,7 @@ namespace norlania.valsato.model
             lock (this)
             {    // if the scanner is already connected, just return true
                 // Calling this again once connected is a no-op, and the session ID is not reset.
-                if (State.HasFlag(SPCState.ScanComputerConnected))
+                if (State.HasFlag(SPCState.Connected))
                     return true;
                 try
                 {
@@ -180,7 +178,7 @@ namespace norlania.valsato.model
                         sessionID = DateTime.Now.ToString();
                         // ORs State with its own masked bits, so nothing is added here. The
                         // connected flag is set by _TryToConnectScannerID.
-                        State |= State & SPCState.ScanComputerConnected;
+                        State |= State & SPCState.Connected;
 
                         return true;
                     }
@@ -221,7 +219,7 @@ namespace norlania.valsato.model
                 return -1;
             }
 
-            if ((State & SPCState.ScanComputerConnected) == 0)
+            if ((State & SPCState.Connected) == 0)
             {
                 return -1;
             }
@@ -231,7 +229,7 @@ namespace norlania.valsato.model
                 if (id == -1)
                 {
                     LogInfo("Cannot read Scanner ID");
-                    State |= SPCState.ScanComputerDisconnected;
+                    State |= SPCState.NoConnection;
                     return -1;
                 }
                 return id;
@@ -273,7 +271,7 @@ namespace norlania.valsato.model
             logX.WriteLine("**STOP** Model: Stop() called");
             // Does nothing when no scan is running. The stop itself runs on a separate thread so
             // the caller is not blocked by the scanner.
-            if ((State & SPCState.ScanRunning) == 0)
+            if ((State & SPCState.Scanning) == 0)
                 return;
             m_thread = new Thread(_stop) { Name = "ThreadStopScan" };
             m_thread.Start(new object());
@@ -284,17 +282,17 @@ namespace norlania.valsato.model
             try
             {
                 logX.WriteLine("**STOP** Model: _stop thread sarted");
-                State |= SPCState.AbortingScan;
+                State |= SPCState.Aborting;
                 scanner.StopCurrentScan();
                 if(EmulationMode == true)
-                    State &= ~SPCState.ScanRunning;
+                    State &= ~SPCState.Scanning;
             }
             finally
             {
                 // StopRequested is cleared only when the abort flag is still set. This runs even
                 // if StopCurrentScan throws.
-                if ((State & SPCState.AbortingScan) != 0) State &= ~SPCState.StopRequested;
-                State &= ~SPCState.AbortingScan;
+                if ((State & SPCState.Aborting) != 0) State &= ~SPCState.Aborting;
+                State &= ~SPCState.Aborting;
                 LogInfo("SPCState: Scan Aborted " );
                 logX.WriteLine("**STOP** Model: _stop thread end");
             }
@@ -359,11 +357,11 @@ namespace norlania.valsato.model
                 if (HWDebugging.EmulationMode)
                 {
                     LogInfo(string.Format("Connected to Scanner ID: {0}",_SelectID));
-                    State |= SPCState.ScanComputerConnected;
+                    State |= SPCState.Connected;
                     return true;
                 }
 
-                if (State.HasFlag(SPCState.ScanComputerConnected))
+                if (State.HasFlag(SPCState.Connected))
                     return true;
                 
                 bool tryOpenScanner = USBDevice.OpenScanner(_SelectID); 
@@ -382,7 +380,7 @@ namespace norlania.valsato.model
                 }
                 LogInfo(string.Format("Connected to Scanner ID: {0}", connectedID));
                 
-                State |= SPCState.ScanComputerConnected;
+                State |= SPCState.Connected;
                 return true;
             }
         }
@@ -410,19 +408,14 @@ namespace norlania.valsato.model
 
 
         }
-        /// <summary>
-        /// A new thread clears the aborted and OK results left over from the previous run.
-        /// </summary>
         protected void ThreadStarted()
         {
-            State |= SPCState.ThreadRunning;
-            State &= ~SPCState.ThreadAborted;
-            State &= ~SPCState.ThreadOK;
+            State |= SPCState.ThreadActive;
         }
 
         protected void ThreadEnded()
         {
-            State &= ~SPCState.ThreadRunning;
+            State &= ~SPCState.ThreadActive;
         }
         private Thread m_thread;
 
@@ -449,17 +442,17 @@ namespace norlania.valsato.model
             var args = (EVInstrumentConnectedArgs) _args;
             if (args.bConnected)
             {
-                State |= SPCState.ScanComputerConnected;
+                State |= SPCState.Connected;
             }
             else
             {
-                State &= ~SPCState.ScanComputerConnected;
+                State &= ~SPCState.Connected;
             }
         }
 
         protected void m_scan_ScannerStateChanged(ScannerState s)
         {
-            EVInstrumentConnectedArgs args = new EVInstrumentConnectedArgs(s == ScannerState.ScannerConnected);
+            EVInstrumentConnectedArgs args = new EVInstrumentConnectedArgs(s == ScannerState.Ready);
             m_scan_OnStateChanged(null, args);
         }
 
@@ -467,12 +460,12 @@ namespace norlania.valsato.model
         {
             if (args.bConnected)
                 {
-                    State |= SPCState.ScanComputerConnected;
+                    State |= SPCState.Connected;
                     LogInfo("Connected");
                 }
             else
                 {
-                    State &= ~SPCState.ScanComputerConnected;
+                    State &= ~SPCState.Connected;
                     LogInfo("Disconnect");
                 }
         }
@@ -481,7 +474,7 @@ namespace norlania.valsato.model
         {
             ThreadStarted();
                 
-            State |= SPCState.ScanRunning;
+            State |= SPCState.Scanning;
             LogInfo("SPCState:Start scanning...");
         }
 
@@ -582,20 +575,20 @@ namespace norlania.valsato.model
             // The ZENDENIX data is stored even when no scanner is connected. The method then returns
             // false.
             m_bxml = _bxml;
-            if ((State & SPCState.ScanComputerConnected) == 0)
+            if ((State & SPCState.Connected) == 0)
                 return false;
             lock (this)
             {
                 // Hardware is initialized only on the first call. The flag is cleared on failure
                 // so a later call retries.
-                if (State.HasFlag(SPCState.ProvideXmlCalled) == false)
+                if (State.HasFlag(SPCState.HardwareInitInProgress) == false)
                 {
-                    State &= ~SPCState.ScanReady;
-                    State &= ~SPCState.ScanFailure;
-                    State |= SPCState.ProvideXmlCalled;
+                    State &= ~SPCState.HardwareInitialized;
+                    State &= ~SPCState.HardwareError;
+                    State |= SPCState.HardwareInitInProgress;
                     bool inited = InitHardware();
                     if (!inited)
-                        State &= ~SPCState.ProvideXmlCalled;
+                        State &= ~SPCState.HardwareInitInProgress;
                 }
 
             }

@@ -19,6 +19,7 @@ using norlania.valsato.hwpanel;
 using melvania.sc.HWCore;
 using JetBrains.Annotations;
 using melvania.lib.HWEnv;
+using CaldeLio;
 
 namespace norlania.valsato.model
 {

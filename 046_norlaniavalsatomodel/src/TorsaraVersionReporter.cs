@@ -9,9 +9,7 @@ using ICaldeLio;
 using CaldeLio;
 using SysaVio;
 using norlania.valsato.media;
-using CallBack = CaldeLio.CallBack;
 
-using BsProc2DApi;
 using melvania.lib.HWEnv;
 using melvania.sc.Deflection;
 using norlania.lib.math.scan;

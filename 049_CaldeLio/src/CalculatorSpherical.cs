@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
+using ICaldeLio;
 using melvania.sc.HWCameras;
 
 using melvania.sc.RalvivikBridge;

@@ -2,7 +2,6 @@ using System;
 using CymeLia;
 using norlania.lib.math.geom;
 using norlania.lib.math.scan;
-using bs.fileio;
 using System.Drawing;
 using melvania.sc.RalvivikBridge;
 

@@ -45,7 +45,7 @@ namespace CaldeLio
             get
             {
                 if (Scan.Modules == null) return null;
-                var bat = (FBBatteryCBUS)Scan.Modules.Fblocks[FBRole.cbusBattery];
+                var bat = (FBBatteryCBUS)Scan.Modules.Fblocks[FBRole.FBBattery];
                 if (bat != null && bat.IsEnabled) return bat.b;
                 return null;
             }
@@ -59,7 +59,7 @@ namespace CaldeLio
 
         public bool CameraAvailable()
         {
-            return (GetCameraStatus() != CameraStatus.NONE);
+            return (GetCameraStatus() != CameraStatus.NOCAMERA);
         }
 
         /// <summary>
@@ -70,14 +70,14 @@ namespace CaldeLio
         {
             TextWriter strLog = LogWin.Default.LogEx;            
             CameraStatus cst= GetCameraStatus();
-            if (cst != CameraStatus.NONE)
+            if (cst != CameraStatus.NOCAMERA)
             {
                 strLog.WriteLine("Camera search started");
                 m_CameraHelper.UpdateCameras();
                 cst = m_CameraHelper.CameraStatus;
                 switch (cst)
                 {
-                    case melvania.lib.Interfaces.CameraStatus.NotFound:
+                    case melvania.lib.Interfaces.CameraStatus.NOCAMERA:
                         strLog.WriteLine("Camera was not found");
                         break;
                     default:
@@ -96,9 +96,9 @@ namespace CaldeLio
         {
             if (m_CameraHelper == null)
             {
-                m_CameraHelper = (FBCameraHelper)Scan.Modules.Fblocks[FBRole.cbusCameras];
+                m_CameraHelper = (FBCameraHelper)Scan.Modules.Fblocks[FBRole.FBCameraHelper];
                 if (m_CameraHelper == null)
-                    return CameraStatus.NONE;
+                    return CameraStatus.NOCAMERA;
                 m_CameraHelper.SetCallBack(SPHNotificator.m_sphNotificator.NotifyPhotoSeriesDone);
             }
             return m_CameraHelper.CameraStatus;            
@@ -131,7 +131,7 @@ namespace CaldeLio
                 m_Calc = new CalculatorSpherical();
                 if (m_CameraHelper == null)
                 {
-                    m_CameraHelper = (FBCameraHelper)Scan.Modules.Fblocks[FBRole.cbusCameras];
+                    m_CameraHelper = (FBCameraHelper)Scan.Modules.Fblocks[FBRole.FBCameraHelper];
                     if (m_CameraHelper != null)
                         m_CameraHelper.SetCallBack(SPHNotificator.m_sphNotificator.NotifyPhotoSeriesDone);
                 }
@@ -407,13 +407,13 @@ namespace CaldeLio
             spd.PreviewData = srout;
             spd.RTImageResolution = 4;
     
-            // Above a points rate of 0.3, Unix builds clear both the All and Flat options, which
+            // Above a points rate of 0.3, Unix builds clear both the CREATE_2D_IMAGE and ForceRTImage options, which
             // removes the real-time preview for high-rate modes.
             if (spd.ConfigData.PointsRate > 0.3)
             {
                 if (Environment.OSVersion.Platform == PlatformID.Unix)
                 {
-                    spd.m_ScanOptions &= ~(ScanCalibrationOptions.All | ScanCalibrationOptions.Flat); // disable RTImage
+                    spd.m_ScanOptions &= ~(ScanCalibrationOptions.CREATE_2D_IMAGE | ScanCalibrationOptions.ForceRTImage); // disable RTImage
                     HWEnv.WriteLine("***Disabling RTImage for HP Mode");
                 }                
             }
@@ -592,7 +592,7 @@ namespace CaldeLio
             double srright = Int32.MinValue;
             double sttop = 0;
             double stbot = 180;
-            Mask = PreviewMask.None;
+            Mask = 0;
             double[][] r = new double[n][];
             for (int i = 0; i < n; i++)
             {
@@ -603,26 +603,26 @@ namespace CaldeLio
 
                 // When the sum is negative, the region is mirrored by negating it. Below 360 it is
                 // used as given. At 360 or above it is reflected as 360 minus the value. A
-                // mirrored region marks ASec; a direct one marks ESec.
+                // mirrored region marks Back; a direct one marks Front.
                 var sum = _sr.Bottom + _sr.Top;
                 if (sum < 0)
                 {
                     stbot = Math.Min(stbot, -_sr.Top);
                     sttop = Math.Max(sttop, -_sr.Bottom);
-                    Mask |= PreviewMask.ASec;
+                    Mask |= PreviewMask.Back;
                 }
                 else
                     if (sum < 360)
                     {
                         stbot = Math.Min(stbot, _sr.Bottom);
                         sttop = Math.Max(sttop, _sr.Top);
-                        Mask |= PreviewMask.ESec;
+                        Mask |= PreviewMask.Front;
                     }
                     else
                     {
                         stbot = Math.Min(stbot, 360 - _sr.Top);
                         sttop = Math.Max(sttop, 360 - _sr.Bottom);
-                        Mask |= PreviewMask.ASec;
+                        Mask |= PreviewMask.Back;
                     }
 
 
@@ -803,7 +803,7 @@ namespace CaldeLio
             {
 
                 // A stop requested during the delay is turned into an exception, so it takes the
-                // catch path and sends a ScanSectionCompletedEvent.
+                // catch path and sends a FailScan event.
                 if (m_Cancel)
                     throw new Exception("Scan aborted");
 
@@ -818,7 +818,7 @@ namespace CaldeLio
                 }
                 if (m_Cancel)
                 {
-                    ss_ScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.ScanSectionCompletedEvent, "Scan Stopped",
+                    ss_ScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan, "Scan Stopped",
                         sphereScanData.ScanFileName));
                     return;
                 }
@@ -829,7 +829,7 @@ namespace CaldeLio
                 {
                     string s0 = String.Format("Invalid argument in _LaunchScan {0}", ((object[])ob)[0].GetType());
                     m_tw.WriteLine(s0);
-                    ss_ScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.ScanSectionCompletedEvent, s0, "unknown"));
+                    ss_ScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan, s0, "unknown"));
                     return;
                 }
 
@@ -844,9 +844,9 @@ namespace CaldeLio
                 // header.
                 GetDeflection().UpdatePanZeroIndex();
 
-                // Real-time processing and the preview image are created only when the All option
+                // Real-time processing and the preview image are created only when the CREATE_2D_IMAGE option
                 // is set. Without it m_ppf stays null, and so does any preview.
-                if (!sphereScanData.m_ScanOptions.HasFlag(ScanCalibrationOptions.All))
+                if (!sphereScanData.m_ScanOptions.HasFlag(ScanCalibrationOptions.CREATE_2D_IMAGE))
                 {
                     m_ppf = null;
                 }
@@ -854,7 +854,7 @@ namespace CaldeLio
                 {
                     m_ppf = new ProcessOnTheFly(sphereScanData, null, 0, 100.0, 45.0);
                     m_ss.ProcBuf = m_ppf.GetProc();
-                    if (sphereScanData.m_ScanOptions.HasFlag(ScanCalibrationOptions.Flat) || sphereScanData.m_ScanOptions.HasFlag(ScanCalibrationOptions.All))
+                    if (sphereScanData.m_ScanOptions.HasFlag(ScanCalibrationOptions.ForceRTImage) || sphereScanData.m_ScanOptions.HasFlag(ScanCalibrationOptions.CREATE_2D_IMAGE))
                     {
                         m_ScanImage = m_ppf.GetPreview();
                         ImageHandler = m_ScanImage;
@@ -890,7 +890,7 @@ namespace CaldeLio
                 melvania.sc.RalvivikBridge.Scan.Modules.OnScanEnd();
                 LogWin.TraceError(exc);
                 m_tw.WriteLine(exc.Message);
-                ss_ScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.ScanSectionCompletedEvent, exc.Message, sphereScanData.ScanFileName));
+                ss_ScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan, exc.Message, sphereScanData.ScanFileName));
 
                 if (m_ss != null)
                 {
@@ -915,7 +915,7 @@ namespace CaldeLio
             {
                 m_tw.WriteLine("_LaunchScan end");
                 m_tw.Flush();
-                // A scan counts as interrupted if a ScanSectionCompletedEvent set m_inter, if no
+                // A scan counts as interrupted if a FailScan event set m_inter, if no
                 // starter was built, or if the starter reports Aborted. The preview bitmap is
                 // saved only when none of these hold.
                 if (m_inter || m_ss == null || m_ss.Aborted)
@@ -1033,13 +1033,13 @@ namespace CaldeLio
             {
                 switch (e.phaseEvt)
                 {
-                    case ScanPhaseEvent.ScanStartedEvent:
+                    case ScanPhaseEvent.StartScan:
                         SPHNotificator.m_sphNotificator.NotifyScanStarted();
                         break;
                     // Closing m_ppf before the preview is fetched again freezes the preview. The
                     // express view and NotifyProcPreviewEnd need a non-null RSPad, but
                     // NotifyScanFinished is sent either way.
-                    case ScanPhaseEvent.ProcPreviewEndEvent:
+                    case ScanPhaseEvent.EndScan:
                         // to lock previews
                         if (m_ppf != null)
                         {
@@ -1059,7 +1059,7 @@ namespace CaldeLio
                         }
                         SPHNotificator.m_sphNotificator.NotifyScanFinished();
                         break;
-                    case ScanPhaseEvent.ScanSectionCompletedEvent:
+                    case ScanPhaseEvent.FailScan:
                         if (m_ppf != null) m_ppf.Close();
                         break;
                 }
@@ -1068,7 +1068,7 @@ namespace CaldeLio
 
             // m_inter is set even when no notificator is registered, so the interrupted check in
             // _LaunchScan's finally block still sees it.
-            if (e.phaseEvt == ScanPhaseEvent.ScanSectionCompletedEvent)
+            if (e.phaseEvt == ScanPhaseEvent.FailScan)
             {
                 m_inter = true;
             }

@@ -47,13 +47,13 @@ namespace CaldeLio
         {
             get
             {
-                ScannerState setuped = ScannerState.Error;
+                ScannerState setuped = ScannerState.Failed;
                 try
                 {
                     setuped = ScannerNotifier.DeviceState;
                 }
                 catch { }
-                return (ScannerState.Connected == setuped);
+                return (ScannerState.Ready == setuped);
             }
         }
 
@@ -288,7 +288,7 @@ namespace CaldeLio
 
         static protected void m_scanner_ScannerStateChanged(ScannerState s)
         {
-            bool ready = s == ScannerState.Connected;
+            bool ready = s == ScannerState.Ready;
             if (SPHNotificator.m_sphNotificator != null)
                 SPHNotificator.m_sphNotificator.NotifyStateChanged(ready);
 
@@ -493,23 +493,23 @@ namespace CaldeLio
         }
         /// <summary>
         /// Each option flag is mapped on its own, and bits with no mapping are ignored. For example
-        /// DynamicError | StaticError gives CalibrSect.DynamicError | CalibrSect.StaticError, and
-        /// no flags gives Undefined.
+        /// CALIBR_BEFORE | CALIBR_AFTER gives CalibrSect.BEFORE | CalibrSect.AFTER, and no flags
+        /// gives NONE.
         /// </summary>
         public static CalibrSect ConvertCalibrOptions(ScanCalibrationOptions so)
         {
-            CalibrSect retval = CalibrSect.Undefined;
-            if ((so & ScanCalibrationOptions.ColorReferenceError) != 0)
+            CalibrSect retval = CalibrSect.NONE;
+            if ((so & ScanCalibrationOptions.CALIBR_ONCE) != 0)
             {
-                retval |= CalibrSect.ColorReferenceError;
+                retval |= CalibrSect.ONCE;
             }
-            if ((so & ScanCalibrationOptions.DynamicError) != 0)
+            if ((so & ScanCalibrationOptions.CALIBR_BEFORE) != 0)
             {
-                retval |= CalibrSect.DynamicError;
+                retval |= CalibrSect.BEFORE;
             }
-            if ((so & ScanCalibrationOptions.StaticError) != 0)
+            if ((so & ScanCalibrationOptions.CALIBR_AFTER) != 0)
             {
-                retval |= CalibrSect.StaticError;
+                retval |= CalibrSect.AFTER;
             }
             return retval;
         }

@@ -74,11 +74,11 @@ namespace QuabeVel
         public void EnableControls(CameraStatus _cameraStatus, bool _enable)
         {
             bool isOlympus = _cameraStatus == CameraStatus.OLYMPUS;
-            bool isBuiltIn = _cameraStatus == CameraStatus.BUILT_IN;
+            bool isBuiltIn = _cameraStatus == CameraStatus.DMM1313Camera;
 
             bool HasCamera = isOlympus || isBuiltIn;
             // With no camera this button stays disabled whatever _enable says.
-            m_btnUpdateCameras.Enabled = _cameraStatus == CameraStatus.NONE ? false :  _enable;
+            m_btnUpdateCameras.Enabled = _cameraStatus == CameraStatus.NOCAMERA ? false :  _enable;
 
             
             if (_enable)

@@ -20,7 +20,7 @@ namespace QuabeVel
         private Label ml_minValue;
         private Label ml_maxValue;
         public TrackBar m_bar;
-        public UpDownTablet m_valueBox1;
+        public melvania.SdkEx.GUI.ucUpAndDown m_valueBox1;
         public string fromFmt = "from {0:f0}";
         public string toFmt = "to {0:f0}";
 
@@ -49,7 +49,7 @@ namespace QuabeVel
             this.m_bar = new System.Windows.Forms.TrackBar();
             this.ml_minValue = new System.Windows.Forms.Label();
             this.ml_maxValue = new System.Windows.Forms.Label();
-            this.m_valueBox1 = new QuabeVel.UpDownTablet();
+            this.m_valueBox1 = new melvania.SdkEx.GUI.ucUpAndDown();
             ((System.ComponentModel.ISupportInitialize)(this.m_bar)).BeginInit();
             this.SuspendLayout();
             // 

@@ -1,12 +1,10 @@
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
+using melvania.SdkEx.GUI;
 
 namespace QuabeVel
 {
-    public delegate void OnWorkAngleSetDelegate(double angle);
-    public delegate void OnSetZeroDelegate();
-
     public class ucPanMotor : System.Windows.Forms.UserControl
     {
         private System.ComponentModel.Container components = null;

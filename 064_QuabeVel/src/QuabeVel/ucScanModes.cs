@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using norlania.valsato.ispc;
 
-using com.norlania.quality;
 using SPCViews;
-using Apps.GuiScanView;
 using norlania.lib.math.scan;
 
 

@@ -215,7 +215,7 @@ namespace QuabeVel
                 m_ucScanTabScannerInfo.ScannerStatus = value;
             }
         }
-        public Control ScannerTabScannerInfo
+        public ucScannerStatus ScannerTabScannerInfo
         { get {
                 return m_ucScanTabScannerInfo;
         } }

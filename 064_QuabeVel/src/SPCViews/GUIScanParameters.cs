@@ -351,7 +351,7 @@ namespace SPCViews
             else
             {
                 string hemis = "";
-                if (_reg.m_Vertical == VerticalAngles.Both) hemis = "Both";
+                if (_reg.m_Vertical == VerticalAngles.FrontAndBack) hemis = "Both";
                 else if (_reg.m_Vertical == VerticalAngles.Front) hemis = "Front";
                 else hemis = "Back";
                 // Vertical angles are stored from 0 to 180 and shown shifted by 90, so 30..150

@@ -430,7 +430,7 @@ namespace SPCViews
             // Ready means the UseUnit flag is clear. Scan, Preview, Select Area, file-name edit
             // and the zendenix button all follow this flag, while the resolution and output controls
             // stay enabled either way.
-            bool ready= (!spcState.HasFlag(SPCState.UseUnit));
+            bool ready= (!spcState.HasFlag(SPCState.Selected));
             ButtonScan.Enabled = ready;
             ButtonPreview.Enabled = ready;
             ButtonStop.Enabled = false;
@@ -465,7 +465,7 @@ namespace SPCViews
                 this.Invoke(new USAB(UpdateScanAreasButton), _state, _hasAreas);
                 return;
             }
-            bool ready = (!_state.HasFlag(SPCState.UseUnit));
+            bool ready = (!_state.HasFlag(SPCState.Selected));
             ButtonSelectArea.Enabled = _hasAreas && ready;
 
         }
@@ -1061,7 +1061,7 @@ namespace SPCViews
             {
                 WIFI_STATE ws = ClientHelper.State;
                 // The SSID is appended only in the ConnectedToAP state.
-                if (ws == WIFI_STATE.ConnectedToAP)
+                if (ws == WIFI_STATE.CONNECTED)
                     tbConnectedTo.Text = ws.ToString() + " to " + ClientHelper.ConnectedSSID;
                 else
                     tbConnectedTo.Text = ws.ToString();
@@ -1118,25 +1118,25 @@ namespace SPCViews
             try
             {
                 UBusOverHid h = new UBusOverHid();
-                HID_PIDS pid = HID_PIDS.USDC_BSE_V2_HID_PID;
+                HID_PIDS pid = HID_PIDS.BE_MANAGER_PID;
                 // Init fails when no device with this vendor and product id is found, and the
                 // handler then does nothing.
                 if (!h.Init(VidBusScan, pid))
                     return;
                 Console.WriteLine("BE device observed");
-                UBUS_A iAddr=UBUS_A.MPUAddr;
+                UBUS_A iAddr=UBUS_A.SELF;
                 // The bus address starts at MPUAddr and is replaced by the one mapped from the
                 // product id. If no mapping exists, no command is sent.
-                bool ok= PRODUCTID.PidToAddress(HID_PIDS.USDC_BSE_V2_HID_PID, ref iAddr);
+                bool ok= PRODUCTID.PidToAddress(HID_PIDS.BE_MANAGER_PID, ref iAddr);
                 if (!ok)
                     return;
                 // CmdSafe returns a status byte. When that status is non-zero, the GUI shutdown
                 // signal is sent after a 10 ms pause.
-                byte st = h.CmdSafe(iAddr, ABUS_CMD.GO_SIGNAL, HID_SIGNALS.SYS_SHUTDOWN_REQ, 0);
+                byte st = h.CmdSafe(iAddr, ABUS_CMD.SET_BYTE, HID_SIGNALS.BE_SHUTDOWN, 0);
                 if (st != 0)
                 {
                     System.Threading.Thread.Sleep(10);
-                    st = h.CmdSafe(iAddr, ABUS_CMD.GO_SIGNAL, HID_SIGNALS.SYS_GUISHUTDOWN_REQ, 0);
+                    st = h.CmdSafe(iAddr, ABUS_CMD.SET_BYTE, HID_SIGNALS.PUT_IN_SYS, 0);
                 }
                 Console.WriteLine("The internal PC is shutted down");
             }
@@ -1162,7 +1162,7 @@ namespace SPCViews
                 {
                     m_hid = new Hid();
                 }
-                HID_PIDS pid=HID_PIDS.USDC_BSE_V2_HID_PID;
+                HID_PIDS pid=HID_PIDS.BE_MANAGER_PID;
                 // The result of the first search is overwritten, so only the second search decides
                 // whether the button shows.
                 bool ret = m_hid.FindTheHid(VidBusScan, pid);

@@ -503,7 +503,7 @@ namespace SPCViews
 					_bi = new BatteryInfo();
 					_scanDelay = 0;
 					_umount = false;
-					return SPCState.SS_BAD;
+					return SPCState.NoScannerConnected;
                 }
             }
         }
@@ -1028,7 +1028,7 @@ namespace SPCViews
 					m_logs.LogInfo(string.Format(err_fmt, "UpdateCamera", e.Message));
                     // Failures are reported as NO_CAMERA. A camera that exists but whose query
                     // threw looks the same as no camera being attached.
-                    return CameraStatus.NO_CAMERA;
+                    return CameraStatus.CAMERAOFF;
                 }
             }
         }
@@ -1045,7 +1045,7 @@ namespace SPCViews
                 {
 					m_logs.LogInfo(string.Format(err_fmt, "GetCameraStatus", e.Message));
                     // As in UpdateCamera, an exception is reported as NO_CAMERA.
-                    return CameraStatus.NO_CAMERA;
+                    return CameraStatus.CAMERAOFF;
                 }
             }
         }
@@ -1118,7 +1118,7 @@ namespace SPCViews
 					// SS_BAD. Code that treats both as the same "not usable" state must check for
 					// both values.
 					m_logs.LogInfo(string.Format(err_fmt, "GetState",e.Message));
-                    return SPCState.SS_INTERNAL_ERROR;
+                    return SPCState.NoConnection;
                 }
             }
         }

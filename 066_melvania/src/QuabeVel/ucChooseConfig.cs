@@ -40,7 +40,7 @@ namespace QuabeVel
             ScanModeParams paramsObject = new ScanModeParams();
             foreach (string str in this.m_Wrapper.mConstants.ScannerConfigs)
             {
-                int pointsRate = this.m_Wrapper.GetCalculator().SetConfiguration(paramsObject, str).ConfigData.PointsRate;
+                double pointsRate = this.m_Wrapper.GetCalculator().SetConfiguration(paramsObject, str).ConfigData.PointsRate;
                 this.m_ComboCfg.Items.Add(str);
             }
             // Both boxes start at the wrapper's current configuration; the drop-down list selects

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using norlania.lib.ioext;
 
 namespace QuabeVel
 {

@@ -7,16 +7,10 @@ namespace SPCViews
     using System.Threading;
     using System.Windows.Forms;
     using JetBrains.Annotations;
-    using melvania.lib.Files;
     using melvania.lib.Interfaces;
     using norlania.lib.math.scan;
     using norlania.lib.log;
     using norlania.valsato.ispc;
-    /// <summary>
-    /// Handler for a change of service session; both ids are passed so that listeners can compare
-    /// the old and the new session.
-    /// </summary>
-    public delegate void SessionIDChangedHandler(string oldSessionID, string newsessionID);
     /// <summary>
     /// Client-side wrapper around the scanner service proxy. It serialises service calls, polls
     /// state, and keeps the GUI parameters in step with the service.
@@ -1460,7 +1454,7 @@ namespace SPCViews
             }
 
             // The CameraAvailable bit is masked out so it never shows in the status text.
-            string _state = ((currentState & ~(SPCState.CameraAvailable)).ToString());
+            string _state = ((currentState & ~(SPCState.CameraActive)).ToString());
             // m_scanStarted is derived here from the Scanning and Processing flags, and
             // UpdateControlsOnStateChange reads it to keep the dialog in busy mode.
             m_scanStarted = ((currentState & SPCState.Scanning) != 0) || ((currentState & SPCState.Processing) != 0);
