@@ -1988,7 +1988,7 @@ namespace norlania.valsato.model
             if (Bat != null)
                 _bi = Bat.FillBatteryInfo();
             else
-                _bi = default(BatteryInfo);
+                _bi = new BatteryInfo();
             if (_bi.InUse && _bi.TimeToEmpty / 60.0 < MTorsaraParams.BatteryWarningTime)
                 State |= SPCState.BatteryLow;
             else
