@@ -1,0 +1,252 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Text;
+using System.Threading;
+using ICaldeLio;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
+using melvania.lib.StreamFormats;
+using melvania.sc.Deflection;
+using melvania.sc.RalvivikBridge;
+using melvania.sc.ScanLib;
+using melvania.sc.ScanStreaming;
+using norlania.lib.math;
+using norlania.lib.math.io;
+using norlania.lib.math.scan;
+using norlania.valsato.ispc;
+using Xunit;
+
+namespace melvania.Tests
+{
+    /// <summary>
+    /// The scanner's server (TorsaraHost) started as a program on a free local port, in the
+    /// hardware layer's emulation, the scanner's head stream replayed from a file; called through
+    /// the client's own proxies (ClientHelper) as RalvivikClient calls it.
+    /// </summary>
+    [Collection("Scanner hardware")]
+    public class RemoteScannerTests : IDisposable
+    {
+        readonly string m_dir = Path.Combine(Path.GetTempPath(), "remote-" + Guid.NewGuid().ToString("N"));
+        readonly StringBuilder m_out = new StringBuilder();
+        Process m_server;
+
+        /// <summary>
+        /// Writes the server's settings (emulation, scanner id, replayed stream) and starts it on a
+        /// free port; the client helper connects to it at 127.0.0.1 by its switches.
+        /// </summary>
+        ISPCModel Start(int id, string stream = null)
+        {
+            Directory.CreateDirectory(m_dir);
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TorsaraHost.exe");
+            File.WriteAllText(exe + ".config", "<configuration><appSettings>"
+                + "<add key=\"SDK.EmulationMode\" value=\"true\" />"
+                + "<add key=\"SDK.EmulationScannerID\" value=\"" + id + "\" />"
+                + "<add key=\"Camera.Delay\" value=\"0\" />"
+                + (stream == null ? "" : "<add key=\"SDK.StreamFromFile\" value=\"true\" /><add key=\"SDK.EmulationC3DFile\" value=\"" + stream + "\" />")
+                + "</appSettings></configuration>");
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int index = ((IPEndPoint)l.LocalEndpoint).Port - ClientHelper.BasePort;
+            l.Stop();
+            var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + exe + "\" PortIndex=" + index)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            m_server = Process.Start(psi);
+            m_server.OutputDataReceived += (s, e) => { lock (m_out) m_out.AppendLine(e.Data); };
+            m_server.ErrorDataReceived += (s, e) => { lock (m_out) m_out.AppendLine(e.Data); };
+            m_server.BeginOutputReadLine();
+            m_server.BeginErrorReadLine();
+
+            m_url = "http://127.0.0.1:" + (ClientHelper.BasePort + index);
+            m_suffix = index.ToString();
+            for (int i = 0; i < 60; i++)
+            {
+                try
+                {
+                    ISPCModel model = Proxy<ISPCModel>("/ScanService", new CustomHttpBinding { MaxMessageSize = 16777216 });
+                    model.GetState();
+                    return model;
+                }
+                catch (CommunicationException)
+                {
+                }
+                Assert.False(m_server.HasExited, Output);
+                Thread.Sleep(500);
+            }
+            throw new TimeoutException("server did not answer: " + Output);
+        }
+
+        string m_url, m_suffix;
+
+        /// <summary>
+        /// A channel to one of the server's services, as ClientHelper builds it for the client.
+        /// </summary>
+        T Proxy<T>(string service, Binding binding)
+        {
+            return new ChannelFactory<T>(binding, new EndpointAddress(m_url + service + m_suffix)).CreateChannel();
+        }
+
+        string Output { get { lock (m_out) return m_out.ToString(); } }
+
+        static bool WaitFor(ISPCModel model, Func<SPCState, bool> cond, int seconds = 60)
+        {
+            for (int i = 0; i < seconds * 10; i++)
+            {
+                if (cond(model.GetState()))
+                    return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The emulated scanner's parameter file in the scanner registry the server reads.
+        /// </summary>
+        static void Registered(string zendenix)
+        {
+            var env = new melvania.lib.Gen.EnvironmentDescriptionTorsaraDesktop();
+            var reg = new melvania.sc.registry.DeviceRegistryManager(TextWriter.Null, env);
+            reg.AddScanner(new melvania.sc.registry.ScannerType { id = "4721", name = "NORLANIA-SC", type = "Torsara",
+                ScannerBaseConfig = new melvania.sc.registry.RsFileType { file = zendenix } }, TextWriter.Null);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", zendenix), Path.Combine(env.RegistryFolderPath, zendenix), true);
+            reg.Save();
+        }
+
+        public void Dispose()
+        {
+            if (m_server != null && !m_server.HasExited)
+            {
+                m_server.Kill();
+                m_server.WaitForExit(10000);
+            }
+            if (Directory.Exists(m_dir))
+                Directory.Delete(m_dir, true);
+        }
+
+        [Fact]
+        public void ServerAnswersTheInterfaceVersionTheClientRequires()
+        {
+            ISPCModel model = Start(5010);
+            var version = Proxy<ITorsaraVersionReporter>("/TorsaraVersion", new BasicHttpBinding());
+            Assert.Equal(TorsaraInterfaceVersionStatic.InterfaceVersion, version.InterfaceVersion());
+            Assert.True(model.GetState().HasFlag(SPCState.Connected), Output);
+        }
+
+        [Fact]
+        public void UpdatedParameterFileInitializesTheEmulatedScanner()
+        {
+            // scanner.zendenix, ScannerId 4711, as the client's Options "Update ZENDENIX" hands it
+            // to a server on this machine.
+            ISPCModel model = Start(4711);
+            string fn = Path.Combine(m_dir, "scanner.zendenix");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scanner.zendenix"), fn);
+            Assert.True(model.RegisterZendenixFile(fn), Output);
+            Assert.False(model.GetState().HasFlag(SPCState.NoZENDENIXFileError), Output);
+            Assert.Contains("Zendenix registered", Output);
+            string registered = melvania.sc.registry.getrpr.GetScannerParamsFile("4711", TextWriter.Null);
+            Assert.Equal(File.ReadAllText(fn), File.ReadAllText(registered));
+        }
+
+        [Fact]
+        public void CalculatorServiceAnswersTheClientsEstimation()
+        {
+            Registered("scan.zendenix");
+            ISPCModel model = Start(4721);
+            Assert.True(WaitFor(model, s => s.HasFlag(SPCState.HardwareInitialized)), model.GetState() + Output);
+            model.CreateCalculator();
+            IScannerCalculator calc = Proxy<IScannerCalculator>("/CalculatorService", new BasicHttpBinding());
+            var regs = new double[] { 10, 20, 45, 135 };
+            ScanModeParams mode = calc.SetConfiguration(new ScanModeParams { HDens = 2, VDens = 2, ScanRegions = regs }, model.GetScannerDefaultConfig());
+            mode.ScanRegions = regs;
+            double time, size;
+            long n;
+            calc.GetScanEstimations(ref mode, out time, out n, out size);
+            Assert.True(n > 0 && time > 0 && size > 0);
+            Assert.Equal(SphericalScanData.NPointsStatic(new SphericalAreas(ZPolygon.FromArray(regs).ToDoubleArray()), mode), n);
+        }
+
+        /// <summary>
+        /// The head stream of a 10 x 90 degree area at 2 x 2 points per degree, written the way
+        /// the recorder writes it, for the emulated scanner to replay.
+        /// </summary>
+        string WriteStream()
+        {
+            Directory.CreateDirectory(m_dir);
+            string stream = Path.Combine(m_dir, "head.dat");
+            HWDebugging.EmulationMode = true;
+            HWDebugging.CameraDelay = 0;
+            Assert.True(ScannerEnv.SetPrvContent(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scan.zendenix"))));
+            ScannerLibBase.InitScannerLib();
+            ScannerLibBase.InitErrorHandler = new ErrorHandler();
+            Assert.True(new ScannerLibBase().InitParameters(new DeflectionModuleManagerBuilder()));
+            try
+            {
+                IEncoderData enc = ScannerEnv.OpModes.GetEncoderData();
+                var recs = SyntheticStream.Scan(1024, enc.EncMirror, enc.EncPan, 21, 720, 16, 10, 20.5,
+                    (c, i) => new short[] { 0, 2000, 2000, 0, 0, 0, 2000, 2000, 0, 4000 });
+                new StreamWriteSegment(new SampleChain(SyntheticStream.Descriptor(1024, enc.EncMirror, enc.EncPan),
+                    SyntheticStream.Words(recs), 0x10000), stream).RunSyncForced();
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+            return stream;
+        }
+
+        [Fact]
+        public void PreviewAndScanBringThePictureBackAndStopEndsADelayedScan()
+        {
+            Registered("scan.zendenix");
+            ISPCModel model = Start(4721, WriteStream());
+            Assert.True(WaitFor(model, s => s.HasFlag(SPCState.HardwareInitialized)), model.GetState() + Output);
+            var mode = new ScanModeParams { HDens = 2, VDens = 2, ScanRegions = new double[] { 10, 20, 45, 135 },
+                ConfigurationName = model.GetScannerDefaultConfig(), IsPreview = true };
+
+            Assert.True(model.Scan(mode), Output);
+            Assert.True(WaitFor(model, s => s.HasFlag(SPCState.Scanned) && !s.HasFlag(SPCState.Scanning)), model.GetState() + Output);
+            int nx, ny, f, b;
+            Assert.True(model.GetImageSize(out nx, out ny, out f, out b));
+            Assert.Equal(40, nx);
+            int nlines;
+            bool closed;
+            model.GetImageCurrentNLines(out nlines, out closed);
+            Assert.True(closed && nlines > 0, nlines + " lines");
+            double[] xs;
+            byte[][] lines;
+            model.GetNCompressedRawScanLines(0, nlines, out xs, out lines);
+            int lit = 0;
+            foreach (byte[] l in lines)
+                foreach (short a in CompressAmpBuf.Uncompress(l))
+                    if (a > 0) lit++;
+            Assert.True(lit > nlines * ny / 2, lit + " lit points");
+
+            mode.IsPreview = false;
+            model.NewScan();
+            Assert.True(model.Scan(mode), Output);
+            Assert.True(WaitFor(model, s => s.HasFlag(SPCState.Scanned) && !s.HasFlag(SPCState.Scanning)), model.GetState() + Output);
+            Assert.True(File.Exists(Path.Combine(model.GetScanDirectory(), model.GetScanFileName())) || Directory.GetFiles(model.GetScanDirectory(), "*.c3d").Length > 0);
+
+            TorsaraParams prm = model.GetParams();
+            prm.SecondaryOptions.ScanDelay = 30;
+            prm.SecondaryOptions.ScanDelayOn = true;
+            long ts;
+            model.SetParams(prm, "test", out ts);
+            model.NewScan();
+            Assert.True(model.Scan(mode), Output);
+            Thread.Sleep(1500);
+            model.Stop();
+            Assert.True(WaitFor(model, s => !s.HasFlag(SPCState.Scanning), 20), model.GetState() + Output);
+            Assert.False(model.GetState().HasFlag(SPCState.Scanned));
+            Assert.Contains("Scan Stopped", Output);
+        }
+    }
+}
