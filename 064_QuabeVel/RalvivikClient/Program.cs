@@ -1,7 +1,9 @@
 using System;
 using System.Windows.Forms;
+using melvania.lib.Gen;
 using norlania.lib.log;
 using norlania.valsato.ispc;
+using norlania.valsato.registry;
 using SPCViews;
 
 namespace RalvivikClient
@@ -16,6 +18,7 @@ namespace RalvivikClient
         {
             int portIndex;
             ClientHelper.InitializeClientHelper(ref args, Console.Out, out portIndex);
+            ParamsHelper.SEnvironment = new EnvironmentDescriptionTorsaraDesktop();
             var logs = new FormLogs { logInf = Console.Out };
             var form = new SPCFormManager { _mFormLogs = logs, IsRemote = !ClientHelper.IsLocalHost() };
             SPCFormManager.Inst = form;
