@@ -35,6 +35,13 @@ namespace melvania.lib.Winc
         public void AddToolWindow(Control win)
         {
             win.Dock = DockStyle.Top;
+            // a form (DxForm's property pages) is hosted as a child window
+            Form form = win as Form;
+            if (form != null)
+            {
+                form.TopLevel = false;
+                form.Visible = true;
+            }
             m_pages.Controls.Add(win);
             // docking goes from the last control to the first: the newest one comes to the front
             // so that it docks below the earlier ones

@@ -195,6 +195,64 @@ namespace melvania.Tests
             finally { answer.Dispose(); view.Dispose(); File.Delete(fn); }
         }
 
+        // a mesh file in the indexed-polygon layout RalvivikEdit reads: a square 2 m wide at z = 5 m
+        static string QuadMesh()
+        {
+            string fn = Path.Combine(Path.GetTempPath(), "quad-" + Guid.NewGuid().ToString("N") + ".msh");
+            using (var bw = new BinaryWriter(File.Create(fn)))
+            {
+                bw.Write(4); bw.Write(5);
+                foreach (float[] p in new[] { new[] { -1000f, -1000f }, new[] { 1000f, -1000f }, new[] { 1000f, 1000f }, new[] { -1000f, 1000f } })
+                { bw.Write(p[0]); bw.Write(p[1]); bw.Write(5000f); }
+                foreach (int i in new[] { 0, 1, 2, 3, -1 }) bw.Write(i);
+            }
+            return fn;
+        }
+
+        static void Click(Control c, Vector3 px)
+        {
+            typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(px.X), (int)Math.Round(px.Y), 0) });
+        }
+
+        [Fact]
+        public void ThePickPageReportsTheCoordinatesOfThePickedPoint()
+        {
+            melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxForm).Assembly, "PrefDescr.xml");
+            var prefs = new melvania.lib.RSParm.RootVParams();
+            prefs.SubSections.NAdd("DxForm", null);
+            prefs.SubSections.NAdd("LV_ColumnsWidth", null);
+            foreach (string k in new[] { "SplitPosition", "WindowWidth", "WindowHeight", "WindowTop", "WindowLeft" })
+                prefs.GetSection("DxForm").Set(k, k == "WindowHeight" ? 700 : 900);
+            melvania.lib.Winc.Preferences.Prefs = prefs;
+            string fn = QuadMesh();
+            var form = new melvania.rs.DxMesh.DxForm();
+            string report = null;
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is StringInfoDlg) { report = ((StringInfoDlg)f).Info; f.Close(); break; }
+            };
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, fn, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true,
+                    norlania.lib.math.geom.Matr.Identity, Color.Yellow));
+                DXControl dx = form.m_dxCtrl;
+                dx.ForceInit();
+                dx.Scene.FullRender();
+                dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                form.PickMode = true;   // the toolbar's pick button
+                answer.Start();
+                // a click near the corner (1000, 1000, 5000) picks it: the report gives (-X, Y, Z) in metres
+                Click(dx, dx.Scene.ProjectPoint(new Vector3(990, 980, 5000), Matrix.Identity));
+                Assert.StartsWith("Point(-1.000,1.000,5.000)", report);
+            }
+            finally { answer.Dispose(); form.Dispose(); File.Delete(fn); }
+        }
+
         static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
         {
             foreach (Control k in c.Controls)

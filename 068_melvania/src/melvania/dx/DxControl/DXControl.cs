@@ -52,7 +52,7 @@ namespace melvania.dx.DxControl
 		public System.Windows.Forms.ToolStrip ts_pos;
 		public System.Windows.Forms.ToolStripButton tsb_persp;
 		public System.Windows.Forms.ToolStripButton tsb_ortho;
-		public System.Windows.Forms.ToolStripButton tsb_PointnRotate;
+		public System.Windows.Forms.ToolStripButton tsb_PointnRotate = new System.Windows.Forms.ToolStripButton();
 		private System.Windows.Forms.ToolStrip ts_centre;
 		private System.Windows.Forms.ToolStripButton tsb_centre;
 		private System.Windows.Forms.ToolStripButton tsb_PointCenter;
