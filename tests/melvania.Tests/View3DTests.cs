@@ -55,8 +55,7 @@ namespace melvania.Tests
             finally { form.Close(); }
         }
 
-        [Fact]
-        public void RalvivikEditLoadsAPointFileIntoATabAndARectangleMakesASubsetTab()
+        static void EditPrefs()
         {
             // settings as the program starts them, without the units dialog
             melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxEditMain).Assembly, "PrefDescr.xml");
@@ -67,7 +66,12 @@ namespace melvania.Tests
             prefs.GetSection("DxControl/3DTabWindow").Set("WindowWidth", 270);
             prefs.GetSection("DxEdit").Set("Use_units_conversion", false);
             melvania.lib.Winc.Preferences.Prefs = prefs;
+        }
 
+        [Fact]
+        public void RalvivikEditLoadsAPointFileIntoATabAndARectangleMakesASubsetTab()
+        {
+            EditPrefs();
             string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
             using (var sw = new StreamWriter(fn))
                 for (int x = -3; x <= 3; x++)
@@ -209,10 +213,17 @@ namespace melvania.Tests
             return fn;
         }
 
+        // the mouse comes to the pixel, then presses the left button there
         static void Click(Control c, Vector3 px)
         {
-            typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(px.X), (int)Math.Round(px.Y), 0) });
+            foreach (MouseButtons b in new[] { MouseButtons.None, MouseButtons.Left })
+                typeof(Control).GetMethod(b == MouseButtons.None ? "OnMouseMove" : "OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(c, new object[] { new MouseEventArgs(b, b == MouseButtons.None ? 0 : 1, (int)Math.Round(px.X), (int)Math.Round(px.Y), 0) });
+        }
+
+        static void Press(Control c)
+        {
+            c.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
         }
 
         [Fact]
@@ -251,6 +262,80 @@ namespace melvania.Tests
                 Assert.StartsWith("Point(-1.000,1.000,5.000)", report);
             }
             finally { answer.Dispose(); form.Dispose(); File.Delete(fn); }
+        }
+
+        [Fact]
+        public void TwoTabsMergeOnTheirMarkersAndTheFoundTransformIsSaved()
+        {
+            EditPrefs();
+            Matrix moved = Matrix.RotationAxis(new Vector3(0, 0, 1), 0.3f) * Matrix.Translation(700, -400, 200);
+            string a = Path.Combine(Path.GetTempPath(), "a-" + Guid.NewGuid().ToString("N") + ".xyz");
+            string b = Path.ChangeExtension(a, ".b.xyz");
+            using (var wa = new StreamWriter(a))
+            using (var wb = new StreamWriter(b))
+                for (int x = -3; x <= 3; x++)
+                    for (int y = -2; y <= 2; y++)
+                    {
+                        var p = new Vector3(x * 1000, y * 1000, 5000 + 150 * x);
+                        Vector3 q = Vector3.TransformCoordinate(p, moved);
+                        wa.WriteLine("{0} {1} {2}", p.X, p.Y, p.Z);
+                        wb.WriteLine("{0} {1} {2}", q.X, q.Y, q.Z);
+                    }
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            // message boxes ("Done", or "Point Not Found" when a pick misses) are answered
+            var done = new Timer { Interval = 200 };
+            done.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "MessageBoxForm") { f.Close(); break; }
+            };
+            try
+            {
+                done.Start();
+                main.Show();
+                Application.DoEvents();
+                main.addfiles(new[] { a, b });
+                main.LayoutMdi(MdiLayout.TileVertical);
+                Application.DoEvents();
+                var pages = new ucMarkers3d[2];
+                for (int t = 0; t < 2; t++)
+                {
+                    // the Markers page of each tab: the tab's cloud chosen, three points picked as its markers
+                    DXControl dx = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[t].Controls[0]).GetDxControl();
+                    dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                    pages[t] = (ucMarkers3d)dx.DockingManager.GetToolWindow("Markers");
+                    pages[t].m_Clouds.SelectedIndex = 0;
+                    Press(pages[t].Controls["checkBoxPick"]);
+                    foreach (var p in new[] { new Vector3(-3000, -2000, 4550), new Vector3(3000, -2000, 5450), new Vector3(0, 2000, 5000) })
+                        Click(dx, dx.Scene.ProjectPoint(t == 0 ? p : Vector3.TransformCoordinate(p, moved), Matrix.Identity));
+                }
+                Assert.Equal(6, pages[0].Markers.Count);
+                // Merge onto the moved copy: the first tab's cloud takes the transform, saved beside it
+                Press(pages[1].Controls["m_btnMerge"]);
+                foreach (float[] m in new[] { WM(main, 0, a), ReadTra(a + ".tra") })
+                {
+                    float[] e = { moved.M11, moved.M12, moved.M13, moved.M14, moved.M21, moved.M22, moved.M23, moved.M24,
+                        moved.M31, moved.M32, moved.M33, moved.M34, moved.M41, moved.M42, moved.M43, moved.M44 };
+                    for (int i = 0; i < 16; i++)
+                        Assert.True(Math.Abs(m[i] - e[i]) < (i >= 12 ? 0.5f : 1e-4f), "M" + (i / 4 + 1) + (i % 4 + 1) + ": " + m[i] + " != " + e[i]);
+                }
+            }
+            finally
+            {
+                done.Dispose(); main.Dispose();
+                foreach (string f in new[] { a, b, a + ".tra", b + ".tra" }) File.Delete(f);
+            }
+        }
+
+        static float[] WM(melvania.rs.DxMesh.DxEditMain main, int tab, string key)
+        {
+            Matrix m = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[tab].Controls[0]).MeshProvider.GetMMI(key).WM;
+            return new[] { m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44 };
+        }
+
+        static float[] ReadTra(string fn)
+        {
+            return Array.ConvertAll(File.ReadAllText(fn).Trim().Split(' '), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
