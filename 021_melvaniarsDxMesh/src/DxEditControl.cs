@@ -2052,7 +2052,7 @@ namespace melvania.rs.DxMesh
 
         case "msh":
           scale = 1;
-          mt = MeshType.XYZ;
+          mt = MeshType.PLAIN;
           break;
 
         case "stl":

@@ -221,7 +221,8 @@ namespace melvania.Tests
                     .Invoke(c, new object[] { new MouseEventArgs(b, b == MouseButtons.None ? 0 : 1, (int)Math.Round(px.X), (int)Math.Round(px.Y), 0) });
         }
 
-        static void Press(Control c)
+        // a button, check box or menu item is clicked
+        static void Press(object c)
         {
             c.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
         }
@@ -324,6 +325,55 @@ namespace melvania.Tests
             {
                 done.Dispose(); main.Dispose();
                 foreach (string f in new[] { a, b, a + ".tra", b + ".tra" }) File.Delete(f);
+            }
+        }
+
+        [Fact]
+        public void RalvivikEditSavesTheMeshOfATabAsANativeMeshFile()
+        {
+            EditPrefs();
+            string fn = QuadMesh();
+            string saved = Path.ChangeExtension(fn, ".saved.msh");
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            // the save dialog is given the file name and its Save button pressed
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "DialogForm")
+                    {
+                        answer.Stop();
+                        var boxes = new System.Collections.Generic.List<Control>();
+                        foreach (Control c in f.Controls)
+                            if (c.GetType() == typeof(ComboBox)) boxes.Add(c);
+                        boxes[1].Text = saved;
+                        foreach (Control c in f.Controls)
+                            if (c is Button && c.Text == "Save") ((Button)c).PerformClick();
+                        break;
+                    }
+            };
+            try
+            {
+                main.Show();
+                Application.DoEvents();
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                answer.Start();
+                Press(typeof(melvania.rs.DxMesh.DxEditMain).GetField("m_miSave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main));
+                MeshPart[] parts;
+                int rgb;
+                using (var br = new BinaryReader(File.OpenRead(saved)))
+                    Assert.True(ReadMeshFile.ReadMesh(br, out parts, out rgb));
+                Assert.Equal(4, parts[0].NV);
+                Assert.Equal(2, parts[0].NF);
+                Assert.Equal(1000f, parts[0].V[2].X);
+                Assert.Equal(5000f, parts[0].V[2].Z);
+            }
+            finally
+            {
+                // the mesh is closed first: the editor's idle handler would look for its file
+                ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).MeshProvider.ClearMeshs();
+                answer.Dispose(); main.Dispose(); File.Delete(fn); File.Delete(saved);
             }
         }
 
