@@ -55,6 +55,16 @@ namespace melvania.Tests
             finally { form.Close(); }
         }
 
+        // The editor and the viewer hand the log's progress to themselves when they open; the log
+        // is given back at once, since tests running beside these log from other threads.
+        static void Open(Form f)
+        {
+            melvania.lib.Gen.ILogWin log = melvania.lib.Gen.LogWin.Default;
+            f.Show();
+            melvania.lib.Gen.LogWin.Default = log;
+            Application.DoEvents();
+        }
+
         static void EditPrefs()
         {
             // settings as the program starts them, without the units dialog
@@ -80,8 +90,7 @@ namespace melvania.Tests
             var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
             try
             {
-                main.Show();
-                Application.DoEvents();
+                Open(main);
                 main.addfiles(new[] { fn });
                 Application.DoEvents();
                 Assert.Single(main.MdiChildren);
@@ -182,8 +191,7 @@ namespace melvania.Tests
             };
             try
             {
-                view.Show();
-                Application.DoEvents();
+                Open(view);
                 answer.Start();
                 view.addfiles(new[] { fn });
                 answer.Stop();
@@ -293,8 +301,7 @@ namespace melvania.Tests
             try
             {
                 done.Start();
-                main.Show();
-                Application.DoEvents();
+                Open(main);
                 main.addfiles(new[] { a, b });
                 main.LayoutMdi(MdiLayout.TileVertical);
                 Application.DoEvents();
@@ -354,8 +361,7 @@ namespace melvania.Tests
             };
             try
             {
-                main.Show();
-                Application.DoEvents();
+                Open(main);
                 main.addfiles(new[] { fn });
                 Application.DoEvents();
                 answer.Start();
