@@ -331,6 +331,7 @@ namespace melvania.Tests
             finally
             {
                 done.Dispose(); main.Dispose();
+                melvania.processing.markers.Markers.Default = new melvania.processing.markers.Markers();   // the tabs' shared markers
                 foreach (string f in new[] { a, b, a + ".tra", b + ".tra" }) File.Delete(f);
             }
         }
