@@ -55,8 +55,17 @@ namespace melvania.Tests
             finally { form.Close(); }
         }
 
-        [Fact]
-        public void RalvivikEditLoadsAPointFileIntoATabAndARectangleMakesASubsetTab()
+        // The editor and the viewer hand the log's progress to themselves when they open; the log
+        // is given back at once, since tests running beside these log from other threads.
+        static void Open(Form f)
+        {
+            melvania.lib.Gen.ILogWin log = melvania.lib.Gen.LogWin.Default;
+            f.Show();
+            melvania.lib.Gen.LogWin.Default = log;
+            Application.DoEvents();
+        }
+
+        static void EditPrefs()
         {
             // settings as the program starts them, without the units dialog
             melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxEditMain).Assembly, "PrefDescr.xml");
@@ -67,7 +76,12 @@ namespace melvania.Tests
             prefs.GetSection("DxControl/3DTabWindow").Set("WindowWidth", 270);
             prefs.GetSection("DxEdit").Set("Use_units_conversion", false);
             melvania.lib.Winc.Preferences.Prefs = prefs;
+        }
 
+        [Fact]
+        public void RalvivikEditLoadsAPointFileIntoATabAndARectangleMakesASubsetTab()
+        {
+            EditPrefs();
             string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
             using (var sw = new StreamWriter(fn))
                 for (int x = -3; x <= 3; x++)
@@ -76,8 +90,7 @@ namespace melvania.Tests
             var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
             try
             {
-                main.Show();
-                Application.DoEvents();
+                Open(main);
                 main.addfiles(new[] { fn });
                 Application.DoEvents();
                 Assert.Single(main.MdiChildren);
@@ -178,8 +191,7 @@ namespace melvania.Tests
             };
             try
             {
-                view.Show();
-                Application.DoEvents();
+                Open(view);
                 answer.Start();
                 view.addfiles(new[] { fn });
                 answer.Stop();
@@ -193,6 +205,194 @@ namespace melvania.Tests
                     Assert.NotNull(dx.DockingManager.GetToolWindow(page));
             }
             finally { answer.Dispose(); view.Dispose(); File.Delete(fn); }
+        }
+
+        // a mesh file in the indexed-polygon layout RalvivikEdit reads: a square 2 m wide at z = 5 m
+        static string QuadMesh()
+        {
+            string fn = Path.Combine(Path.GetTempPath(), "quad-" + Guid.NewGuid().ToString("N") + ".msh");
+            using (var bw = new BinaryWriter(File.Create(fn)))
+            {
+                bw.Write(4); bw.Write(5);
+                foreach (float[] p in new[] { new[] { -1000f, -1000f }, new[] { 1000f, -1000f }, new[] { 1000f, 1000f }, new[] { -1000f, 1000f } })
+                { bw.Write(p[0]); bw.Write(p[1]); bw.Write(5000f); }
+                foreach (int i in new[] { 0, 1, 2, 3, -1 }) bw.Write(i);
+            }
+            return fn;
+        }
+
+        // the mouse comes to the pixel, then presses the left button there
+        static void Click(Control c, Vector3 px)
+        {
+            foreach (MouseButtons b in new[] { MouseButtons.None, MouseButtons.Left })
+                typeof(Control).GetMethod(b == MouseButtons.None ? "OnMouseMove" : "OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(c, new object[] { new MouseEventArgs(b, b == MouseButtons.None ? 0 : 1, (int)Math.Round(px.X), (int)Math.Round(px.Y), 0) });
+        }
+
+        // a button, check box or menu item is clicked
+        static void Press(object c)
+        {
+            c.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void ThePickPageReportsTheCoordinatesOfThePickedPoint()
+        {
+            melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxForm).Assembly, "PrefDescr.xml");
+            var prefs = new melvania.lib.RSParm.RootVParams();
+            prefs.SubSections.NAdd("DxForm", null);
+            prefs.SubSections.NAdd("LV_ColumnsWidth", null);
+            foreach (string k in new[] { "SplitPosition", "WindowWidth", "WindowHeight", "WindowTop", "WindowLeft" })
+                prefs.GetSection("DxForm").Set(k, k == "WindowHeight" ? 700 : 900);
+            melvania.lib.Winc.Preferences.Prefs = prefs;
+            string fn = QuadMesh();
+            var form = new melvania.rs.DxMesh.DxForm();
+            string report = null;
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is StringInfoDlg) { report = ((StringInfoDlg)f).Info; f.Close(); break; }
+            };
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, fn, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true,
+                    norlania.lib.math.geom.Matr.Identity, Color.Yellow));
+                DXControl dx = form.m_dxCtrl;
+                dx.ForceInit();
+                dx.Scene.FullRender();
+                dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                form.PickMode = true;   // the toolbar's pick button
+                answer.Start();
+                // a click near the corner (1000, 1000, 5000) picks it: the report gives (-X, Y, Z) in metres
+                Click(dx, dx.Scene.ProjectPoint(new Vector3(990, 980, 5000), Matrix.Identity));
+                Assert.StartsWith("Point(-1.000,1.000,5.000)", report);
+            }
+            finally { answer.Dispose(); form.Dispose(); File.Delete(fn); }
+        }
+
+        [Fact]
+        public void TwoTabsMergeOnTheirMarkersAndTheFoundTransformIsSaved()
+        {
+            EditPrefs();
+            Matrix moved = Matrix.RotationAxis(new Vector3(0, 0, 1), 0.3f) * Matrix.Translation(700, -400, 200);
+            string a = Path.Combine(Path.GetTempPath(), "a-" + Guid.NewGuid().ToString("N") + ".xyz");
+            string b = Path.ChangeExtension(a, ".b.xyz");
+            using (var wa = new StreamWriter(a))
+            using (var wb = new StreamWriter(b))
+                for (int x = -3; x <= 3; x++)
+                    for (int y = -2; y <= 2; y++)
+                    {
+                        var p = new Vector3(x * 1000, y * 1000, 5000 + 150 * x);
+                        Vector3 q = Vector3.TransformCoordinate(p, moved);
+                        wa.WriteLine("{0} {1} {2}", p.X, p.Y, p.Z);
+                        wb.WriteLine("{0} {1} {2}", q.X, q.Y, q.Z);
+                    }
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            // message boxes ("Done", or "Point Not Found" when a pick misses) are answered
+            var done = new Timer { Interval = 200 };
+            done.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "MessageBoxForm") { f.Close(); break; }
+            };
+            try
+            {
+                done.Start();
+                Open(main);
+                main.addfiles(new[] { a, b });
+                main.LayoutMdi(MdiLayout.TileVertical);
+                Application.DoEvents();
+                var pages = new ucMarkers3d[2];
+                for (int t = 0; t < 2; t++)
+                {
+                    // the Markers page of each tab: the tab's cloud chosen, three points picked as its markers
+                    DXControl dx = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[t].Controls[0]).GetDxControl();
+                    dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                    pages[t] = (ucMarkers3d)dx.DockingManager.GetToolWindow("Markers");
+                    pages[t].m_Clouds.SelectedIndex = 0;
+                    Press(pages[t].Controls["checkBoxPick"]);
+                    foreach (var p in new[] { new Vector3(-3000, -2000, 4550), new Vector3(3000, -2000, 5450), new Vector3(0, 2000, 5000) })
+                        Click(dx, dx.Scene.ProjectPoint(t == 0 ? p : Vector3.TransformCoordinate(p, moved), Matrix.Identity));
+                }
+                Assert.Equal(6, pages[0].Markers.Count);
+                // Merge onto the moved copy: the first tab's cloud takes the transform, saved beside it
+                Press(pages[1].Controls["m_btnMerge"]);
+                foreach (float[] m in new[] { WM(main, 0, a), ReadTra(a + ".tra") })
+                {
+                    float[] e = { moved.M11, moved.M12, moved.M13, moved.M14, moved.M21, moved.M22, moved.M23, moved.M24,
+                        moved.M31, moved.M32, moved.M33, moved.M34, moved.M41, moved.M42, moved.M43, moved.M44 };
+                    for (int i = 0; i < 16; i++)
+                        Assert.True(Math.Abs(m[i] - e[i]) < (i >= 12 ? 0.5f : 1e-4f), "M" + (i / 4 + 1) + (i % 4 + 1) + ": " + m[i] + " != " + e[i]);
+                }
+            }
+            finally
+            {
+                done.Dispose(); main.Dispose();
+                melvania.processing.markers.Markers.Default = new melvania.processing.markers.Markers();   // the tabs' shared markers
+                foreach (string f in new[] { a, b, a + ".tra", b + ".tra" }) File.Delete(f);
+            }
+        }
+
+        [Fact]
+        public void RalvivikEditSavesTheMeshOfATabAsANativeMeshFile()
+        {
+            EditPrefs();
+            string fn = QuadMesh();
+            string saved = Path.ChangeExtension(fn, ".saved.msh");
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            // the save dialog is given the file name and its Save button pressed
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "DialogForm")
+                    {
+                        answer.Stop();
+                        var boxes = new System.Collections.Generic.List<Control>();
+                        foreach (Control c in f.Controls)
+                            if (c.GetType() == typeof(ComboBox)) boxes.Add(c);
+                        boxes[1].Text = saved;
+                        foreach (Control c in f.Controls)
+                            if (c is Button && c.Text == "Save") ((Button)c).PerformClick();
+                        break;
+                    }
+            };
+            try
+            {
+                Open(main);
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                answer.Start();
+                Press(typeof(melvania.rs.DxMesh.DxEditMain).GetField("m_miSave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main));
+                MeshPart[] parts;
+                int rgb;
+                using (var br = new BinaryReader(File.OpenRead(saved)))
+                    Assert.True(ReadMeshFile.ReadMesh(br, out parts, out rgb));
+                Assert.Equal(4, parts[0].NV);
+                Assert.Equal(2, parts[0].NF);
+                Assert.Equal(1000f, parts[0].V[2].X);
+                Assert.Equal(5000f, parts[0].V[2].Z);
+            }
+            finally
+            {
+                // the mesh is closed first: the editor's idle handler would look for its file
+                ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).MeshProvider.ClearMeshs();
+                answer.Dispose(); main.Dispose(); File.Delete(fn); File.Delete(saved);
+            }
+        }
+
+        static float[] WM(melvania.rs.DxMesh.DxEditMain main, int tab, string key)
+        {
+            Matrix m = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[tab].Controls[0]).MeshProvider.GetMMI(key).WM;
+            return new[] { m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44 };
+        }
+
+        static float[] ReadTra(string fn)
+        {
+            return Array.ConvertAll(File.ReadAllText(fn).Trim().Split(' '), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
