@@ -13,6 +13,7 @@ namespace melvania.Tests
     /// to the console's log, a dated file in the program's Log folder written through the media log
     /// (045 m_Log on FixedMedia), which GetLogData reads back.
     /// </summary>
+    [Collection("Windows Forms")]
     public class ConsoleTests
     {
         class Console : ucConsole

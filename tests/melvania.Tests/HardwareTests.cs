@@ -86,7 +86,9 @@ namespace melvania.Tests
 
                 Assert.True(mirror.MirrorDown());
                 Assert.Equal(0, mirror.GetActualSpeedRps());
-                Assert.InRange(Math.Abs(Math.IEEERemainder(mirror.GetPosition(), 360)), 0, 0.1);
+                // parked as MirrorDown parks it: a free stop that ends within its tolerance of the
+                // parking position stays there, any other is moved onto it
+                Assert.InRange(Math.Abs(Math.IEEERemainder(mirror.GetPosition(), 360)), 0, ((FBDspMirrorBase)mirror).MirrorDownTolerance);
 
                 deflection.PowerDown();
                 Assert.Equal(MotorState.On, mirror.GetState());

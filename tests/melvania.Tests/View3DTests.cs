@@ -234,4 +234,13 @@ namespace melvania.Tests
             Assert.True((Vector3.TransformCoordinate(mov[2], m) - fix[2]).Length() < 1e-3f);
         }
     }
+
+    /// <summary>
+    /// The Windows Forms tests run on their own, after the others: the forms share the process's
+    /// one display connection with every thread, and RalvivikEdit and RalvivikView make themselves
+    /// the process's progress window (LogWin.Default, whose SetProgress pumps messages), which the
+    /// processing code of the other tests reports to from their own threads.
+    /// </summary>
+    [CollectionDefinition("Windows Forms", DisableParallelization = true)]
+    public class WindowsFormsCollection { }
 }
