@@ -173,13 +173,14 @@ namespace melvania.rs.DxMesh
 			m_acttag.Pushed = true;
 
 			ToolsWindow tosc = new ToolsWindow();
+			tosc.Dock = System.Windows.Forms.DockStyle.Left;
 			m_dxCtrl = new DXControl(tosc, this);
 			m_dxCtrl.BackColor = System.Drawing.SystemColors.ControlDark;
 			m_dxCtrl.Dock = System.Windows.Forms.DockStyle.Fill;
 			m_dxCtrl.Name = "m_dxCtrl";
 			m_dxCtrl.Size = new System.Drawing.Size(788, 506);
 			m_dxCtrl.TabIndex = 0;
-			m_panelForView.Controls.AddRange(new System.Windows.Forms.Control[] {m_dxCtrl});
+			m_panelForView.Controls.AddRange(new System.Windows.Forms.Control[] {tosc, m_dxCtrl});
 			
 			Init();
 
