@@ -228,12 +228,12 @@ namespace melvania.rs.DxMesh
       m_dxCtrl.MouseMove += new MouseEventHandler(MouseEvt);
 			m_dxCtrl.OnLostCapture = new DXControl.CaptureLost( OnLostCapture );
 
-      // The docking order matters: the fill-docked view is added last, so the left-docked page and
-      // the splitter are laid out before it.
+      // The docking order matters: docking runs from the last control added to the first, so the
+      // fill-docked view is added first and takes the room the left-docked page and splitter leave.
       m_panelForView.SuspendLayout();
+      m_panelForView.Controls.Add( m_dxCtrl );
       m_panelForView.Controls.Add( m_split );
       m_panelForView.Controls.Add( page );
-      m_panelForView.Controls.Add( m_dxCtrl );
       m_panelForView.ResumeLayout();
 
       // Toolbar init

@@ -180,7 +180,7 @@ namespace melvania.rs.DxMesh
 			m_dxCtrl.Name = "m_dxCtrl";
 			m_dxCtrl.Size = new System.Drawing.Size(788, 506);
 			m_dxCtrl.TabIndex = 0;
-			m_panelForView.Controls.AddRange(new System.Windows.Forms.Control[] {tosc, m_dxCtrl});
+			m_panelForView.Controls.AddRange(new System.Windows.Forms.Control[] {m_dxCtrl, tosc});
 			
 			Init();
 

@@ -196,9 +196,9 @@ namespace melvania.rs.DxMesh
 
 			m_panelForView.SuspendLayout();
 
+			m_panelForView.Controls.Add( m_dxCtrl );
 			m_panelForView.Controls.Add( m_split );
 			m_panelForView.Controls.Add( tw );
-			m_panelForView.Controls.Add( m_dxCtrl );
 
 			m_panelForView.ResumeLayout();
 
