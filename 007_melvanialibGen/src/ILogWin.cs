@@ -73,6 +73,7 @@ namespace melvania.lib.Gen
         void LogOpen(EnvironmentDescription _env, bool qcrypt);
         norlania.valsato.ispc.IGetLogData GetLogWrapper();
         void LogClose();
+        string LogFileName { get; }
     }
 
     /// <summary>

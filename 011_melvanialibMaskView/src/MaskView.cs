@@ -24,6 +24,7 @@ namespace melvania.lib.MaskView
 		public new BrightnessChangedHandler OnBrightness;
 
 		public string ActiveLayer;
+		public bool ActiveLayerVisible = true;
 		public Color ActiveColor;
 		public BitMask Edt;
 		public int Grid;
@@ -90,6 +91,18 @@ namespace melvania.lib.MaskView
 		public Tool GetTool(string name)
 		{
 			return name == null ? null : m_tools[name.ToLower()] as Tool;
+		}
+
+		/// <summary>
+		/// The view's tools of a type (or derived from it).
+		/// </summary>
+		public ArrayList Tools(Type tp)
+		{
+			ArrayList res = new ArrayList();
+			foreach (Tool t in m_tools.Values)
+				if (tp.IsInstanceOfType(t))
+					res.Add(t);
+			return res;
 		}
 
 		public Tool GetActiveTool()
@@ -193,7 +206,7 @@ namespace melvania.lib.MaskView
 
 		private void DrawMask(Graphics g)
 		{
-			if (Edt == null || ActiveLayer == null)
+			if (Edt == null || ActiveLayer == null || !ActiveLayerVisible)
 				return;
 			Rectangle r = VisibleImageRect(g);
 			r.Intersect(new Rectangle(0, 0, Edt.NX, Edt.NY));

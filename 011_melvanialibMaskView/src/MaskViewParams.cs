@@ -21,6 +21,16 @@ namespace melvania.lib.MaskView
 		public bool ShowOptions = true;
 		public bool ShowMasks = true;
 		public bool ShowMarkers;
+		public MaskViewParamsVersion Version;
+	}
+
+	/// <summary>
+	/// Version of the settings' layout: stored settings of another Major are not taken.
+	/// </summary>
+	[Serializable]
+	public class MaskViewParamsVersion
+	{
+		public int Major;
 	}
 
 	[Serializable]
@@ -40,7 +50,10 @@ namespace melvania.lib.MaskView
 	[Serializable]
 	public class MaskViewParamsBackgroundsBackground
 	{
+		public string NAME;
 		public string BedName;
+		public byte VisRank;
+		public string Units;
 		public double MinValue;
 		public double MaxValue;
 		public double Step;
@@ -56,13 +69,32 @@ namespace melvania.lib.MaskView
 		[XmlElement("Mask")]
 		public MaskViewParamsMasksMask[] Mask = new MaskViewParamsMasksMask[0];
 		public string ActiveMaskLayer;
+		public decimal MasksWeight;
 	}
 
+	/// <summary>
+	/// A mask (bit bed BedName) shown as NAME; a filter mask holds its limit as a whole Value or a
+	/// DValue (whichever is given) and whether the 3D export uses it.
+	/// </summary>
 	[Serializable]
 	public class MaskViewParamsMasksMask
 	{
+		public string NAME;
 		public string BedName;
 		public int Color;
+		public byte VisRank;
+		public bool UseIn3D;
+		public string Units;
+		public int Value;
+		[XmlIgnore]
+		public bool ValueSpecified;
+		public int MinValue = int.MinValue;
+		public int MaxValue = int.MaxValue;
+		public double DValue;
+		[XmlIgnore]
+		public bool DValueSpecified;
+		public double MinValueD = double.MinValue;
+		public double MaxValueD = double.MaxValue;
 	}
 
 	[Serializable]

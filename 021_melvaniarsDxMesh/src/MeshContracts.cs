@@ -7,9 +7,11 @@ namespace melvania.rs.DxMesh
 	{
 	}
 
-	/// <summary>A colouring of a mesh item's points (kept per ColorConverterType).</summary>
+	/// <summary>A colouring of a mesh item's points (kept per ColorConverterType); ok is false for
+	/// a point it has no colour of.</summary>
 	public interface IRPoint2Color
 	{
+		System.Drawing.Color GetColor(norlania.lib.math.geom.VD3 point, out bool ok);
 	}
 }
 

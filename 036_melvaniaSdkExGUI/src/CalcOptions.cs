@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using melvania.lib.RSParm;
 using melvania.lib.RelPRV;
+using Keys = System.Windows.Forms.Keys;
 using melvania.SdkEx.Processing;
 using norlania.valsato.ispc;
 using norlania.lib.math;
@@ -349,15 +350,15 @@ namespace melvania.SdkEx.GUI
 			ShowCDist();
             if (m_ImgUnits)
             {
-                m_HResButtons[(int)ShowResolutionMode.PerInch].Text = m_helper.ImgResCaption(ShowResolutionMode.PerInch);
-                m_HResButtons[(int)ShowResolutionMode.PerDegree] .Text= m_helper.ImgResCaption(ShowResolutionMode.PerDegree);
+                m_HResButtons[(int)ShowResolutionMode.PPI].Text = m_helper.ImgResCaption(ShowResolutionMode.PPI);
+                m_HResButtons[(int)ShowResolutionMode.PointPerDegree] .Text= m_helper.ImgResCaption(ShowResolutionMode.PointPerDegree);
             }
 			    else
             {// m_ImgUnits
-                m_HResButtons[(int)ShowResolutionMode.PerInch] .Text= m_helper.HCaption(ShowResolutionMode.PerInch);
-			    m_VResButtons[(int)ShowResolutionMode.PerInch].Text = m_helper.VCaption(ShowResolutionMode.PerInch);
-			    m_HResButtons[(int)ShowResolutionMode.PerDegree].Text = m_helper.HCaption(ShowResolutionMode.PerDegree);
-			    m_VResButtons[(int)ShowResolutionMode.PerDegree].Text = m_helper.VCaption(ShowResolutionMode.PerDegree);
+                m_HResButtons[(int)ShowResolutionMode.PPI] .Text= m_helper.HCaption(ShowResolutionMode.PPI);
+			    m_VResButtons[(int)ShowResolutionMode.PPI].Text = m_helper.VCaption(ShowResolutionMode.PPI);
+			    m_HResButtons[(int)ShowResolutionMode.PointPerDegree].Text = m_helper.HCaption(ShowResolutionMode.PointPerDegree);
+			    m_VResButtons[(int)ShowResolutionMode.PointPerDegree].Text = m_helper.VCaption(ShowResolutionMode.PointPerDegree);
                 }
             if (m_ImgUnits)
             {

@@ -363,7 +363,7 @@ namespace melvania.SdkEx.GUI
             {
                 case ShowResolutionMode.PPI:
                     return string.Format(captions[0], GetCentralDistanceString());
-                case ShowResolutionMode.PPD:
+                case ShowResolutionMode.PointPerDegree:
                     return captions[1];
             }
 

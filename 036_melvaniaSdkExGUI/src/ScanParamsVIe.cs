@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using norlania.lib.math;
 using melvania.SdkEx.Processing;
 using melvania.lib.RSParm;
+using QuabeVel;
 using norlania.lib.math.scan;
 
 namespace melvania.SdkEx.GUI

@@ -8,7 +8,6 @@ using melvania.lib.RelPRV;
 using melvania.lib.Layers;
 using melvania.lib.MaskView;
 using melvania.lib.RSParm;
-using melvania.lib.PublishedInterfaces;
 using melvania.SdkEx.Processing;
 
 namespace melvania.SdkEx.GUI

@@ -2,9 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using melvania.lib.PublishedInterfaces;
 using melvania.SdkEx.Processing;
-using melvania.SdkEx.Processing.Documents;
 using norlania.lib.math;
 
 namespace melvania.SdkEx.GUI
@@ -191,7 +189,7 @@ namespace melvania.SdkEx.GUI
 			in_change_h = true;
 			// Only the box that matches the active style writes ImgDens. Example: HDens 10 at 50%
 			// gives 5. Otherwise the displays are only refreshed.
-			if (m_params.ImgInputStyle == ViImgDensityStyle.ViResByH) 
+			if (m_params.ImgInputStyle == ViImgDensityStyle.RH) 
 			{
 				m_params.ImgDens = m_params.HDens * val / 100;
 			}
@@ -209,7 +207,7 @@ namespace melvania.SdkEx.GUI
             }
             if (WrongData != null)  WrongData( false );
 			in_change_v = true;
-			if (m_params.ImgInputStyle == ViImgDensityStyle.ViResByV) 
+			if (m_params.ImgInputStyle == ViImgDensityStyle.RV) 
 			{
 				m_params.ImgDens = m_params.VDens * val / 100;
 			}
@@ -227,7 +225,7 @@ namespace melvania.SdkEx.GUI
             }
             if (WrongData != null)  WrongData( false );
             in_change_r = true;
-			if (m_params.ImgInputStyle == ViImgDensityStyle.ViResByResU)  
+			if (m_params.ImgInputStyle == ViImgDensityStyle.Density)  
 			{
 				// This is the inverse of the conversion in SyncUpInfo: units per pixel spacing
 				// back to density.
@@ -494,13 +492,13 @@ namespace melvania.SdkEx.GUI
 			in_style = (int)m_params.ImgInputStyle;
 			switch (m_params.ImgInputStyle)
 			{
-				case ViImgDensityStyle.ViResByH:
+				case ViImgDensityStyle.RH:
 					mr_HRes.Checked = true;
 					break;
-				case ViImgDensityStyle.ViResByV:
+				case ViImgDensityStyle.RV:
 					mr_VRes.Checked = true;
 					break;
-				case ViImgDensityStyle.ViResByResU:
+				case ViImgDensityStyle.Density:
 					mr_ResU.Checked = true;
 					break;
 				default:

@@ -9,7 +9,6 @@ using melvania.lib.MaskView;
 
 using melvania.lib.RSPShow;
 using melvania.lib.Layers;
-using melvania.lib.Views;
 using melvania.lib.RSParm;
 using melvania.lib.RelPRV;
 using melvania.lib.Gen;
@@ -164,7 +163,7 @@ public static void ProcessScan(string fname, string zendenixName)
         MaskViewParms.GetMaxAmpl(mvpars);
 
     int unitIndex = (int)iprefs["Processing/ExportScale"];
-    string str_scale = DistUnits.GetShortName(unitIndex);
+    string str_scale = DistUnits.GetShortName(unitIndex, "um", "um");
 
     string ofmt = (string)iprefs["Processing/ExportFormat"];
 
@@ -198,8 +197,8 @@ public static void ProcessScan(string fname, string zendenixName)
     h.SetAngles(angs);
     h.Filters = pp.Filters;
 
-    h.SetCloudParams(flUseScale, subsamplingratio, gridfilter, percent, false, 0);
-    h.SetMarkerParams(32);
+    h.SetCloudParams(flUseScale, subsamplingratio, gridfilter, percent, false, 0, int.MaxValue, 50000000);
+    h.SetMarkerParams(32, 180);
 
     // The flags are bit 0 when ZUp is off and bit 3 (value 8) when ZUpVer2 is on.
     int CPT = (!axesangle ? 1 : 0) + (axesangle2 ? 8 : 0);
@@ -354,7 +353,7 @@ public static DialogResult ExpressView(string fname, string zendenixName, MaskVi
             areas.Add(new int[] { 0, bm.NX, 0, bm.NY });
         }
 
-        return ScanRect.RegionsToDegrees(scp.ScanRectData, areas.ToArray());
+        return ScanRect.RegionsToDegrees(scp.ScanRectData, areas.ToArray(), false);
     }
 
 

@@ -12,6 +12,7 @@ using melvania.lib.RSParm;
 using melvania.lib.Interfaces;
 using melvania.lib.RSPShow;
 using melvania.lib.MaskView;
+using melvania.rs.DxMesh;
 using melvania.processing.mflib;
 using melvania.processing.mflib.helper;
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using norlania.lib.math;
 
-using melvania.lib.RSPShow;
 using melvania.lib.RSParm;
 using melvania.lib.Gen;
 using melvania.lib.Winc;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using melvania.lib.PublishedInterfaces;
 using norlania.lib.math.scan;
 using norlania.valsato.ispc;
 using melvania.lib.RelPRV;
@@ -46,9 +45,9 @@ namespace melvania.SdkEx.Processing
         public double LeftAngle = 0;
         public double RightAngle = 185;
 
-        public ShowResolutionMode HResMode = ShowResolutionMode.Step;
-        public ShowResolutionMode VResMode = ShowResolutionMode.Step;
-        public ShowResolutionMode ImgResMode = ShowResolutionMode.Step;
+        public ShowResolutionMode HResMode = ShowResolutionMode.PointSep_mm;
+        public ShowResolutionMode VResMode = ShowResolutionMode.PointSep_mm;
+        public ShowResolutionMode ImgResMode = ShowResolutionMode.PointSep_mm;
 
         public ViImgDensityStyle ImgInputStyle = ViImgDensityStyle.Density;
         /// <summary>
@@ -493,8 +492,8 @@ namespace melvania.SdkEx.Processing
         /// </summary>
         public double GetDensCoeff( ShowResolutionMode _mode )
         {
-            if (_mode == ShowResolutionMode.AngularInch ||
-                _mode == ShowResolutionMode.Rectangluar)
+            if (_mode == ShowResolutionMode.PPI ||
+                _mode == ShowResolutionMode.PointSep_mm)
                 return 360 * 25.4 * 1000 / (2 * Math.PI * CDist);
             return 1;
         }

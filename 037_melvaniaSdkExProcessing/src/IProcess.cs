@@ -3,7 +3,6 @@ using System;
 using melvania.lib.Gen;
 using melvania.lib.RSParm;
 using melvania.lib.RelPRV;
-using melvania.lib.PublishedInterfaces;
 
 namespace melvania.SdkEx.Processing
 {

@@ -54,6 +54,14 @@ namespace melvania.SdkEx.Processing
 	}
 	
 		
+	public class IntParam : NameValue
+	{
+		public IntParam(string name, int val) : base(name,val)
+		{}
+
+		public int Value { get { return (int)m_val; } set { m_val = value; } }
+	}
+
 	public class StringParam : NameValue
 	{
 		public StringParam(string name, string val) : base(name,val)

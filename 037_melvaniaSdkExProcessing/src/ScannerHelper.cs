@@ -1,5 +1,4 @@
 using System;
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.RSParm;
 using System.Windows.Forms;
 using System.IO;

@@ -3,8 +3,6 @@ namespace melvania.SdkEx.Processing
 	using System;
 	using System.IO;
 	using System.Windows.Forms;
-	using Caliph.Ex.CaliphEx;
-	using melvania.dataobj;
 	using melvania.lib.Gen;
 	using melvania.lib.HWEnv;
 	using melvania.lib.RelPRV;
@@ -18,14 +16,10 @@ namespace melvania.SdkEx.Processing
 	using melvania.sc.InitModules;
 	using melvania.sc.ScanDeflection;
 	using melvania.sc.RalvivikBridge;
-	using melvania.Processing.MFLib.MicroFocus;
-	using norlania.lib.GeneralPurposeMath;
 	using norlania.lib.math;
 	using norlania.lib.math.scan;
 	using norlania.valsato.ispc;
-	using ProcessC3dLib;
 	using CaldeLio;
-	using melvania.sc.HWBase.Illuminator;
 	using melvania.sc.ScanLib;
 	
 
@@ -57,7 +51,7 @@ namespace melvania.SdkEx.Processing
 			get { return this.overheat; }
 			set { this.overheat = value; }
 		}
-		ScannerState m_statePrev = ScannerState.Unknown;
+		ScannerState m_statePrev = ScannerState.Waiting;
 		public double m_ZeroPanAngle = -500.0;
 
 		public string Name
@@ -141,7 +135,7 @@ namespace melvania.SdkEx.Processing
 
 		public int ErrorNumber
 		{
-			get { return ScannerLibBase.InitErrorHandler.GetErrorsNumber(ErrorLevel.Error, ErrorLocation.Everywhere); }
+			get { return ScannerLibBase.InitErrorHandler.GetErrorsNumber(ErrorLevel.Error, ErrorLocation.ParameterFile | ErrorLocation.Hardware | ErrorLocation.Processing | ErrorLocation.Preferences | ErrorLocation.Other); }
 		}
 
 		public void SetPanReturnOptions(bool _ReturnPanAfterScan)
@@ -197,15 +191,15 @@ namespace melvania.SdkEx.Processing
 		{
 			switch (evt.phaseEvt)
 			{
-				case ScanPhaseEvent.Update:
+				case ScanPhaseEvent.Work:
 					LogWin.Default.LogEx.WriteLine("Step {0} finished", step);
 					LogWin.Default.LogEx.Flush();
 					// The counter is reset to 0 by Scan, so logged step numbers restart with each
 					// scan.
 					step++;
 					break;
-				case ScanPhaseEvent.PowerLoss:
-				case ScanPhaseEvent.Finish:
+				case ScanPhaseEvent.FailScan:
+				case ScanPhaseEvent.EndScan:
 					string s;
 					// A non-null result from the power check is a message to show; it is
 					// marshalled to the first open form, so at least one form must be open.
@@ -252,14 +246,14 @@ namespace melvania.SdkEx.Processing
 		{
 			// Power-on and power-off callbacks fire only on a change from the last reported state,
 			// so repeated Stop or Start notices are ignored.
-			if (n == ScannerState.Stop)
+			if (n == ScannerState.Off)
 				if (m_offEvt != null)
 					if (m_statePrev != n)
 					{
 						m_statePrev = n;
 						m_offEvt(this);
 					}
-			if (n == ScannerState.Start)
+			if (n == ScannerState.Ready)
 			{
 				// Once a scanner id has been recorded, a Start from a different scanner ends the
 				// whole process.
@@ -369,7 +363,7 @@ namespace melvania.SdkEx.Processing
 				// calibration options would stop them.
 				if (_preview || m_returnPanToOrigin)
 				{
-					_scanData.m_ScanOptions |= ScanCalibrationOptions.ScanAnyway;
+					_scanData.m_ScanOptions |= ScanCalibrationOptions.PAN_RETURN2ORIG;
 				}
 				m_ScanStarter = ScanSphericalStarter.GetScanStarter(_scanData, rf, _mlog);
 				m_ScanStarter.UseFastScan = true;

@@ -24,7 +24,6 @@ namespace melvania.SdkEx.Processing
 	using melvania.processing.mflib.common;
 	using melvania.processing.mflib.readc3d;
 	using melvania.processing.mflib.helper;
-	using melvania.processing.mflib.readptx;
 	using norlania.lib.math.scan;
 
 	using melvania.c3d2ptx;
@@ -36,6 +35,7 @@ namespace melvania.SdkEx.Processing
 	using melvania.CorrLib;
 	using IPC = norlania.valsato.ispc;
     using melvania.lib.RSPShow;
+    using melvania.rs.DxMesh;
     using melvania.lib.Winc;
     using melvania.lib.MaskView;
     using melvania.processing.markers;
@@ -1334,7 +1334,7 @@ namespace melvania.SdkEx.Processing
                             break;
                         case "istar":
                         case "fisheye":
-                            m_projhlp.SetCameraParams(m_photomode, m_cameraparams, dn, true, false, false, m_saveunpaintedpoints, m_contrast, m_saturation);
+                            m_projhlp.SetCameraParams(m_photomode, m_cameraparams, dn, true, false, false, m_saveunpaintedpoints, m_contrast, m_saturation, null);
                             break;
                         default:
                             _setCamera = false;
@@ -1343,7 +1343,7 @@ namespace melvania.SdkEx.Processing
             }
             else
             {
-                m_projhlp.SetCameraParams(null, null, null, false, false, true, false, 0d, 1d);
+                m_projhlp.SetCameraParams(null, null, null, false, false, true, false, 0d, 1d, null);
             }
         }
 

@@ -19,7 +19,6 @@ using melvania.processing.markers;
 using norlania.lib.math.geom;
 using System.IO;
 using melvania.scanProc.calibrationLib;
-using melvania.sc.ScanRCmd;
 using melvania.DxExport;
 
 
@@ -219,11 +218,11 @@ namespace melvania.SdkEx.Processing
         var form = new ucMaintCalibr(lines[0],lines[1],lines[2]);
         var res=form.ShowDialog();
         switch(res){
-            case DialogResult.Cancel: return CalibrationWizardResult.UserBreak;
-            case DialogResult.Ignore: return CalibrationWizardResult.Warning;
-            case DialogResult.OK    : return CalibrationWizardResult.Success;
-            case DialogResult.Retry : return CalibrationWizardResult.Retry;
-            default                 : return CalibrationWizardResult.UserBreak;
+            case DialogResult.Cancel: return CalibrationWizardResult.CANCEL;
+            case DialogResult.Ignore: return CalibrationWizardResult.SKIP;
+            case DialogResult.OK    : return CalibrationWizardResult.PROCESS;
+            case DialogResult.Retry : return CalibrationWizardResult.REPEAT;
+            default                 : return CalibrationWizardResult.CANCEL;
         }
         
         }

@@ -422,8 +422,8 @@ namespace melvania.SdkEx.Processing
 			// A series before the scan is requested only if the camera is neither in error nor
 			// disconnected. The Olympus variant does not check the status.
 			_param.MakeSeriesBeforeScan = m_cbAutoTake.Checked &&
-										  m_helper.CameraStatus != CameraStatus.ERROR &&
-										  m_helper.CameraStatus != CameraStatus.DISCONNECTED;
+										  m_helper.CameraStatus != CameraStatus.OutOfRange &&
+										  m_helper.CameraStatus != CameraStatus.NOCAMERA;
 			_param.AdjustEveryShot		 = m_cbAdjustEveryShot.Checked;
 			_param.ConnectEveryShot		 = m_cbConnectEveryShot.Checked;
 			_param.OptimalBrightness	 = (int) m_udBrightness.Value;
@@ -461,9 +461,9 @@ namespace melvania.SdkEx.Processing
 		{
 			// A null helper counts as disconnected, so before Init the camera options stay
 			// disabled.
-			CameraStatus st = m_helper == null ? CameraStatus.DISCONNECTED : m_helper.CameraStatus;
-			bool isOlympus = st == CameraStatus.READY_OLYMPUS;
-			bool isFBBuiltIn = st == CameraStatus.READY_FBBUILT_IN;
+			CameraStatus st = m_helper == null ? CameraStatus.NOCAMERA : m_helper.CameraStatus;
+			bool isOlympus = st == CameraStatus.OLYMPUS;
+			bool isFBBuiltIn = st == CameraStatus.DMM1313Camera || st == CameraStatus.IDSCamera;
 
 			if (isFBBuiltIn)
 			{
@@ -503,7 +503,7 @@ namespace melvania.SdkEx.Processing
 			LogWin.Default.Log.WriteLine("MakeSeries Button pressed");
 			if (m_scanner != null)
 			{
-				FBCameraHelper helper = (FBCameraHelper) Scan.Modules.Fblocks[FBRole.Camera];
+				FBCameraHelper helper = (FBCameraHelper) Scan.Modules.Fblocks[FBRole.FBCameraHelper];
 				// The frame count is pushed into the camera block and synced down before the
 				// series, so the current NFrame is used.
 				helper.GetCameraScanParams().NFrame = (int) m_udNFrame.Value;
@@ -517,7 +517,7 @@ namespace melvania.SdkEx.Processing
 			LogWin.Default.Log.WriteLine("MakeSingleShot Button pressed");
 			if (m_scanner != null)
 			{
-				FBCameraHelper helper = (FBCameraHelper) Scan.Modules.Fblocks[FBRole.Camera];
+				FBCameraHelper helper = (FBCameraHelper) Scan.Modules.Fblocks[FBRole.FBCameraHelper];
 				helper.GetCameraScanParams().NFrame = (int) m_udNFrame.Value;
 				helper.SyncDownParameters();
 				m_scanner.MakeSinglePhoto();

@@ -11,7 +11,6 @@ using melvania.SdkEx.Processing;
 
 using melvania.lib.HWEnv;
 using melvania.lib.Gen;
-using melvania.lib.GUILIB;
 using melvania.lib.Interfaces;
 using melvania.lib.Resources;
 using melvania.lib.Winc;

@@ -1,32 +1,18 @@
 using System.Windows.Forms;
 using System.Management.Instrumentation;
 
-using norlania.lib.ControlSpace;
-using melvania.lib.GUILIB;
 using melvania.lib.MaskView;
 using melvania.lib.Resources;
-using norlania.lib.Log;
+using norlania.lib.log;
 
-using bs.Processing.MFLib;
-using bs.sdkEx.Processing.Process2;
 
-using norlania.lib.Math;
-using melvania.lib.PublishedInterfaces;
+using norlania.lib.math;
 using melvania.lib.RelPRV;
 using melvania.processing.markers;
-using bs.MarkerControls;
 
-using bs.sdkEx.Processing.ProcessingList;
 using SLBridge;
-using bs.sdkEx.Processing.Marker;
-using bs.sdkEx.Processing;
-using bs.sdkEx.GUIControls;
-using bs.sdkEx.Processing.ProcessSource;
 using melvania.sc.ScanLib;
 
-using ProcessUnitSources = bs.sdkEx.Processing.Process2.ProcessUnitSources;
-using norlania.lib.GUIControls;
-using bs.MarkerViewAndManipulation;
 
 namespace RalvivikExpressLite
 {

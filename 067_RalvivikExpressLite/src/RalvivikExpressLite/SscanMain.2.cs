@@ -14,16 +14,11 @@ using System.Text;
 using melvania.lib.HWEnv;
 using melvania.lib.Gen;
 using melvania.lib.Streaming;
-using melvania.jsc.ScanRTControl;
 using melvania.lib.Layers;
-using melvania.lib.Mask;
 using melvania.jsc.JSTools;
 using melvania.lib.RelPRV;
 using melvania.lib.Resources;
-using melvania.lib.ISPC;
 using melvania.lib.Winc;
-using melvania.lib.PublishedInterfaces;
-using melvania.lib.Team;
 using melvania.lib.MarkerControls;
 using melvania.lib.Interfaces;
 
@@ -31,7 +26,6 @@ using melvania.lib.MaskView;
 
 // Torsara additions
 using melvania.lib.RSParm;
-using bs.Processing.MFLib;
 using melvania.jsc.WinConsole;
 using melvania.sc.Deflection;
 using melvania.CorrLib;
@@ -42,7 +36,6 @@ using melvania.SdkEx.GUI;
 
 using melvania.scanProc.ScanRTProcess;
 
-using melvania.lib.ModuleMarkersIntf;
 
 // Torsara Server
 using melvania.sc.HWCore;
@@ -51,7 +44,6 @@ using melvania.sc.RalvivikBridge;
 
 using melvania.sc.ScanLib;
 
-using melvania.lib.RSPShow;
 
 
 using SysaVio;
@@ -67,7 +59,7 @@ namespace RalvivikExpressLite
             CameraStatus camera_status = GetAndUpdateCameraStatus();
             // With an Invalid camera status no camera tab is made, and m_scanTab.CamHelper is not
             // set.
-            if (camera_status == CameraStatus.Invalid)
+            if (camera_status == CameraStatus.NOCAMERA)
                 return;
             // >>Camera
             tabCamera = new System.Windows.Forms.TabPage();
@@ -347,7 +339,7 @@ namespace RalvivikExpressLite
                     force_choose = true;
                 }
 
-                if (force_choose || config_status != ConfigStatus.Selected && (m_scp == null || !m_scp.Processed))
+                if (force_choose || config_status != ConfigStatus.FoundSingle && (m_scp == null || !m_scp.Processed))
                 {
                     using (OkCancelForm ans = new OkCancelForm())
                     {
@@ -356,7 +348,7 @@ namespace RalvivikExpressLite
                         chooseConfigControl.Dock = DockStyle.Fill;
                         chooseConfigControl.WithoutApply = true;
                         ans.PanelForControl.Controls.Add(chooseConfigControl);
-                        if (config_status == ConfigStatus.Mistake)
+                        if (config_status == ConfigStatus.FoundMultiple)
                             ans.Text = "More then one configuration found";
                         else
                             ans.Text = "Choose configuration";
@@ -465,9 +457,9 @@ namespace RalvivikExpressLite
 
         void SetMaints2D(bool v)
         {
-            ASingleScan.m_uc2d.ToolsWindow.SetVisible("Markers", v);
-            ASingleScan.m_uc2d.ToolsWindow.SetVisible("Edit Mask", v);
-            ASingleScan.m_uc2d.ToolsWindow.SetVisible("Background", v);
+            SingleScan.m_uc2d.ToolsWindow.SetVisible("Markers", v);
+            SingleScan.m_uc2d.ToolsWindow.SetVisible("Edit Mask", v);
+            SingleScan.m_uc2d.ToolsWindow.SetVisible("Background", v);
         }
 
         private void m_AlwaysShowMakerArea(object sender, EventArgs e)
@@ -651,7 +643,7 @@ namespace RalvivikExpressLite
 			MaskViewParams mvp = m_3DPars.GetMaskViewParams();
             // Outside maintenance mode, masks are hidden whatever the saved view parameters say.
             if (!IsMaint()) mvp.ShowMasks = false;
-			ASingleScan.MVParams = mvp;
+			SingleScan.MVParams = mvp;
 			AddCmdToolbar(rebar1);
 			ASingleScan.InitSDKControls(view2D,null,ProcPrefParams);
             // Torsara Server
@@ -685,7 +677,7 @@ namespace RalvivikExpressLite
             m_statusBar.Items.Add(this.m_progressBar);
             m_statusBar.Items.Add(this.m_statusBarPanelText);
 
-            ASingleScan.m_uc2d.OnBrightness = new BrightnessChangedHandler(BrightnessChanged);
+            SingleScan.m_uc2d.OnBrightness = new BrightnessChangedHandler(BrightnessChanged);
         }
         void BrightnessChanged(bool pls)
         {

@@ -20,7 +20,6 @@ using melvania.processing.mflib.helper;
 using melvania.processing.mflib.readc3d;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
-using melvania.sc.friend;
 using melvania.sc.HWCore;
 using melvania.sc.ScanLib;
 using melvania.sc.RalvivikBridge;
@@ -28,9 +27,8 @@ using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.math.io;
 using norlania.lib.math.scan;
-using EmbeddedCamera;
-using ProcessScanRTLib;
-using RScan;
+//X2
+//X3
 
 namespace RalvivikExpressLite
 {
@@ -155,7 +153,7 @@ namespace RalvivikExpressLite
         {
             m_LogUC.SetText("");
 
-            if (!HWDebugging.EmulationMode && !StreamOpt.bFromFile && !ScannerSpherical.Powered)
+            if (!HWDebugging.EmulationMode && !HWDebugging.UseFileForStreaming() && !ScannerSpherical.Powered)
             {
                 MsgErr.Err(31, "Scanner is OFF");
                 return;
@@ -169,7 +167,7 @@ namespace RalvivikExpressLite
             StoreScanPreferencesStructure();
 
             // On battery worning
-            FBBatteryCBUS bat = OperationModeManager.Modules.Fblocks[FBRole.Battery] as FBBatteryCBUS;
+            FBBatteryCBUS bat = OperationModeManager.Modules.Fblocks[FBRole.FBBattery] as FBBatteryCBUS;
             if (bat != null && bat.IsEnabled)
             {
                 SmartBattery bat_data = bat.b;
@@ -224,7 +222,7 @@ namespace RalvivikExpressLite
             Proc proc = m_scanTab.bFromPreview() ? DoScanFromPreview : (Proc)Scan;
 
             if (!m_ucProcessingModes.AutoProcess)
-                m_process.StartProcess(proc, info);
+                m_process.StartProcess(proc, info, null, null, null, null);
             else
             {
                 // With forced export, the export name must be set before the scan starts.
@@ -290,7 +288,7 @@ namespace RalvivikExpressLite
                     if (end_angle - start_angle > 180)
                     {
                         m_ScanPreferencesData.ScanData.m_ScanOptions |=
-                            ScanCalibrationOptions.StartWithFullScannerRotatePositive;
+                            ScanCalibrationOptions.RESET_PAN_TOZERO;
 
                         panmotor.SetGUIAzimuthZero(); // set zero position
                     }
@@ -373,10 +371,10 @@ namespace RalvivikExpressLite
                 switch (CameraState)
                 {
                     case CameraStatus.OLYMPUS: m_ucCamera.GetOlympusCameraGUIParams(m_CameraParams); break;
-                    case CameraStatus.ETH: m_ucCamera.GetUSBCamGUICameraParams(m_CameraParams); break;
-                    case CameraStatus.USB: m_ucCamera.GetUSBCamGUICameraParams(m_CameraParams); break;
+                    case CameraStatus.DMM1313Camera: m_ucCamera.GetUSBCamGUICameraParams(m_CameraParams); break;
+                    case CameraStatus.IDSCamera: m_ucCamera.GetUSBCamGUICameraParams(m_CameraParams); break;
                     // Without a camera, ScanCameraParams keeps whatever value it had before.
-                    case CameraStatus.NULL: return;
+                    case CameraStatus.NOCAMERA: return;
                 }
                 m_ScanPreferencesData.ScanData.ScanCameraParams = m_CameraParams;
             }
@@ -394,7 +392,7 @@ namespace RalvivikExpressLite
             bool ignore_error = ScanPrefParams.GetSection("ViPreferences").GetBool("IgnoreCameraError", false);
             // This keeps asking until a camera appears, the user cancels, or the IgnoreCameraError
             // preference is set.
-            while (m_camHelper.CameraStatus == CameraStatus.NULL && !ignore_error)
+            while (m_camHelper.CameraStatus == CameraStatus.NOCAMERA && !ignore_error)
             {
                 DialogResult R = MessageBox.Show("No Camera Found", "No Camera Found",
                                         MessageBoxButtons.RetryCancel);
@@ -901,21 +899,21 @@ namespace RalvivikExpressLite
         {
             SyncDownParams();
             StoreScanPreferencesStructure();
-            m_process.StartProcess(Preview, "Scan Preview Complete");
+            m_process.StartProcess(Preview, "Scan Preview Complete", null, null, null, null);
         }
 
         void NewArea(Object ob, EventArgs args)
         {
             SyncDownParams();
             StoreScanPreferencesStructure();
-            m_process.StartProcess(NewAreaProc, "New Area Complete");
+            m_process.StartProcess(NewAreaProc, "New Area Complete", null, null, null, null);
         }
 
         void NewAreaFromLastScan(Object ob, EventArgs args)
         {
             SyncDownParams();
             StoreScanPreferencesStructure();
-            m_process.StartProcess(NewAreaFromLastScanProc, "New Area Complete");
+            m_process.StartProcess(NewAreaFromLastScanProc, "New Area Complete", null, null, null, null);
         }
         void CopyAreaFromLastScan(Object ob, EventArgs args)
         {

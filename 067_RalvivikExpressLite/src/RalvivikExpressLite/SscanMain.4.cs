@@ -8,14 +8,12 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.IO;
 using melvania.lib.Gen;
-using melvania.lib.GUILib;
 using melvania.lib.RSParm;
 using melvania.lib.HWEnv;
 using norlania.lib.system;
-using melvania.lib.RSPShow;
 using melvania.lib.Resources;
 using melvania.lib.Winc;
-using melvania.lib.log;
+using norlania.lib.log;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
 using melvania.sc.RalvivikBridge;
@@ -621,14 +619,14 @@ namespace RalvivikExpressLite
             if (OperationModeManager.Modules == null)
                 return;
 
-            FBBatteryCBUS fb = OperationModeManager.Modules.Fblocks[FBRole.Battery] as FBBatteryCBUS;
+            FBBatteryCBUS fb = OperationModeManager.Modules.Fblocks[FBRole.FBBattery] as FBBatteryCBUS;
             if (fb == null || !fb.IsEnabled || fb.b == null)
                 return;
 
             SmartBattery battery = fb.b;
 
             string oldTxt = "Not Inserted";
-            norlania.lib.Interfaces.BatteryInfo info = battery.FillBatteryInfo();
+            melvania.lib.Interfaces.BatteryInfo info = battery.FillBatteryInfo();
             if (battery.StateChanged())
                 battery.LogInfo();
             if (battery != null && battery.Available)
@@ -636,7 +634,7 @@ namespace RalvivikExpressLite
                 // Gauge is a fraction, so 0.75 shows as 75 on the gauge.
                 m_ucBattery.Gage.Value = (int)(battery.Gauge * 100.0);
                 battery.FillBatteryInfo();
-                oldTxt = norlania.lib.Interfaces.BatteryStatic.BatteryInfoToString(info);
+                oldTxt = melvania.lib.Interfaces.BatteryStatic.BatteryInfoToString(info);
             }
             else
                 m_ucBattery.Gage.Value = 0;
@@ -739,17 +737,17 @@ namespace RalvivikExpressLite
                     ucProcAngles pa = m_ucFilters.ProcAnglesGB;
                     // The angle controls are enabled only while the load-in-process flag is set
                     // and points or a mesh are already loaded.
-                    if ((stMonitor.State & ScannerState.LoadInProcess) == 0)
+                    if ((stMonitor.State & ST.LoadInProcess) == 0)
                         pa.Enabled = false;
                     else
                         pa.Enabled =
-                            ((stMonitor.State & ScannerState.ScanPointsLoaded) != 0) ||
-                            ((stMonitor.State & ScannerState.MeshLoaded) != 0) ||
-                            ((stMonitor.State & ScannerState.MeshWithTextureLoaded) != 0);
+                            ((stMonitor.State & ST.ScanPointsLoaded) != 0) ||
+                            ((stMonitor.State & ST.MeshLoaded) != 0) ||
+                            ((stMonitor.State & ST.MeshWithTextureLoaded) != 0);
                 }
 
 
-                m_miSplit.Enabled = ((stMonitor.State & ScannerState.MeshWithTextureLoaded) != 0) && CanSplit();
+                m_miSplit.Enabled = ((stMonitor.State & ST.MeshWithTextureLoaded) != 0) && CanSplit();
 
                 // This block runs once, on the first idle call after a scanner exists. It logs the
                 // startup time and, when a scan file was given at start, loads and processes it.

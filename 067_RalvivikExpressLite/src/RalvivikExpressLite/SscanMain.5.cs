@@ -403,7 +403,7 @@ namespace RalvivikExpressLite
 				uint numErrs = mb.Errors;
 				if (numErrs != 0)
 				{
-					mb.ReadEmb(EMB.ReadStats);
+					mb.ReadEmb(EMB.USBERR);
 					string errs = string.Format(" USB error count: {0}", numErrs);
 					m_LogUC.Log.WriteLine(errs);
 				}
@@ -481,7 +481,8 @@ namespace RalvivikExpressLite
 			bool bReady = true;
 			if (!HWDebugging.EmulationMode)
 			{
-				bReady = USBDevice.Instance.Reset();
+				USBDevice.Instance.Reset();
+				bReady = USBDevice.Instance.Ready;
 			}
 			if (bReady)
 			{

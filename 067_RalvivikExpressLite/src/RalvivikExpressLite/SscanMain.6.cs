@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 
 using norlania.lib.math;
-using norlania.lib.math.tools;
 using norlania.lib.math.scan;
 using norlania.lib.math.geom;
 
@@ -12,15 +11,12 @@ using System.Management;
 
 using melvania.sc.RalvivikBridge;
 
-using melvania.jsc.cmds;
+//X1
 using melvania.jsc.WinConsole;
-using melvania.lib.PublishedInterfaces;
 using melvania.lib.Layers;
 using melvania.lib.MaskView;
 using melvania.lib.Interfaces;
 using melvania.lib.RSParm;
-using melvania.lib.GUILib;
-using melvania.lib.GUILib.GUIControls;
 using melvania.lib.HWEnv;
 using melvania.lib.Winc;
 using melvania.lib.Gen;
@@ -36,7 +32,6 @@ using PrettyPrint = melvania.SdkEx.Processing.PrettyPrint;
 
 using ScannerHelper = melvania.SdkEx.Processing.ScannerHelper;
 
-using modes = norlania.lib.math.scan.ModeOptions;
 using norlania.valsato.ispc;
 using melvania.processing.markers;
 
@@ -207,7 +202,7 @@ namespace RalvivikExpressLite {
                         dirName = baseDir;
                         DeleteFilesInDir(baseDir);
                         m_3DPars.InitParams();
-                        norlania.lib.RSParm.IVParams pars = ScannerHelper.LoadPrefs(((ILogWin)m_LogUC).Log);
+                        melvania.lib.RSParm.IVParams pars = ScannerHelper.LoadPrefs(((ILogWin)m_LogUC).Log);
                         ScanPrefParams = pars;
 
                         CreateScanPreferencesStructure();
@@ -244,7 +239,7 @@ namespace RalvivikExpressLite {
             ShowResolutionMode imgResMode = m_ScanPreferencesData.ImgResMode;
 
             string tbval;
-            if (imgResMode == ShowResolutionMode.Degrees) {
+            if (imgResMode == ShowResolutionMode.PointPerDegree) {
                 tbval = String.Format("{0:F0} PPD", m_ScanPreferencesData.ImgDens);
             } else {
                 // This is the spacing at distance CDist between samples one step apart. With CDist
@@ -587,7 +582,7 @@ namespace RalvivikExpressLite {
                 // the preview to look at zero.
                 if (panMax - panMin > 180) {
                     panCtrl.SetGUIAzimuthZero();
-                    m_ScanPreferencesData.PreviewData.m_ScanOptions |= ScanCalibrationOptions.PrvLookZero;
+                    m_ScanPreferencesData.PreviewData.m_ScanOptions |= ScanCalibrationOptions.RESET_PAN_TOZERO;
                 }
             }
             bool bUseSeq = false;

@@ -11,8 +11,7 @@ using melvania.sc.HWCameras;
 using melvania.sc.ScanLib;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
-using melvania.lib.math;
-using melvania.lib.GUILIB;
+using norlania.lib.math;
 using melvania.lib.Interfaces;
 using melvania.lib.RSParm;
 using melvania.lib.Resources;
@@ -29,6 +28,156 @@ namespace RalvivikExpressLite
 		IProcess,
 		IShowCommonDialog
 	{
+		#region fields
+		private System.ComponentModel.IContainer components;
+		private System.Windows.Forms.MenuStrip mainMenu1;
+		private System.Windows.Forms.ToolStripMenuItem m_fileMenu;
+		private System.Windows.Forms.ToolStripMenuItem m_saveAsItem;
+		private System.Windows.Forms.ToolStripMenuItem m_miSaveBitmap;
+		private System.Windows.Forms.ToolStripMenuItem menu_save_bmp_sc;
+		private System.Windows.Forms.ToolStripMenuItem menu_save_bmp;
+		private System.Windows.Forms.ToolStripMenuItem menu_save_dmap;
+		private System.Windows.Forms.ToolStripSeparator menuItem3;
+		private System.Windows.Forms.ToolStripMenuItem m_miResetParameters;
+		private System.Windows.Forms.ToolStripMenuItem m_miCleanParameters;
+		private System.Windows.Forms.ToolStripMenuItem m_miReReg;
+		private System.Windows.Forms.ToolStripMenuItem m_miTestScParams;
+		private System.Windows.Forms.ToolStripSeparator menuItem1;
+		private System.Windows.Forms.ToolStripMenuItem m_miExport;
+		private System.Windows.Forms.ToolStripMenuItem m_miExportFilters;
+		private System.Windows.Forms.ToolStripMenuItem m_miImportFilters;
+		private System.Windows.Forms.ToolStripMenuItem m_miExportPrefs;
+		private System.Windows.Forms.ToolStripMenuItem m_miImportPrefs;
+		private System.Windows.Forms.ToolStripMenuItem m_miCreateUserCfg;
+		private System.Windows.Forms.ToolStripMenuItem m_miLoadUserCfgs;
+		private System.Windows.Forms.ToolStripSeparator menuItem10;
+		private System.Windows.Forms.ToolStripMenuItem m_LoadScan;
+		private System.Windows.Forms.ToolStripMenuItem m_miLoadProject;
+		private System.Windows.Forms.ToolStripSeparator menuItem2;
+		private System.Windows.Forms.ToolStripMenuItem m_exitItem;
+		private System.Windows.Forms.ToolStripMenuItem m_viewMenu;
+		private System.Windows.Forms.ToolStripMenuItem m_view2DRangeItem;
+		private System.Windows.Forms.ToolStripMenuItem m_miDialogs;
+		private System.Windows.Forms.ToolStripSeparator menuItem4;
+		private System.Windows.Forms.ToolStripMenuItem m_toolsMenu;
+		private System.Windows.Forms.ToolStripMenuItem menuItem9;
+		private System.Windows.Forms.ToolStripMenuItem m_regularScanItem;
+		private System.Windows.Forms.ToolStripMenuItem m_processItem;
+		private System.Windows.Forms.ToolStripSeparator menuItem5;
+		private System.Windows.Forms.ToolStripMenuItem m_miSplit;
+		private System.Windows.Forms.ToolStripMenuItem m_miSysOpt;
+		private System.Windows.Forms.ToolStripMenuItem m_helpMenu;
+		private System.Windows.Forms.ToolStripMenuItem m_aboutItem;
+		private System.Windows.Forms.ToolStripMenuItem m_maintMenu;
+		private System.Windows.Forms.ToolStripMenuItem m_miLogWin;
+		private System.Windows.Forms.ToolStripMenuItem m_miSettings;
+		private System.Windows.Forms.Splitter splitter1;
+		private System.Windows.Forms.Panel panel1;
+		private System.Windows.Forms.TabControl m_ViewsTabCtrl;
+		private System.Windows.Forms.TabPage view2D;
+		private System.Windows.Forms.Panel panel2;
+		private System.Windows.Forms.Panel m_LogPanel;
+		private System.Windows.Forms.Splitter splitter2;
+		private System.Windows.Forms.TabControl m_tab1;
+		private System.Windows.Forms.TabPage scanSettings;
+		private System.Windows.Forms.TabPage filtering;
+		private System.Windows.Forms.TabPage processingModes;
+		private System.Windows.Forms.TabPage tabRGBComposite;
+		private System.Windows.Forms.TabPage tabMaint;
+		private System.Windows.Forms.TabPage tabCalibrate;
+		private System.Windows.Forms.TabPage tabCamera;
+		private System.Windows.Forms.TabPage tabOptions;
+		private System.Windows.Forms.TabPage tabMainMarkers;
+		private System.Windows.Forms.TabPage tabBattery;
+		private System.Windows.Forms.TabPage tabPreview;
+		private System.Windows.Forms.NotifyIcon notifyIcon1;
+		private System.Windows.Forms.ToolStripContainer toolStripContainer1;
+		private System.Windows.Forms.ToolStripPanel rebar1;
+		private System.Windows.Forms.StatusStrip m_statusBar;
+		private System.Windows.Forms.ImageList imageListCmd;
+		private System.Windows.Forms.ToolStripProgressBar m_progressBar;
+		private System.Windows.Forms.ToolStripStatusLabel m_statusBarPanelText;
+		private System.Windows.Forms.ImageList imageListIco;
+		private ToolStrip m_toolbar;
+		private ToolStripButton m_NewScanButton;
+		private ToolStripButton m_regularScanButton;
+		private ToolStripButton m_PreviewButton;
+		private ToolStripButton m_saveButton;
+		private ToolStripButton m_processButton;
+		private ToolStripButton m_ReFreshButton2;
+		private ToolStripButton m_ReFreshButton3;
+		private ToolStripButton m_StopButton;
+		private Timer timerUpdateView;
+
+		private melvania.lib.Gen.ILogWinEx m_LogUC;
+		private norlania.valsato.ispc.IGetLogData logWrapper;
+		private ucProcessingModes m_ucProcessingModes;
+		private ucFilters m_ucFilters;
+		private ucRGBComposite m_ucRGBComposite;
+		private FChooseConfig m_ucChooseConfig;
+		private ucScanParameters m_scanTab;
+		private ucOptions m_ucOptions;
+		private ucPreViewDens m_ucPreViewDens;
+		private melvania.SdkEx.Processing.ucCamera m_ucCamera;
+		private ucMaint m_ucMaint;
+		private ucCalibration m_ucCalibration;
+		private MainMarkersControl m_ucMainMarkers;
+		private norlania.lib.guicontrols.BatteryControl m_ucBattery;
+		private ShowBmp m_showBmpWindow;
+		private System.Threading.Thread m_winShowThread;
+		private System.Threading.Thread updateThread;
+
+		public static SscanMain Inst;
+		private ScannerSpherical m_scanner;
+		private ISingleScan m_scp;
+		private IVParams ScanPrefParams;
+		private StateMonitor stMonitor;
+		private ProcessStarter m_process;
+		private OutFilenameManager m_OutFilenameManager;
+		private PluginManager m_plugMan;
+		private UserCfg m_ucfg;
+		private FBCameraHelper m_camHelper;
+		private SEOverheatInfo overheat;
+		private melvania.lib.Streaming.IncrementEventHandler m_progressh;
+		private ProcessOnTheFly m_procData;
+		private norlania.lib.math.geom.RSPadCS m_LastScanPicture;
+		private norlania.lib.math.geom.RSPadCS m_LastPreview;
+		private string m_shortcloud;
+		private string fileNametoProcess;
+		private string fnc3d;
+		private string m_err;
+		private int m_t, m_l;
+		private int m_DT;
+		private int m_blinkcnt;
+		private bool m_blinkstate, m_blinkerror;
+		private bool m_bSysMetricsChanged;
+		private bool m_inreload;
+		private bool AbortInProgress;
+		private bool m_scaner_switched_off;
+		private bool m_needTiltSearch;
+		private bool m_binited;
+		private bool m_PowerOnInProgress;
+		private bool m_bin_test;
+
+		private static readonly Icon s_cIcon_On = (Icon)new ComponentResourceManager(typeof(SscanMain)).GetObject("IconOn");
+		private static readonly Icon s_cIcon_Off = (Icon)new ComponentResourceManager(typeof(SscanMain)).GetObject("IconOff");
+		private const string s_Text = "RalvivikExpress Lite";
+		private const string s_aboutItemText = "About Ralvivik Express Lite...";
+		private const string s_aboutCaption = "About Ralvivik Express Lite";
+		private static readonly string s_Verstr = "Version " + melvania.lib.Winc.Ver.VersionEx();
+		private const string s_aboutText = "Scanning, processing and export of 3D laser scans.";
+		private const string s_OnLoadText = "RalvivikExpress Lite, version ";
+		private const string cstrLoadFailureMessage = "The program cannot start: {0}";
+		private const string cstrPrvOrHardwareError = "Errors in the scanner parameters or the hardware, see the log file {0}.";
+		private const string RegSubKey = @"SOFTWARE\melvania\RalvivikExpress";
+		private const string USBDrvDesc = "Ralvivik Scanner";
+
+		[System.Runtime.InteropServices.DllImport("user32.dll")]
+		private static extern bool SetForegroundWindow(int hWnd);
+		[System.Runtime.InteropServices.DllImport("kernel32.dll")]
+		private static extern bool GetSystemRegistryQuota(out int pdwQuotaAllowed, out int pdwQuotaUsed);
+		#endregion
+
 		#region InitializeComponent
 
 		/// <summary>
@@ -792,9 +941,9 @@ namespace RalvivikExpressLite
 			{
 				// The cast is direct, so a DigitalCamera block that is not an FBCameraHelper
 				// throws here instead of yielding null.
-				m_camHelper = (FBCameraHelper)ModuleManager.Instance.Fblocks[FBRole.DigitalCamera];
+				m_camHelper = (FBCameraHelper)ModuleManager.Instance.Fblocks[FBRole.FBCameraHelper];
 				if (m_camHelper == null)
-					return CameraStatus.NOHW;
+					return CameraStatus.NOCAMERA;
 			}
 
 			return m_camHelper.CameraStatus;

@@ -40,9 +40,9 @@ namespace RalvivikExpressLite
 			m_checkBoxForce.Checked =m_params.FindAzimuth;
 			m_checkBoxFrCur.Checked =m_params.StartFVanywhere;
 
-			m_rbBAS.Checked =m_params.CalibSectMask ==melvania.sc.RalvivikBridge.CalibSect.BA;
-			m_rbBeforeS.Checked =m_params.CalibSectMask ==melvania.sc.RalvivikBridge.CalibSect.Before;
-			m_rbNoneS.Checked =m_params.CalibSectMask ==melvania.sc.RalvivikBridge.CalibSect.None;
+			m_rbBAS.Checked =m_params.CalibSectMask ==(int)norlania.lib.math.scan.CalibrSect.ALL;
+			m_rbBeforeS.Checked =m_params.CalibSectMask ==(int)norlania.lib.math.scan.CalibrSect.BEFORE;
+			m_rbNoneS.Checked =m_params.CalibSectMask ==(int)norlania.lib.math.scan.CalibrSect.NONE;
 
 			// Audio can be toggled only when both the manager and its audio indicator exist.
 			if(melvania.sc.RalvivikBridge.OperationModeManager.Instance ==null)
@@ -107,9 +107,9 @@ namespace RalvivikExpressLite
 
 			m_checkBoxPrFC.Checked =m_params.StartPreviewFVanywhere;
 
-			m_rbBA.Checked =m_params.CalibPreviewMask ==melvania.sc.RalvivikBridge.CalibSect.BA;
-			m_rbBefore.Checked =m_params.CalibPreviewMask ==melvania.sc.RalvivikBridge.CalibSect.Before;
-			m_rbNone.Checked =m_params.CalibPreviewMask ==melvania.sc.RalvivikBridge.CalibSect.None;
+			m_rbBA.Checked =m_params.CalibPreviewMask ==(int)norlania.lib.math.scan.CalibrSect.ALL;
+			m_rbBefore.Checked =m_params.CalibPreviewMask ==(int)norlania.lib.math.scan.CalibrSect.BEFORE;
+			m_rbNone.Checked =m_params.CalibPreviewMask ==(int)norlania.lib.math.scan.CalibrSect.NONE;
 
 			m_checkBoxDate.Checked			=m_params.InsertDateInC3DName ;
 
@@ -251,11 +251,11 @@ namespace RalvivikExpressLite
 		private void m_rbCalibSect_CheckedChanged(object sender, EventArgs e)
 		{
 			if(m_rbBAS.Checked)
-				m_params.CalibSectMask =melvania.sc.RalvivikBridge.CalibSect.BA;
+				m_params.CalibSectMask =(int)norlania.lib.math.scan.CalibrSect.ALL;
 			else if(m_rbNoneS.Checked)
-				m_params.CalibSectMask =melvania.sc.RalvivikBridge.CalibSect.None;
+				m_params.CalibSectMask =(int)norlania.lib.math.scan.CalibrSect.NONE;
 			else
-				m_params.CalibSectMask =melvania.sc.RalvivikBridge.CalibSect.Before;
+				m_params.CalibSectMask =(int)norlania.lib.math.scan.CalibrSect.BEFORE;
 		}
 
 		private void mb_UseProc_CheckedChanged(object sender, EventArgs e)
@@ -267,11 +267,11 @@ namespace RalvivikExpressLite
 		private void m_rbPreviewSect_CheckedChanged(object sender, EventArgs e)
 		{
 			if(m_rbBA.Checked)
-				m_params.CalibPreviewMask =melvania.sc.RalvivikBridge.CalibSect.BA;
+				m_params.CalibPreviewMask =(int)norlania.lib.math.scan.CalibrSect.ALL;
 			else if(m_rbNone.Checked)
-				m_params.CalibPreviewMask =melvania.sc.RalvivikBridge.CalibSect.None;
+				m_params.CalibPreviewMask =(int)norlania.lib.math.scan.CalibrSect.NONE;
 			else
-				m_params.CalibPreviewMask =melvania.sc.RalvivikBridge.CalibSect.Before;
+				m_params.CalibPreviewMask =(int)norlania.lib.math.scan.CalibrSect.BEFORE;
 		}
 
 		private void m_checkBoxPrFC_CheckedChanged(object sender, EventArgs e)

@@ -8,14 +8,11 @@ using System.Timers;
 using melvania.lib.Interfaces;
 using melvania.lib.Gen;
 using melvania.lib.Winc;
-using melvania.lib.RSPShow;
 using melvania.lib.MarkerControls;
 
 using melvania.SdkEx.Processing;
 
-using melvania.lib.GUILIB ;
 
-using BSIformsControls = norlania.lib.guicontrols.norlaniaForms.Controls;
 
 using melvania.lib.Resources;
 

@@ -7,10 +7,7 @@ using melvania.lib.Gen;
 using melvania.sc.RalvivikBridge;
 using melvania.SdkEx.GUI;
 using melvania.SdkEx.Processing;
-using melvania.SdkEx.DeflectionCorrection; 
 using melvania.sc.Deflection;
-using melvania.sc.PlateDeformation;
-using melvania.lib.RSPShow;
 using melvania.lib.Winc;
 using System.IO;
 
@@ -505,9 +502,9 @@ namespace RalvivikExpressLite
      in_sync = true; 
       mb_Left.Value = (decimal)m_params.LeftAngle;
       mb_Right.Value = (decimal)m_params.RightAngle;
-      mr_FullVolume.Checked = (m_params.ScanMode == ScanAreasMode.FullVolume);
-      mr_Sector_Scan.Checked=(m_params.ScanMode==ScanAreasMode.AnglelSector);
-      m_CBPreview.Checked = (m_params.ScanMode == ScanAreasMode.MarkerRegion); 
+      mr_FullVolume.Checked = (m_params.ScanMode == ScanAreasMode.FullScan);
+      mr_Sector_Scan.Checked=(m_params.ScanMode==ScanAreasMode.Sector);
+      m_CBPreview.Checked = (m_params.ScanMode == ScanAreasMode.Preview); 
 
 
       // ScanMask 1, 2 and 3 map to front, back and both. Any other value leaves all three side
@@ -569,7 +566,7 @@ namespace RalvivikExpressLite
    void SetFov()
    {
      // Only sector mode clamps. Left 30 and right 10 become left 30 and right 30.
-     if (m_params.ScanMode == ScanAreasMode.AnglelSector)
+     if (m_params.ScanMode == ScanAreasMode.Sector)
      {
        if (m_params.RightAngle < m_params.LeftAngle)
          m_params.RightAngle = m_params.LeftAngle;
@@ -641,16 +638,16 @@ namespace RalvivikExpressLite
         m_params.ScanMask = 3; //disable user setting
         if (this.mr_FullVolume.Checked)
         {
-          m_params.ScanMode = ScanAreasMode.FullVolume;
+          m_params.ScanMode = ScanAreasMode.FullScan;
         }
         else
           if (m_CBPreview.Checked)
           {
-            m_params.ScanMode = ScanAreasMode.MarkerRegion;
+            m_params.ScanMode = ScanAreasMode.Preview;
           }
           else
           {
-            m_params.ScanMode = ScanAreasMode.AnglelSector;
+            m_params.ScanMode = ScanAreasMode.Sector;
             if (m_rbScanFront.Checked)
             {
               m_params.ScanMask = 1;

@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using melvania.lib.Gen;
-using melvania.lib.GUILIB;
 using melvania.lib.Layers;
-using bs.Processing.Markers;
-using melvania.lib.PublishedInterfaces;
 
 namespace RalvivikExpressLite
 {

@@ -84,7 +84,7 @@ namespace SLBridge
 			            {
                             if (st.FIRMWARE_CSM != 0)
                             {
-                                int res = st.SendCmd( st.Name, CBUS_CMD.RD_STATUS, 0, 0);
+                                int res = st.SendCmd( st.Name, CBUS_CMD.CBSTATUS, 0, 0);
                                 if ((res & 8) == 0)        // EEOK
                                 {
                                     HWEnv.WriteErrorLine(" ---HW_WARNING--- EEOK == 0 for {0}", st.ToString() );
@@ -209,7 +209,7 @@ namespace SLBridge
         {
             foreach (CBUS_A addr in Enum.GetValues(typeof(CBUS_A))) 
             {
-                if (addr == CBUS_A.CONSOLE) continue;
+                if (addr == CBUS_A.UNKNOWN) continue;
                 if (adr2Stations.Contains(addr)) continue;
                 int cbusid = 0;
                 // A temporary station with no parent module, used only to probe the address.

@@ -18,7 +18,7 @@ namespace SLBridge
         public int  FoundType;
         public bool Found = true;
         public bool Enabled;
-        public TSensor Role = TSensor.NOT_USED;
+        public TSensor Role = TSensor.NONE;
     }
 
     //--------------
@@ -48,7 +48,7 @@ namespace SLBridge
                 if (sensor.family == 40)
                     row.TSensorType = ThermoSensorType.DS18B20;
                 else if (sensor.family == 16)
-                    row.TSensorType = ThermoSensorType.DS1820;
+                    row.TSensorType = ThermoSensorType.DS18S20;
                 else
                     row.TSensorType = ThermoSensorType.Unknown;
                     
@@ -71,7 +71,7 @@ namespace SLBridge
                 }
             } 
             else if (ti.m_Sensor is CygnalSensor)
-                row.TSensorType = ThermoSensorType.Cygnal;
+                row.TSensorType = ThermoSensorType.CYGNAL;
             tsensors.Add(row);
         }
 

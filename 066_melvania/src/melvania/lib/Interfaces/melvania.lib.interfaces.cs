@@ -2050,4 +2050,81 @@ namespace melvania.lib.Interfaces
         public string Units;
         public string Descr;
     }
+
+    /// <summary>
+    /// Translates between bus addresses, their names and raw integers, searching only the All
+    /// table.
+    /// </summary>
+    public class CbusTranslation
+    {
+        /// <summary>
+        /// Only addresses listed here are found by NameToAdr and IntToAdr; S3DP and others added to
+        /// CBUS_A must also be added here or lookups throw.
+        /// </summary>
+        public static CBUS_A[] All = new CBUS_A[] {
+            CBUS_A.ADC,
+            CBUS_A.S3DB0,
+            CBUS_A.S3DB1,
+            CBUS_A.S3DE,
+            CBUS_A.S3DP,
+            CBUS_A.S3DI,
+            CBUS_A.S3DN,
+            CBUS_A.S3DL0,
+            CBUS_A.S3DL1,
+            CBUS_A.TST0,
+            CBUS_A.TST1,
+            CBUS_A.BV0,
+            CBUS_A.BV1,
+            CBUS_A.BV2,
+            CBUS_A.BT2,
+            CBUS_A.S3DC,
+            CBUS_A.S3DO0,
+            CBUS_A.S3DO1,
+            CBUS_A.S3DC1,
+            CBUS_A.S3DQ0,
+            CBUS_A.S3DQ,
+            CBUS_A.PWR,
+            CBUS_A.LSFTY,
+            CBUS_A.S3DW,
+            CBUS_A.S3DL2,
+            CBUS_A.S3DL3,
+            CBUS_A.S3DC2,
+            CBUS_A.TILT,
+            CBUS_A.FAN0,
+            CBUS_A.FAN1
+        };
+
+        /// <summary>
+        /// The name is the enum member name, so renaming a member changes the text that NameToAdr
+        /// accepts.
+        /// </summary>
+        public static String AdrToName(CBUS_A a)
+        {
+            return a.ToString();
+        }
+        
+        /// <summary>
+        /// Comparison is exact and case-sensitive; a null or unmatched name throws
+        /// ApplicationException rather than returning UNKNOWN.
+        /// </summary>
+        public static CBUS_A NameToAdr(String nm)
+        {
+            foreach (CBUS_A a in All)
+                if (nm == AdrToName(a))
+                    return a;
+            throw new System.ApplicationException(String.Format("Unknown CBUS name: {0}", nm));
+        }
+
+        /// <summary>
+        /// Linear search over All; an int not listed, including 0x100, throws ApplicationException.
+        /// </summary>
+        public static CBUS_A IntToAdr(int nm)
+        {
+            foreach (CBUS_A a in All)
+                if (nm == (int)a)
+                    return a;
+            // The message says name although the argument is a number.
+            throw new System.ApplicationException(String.Format("Unknown CBUS name: {0}", nm));
+        }
+    }
 }

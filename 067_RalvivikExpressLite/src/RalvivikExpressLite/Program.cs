@@ -1,0 +1,13 @@
+using System;
+
+namespace RalvivikExpressLite
+{
+	static class Program
+	{
+		[STAThread]
+		static void Main(string[] args)
+		{
+			SscanMain.SESMain(args);
+		}
+	}
+}
