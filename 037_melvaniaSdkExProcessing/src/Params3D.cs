@@ -36,10 +36,9 @@ namespace melvania.SdkEx.Processing {
         }
 
         public static string CompanyDirectory { get {
-            // The folder name comes from the process environment variable "CompanyName", not from
-            // m_CompanyName. If the variable is not set, Path.Combine ignores the null part and
-            // the folder becomes ApplicationData itself.
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Environment.GetEnvironmentVariable("CompanyName", EnvironmentVariableTarget.Process));
+            // The folder name comes from the process environment variable "CompanyName", or is
+            // m_CompanyName when the variable is not set.
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Environment.GetEnvironmentVariable("CompanyName", EnvironmentVariableTarget.Process) ?? m_CompanyName);
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);

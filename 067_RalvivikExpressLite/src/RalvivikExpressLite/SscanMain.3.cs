@@ -44,6 +44,7 @@ namespace RalvivikExpressLite
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
+                ScannerHelper.SetSEnvironment(new EnvironmentDescriptionTorsaraDesktop());
 
                 if (!Parse(args)) return;
 
