@@ -35,6 +35,11 @@ namespace melvania.SdkEx.Processing
 		/// </summary>
 		public void UpdateProjectTree(ISingleScan scp)
 		{
+			if (InvokeRequired)
+			{
+				Invoke(new MethodInvoker(delegate { UpdateProjectTree(scp); }));
+				return;
+			}
 			m_tree.Nodes.Clear();
 			if (scp == null)
 				return;
