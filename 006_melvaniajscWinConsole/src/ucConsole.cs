@@ -436,7 +436,7 @@ namespace melvania.jsc.WinConsole {
       if (checkUB!=null) return checkUB(clear); 
       // Pumps messages so the Pause key press can reach onKeyDownUB while the evaluation runs on
       // the UI thread.
-      System.Windows.Forms.Application.DoEvents();
+      PumpOnOwnThread();
       // True stops the evaluation once the control has been disposed during DoEvents.
       if (IsDisposed)     return true;
       int ubval = ms_ubcnt;
@@ -507,7 +507,7 @@ namespace melvania.jsc.WinConsole {
         }
       if (foreColor != Color.Blue)
         LastErrorLength = txtout.SelectionStart - LastError;
-      System.Windows.Forms.Application.DoEvents();
+      PumpOnOwnThread();
       txtin.Focus();
       }
     #endregion
@@ -652,7 +652,7 @@ namespace melvania.jsc.WinConsole {
       if (m_ProgressTimer == null)
           m_ProgressTimer = new System.Threading.Timer(_showProgress, null, 500,500);
       m_stbVal = val;
-      System.Windows.Forms.Application.DoEvents();
+      PumpOnOwnThread();
       }
     private void _SetText(object arg) {
         if (m_statusBarPanL != null)
@@ -713,7 +713,7 @@ namespace melvania.jsc.WinConsole {
       m_lastVal = m_stbVal;
       }
     void IProgress.SetText(string txt) {StatusText = txt;
-      System.Windows.Forms.Application.DoEvents();
+      PumpOnOwnThread();
       }
 
     #endregion
@@ -753,7 +753,17 @@ namespace melvania.jsc.WinConsole {
     /// <summary>
     /// Call <see cref="System.Windows.Forms.Application.DoEvents()"/>
     /// </summary>
-    public void DoEvents(){ System.Windows.Forms.Application.DoEvents(); }
+    public void DoEvents(){ PumpOnOwnThread(); }
+    /// <summary>
+    /// Pumps the window messages only on the control's own thread. On Windows a pump on another
+    /// thread handles that thread's (empty) queue; Mono's X11 driver has one queue for the process,
+    /// so a worker thread pumping it (progress and status from a processing thread) takes the
+    /// events the window thread waits for and both stop.
+    /// </summary>
+    void PumpOnOwnThread() {
+      if (!InvokeRequired)
+        System.Windows.Forms.Application.DoEvents();
+      }
     /// <summary>
     /// Delegate to check user break. May be overriden when parrent 
     /// <see cref="ILogWin"/> object is teretved

@@ -1485,7 +1485,10 @@ namespace melvania.SdkEx.Processing
                 m_uvs = null;
             }
 
-            Application.DoEvents();
+            // Only a thread with a message loop pumps: Mono's X11 driver has one event queue for
+            // the process, and a worker thread pumping it takes the window thread's events.
+            if (Application.MessageLoop)
+                Application.DoEvents();
             GC.Collect();
             GC.WaitForPendingFinalizers();
         }

@@ -225,7 +225,9 @@ namespace melvania.SdkEx.Processing
         }
         public void DoEvents()
         {
-            Application.DoEvents(); 
+            // Only on the control's own thread (see ucConsole.PumpOnOwnThread).
+            if (!InvokeRequired)
+                Application.DoEvents();
         }
         public void StartCompute()
         {

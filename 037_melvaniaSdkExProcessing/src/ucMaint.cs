@@ -35,9 +35,12 @@ namespace melvania.SdkEx.Processing
 		/// </summary>
 		public void UpdateProjectTree(ISingleScan scp)
 		{
-			if (InvokeRequired)
+			// The processing thread calls this; the tree is filled on the window's thread (this
+			// pane's own handle may not exist yet while its tab has not been shown).
+			Control owner = IsHandleCreated ? this : TopLevelControl;
+			if (owner != null && owner.IsHandleCreated && owner.InvokeRequired)
 			{
-				Invoke(new MethodInvoker(delegate { UpdateProjectTree(scp); }));
+				owner.Invoke(new MethodInvoker(delegate { UpdateProjectTree(scp); }));
 				return;
 			}
 			m_tree.Nodes.Clear();

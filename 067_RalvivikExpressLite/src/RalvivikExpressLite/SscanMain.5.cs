@@ -505,7 +505,10 @@ namespace RalvivikExpressLite
 
 			notifyIcon1.Icon = m_cIcon_Off;
 			// Pumps messages so the tray icon change shows before the blocking warning dialog.
-			Application.DoEvents();
+			// The power events come from the device's poll thread, which has no window queue
+			// of its own to pump (under Mono it would take the window thread's events).
+			if (!InvokeRequired)
+				Application.DoEvents();
 			stMonitor.ScannerReady = false;
 			if (!AutoConnect) return; 
 
