@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using melvania.c3d2ptx;
 using melvania.lib.RSParm;
+using melvania.processing.mflib.helper;
+using melvania.sc.registry;
 using melvania.SdkEx.Processing;
 using Xunit;
 
@@ -18,6 +20,7 @@ namespace melvania.Tests
         readonly string m_dir = Path.Combine(Path.GetTempPath(), "rel-" + Guid.NewGuid().ToString("N"));
         public RalvivikExpressLiteTests() { Directory.CreateDirectory(Path.Combine(m_dir, "cfg")); }
         public void Dispose() { Directory.Delete(m_dir, true); }
+        static string Exe { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RalvivikExpressLite.exe"); } }
         string F(string name) { return Path.Combine(m_dir, name); }
 
         /// <summary>
@@ -26,9 +29,16 @@ namespace melvania.Tests
         /// </summary>
         bool RunProgram(int seconds, params string[] args)
         {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RalvivikExpressLite.exe");
+            return RunProgramUntil(seconds, null, args);
+        }
+
+        /// <summary>
+        /// As RunProgram; with a condition, the program is ended as soon as it holds (true then).
+        /// </summary>
+        bool RunProgramUntil(int seconds, Func<bool> done, params string[] args)
+        {
             var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
-                "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+                "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = F("cfg");
             using (var p = Process.Start(psi))
@@ -37,11 +47,15 @@ namespace melvania.Tests
                 p.ErrorDataReceived += delegate { };
                 p.BeginOutputReadLine();
                 p.BeginErrorReadLine();
-                if (p.WaitForExit(seconds * 1000))
-                    return true;
-                p.Kill();
-                p.WaitForExit();
-                return false;
+                bool ok = false;
+                for (int ms = 0; ms < seconds * 1000 && !ok; ms += 250)
+                    ok = p.WaitForExit(250) || (done != null && done());
+                if (!p.HasExited)
+                {
+                    p.Kill();
+                    p.WaitForExit();
+                }
+                return ok;
             }
         }
 
@@ -69,6 +83,51 @@ namespace melvania.Tests
 
             C3d2Ptx.ProcessC3DMain(new[] { "-c3d:" + F("wall.c3d"), "-rprc3d", "-ZUp", "-out:" + F("converter.ptx") });
             Assert.Equal(File.ReadAllText(F("converter.ptx")), File.ReadAllText(F("wall.ptx")));
+        }
+    
+        [Fact]
+        public void AFolderOfScansIsProcessedWithTheImportedFiltersAndTheProgramCloses()
+        {
+            Directory.CreateDirectory(F("scans"));
+            SyntheticScan.Write(F("scans/a.c3d"));
+            SyntheticScan.Write(F("scans/b.c3d"));
+            SysaVio.ProjectParameters filters = SingleScan.ProcDflt;
+            filters.Filters.DMax = 4500;
+            filters.Filters.UseDMax = true;
+            MFFiltersParametersHelper.SaveToFile(filters, F("filters.xml"));
+
+            Assert.True(RunProgram(180, "/pref:" + Prefs(), "/filt:" + F("filters.xml"), F("scans") + "/*.c3d"));
+
+            C3d2Ptx.ProcessC3DMain(new[] { "-c3d:" + F("scans/a.c3d"), "-rprc3d", "-ZUp", "-filters:" + F("filters.xml"), "-out:" + F("converter.ptx") });
+            string expected = File.ReadAllText(F("converter.ptx"));
+            C3d2Ptx.ProcessC3DMain(new[] { "-c3d:" + F("scans/a.c3d"), "-rprc3d", "-ZUp", "-out:" + F("unfiltered.ptx") });
+            Assert.NotEqual(File.ReadAllText(F("unfiltered.ptx")), expected);
+            Assert.Equal(expected, File.ReadAllText(F("scans/a.ptx")));
+            Assert.Equal(expected, File.ReadAllText(F("scans/b.ptx")));
+        }
+
+        [Fact]
+        public void AParameterFileArgumentIsRegistered()
+        {
+            // scanner.zendenix under its own scanner id, so the registry test's entry is untouched
+            File.WriteAllText(F("s4731.zendenix"), File.ReadAllText(Path.Combine(
+                AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scanner.zendenix")).Replace("4711", "4731"));
+            string found = null;
+            try
+            {
+                // the program then shows "Scaner 4731 registered" and ends on its OK
+                Assert.True(RunProgramUntil(60, () => (found = getrpr.GetScannerParamsFile("4731", TextWriter.Null)) != null,
+                    F("s4731.zendenix")));
+                Assert.Equal(File.ReadAllText(F("s4731.zendenix")), File.ReadAllText(found));
+            }
+            finally
+            {
+                var reg = new DeviceRegistryManager(TextWriter.Null, DeviceRegistryManager.EnvDescription);
+                for (int i = reg.Scanners.Count - 1; i >= 0; i--)
+                    if (reg.Scanners[i].id == "4731") reg.Scanners.RemoveAt(i);
+                reg.Save();
+                if (found != null) File.Delete(found);
+            }
         }
     }
 }

@@ -679,8 +679,19 @@ namespace RalvivikExpressLite
 
 
 
+        /// <summary>
+        /// Set while IdleHandlerFun runs. Mono's Application.DoEvents raises Idle (the Windows one
+        /// does not), so a step that pumps messages (the log pane does when its text is set) would
+        /// run the handler inside itself and start the next queued command before the current one
+        /// has started its process.
+        /// </summary>
+        bool m_inIdle;
+
         private void IdleHandlerFun(Object source, System.EventArgs e)
         {
+            if (m_inIdle)
+                return;
+            m_inIdle = true;
             try
             {
                 if (m_bSysMetricsChanged)
@@ -810,6 +821,10 @@ namespace RalvivikExpressLite
                 // retry on every idle call.
                 LogWin.TraceErrorEx(ex);
                 System.Windows.Forms.Application.Exit();
+            }
+            finally
+            {
+                m_inIdle = false;
             }
         }
 
