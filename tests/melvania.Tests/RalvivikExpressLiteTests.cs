@@ -41,6 +41,7 @@ namespace melvania.Tests
                 "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = F("cfg");
+            psi.EnvironmentVariables["TABPLUGIN_REPORT"] = F("plugin.txt");
             using (var p = Process.Start(psi))
             {
                 p.OutputDataReceived += delegate { };
@@ -127,6 +128,27 @@ namespace melvania.Tests
                     if (reg.Scanners[i].id == "4731") reg.Scanners.RemoveAt(i);
                 reg.Save();
                 if (found != null) File.Delete(found);
+            }
+        }
+    
+        [Fact]
+        public void APluginInThePluginFolderGetsItsTab()
+        {
+            // tests/TabPlugin: writes its tab's caption and the tab control's captions when shown
+            string plugins = Path.Combine(Path.GetDirectoryName(Exe), "Plugin");
+            Directory.CreateDirectory(plugins);
+            File.Copy(Path.Combine(Path.GetDirectoryName(Exe), "TabPlugin.dll"), Path.Combine(plugins, "TabPlugin.dll"), true);
+            try
+            {
+                Assert.True(RunProgramUntil(60, () => File.Exists(F("plugin.txt")), "/ProcessOnly"));
+                string[] report = File.ReadAllText(F("plugin.txt")).Split('\n');
+                Assert.Equal("Test Plug-in", report[0]);
+                Assert.Equal(new[] { "Scan", "Filtering", "Processing Modes", "Export Filters", "Test Plug-in" },
+                    report[1].Split('|').Take(5));
+            }
+            finally
+            {
+                Directory.Delete(plugins, true);
             }
         }
     }
