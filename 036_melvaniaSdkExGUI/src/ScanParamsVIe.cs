@@ -6,12 +6,11 @@ using System.Windows.Forms;
 using norlania.lib.math;
 using melvania.SdkEx.Processing;
 using melvania.lib.RSParm;
-using QuabeVel;
 using norlania.lib.math.scan;
 
 namespace melvania.SdkEx.GUI
     {
-    public class ScanParamsVIe : GenericRalvivikDialog
+    public class ScanParamsVIe : QuabeVel.GenericRalvivikDialog
         {
         #region Windows Form Designer generated code
         private System.Windows.Forms.Button mb_Options;

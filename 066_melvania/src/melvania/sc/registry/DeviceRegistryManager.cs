@@ -99,10 +99,17 @@ namespace melvania.sc.registry
 		public static ConfigRegistry ReadConfigRegistry( StreamReader sr )
 		{
 			XmlTextReader xmlin = new XmlTextReader( sr );
-			XmlSerializer serializer = new XmlSerializer( typeof( ConfigRegistry ) );
-			ConfigRegistry cr = (ConfigRegistry)serializer.Deserialize( xmlin );
-			xmlin.Close();
-			return cr;
+			// Closed also when the file does not read (one being written, say): the reader left
+			// open would keep the registry file from being saved.
+			try
+			{
+				XmlSerializer serializer = new XmlSerializer( typeof( ConfigRegistry ) );
+				return (ConfigRegistry)serializer.Deserialize( xmlin );
+			}
+			finally
+			{
+				xmlin.Close();
+			}
 		}
 
 		private static int ecnt = 0;
