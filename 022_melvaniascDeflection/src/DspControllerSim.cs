@@ -285,7 +285,7 @@ namespace melvania.sc.Deflection
                     break;
 
                 case CMD.STOP:
-                    az.Stop(Rd(AZIMUTH, RM.ACC) / CvSpeed1);
+                    StopAzimuth();
                     break;
 
                 case CMD.ROTIND1:
@@ -294,9 +294,22 @@ namespace melvania.sc.Deflection
                     break;
 
                 case CMD.ABORT:
-                    az.Stop(Rd(AZIMUTH, RM.ACC) / CvSpeed1);
+                    StopAzimuth();
                     break;
                 }
+            }
+
+        /// <summary>
+        /// Stops the azimuth with its set deceleration; with none set (a scan stopped before it
+        /// wrote one) the axis stops at once instead of the stop failing.
+        /// </summary>
+        void StopAzimuth()
+            {
+            double acc = Rd(AZIMUTH, RM.ACC) / CvSpeed1;
+            if (acc > 0)
+                az.Stop(acc);
+            else
+                az.NoMovement();
             }
         }
     }

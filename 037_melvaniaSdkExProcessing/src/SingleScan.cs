@@ -211,8 +211,8 @@ namespace melvania.SdkEx.Processing
 				// With no directory given, a sibling folder named after the scan plus the current
 				// time is used, with ':' and then '/' replaced by '.'. A scan at C:\d\s1.c3d
 				// therefore gets C:\d\s1_<date time>, where the time parts are joined by dots.
-				dirname = Path.Combine(Path.GetDirectoryName(fname),Path.GetFileNameWithoutExtension(fname)+"_"+dt.ToString().Replace(':','.'));
-				dirname = dirname.Replace('/','.');
+				// (Only the time is changed: a '/' of the folder is a separator on Linux.)
+				dirname = Path.Combine(Path.GetDirectoryName(fname),Path.GetFileNameWithoutExtension(fname)+"_"+dt.ToString().Replace(':','.').Replace('/','.'));
 			}
 			if (!Directory.Exists(dirname))
 			{

@@ -1,7 +1,7 @@
 // A plug-in as RalvivikExpressLite's PluginManager loads it (Plugin\TabPlugin.dll holding class
 // TabPlugin.TabPlugin). When the main window is shown it writes the caption of the tab page its
 // control is on and that page's tab control's page captions to the file named by
-// TABPLUGIN_REPORT.
+// TABPLUGIN_REPORT; with TABPLUGIN_SCAN (a parameter file) set it then runs ScanDriver.
 using System;
 using System.IO;
 using System.Linq;
@@ -27,7 +27,10 @@ namespace TabPlugin
                 string report = page == null ? "no tab page" : page.Text + "\n" +
                     (tabs == null ? "no tab control" : string.Join("|", tabs.TabPages.Cast<TabPage>().Select(p => p.Text)));
                 string fn = Environment.GetEnvironmentVariable("TABPLUGIN_REPORT");
-                if (fn != null)
+                string zendenix = Environment.GetEnvironmentVariable("TABPLUGIN_SCAN");
+                if (zendenix != null)
+                    new ScanDriver(MainForm, zendenix, fn).Start();
+                else if (fn != null)
                     File.WriteAllText(fn, report);
             };
             return control;

@@ -5,7 +5,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using melvania.c3d2ptx;
+using melvania.lib.RelPRV;
 using melvania.lib.RSParm;
 using melvania.processing.mflib.helper;
 using melvania.sc.registry;
@@ -20,6 +22,7 @@ namespace melvania.Tests
         readonly string m_dir = Path.Combine(Path.GetTempPath(), "rel-" + Guid.NewGuid().ToString("N"));
         public RalvivikExpressLiteTests() { Directory.CreateDirectory(Path.Combine(m_dir, "cfg")); }
         public void Dispose() { Directory.Delete(m_dir, true); }
+        readonly System.Collections.Generic.Dictionary<string, string> m_env = new System.Collections.Generic.Dictionary<string, string>();
         static string Exe { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RalvivikExpressLite.exe"); } }
         string F(string name) { return Path.Combine(m_dir, name); }
 
@@ -37,11 +40,14 @@ namespace melvania.Tests
         /// </summary>
         bool RunProgramUntil(int seconds, Func<bool> done, params string[] args)
         {
+
             var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
                 "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = F("cfg");
             psi.EnvironmentVariables["TABPLUGIN_REPORT"] = F("plugin.txt");
+            foreach (var kv in m_env)
+                psi.EnvironmentVariables[kv.Key] = kv.Value;
             using (var p = Process.Start(psi))
             {
                 p.OutputDataReceived += delegate { };
@@ -131,25 +137,95 @@ namespace melvania.Tests
             }
         }
     
-        [Fact]
-        public void APluginInThePluginFolderGetsItsTab()
+        /// <summary>
+        /// Runs with tests/TabPlugin in the program's Plugin folder.
+        /// </summary>
+        void WithPlugin(Action run)
         {
-            // tests/TabPlugin: writes its tab's caption and the tab control's captions when shown
             string plugins = Path.Combine(Path.GetDirectoryName(Exe), "Plugin");
             Directory.CreateDirectory(plugins);
             File.Copy(Path.Combine(Path.GetDirectoryName(Exe), "TabPlugin.dll"), Path.Combine(plugins, "TabPlugin.dll"), true);
             try
             {
-                Assert.True(RunProgramUntil(60, () => File.Exists(F("plugin.txt")), "/ProcessOnly"));
-                string[] report = File.ReadAllText(F("plugin.txt")).Split('\n');
-                Assert.Equal("Test Plug-in", report[0]);
-                Assert.Equal(new[] { "Scan", "Filtering", "Processing Modes", "Export Filters", "Test Plug-in" },
-                    report[1].Split('|').Take(5));
+                run();
             }
             finally
             {
                 Directory.Delete(plugins, true);
             }
+        }
+
+        [Fact]
+        public void APluginInThePluginFolderGetsItsTab()
+        {
+            // the plug-in writes its tab's caption and the tab control's captions when shown
+            WithPlugin(() => Assert.True(RunProgramUntil(60, () => File.Exists(F("plugin.txt")), "/ProcessOnly")));
+            string[] report = File.ReadAllText(F("plugin.txt")).Split('\n');
+            Assert.Equal("Test Plug-in", report[0]);
+            Assert.Equal(new[] { "Scan", "Filtering", "Processing Modes", "Export Filters", "Test Plug-in" },
+                report[1].Split('|').Take(5));
+        }
+
+        /// <summary>
+        /// zendenix/scan.zendenix with the mirror's corrections (C.Mirror: no offsets, the pan
+        /// limits of an uncorrected scanner) that the program reads for the pan direction, and
+        /// its check sum made again.
+        /// </summary>
+        string ParameterFileWithMirror()
+        {
+            var xd = new XmlDocument();
+            xd.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scan.zendenix"));
+            var ns = new XmlNamespaceManager(xd.NameTable);
+            ns.AddNamespace("corr", "corr");
+            XmlElement mirror = xd.CreateElement("corr", "C.Mirror", "corr");
+            foreach (string a in new[] { "AXR", "RayDirX", "RayDirY", "MirrorAngle", "MirrorAxisAngle" })
+                mirror.SetAttribute(a, "0");
+            mirror.SetAttribute("MarkerAngles", "-910 910");
+            xd.SelectSingleNode("//corr:SphericalDeflectionSystem", ns).AppendChild(mirror);
+            var sum = new melvania.lib.RelPRV.CheckSum();
+            RelPrvContent.ComputeCheckSum(xd.DocumentElement, sum);
+            xd.DocumentElement.SetAttribute("CheckSum", sum.Value.ToString());
+            // without a byte order mark, as the scanner's files come (the scan file embeds the
+            // file's bytes, and its reader counts the text without the mark)
+            using (var w = XmlWriter.Create(F("scan.zendenix"), new XmlWriterSettings { Encoding = new System.Text.UTF8Encoding(false), Indent = true }))
+                xd.Save(w);
+            return F("scan.zendenix");
+        }
+
+        [Fact]
+        public void OnTestScannerParametersPreviewAndScanRunAndWriteTheScanAndStopEndsAScan()
+        {
+            // the program in emulation, the scanner's head stream replayed from a file
+            string stream = SyntheticStream.WriteHeadStream(F("head.dat"));
+            string config = Exe + ".config", built = File.ReadAllText(config);
+            var settings = new XmlDocument();
+            settings.LoadXml(built);
+            foreach (var kv in new[] { new[] { "SDK.StreamFromFile", "true" }, new[] { "SDK.EmulationC3DFile", stream }, new[] { "Camera.Delay", "0" } })
+                ((XmlElement)settings.SelectSingleNode("//appSettings/add[@key='" + kv[0] + "']")).SetAttribute("value", kv[1]);
+            settings.Save(config);
+            // the plug-in drives the session (tests/TabPlugin/ScanDriver.cs) and reports its steps
+            m_env["TABPLUGIN_SCAN"] = ParameterFileWithMirror();
+            try
+            {
+                WithPlugin(() => Assert.True(RunProgramUntil(300, () => File.Exists(F("plugin.txt"))
+                    && File.ReadAllText(F("plugin.txt")).Contains("done"))));
+            }
+            finally
+            {
+                File.WriteAllText(config, built);
+            }
+            string[] report = File.ReadAllLines(F("plugin.txt"));
+            Assert.Equal("scanner on", report[0]);
+            Assert.NotEqual("preview no view", report[1]);
+            Assert.Equal("scan", report[2]);
+            // a full volume scan of minutes
+            Assert.InRange(int.Parse(report[3].Split(' ')[2]), 0, 30);
+
+            // the sector scan and the stopped one; the converter reads the first into points
+            string[] scans = Directory.GetFiles(F("cfg"), "*.c3d", SearchOption.AllDirectories).OrderBy(f => f).ToArray();
+            Assert.Equal(2, scans.Length);
+            C3d2Ptx.ProcessC3DMain(new[] { "-c3d:" + scans[0], "-rprc3d", "-out:" + F("scan.ptx") });
+            Assert.True(File.ReadLines(F("scan.ptx")).Skip(10).Count(l => l != "0 0 0 0") > 1000);
         }
     }
 }

@@ -173,33 +173,10 @@ namespace melvania.Tests
             Assert.Equal(SphericalScanData.NPointsStatic(new SphericalAreas(ZPolygon.FromArray(regs).ToDoubleArray()), mode), n);
         }
 
-        /// <summary>
-        /// The head stream of a 10 x 90 degree area at 2 x 2 points per degree, written the way
-        /// the recorder writes it, for the emulated scanner to replay.
-        /// </summary>
         string WriteStream()
         {
             Directory.CreateDirectory(m_dir);
-            string stream = Path.Combine(m_dir, "head.dat");
-            HWDebugging.EmulationMode = true;
-            HWDebugging.CameraDelay = 0;
-            Assert.True(ScannerEnv.SetPrvContent(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scan.zendenix"))));
-            ScannerLibBase.InitScannerLib();
-            ScannerLibBase.InitErrorHandler = new ErrorHandler();
-            Assert.True(new ScannerLibBase().InitParameters(new DeflectionModuleManagerBuilder()));
-            try
-            {
-                IEncoderData enc = ScannerEnv.OpModes.GetEncoderData();
-                var recs = SyntheticStream.Scan(1024, enc.EncMirror, enc.EncPan, 21, 720, 16, 10, 20.5,
-                    (c, i) => new short[] { 0, 2000, 2000, 0, 0, 0, 2000, 2000, 0, 4000 });
-                new StreamWriteSegment(new SampleChain(SyntheticStream.Descriptor(1024, enc.EncMirror, enc.EncPan),
-                    SyntheticStream.Words(recs), 0x10000), stream).RunSyncForced();
-            }
-            finally
-            {
-                ScannerLibBase.DeviceClose();
-            }
-            return stream;
+            return SyntheticStream.WriteHeadStream(Path.Combine(m_dir, "head.dat"));
         }
 
         [Fact]

@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using melvania.lib.HWEnv;
+using melvania.lib.Interfaces;
 using melvania.lib.Streaming;
 using melvania.lib.StreamFormats;
+using melvania.sc.Deflection;
+using melvania.sc.RalvivikBridge;
+using melvania.sc.ScanLib;
+using melvania.sc.ScanStreaming;
+using Xunit;
 
 namespace melvania.Tests
 {
@@ -14,6 +22,34 @@ namespace melvania.Tests
     /// </summary>
     static class SyntheticStream
     {
+        /// <summary>
+        /// The head stream of a 10 x 90 degree area (pan 10 to 20.5) at 2 x 2 points per degree
+        /// on the scanner of zendenix/scan.zendenix, written the way the recorder writes it, for
+        /// the emulated scanner to replay (SDK.StreamFromFile, SDK.EmulationC3DFile).
+        /// </summary>
+        public static string WriteHeadStream(string stream)
+        {
+            HWDebugging.EmulationMode = true;
+            HWDebugging.CameraDelay = 0;
+            Assert.True(ScannerEnv.SetPrvContent(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scan.zendenix"))));
+            ScannerLibBase.InitScannerLib();
+            ScannerLibBase.InitErrorHandler = new ErrorHandler();
+            Assert.True(new ScannerLibBase().InitParameters(new DeflectionModuleManagerBuilder()));
+            try
+            {
+                IEncoderData enc = ScannerEnv.OpModes.GetEncoderData();
+                var recs = Scan(1024, enc.EncMirror, enc.EncPan, 21, 720, 16, 10, 20.5,
+                    (c, i) => new short[] { 0, 2000, 2000, 0, 0, 0, 2000, 2000, 0, 4000 });
+                new StreamWriteSegment(new SampleChain(Descriptor(1024, enc.EncMirror, enc.EncPan),
+                    Words(recs), 0x10000), stream).RunSyncForced();
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+            return stream;
+        }
+
         /// <summary>
         /// The USB record stream of a C7 board with its mirror and pan encoders.
         /// </summary>

@@ -467,11 +467,11 @@ namespace RalvivikExpressLite
                 m_showBmpWindow = win;
 
                 procdata.SetRefreshPictureNotifier = win_Refresh;
-                // The runtime image window runs its own message loop on a separate thread, so it
-                // updates while the scan blocks the caller.
-                m_winShowThread = new Thread(new ThreadStart(win_Start));
-                m_winShowThread.Name = "ShowBmpWindow";
-                m_winShowThread.Start();
+                // The runtime image window is shown by the main window's thread, which is free
+                // while the scan runs on the process thread. (It had a message loop of its own on
+                // another thread; Mono's X11 driver reads one event queue for the whole process,
+                // and two window threads took each other's events and both stopped.)
+                BeginInvoke(new MethodInvoker(win_Start));
             }
 
 
@@ -481,7 +481,8 @@ namespace RalvivikExpressLite
 
         void win_Start()
         {
-            Application.Run(m_showBmpWindow);
+            if (m_showBmpWindow != null)
+                m_showBmpWindow.Show(this);
         }
 
         void win_Refresh()
@@ -502,7 +503,6 @@ namespace RalvivikExpressLite
         void win_FormClosed(object sender, FormClosedEventArgs e)
         {
             m_showBmpWindow = null;
-            m_winShowThread = null;
         }
 
         void SetBmpWindowReady(bool ok)

@@ -124,7 +124,6 @@ namespace RalvivikExpressLite
 		private MainMarkersControl m_ucMainMarkers;
 		private norlania.lib.guicontrols.BatteryControl m_ucBattery;
 		private ShowBmp m_showBmpWindow;
-		private System.Threading.Thread m_winShowThread;
 		private System.Threading.Thread updateThread;
 
 		public static SscanMain Inst;
