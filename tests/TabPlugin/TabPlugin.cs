@@ -1,7 +1,8 @@
 // A plug-in as RalvivikExpressLite's PluginManager loads it (Plugin\TabPlugin.dll holding class
 // TabPlugin.TabPlugin). When the main window is shown it writes the caption of the tab page its
 // control is on and that page's tab control's page captions to the file named by
-// TABPLUGIN_REPORT; with TABPLUGIN_SCAN (a parameter file) set it then runs ScanDriver.
+// TABPLUGIN_REPORT; with TABPLUGIN_SCAN (a parameter file) set it runs ScanDriver instead, with
+// TABPLUGIN_SETTINGS (a folder) SettingsDriver.
 using System;
 using System.IO;
 using System.Linq;
@@ -28,8 +29,11 @@ namespace TabPlugin
                     (tabs == null ? "no tab control" : string.Join("|", tabs.TabPages.Cast<TabPage>().Select(p => p.Text)));
                 string fn = Environment.GetEnvironmentVariable("TABPLUGIN_REPORT");
                 string zendenix = Environment.GetEnvironmentVariable("TABPLUGIN_SCAN");
+                string settings = Environment.GetEnvironmentVariable("TABPLUGIN_SETTINGS");
                 if (zendenix != null)
                     new ScanDriver(MainForm, zendenix, fn).Start();
+                else if (settings != null)
+                    new SettingsDriver(MainForm, settings, fn).Start();
                 else if (fn != null)
                     File.WriteAllText(fn, report);
             };

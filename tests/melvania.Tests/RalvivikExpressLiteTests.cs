@@ -227,5 +227,42 @@ namespace melvania.Tests
             C3d2Ptx.ProcessC3DMain(new[] { "-c3d:" + scans[0], "-rprc3d", "-out:" + F("scan.ptx") });
             Assert.True(File.ReadLines(F("scan.ptx")).Skip(10).Count(l => l != "0 0 0 0") > 1000);
         }
+    
+        [Fact]
+        public void SettingsAreExportedImportedResetAndKeptInUserProfiles()
+        {
+            // the program starts with a preference and a filter changed from their defaults
+            string prefs = Prefs();
+            SysaVio.ProjectParameters filters = SingleScan.ProcDflt;
+            filters.Filters.DMax = 4000;   // whole metres, as the filter pane shows it
+            filters.Filters.UseDMax = true;
+            MFFiltersParametersHelper.SaveToFile(filters, F("filters-in.xml"));
+            // the plug-in goes through the File menu (tests/TabPlugin/SettingsDriver.cs)
+            Directory.CreateDirectory(F("out"));
+            m_env["TABPLUGIN_SETTINGS"] = F("out");
+            WithPlugin(() => Assert.True(RunProgram(120, "/pref:" + prefs, "/filt:" + F("filters-in.xml"), "/ProcessOnly")));
+            Assert.Equal(new[] { "Export Filters... filters.xml", "Export Preferences... prefs.xml",
+                "Export Preferences... prefs-reset.xml", "Import Preferences... prefs.xml",
+                "Export Preferences... prefs-imported.xml", "profile loaded", "done" }, File.ReadAllLines(F("plugin.txt")));
+
+            Func<string, object> forceExport = fn =>
+            {
+                var p = new RootVParams();
+                ((VParams)p).Load(fn);
+                return p["Filters/PF_ForceExport"];
+            };
+            Assert.Equal(true, forceExport(F("out/prefs.xml")));
+            Assert.Equal(false, forceExport(F("out/prefs-reset.xml")));
+            Assert.Equal(true, forceExport(F("out/prefs-imported.xml")));
+            SysaVio.ProjectParameters exported = MFFiltersParametersHelper.ReadFromFile(F("out/filters.xml"));
+            Assert.True(exported.Filters.UseDMax);
+            Assert.Equal(4000, exported.Filters.DMax);
+
+            // the profile: its two files in the settings folder, its name in the list kept at the end
+            string cfg = Directory.GetDirectories(F("cfg"), "Cfg", SearchOption.AllDirectories).Single();
+            Assert.Equal(File.ReadAllText(F("out/filters.xml")), File.ReadAllText(Path.Combine(cfg, "site_filters")));
+            Assert.Equal(true, forceExport(Path.Combine(cfg, "site_prefs")));
+            Assert.Equal(new object[] { "site" }, RalvivikExpressLite.UserCfg.DeSerializeXml(Path.Combine(cfg, "UserCfgs.xml")).Configurations.ToArray());
+        }
     }
 }
