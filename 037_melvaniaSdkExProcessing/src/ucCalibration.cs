@@ -76,9 +76,9 @@ namespace melvania.SdkEx.Processing
       m_ProjComputed=zz.Computed;
       m_ZENDENIXName=ScannerEnv.PrvContent.ScanParametersFile;
       string s= m_Proj.ScanName;
-      // Keeps the trailing backslash so file names can be appended directly. With no backslash in
+      // Keeps the trailing separator so file names can be appended directly. With no separator in
       // the name, the path is empty.
-      m_ScanPath = s.Substring(0,s.LastIndexOf('\\')+1);
+      m_ScanPath = s.Substring(0,s.LastIndexOf(Path.DirectorySeparatorChar)+1);
       m_btnCalibrZPh.Enabled = true;
       m_btnFullCalibr.Enabled = true;
       m_btnCalibrDefl.Enabled = true;
@@ -539,7 +539,7 @@ namespace melvania.SdkEx.Processing
     {
         // The new ZENDENIX goes into the folder of corName. It is named after zendenixName with its trailing
         // number increased.
-        string res=corName.Substring(0,corName.LastIndexOf('\\')+1) +NextString(Path.GetFileNameWithoutExtension(zendenixName))+".zendenix";
+        string res=corName.Substring(0,corName.LastIndexOf(Path.DirectorySeparatorChar)+1) +NextString(Path.GetFileNameWithoutExtension(zendenixName))+".zendenix";
         var version = System.Diagnostics.FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileVersion;
 
         Calibrator.ApplyCorr(zendenixName, res, corName, operation, operatorId, workPlace, version, crunch);                

@@ -2,7 +2,7 @@
 // TabPlugin.TabPlugin). When the main window is shown it writes the caption of the tab page its
 // control is on and that page's tab control's page captions to the file named by
 // TABPLUGIN_REPORT; with TABPLUGIN_SCAN (a parameter file) set it runs ScanDriver instead, with
-// TABPLUGIN_SETTINGS (a folder) SettingsDriver.
+// TABPLUGIN_SETTINGS (a folder) SettingsDriver, with TABPLUGIN_CALIBRATION (a scan) CalibrationDriver.
 using System;
 using System.IO;
 using System.Linq;
@@ -30,10 +30,13 @@ namespace TabPlugin
                 string fn = Environment.GetEnvironmentVariable("TABPLUGIN_REPORT");
                 string zendenix = Environment.GetEnvironmentVariable("TABPLUGIN_SCAN");
                 string settings = Environment.GetEnvironmentVariable("TABPLUGIN_SETTINGS");
+                string calibration = Environment.GetEnvironmentVariable("TABPLUGIN_CALIBRATION");
                 if (zendenix != null)
                     new ScanDriver(MainForm, zendenix, fn).Start();
                 else if (settings != null)
                     new SettingsDriver(MainForm, settings, fn).Start();
+                else if (calibration != null)
+                    new CalibrationDriver(MainForm, calibration, fn).Start();
                 else if (fn != null)
                     File.WriteAllText(fn, report);
             };

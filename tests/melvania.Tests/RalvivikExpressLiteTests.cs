@@ -27,7 +27,7 @@ namespace melvania.Tests
         string F(string name) { return Path.Combine(m_dir, name); }
 
         /// <summary>
-        /// Runs the program with its settings folder in the test's folder; false when it is still
+        /// Runs the program in the test's folder, its settings folder there too; false when it is still
         /// running after the time given (it is then ended).
         /// </summary>
         bool RunProgram(int seconds, params string[] args)
@@ -43,7 +43,7 @@ namespace melvania.Tests
 
             var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
                 "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = m_dir };
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = F("cfg");
             psi.EnvironmentVariables["TABPLUGIN_REPORT"] = F("plugin.txt");
             foreach (var kv in m_env)
@@ -263,6 +263,39 @@ namespace melvania.Tests
             Assert.Equal(File.ReadAllText(F("out/filters.xml")), File.ReadAllText(Path.Combine(cfg, "site_filters")));
             Assert.Equal(true, forceExport(Path.Combine(cfg, "site_prefs")));
             Assert.Equal(new object[] { "site" }, RalvivikExpressLite.UserCfg.DeSerializeXml(Path.Combine(cfg, "UserCfgs.xml")).Configurations.ToArray());
+        }
+
+        [Fact]
+        public void TheCalibrationTabCalibratesTheDeflectionOfALoadedScan()
+        {
+            // a room scan of a scanner whose mirror index is off by 300", its markers base, and
+            // the scanner's parameter file registered, as the tab calibrates it
+            SyntheticScan.WriteRoom(F("room.c3d"), 300);
+            SyntheticScan.WriteRoomBase(F("room_base.mrk"));
+            string folder = getrpr.SetScannerParamsFiles(SyntheticScan.ZendenixPath, TextWriter.Null, true);
+            try
+            {
+                // the plug-in loads the scan and presses Calibrate Deflection (tests/TabPlugin/CalibrationDriver.cs)
+                m_env["TABPLUGIN_CALIBRATION"] = F("room.c3d");
+                WithPlugin(() => Assert.True(RunProgram(300, "/pref:" + Prefs("Processing/ZendenixFromC3d", false,
+                    "Calibration/CalibrMarkersFileName", F("room_base.mrk"), "Calibration/CalibrPanEncoder", false,
+                    "Calibration/CalibrDistDist", false), "/ProcessOnly")));
+                Assert.Equal(new[] { "scan loaded", "Register ZENDENIX?", "done" }, File.ReadAllLines(F("plugin.txt")));
+            }
+            finally
+            {
+                var reg = new DeviceRegistryManager(TextWriter.Null, DeviceRegistryManager.EnvDescription);
+                for (int i = reg.Scanners.Count - 1; i >= 0; i--)
+                    if (reg.Scanners[i].id == SyntheticScan.ScannerId) reg.Scanners.RemoveAt(i);
+                reg.Save();
+                File.Delete(Path.Combine(folder, "wall.zendenix"));
+            }
+            // the corrected parameter file beside the scan, named after the registered one, with
+            // the mirror index found and the step in its history
+            var prv = new RelPrvContent(F("wall1.zendenix"), false);
+            var defl = (melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(prv, SyntheticScan.Configuration).Deflector;
+            Assert.InRange(defl.GetAX(), 300 - 3, 300 + 3);
+            Assert.Contains(prv.Content.History.Item, i => i.OperationEpisodeID == "Calibrate_Deflection" && i.OperatorID == "Operator");
         }
     }
 }
