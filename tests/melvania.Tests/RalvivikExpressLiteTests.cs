@@ -270,13 +270,14 @@ namespace melvania.Tests
         {
             // a room scan of a scanner whose mirror index is off by 300", its markers base, and
             // the scanner's parameter file registered, as the tab calibrates it
-            SyntheticScan.WriteRoom(F("room.c3d"), 300);
+            Directory.CreateDirectory(F("room"));
+            SyntheticScan.WriteRoom(F("room/room.c3d"), 300);
             SyntheticScan.WriteRoomBase(F("room_base.mrk"));
             string folder = getrpr.SetScannerParamsFiles(SyntheticScan.ZendenixPath, TextWriter.Null, true);
             try
             {
                 // the plug-in loads the scan and presses Calibrate Deflection (tests/TabPlugin/CalibrationDriver.cs)
-                m_env["TABPLUGIN_CALIBRATION"] = F("room.c3d");
+                m_env["TABPLUGIN_CALIBRATION"] = F("room/room.c3d");
                 WithPlugin(() => Assert.True(RunProgram(300, "/pref:" + Prefs("Processing/ZendenixFromC3d", false,
                     "Calibration/CalibrMarkersFileName", F("room_base.mrk"), "Calibration/CalibrPanEncoder", false,
                     "Calibration/CalibrDistDist", false), "/ProcessOnly")));
@@ -292,7 +293,7 @@ namespace melvania.Tests
             }
             // the corrected parameter file beside the scan, named after the registered one, with
             // the mirror index found and the step in its history
-            var prv = new RelPrvContent(F("wall1.zendenix"), false);
+            var prv = new RelPrvContent(F("room/wall1.zendenix"), false);
             var defl = (melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(prv, SyntheticScan.Configuration).Deflector;
             Assert.InRange(defl.GetAX(), 300 - 3, 300 + 3);
             Assert.Contains(prv.Content.History.Item, i => i.OperationEpisodeID == "Calibrate_Deflection" && i.OperatorID == "Operator");
