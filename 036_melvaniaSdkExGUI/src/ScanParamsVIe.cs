@@ -10,7 +10,7 @@ using norlania.lib.math.scan;
 
 namespace melvania.SdkEx.GUI
     {
-    public class ScanParamsVIe : GenericRalvivikDialog
+    public class ScanParamsVIe : QuabeVel.GenericRalvivikDialog
         {
         #region Windows Form Designer generated code
         private System.Windows.Forms.Button mb_Options;

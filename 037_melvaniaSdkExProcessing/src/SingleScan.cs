@@ -24,7 +24,6 @@ namespace melvania.SdkEx.Processing
 	using melvania.processing.mflib.common;
 	using melvania.processing.mflib.readc3d;
 	using melvania.processing.mflib.helper;
-	using melvania.processing.mflib.readptx;
 	using norlania.lib.math.scan;
 
 	using melvania.c3d2ptx;
@@ -36,6 +35,7 @@ namespace melvania.SdkEx.Processing
 	using melvania.CorrLib;
 	using IPC = norlania.valsato.ispc;
     using melvania.lib.RSPShow;
+    using melvania.rs.DxMesh;
     using melvania.lib.Winc;
     using melvania.lib.MaskView;
     using melvania.processing.markers;
@@ -211,8 +211,8 @@ namespace melvania.SdkEx.Processing
 				// With no directory given, a sibling folder named after the scan plus the current
 				// time is used, with ':' and then '/' replaced by '.'. A scan at C:\d\s1.c3d
 				// therefore gets C:\d\s1_<date time>, where the time parts are joined by dots.
-				dirname = Path.Combine(Path.GetDirectoryName(fname),Path.GetFileNameWithoutExtension(fname)+"_"+dt.ToString().Replace(':','.'));
-				dirname = dirname.Replace('/','.');
+				// (Only the time is changed: a '/' of the folder is a separator on Linux.)
+				dirname = Path.Combine(Path.GetDirectoryName(fname),Path.GetFileNameWithoutExtension(fname)+"_"+dt.ToString().Replace(':','.').Replace('/','.'));
 			}
 			if (!Directory.Exists(dirname))
 			{
@@ -1334,7 +1334,7 @@ namespace melvania.SdkEx.Processing
                             break;
                         case "istar":
                         case "fisheye":
-                            m_projhlp.SetCameraParams(m_photomode, m_cameraparams, dn, true, false, false, m_saveunpaintedpoints, m_contrast, m_saturation);
+                            m_projhlp.SetCameraParams(m_photomode, m_cameraparams, dn, true, false, false, m_saveunpaintedpoints, m_contrast, m_saturation, null);
                             break;
                         default:
                             _setCamera = false;
@@ -1343,7 +1343,7 @@ namespace melvania.SdkEx.Processing
             }
             else
             {
-                m_projhlp.SetCameraParams(null, null, null, false, false, true, false, 0d, 1d);
+                m_projhlp.SetCameraParams(null, null, null, false, false, true, false, 0d, 1d, null);
             }
         }
 
@@ -1485,7 +1485,10 @@ namespace melvania.SdkEx.Processing
                 m_uvs = null;
             }
 
-            Application.DoEvents();
+            // Only a thread with a message loop pumps: Mono's X11 driver has one event queue for
+            // the process, and a worker thread pumping it takes the window thread's events.
+            if (Application.MessageLoop)
+                Application.DoEvents();
             GC.Collect();
             GC.WaitForPendingFinalizers();
         }

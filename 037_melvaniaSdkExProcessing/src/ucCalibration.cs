@@ -19,7 +19,6 @@ using melvania.processing.markers;
 using norlania.lib.math.geom;
 using System.IO;
 using melvania.scanProc.calibrationLib;
-using melvania.sc.ScanRCmd;
 using melvania.DxExport;
 
 
@@ -77,9 +76,9 @@ namespace melvania.SdkEx.Processing
       m_ProjComputed=zz.Computed;
       m_ZENDENIXName=ScannerEnv.PrvContent.ScanParametersFile;
       string s= m_Proj.ScanName;
-      // Keeps the trailing backslash so file names can be appended directly. With no backslash in
+      // Keeps the trailing separator so file names can be appended directly. With no separator in
       // the name, the path is empty.
-      m_ScanPath = s.Substring(0,s.LastIndexOf('\\')+1);
+      m_ScanPath = s.Substring(0,s.LastIndexOf(Path.DirectorySeparatorChar)+1);
       m_btnCalibrZPh.Enabled = true;
       m_btnFullCalibr.Enabled = true;
       m_btnCalibrDefl.Enabled = true;
@@ -219,11 +218,11 @@ namespace melvania.SdkEx.Processing
         var form = new ucMaintCalibr(lines[0],lines[1],lines[2]);
         var res=form.ShowDialog();
         switch(res){
-            case DialogResult.Cancel: return CalibrationWizardResult.UserBreak;
-            case DialogResult.Ignore: return CalibrationWizardResult.Warning;
-            case DialogResult.OK    : return CalibrationWizardResult.Success;
-            case DialogResult.Retry : return CalibrationWizardResult.Retry;
-            default                 : return CalibrationWizardResult.UserBreak;
+            case DialogResult.Cancel: return CalibrationWizardResult.CANCEL;
+            case DialogResult.Ignore: return CalibrationWizardResult.SKIP;
+            case DialogResult.OK    : return CalibrationWizardResult.PROCESS;
+            case DialogResult.Retry : return CalibrationWizardResult.REPEAT;
+            default                 : return CalibrationWizardResult.CANCEL;
         }
         
         }
@@ -540,7 +539,7 @@ namespace melvania.SdkEx.Processing
     {
         // The new ZENDENIX goes into the folder of corName. It is named after zendenixName with its trailing
         // number increased.
-        string res=corName.Substring(0,corName.LastIndexOf('\\')+1) +NextString(Path.GetFileNameWithoutExtension(zendenixName))+".zendenix";
+        string res=corName.Substring(0,corName.LastIndexOf(Path.DirectorySeparatorChar)+1) +NextString(Path.GetFileNameWithoutExtension(zendenixName))+".zendenix";
         var version = System.Diagnostics.FileVersionInfo.GetVersionInfo(Application.ExecutablePath).FileVersion;
 
         Calibrator.ApplyCorr(zendenixName, res, corName, operation, operatorId, workPlace, version, crunch);                

@@ -403,7 +403,7 @@ namespace RalvivikExpressLite
 				uint numErrs = mb.Errors;
 				if (numErrs != 0)
 				{
-					mb.ReadEmb(EMB.ReadStats);
+					mb.ReadEmb(EMB.USBERR);
 					string errs = string.Format(" USB error count: {0}", numErrs);
 					m_LogUC.Log.WriteLine(errs);
 				}
@@ -481,7 +481,8 @@ namespace RalvivikExpressLite
 			bool bReady = true;
 			if (!HWDebugging.EmulationMode)
 			{
-				bReady = USBDevice.Instance.Reset();
+				USBDevice.Instance.Reset();
+				bReady = USBDevice.Instance.Ready;
 			}
 			if (bReady)
 			{
@@ -504,7 +505,10 @@ namespace RalvivikExpressLite
 
 			notifyIcon1.Icon = m_cIcon_Off;
 			// Pumps messages so the tray icon change shows before the blocking warning dialog.
-			Application.DoEvents();
+			// The power events come from the device's poll thread, which has no window queue
+			// of its own to pump (under Mono it would take the window thread's events).
+			if (!InvokeRequired)
+				Application.DoEvents();
 			stMonitor.ScannerReady = false;
 			if (!AutoConnect) return; 
 
