@@ -629,9 +629,10 @@ namespace melvania.c3d2ptx
             {
                 m_outfile = Path.GetFullPath(m_outfile);
                 string sF = m_export;
-                // All btx variants share the .btx extension. The output extension is forced to
-                // match the export format, e.g. "-out:a.txt -export:ptx" writes a.ptx.
-                if (sF.StartsWith("btx")) sF = "btx";
+                // btxv2 shares the .btx extension; btxv6 keeps its own, by which the v6 writer
+                // is chosen. The output extension is forced to match the export format, e.g.
+                // "-out:a.txt -export:ptx" writes a.ptx.
+                if (sF == "btxv2") sF = "btx";
                 if (Path.GetExtension(m_outfile).ToLower() != "." + sF)
                     m_outfile = Path.ChangeExtension(m_outfile, "." + sF);
             }

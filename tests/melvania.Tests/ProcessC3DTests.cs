@@ -15,6 +15,7 @@ using melvania.c3d2ptx;
 using melvania.DxExport;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.helper;
+using melvania.processing.mflib.work;
 using norlania.lib.math.geom;
 using Xunit;
 
@@ -47,9 +48,9 @@ namespace melvania.Tests
         }
 
         /// <summary>Points of an output file through the project's readers (Ver3AEnum, Ver3Enum).</summary>
-        internal static List<VD3> Read(string file)
+        internal static List<VD3> Read(string file, PtsExportFormat fmt = PtsExportFormat.UNKNOWN)
         {
-            IVertexEnumerator e = Ver3AEnum.CreateInstance(file, PtbExporter.FormatFromFileName(file), 1.0, 0);
+            IVertexEnumerator e = Ver3AEnum.CreateInstance(file, fmt == PtsExportFormat.UNKNOWN ? PtbExporter.FormatFromFileName(file) : fmt, 1.0, 0);
             var res = new List<VD3>();
             e.Reset();
             while (e.MoveNext())
@@ -135,8 +136,10 @@ namespace melvania.Tests
             string c3d = Scan();
             foreach (string fmt in new[] { "ptx", "pts", "xyz", "btx", "btxv2", "ptb", "pld", "tzs", "e57" })
                 Run("-c3d:" + c3d, "-rprc3d", "-export:" + fmt, "-out:" + F("w_" + fmt));
-            // las has no -export keyword; the format comes from the output name
+            // las and btxv6 have no -export keyword; the format comes from the output name, and the
+            // .btxv6 name chooses the v6 writer
             Run("-c3d:" + c3d, "-rprc3d", "-out:" + F("w_las.las"));
+            Run("-c3d:" + c3d, "-rprc3d", "-out:" + F("w_btxv6.btxv6"));
 
             OnWall(ReadPtx(F("w_ptx.ptx")), 1, NPts, "ptx");
             OnWall(Read(F("w_pts.pts")), 1, NPts, "pts");
@@ -144,6 +147,8 @@ namespace melvania.Tests
             // btx, ptb and pld keep the µm of the scan
             OnWall(Read(F("w_btx.btx")), 1e6, NPts, "btx");
             OnWall(Read(F("w_btxv2.btx")), 1e6, NPts, "btxv2");
+            Assert.Equal(6, SaveBTXv2.GetFormatBTX(F("w_btxv6.btxv6")));
+            OnWall(Read(F("w_btxv6.btxv6"), PtsExportFormat.BTX), 1e6, NPts, "btxv6");
             OnWall(Read(F("w_ptb.ptb")), 1e6, NPts, "ptb");
             OnWall(Read(F("w_pld.pld")), 1e6, NPts, "pld");
             OnWall(ReadTzs(F("w_tzs.tzs")), 1, NPts, "tzs");
