@@ -13,6 +13,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using melvania.c3d2ptx;
 using melvania.DxExport;
+using melvania.processing.camera;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.helper;
 using melvania.processing.mflib.work;
@@ -410,6 +411,93 @@ namespace melvania.Tests
             colours.Clear();
             OnWall(ReadPtx(F("f.ptx"), colours), 1, NPts, "uncoloured ptx");
             Assert.All(colours, c => Assert.Equal(Color.Empty, c));
+        }
+
+        /// <summary>Markers on the wall by which the photos place their cameras (µm): the scan's three and two more.</summary>
+        static readonly double[][] PhotoMarkers = SyntheticScan.Markers.Concat(new[] { new double[] { -300000, -400000 }, new double[] { 900000, -200000 } }).ToArray();
+
+        /// <summary>
+        /// Draws the photo of the wall a camera at pos takes (lens "0 0 1 0 2 0 0 0"): +Y red, -Y green,
+        /// the markers as checkerboards; beside it the centres of the markers in it (name_mrk.txt, the
+        /// file SingleCamera.FindMarkers reads before it searches the picture). A .mrk beside the scan
+        /// gives the markers in the scan.
+        /// </summary>
+        void DrawPhoto(string jpg, Matr pos, string scan)
+        {
+            double[] lens = { 0, 0, 1, 0, 2, 0, 0, 0, 1e9 };
+            VD3 o = pos.Displacement;
+            using (var b = new Bitmap(320, 240))
+            {
+                for (int ix = 0; ix < 320; ix++)
+                    for (int iy = 0; iy < 240; iy++)
+                    {
+                        VD3 d = SingleCamera.ApplyCamera((ix - 160) / 160.0, (119 - iy) / 160.0, lens, 1);
+                        d = pos.ApplyToVector(ref d);
+                        double t = (SyntheticScan.WallX - o.X) / d.X, y = o.Y + d.Y * t, z = o.Z + d.Z * t;
+                        Color c = y > 0 ? Color.Red : Color.Lime;
+                        foreach (double[] m in PhotoMarkers)
+                            if (Math.Abs(y - m[0]) < SyntheticScan.MarkerHalf && Math.Abs(z - m[1]) < SyntheticScan.MarkerHalf)
+                                c = (y - m[0]) * (z - m[1]) > 0 ? Color.White : Color.Black;
+                        b.SetPixel(ix, iy, c);
+                    }
+                b.Save(jpg, ImageFormat.Jpeg);
+            }
+            File.WriteAllLines(Path.ChangeExtension(jpg, null) + "_mrk.txt", PhotoMarkers.Select((m, i) =>
+            {
+                VD3 g = new VD3(SyntheticScan.WallX, m[0], m[1]);
+                VD2 r;
+                Assert.True(SingleCamera.RevApplyCamera(pos.ApplyInv(ref g), lens, out r, 1));
+                return string.Format(CultureInfo.InvariantCulture, "{0:F6} {1:F6} P{2}", r.X, r.Y, i);
+            }));
+            MarkerIO.Save(PhotoMarkers.Select((m, i) => new MarkerAA("M" + i, SyntheticScan.WallX, m[0], m[1], MarkerType.Rectangular)).ToList(), Path.ChangeExtension(scan, "mrk"), 1, null);
+        }
+
+        /// <summary>The points of the PTX the photo coloured: red ones on +Y, green ones on -Y, many of each.</summary>
+        static void ColouredAsThePhoto(string ptx)
+        {
+            var colours = new List<Color>();
+            List<VD3> pts = ReadPtx(ptx, colours);
+            OnWall(pts, 1, NPts, "ptx");
+            int red = 0, green = 0;
+            for (int i = 0; i < pts.Count; i++)
+            {
+                Color c = colours[i];
+                bool r = c.R > 180 && c.G < 80, g = c.G > 180 && c.R < 80;
+                if (Math.Abs(pts[i].Y) > 0.1)
+                    Assert.True(r ? pts[i].Y > 0 : !g || pts[i].Y < 0, $"point {pts[i]}: {c}");
+                if (r) red++;
+                if (g) green++;
+            }
+            // the photo sees the middle 40 degrees of the 60 the scan covers upwards
+            Assert.True(red > 1500 && green > 1500, $"{red} red, {green} green points");
+        }
+
+        /// <summary>The photo's camera 10 cm above the scanner looking along +X (as in the test above).</summary>
+        static readonly Matr AlongX = Matr.FromArray12(new double[] { 0, -1, 0, 0, 0, 1, -1, 0, 0, 0, 0, 100000 });
+
+        [Fact]
+        public void FreeCamerasArePlacedByTheMarkersInTheirPhotos()
+        {
+            // "free": each photo of the folder is a camera of its own, placed only by the markers it shows
+            string c3d = Scan(), photos = F("free");
+            Directory.CreateDirectory(photos);
+            DrawPhoto(Path.Combine(photos, "a.jpg"), AlongX, c3d);
+            File.WriteAllText(F("free.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"free\" parameters=\"0 0 1 0 2 0 0 0\" />\n");
+            Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-fisheyeparams:" + F("free.xml"));
+            ColouredAsThePhoto(F("c.ptx"));
+        }
+
+        [Fact]
+        public void IStarCameraSetIsPlacedByTheMarkersInItsPhotos()
+        {
+            // the set's camera as its xml has it; the photo was taken with the set turned 8 degrees
+            string c3d = Scan(), photos = F("istar");
+            Directory.CreateDirectory(photos);
+            DrawPhoto(Path.Combine(photos, "cam1.jpg"), AlongX * Matr.ZRotation(8 * Math.PI / 180), c3d);
+            File.WriteAllText(F("istar.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"istar\">\n" +
+                "  <camera id=\"cam1\" position=\"0 -1 0 0 0 1 -1 0 0 0 0 100000\" parameters=\"0 0 1 0 2 0 0 0\" />\n</CameraSetData>\n");
+            Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-istarparams:" + F("istar.xml"));
+            ColouredAsThePhoto(F("c.ptx"));
         }
 
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
