@@ -417,42 +417,39 @@ namespace melvania.Tests
         static readonly double[][] PhotoMarkers = SyntheticScan.Markers.Concat(new[] { new double[] { -300000, -400000 }, new double[] { 900000, -200000 } }).ToArray();
 
         /// <summary>
-        /// Draws the photo of the wall a camera at pos takes (lens "0 0 1 0 2 0 0 0"): +Y red, -Y green,
-        /// the markers as checkerboards; beside it the centres of the markers in it (name_mrk.txt, the
-        /// file SingleCamera.FindMarkers reads before it searches the picture). A .mrk beside the scan
-        /// gives the markers in the scan.
+        /// Draws the photo of the wall a camera at pos takes (lens "0 0 1 0 4 0 0 0", 400 x 300): +Y red,
+        /// -Y green, the markers as checkerboards, each pixel the mean of 4 x 4 rays as a lens blurs
+        /// it. A .mrk beside the scan gives the markers in the scan.
         /// </summary>
         void DrawPhoto(string jpg, Matr pos, string scan)
         {
-            double[] lens = { 0, 0, 1, 0, 2, 0, 0, 0, 1e9 };
+            double[] lens = { 0, 0, 1, 0, 4, 0, 0, 0 };
             VD3 o = pos.Displacement;
-            using (var b = new Bitmap(320, 240))
+            using (var b = new Bitmap(400, 300))
             {
-                for (int ix = 0; ix < 320; ix++)
-                    for (int iy = 0; iy < 240; iy++)
+                for (int ix = 0; ix < 400; ix++)
+                    for (int iy = 0; iy < 300; iy++)
                     {
-                        VD3 d = SingleCamera.ApplyCamera((ix - 160) / 160.0, (119 - iy) / 160.0, lens, 1);
-                        d = pos.ApplyToVector(ref d);
-                        double t = (SyntheticScan.WallX - o.X) / d.X, y = o.Y + d.Y * t, z = o.Z + d.Z * t;
-                        Color c = y > 0 ? Color.Red : Color.Lime;
-                        foreach (double[] m in PhotoMarkers)
-                            if (Math.Abs(y - m[0]) < SyntheticScan.MarkerHalf && Math.Abs(z - m[1]) < SyntheticScan.MarkerHalf)
-                                c = (y - m[0]) * (z - m[1]) > 0 ? Color.White : Color.Black;
-                        b.SetPixel(ix, iy, c);
+                        int r = 0, g = 0, bl = 0;
+                        for (int k = 0; k < 16; k++)
+                        {
+                            VD3 d = SingleCamera.ApplyCamera((ix - 200.375 + k % 4 / 4.0) / 200, (149.375 - iy - k / 4 / 4.0) / 200, lens, 1);
+                            d = pos.ApplyToVector(ref d);
+                            double t = (SyntheticScan.WallX - o.X) / d.X, y = o.Y + d.Y * t, z = o.Z + d.Z * t;
+                            Color c = y > 0 ? Color.Red : Color.Lime;
+                            foreach (double[] m in PhotoMarkers)
+                                if (Math.Abs(y - m[0]) < SyntheticScan.MarkerHalf && Math.Abs(z - m[1]) < SyntheticScan.MarkerHalf)
+                                    c = (y - m[0]) * (z - m[1]) > 0 ? Color.White : Color.Black;
+                            r += c.R; g += c.G; bl += c.B;
+                        }
+                        b.SetPixel(ix, iy, Color.FromArgb(r / 16, g / 16, bl / 16));
                     }
                 b.Save(jpg, ImageFormat.Jpeg);
             }
-            File.WriteAllLines(Path.ChangeExtension(jpg, null) + "_mrk.txt", PhotoMarkers.Select((m, i) =>
-            {
-                VD3 g = new VD3(SyntheticScan.WallX, m[0], m[1]);
-                VD2 r;
-                Assert.True(SingleCamera.RevApplyCamera(pos.ApplyInv(ref g), lens, out r, 1));
-                return string.Format(CultureInfo.InvariantCulture, "{0:F6} {1:F6} P{2}", r.X, r.Y, i);
-            }));
             MarkerIO.Save(PhotoMarkers.Select((m, i) => new MarkerAA("M" + i, SyntheticScan.WallX, m[0], m[1], MarkerType.Rectangular)).ToList(), Path.ChangeExtension(scan, "mrk"), 1, null);
         }
 
-        /// <summary>The points of the PTX the photo coloured: red ones on +Y, green ones on -Y, many of each.</summary>
+        /// <summary>The points of the PTX the photo coloured: red ones on +Y, green ones on -Y, most of those it sees.</summary>
         static void ColouredAsThePhoto(string ptx)
         {
             var colours = new List<Color>();
@@ -468,8 +465,9 @@ namespace melvania.Tests
                 if (r) red++;
                 if (g) green++;
             }
-            // the photo sees the middle 40 degrees of the 60 the scan covers upwards
-            Assert.True(red > 1500 && green > 1500, $"{red} red, {green} green points");
+            // the photo sees about 3600 of the points (the middle 42 degrees of the 60 the scan covers
+            // upwards); a free camera, made at the scanner's centre, judges hidden points with no depth allowance and drops some more
+            Assert.True(red > 1000 && green > 1000, $"{red} red, {green} green points");
         }
 
         /// <summary>The photo's camera 10 cm above the scanner looking along +X (as in the test above).</summary>
@@ -482,7 +480,7 @@ namespace melvania.Tests
             string c3d = Scan(), photos = F("free");
             Directory.CreateDirectory(photos);
             DrawPhoto(Path.Combine(photos, "a.jpg"), AlongX, c3d);
-            File.WriteAllText(F("free.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"free\" parameters=\"0 0 1 0 2 0 0 0\" />\n");
+            File.WriteAllText(F("free.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"free\" parameters=\"0 0 1 0 4 0 0 0\" />\n");
             Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-fisheyeparams:" + F("free.xml"));
             ColouredAsThePhoto(F("c.ptx"));
         }
@@ -495,7 +493,7 @@ namespace melvania.Tests
             Directory.CreateDirectory(photos);
             DrawPhoto(Path.Combine(photos, "cam1.jpg"), AlongX * Matr.ZRotation(8 * Math.PI / 180), c3d);
             File.WriteAllText(F("istar.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"istar\">\n" +
-                "  <camera id=\"cam1\" position=\"0 -1 0 0 0 1 -1 0 0 0 0 100000\" parameters=\"0 0 1 0 2 0 0 0\" />\n</CameraSetData>\n");
+                "  <camera id=\"cam1\" position=\"0 -1 0 0 0 1 -1 0 0 0 0 100000\" parameters=\"0 0 1 0 4 0 0 0\" />\n</CameraSetData>\n");
             Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-istarparams:" + F("istar.xml"));
             ColouredAsThePhoto(F("c.ptx"));
         }
