@@ -607,7 +607,7 @@ namespace melvania.c3d2ptx {
         return;
       if (ExternalMarkers != null) {
         List<MarkerAA> m = melvania.processing.markers.io.MarkerIO.ReadFile(ExternalMarkers);
-        Matr cpt = null;
+        Matr cpt = GetCPT();
         if (GeoBaseName != null) {
           SearchMarkersPrm.Realign(m, GeoBaseName, GeoBaseUnits, ref cpt);
         }
@@ -634,7 +634,7 @@ namespace melvania.c3d2ptx {
             break;
           }
         }
-        Matr cpt2 = null;
+        Matr cpt2 = GetCPT();
         if (GeoBaseName != null) {
           SearchMarkersPrm.Realign(m, GeoBaseName, GeoBaseUnits, ref cpt2);
         }

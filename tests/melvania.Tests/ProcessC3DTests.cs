@@ -449,8 +449,11 @@ namespace melvania.Tests
             MarkerIO.Save(PhotoMarkers.Select((m, i) => new MarkerAA("M" + i, SyntheticScan.WallX, m[0], m[1], MarkerType.Rectangular)).ToList(), Path.ChangeExtension(scan, "mrk"), 1, null);
         }
 
-        /// <summary>The points of the PTX the photo coloured: red ones on +Y, green ones on -Y, most of those it sees.</summary>
-        static void ColouredAsThePhoto(string ptx)
+        /// <summary>
+        /// The points of the PTX the photo coloured: red ones on the scanner's +Y (left of them), green
+        /// ones on its -Y, most of those it sees.
+        /// </summary>
+        static void ColouredAsThePhoto(string ptx, Func<VD3, double> left)
         {
             var colours = new List<Color>();
             List<VD3> pts = ReadPtx(ptx, colours);
@@ -460,8 +463,8 @@ namespace melvania.Tests
             {
                 Color c = colours[i];
                 bool r = c.R > 180 && c.G < 80, g = c.G > 180 && c.R < 80;
-                if (Math.Abs(pts[i].Y) > 0.1)
-                    Assert.True(r ? pts[i].Y > 0 : !g || pts[i].Y < 0, $"point {pts[i]}: {c}");
+                if (Math.Abs(left(pts[i])) > 0.1)
+                    Assert.True(r ? left(pts[i]) > 0 : !g || left(pts[i]) < 0, $"point {pts[i]}: {c}");
                 if (r) red++;
                 if (g) green++;
             }
@@ -482,7 +485,7 @@ namespace melvania.Tests
             DrawPhoto(Path.Combine(photos, "a.jpg"), AlongX, c3d);
             File.WriteAllText(F("free.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"free\" parameters=\"0 0 1 0 4 0 0 0\" />\n");
             Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-fisheyeparams:" + F("free.xml"));
-            ColouredAsThePhoto(F("c.ptx"));
+            ColouredAsThePhoto(F("c.ptx"), p => p.Y);
         }
 
         [Fact]
@@ -494,8 +497,10 @@ namespace melvania.Tests
             DrawPhoto(Path.Combine(photos, "cam1.jpg"), AlongX * Matr.ZRotation(8 * Math.PI / 180), c3d);
             File.WriteAllText(F("istar.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"istar\">\n" +
                 "  <camera id=\"cam1\" position=\"0 -1 0 0 0 1 -1 0 0 0 0 100000\" parameters=\"0 0 1 0 4 0 0 0\" />\n</CameraSetData>\n");
-            Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-istarparams:" + F("istar.xml"));
-            ColouredAsThePhoto(F("c.ptx"));
+            // in the default Y-up frame (the scanner's y is -z there): the markers of the .mrk are
+            // in the scan's own frame, as are the points the camera colours
+            Run("-c3d:" + c3d, "-rprc3d", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-istarparams:" + F("istar.xml"));
+            ColouredAsThePhoto(F("c.ptx"), p => -p.Z);
         }
 
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
