@@ -13,8 +13,10 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using melvania.c3d2ptx;
 using melvania.DxExport;
+using melvania.processing.camera;
 using melvania.processing.markers.io;
 using melvania.processing.mflib.helper;
+using melvania.processing.mflib.work;
 using norlania.lib.math.geom;
 using Xunit;
 
@@ -47,9 +49,9 @@ namespace melvania.Tests
         }
 
         /// <summary>Points of an output file through the project's readers (Ver3AEnum, Ver3Enum).</summary>
-        internal static List<VD3> Read(string file)
+        internal static List<VD3> Read(string file, PtsExportFormat fmt = PtsExportFormat.UNKNOWN)
         {
-            IVertexEnumerator e = Ver3AEnum.CreateInstance(file, PtbExporter.FormatFromFileName(file), 1.0, 0);
+            IVertexEnumerator e = Ver3AEnum.CreateInstance(file, fmt == PtsExportFormat.UNKNOWN ? PtbExporter.FormatFromFileName(file) : fmt, 1.0, 0);
             var res = new List<VD3>();
             e.Reset();
             while (e.MoveNext())
@@ -135,8 +137,10 @@ namespace melvania.Tests
             string c3d = Scan();
             foreach (string fmt in new[] { "ptx", "pts", "xyz", "btx", "btxv2", "ptb", "pld", "tzs", "e57" })
                 Run("-c3d:" + c3d, "-rprc3d", "-export:" + fmt, "-out:" + F("w_" + fmt));
-            // las has no -export keyword; the format comes from the output name
+            // las and btxv6 have no -export keyword; the format comes from the output name, and the
+            // .btxv6 name chooses the v6 writer
             Run("-c3d:" + c3d, "-rprc3d", "-out:" + F("w_las.las"));
+            Run("-c3d:" + c3d, "-rprc3d", "-out:" + F("w_btxv6.btxv6"));
 
             OnWall(ReadPtx(F("w_ptx.ptx")), 1, NPts, "ptx");
             OnWall(Read(F("w_pts.pts")), 1, NPts, "pts");
@@ -144,6 +148,8 @@ namespace melvania.Tests
             // btx, ptb and pld keep the µm of the scan
             OnWall(Read(F("w_btx.btx")), 1e6, NPts, "btx");
             OnWall(Read(F("w_btxv2.btx")), 1e6, NPts, "btxv2");
+            Assert.Equal(6, SaveBTXv2.GetFormatBTX(F("w_btxv6.btxv6")));
+            OnWall(Read(F("w_btxv6.btxv6"), PtsExportFormat.BTX), 1e6, NPts, "btxv6");
             OnWall(Read(F("w_ptb.ptb")), 1e6, NPts, "ptb");
             OnWall(Read(F("w_pld.pld")), 1e6, NPts, "pld");
             OnWall(ReadTzs(F("w_tzs.tzs")), 1, NPts, "tzs");
@@ -405,6 +411,96 @@ namespace melvania.Tests
             colours.Clear();
             OnWall(ReadPtx(F("f.ptx"), colours), 1, NPts, "uncoloured ptx");
             Assert.All(colours, c => Assert.Equal(Color.Empty, c));
+        }
+
+        /// <summary>Markers on the wall by which the photos place their cameras (µm): the scan's three and two more.</summary>
+        static readonly double[][] PhotoMarkers = SyntheticScan.Markers.Concat(new[] { new double[] { -300000, -400000 }, new double[] { 900000, -200000 } }).ToArray();
+
+        /// <summary>
+        /// Draws the photo of the wall a camera at pos takes (lens "0 0 1 0 4 0 0 0", 400 x 300): +Y red,
+        /// -Y green, the markers as checkerboards, each pixel the mean of 4 x 4 rays as a lens blurs
+        /// it. A .mrk beside the scan gives the markers in the scan.
+        /// </summary>
+        void DrawPhoto(string jpg, Matr pos, string scan)
+        {
+            double[] lens = { 0, 0, 1, 0, 4, 0, 0, 0 };
+            VD3 o = pos.Displacement;
+            using (var b = new Bitmap(400, 300))
+            {
+                for (int ix = 0; ix < 400; ix++)
+                    for (int iy = 0; iy < 300; iy++)
+                    {
+                        int r = 0, g = 0, bl = 0;
+                        for (int k = 0; k < 16; k++)
+                        {
+                            VD3 d = SingleCamera.ApplyCamera((ix - 200.375 + k % 4 / 4.0) / 200, (149.375 - iy - k / 4 / 4.0) / 200, lens, 1);
+                            d = pos.ApplyToVector(ref d);
+                            double t = (SyntheticScan.WallX - o.X) / d.X, y = o.Y + d.Y * t, z = o.Z + d.Z * t;
+                            Color c = y > 0 ? Color.Red : Color.Lime;
+                            foreach (double[] m in PhotoMarkers)
+                                if (Math.Abs(y - m[0]) < SyntheticScan.MarkerHalf && Math.Abs(z - m[1]) < SyntheticScan.MarkerHalf)
+                                    c = (y - m[0]) * (z - m[1]) > 0 ? Color.White : Color.Black;
+                            r += c.R; g += c.G; bl += c.B;
+                        }
+                        b.SetPixel(ix, iy, Color.FromArgb(r / 16, g / 16, bl / 16));
+                    }
+                b.Save(jpg, ImageFormat.Jpeg);
+            }
+            MarkerIO.Save(PhotoMarkers.Select((m, i) => new MarkerAA("M" + i, SyntheticScan.WallX, m[0], m[1], MarkerType.Rectangular)).ToList(), Path.ChangeExtension(scan, "mrk"), 1, null);
+        }
+
+        /// <summary>
+        /// The points of the PTX the photo coloured: red ones on the scanner's +Y (left of them), green
+        /// ones on its -Y, most of those it sees.
+        /// </summary>
+        static void ColouredAsThePhoto(string ptx, Func<VD3, double> left)
+        {
+            var colours = new List<Color>();
+            List<VD3> pts = ReadPtx(ptx, colours);
+            OnWall(pts, 1, NPts, "ptx");
+            int red = 0, green = 0;
+            for (int i = 0; i < pts.Count; i++)
+            {
+                Color c = colours[i];
+                bool r = c.R > 180 && c.G < 80, g = c.G > 180 && c.R < 80;
+                if (Math.Abs(left(pts[i])) > 0.1)
+                    Assert.True(r ? left(pts[i]) > 0 : !g || left(pts[i]) < 0, $"point {pts[i]}: {c}");
+                if (r) red++;
+                if (g) green++;
+            }
+            // the photo sees about 3600 of the points (the middle 42 degrees of the 60 the scan covers
+            // upwards); a free camera, made at the scanner's centre, judges hidden points with no depth allowance and drops some more
+            Assert.True(red > 1000 && green > 1000, $"{red} red, {green} green points");
+        }
+
+        /// <summary>The photo's camera 10 cm above the scanner looking along +X (as in the test above).</summary>
+        static readonly Matr AlongX = Matr.FromArray12(new double[] { 0, -1, 0, 0, 0, 1, -1, 0, 0, 0, 0, 100000 });
+
+        [Fact]
+        public void FreeCamerasArePlacedByTheMarkersInTheirPhotos()
+        {
+            // "free": each photo of the folder is a camera of its own, placed only by the markers it shows
+            string c3d = Scan(), photos = F("free");
+            Directory.CreateDirectory(photos);
+            DrawPhoto(Path.Combine(photos, "a.jpg"), AlongX, c3d);
+            File.WriteAllText(F("free.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"free\" parameters=\"0 0 1 0 4 0 0 0\" />\n");
+            Run("-c3d:" + c3d, "-rprc3d", "-ZUp", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-fisheyeparams:" + F("free.xml"));
+            ColouredAsThePhoto(F("c.ptx"), p => p.Y);
+        }
+
+        [Fact]
+        public void IStarCameraSetIsPlacedByTheMarkersInItsPhotos()
+        {
+            // the set's camera as its xml has it; the photo was taken with the set turned 8 degrees
+            string c3d = Scan(), photos = F("istar");
+            Directory.CreateDirectory(photos);
+            DrawPhoto(Path.Combine(photos, "cam1.jpg"), AlongX * Matr.ZRotation(8 * Math.PI / 180), c3d);
+            File.WriteAllText(F("istar.xml"), "<?xml version=\"1.0\"?>\n<CameraSetData type=\"istar\">\n" +
+                "  <camera id=\"cam1\" position=\"0 -1 0 0 0 1 -1 0 0 0 0 100000\" parameters=\"0 0 1 0 4 0 0 0\" />\n</CameraSetData>\n");
+            // in the default Y-up frame (the scanner's y is -z there): the markers of the .mrk are
+            // in the scan's own frame, as are the points the camera colours
+            Run("-c3d:" + c3d, "-rprc3d", "-export:ptx", "-out:" + F("c.ptx"), "-photos:" + photos, "-istarparams:" + F("istar.xml"));
+            ColouredAsThePhoto(F("c.ptx"), p => -p.Z);
         }
 
         /// <summary>Within one scan step of a marker (µm on the wall).</summary>
