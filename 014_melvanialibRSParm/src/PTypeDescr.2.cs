@@ -57,6 +57,7 @@ namespace melvania.lib.RSParm
 		/// Unlike HasDefault, this does not guard against a missing XTD.
 		/// </summary>
 		public string				DefaultValue { get { return myXTD.@default;} }
+		public override object		Default { get { return HasDefault ? (object)DefaultValue : base.Default; } }
 		public int					MinLen { get {XTypeTextT xd = myXTD; return xd != null && xd.minlenSpecified ? xd.minlen : 0; }}
 		/// <summary>
 		/// With no maxlen given, the limit is int.MaxValue, which means no upper bound.
