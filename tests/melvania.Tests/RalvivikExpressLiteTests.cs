@@ -99,7 +99,7 @@ namespace melvania.Tests
             SyntheticScan.Write(F("scans/a.c3d"));
             SyntheticScan.Write(F("scans/b.c3d"));
             SysaVio.ProjectParameters filters = SingleScan.ProcDflt;
-            filters.Filters.DMax = 4500;
+            filters.Filters.DMax = 4500000;   // µm: the far part of the wall is filtered out
             filters.Filters.UseDMax = true;
             MFFiltersParametersHelper.SaveToFile(filters, F("filters.xml"));
 
@@ -234,7 +234,7 @@ namespace melvania.Tests
             // the program starts with a preference and a filter changed from their defaults
             string prefs = Prefs();
             SysaVio.ProjectParameters filters = SingleScan.ProcDflt;
-            filters.Filters.DMax = 4000;   // whole metres, as the filter pane shows it
+            filters.Filters.DMax = 4000;
             filters.Filters.UseDMax = true;
             MFFiltersParametersHelper.SaveToFile(filters, F("filters-in.xml"));
             // the plug-in goes through the File menu (tests/TabPlugin/SettingsDriver.cs)
