@@ -362,8 +362,9 @@ namespace BmpView
 
                 int* p2 = (int*)((byte*)(pointer2) + i * stride2);
                 int y = (i + rec_dst.Y) / times;
-                // Rows past the bitmap's bottom are left unwritten.
-                if (y >= y_max)
+                // Rows outside the bitmap (Mono's paint clip can start left of or above the
+                // client area) are left unwritten.
+                if (y < 0 || y >= y_max)
                 {
                     continue;
                 }
@@ -375,7 +376,7 @@ namespace BmpView
                 {
                     int x = (j + rec_dst.X) / times;
 
-                    if (x < x_max)
+                    if (x >= 0 && x < x_max)
                     {
                         int* p12 = (int*)((byte*)p1 + x * 4);
                         *p2 = *p12;
