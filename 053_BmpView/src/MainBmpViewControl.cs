@@ -108,6 +108,9 @@ namespace BmpView
 			item.Image = img;
 			item.Click += new EventHandler(_item_Click);
 			m_toolbarZoom.Items.Add(item);
+			// Room for every button: Mono sizes the strip from the images' own sizes, not the scaled
+			// ones, and the last buttons fall into an overflow it does not open.
+			m_toolbarZoom.MinimumSize = new Size(m_toolbarZoom.Items.Count * (SzTools + 8), 0);
 		}
 
 		/// <summary>
