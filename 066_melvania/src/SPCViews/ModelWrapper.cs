@@ -1947,9 +1947,10 @@ namespace SPCViews
         public string GetWorkFolder()
         {
 
-            // These accessors lock on the instance rather than on _ModelLock, so they do not
-            // serialise with the calls guarded by _ModelLock.
-            lock (this)
+            // Called on the window's thread (Options, Update): it waits for the model calls only,
+            // not for the timers that hold the instance while they hand work to that thread (Mono
+            // pumps no messages while a lock is awaited).
+            lock (_ModelLock)
             {
                 try
                 {
