@@ -823,6 +823,8 @@ namespace norlania.lib.wifi
 
 		bool Disconnect( string iName )
 		{
+			if( Environment.OSVersion.Platform == PlatformID.Unix )	// no netsh: the link stays
+				return false;
 			// Quotes are removed from the name so it cannot break out of the quoted netsh
 			// argument.
 			string args = string.Format( "wlan disconnect interface=\"{0}\"", ( iName ?? "" ).Replace( "\"", "" ) );

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -34,6 +36,10 @@ namespace melvania.Tests
         readonly string m_dir = Path.Combine(Path.GetTempPath(), "remote-" + Guid.NewGuid().ToString("N"));
         readonly StringBuilder m_out = new StringBuilder();
         Process m_server;
+
+        // as RalvivikClient's Main: the client's windows made on the test's thread install no
+        // context there, on which the service calls' continuations would wait
+        public RemoteScannerTests() { System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false; }
 
         /// <summary>
         /// Writes the server's settings (emulation, scanner id, replayed stream) and starts it on a
@@ -122,6 +128,7 @@ namespace melvania.Tests
 
         public void Dispose()
         {
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = true;
             if (m_server != null && !m_server.HasExited)
             {
                 m_server.Kill();
@@ -143,16 +150,49 @@ namespace melvania.Tests
         [Fact]
         public void UpdatedParameterFileInitializesTheEmulatedScanner()
         {
-            // scanner.zendenix, ScannerId 4711, as the client's Options "Update ZENDENIX" hands it
-            // to a server on this machine.
-            ISPCModel model = Start(4711);
-            string fn = Path.Combine(m_dir, "scanner.zendenix");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "scanner.zendenix"), fn);
-            Assert.True(model.RegisterZendenixFile(fn), Output);
-            Assert.False(model.GetState().HasFlag(SPCState.NoZENDENIXFileError), Output);
-            Assert.Contains("Zendenix registered", Output);
-            string registered = melvania.sc.registry.getrpr.GetScannerParamsFile("4711", TextWriter.Null);
+            // emulated.zendenix, the emulated scanner 5010, handed over as the client's Options
+            // "Update" does for a server on this machine: sent by the model wrapper, then
+            // registered under the name the server gave it.
+            ISPCModel model = Start(5010);
+            string fn = Path.Combine(m_dir, "emulated.zendenix");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "zendenix", "emulated.zendenix"), fn);
+            var wrapper = new SPCViews.ModelWrapper(new SPCViews.SPCFormManager(), new norlania.lib.log.FormLogs(), model, false);
+            Assert.True(wrapper.Transfer(fn), Output);
+            Assert.True(model.RegisterZendenixFile(wrapper.TransferedFileName()), Output);
+            Assert.True(WaitFor(model, s => s.HasFlag(SPCState.HardwareInitialized)), model.GetState() + Output);
+            Assert.DoesNotContain("Error in Parameter file", Output);
+            string registered = melvania.sc.registry.getrpr.GetScannerParamsFile("5010", TextWriter.Null);
             Assert.Equal(File.ReadAllText(fn), File.ReadAllText(registered));
+        }
+
+        [Fact]
+        public void ThePreviewPictureShowsInThe2DTabAndAnAreaIsSelectedOnIt()
+        {
+            // The client's 2D tab (Init2D) given a picture of a full-volume preview's size
+            var form = new System.Windows.Forms.Form { ClientSize = new Size(955, 587) };
+            var tsc = new System.Windows.Forms.ToolStripContainer { Dock = System.Windows.Forms.DockStyle.Fill };
+            form.Controls.Add(tsc);
+            var view = new BmpView.ucBmpView(tsc.TopToolStripPanel, 32) { Dock = System.Windows.Forms.DockStyle.Fill };
+            tsc.ContentPanel.Controls.Add(view);
+            try
+            {
+                form.Show();
+                view._CreateBmp(1488, 540);
+                view.SetScanLineInUI(700, Enumerable.Repeat((short)2000, 540).ToArray());
+                view.PRefresh();
+                BmpView.MainBmpViewControl main = view.MainView;
+                Assert.NotEqual(main.Background.GetPixel(699, 100), main.Background.GetPixel(700, 100));
+                // Mono paints from a clip that starts left of and above the client area
+                using (Graphics g = main.CreateGraphics())
+                    main.Draw(g, new Rectangle(-5, -5, 941, 588));
+
+                main.SetActiveTool("regions");
+                var regions = (BmpView.RegionsTool)main.GetActiveTool();
+                regions.AddPoint(main, new Point(690, 20));
+                regions.AddPoint(main, new Point(720, 300));
+                Assert.Equal(new Rectangle(690, 20, 30, 280), (Rectangle)main.Pts[0]);
+            }
+            finally { form.Close(); }
         }
 
         [Fact]
@@ -229,6 +269,12 @@ namespace melvania.Tests
                     if (a > 0) lit++;
             Assert.True(lit > nlines * ny / 2, lit + " lit points");
 
+            // Scan Selected Areas: the lit columns of the picture selected, converted as the
+            // client converts its selection; they are the pan range the head stream covers
+            var sel = new Rectangle((int)xs.Min(), 0, (int)xs.Max() + 2 - (int)xs.Min(), ny);
+            mode.ScanRegions = model.ConvertPixelsToRegions(new[] { new SPCRectangle(sel) }, model.GetParams().ConverterString);
+            Assert.InRange(mode.ScanRegions[0], 9, 10.5);
+            Assert.InRange(mode.ScanRegions[1], 20, 21);
             mode.IsPreview = false;
             model.NewScan();
             Assert.True(model.Scan(mode), Output);

@@ -32,6 +32,9 @@ namespace melvania.Tests
                     Assert.Equal(WIFI_STATE.CONNECTED, WiFiManager.State);
                     Assert.Equal("Site-7", wifi.connectedTo());
                     Assert.Contains("wlan0", wifi.Interfaces.Cast<string>());
+                    // the maintenance client's reconnect: no netsh here, the link stays
+                    Assert.False(wifi.Disconnect());
+                    Assert.Equal(WIFI_STATE.CONNECTED, WiFiManager.State);
                 }
                 finally
                 {
