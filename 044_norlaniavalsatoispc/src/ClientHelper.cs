@@ -338,6 +338,7 @@ namespace norlania.valsato.ispc
             // Override our quota limits to maximal length so we can send large total message size
             // otherwise we cannot get more than 64K.
             b.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
+            b.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
             // 0x1000000 is 16 MiB. It sets both the received size and the buffer size on the
             // transport.
             b.MaxMessageSize = 0x1000000; //16 * 1024 * 1024;

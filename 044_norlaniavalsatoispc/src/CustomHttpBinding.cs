@@ -29,11 +29,12 @@ namespace norlania.valsato.ispc
 
         /// <summary>
         /// Only the encoder and transport are returned, so base binding settings such as security
-        /// or text encoding have no effect here.
+        /// or text encoding have no effect here; the reader quotas go to the binary encoder.
         /// </summary>
         public override BindingElementCollection CreateBindingElements()
         {
             var binaryEncoder = new BinaryMessageEncodingBindingElement();
+            this.ReaderQuotas.CopyTo(binaryEncoder.ReaderQuotas);
             return new BindingElementCollection(new BindingElement[] { binaryEncoder, this.transport });
         }
     }

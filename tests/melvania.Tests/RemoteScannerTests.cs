@@ -77,7 +77,7 @@ namespace melvania.Tests
             {
                 try
                 {
-                    ISPCModel model = Proxy<ISPCModel>("/ScanService", new CustomHttpBinding { MaxMessageSize = 16777216 });
+                    ISPCModel model = Proxy<ISPCModel>("/ScanService", ClientBinding());
                     model.GetState();
                     return model;
                 }
@@ -98,6 +98,14 @@ namespace melvania.Tests
         T Proxy<T>(string service, Binding binding)
         {
             return new ChannelFactory<T>(binding, new EndpointAddress(m_url + service + m_suffix)).CreateChannel();
+        }
+
+        /// <summary>
+        /// The binding of the client helper's model proxy (ClientHelper.CreateBinaryBinding).
+        /// </summary>
+        static Binding ClientBinding()
+        {
+            return (Binding)typeof(ClientHelper).GetMethod("CreateBinaryBinding", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
         }
 
         string Output { get { lock (m_out) return m_out.ToString(); } }
@@ -293,6 +301,17 @@ namespace melvania.Tests
             Assert.True(WaitFor(model, s => !s.HasFlag(SPCState.Scanning), 20), model.GetState() + Output);
             Assert.False(model.GetState().HasFlag(SPCState.Scanned));
             Assert.Contains("Scan Stopped", Output);
+
+            // The log tab: the server's log from its start, through the client's model proxy; a
+            // longer log than the binary reader's default string quota reads the same way
+            long pos, t1, t2, t3, t4;
+            string log, fn, sid;
+            int progress, delay;
+            BatteryInfo bi;
+            bool um;
+            model.GetStateDetails(0, out pos, out log, out progress, out t1, out t2, out t3, out t4, out fn, "", out sid, out bi, out delay, out um);
+            Assert.Contains("Scan Stopped", log);
+            Assert.Equal(int.MaxValue, ClientBinding().CreateBindingElements().Find<BinaryMessageEncodingBindingElement>().ReaderQuotas.MaxStringContentLength);
         }
     }
 }
