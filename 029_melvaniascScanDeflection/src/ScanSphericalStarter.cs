@@ -953,7 +953,7 @@ idx, iarea, expected_end_angle, actual_value);
                 pan.MovePanTo(_pos);
 
                 CalcTiltChainSegment c = m_ch as CalcTiltChainSegment;
-                c.CalcTiltFilter.Close();
+                c.CalcTiltFilter?.Close();     // built only when the chain ran (in emulation only file chains run)
                 double[] x; x = td.TiltData;
                 if (x != null)
                 {

@@ -284,9 +284,11 @@ namespace melvania.Tests
             Assert.InRange(mode.ScanRegions[0], 9, 10.5);
             Assert.InRange(mode.ScanRegions[1], 20, 21);
             mode.IsPreview = false;
+            model.SetTiltMode((int)TiltSearchMode.SearchOnce);     // the client's Options default
             model.NewScan();
             Assert.True(model.Scan(mode), Output);
             Assert.True(WaitFor(model, s => s.HasFlag(SPCState.Scanned) && !s.HasFlag(SPCState.Scanning)), model.GetState() + Output);
+            Assert.DoesNotContain("NPts=0,", Output);
             Assert.True(File.Exists(Path.Combine(model.GetScanDirectory(), model.GetScanFileName())) || Directory.GetFiles(model.GetScanDirectory(), "*.c3d").Length > 0);
 
             TorsaraParams prm = model.GetParams();
