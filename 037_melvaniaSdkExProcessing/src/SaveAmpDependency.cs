@@ -15,7 +15,7 @@ namespace melvania.SdkEx.Processing {
     public class SaveAmpDependency {
         ///<summary>Storing AMP dependency in file</summary>
         public static string SaveAmpDep(MFScan prj, RayInfoEx rays, AmpDepCorr corr, RSPadCS[] picarr, bool _sqrt) {
-            string fn = prj.ScanName, fnb = fn.Substring(0, fn.LastIndexOf('\\')+1)+"am_"+Path.GetFileNameWithoutExtension(fn);
+            string fn = prj.ScanName, fnb = fn.Substring(0, fn.LastIndexOf(Path.DirectorySeparatorChar)+1)+"am_"+Path.GetFileNameWithoutExtension(fn);
             int NFr = rays.NFreqs();
             string[] _opmods = rays.OpModes(), _freps = rays.FreqPasses();
             string _fn = fnb+".csv";

@@ -110,14 +110,26 @@ namespace melvania.SdkEx.Processing
 		}
 
 		/// <summary>
-		/// The range error by amplitude on the planes marked in the scene's pictures: the table,
-		/// pictures and correction file beside the scan; the correction file goes to applyCor.
+		/// The range error by amplitude on the planes the operator marks in the scene's pictures:
+		/// the table, pictures and correction file beside the scan; the correction file goes to
+		/// applyCor. Closing a picture without OK calibrates nothing.
 		/// </summary>
 		public void SceneAmpDep(MFScene scene, bool varAmp, bool bigPlane, Action<string> applyCor)
 		{
 			RSPadCS[] pics = new RSPadCS[scene.NAreas];
 			for (int i = 0; i < pics.Length; i++)
+			{
 				pics[i] = scene.TrialBuild(i);
+				// the operator marks the planes on the picture (its user mask); none marked, the
+				// picture is one plane
+				using (FMaskView f = new FMaskView(SingleScan.MVParams, true))
+				{
+					f.SetContent(new UVRSPShow(pics[i], SingleScan.MVParams) { ActiveMaskName = "bUserMask" });
+					f.Text = "Mark the planes";
+					if (f.ShowDialog() != DialogResult.OK)
+						return;
+				}
+			}
 			RayInfoEx rays = scene.Scan.Conf;
 			AmpDepCorr corr = new MFFindOptXTalk(pics, rays).FindAmpDependency(varAmp, bigPlane);
 			applyCor(SaveAmpDependency.SaveAmpDep(scene.Scan, rays, corr, pics, varAmp));

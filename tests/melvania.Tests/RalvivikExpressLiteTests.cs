@@ -266,22 +266,30 @@ namespace melvania.Tests
         }
 
         [Fact]
-        public void TheCalibrationTabCalibratesTheDeflectionOfALoadedScan()
+        public void TheCalibrationTabsButtonsCalibrateLoadedScans()
         {
-            // a room scan of a scanner whose mirror index is off by 300", its markers base, and
-            // the scanner's parameter file registered, as the tab calibrates it
-            Directory.CreateDirectory(F("room"));
+            // scans of a scanner whose mirror index is off (a room by 300", its top by 1800") and
+            // of an amplitude target it measures 2 mm too long at amplitude 0, falling by 2 mm
+            // every 7000; the markers base of the room; the scanner's parameter file registered
+            foreach (string d in new[] { "room", "zph", "top", "board" })
+                Directory.CreateDirectory(F(d));
             SyntheticScan.WriteRoom(F("room/room.c3d"), 300);
+            File.Copy(F("room/room.c3d"), F("zph/room.c3d"));
+            SyntheticScan.WriteTop(F("top/top.c3d"), 1800);
+            SyntheticScan.WriteBoard(F("board/board.c3d"), amp => 2000 * (1 - amp / 7000));
             SyntheticScan.WriteRoomBase(F("room_base.mrk"));
             string folder = getrpr.SetScannerParamsFiles(SyntheticScan.ZendenixPath, TextWriter.Null, true);
             try
             {
-                // the plug-in loads the scan and presses Calibrate Deflection (tests/TabPlugin/CalibrationDriver.cs)
-                m_env["TABPLUGIN_CALIBRATION"] = F("room/room.c3d");
+                // the plug-in loads each scan and presses its button (tests/TabPlugin/CalibrationDriver.cs);
+                // the scans are processed on their front face over the target's elevations
+                m_env["TABPLUGIN_CALIBRATION"] = m_dir;
                 WithPlugin(() => Assert.True(RunProgram(300, "/pref:" + Prefs("Processing/ZendenixFromC3d", false,
                     "Calibration/CalibrMarkersFileName", F("room_base.mrk"), "Calibration/CalibrPanEncoder", false,
-                    "Calibration/CalibrDistDist", false), "/ProcessOnly")));
-                Assert.Equal(new[] { "scan loaded", "Register ZENDENIX?", "done" }, File.ReadAllLines(F("plugin.txt")));
+                    "Calibration/CalibrDistDist", false, "Processing/TrimType", "Front", "Processing/LowFrontAngle", -3.0,
+                    "Processing/HighFrontAngle", 3.0), "/ProcessOnly")));
+                Assert.Equal(new[] { "room", "Register ZENDENIX?", "zph", "Register ZENDENIX?", "top", "Step 1",
+                    "Point at the markers", "Step 2", "Step 3", "Step 4", "Register ZENDENIX?", "board", "Mark the planes", "", "done" }, File.ReadAllLines(F("plugin.txt")));
             }
             finally
             {
@@ -290,13 +298,25 @@ namespace melvania.Tests
                     if (reg.Scanners[i].id == SyntheticScan.ScannerId) reg.Scanners.RemoveAt(i);
                 reg.Save();
                 File.Delete(Path.Combine(folder, "wall.zendenix"));
+                File.Delete(Path.Combine(folder, "wall1.zendenix"));
             }
-            // the corrected parameter file beside the scan, named after the registered one, with
-            // the mirror index found and the step in its history
-            var prv = new RelPrvContent(F("room/wall1.zendenix"), false);
-            var defl = (melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(prv, SyntheticScan.Configuration).Deflector;
-            Assert.InRange(defl.GetAX(), 300 - 3, 300 + 3);
-            Assert.Contains(prv.Content.History.Item, i => i.OperationEpisodeID == "Calibrate_Deflection" && i.OperatorID == "Operator");
+            // the corrected parameter files beside the scans, named after the registered one, with
+            // the corrections found and the steps in their histories
+            Func<string, RelPrvContent> prv = d => new RelPrvContent(F(d + "/wall1.zendenix"), false);
+            Func<string, double> ax = d => ((melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(prv(d), SyntheticScan.Configuration).Deflector).GetAX();
+            Func<string, string, bool> step = (d, op) => prv(d).Content.History.Item.Any(i => i.OperationEpisodeID == op && i.OperatorID == "Operator");
+            Assert.InRange(ax("room"), 300 - 3, 300 + 3);
+            Assert.True(step("room", "Calibrate_Deflection"));
+            // the zero phase alone: the mirror index stays
+            Assert.Equal(0, ax("zph"));
+            Assert.True(step("zph", "calibrate_ZPhase"));
+            Assert.InRange(ax("top"), 1800 - 30, 1800 + 30);
+            Assert.True(step("top", "Calibrate_AX"));
+            // the amplitude correction of the fine frequency rises by 2 mm from amplitude 3000 to 10000
+            var rays = MFHelper.ReadConfig(prv("board"), SyntheticScan.Configuration);
+            var ac = rays.Corrector(rays.GetFreqNumber("0.FH0")).ACorr;
+            Assert.InRange(ac.GetCorr(10000) - ac.GetCorr(3000), 1900, 2100);
+            Assert.True(step("board", "Calibrate_AmpDist"));
         }
     }
 }
