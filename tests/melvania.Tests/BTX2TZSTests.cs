@@ -43,7 +43,7 @@ namespace melvania.Tests
             return sw.ToString().Trim();
         }
 
-        static IntensityPoint[][] ReadTzs(string path, out bool meters)
+        internal static IntensityPoint[][] ReadTzs(string path, out bool meters)
         {
             Assert.Equal(1, BWPAPI_Open(path, false));
             try

@@ -1,7 +1,6 @@
 // Issue 4 jobs: marker files, MarkersAlign2, marker search in scan pictures, constellation matching.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -43,20 +42,7 @@ namespace melvania.Tests
                 Assert.True(Math.Abs(w[i] - g[i]) < (i < 9 ? 1e-6 : shiftTol), $"element {i}: want {w[i]}, got {g[i]}");
         }
 
-        static string RunMarkersAlign2(params string[] args)
-        {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nsMarkersAlign2.exe");
-            var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
-                "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (var p = Process.Start(psi))
-            {
-                string outp = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, outp);
-                return outp;
-            }
-        }
+        static string RunMarkersAlign2(params string[] args) => Programs.Run("nsMarkersAlign2", null, args);
 
         [Fact]
         public void MarkerIO_WritesAndReadsBackTextXmlAndBinary()

@@ -4,13 +4,11 @@
 // scanner (SyntheticScan). Outputs are read back and checked against the wall.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using melvania.c3d2ptx;
 using melvania.DxExport;
 using melvania.processing.camera;
@@ -102,33 +100,10 @@ namespace melvania.Tests
                 Assert.True(Math.Abs(p.X / unit - X) < Tol, $"{what}: point {p} off the wall");
         }
 
-        // Reader of the TZS stand-in (signatures of Brimeto/Native/UnsafeNativeMethods.cs)
-        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern int BWPAPI_Open(string pszFilename, bool bWrite);
-        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern UInt16 BWPAPI_GetNumberColumns();
-        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern UInt16 BWPAPI_GetNumberRows();
-        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern int BWPAPI_GetColumn(int colIndex, [Out] IntensityPoint[] ptr);
-        [DllImport("BWPointFile80.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern int BWPAPI_Close();
-
         static List<VD3> ReadTzs(string file)
         {
-            Assert.Equal(1, BWPAPI_Open(file, false));
-            var res = new List<VD3>();
-            try
-            {
-                var col = new IntensityPoint[BWPAPI_GetNumberRows()];
-                for (int c = 0; c < BWPAPI_GetNumberColumns(); c++)
-                {
-                    Assert.Equal(1, BWPAPI_GetColumn(c, col));
-                    res.AddRange(col.Where(p => p.x != 0 || p.y != 0 || p.z != 0).Select(p => new VD3(p.x, p.y, p.z)));
-                }
-            }
-            finally { BWPAPI_Close(); }
-            return res;
+            return BTX2TZSTests.ReadTzs(file, out bool meters).SelectMany(col => col)
+                .Where(p => p.x != 0 || p.y != 0 || p.z != 0).Select(p => new VD3(p.x, p.y, p.z)).ToList();
         }
 
         [Fact]
@@ -333,20 +308,7 @@ namespace melvania.Tests
         }
 
         /// <summary>Runs the program ProcessC3DMain.exe (beside the tests) under this runtime; its output.</summary>
-        static string RunProgram(params string[] args)
-        {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProcessC3DMain.exe");
-            var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
-                "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (var p = Process.Start(psi))
-            {
-                string outp = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, outp);
-                return outp;
-            }
-        }
+        static string RunProgram(params string[] args) => Programs.Run("ProcessC3DMain", null, args);
 
         [Fact]
         public void ProgramTakesAFolderOfScansPrintsItsUsageAndReportsAMissingScan()

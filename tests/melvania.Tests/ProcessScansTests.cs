@@ -3,7 +3,6 @@
 // its post-align stage, on synthetic scans of a wall with checkerboard markers (SyntheticScan).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -74,22 +73,7 @@ namespace melvania.Tests
         }
 
         /// <summary>Runs nsProcessScans.exe (beside the tests) under this runtime with the typed input; its output.</summary>
-        static string Run(string input, params string[] args)
-        {
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nsProcessScans.exe");
-            var psi = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
-                "\"" + exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
-                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (var p = Process.Start(psi))
-            {
-                p.StandardInput.Write(input ?? "");
-                p.StandardInput.Close();
-                string outp = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                Assert.True(p.WaitForExit(120000), outp);
-                Assert.True(p.ExitCode == 0, outp);
-                return outp;
-            }
-        }
+        static string Run(string input, params string[] args) => Programs.Run("nsProcessScans", input, args);
 
         [Fact]
         public void ArgumentsQueueTheTasksAndWriteEachOutput()
