@@ -21,6 +21,7 @@ namespace melvania.sc.Deflection
         private const int MIR_CVS = 22;
         private const int MIR_HOM = 24;
         private const int MIR_FLG = 26;
+        private const int MIR_TVELH = 27;
         private const int MIR_ACT = 51;
         private const int MIR_VEL = 93;
 
@@ -94,6 +95,11 @@ namespace melvania.sc.Deflection
                     // Writing the flag register restarts the mirror only when the MM register
                     // equals 1.
                     if(Rd(MIRROR, RM.ACTTAB) == 1) MirrorCommand(CMD.RUN);
+                    break;
+                case MIR_TVELH:
+                    // A new target speed (its pair's high word is written last) is followed at
+                    // once while the mirror runs at constant speed.
+                    if(mir.Movement == ModelMovement.Run) MirrorCommand(CMD.RUN);
                     break;
 
                 case MIR_HOM: mirini = true; break;
@@ -281,7 +287,7 @@ namespace melvania.sc.Deflection
                 case CMD.RUN:
                     // A RUN on the azimuth is a relative move by ANG_E degrees, converted through
                     // CvAngle1.
-                    az.MoveBy(RdPair(AZIMUTH, RM.TVELL) / CvSpeed1 / 4.29496729600E9, Rd(AZIMUTH, RM.ACC) / CvSpeed1, Rd(AZIMUTH, RM.TRAVL) / CvAngle1);
+                    az.MoveBy(Math.Abs(RdPair(AZIMUTH, RM.TVELL) / CvSpeed1 / 4.29496729600E9), Rd(AZIMUTH, RM.ACC) / CvSpeed1, Rd(AZIMUTH, RM.TRAVL) / CvAngle1);
                     break;
 
                 case CMD.STOP:

@@ -101,6 +101,33 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void PanMovesBackAndMirrorChangesSpeedWhileTurningOnTheSimulator()
+        {
+            Start();
+            try
+            {
+                IDeflectionModuleManager dm = (IDeflectionModuleManager)ScannerEnv.Modules;
+                IMirrorAxis mirror = dm.GetMirrorAxis();
+                IAzimuthAxis pan = dm.GetPanAxis();
+                ((FBSphericalDeflection)ScannerEnv.Modules.DeflectionSystemEx()).PowerUp();
+                Assert.True(mirror.FindAxisIndex(true));
+                Assert.True(pan.FindAxisIndex(true));
+
+                pan.MoveRelative(30, 0.1, 0.5);
+                pan.MoveRelative(-20, 0.1, 0.5);
+                Assert.InRange(pan.GetPosition(), 9.9, 10.1);
+
+                Assert.True(mirror.SpeedUp(10));
+                Assert.True(mirror.SpeedUp(15));
+                Assert.InRange(mirror.GetActualSpeedRps(), 14.9, 15.1);
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
         public void PeripheralBlocksReportAndChangeTheirStates()
         {
             Start();
