@@ -823,8 +823,11 @@ namespace norlania.lib.wifi
 
 		bool Disconnect( string iName )
 		{
-			if( Environment.OSVersion.Platform == PlatformID.Unix )	// no netsh: the link stays
-				return false;
+			if( Environment.OSVersion.Platform == PlatformID.Unix )	// no netsh: the WLAN library drops the link
+			{
+				getInterface( iName ).Disconnect();
+				return true;
+			}
 			// Quotes are removed from the name so it cannot break out of the quoted netsh
 			// argument.
 			string args = string.Format( "wlan disconnect interface=\"{0}\"", ( iName ?? "" ).Replace( "\"", "" ) );

@@ -911,6 +911,7 @@ namespace MaintClient {
           if ( reconnect ) {
             AddText( "Reconnecting\r\n" );
             ClientHelper.Disconnect();
+            m_on = CONNECTION_STATE.UNDEFINED; // retry once the link is up again
           }
         }
       }

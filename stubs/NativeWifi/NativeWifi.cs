@@ -1,7 +1,8 @@
 // Stand-in for the NativeWifi (Windows WLAN API wrapper) library used by 042 WiFiManager. Only the
 // members the project calls. It stands for one wireless adapter, "wlan0". The networks in its
 // range are named in the environment variable WLAN_STANDIN_NETWORKS (comma-separated, none when
-// unset); a profile set for a network in range connects, and the adapter then reports it.
+// unset); a profile set for a network in range connects, and the adapter then reports it until it
+// is disconnected.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -138,6 +139,8 @@ namespace NativeWifi
                 m_connected = profile;
                 return true;
             }
+
+            public void Disconnect() { m_connected = null; }
 
             public void ScanSynchronously(int scanTimeout) { }
 

@@ -66,13 +66,87 @@ namespace melvania.Tests
             }
         }
 
-        // A user of their own, who has closed the SSID dialog's "open on start" option.
+        /// <summary>
+        /// Started before the server, the client fails to reach it, drops the WiFi link (the
+        /// "Reconnect on No Server Connection" default) and, once the link is up again and the
+        /// server has started, connects by itself.
+        /// </summary>
+        [Fact]
+        public void ConnectsByItselfToAServerStartedAfterAFailedTry()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "maint-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("WLAN_STANDIN_NETWORKS", "maint-standin");
+            var client = AppDomain.CreateDomain("MaintClient", null, AppDomain.CurrentDomain.SetupInformation);
+            ServiceHost host = null;
+            try
+            {
+                client.SetData("ssids", "<SECTION NAME=\"maint-standin\"><PRMELEMENT NAME=\"AUTOCONNECT\">True</PRMELEMENT><PRMELEMENT NAME=\"EXACT\">True</PRMELEMENT></SECTION>");
+                client.DoCallBack(SetUser);
+                string exe = typeof(MainForm).Assembly.Location;
+                var ui = new Thread(() => client.ExecuteAssembly(exe));
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                client.DoCallBack(JoinAndFail);
+                host = MaintService.Open(AppConfig.GetInt("MaintServer.Port", 0), root);
+                client.DoCallBack(WaitForTheService);
+                ui.Join(30000);
+
+                Assert.Equal(CONNECTION_STATE.ON, (CONNECTION_STATE)client.GetData("on"));
+                Assert.Contains("Disconnect: WiFi state changed from CONNECTED to UNDEFINED", (string)client.GetData("log"));
+            }
+            finally
+            {
+                client.DoCallBack(RemoveUser);
+                AppDomain.Unload(client);
+                if (host != null)
+                    host.Close();
+                Environment.SetEnvironmentVariable("WLAN_STANDIN_NETWORKS", null);
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
+        }
+
+        // In the client's domain: take the WiFi password it asks for, wait for its failed try.
+        static void JoinAndFail()
+        {
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            Form pass;
+            while ((pass = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "AP maint-standin")) == null && wait.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(100);
+            pass.Invoke(new MethodInvoker(() => pass.DialogResult = DialogResult.OK));
+            while (!ClientLog().Contains("Reconnecting") && wait.Elapsed < TimeSpan.FromSeconds(60))
+                Thread.Sleep(200);
+        }
+
+        // In the client's domain: wait for it to reach the service, close it.
+        static void WaitForTheService()
+        {
+            var form = (MainForm)Application.OpenForms[0];
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            while ((form.m_on != CONNECTION_STATE.ON || form.m_incmd) && wait.Elapsed < TimeSpan.FromSeconds(40))
+                Thread.Sleep(200);
+            Thread.Sleep(1000);                                 // the operation's last status lines
+            AppDomain.CurrentDomain.SetData("on", form.m_on);
+            AppDomain.CurrentDomain.SetData("log", ClientLog());
+            form.Invoke(new MethodInvoker(form.Close));
+        }
+
+        static string ClientLog()
+        {
+            string file = Directory.GetFiles(melvania.lib.Winc.Preferences.ApplicationDirectory, "*_info.log").Single();
+            using (var r = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return r.ReadToEnd();
+        }
+
+        // A user of their own, who has closed the SSID dialog's "open on start" option (and chosen the
+        // SSIDs of "ssids", if given).
         static void SetUser()
         {
             AppDomain.CurrentDomain.SetData("company", Environment.GetEnvironmentVariable("CompanyName"));
             Environment.SetEnvironmentVariable("CompanyName", "maint-" + Guid.NewGuid().ToString("N"));
             File.WriteAllText(Path.Combine(melvania.lib.Winc.Preferences.ApplicationDirectory, "ProcessingPrefs.xml"),
-                "<PARAMETERS NAME=\"MaintClient\"><SECTION NAME=\"WiFiSettings\"><PRMELEMENT NAME=\"OAD\">False</PRMELEMENT></SECTION></PARAMETERS>");
+                "<PARAMETERS NAME=\"MaintClient\"><SECTION NAME=\"WiFiSettings\"><PRMELEMENT NAME=\"OAD\">False</PRMELEMENT>" +
+                AppDomain.CurrentDomain.GetData("ssids") + "</SECTION></PARAMETERS>");
         }
 
         static void RemoveUser()

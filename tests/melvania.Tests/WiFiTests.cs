@@ -32,9 +32,8 @@ namespace melvania.Tests
                     Assert.Equal(WIFI_STATE.CONNECTED, WiFiManager.State);
                     Assert.Equal("Site-7", wifi.connectedTo());
                     Assert.Contains("wlan0", wifi.Interfaces.Cast<string>());
-                    // the maintenance client's reconnect: no netsh here, the link stays
-                    Assert.False(wifi.Disconnect());
-                    Assert.Equal(WIFI_STATE.CONNECTED, WiFiManager.State);
+                    // the maintenance client's reconnect: the link drops
+                    Assert.True(wifi.Disconnect());
                 }
                 finally
                 {
