@@ -1,3 +1,4 @@
+using System;
 using melvania.CorrLib;
 using melvania.lib.Interfaces;
 using norlania.lib.math;
@@ -119,7 +120,7 @@ namespace melvania.scanProc.ScanRTProcess
 
 		/// <summary>
 		/// Points of a crosstalk section are summed up and go no further; points of a work section
-		/// are counted and go on.
+		/// are counted and go on. Both go into the scan's statistics.
 		/// </summary>
 		protected unsafe bool FProcFoints(int kern, int* WC, int npts, int lconvpt, int[] areas, int* WA, int lpt)
 		{
@@ -137,6 +138,12 @@ namespace melvania.scanProc.ScanRTProcess
 							m_xt[f, 3] += x * x;
 							m_xt[f, 4] += y * y;
 							m_xt[f, 5] += MyMath.pyth(x, y);
+							if (f == m_CXnfreq - 1)
+							{
+								m_status.NPts++;
+								m_status.MaxXTalk += x * x + y * y;
+								m_status.SumHFBase += Sq(WC[lconvpt - 2], WC[lconvpt - 1]);
+							}
 						}
 				}
 				return false;
@@ -144,7 +151,25 @@ namespace melvania.scanProc.ScanRTProcess
 			if (m_curtag != 4 || m_crx == null)
 				return false;
 			m_kerndat[kern].NPts += npts;
+			lock (m_lockobj2)
+			{
+				for (int i = 0, h = 2 * (m_CXnfreq - 1); i < npts; i++, WC += lconvpt)
+				{
+					m_status.MaxLFSignal = Math.Max(m_status.MaxLFSignal, Sq(WC[0], WC[1]));
+					m_status.MaxHFSignal = Math.Max(m_status.MaxHFSignal, Sq(WC[h], WC[h + 1]));
+					m_status.SumHFBase += Sq(WC[lconvpt - 2], WC[lconvpt - 1]);
+				}
+				m_status.NPts += npts;
+			}
 			return true;
+		}
+
+		/// <summary>
+		/// Squared amplitude of a pair of 16.16 values; the HF base is the last pair of a C7 point.
+		/// </summary>
+		static double Sq(int x, int y)
+		{
+			return (x / 65536.0) * (x / 65536.0) + (y / 65536.0) * (y / 65536.0);
 		}
 
 		protected bool GoodMirror(int[] areas, int mirr, ref int aptr)

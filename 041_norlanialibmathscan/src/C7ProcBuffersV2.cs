@@ -149,6 +149,7 @@ namespace norlania.lib.math.scan {
 
 		public void SetScanStatistics(ScanStatusData _stat) {
 			m_scanStat = _stat;
+			if (m_proc != null) { m_proc.SetScanStatusData(_stat); }
 		}
 
 		IAsyncResult[] m_waitbuf;

@@ -10,6 +10,7 @@ using System.ServiceModel.Channels;
 using System.Text;
 using System.Threading;
 using ICaldeLio;
+using melvania.c3d2ptx;
 using melvania.lib.HWEnv;
 using melvania.lib.Interfaces;
 using melvania.lib.StreamFormats;
@@ -262,11 +263,17 @@ namespace melvania.Tests
             Assert.InRange(mode.ScanRegions[1], 20, 21);
             mode.IsPreview = false;
             model.SetTiltMode((int)TiltSearchMode.SearchOnce);     // the client's Options default
+            model.SetScanDirectory(m_dir);
             model.NewScan();
             Assert.True(model.Scan(mode), Output);
             Assert.True(WaitFor(model, s => s.HasFlag(SPCState.Scanned) && !s.HasFlag(SPCState.Scanning)), model.GetState() + Output);
             Assert.DoesNotContain("NPts=0,", Output);
-            Assert.True(File.Exists(Path.Combine(model.GetScanDirectory(), model.GetScanFileName())) || Directory.GetFiles(model.GetScanDirectory(), "*.c3d").Length > 0);
+            Assert.DoesNotContain("Output points: 0", Output);
+            // the scan converts to the stream's scene: the selected area's points, all at one range
+            C3d2Ptx.ProcessC3DMain(new[] { "-c3d:" + Directory.GetFiles(m_dir, "*.c3d").Single(), "-rprc3d", "-out:" + Path.Combine(m_dir, "scan.ptx") });
+            double[] r = File.ReadLines(Path.Combine(m_dir, "scan.ptx")).Skip(10).Where(l => l != "0 0 0 0")
+                .Select(l => Math.Sqrt(l.Split(' ').Take(3).Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).Sum(v => v * v))).ToArray();
+            Assert.True(r.Length > 3000 && r.Max() - r.Min() < 0.001, r.Length + " points");
 
             TorsaraParams prm = model.GetParams();
             prm.SecondaryOptions.ScanDelay = 30;

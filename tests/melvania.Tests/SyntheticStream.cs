@@ -23,9 +23,10 @@ namespace melvania.Tests
     static class SyntheticStream
     {
         /// <summary>
-        /// The head stream of a 10 x 90 degree area (pan 10 to 20.5) at 2 x 2 points per degree
+        /// The head stream of a 10 x 90 degree area (pan 10 to 20.5) at 2 x 4 points per degree
         /// on the scanner of zendenix/scan.zendenix, written the way the recorder writes it, for
-        /// the emulated scanner to replay (SDK.StreamFromFile, SDK.EmulationC3DFile).
+        /// the emulated scanner to replay (SDK.StreamFromFile, SDK.EmulationC3DFile); the mirror
+        /// turns at about 170 turns/s, within the 200 the reader of the scan file accepts.
         /// </summary>
         public static string WriteHeadStream(string stream)
         {
@@ -38,7 +39,7 @@ namespace melvania.Tests
             try
             {
                 IEncoderData enc = ScannerEnv.OpModes.GetEncoderData();
-                var recs = Scan(1024, enc.EncMirror, enc.EncPan, 21, 720, 16, 10, 20.5,
+                var recs = Scan(1024, enc.EncMirror, enc.EncPan, 21, 1440, 16, 10, 20.5,
                     (c, i) => new short[] { 0, 2000, 2000, 0, 0, 0, 2000, 2000, 0, 4000 });
                 new StreamWriteSegment(new SampleChain(Descriptor(1024, enc.EncMirror, enc.EncPan),
                     Words(recs), 0x10000), stream).RunSyncForced();
