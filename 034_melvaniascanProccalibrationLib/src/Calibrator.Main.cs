@@ -285,13 +285,19 @@ namespace melvania.scanProc.calibrationLib
 
         /// <summary>
         /// Merges the correction file corName into the parameter file zendenixName, adds the
-        /// operation to its history and saves it as res, packed when crunch is set.
+        /// operation to its history and saves it as res with the check sum of its new content,
+        /// packed when crunch is set.
         /// </summary>
         public static void ApplyCorr(string zendenixName, string res, string corName, string operation, string operatorId, string workPlace, string version, bool crunch)
         {
             PARAMETERS zen = ZENDENIXMerge.LoadFromFile(zendenixName, true);
             PARAMETERS cor = ZENDENIXMerge.LoadFromFile(corName, false);
             ZENDENIXMerge.MergeDeflection(zen, cor, operatorId, operation, workPlace, version);
+            var xd = new System.Xml.XmlDocument();
+            xd.LoadXml(new RelPrvContent(zen).Content2XML());
+            CheckSum cs = new CheckSum();
+            RelPrvContent.ComputeCheckSum(xd.DocumentElement, cs);
+            zen.CheckSum = cs.Value;
             Crunch.Save(res, new RelPrvContent(zen).Content2XML(), crunch);
             LogWin.Default.LogMaint.WriteLine("{0}: {1} + {2} -> {3}", operation, Path.GetFileName(zendenixName), Path.GetFileName(corName), res);
         }
