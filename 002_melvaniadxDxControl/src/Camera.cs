@@ -35,8 +35,8 @@ namespace melvania.dx.DxControl
 		public string Name = "Camera";
 		public float Angle { get; set; } = DefaultAngle;
 		public float OrtParam { get; set; } = 10;
-		/// <summary>The size of the scene seen by the camera (the largest extent of the objects).</summary>
-		public float W = 1;
+		/// <summary>The size of the scene seen by the camera (the largest extent of the objects; 0 until known).</summary>
+		public float W;
 		public Vector3 Center;
 		public bool ShowCenter;
 		public bool Active = true;
@@ -196,6 +196,7 @@ namespace melvania.dx.DxControl
 				default: dir = new Vector3(0, 0, 1); break;
 			}
 			m_boxCenter = Center = c;
+			W = Math.Max(max.X - min.X, Math.Max(max.Y - min.Y, max.Z - min.Z));
 			m_up = up;
 			OrtParam = 2.2f * r;
 			if (center)

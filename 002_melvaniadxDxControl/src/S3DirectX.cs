@@ -41,7 +41,7 @@ namespace melvania.dx.DxControl
 		public bool SceneChanged = true;
 
 		public float znear = 1000f, zfar = 1e9f, zfar_ratio = 1e5f;
-		public bool dynamic_znear;
+		public bool dynamic_znear = true;
 
 		public float KeyboardShiftStep = 100000f, KeyboardRotateStep = 1f, KeyboardZoomStep = 1.5f;
 		public int KeyboardShiftRate = 4, KeyboardZoomRate = 1;
@@ -115,8 +115,12 @@ namespace melvania.dx.DxControl
 			d.Transform.View = Matrix.LookAtRH(c.CameraPosition, c.PointToLookAt, c.UpVector);
 			float aspect = (float)width / height;
 			float zn = znear, zf = zfar;
-			if (dynamic_znear)
+			if (dynamic_znear && c.W > 0)
+			{
+				// once the camera knows the scene's depth W: the far plane just behind it, the near one by the ratio
+				zf = (c.CameraPosition - c.Center).Length() + c.W;
 				zn = Math.Max(zf / zfar_ratio, 1e-6f);
+			}
 			if (ProjectionType == ProjectionType.Perspective)
 				d.Transform.Projection = Matrix.PerspectiveFovRH(c.Angle, aspect, zn, zf);
 			else

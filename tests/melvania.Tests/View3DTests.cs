@@ -140,6 +140,52 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void ARectangleOverASmallCloudMakesASubsetOfThePointsInsideIt()
+        {
+            // a 6 x 4 grid a few units wide, opened with the units dialog answered with its default
+            EditPrefs();
+            melvania.lib.Winc.Preferences.Prefs.GetSection("DxEdit").Set("Use_units_conversion", true);
+            string fn = Path.Combine(Path.GetTempPath(), "small-" + Guid.NewGuid().ToString("N") + ".pts");
+            using (var sw = new StreamWriter(fn))
+            {
+                sw.WriteLine(24);
+                for (int x = 0; x <= 5; x++)
+                    for (int y = 0; y <= 3; y++)
+                        sw.WriteLine("{0} {1} 5 0", x, y);
+            }
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
+            };
+            try
+            {
+                Open(main);
+                answer.Start();
+                main.addfiles(new[] { fn });
+                answer.Stop();
+                Application.DoEvents();
+                var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
+                S3DirectX scene = tab.GetDxControl().Scene;
+                // the rectangle round the projections of the 6 points with x >= 3, y >= 2
+                Vector3 a = scene.ProjectPoint(new Vector3(3, 2, 5), Matrix.Identity), b = scene.ProjectPoint(new Vector3(5, 3, 5), Matrix.Identity);
+                Rectangle r = Rectangle.FromLTRB((int)Math.Min(a.X, b.X) - 3, (int)Math.Min(a.Y, b.Y) - 3, (int)Math.Max(a.X, b.X) + 3, (int)Math.Max(a.Y, b.Y) + 3);
+                typeof(melvania.rs.DxMesh.DxEditMain).GetMethod("Subset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(main, new object[] { tab, r });
+                var sub = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[1].Controls[0];
+                string pts = Path.ChangeExtension(fn, ".sub.pts");
+                Assert.True(PtbExporter.Export(sub, pts));
+                string[] lines = Array.FindAll(File.ReadAllLines(pts), l => l.Trim().Split(' ').Length >= 3);
+                File.Delete(pts);
+                Assert.Equal(6, lines.Length);
+                Assert.All(lines, l => Assert.Matches("^[345]\\.0+ [23]\\.0+ 5\\.0+ ", l));   // x >= 3, y >= 2
+            }
+            finally { answer.Dispose(); main.Dispose(); File.Delete(fn); }
+        }
+
+        [Fact]
         public void TheBoundingBoxClipExportsJustThePointsInsideIt()
         {
             string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
