@@ -154,12 +154,7 @@ namespace melvania.Tests
                         sw.WriteLine("{0} {1} 5 0", x, y);
             }
             var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
-            var answer = new Timer { Interval = 200 };
-            answer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                    if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
-            };
+            var answer = UnitsDialogAnswer();
             try
             {
                 Open(main);
@@ -183,6 +178,18 @@ namespace melvania.Tests
                 Assert.All(lines, l => Assert.Matches("^[345]\\.0+ [23]\\.0+ 5\\.0+ ", l));   // x >= 3, y >= 2
             }
             finally { answer.Dispose(); main.Dispose(); File.Delete(fn); }
+        }
+
+        /// <summary>A timer that answers the units dialog the views ask first with its default.</summary>
+        static Timer UnitsDialogAnswer()
+        {
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
+            };
+            return answer;
         }
 
         [Fact]
@@ -228,13 +235,7 @@ namespace melvania.Tests
                 for (int x = -3; x <= 3; x++)
                     sw.WriteLine("{0} {1} {2}", x * 1000, 0, 5000);
             var view = new melvania.rs.DxMesh.DxView { Size = new Size(900, 700) };
-            // the units dialog the view asks first is answered with its default
-            var answer = new Timer { Interval = 200 };
-            answer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                    if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
-            };
+            var answer = UnitsDialogAnswer();
             try
             {
                 Open(view);
