@@ -79,9 +79,13 @@ namespace melvania.Tests
 
                 Assert.True(mirror.SpeedUp(10));
                 Assert.InRange(mirror.GetActualSpeedRps(), 9.9, 10.1);
+                Assert.True(mirror.SpeedUp(15));                // a new speed while turning
+                Assert.InRange(mirror.GetActualSpeedRps(), 14.9, 15.1);
 
                 pan.MoveRelative(30, 0.1, 0.5);
                 Assert.InRange(pan.GetPosition(), 29.9, 30.1);
+                pan.MoveRelative(-20, 0.1, 0.5);                // and back
+                Assert.InRange(pan.GetPosition(), 9.9, 10.1);
                 Assert.Equal(0, pan.GetActualSpeedRps());
 
                 Assert.True(mirror.MirrorDown());
@@ -93,33 +97,6 @@ namespace melvania.Tests
                 deflection.PowerDown();
                 Assert.Equal(MotorState.On, mirror.GetState());
                 Assert.Equal(MotorState.On, pan.GetState());
-            }
-            finally
-            {
-                ScannerLibBase.DeviceClose();
-            }
-        }
-
-        [Fact]
-        public void PanMovesBackAndMirrorChangesSpeedWhileTurningOnTheSimulator()
-        {
-            Start();
-            try
-            {
-                IDeflectionModuleManager dm = (IDeflectionModuleManager)ScannerEnv.Modules;
-                IMirrorAxis mirror = dm.GetMirrorAxis();
-                IAzimuthAxis pan = dm.GetPanAxis();
-                ((FBSphericalDeflection)ScannerEnv.Modules.DeflectionSystemEx()).PowerUp();
-                Assert.True(mirror.FindAxisIndex(true));
-                Assert.True(pan.FindAxisIndex(true));
-
-                pan.MoveRelative(30, 0.1, 0.5);
-                pan.MoveRelative(-20, 0.1, 0.5);
-                Assert.InRange(pan.GetPosition(), 9.9, 10.1);
-
-                Assert.True(mirror.SpeedUp(10));
-                Assert.True(mirror.SpeedUp(15));
-                Assert.InRange(mirror.GetActualSpeedRps(), 14.9, 15.1);
             }
             finally
             {

@@ -39,11 +39,7 @@ namespace melvania.Tests
 
                 client = AppDomain.CreateDomain("MaintClient", null, AppDomain.CurrentDomain.SetupInformation);
                 client.SetData("root", root);
-                client.DoCallBack(SetUser);
-                string exe = typeof(MainForm).Assembly.Location;
-                var ui = new Thread(() => client.ExecuteAssembly(exe));
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
+                Thread ui = Start(client);
                 client.DoCallBack(TransferLogs);
                 ui.Join(30000);
 
@@ -81,11 +77,7 @@ namespace melvania.Tests
             try
             {
                 client.SetData("ssids", "<SECTION NAME=\"maint-standin\"><PRMELEMENT NAME=\"AUTOCONNECT\">True</PRMELEMENT><PRMELEMENT NAME=\"EXACT\">True</PRMELEMENT></SECTION>");
-                client.DoCallBack(SetUser);
-                string exe = typeof(MainForm).Assembly.Location;
-                var ui = new Thread(() => client.ExecuteAssembly(exe));
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
+                Thread ui = Start(client);
                 client.DoCallBack(JoinAndFail);
                 host = MaintService.Open(AppConfig.GetInt("MaintServer.Port", 0), root);
                 client.DoCallBack(WaitForTheService);
@@ -104,6 +96,16 @@ namespace melvania.Tests
                 if (Directory.Exists(root))
                     Directory.Delete(root, true);
             }
+        }
+
+        // The program started as run.sh starts it (its Main, in the domain of a user of its own).
+        static Thread Start(AppDomain client)
+        {
+            client.DoCallBack(SetUser);
+            var ui = new Thread(() => client.ExecuteAssembly(typeof(MainForm).Assembly.Location));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            return ui;
         }
 
         // In the client's domain: take the WiFi password it asks for, wait for its failed try.
