@@ -35,7 +35,7 @@ namespace melvania.dx.DxControl
 		public string Name = "Camera";
 		public float Angle { get; set; } = DefaultAngle;
 		public float OrtParam { get; set; } = 10;
-		/// <summary>The size of the scene seen by the camera (the largest extent of the objects; 0 until known).</summary>
+		/// <summary>The size of the scene seen by the camera (the largest extent of the objects, widened to reach all of them from Center; 0 until known).</summary>
 		public float W;
 		public Vector3 Center;
 		public bool ShowCenter;
@@ -210,6 +210,19 @@ namespace melvania.dx.DxControl
 				m_pos = c - dir * (1.1f * r / (float)Math.Sin(Angle / 2));
 			}
 			Changed();
+		}
+
+		/// <summary>
+		/// Widens W past every object's bounds as seen from Center (the box centre's distance from
+		/// it and the whole diagonal, so the farthest points are not at the far plane itself), also
+		/// of objects added after the camera was parked; the eye stays where it is.
+		/// </summary>
+		public void Cover(ArrayList objects)
+		{
+			VD3 a, b, c = new VD3(Center.X, Center.Y, Center.Z);
+			foreach (IDXObject o in objects)
+				if (o.GetBounds(out a, out b))
+					W = Math.Max(W, (float)(a.Dist(b) + c.Dist((a + b) / 2)));
 		}
 
 		/// <summary>Turns about the scene origin (zero) or the centre of the box last parked on.</summary>

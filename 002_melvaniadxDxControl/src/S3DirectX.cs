@@ -191,6 +191,7 @@ namespace melvania.dx.DxControl
 		{
 			if (Renderer == null)
 				return;
+			Camera.Cover(Objects);
 			BuildMatrices(Renderer);
 			foreach (IDXObject o in Objects)
 			{

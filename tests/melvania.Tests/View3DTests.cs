@@ -142,16 +142,21 @@ namespace melvania.Tests
         [Fact]
         public void ARectangleOverASmallCloudMakesASubsetOfThePointsInsideIt()
         {
-            // a 6 x 4 grid a few units wide, opened with the units dialog answered with its default
+            // a 6 x 4 grid a few units wide, opened with the units dialog answered with its default,
+            // and the same grid moved by 0.5 in x and y, 40 behind it, to be added afterwards
             EditPrefs();
             melvania.lib.Winc.Preferences.Prefs.GetSection("DxEdit").Set("Use_units_conversion", true);
-            string fn = Path.Combine(Path.GetTempPath(), "small-" + Guid.NewGuid().ToString("N") + ".pts");
-            using (var sw = new StreamWriter(fn))
+            string fn = Path.Combine(Path.GetTempPath(), "small-" + Guid.NewGuid().ToString("N") + ".pts"), back = Path.ChangeExtension(fn, ".back.pts");
+            using (StreamWriter sw = new StreamWriter(fn), sb = new StreamWriter(back))
             {
                 sw.WriteLine(24);
+                sb.WriteLine(24);
                 for (int x = 0; x <= 5; x++)
                     for (int y = 0; y <= 3; y++)
+                    {
                         sw.WriteLine("{0} {1} 5 0", x, y);
+                        sb.WriteLine("{0}.5 {1}.5 -35 0", x, y);
+                    }
             }
             var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
             var answer = UnitsDialogAnswer();
@@ -167,8 +172,8 @@ namespace melvania.Tests
                 // the rectangle round the projections of the 6 points with x >= 3, y >= 2
                 Vector3 a = scene.ProjectPoint(new Vector3(3, 2, 5), Matrix.Identity), b = scene.ProjectPoint(new Vector3(5, 3, 5), Matrix.Identity);
                 Rectangle r = Rectangle.FromLTRB((int)Math.Min(a.X, b.X) - 3, (int)Math.Min(a.Y, b.Y) - 3, (int)Math.Max(a.X, b.X) + 3, (int)Math.Max(a.Y, b.Y) + 3);
-                typeof(melvania.rs.DxMesh.DxEditMain).GetMethod("Subset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(main, new object[] { tab, r });
+                var subset = typeof(melvania.rs.DxMesh.DxEditMain).GetMethod("Subset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                subset.Invoke(main, new object[] { tab, r });
                 var sub = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[1].Controls[0];
                 string pts = Path.ChangeExtension(fn, ".sub.pts");
                 Assert.True(PtbExporter.Export(sub, pts));
@@ -176,8 +181,25 @@ namespace melvania.Tests
                 File.Delete(pts);
                 Assert.Equal(6, lines.Length);
                 Assert.All(lines, l => Assert.Matches("^[345]\\.0+ [23]\\.0+ 5\\.0+ ", l));   // x >= 3, y >= 2
+
+                // the grid's tab in front again (the subset's opened over it), the grid behind added
+                // as File > Add Point Cloud does it: the view stays, and a rectangle over all of it
+                // takes the points of both grids
+                main.MdiChildren[0].Activate();
+                Application.DoEvents();
+                Vector3 eye = scene.Camera.CameraPosition;
+                answer.Start();
+                tab.addfiles(new[] { back }, false);
+                answer.Stop();
+                Application.DoEvents();
+                Assert.Equal(eye, scene.Camera.CameraPosition);
+                subset.Invoke(main, new object[] { tab, new Rectangle(Point.Empty, tab.GetDxControl().Size) });
+                Assert.True(PtbExporter.Export((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[2].Controls[0], pts));
+                lines = Array.FindAll(File.ReadAllLines(pts), l => l.Trim().Split(' ').Length >= 3);
+                File.Delete(pts);
+                Assert.Equal(48, lines.Length);
             }
-            finally { answer.Dispose(); main.Dispose(); File.Delete(fn); }
+            finally { answer.Dispose(); main.Dispose(); File.Delete(fn); File.Delete(back); }
         }
 
         /// <summary>A timer that answers the units dialog the views ask first with its default.</summary>
