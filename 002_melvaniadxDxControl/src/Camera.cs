@@ -171,18 +171,8 @@ namespace melvania.dx.DxControl
 		/// </summary>
 		public void Park(ArrayList objects, ECameraPosition position, bool center)
 		{
-			bool any = false;
-			Vector3 min = new Vector3(), max = new Vector3();
-			foreach (IDXObject o in objects)
-			{
-				VD3 a, b;
-				if (!o.GetBounds(out a, out b))
-					continue;
-				Vector3 va = new Vector3((float)a.X, (float)a.Y, (float)a.Z), vb = new Vector3((float)b.X, (float)b.Y, (float)b.Z);
-				if (!any) { min = va; max = vb; any = true; continue; }
-				min = new Vector3(Math.Min(min.X, va.X), Math.Min(min.Y, va.Y), Math.Min(min.Z, va.Z));
-				max = new Vector3(Math.Max(max.X, vb.X), Math.Max(max.Y, vb.Y), Math.Max(max.Z, vb.Z));
-			}
+			Vector3 min, max;
+			Bounds(objects, out min, out max);
 			Vector3 c = Vector3.Scale(min + max, 0.5f);
 			float r = Math.Max((max - min).Length() / 2, 1e-3f);
 			Vector3 dir, up = new Vector3(0, 1, 0);
@@ -212,17 +202,34 @@ namespace melvania.dx.DxControl
 			Changed();
 		}
 
+		/// <summary>The box round the bounds of all the objects (an empty cloud's inverted bounds are left out).</summary>
+		static bool Bounds(ArrayList objects, out Vector3 min, out Vector3 max)
+		{
+			bool any = false;
+			min = max = new Vector3();
+			foreach (IDXObject o in objects)
+			{
+				VD3 a, b;
+				if (!o.GetBounds(out a, out b) || a.X > b.X)
+					continue;
+				Vector3 va = new Vector3((float)a.X, (float)a.Y, (float)a.Z), vb = new Vector3((float)b.X, (float)b.Y, (float)b.Z);
+				if (!any) { min = va; max = vb; any = true; continue; }
+				min = new Vector3(Math.Min(min.X, va.X), Math.Min(min.Y, va.Y), Math.Min(min.Z, va.Z));
+				max = new Vector3(Math.Max(max.X, vb.X), Math.Max(max.Y, vb.Y), Math.Max(max.Z, vb.Z));
+			}
+			return any;
+		}
+
 		/// <summary>
-		/// Widens W past every object's bounds as seen from Center (the box centre's distance from
-		/// it and the whole diagonal, so the farthest points are not at the far plane itself), also
-		/// of objects added after the camera was parked; the eye stays where it is.
+		/// Widens W past the box round all the objects as seen from Center (the box centre's distance
+		/// from it and the whole diagonal, so the farthest points are not at the far plane itself),
+		/// also of objects added after the camera was parked; the eye stays where it is.
 		/// </summary>
 		public void Cover(ArrayList objects)
 		{
-			VD3 a, b, c = new VD3(Center.X, Center.Y, Center.Z);
-			foreach (IDXObject o in objects)
-				if (o.GetBounds(out a, out b))
-					W = Math.Max(W, (float)(a.Dist(b) + c.Dist((a + b) / 2)));
+			Vector3 min, max;
+			if (Bounds(objects, out min, out max))
+				W = Math.Max(W, (max - min).Length() + (Vector3.Scale(min + max, 0.5f) - Center).Length());
 		}
 
 		/// <summary>Turns about the scene origin (zero) or the centre of the box last parked on.</summary>
