@@ -183,6 +183,22 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void AnAmplitudeTableOfTheParameterFileMovesThePoints()
+        {
+            // a C5 scan of the amplitude target, processed with its parameter file and with that
+            // file holding a table of +5000 µm at every amplitude: every point 5 mm farther
+            SyntheticScan.WriteBoard(F("board.c3d"), amp => 0);
+            File.WriteAllText(F("table.zendenix"), File.ReadAllText(SyntheticScan.ZendenixPath).Replace("<corr:Corrections>",
+                "<corr:Corrections><corr:C.DistAmplGroup><corr:C.DistAmpl FreqTypeKey=\"FH0\" OpModeKey=\"HQ;MQ\" ACorrStep=\"1000\">5000 5000</corr:C.DistAmpl></corr:C.DistAmplGroup>"));
+            Run("-c3d:" + F("board.c3d"), "-zendenix:" + SyntheticScan.ZendenixPath, "-out:" + F("plain.ptx"));
+            Run("-c3d:" + F("board.c3d"), "-zendenix:" + F("table.zendenix"), "-out:" + F("table.ptx"));
+            List<VD3> plain = ReadPtx(F("plain.ptx")), table = ReadPtx(F("table.ptx"));
+            Assert.Equal(plain.Count, table.Count);
+            for (int i = 0; i < plain.Count; i++)
+                Assert.InRange(table[i].Length() - plain[i].Length(), 0.0049, 0.0051);
+        }
+
+        [Fact]
         public void MeshFormatsHoldAMeshOfTheWall()
         {
             string c3d = Scan();

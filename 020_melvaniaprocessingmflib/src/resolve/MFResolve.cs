@@ -380,7 +380,7 @@ namespace melvania.processing.mflib.resolve
                             m_tbproc.SetFErr(jj, phs, perr);
                         }
 
-                        AmpDistPT cadpt = new AmpDistPT((double)pt[jj].Amp, dist);
+                        AmpDistPT cadpt = new AmpDistPT(pt[jj].Amp / 65536.0, dist);
                         cadpt = m_cvdMain.CorrectAD(cadpt, CorrectionOperation.CDistAmpl);
                         pt[jj].Dist = MyMath.Round(cadpt.Dist);
                     }
