@@ -159,14 +159,10 @@ namespace melvania.Tests
                     }
             }
             var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
-            var answer = UnitsDialogAnswer();
             try
             {
                 Open(main);
-                answer.Start();
-                main.addfiles(new[] { fn });
-                answer.Stop();
-                Application.DoEvents();
+                WithUnitsDialogAnswered(() => main.addfiles(new[] { fn }));
                 var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
                 S3DirectX scene = tab.GetDxControl().Scene;
                 // the rectangle round the projections of the 6 points with x >= 3, y >= 2
@@ -188,10 +184,7 @@ namespace melvania.Tests
                 main.MdiChildren[0].Activate();
                 Application.DoEvents();
                 Vector3 eye = scene.Camera.CameraPosition;
-                answer.Start();
-                tab.addfiles(new[] { back }, false);
-                answer.Stop();
-                Application.DoEvents();
+                WithUnitsDialogAnswered(() => tab.addfiles(new[] { back }, false));
                 Assert.Equal(eye, scene.Camera.CameraPosition);
                 subset.Invoke(main, new object[] { tab, new Rectangle(Point.Empty, tab.GetDxControl().Size) });
                 Assert.True(PtbExporter.Export((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[2].Controls[0], pts));
@@ -199,19 +192,23 @@ namespace melvania.Tests
                 File.Delete(pts);
                 Assert.Equal(48, lines.Length);
             }
-            finally { answer.Dispose(); main.Dispose(); File.Delete(fn); File.Delete(back); }
+            finally { main.Dispose(); File.Delete(fn); File.Delete(back); }
         }
 
-        /// <summary>A timer that answers the units dialog the views ask first with its default.</summary>
-        static Timer UnitsDialogAnswer()
+        /// <summary>Opens files with the units dialog the views ask first answered with its default.</summary>
+        static void WithUnitsDialogAnswered(Action open)
         {
-            var answer = new Timer { Interval = 200 };
-            answer.Tick += delegate
+            using (var answer = new Timer { Interval = 200 })
             {
-                foreach (Form f in Application.OpenForms)
-                    if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
-            };
-            return answer;
+                answer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms)
+                        if (f is UnitsDlg) { f.DialogResult = DialogResult.OK; f.Close(); break; }
+                };
+                answer.Start();
+                open();
+            }
+            Application.DoEvents();
         }
 
         [Fact]
@@ -257,14 +254,10 @@ namespace melvania.Tests
                 for (int x = -3; x <= 3; x++)
                     sw.WriteLine("{0} {1} {2}", x * 1000, 0, 5000);
             var view = new melvania.rs.DxMesh.DxView { Size = new Size(900, 700) };
-            var answer = UnitsDialogAnswer();
             try
             {
                 Open(view);
-                answer.Start();
-                view.addfiles(new[] { fn });
-                answer.Stop();
-                Application.DoEvents();
+                WithUnitsDialogAnswered(() => view.addfiles(new[] { fn }));
                 DXControl dx = null;
                 foreach (Control c in AllControls(view))
                     if (c is DXControl) dx = (DXControl)c;
@@ -273,7 +266,7 @@ namespace melvania.Tests
                 foreach (string page in new[] { "Settings", "Navigation", "Picture" })
                     Assert.NotNull(dx.DockingManager.GetToolWindow(page));
             }
-            finally { answer.Dispose(); view.Dispose(); File.Delete(fn); }
+            finally { view.Dispose(); File.Delete(fn); }
         }
 
         // a mesh file in the indexed-polygon layout RalvivikEdit reads: a square 2 m wide at z = 5 m
