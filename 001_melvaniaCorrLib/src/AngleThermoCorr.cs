@@ -1,5 +1,6 @@
 using norlania.lib.math;
 using System;
+using System.Globalization;
 
 namespace melvania.CorrLib
 {
@@ -434,12 +435,12 @@ namespace melvania.CorrLib
         /// <returns>Строка с параметрами термографа</returns>
         public string ZendenixCorStr()
         {
-            // The numbers use the current culture's String.Format, so the decimal separator
-            // depends on the locale. Booleans are lowered to "true"/"false" to match the usual XML
+            // The numbers are formatted with the invariant culture, so the decimal separator
+            // is always a point. Booleans are lowered to "true"/"false" to match the usual XML
             // form.
             string res = "        <corr:AngleThermoCorr Alpha=\"{0}\" Beta0=\"{1}\" Beta1=\"{2}\" Beta2=\"{3}\" Beta3=\"{4}\" T0=\"{5}\" GammaX=\"{6}\" GammaY=\"{7}\" Fourier=\"{8}\" Enabled=\"{9}\" />";
 
-            res = String.Format(res, Alpha,
+            res = String.Format(CultureInfo.InvariantCulture, res, Alpha,
                 Beta0, Beta1, Beta2, Beta3, T0,
                 GammaX, GammaY, BetaFourier.ToString().ToLower(),
                 EnableBeta.ToString().ToLower());
