@@ -497,6 +497,7 @@ namespace melvania.CorrLib {
         var tbl = (int[])ddc.Tbl.Clone();
         _addarr(tbl, Tbl);
         Tbl = tbl;
+        NPoints = ddc.NPoints;
         return;
       }
       _addarr(Tbl, ddc.Tbl);
