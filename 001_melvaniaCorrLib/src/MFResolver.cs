@@ -81,7 +81,7 @@ namespace melvania.CorrLib {
             int i;
 
             for (i = 0; i < m_NF; i++) {
-                m_sum += (long)phase[i] * (long)m_coeff[i];
+                m_sum += (long)phase[i] * (long)m_coeff[i] * (long)m_weight[i];
             }
 
             for (int n = 0; n < m_NF - 1; n++) {
