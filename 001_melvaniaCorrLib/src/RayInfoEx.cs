@@ -429,9 +429,9 @@ namespace melvania.CorrLib {
             if (z < 0) z += w;
             result.AddZPh (z);
             double shift = 0;
-            // Reads MarkerData[1] even when only Length > 0 is checked, so a one-element array
-            // throws.
-            if (cd.MarkerData != null && cd.MarkerData.Length > 0) {
+            // Reads MarkerData[1], so at least two elements are needed; otherwise the shift
+            // stays 0.
+            if (cd.MarkerData != null && cd.MarkerData.Length > 1) {
                 shift = MyMath.Fraction(cd.MarkerData[1], w);
             }
             result.SetMarkerPos (shift);
