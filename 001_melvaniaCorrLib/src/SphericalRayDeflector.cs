@@ -150,7 +150,7 @@ namespace melvania.CorrLib
 
 		/// <summary>
 		/// Samples the mirror ray at 65536 evenly spaced angles (index i is angle i&lt;&lt;12
-		/// units); entry 65536 is left at zero, so the table must be reallocated with 0x10000+1
+		/// units); entry 65536 repeats entry 0, so the table must be reallocated with 0x10000+1
 		/// rows before this runs.
 		/// </summary>
 		public void InitAngles()
@@ -170,6 +170,8 @@ namespace melvania.CorrLib
 				VRay[i,4] = dir.Y;
 				VRay[i,5] = dir.Z;
 			}
+			for( int j=0; j<6; j++ )
+				VRay[0x10000,j] = VRay[0,j];
 		}
 
 		private void SetGeometry()
@@ -586,6 +588,7 @@ namespace melvania.CorrLib
 			inst.Fourier[2*FOURIER_LENGTH+2] -= q;
 			inst.Fourier[4*FOURIER_LENGTH+2] -= q;
 			inst.Fourier[3*FOURIER_LENGTH+1] += q;
+			inst.InitAngles();
 			return inst;
 		}
 
