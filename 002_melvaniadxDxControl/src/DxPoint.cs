@@ -249,7 +249,7 @@ namespace melvania.dx.DxControl {
          textScaleA.Text = m_dxCtrl.Scene.Renderer.RenderState.PointScaleA.ToString();
          textScaleB.Text = m_dxCtrl.Scene.Renderer.RenderState.PointScaleB.ToString();
          textScaleC.Text = m_dxCtrl.Scene.Renderer.RenderState.PointScaleC.ToString();
-         m_cbVShaders.Checked = m_UseShaders;
+         m_cbVShaders.Checked = m_dxCtrl.Scene.UseShaders;
       }
 
       private void checkPtScale_Click(object sender, System.EventArgs e) {
