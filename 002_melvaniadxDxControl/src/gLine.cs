@@ -30,6 +30,7 @@ namespace melvania.dx.DxControl
 				// coordinates.
 				line.DrawTransform(new Vector3[2] {p0, p1}, d3.Transform.View*d3.Transform.Projection,glc );
 				line.End();	
+				line.Dispose();
 			}
 		}
 		

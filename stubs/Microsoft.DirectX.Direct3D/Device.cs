@@ -203,12 +203,14 @@ namespace Microsoft.DirectX.Direct3D
         public void Dispose() { }
     }
 
-    public class Line
+    public class Line : IDisposable
     {
         public Line(Device device) { }
         public void Begin() { }
         public void DrawTransform(Vector3[] vertexList, Matrix transform, Color color) { }
         public void End() { }
+        /// <summary>gLine frees its line after each frame; the stand-in holds nothing to free.</summary>
+        public void Dispose() { }
     }
 
     public sealed class Geometry
