@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -551,6 +552,9 @@ namespace melvania.dx.DxControl {
         /// Event handler to be called when changing marker's color
         /// </summary>
         public override void MarkerColorChanged() {
+            if (checklistMarkers.SelectedItem == null) {
+                return;
+            }
             EGrip g = SelectedMarker;
             g.DXColor = m_ucColor.Color;
             // The store is keyed by the same list text as the grip, so both keep the same colour.
@@ -580,6 +584,9 @@ namespace melvania.dx.DxControl {
         /// Event handler to be called when camera to marker
         /// </summary>
         private void m_btnCamera2Marker_Click(object sender, System.EventArgs e) {
+            if (checklistMarkers.SelectedItem == null) {
+                return;
+            }
             EGrip g = SelectedMarker;
             VD3 v = g.Point;
             Vector3 v1 = new Vector3((float)v.X, (float)v.Y, (float)v.Z);
@@ -591,6 +598,9 @@ namespace melvania.dx.DxControl {
         /// Event handler to be called when view to marker
         /// </summary>
         private void m_btnView2Marker_Click(object sender, System.EventArgs e) {
+            if (checklistMarkers.SelectedItem == null) {
+                return;
+            }
             EGrip g = SelectedMarker;
             VD3 v = g.Point;
             Vector3 v1 = new Vector3((float)v.X, (float)v.Y, (float)v.Z);
@@ -682,13 +692,13 @@ namespace melvania.dx.DxControl {
             tw.WriteLine("8"); 
             tw.WriteLine("NAMES"); //layer name
             tw.WriteLine("10"); //(start) point, x
-            tw.WriteLine((string)fpt.X.ToString());
+            tw.WriteLine((string)fpt.X.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("20");
-            tw.WriteLine(fpt.Y.ToString());  
+            tw.WriteLine(fpt.Y.ToString(CultureInfo.InvariantCulture));  
             tw.WriteLine("30");
-            tw.WriteLine((string)fpt.Z.ToString());
+            tw.WriteLine((string)fpt.Z.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("40");
-            tw.WriteLine((double)0.2); //heigth
+            tw.WriteLine(((double)0.2).ToString(CultureInfo.InvariantCulture)); //heigth
             tw.WriteLine("1"); //text
             tw.WriteLine((string)name);
         }
