@@ -42,8 +42,9 @@ namespace melvania.dx.DxMeshProvider
 				if (m_WM != value)
 				{
 					m_WM = value;
-					// Each change multiplies the current corners by the new matrix, so matrices
-					// accumulate instead of replacing the previous placement.
+					// Each change starts again from the untransformed corners, so the new matrix
+					// replaces the previous placement.
+					m_Local.CopyTo(Corners, 0);
 					UpdateWM();
 				}
 			}
@@ -55,6 +56,11 @@ namespace melvania.dx.DxMeshProvider
 		/// Значения по умолчанию - нулевые, не является результатом умножения Corners на Identity.
 		/// </summary>
 		public Vector3[] Corners = new Vector3[8];
+
+		/// <summary>
+		/// Corners before any world matrix is applied.
+		/// </summary>
+		Vector3[] m_Local = new Vector3[8];
 
 		/// <summary>
 		/// Позиции плоскостей, на основе Corners и в связи с WM. Нумерация произвольная.
@@ -106,6 +112,7 @@ namespace melvania.dx.DxMeshProvider
 			// The matrix is reset to Identity so that UpdateWM recomputes the planes and sphere
 			// without moving the corners.
 			m_WM = Matrix.Identity;
+			Corners.CopyTo(m_Local, 0);
 			UpdateWM();
 		}
 
@@ -134,6 +141,7 @@ namespace melvania.dx.DxMeshProvider
 			Corners[7] = new Vector3(CX + R, CY + R, CZ + R);
 
 			m_WM = Matrix.Identity;
+			Corners.CopyTo(m_Local, 0);
 			UpdateWM();
 		}
 
@@ -156,6 +164,7 @@ namespace melvania.dx.DxMeshProvider
 			Corners[7] = new Vector3(p1X, p1Y, p1Z);
 
 			m_WM = Matrix.Identity;
+			Corners.CopyTo(m_Local, 0);
 
 			UpdateWM();
 		}
