@@ -165,6 +165,10 @@ public class BsMesh : DXObject
         //----------------------
 
         //-------------- Load Points
+        if (GetVertType(msh) == typeof(CustomVertex.PositionOnly) && msh.NumberBytesPerVertex != 12)
+        {
+            msh = msh.Clone(Microsoft.DirectX.Direct3D.MeshFlags.Managed | Microsoft.DirectX.Direct3D.MeshFlags.SystemMemory, VertexFormats.Position, d3dDevice);
+        }
         System.Type ty = GetVertType(msh);
         // The vertex layout is chosen from the stride alone, so two formats with the same byte
         // size are read as the same type.
@@ -237,8 +241,8 @@ public class BsMesh : DXObject
         
         try
         {
-            FileStream fs = File.OpenRead(fn);
-            BinaryReader br = new BinaryReader(fs);
+            using FileStream fs = File.OpenRead(fn);
+            using BinaryReader br = new BinaryReader(fs);
 
             //------- Skip title --------------
             for (int i = 0; i < 80; i++) br.ReadByte();
@@ -605,7 +609,7 @@ public class BsMesh : DXObject
 
                     //SetNormals
                     effect.SetValue("texSphereMap", m_Texture);
-                    if (m_NormFilename != "")
+                    if (!string.IsNullOrEmpty(m_NormFilename))
                     {
                         surf = m_Normals.GetSurfaceLevel(0);
                         okDevice.UpdateSurface(m_NormImage, destboundOffs, surf);

@@ -164,6 +164,16 @@ namespace Microsoft.DirectX.Direct3D
             return n;
         }
 
+        /// <summary>A copy in another layout; the stand-in keeps each vertex's position and the faces.</summary>
+        public Mesh Clone(MeshFlags options, VertexFormats vertexFormat, Device device)
+        {
+            Mesh m = new Mesh(m_numFaces, m_numVertices, options, vertexFormat, device);
+            for (int i = 0; i < m_numVertices; i++)
+                Buffer.BlockCopy(m_vertices.Data, i * m_stride, m.m_vertices.Data, i * m.m_stride, 12);
+            Buffer.BlockCopy(m_indices.Data, 0, m.m_indices.Data, 0, m_indices.Data.Length);
+            return m;
+        }
+
         /// <summary>The stand-in reads no mesh files.</summary>
         public static Mesh FromFile(string filename, MeshFlags options, Device device)
         {
