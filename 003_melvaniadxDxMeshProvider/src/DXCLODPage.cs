@@ -260,7 +260,7 @@ namespace melvania.dx.DxMeshProvider
 			foreach(PLDAreaCash c in listAreas.Items)
 			    c.ShowBounding = true;
 			for(int i = 0; i < listAreas.Items.Count; i++)
-			   	listAreas.SetItemChecked(i,false);
+			   	listAreas.SetItemChecked(i,true);
 			m_dxctrl.SetSceneChanged();
 		}
 
