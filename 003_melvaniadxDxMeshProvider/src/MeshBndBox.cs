@@ -177,7 +177,7 @@ namespace melvania.dx.DxMeshProvider
 				Matrix mA = PositionMatrix;
 				// Mesh.Box builds the box centred on its local origin, so it is moved to the box
 				// centre (MidX, MidY, MidZ) before drawing.
-				mA.Translate((float)MidX, (float)MidY, (float)MidZ);
+				mA = Matrix.Translation((float)MidX, (float)MidY, (float)MidZ) * mA;
 				d3dDevice.SetupWorldMatrix(mA);
 				m_mebox.DrawSubset(0);
 
@@ -266,6 +266,8 @@ namespace melvania.dx.DxMeshProvider
 				if (Geometry.SphereBoundProbe(V, grip.Factor*grip.Radius,
 						vray, vorigin))
 				{
+					// vorigin holds the ray direction (DirAndOrig gives it first), so this is the
+					// grip's depth along the ray.
 					d = Vector3.Dot(V, vorigin);
 					if (d < dist)
 					{
