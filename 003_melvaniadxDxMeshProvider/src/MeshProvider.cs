@@ -449,13 +449,13 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 
     public void SetOneRes()
 	{
-		if (m_multires == false)
+		if (m_multires == true)
 		{
 			m_multires = false;
 			MeshEnumerator it = (MeshEnumerator)GetEnumerator();
 			while (it.MoveNext()) 
 			{
-				Mesh mesh = it.Current as Mesh;
+				Direct3D.ProgressiveMesh mesh = it.Current as Direct3D.ProgressiveMesh;
 				if (mesh != null)
 				{
 					Mesh res = S3DirectX.Progressive2Mesh(((DxBase)m_mvc.Scene).Renderer, mesh);
@@ -1498,8 +1498,8 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 
 				// The rotation pivots about the look-at point. The meshes are shifted by it,
 				// rotated, then shifted back. Only the first step carries the undo flag, so the
-				// three steps form one move. With FixLights the shifts are skipped and the
-				// rotation is about the origin.
+				// three steps form one move. In spherical mode the shifts are skipped, the
+				// rotation is about the origin and carries the flag itself.
 				Vector3 shift = camera.PointToLookAt;
 
 				if (mode != EMode.ModeSpherical)
@@ -1507,7 +1507,7 @@ public class MeshProvider : MLVInfoProvider, IDXObject, IPoints
 					MkShift(ref shift, undo);
 				}
 
-				MkRotate(ref vec, -angle, false);
+				MkRotate(ref vec, -angle, undo && mode == EMode.ModeSpherical);
 
 				shift = -shift;
 
