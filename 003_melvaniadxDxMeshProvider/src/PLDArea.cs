@@ -390,9 +390,9 @@ namespace melvania.dx.DxMeshProvider {
 			lod0=_lod0; lod1=_lod1;
 
 			// init color params
-			int range=maxcol-mincol;
+			int range=(maxcol!=mincol) ? maxcol-mincol : 1;
 			// Linear colour ramp: attr-mincol from 0 to range scales fg from black to full. range
-			// equal to zero gives infinite multipliers, so their products are then clamped to fg
+			// equal to zero is taken as one, so products above mincol are then clamped to fg
 			// below.
 			r_mlt=fg.R/(float)range;
 			g_mlt=fg.G/(float)range;
@@ -461,9 +461,9 @@ namespace melvania.dx.DxMeshProvider {
 
 						// The clamp to the fg channel keeps values above maxcol from exceeding 255
 						// in FromArgb.
-						short rd=System.Math.Min((short)fgcolor.R,(short)_r);
-						short gn=System.Math.Min((short)fgcolor.G,(short)_g);
-						short bl=System.Math.Min((short)fgcolor.B,(short)_b);
+						short rd=(short)System.Math.Min(fgcolor.R,_r);
+						short gn=(short)System.Math.Min(fgcolor.G,_g);
+						short bl=(short)System.Math.Min(fgcolor.B,_b);
 						Pts[i].Color=Color.FromArgb(rd,gn,bl).ToArgb();
 					}
 					break;
@@ -664,9 +664,9 @@ namespace melvania.dx.DxMeshProvider {
 
 				float _r,_g,_b; int r,g,b;
 				_r=r_mlt*attr; _g=g_mlt*attr; _b=b_mlt*attr;
-				r=System.Math.Min((short)fgcolor.R,(short)(int)_r);
-				g=System.Math.Min((short)fgcolor.G,(short)(int)_g);
-				b=System.Math.Min((short)fgcolor.B,(short)(int)_b);
+				r=(int)System.Math.Min(fgcolor.R,_r);
+				g=(int)System.Math.Min(fgcolor.G,_g);
+				b=(int)System.Math.Min(fgcolor.B,_b);
 
 				Pts[addr].Color=Color.FromArgb(r,g,b).ToArgb();
 			}
@@ -740,9 +740,9 @@ namespace melvania.dx.DxMeshProvider {
 
 					float _r,_g,_b; int r,g,b;
 					_r=r_mlt*attr; _g=g_mlt*attr; _b=b_mlt*attr;
-					r=System.Math.Min((short)fgcolor.R,(short)(int)_r);
-					g=System.Math.Min((short)fgcolor.G,(short)(int)_g);
-					b=System.Math.Min((short)fgcolor.B,(short)(int)_b);
+					r=(int)System.Math.Min(fgcolor.R,_r);
+					g=(int)System.Math.Min(fgcolor.G,_g);
+					b=(int)System.Math.Min(fgcolor.B,_b);
 
 					Pts[addr].Color=Color.FromArgb(r,g,b).ToArgb();
 				}
