@@ -137,6 +137,7 @@ namespace melvania.dx.DxMeshProvider
             try
             {
                 int np = m_Area.GetNP(lod0, lod1);
+                VertexBuffer old = m_DxVertexBuf[IndexFromLOD(lod0)];
 
                 if (np > 0)
                 {
@@ -152,6 +153,13 @@ namespace melvania.dx.DxMeshProvider
                 {
                     // An empty level stores null, which Render and PickPoint skip.
                     m_DxVertexBuf[IndexFromLOD(lod0)] = null;
+                }
+                if (old != null)
+                {
+                    lock (old)
+                    {
+                        old.Dispose();
+                    }
                 }
                 return true;
             }
