@@ -52,6 +52,12 @@ namespace melvania.dx.DxMeshProvider {
                 Init();
                 m_maxA = value;
                 m_CashLoadThread.Start();
+                if(m_Settings == null && this.m_dxctrl.DockingManager != null) {
+                    melvania.lib.Winc.ToolsWindow dock = this.m_dxctrl.DockingManager;
+                    m_Settings = new DXCLODPage(this, m_dxctrl);
+                    m_Settings.Name = m_Settings.Text = string.Format("LOD({0})", m_Filename);
+                    dock.AddToolWindow(m_Settings);
+                }
                 m_dxctrl.Scene.SceneChanged = true;
             }
         }
@@ -450,7 +456,12 @@ namespace melvania.dx.DxMeshProvider {
                         // holds DxProvider.PointCloud, not necessarily this class's assembly.
                         Type m_ObjectType = typeof(DxProvider.PointCloud);
                         Assembly m_Assy = m_ObjectType.Module.Assembly;
-                        m_Effect = D3D.Effect.FromStream(d3dDevice.Renderer, m_Assy.GetManifestResourceStream(m_ObjectType, "FX.cloud.fx"), null, D3D.ShaderFlags.None, null);
+                        try {
+                            m_Effect = D3D.Effect.FromStream(d3dDevice.Renderer, m_Assy.GetManifestResourceStream(m_ObjectType, "FX.cloud.fx"), null, D3D.ShaderFlags.None, null);
+                        } catch (Exception x) {
+                            LogWin.TraceError(x);
+                            m_Effect = null;
+                        }
                         // If loading fails, m_EffectsSupported stays false, so no later frame
                         // tries to load it again.
                         m_EffectsSupported = m_Effect != null;
