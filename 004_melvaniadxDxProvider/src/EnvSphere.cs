@@ -127,6 +127,12 @@ namespace melvania.dx.DxProvider
 				}
 				fix_sphere();
 
+				if (rsp == null && !b_map)
+				{
+					b_map = true;
+					loadmap();
+				}
+
 				int W = m_info.Width, H = m_info.Height;
 				int full_width, full_height;
 				int left, top;		// Left and top corner in floored map
@@ -399,7 +405,7 @@ namespace melvania.dx.DxProvider
 		{
 			best_pt = new Vector3();
 
-			// The map is loaded only once, on the first pick; b_map stops retries after a missing
+			// The map is loaded only once, on the first render or pick; b_map stops retries after a missing
 			// or unreadable file.
 			if (rsp == null && !b_map)
 			{
