@@ -118,6 +118,7 @@ namespace melvania.dx.DxProvider
 	        }
 	        set {
 	            m_fgColor = value;
+	            DisposeVertexBuffers();
 	            //Изменили цвет - сбросились буфера
 	            m_DxVertexBuf = null;
 	        }
@@ -132,6 +133,7 @@ namespace melvania.dx.DxProvider
 	        get { return base.MinA; }
 	        set {
 	            base.MinA = value;
+	            DisposeVertexBuffers();
 	            //Изменили 
 	            m_DxVertexBuf = null;
 	        }
@@ -141,9 +143,17 @@ namespace melvania.dx.DxProvider
 	        get { return base.MaxA; }
 	        set {
 	            base.MaxA = value;
+	            DisposeVertexBuffers();
 	            //Изменили 
 	            m_DxVertexBuf = null;
 	        }
+	    }
+
+	    private void DisposeVertexBuffers()
+	    {
+	        if (m_DxVertexBuf != null)
+	            foreach (VertexBuffer buf in m_DxVertexBuf)
+	                buf.Dispose();
 	    }
 
 	    /// <summary>
@@ -453,7 +463,14 @@ namespace melvania.dx.DxProvider
 	                if (d3dDevice.Renderer.DeviceCaps.VertexShaderVersion >= new Version(1, 1))
 	                {
 	    		    	Assembly _asm = GetType().Module.Assembly;
-	    		    	m_Effect = Effect.FromStream(d3dDevice.Renderer, _asm.GetManifestResourceStream(GetType(), "FX.cloud.fx"), null, ShaderFlags.None, null);
+	    		    	try
+	    		    	{
+	    		    		m_Effect = Effect.FromStream(d3dDevice.Renderer, _asm.GetManifestResourceStream(GetType(), "FX.cloud.fx"), null, ShaderFlags.None, null);
+	    		    	}
+	    		    	catch (Exception exc)
+	    		    	{
+	    		    		LogWin.TraceError(exc);
+	    		    	}
 	    		        m_EffectsSupported = m_Effect != null;
 	                }
 	                else
