@@ -291,6 +291,7 @@ namespace melvania.jsc.JSTools {
             jse.AddName("JSEngine", jse);
             jse.AddName("globalDLLs", anms);
             jse.AddName("globalNSs", anms2);
+            jse.AddName("__dir__", ".");
 
             jse.AddName("LoadJS");
             // Lets scripts call LoadJS(file) to run another file in this engine.
