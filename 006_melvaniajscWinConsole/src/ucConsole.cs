@@ -17,11 +17,10 @@ namespace melvania.jsc.WinConsole {
   /// </summary>
   public class ucConsole : UserControl, ILogWinEx, ILogWin, IProgress1, IProgress, ICompute, ILog {
     /// <summary>
-    /// Static, so it is shared by every instance: once either external-controls constructor has
-    /// run, later instances built with the default constructor also skip creating their own status
-    /// bar and progress bar.
+    /// Per instance: only a console built with an external-controls constructor skips creating its
+    /// own status bar and progress bar.
     /// </summary>
-    private static bool m_bExtControls = false;
+    private bool m_bExtControls = false;
 
         /// <summary>
         /// Null until the environment overload of LogOpen has run, and reset to null by LogClose.
@@ -680,6 +679,8 @@ namespace melvania.jsc.WinConsole {
         m_lastVal = m_stbVal;
         if (m_statusBarPanLExt != null && m_statusBarPanLExt.Owner.InvokeRequired)
             m_statusBarPanLExt.Owner.Invoke(new Set0Arg(_SetProgress));
+        else if (m_progressBar != null && m_progressBar.InvokeRequired)
+            m_progressBar.Invoke(new Set0Arg(_SetProgress));
         else
             _SetProgress();
         }
