@@ -218,7 +218,7 @@ namespace melvania.lib.Layers
 					break;
 				}
 				iNext = bmMaskBorder.Contour8Next(iAct, iPrev);
-				if (iNext == IDX.Null)
+				if (iNext == IDX.Null || iNext == iStart)
 					return null;
 				iPrev = iAct;
 				iAct = iNext;
