@@ -39,6 +39,7 @@ namespace melvania.lib.Layers
 		{
 			if( disposing )
 			{
+				Application.Idle -= new EventHandler(IdleHandler);
 				if(components != null)
 				{
 					components.Dispose();
@@ -293,6 +294,7 @@ namespace melvania.lib.Layers
 			int		l = sr.LastIndexOf("  ");
 			if ( l > 0)
 				sr = sr.Substring(0, l);
+			m_listBOXFrom.Items.Add(sr);
 			if (si != 0 && si == m_listBOXTo.Items.Count)
 			{
 				sr = (string)m_listBOXTo.Items[si-1];
