@@ -12,10 +12,10 @@ namespace melvania.lib.Layers {
 			m_type=LayerSourceType.Editable;
 		}
 		/// <summary>
-		/// Creates an empty mask of the given size; the type stays Editable from the base
-		/// constructor.
+		/// Creates an empty mask of the given size; the type is set to Editable here.
 		/// </summary>
 		public LayerBoolEditable(string name, Int32 NX, Int32 NY) : base(name) {
+			m_type=LayerSourceType.Editable;
 			m_bitmask = new BitMask(NX,NY);
 		}
 		public void SetB(Int32 i, Int32 j, bool newval) {
