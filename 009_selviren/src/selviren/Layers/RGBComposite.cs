@@ -291,8 +291,9 @@ namespace melvania.lib.Layers
 		}
 
 		/// <summary>
-		/// Blends one layer into bm in place; bm must be 32bpp and at least rec_dst in size, and
-		/// either rb or rbb must be non-null.
+		/// Blends one layer into bm in place; bm is locked as 32bpp for reading and writing (another
+		/// format is converted both ways), must be at least rec_dst in size, and either rb or rbb
+		/// must be non-null.
 		/// </summary>
 		public static unsafe Bitmap 
 			DrawInBitmap(Bitmap bm, Mem rb, BitMask rbb, IVal2Color v2c, Rectangle rec_dst,double zoom)
@@ -315,7 +316,7 @@ namespace melvania.lib.Layers
 			int width=rec_dst.Width;
 			int height=rec_dst.Height;
 			PixelFormat frmt=PixelFormat.Format32bppArgb;
-			BitmapData bmData=bm.LockBits(new Rectangle(0,0,width,height),ImageLockMode.WriteOnly,frmt);
+			BitmapData bmData=bm.LockBits(new Rectangle(0,0,width,height),ImageLockMode.ReadWrite,frmt);
 			int stride=bmData.Stride;
 			System.IntPtr Scan0=bmData.Scan0;
 			byte *p = (byte *) (void *)Scan0;
