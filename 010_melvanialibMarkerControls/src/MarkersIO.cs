@@ -36,6 +36,8 @@ namespace melvania.lib.MarkerControls
 				head = newhead;
 			}
 			string ret = null;
+			try
+			{
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			saveFileDialog.Filter = "Topo Files(*.txt)|*.txt|XYZ Files (*.xyz)|*.xyz|Marker Files (*.mrk)|*.mrk|Marker Files (*.html)|*.html|Marker Files (*.xml)|*.xml";
 			saveFileDialog.RestoreDirectory = true;
@@ -56,9 +58,13 @@ namespace melvania.lib.MarkerControls
 				{ _Markers.Save(saveFileDialog.FileName, head, false); }
 				ret = saveFileDialog.FileName;
 			}
+			}
+			finally
+			{
 			// Undoes the forward conversion even when the dialog is cancelled, so the caller's
 			// markers come back in their original units.
 			_Markers.Convert(scale, matrix, false);
+			}
 			return ret;
 		}
 
@@ -72,6 +78,7 @@ namespace melvania.lib.MarkerControls
 				System.IO.Stream ins = openFileDialog.OpenFile();
 				if (ins != null)
 				{
+					ins.Close();
 					try
 					{
 						// remove existing markers:
@@ -132,14 +139,16 @@ namespace melvania.lib.MarkerControls
 		static bool MarkerAA_SaveFileHtml(string fn, MarkerAA[] markers)
 		{
 			WebBrowser tempWebBrowser = new WebBrowser();
-			// The browser creates its document asynchronously; DoEvents below pumps messages so
-			// Document is available before use.
+			// The browser creates its document asynchronously; messages are pumped below until it is
+			// loaded (at most 10 s, as a browser that never loads would hang the save).
 			tempWebBrowser.Navigate("about:blank");
 			bool ret = true;
 			FileStream fr = null;
 			try
 			{
-				Application.DoEvents();
+				DateTime tEnd = DateTime.Now.AddSeconds(10);
+				while (tempWebBrowser.ReadyState != WebBrowserReadyState.Complete && DateTime.Now < tEnd)
+				{ Application.DoEvents(); }
 				HtmlDocument doc = tempWebBrowser.Document;
 
 				HtmlElement htm = doc.CreateElement("HTML");
@@ -259,7 +268,9 @@ namespace melvania.lib.MarkerControls
 			try
 			{
 				wb.Navigate(fn);
-				Application.DoEvents();
+				DateTime tEnd = DateTime.Now.AddSeconds(10);
+				while (wb.ReadyState != WebBrowserReadyState.Complete && DateTime.Now < tEnd)
+				{ Application.DoEvents(); }
 				HtmlDocument doc = wb.Document;
 				ArrayList fields = new ArrayList();
 				// A tr element closes the previous row's cells, so the last row is flushed after
