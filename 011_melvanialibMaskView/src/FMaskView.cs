@@ -258,6 +258,7 @@ namespace melvania.lib.MaskView
 				// does not store a small width.
 				ToolWinWidth = rsw > tw? rsw : tw ; 
 			}catch(Exception e) { LogWin.TraceError(e);}
+			base.OnClosed(ea);
 		}
 
 
