@@ -222,7 +222,7 @@ namespace melvania.lib.MaskView
             InitializeComponent();
             m_manager = new ToolsWindow();
             m_manager.Dock = DockStyle.Right;
-            InitControls(bAddMaint, bAddToolbar, bAddMaint);
+            InitControls(bAddMaint, bAddToolbar || bAddOptions || bAddMaint, bAddMaint);
             if (bAddToolbar)
             {
                 View.AddUndoToolbar(reb);
@@ -284,7 +284,7 @@ namespace melvania.lib.MaskView
 			m_manager.Dock = DockStyle.Right;
 			if (splpos >= 50 && splpos < 30000)
 				m_manager.Width = splpos;
-			InitControls(bAddMaint, bAddToolbar, pars.ShowMarkers, pars.ShowBackgroundsSimple);
+			InitControls(bAddMaint, bAddToolbar || m_bAddOptions || pars.ShowMasks, pars.ShowMarkers, pars.ShowBackgroundsSimple);
             View.SzTools = m_szTools;
             if (bAddToolbar)
             {
@@ -339,6 +339,9 @@ namespace melvania.lib.MaskView
             View.GetPoint(pt.X, pt.Y, out m_menupt);
             m_menu.MenuItems.Clear();
             View.GetActiveTool();
+            MenuItem mi = OnContextMenu == null ? null : OnContextMenu(m_menupt);
+            if (mi != null)
+                m_menu.MenuItems.Add(mi);
         }
         #region EventHandlers
         protected void OnMenuPopupEventHandler(object sender, EventArgs e)
