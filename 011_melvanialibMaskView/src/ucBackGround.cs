@@ -507,13 +507,14 @@ namespace melvania.lib.MaskView
             {
             //No Layer specified return
             string newlayer = LayerCB.SelectedItem as string;
-            // Checks the current layer, not the newly picked one.
-            if( m_layer == null || m_layer == "" )
+            // Checks the current layer, and that a new one is picked from the list.
+            if( m_layer == null || m_layer == "" || newlayer == null )
                 return;
 
             // Must run before m_layer changes, so the controls' values are stored under the layer
             // that was shown, not under the newly picked one.
-            SyncDown( m_pars );
+            if( m_pars != null )
+                SyncDown( m_pars );
 
             m_layer = newlayer;
             ReDrawBackground();
