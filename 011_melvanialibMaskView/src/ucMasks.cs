@@ -76,7 +76,7 @@ namespace melvania.lib.MaskView
 		{
 			ILayer layer = m_msk.GetILayer(sel);
 
-			btnSetActive.Enabled = layer.IsEditable();
+			btnSetActive.Enabled = layer.IsEditable() && !Readonly;
 		}
 		catch(Exception ee) 
 		{ 
@@ -122,6 +122,7 @@ namespace melvania.lib.MaskView
 	{
 		if( disposing )
 		{
+			Application.Idle -= new EventHandler(OnIdle);
 			if(components != null)
 			{
 				components.Dispose();
@@ -478,6 +479,7 @@ namespace melvania.lib.MaskView
 		View.Edt = m_msk.GetILayer(sel).BitMask;
 		View.ActiveColor = m_msk.GetColor(sel).Val2Col(1);
 		m_msk.SetVisible(sel, false);
+		m_labelActLayer.Text = sel;
 
 		if(m_Params != null)
 		{
@@ -511,7 +513,7 @@ namespace melvania.lib.MaskView
 
 	public void SetContent(MaskView view, IMaskViewContent msk, MaskViewParams Params)
 	{
-		m_Params = Params;
+		m_Params = null;
 		m_MaskView = view;
 		m_msk = msk;
 
@@ -534,6 +536,7 @@ namespace melvania.lib.MaskView
 		// If the active name is not in the list, ia stays -1 and nothing is selected.
 		m_maskCLB.SelectedIndex = ia;
 		m_maskCLB.Text = msk.ActiveMaskName;
+		m_Params = Params;
 
 		if(Params != null)
 		{
