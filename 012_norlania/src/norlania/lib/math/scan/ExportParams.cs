@@ -559,8 +559,8 @@ namespace norlania.lib.math.scan
         public bool FixedOrigin;
         internal string GetString()
         {
-            // Flags are appended as ":E", ":S" and ":O". FillFromStrings reads S and O from either
-            // the third or the fourth argument.
+            // Flags are appended as ":E", ":S" and ":O". FillFromStrings reads each flag from any
+            // argument after the units.
             return Path.GetFullPath(BaseMrkFile) + "::" + BaseMrkUnits + (ExpandBase ? ":E" : "") + (UseOnlySph ? ":S" : "")
                  + (FixedOrigin ? ":O" : "");
         }
@@ -571,14 +571,10 @@ namespace norlania.lib.math.scan
             if (args.Length == 0 || !File.Exists(fname)) return false;
             BaseMrkFile = fname;
             BaseMrkUnits = args[0];
-            ExpandBase = args.Length > 1 && ProcessScanData.HasLetter(args[1], 'E');
-            if (args.Length > 2)
-            {
-                UseOnlySph = ProcessScanData.HasLetter(args[2], 'S');
-                FixedOrigin = ProcessScanData.HasLetter(args[2], 'O');
-            }
-            if (args.Length > 3)
-                FixedOrigin = ProcessScanData.HasLetter(args[3], 'O');
+            var flags = string.Concat(args.Skip(1));
+            ExpandBase = ProcessScanData.HasLetter(flags, 'E');
+            UseOnlySph = ProcessScanData.HasLetter(flags, 'S');
+            FixedOrigin = ProcessScanData.HasLetter(flags, 'O');
             return true;
         }
     }
