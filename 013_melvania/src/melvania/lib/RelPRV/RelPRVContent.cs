@@ -787,8 +787,8 @@ namespace melvania.lib.RelPRV
         public void PushDeflectionData(IRayInfoExSetter ri)
         {
             ScannerIdentification ident = this.ScannerIdentification();
-            if (ident.DeflectionSystem == DEFLECTIONSYSTEM.SPHERICAL
-                || ident.DeflectionSystem == DEFLECTIONSYSTEM.OEMDeflectionA)
+            if (ident != null && (ident.DeflectionSystem == DEFLECTIONSYSTEM.SPHERICAL
+                || ident.DeflectionSystem == DEFLECTIONSYSTEM.OEMDeflectionA))
             {
                 // Only the first deflection-system group is used; the method returns at the end of
                 // its first pass.
@@ -965,10 +965,10 @@ namespace melvania.lib.RelPRV
             double[] vx = null;
             if (tcorr != null)
             {
-                string[] mmm = tcorr.Split(new char[] { ' ' });
+                string[] mmm = tcorr.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 vx = new double[mmm.Length];
                 for (int i = 0; i < vx.Length; i++)
-                    vx[i] = double.Parse(mmm[i]);
+                    vx[i] = InvDouble.Parse(mmm[i]);
             }
             irc.SetTiltData(tst.CoeffX, tst.CoeffY,
                 tst.AngleX, tst.AngleY, tst.Delay, vx);
