@@ -944,7 +944,7 @@ namespace melvania.lib.RelPRV
         if (GetDefaults(pt, spec) != null)
         {
           // recurse attribute
-          ApplyAttr(pi.GetValue(rprelem, null), v, spec);
+          error.Append(ApplyAttr(pi.GetValue(rprelem, null), v, spec));
           continue;
         }
         object dv;
