@@ -86,9 +86,9 @@ namespace melvania.lib.RelPRV
                         }
                         else if (first is CBUSParameterDefinitionType)
                         {  // sequence of cbus parameters
-                            // Only the first definition of the array is registered, under its
-                            // Name; later elements of the same array are not read.
-                            CBUSParameterDefinitionType par = first as CBUSParameterDefinitionType;
+                            // Every definition of the array is registered, under its Name.
+                            foreach (CBUSParameterDefinitionType par in ar)
+                            {
                             string parName = par.Name;
                             m_cbs.Add(parName, par);
                             // Values are matched to a definition by exact, case-sensitive name
@@ -116,6 +116,7 @@ namespace melvania.lib.RelPRV
                                         foreach (string key in keys.Split(';'))
                                             hh.Add(key, int.Parse(cbp.Value));
                                 }
+                            }
                                
                         }
                         else if (first is AD0GN_ParametersType)
