@@ -1116,9 +1116,10 @@ namespace melvania.lib.RelPRV
             {
                 foreach (CBUS_ParameterType cc in Cor.CBUS_Settings)
                 {
-                    // Matching needs an exact opmode string. A correction keyed "HQ;MQ" finds
-                    // nothing once the ZENDENIX side has been split per opmode.
-                    if (rr.Name == cc.Name && rr.OpModeKey == cc.OpModeKey)
+                    // Matching is by exact opmode string, or by any single opmode listed in a
+                    // correction keyed "HQ;MQ", since the ZENDENIX side has been split per opmode.
+                    if (rr.Name == cc.Name && (rr.OpModeKey == cc.OpModeKey ||
+                        (cc.OpModeKey != null && Array.IndexOf(cc.OpModeKey.Split(new char[] { ';' }), rr.OpModeKey) >= 0)))
                     {
                         if (cc.ASpecified)
                         {
