@@ -87,14 +87,16 @@ namespace melvania.lib.RSParm
 
       int nLast = strStrings.Length - 1;
       string strLastValue = strStrings[nLast];
+      int nNext = strStrings.Length;
       // An empty last value resets the whole array, which then becomes "0" padded with zeros.
       if( "" == strLastValue.Trim() ) {
         strLastValue = "0";
         strValue = "0";
+        nNext = 1;
       }
 
       // Pads by repeating the last value: "1,2" becomes 1,2,2,... with 100 entries.
-      for( int nNext = strStrings.Length; nNext < nChannelCount; nNext++)
+      for( ; nNext < nChannelCount; nNext++)
         AddValueToArray (nNext, ref strValue, strLastValue);
 
       Hash( strParameterName, strValue );
@@ -132,13 +134,15 @@ namespace melvania.lib.RSParm
       }
       string strTable = "";
       string buf = null;
-      // Table lines are concatenated until a line starting with a letter; that line is consumed
-      // and lost.
+      // Table lines are concatenated until a line starting with a letter; that line is then
+      // processed as a normal parameter.
       while((buf = sr.ReadLine()) != null) {
         if(buf.Length == 0)
           continue;
-        if (char.IsLetter (buf, 0))
+        if (char.IsLetter (buf, 0)) {
+          ProcessNormalParameter (buf);
           break;
+        }
         strTable += buf; //already removed crlf
       }
       // astr[2] and astr[3] are used for every table, not only PCorr.
