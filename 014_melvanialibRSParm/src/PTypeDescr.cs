@@ -26,8 +26,8 @@ namespace melvania.lib.RSParm
     {
       ms_ht = new System.Collections.Hashtable();
 
-      // Maps to the abstract class, so a plain XTypeT makes CreateInstance throw.
-      ms_ht.Add(typeof(XTypeT),         typeof(PTypeDescr));
+      // A plain XTypeT maps to the untyped descriptor.
+      ms_ht.Add(typeof(XTypeT),         typeof(PTypeDescrAny));
       ms_ht.Add(typeof(XTypeAnyT),      typeof(PTypeDescrAny));
       ms_ht.Add(typeof(XTypeBoolT),     typeof(PTypeDescrBool));
       ms_ht.Add(typeof(XTypeIntT),      typeof(PTypeDescrInt));
