@@ -178,11 +178,10 @@ namespace melvania.lib.RSParm
 		{
 			foreach(IVParams p in m_sections.Values)
 			{
-				// Matches by bare name, so the other collection having several indexes of that
-				// name throws.
-				IVParams p1 = sections[p.Name];
+				// Matches by name and index.
+				IVParams p1 = sections[p.Name, p.Index];
 				if(p1 != null)
-					p.Update(sections[p.Name], fAll);
+					p.Update(p1, fAll);
 				else if(fAll)
 					throw new Exception("Parameters cannot be updated");
 			}
@@ -196,6 +195,8 @@ namespace melvania.lib.RSParm
 					return;
 				if((int) m_sectCount[sectName] == 1)
 				{
+					if(!m_sections.Contains(sectName))
+						return;
 					m_sections.Remove(sectName);
 					m_sectCount.Remove(sectName);
 				}
