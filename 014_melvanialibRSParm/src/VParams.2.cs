@@ -58,6 +58,14 @@ namespace melvania.lib.RSParm
 			{
 				error = e.Message;
 			}
+			catch(FormatException e)
+			{
+				error = e.Message;
+			}
+			catch(ArgumentException e)
+			{
+				error = e.Message;
+			}
 		}
 		public System.Xml.XmlElement ToXml(System.Xml.XmlDocument xd)
 		{
