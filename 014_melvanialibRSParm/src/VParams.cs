@@ -464,7 +464,7 @@ namespace melvania.lib.RSParm
 			bool changeEncountered = m_changed;
 			m_changed = false;
 			foreach (VParams vp in this.SubSections) {
-				changeEncountered = vp.Changed ? changeEncountered : false;
+				changeEncountered = vp.Changed || changeEncountered;
 				vp.Unchanged();
 			}
 			if (changeEncountered)
@@ -614,7 +614,7 @@ namespace melvania.lib.RSParm
 				i ++;
 				intoSect = (VParams)svp;
 			}
-			if (i == parts.Length - 1 && intoSect != this) {
+			if (i == parts.Length && intoSect != this) {
 				intoSect.Add(prm);
 				return;
 			} 
@@ -697,7 +697,7 @@ namespace melvania.lib.RSParm
 			IVParams prm = GetSection(_name, true);
 			if (prm != null)
 				return prm;
-			NAdd(_name, NewInstance(_name));
+			NAdd(_name, NewInstance(_name.Substring(_name.LastIndexOf(cPathDelim) + 1)));
 			return GetSection(_name, false);
 		}
 		// for subsections: connect the parent
