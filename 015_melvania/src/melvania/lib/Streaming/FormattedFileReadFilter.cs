@@ -14,6 +14,7 @@ public class FormattedFileReadFilter : BasePacketFilter {
     protected BaseOutputPin m_OutPin;
     protected bool          m_ContinuousMode;
     protected ManualResetEventSlim m_Start;
+    private readonly object m_IoLock = new object();
 
     public bool ContinuousMode {
         get { return m_ContinuousMode; }
@@ -104,8 +105,13 @@ public class FormattedFileReadFilter : BasePacketFilter {
         if ( m_FileStream == null ) // not CanOpen()
             return false;
 
-        m_FileStream.Position = m_StartPosition;
-        long m_Size = m_FileStream.Length;
+        long m_Size;
+        lock ( m_IoLock ) {
+            if ( !m_FileStream.CanRead )
+                return false;
+            m_FileStream.Position = m_StartPosition;
+            m_Size = m_FileStream.Length;
+        }
         PacketSample outsmp = null;
         long cnt = 0;
 
@@ -117,7 +123,13 @@ public class FormattedFileReadFilter : BasePacketFilter {
             // MiB buffers this gives 1, 1 and 0.5 MiB.
             uint bytes = (uint)Math.Min(m_Size - cnt, outsmp.SizeBytes);
             IntPtr buf = outsmp.GetIntPtrBuf();
-            ReadFile(m_FileStream, buf, bytes, ref dw, IntPtr.Zero);
+            lock ( m_IoLock ) {
+                if ( !m_FileStream.CanRead ) {
+                    res = false;
+                    break;
+                }
+                ReadFile(m_FileStream, buf, bytes, ref dw, IntPtr.Zero);
+            }
             if ( dw != bytes ) {
                 outsmp.PayLoadCountBytes = dw;
             } else {
@@ -142,9 +154,10 @@ public class FormattedFileReadFilter : BasePacketFilter {
     }
 
     public override void Stop() {
-        // Closing the stream first makes a pass still running fail its reads.
+        // Closing the stream first makes a pass still running end at its next read.
         if ( m_FileStream != null )
-            m_FileStream.Close();
+            lock ( m_IoLock )
+                m_FileStream.Close();
         base.Stop();
     }
 
