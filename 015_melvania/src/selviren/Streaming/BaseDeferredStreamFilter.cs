@@ -121,6 +121,7 @@ namespace melvania.lib.Streaming
             try
             {
                 int nPins = m_InPins.Length;
+                bool pending = false;
                 
                 for (int i = 0; i < nPins; i++)
                 {
@@ -146,12 +147,15 @@ namespace melvania.lib.Streaming
                                         return !ProcessEndOfStream(pin.Name);
                                     m_CallInfo[i].BeginInvoke(smp);
                                 }
+                                return true;
                             }
-                            return true;
+                            pending = true;
                         }
                     }
                 }
                
+                if (pending)
+                    return true;
                 // Waits at most 1 s, so pending calls are polled again even when no new sample
                 // arrives.
                 bool ret = m_Ready.WaitOne(1000, false);
