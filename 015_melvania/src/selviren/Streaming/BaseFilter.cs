@@ -224,8 +224,8 @@ namespace melvania.lib.Streaming
         {
             if(e!=null)
             {
-                WriteToLog(e.Message);
-                WriteToLog(e.StackTrace);
+                WriteToLog("{0}", e.Message);
+                WriteToLog("{0}", e.StackTrace);
             }
             else
                 WriteToLog("Unknown error!!!");
