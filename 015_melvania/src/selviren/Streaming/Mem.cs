@@ -576,7 +576,12 @@ namespace melvania.lib.Streaming
 		}
 		static unsafe void* HeapAlloc(IntPtr hHeap, int flags, int size)
 		{
-			return Marshal.AllocHGlobal(size).ToPointer();
+			byte* p;
+			try { p = (byte*)Marshal.AllocHGlobal(size).ToPointer(); }
+			catch(OutOfMemoryException) { return null; }
+			if((flags & HEAP_ZERO_MEMORY) != 0)
+				for(int i = 0; i < size; i++) p[i] = 0;
+			return p;
 		}
 		static unsafe bool HeapFree(IntPtr hHeap, int flags, void* block)
 		{
@@ -585,8 +590,7 @@ namespace melvania.lib.Streaming
 		}
 		static unsafe void* HeapReAlloc(IntPtr hHeap, int flags, void* block, int size)
 		{
-			Marshal.ReAllocHGlobal((IntPtr)block, (IntPtr)size);
-			return block;
+			return Marshal.ReAllocHGlobal((IntPtr)block, (IntPtr)size).ToPointer();
 		}
 
 		#endregion
