@@ -31,6 +31,8 @@ namespace melvania.lib.Winc
             // Serves as the expected loading time only until ReadTime finds a value stored by an
             // earlier launch.
             m_LastTime = _time;
+            // Signalled by the splash thread once the form and its window handle exist.
+            ms_ready = new ManualResetEvent(false);
             m_Thread = new Thread(new ParameterizedThreadStart(ShowForm));
             // A background thread does not keep the process alive if the application exits without
             // calling CloseForm.
@@ -45,6 +47,9 @@ namespace melvania.lib.Winc
 
         public static void CloseForm()
         {
+            // Waits until the splash thread has created the form and its window handle.
+            if (ms_ready != null)
+                ms_ready.WaitOne();
             if (m_frmSplash != null)
             {
                 // Saves this launch's duration before closing, so the next launch estimates from
@@ -74,9 +79,15 @@ namespace melvania.lib.Winc
         {
             // Created on the splash thread so that its handle and message loop live there.
             m_frmSplash = new SplashScreen(Key as string, ms_text);
+            m_frmSplash.Load += new EventHandler(SplashLoaded);
             // A stored time replaces the caller's value before the first timer tick.
             m_frmSplash.ReadTime();
             Application.Run(m_frmSplash);
+        }
+
+        private static void SplashLoaded(object sender, EventArgs e)
+        {
+            ms_ready.Set();
         }
 
         /// <summary>
@@ -286,6 +297,7 @@ namespace melvania.lib.Winc
         /// </summary>
         private static int m_LastTime = 2;
         private static string ms_text = "";
+        private static ManualResetEvent ms_ready = null;
         // This value name stores the total time for the last launch of the application.
         private const string TOTAL_TIME = "Time";
 
