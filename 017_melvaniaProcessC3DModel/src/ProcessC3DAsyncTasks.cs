@@ -392,7 +392,8 @@ namespace melvania.ProcessC3DModel
                 m_qset.Clear();
                 m_curset = null;
                 foreach (RunningTask rt in m_runtask)
-                    rt.RunProcess.Kill();
+                    if (rt.RunProcess != null && !rt.RunProcess.HasExited)
+                        rt.RunProcess.Kill();
                 m_runtask = null;
             }
             // Waits up to 10 × 200 ms = 2 s for ProcThread to clear m_procThread on exit, then
@@ -573,10 +574,13 @@ namespace melvania.ProcessC3DModel
         internal void ClearQueue()
         {
             // Running tasks are not touched. They keep their slots until they exit.
-            m_qset.Clear();
-            m_ready.Clear();
-            m_curset = null;
-            UpdateModel();
+            lock (m_lockObj)
+            {
+                m_qset.Clear();
+                m_ready.Clear();
+                m_curset = null;
+                UpdateModel();
+            }
         }
 
         internal bool ProcessSomething()
