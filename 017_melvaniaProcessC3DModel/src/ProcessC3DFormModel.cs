@@ -1151,6 +1151,8 @@ namespace melvania.ProcessC3DModel
             var hasNew = false;
             foreach (var c3dFile in Directory.GetFiles(m_curFolder, "*.c3d"))
             {
+                if (Path.GetFileNameWithoutExtension(c3dFile).EndsWith("_tr"))
+                    continue;
                 var fn = Path.Combine(m_curFolder, Path.GetFileNameWithoutExtension(c3dFile)).ToLower();
                 lock (m_lockObj)
                 {
