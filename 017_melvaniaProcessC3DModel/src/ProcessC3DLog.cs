@@ -17,35 +17,44 @@ namespace melvania.ProcessC3DModel
         /// </summary>
         public static void OpenLog()
         {
-            if (m_LogWriter != null)
+            lock (cobj)
             {
-                m_LogWriter.Close();
+                if (m_LogWriter != null)
+                {
+                    m_LogWriter.Close();
+                }
+                string fname = MakeTimedFileName("$$processc3d", ".log", DateTime.Now);
+                // Opened in append mode and wrapped as synchronized so several threads can write lines
+                // without interleaving.
+                m_LogWriter = TextWriter.Synchronized( new PrefixedWriter( new StreamWriter(fname, true)));
             }
-            string fname = MakeTimedFileName("$$processc3d", ".log", DateTime.Now);
-            // Opened in append mode and wrapped as synchronized so several threads can write lines
-            // without interleaving.
-            m_LogWriter = TextWriter.Synchronized( new PrefixedWriter( new StreamWriter(fname, true)));
         }
 
         public static void WriteToLog(string txt)
         {
-            if (m_LogWriter == null)
+            lock (cobj)
             {
-                OpenLog();
+                if (m_LogWriter == null)
+                {
+                    OpenLog();
+                }
+                // Flushed after every line so the log survives a crash of this process or the external
+                // tool.
+                m_LogWriter.WriteLine(txt);
+                m_LogWriter.Flush();
             }
-            // Flushed after every line so the log survives a crash of this process or the external
-            // tool.
-            m_LogWriter.WriteLine(txt);
-            m_LogWriter.Flush();
         }
 
         public static void CloseLog()
         {
-            if (m_LogWriter != null)
+            lock (cobj)
             {
-                m_LogWriter.Close();
+                if (m_LogWriter != null)
+                {
+                    m_LogWriter.Close();
+                }
+                m_LogWriter = null;
             }
-            m_LogWriter = null;
         }
 
         public static void ReportTask(RunningTask task)
