@@ -284,7 +284,14 @@ namespace melvania.ProcessC3DModel
             {
                 foreach (var p in m_processes)
                 {
-                    p.Value.Item1.Kill();
+                    try
+                    {
+                        if (!p.Value.Item1.HasExited) p.Value.Item1.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The process ended between the check and the kill.
+                    }
                 }
                 m_processes.Clear();
             }
