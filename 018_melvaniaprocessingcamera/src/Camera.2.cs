@@ -606,6 +606,7 @@ namespace melvania.processing.camera {
 			VD3 b = (ApplyCamera(x0 + h, y0, ort) - ApplyCamera(x0 - h, y0, ort)) * 0.5;
 			VD3 c = (ApplyCamera(x0, y0 - h, ort) - ApplyCamera(x0, y0 + h, ort)) * 0.5;
 			if (_global) {
+				a = m_position.ApplyToVector(ref a);
 				b = m_position.ApplyToVector(ref b);
 				c = m_position.ApplyToVector(ref c);
 			}
