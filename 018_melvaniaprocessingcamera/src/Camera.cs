@@ -560,6 +560,8 @@ namespace melvania.processing.camera
             if (ftimes.Length == 0)
                 return res.ToArray();
 
+            fjpgs = (string[])fjpgs.Clone();
+            ftimes = (long[])ftimes.Clone();
             int j = 0;
             const int MinDistanceBetweenPhotos = 5;
             for (int i = 1; i < ftimes.Length; i++)
