@@ -282,7 +282,7 @@ namespace melvania.processing.camera
                                 }
                             corrmatrs[i, j] = cm;
                         }
-                    var rm = BuildRotMatr(corrmatrs, cams[0], M0, nxmin, nymin, nx, ny, 10);
+                    var rm = BuildRotMatr(corrmatrs, cams[sc], M0, nxmin, nymin, nx, ny, 10);
                     rots.Add(rm);
                 }
                 for (int k = 0; k < rots.Count; k++)
