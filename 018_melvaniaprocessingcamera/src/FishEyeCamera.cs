@@ -111,7 +111,7 @@ namespace melvania.processing.camera
             obj.name = string.Copy(this.name);
 
             // позиция
-            obj.OnScannerPosition = (m_onScannerPos != null) ? new Matr(m_onScannerPos) : null;
+            obj.SetOnScannerMatrix((m_onScannerPos != null) ? new Matr(m_onScannerPos) : null);
 
             return obj;
         }
