@@ -31,8 +31,8 @@ namespace melvania.processing.markers
             DPan = pan1 - pan2;
             DMirror = mh1 - mh2;
             // Law of cosines for the angle between the two rays; rounding can put the argument
-            // just outside [-1,1] and give NaN, and a zero length divides by zero.
-            DAng = Math.Acos( ( l1 * l1 + l2 * l2 - dm * dm ) / ( 2 * l1 * l2 ) );
+            // just outside [-1,1], so it is clamped, and a zero length divides by zero.
+            DAng = Math.Acos( Math.Max( -1.0, Math.Min( 1.0, ( l1 * l1 + l2 * l2 - dm * dm ) / ( 2 * l1 * l2 ) ) ) );
             // Wraps the pan difference into [-pi, pi], e.g. 350 deg - 10 deg becomes -20 deg.
             DPan -= 2 * Math.PI * Math.Round( DPan / 2 / Math.PI );
             D3D = dm;
