@@ -112,11 +112,11 @@ namespace melvania.processing.markers.align
             string[] good = null;
             double best = Double.MaxValue;
             double best_d=0;
-            // ix is never reset, so values from earlier candidate sets stay in diffs and are
-            // sorted with later ones.
+            // ix is reset for each candidate set, so only that set's values are sorted.
             foreach (string[] ss in _msets)
             {
                 if (ss.Length != nm) continue;
+                ix = 0;
                 for(int i=1;i<nm;i++)
                 {
                     MarkerAA base2 = hbase[ss[i]];
@@ -216,8 +216,8 @@ namespace melvania.processing.markers.align
         private static double FindDShift1(int _p1, int _m1, double _d1, int _p2, int _m2, double _d2, double _dist,IRayDeflector _defl)
         {   // distance between printed points
             int nabs = 1000000;
-            // Returns 0 unless both coordinate differences reach 1000000; a result of 0 is
-            // rejected by the caller's > 0 test.
+            // Returns 0 when both coordinate differences are below 1000000 (rays too close in
+            // angle); a result of 0 is rejected by the caller's > 0 test.
             if (MyMath.IAbs(_p1 - _p2) < nabs && MyMath.IAbs(_m1 - _m2) < nabs) return 0;
             double d0 = Math.Abs(_d1 - _d2);  // time difference for the unshifted prisms
             double d0f = 0;
