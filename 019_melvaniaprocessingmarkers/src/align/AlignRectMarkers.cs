@@ -41,8 +41,8 @@ namespace melvania.processing.markers.align
         100, false);
 
       int[,] _ptsap = ConvertPoints(found, _rsp.CS);
-      // Holds two rows per base marker (direct and mirrored), so a pair index above the base
-      // length maps back through the modulo below.
+      // Holds two rows per base marker (direct and mirrored), so a pair index maps back to its
+      // base marker by halving below.
       int[,] _ptbp = ExtractDoubleSphAngles(_base);
 
       var _corr = Constellations2D.FindCorrespondence(_ptbp, _ptsap);
@@ -61,7 +61,7 @@ namespace melvania.processing.markers.align
       {
         // Both rows 2k and 2k+1 reduce to base marker k, so either orientation keeps the right
         // name.
-        _bref[ii] = _base[_corr.Pairs[ii, 0] % bb].Name;
+        _bref[ii] = _base[_corr.Pairs[ii, 0] / 2].Name;
 
         int jj = _corr.Pairs[ii, 1];
         _ptap[ii, 0] = _ptsap[jj, 0];
@@ -237,7 +237,7 @@ namespace melvania.processing.markers.align
 
         sderr2 += s2 / (x1 - x0);
 
-        dRet.Add(s1 /(x1-x0));
+        dRet.Add(s1);
 
         // The loop ends only when both the row and the half match the end point.
         if (bUpper == endUp && item == endItm) break;
@@ -269,7 +269,7 @@ namespace melvania.processing.markers.align
 
     /// <summary>
     /// Each base marker gives two rows: its scaled spherical angles, and a mirrored copy shifted by
-    /// half the int range with the second angle negated.
+    /// half a turn with the second angle negated.
     /// </summary>
     private static int[,] ExtractDoubleSphAngles(MarkerAA[] _base)
     {
@@ -289,8 +289,8 @@ namespace melvania.processing.markers.align
         sa[2 * ii, 0] = th;
         sa[2 * ii, 1] = ph;
 
-        // Adding int.MinValue wraps the first angle by half a turn in 32-bit units.
-        sa[2 * ii + 1, 0] = th + int.MinValue;
+        // Adding 134217728 shifts the first angle by half a turn.
+        sa[2 * ii + 1, 0] = th + 134217728;
         sa[2 * ii + 1, 1] = -ph;
       }
 
@@ -460,9 +460,9 @@ namespace melvania.processing.markers.align
       {
         _bref[ii] = rr[ii, 0].Name;
 
-        // Matched scan markers are named "$" plus an index into xy; the digits after the sign are
-        // used as that index.
-        int jj = int.Parse(rr[ii, 1].Name.Substring(1));
+        // Matched scan markers are named "$" plus an index into xy, one-based outside double mode;
+        // the digits after the sign give that index.
+        int jj = int.Parse(rr[ii, 1].Name.Substring(1)) - (_dbl ? 0 : 1);
 
         int xx = xy[jj, 0];
         int yy = xy[jj, 1];
