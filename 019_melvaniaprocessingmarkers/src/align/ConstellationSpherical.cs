@@ -248,7 +248,7 @@ namespace melvania.processing.markers.align
 					int a1 = ref2[x.A];
 					int a2 = ref2[x.B];
 					int a3 = ref2[x.C];
-					if (a1 <= 0 || a2 <= 0 || a3 <= 0) return;
+					if (a1 < 0 || a2 < 0 || a3 < 0) return;
 					SphTriangle xtr;
 					if (!sbase[a1].FindTriangle(a1, a2, a3, out xtr)) return;
 
@@ -274,7 +274,7 @@ namespace melvania.processing.markers.align
 			while (true)
 			{
 				bool uit = false;
-				for (int i = 0; i < N1; i++) incl[i] = 0;
+				for (int i = 0; i < N1; i++) { incl[i] = 0; excl[i] = 0; }
 				foreach (SphTriangle tx in killtrlist)
 				{
 					if (kill1[tx.A] || kill1[tx.B] || kill1[tx.C]) continue;
