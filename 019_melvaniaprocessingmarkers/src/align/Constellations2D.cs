@@ -134,7 +134,7 @@ namespace melvania.processing.markers.align
             double tv = 2 * arr[k1].v;
             while (k1 < n_Pairs_tst)
             {
-                if (arr[k1].v >= tv)
+                if (arr[k1].v >= tv && arr[k1].v > 0)
                     break;
                 k1++;
             }
