@@ -318,7 +318,7 @@ namespace melvania.processing.markers.align
 			string cbase = m_usebase ? "XBase,YBase,ZBase,ErrBase," : "";
 			string ebase = m_usebase ? ",DistErr,PanErr,MirrorErr," : "";
 			string distcol = ",Dist";
-			string s = "Name,X,Y,Z," + cbase + "NMrk,Err" + distcol + ebase;
+			string s = "Name,X,Y,Z," + cbase + "NMrk,Err" + distcol;
 			foreach (var fi in m_files)
 			{
 				// Each file takes two columns: the matched name and its RMS deviation.
@@ -401,15 +401,12 @@ namespace melvania.processing.markers.align
 				}
 				tw.WriteLine(s);
 			}
-			// When both counts are nonzero, err[0] is divided and rooted twice; the result is not
-			// a single RMS.
+			// err[0] becomes the RMS over file measurements and err[2] the RMS over reference markers.
 			if (n_base != 0)
-				err[0] = Math.Sqrt(err[0]/n_base);
+				err[2] = Math.Sqrt(err[2]/n_base);
 			if (n_src != 0)
 			{
 				err[0] = Math.Sqrt(err[0]/n_src);
-				// err[2] is divided by the count of file measurements, not by n_base.
-				err[2] = Math.Sqrt(err[2]/n_src);
 			}
 			tw.WriteLine();
 			// The .txt summary sits beside the csv; each scan gets one tab-separated line: name,
