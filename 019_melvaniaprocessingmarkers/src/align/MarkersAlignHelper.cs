@@ -481,6 +481,9 @@ namespace melvania.processing.markers.align
             foreach (MrkSet ms in m_sets)
                 if (ms.PreAligned)
                     ms.ApplyTrans(m);
+            double[,] mt = m.ToDouble();
+            foreach (MarkerAA mm in m_newbase)
+                mm.Convert(1, mt, true);
 
             // increase coincidences counter
             {
@@ -511,13 +514,13 @@ namespace melvania.processing.markers.align
                 int u = ms.BestUnits;
                 int nm = ms.LastNPairs;
                 // Pair counts add up per unit only when a set has three or more pairs. Otherwise
-                // the count is added as a new key, and a repeated unit key throws.
+                // the count is added only when the unit key is new.
                 if (nm >= 3 && dct.ContainsKey(u))
                 {
                     nm += dct[u];
                     dct[u] = nm;
                 }
-                else dct.Add(u, nm);
+                else if (!dct.ContainsKey(u)) dct.Add(u, nm);
                 if (nm > npmax)
                 {
                     npmax = nm;
