@@ -318,8 +318,10 @@ namespace melvania.processing.markers.align
             {
                 if (!visited[i])
                 {
-                    // Unmatched entries get qual 1e3 as a not-found mark; MFound must already
-                    // exist here or this throws.
+                    // Unmatched entries get qual 1e3 as a not-found mark; a placeholder found
+                    // marker is made when none exists yet.
+                    if (this.Markers[i].MFound == null)
+                        this.Markers[i].MFound = new MarkerAA(this.Markers[i].MBase.Name, 0, 0, 0, MarkerType.Nomarker);
                     this.Markers[i].MFound.qual = 1e3;
                     this.Markers[i].status = MarkerCorr.STATUS.STATUS_NOTFOUND;
                 }
