@@ -256,7 +256,7 @@ namespace melvania.processing.markers.io
       foreach (MarkerCorr m in mset.Markers)
       {
         if (m.status < MarkerCorr.STATUS.STATUS_ACCEPTED) continue;
-        var a = new MarkerDiff(m.MFound.Point3D, m.MGiven.Point3D, norlania.lib.math.MyMath.IRound(m.MGiven.PointSph.Y) >= 0);
+        var a = new MarkerDiff(m.MFound.Point3D, m.MGiven.Point3D, norlania.lib.math.MyMath.RFraction(m.MFound.PointSph.Y, 268435456.0) >= 0);
         if (m.status == MarkerCorr.STATUS.STATUS_ACCEPTED)
           acc.AddMarkerDiff(ref a);
       }
@@ -267,9 +267,8 @@ namespace melvania.processing.markers.io
       _SetStatRes(res, 1, acc.S_Rel3D, 1e+6);
       _SetStatRes(res, 2, acc.S_D1D, 1);
       _SetStatRes(res, 3, acc.S_Rel1D, 1e+6);
-      // Converts raw angle units to arcseconds, based on 268435456 units per full turn. For
-      // example, 1 unit is about 0.0048 arcsec.
-      const double cf = 360.0 * 3600 / 268435456;
+      // Converts radians to arcseconds. 1 rad is about 206265 arcsec.
+      const double cf = 360.0 * 3600 / (Math.PI * 2);
       _SetStatRes(res, 4, acc.S_DAng, cf);
       _SetStatRes(res, 5, acc.S_DPan, cf);
       _SetStatRes(res, 6, acc.S_DMirror, cf);
