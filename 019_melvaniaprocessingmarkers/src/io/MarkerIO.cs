@@ -127,6 +127,9 @@ namespace melvania.processing.markers.io
       _d.VY = (decimal)_m.Norm.Y;
       _d.VZ = (decimal)_m.Norm.Z;
       _d.p1 = (decimal)_m.p1;
+      _d.p2 = (decimal)_m.p2;
+      _d.p3 = (decimal)_m.p3;
+      _d.p4 = (decimal)_m.p4;
       _d.Color = _m.IColor;
 
       _Items[i] = _d;
@@ -728,6 +731,7 @@ namespace melvania.processing.markers.io
     var _ma = matr == null ? null : new Matr(matr);
 
     var _wr = new BinaryWriter(_fs);
+    _fs.Seek(_len, SeekOrigin.Begin);
     // A zero placeholder goes first; it is overwritten below with the block size once that is
     // known, so it must stay four bytes wide.
     _wr.Write(0);
