@@ -419,8 +419,8 @@ namespace melvania.processing.markers.search
             //current_______________________________________________
             _mstat st0 = new _mstat();
 
-            // Indexed by m_atan2 bins 0..LMDIR-1, so _dirlimit has to cover that range.
-            Double[] avgdir = new double[_dirlimit];
+            // Indexed by m_atan2 bins 0..LMDIR-1, so the array always covers that range.
+            Double[] avgdir = new double[Math.Max(_dirlimit, LMDIR)];
             int rad2 = m_ir * (m_ir + 1);
             for (int ix = m_ir; ix < m_NX - m_ir; ix++)
             {
@@ -525,7 +525,7 @@ namespace melvania.processing.markers.search
 
                         // Per-direction sums of deviation from avgmarker must restart for every
                         // scale.
-                        for (int ji = 0; ji < _dirlimit; ji++)
+                        for (int ji = 0; ji < avgdir.Length; ji++)
                         {
                             avgdir[ji] = 0;
                         }
@@ -744,8 +744,8 @@ namespace melvania.processing.markers.search
             {
                 for (int ji = -m_dtan; ji <= m_dtan; ji++)
                 {
-                    // Cells on either axis are skipped and keep bin 0.
-                    if (ii == 0 || ji == 0)
+                    // Only the centre cell is skipped and keeps bin 0.
+                    if (ii == 0 && ji == 0)
                         continue;
                     // Atan2/PI*LMDIR spans -128..128, and % folds opposite directions onto one
                     // bin. For example, (1,1) gives 32 and (-1,-1) gives -96+128=32.
