@@ -56,9 +56,9 @@ namespace melvania.processing.mflib
 			double tx2, ty2, tf2;
 			bool ok2=m_defl.BackCalc(false, txyf.X,txyf.Y,txyf.Z, out tx2,out ty2, out tf2);
 			double fx,fy;
-			ok=ScanRect.GetXYFUnit(m_cs.ScanRectData, (int)(tx), (int)(ty), out fx, out fy);
+			ok&=ScanRect.GetXYFUnit(m_cs.ScanRectData, (int)(tx), (int)(ty), out fx, out fy);
 			double fx2, fy2;
-			ok2=ScanRect.GetXYFUnit(m_cs.ScanRectData, (int)(tx2), (int)(ty2), out fx2, out fy2);
+			ok2&=ScanRect.GetXYFUnit(m_cs.ScanRectData, (int)(tx2), (int)(ty2), out fx2, out fy2);
 			// long path checking
 			if (ok)
 				if (ok2)
