@@ -237,9 +237,10 @@ namespace melvania.processing.mflib.helper{
   /// <param name="_objList"></param>
   /// <param name="_angles"></param>
   public void BuildPack(List<IMFParamsPack> _objList,SphericalAngle[] _angles){
-   // Angles is replaced here without KillScene, so an existing scene built for other angles is
-   // reused by InitScene.
+   // Angles is replaced here together with KillScene, so InitScene builds a scene for these
+   // angles.
    Angles = SphericalArea.FromAnglesArray(_angles,true);
+   KillScene();
    InitScene();    
    ExecPack(new MFSubscene(Scene,FiltersExt,_angles),_objList);
   }
