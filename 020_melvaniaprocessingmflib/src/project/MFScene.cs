@@ -194,7 +194,7 @@ namespace melvania.processing.mflib.project {
 
             // The half-width along the first angle is scaled by 1/|sin| of the second angle. This
             // keeps the window's true width roughly constant as that angle changes.
-            int dBetaCorrected = (int) (dAlpha / Math.Abs(Math.Sin(db / 4.272282972352698e+07)));
+            int dBetaCorrected = (int) Math.Min(dAlpha / Math.Abs(Math.Sin(db / 4.272282972352698e+07)), 4272282d);
             dAlpha = Math.Min(dAlpha, 4272282);
             dBetaCorrected = Math.Min(dBetaCorrected, 4272282);
             // Alpha and beta half-widths are clamped to the same cap. Dividing by |sin| makes the
