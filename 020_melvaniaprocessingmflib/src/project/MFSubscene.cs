@@ -297,6 +297,7 @@ namespace melvania.processing.mflib.project
 	    MFMarkers [] opts = new MFMarkers[NAreas];
 	    ArrayList heads = new ArrayList();
 
+            ClearChain();
             Scan.ClearChain();
             Parent.ClearChain();
 
@@ -419,7 +420,9 @@ namespace melvania.processing.mflib.project
 
 	public void ComputeFullChain(MFCollectResolvedPoints  proc, string s )
 	{
+            ClearChain();
             Scan.ClearChain();
+            Parent.ClearChain();
 	    ArrayList heads = new ArrayList();
 	    for (int i = 0; i < NAreas; i++)
 	    {
@@ -455,7 +458,9 @@ namespace melvania.processing.mflib.project
 		    UNITSperDEG / m);
 		res = m;
 	    }
+	    ClearChain();
 	    Scan.ClearChain();
+	    Parent.ClearChain();
 
 	    ArrayList heads = new ArrayList();
 
