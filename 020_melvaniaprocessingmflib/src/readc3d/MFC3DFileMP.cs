@@ -46,6 +46,7 @@ namespace melvania.processing.mflib.readc3d {
 
 		public override void DoClose ()
 		{
+			if(m_Readers!=null)
 			foreach(MFC3DFile rd in m_Readers)
 				rd.EndProcess();
 		}
