@@ -50,7 +50,7 @@ namespace melvania.processing.mflib.readc3d
         private SphericalRayDeflector ray;
 
         public static string PtsFileName;
-        System.IO.StreamWriter ptw = string.IsNullOrEmpty(PtsFileName) ? null : new System.IO.StreamWriter(PtsFileName);
+        System.IO.StreamWriter ptw = string.IsNullOrEmpty(PtsFileName) ? null : new System.IO.StreamWriter(new System.IO.FileStream(PtsFileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite));
 
         public List<ReflMarkerInfo> RMarkerInfo = new List<ReflMarkerInfo>();
 
