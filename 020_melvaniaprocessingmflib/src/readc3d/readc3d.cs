@@ -256,10 +256,10 @@ namespace melvania.processing.mflib.readc3d
             // Normal equations of a weighted line fit, a + b*NCoil. RDelta is zero when only one
             // coil index carries weight.
             double RDelta = RWeight0 * RWeight2 - RWeight1 * RWeight1;
-            double RAmp0 = (RAmpSum * RWeight2 - RAmpCf * RWeight1) / RDelta;
-            double RAmpZ = (RWeight0 * RAmpCf - RWeight1 * RAmpSum) / RDelta;
-            double RPh0 = (RPhSum * RWeight2 - RPhCf * RWeight1) / RDelta;
-            double RPhZ = (RWeight0 * RPhCf - RWeight1 * RPhSum) / RDelta;
+            double RAmp0 = RDelta != 0 ? (RAmpSum * RWeight2 - RAmpCf * RWeight1) / RDelta : RAmpSum / RWeight0;
+            double RAmpZ = RDelta != 0 ? (RWeight0 * RAmpCf - RWeight1 * RAmpSum) / RDelta : 0;
+            double RPh0 = RDelta != 0 ? (RPhSum * RWeight2 - RPhCf * RWeight1) / RDelta : RPhSum / RWeight0;
+            double RPhZ = RDelta != 0 ? (RWeight0 * RPhCf - RWeight1 * RPhSum) / RDelta : 0;
             // The slope is scaled to the total drift over the run, and the intercept is moved to
             // mid-run.
             RAmpZ *= NCoil - 1;
@@ -276,8 +276,8 @@ namespace melvania.processing.mflib.readc3d
             // square root.
             ms.AmpVar = Math.Sqrt(Math.Max(RAmpVar, 0));
             ms.PhVar = Math.Sqrt(Math.Max(RPhVar, 0)) * cf;
-            ms.AmpLog = AmpAvgArr;
-            ms.PhLog = PhAvgArr;
+            ms.AmpLog = AmpArr;
+            ms.PhLog = PhArr;
             ms.PLog = PLog;
             ms.ActAmp = AmpAvgSum / NCoil;
             ms.ActPh = PhAvgSum / NCoil * cf;
