@@ -234,7 +234,7 @@ namespace melvania.processing.mflib.resolve
             for (int i = 1; i < m_lp; i++)
             {         // x,y,a,d
                 int dv = (int) ((m_curpt[i] - m_pts[pend * m_lp + i])*cf);
-                m_pts[id * m_lp + i] = m_curpt[i] - dv;       // next point
+                m_pts[id * m_lp + i] = m_pts[pend * m_lp + i] + dv;       // next point
             }
             m_pts[id * m_lp] = 2;
         }
