@@ -37,7 +37,7 @@ namespace melvania.processing.mflib.resolve
 
 	    m_Defl = rays.Deflector;
 
-	    m_FreqMaps = new int[m_NFreq][];
+	    m_FreqMaps = new int[m_NPass][];
 	    int MainFreq = rays.GetMainFreq();
 	    m_MainPass=0;
 	    for(int i=0;i<m_NPass;i++)
