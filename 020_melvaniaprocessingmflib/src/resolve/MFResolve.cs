@@ -122,7 +122,7 @@ namespace melvania.processing.mflib.resolve
 
 
             // Only elements 1 to 5 are read later; elements 1 to 3 are squared below so the noise
-            // model sees variance coefficients, while element 2 is also used as a distance limit
+            // model sees variance coefficients, while element 4 is also used as a distance limit
             // in CorrectNoise.
             m_corr.GetNoiseCorrecction(out m_MaxResolveDist, out m_NoiseCorrection);
             if (m_NoiseCorrection != null)
@@ -297,7 +297,7 @@ namespace melvania.processing.mflib.resolve
                                                 // offsets are taken relative to the centre sample so
                                                 // the average does not straddle a wrap.
                                                 int dph = zzz[j + jj] - zzz[j];
-                                                int w = gpts[j * lpt + 3 + 2 * nch];
+                                                int w = gpts[(i + j + jj) * lpt + 3 + 2 * nch];
                                                 AddMed(MyMath.Cos32(dph) * w, zzmed1, sign + 1, -jj);
                                                 AddMed(MyMath.Sin32(dph) * w, zzmed2, sign + 1, -jj);
                                             }
@@ -420,10 +420,10 @@ namespace melvania.processing.mflib.resolve
         double CorrectNoise(double dist, int amp)
         {
             // Beyond the resolvable range the point is rejected by returning 0. Distances at or
-            // past element 2, or points with zero amplitude, pass through without noise added.
+            // past element 4, or points with zero amplitude, pass through without noise added.
             if (dist > m_MaxResolveDist)
                 return 0;
-            if (m_NoiseCorrection == null || amp == 0 || dist >= m_NoiseCorrection[2])
+            if (m_NoiseCorrection == null || amp == 0 || dist >= m_NoiseCorrection[4])
                 return dist;
             // N is the inverse amplitude, with amp counted in units of 1/65536. For example, amp
             // 32768 gives N=2.
@@ -603,6 +603,8 @@ namespace melvania.processing.mflib.resolve
                         }
                 }
             }
+            if (nw > 0)
+                ImproveLine(npts - 1, nw);
         }
 
 
