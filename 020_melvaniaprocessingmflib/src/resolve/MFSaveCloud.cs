@@ -42,12 +42,14 @@ namespace melvania.processing.mflib.resolve
                 bptr = 0;
             }
             int lpts = line.LPts;
-            // The size estimate also covers 8 spare bytes; a single line larger than LBUF would
-            // overflow the buffer.
+            // The size estimate also covers 8 spare bytes; a single line larger than the buffer
+            // makes the buffer grow to fit it.
             int nbytes = (4 + lpts * np) * 4 + 8;
-            if (nbytes + bptr > LBUF)
+            if (nbytes + bptr > buf1.Length)
             {
                 Flush();
+                if (nbytes > buf1.Length)
+                    buf1 = new byte[nbytes];
             }
             fixed(byte *vbuf = buf1)
             {
