@@ -17,7 +17,7 @@ namespace melvania.processing.mflib.work
 
 		public int CompareTo(object obj)
 		{
-			return len - ((BRef)obj).len;
+			return ((BRef)obj).len - len;
 		}
 
 		public int Dist(ref BRef b2)
@@ -168,7 +168,7 @@ namespace melvania.processing.mflib.work
 					int pchk = pi[curs++];
 					for (j1=i+1;j1<cts;j1++)
 						if (pplan[j1].active != 0)
-						if (pplan[j1].Dist(ref pplan[i]) <= DKTN)
+						if (pplan[j1].Dist(ref pplan[pchk]) <= DKTN)
 						{
 							pi.Add(j1);
 							pplan[j1].active = 0;
@@ -180,7 +180,7 @@ namespace melvania.processing.mflib.work
 				foreach (int jj in pi)
 				{
 					j = pplan[jj].ind;
-					for (j2 = pplan[i].len + j; j < j2; j++)
+					for (j2 = pplan[jj].len + j; j < j2; j++)
 					{
 						Unpack13_10_9(arr[j], out il, out id, out ix);
 						ky += id;
