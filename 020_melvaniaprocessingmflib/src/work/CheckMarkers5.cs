@@ -157,6 +157,8 @@ namespace melvania.processing.mflib.work
                 if (i == ngood / 2)
                     nmedian = nabove;
             }
+            if (nabove == 0)
+                return;
             int imid = (nmedian > nabove / 2) ? good[nabove] : good[ngood - nabove];
             res.Add(p[imid * lpt + 1]);
             res.Add(p[imid*lpt + 2]);
