@@ -95,7 +95,7 @@ namespace melvania.processing.mflib.work
 				// apart.
 				if(last!=-2 && MyMath.IAbs(di-last)<4){
 
-					for(int be=Math.Max(last,di),si=Math.Min(last,di)+1; si<=be; si++){
+					for(int be=Math.Min(Math.Max(last,di),NY-1),si=Math.Min(last,di)+1; si<=be; si++){
 						double ux=(si-dy)/(lastdy-dy);
 						double add=dz+ux*(lastdz-dz);
 						double aa=ampa+ux*(lastdai-ampa);
