@@ -387,12 +387,13 @@ namespace melvania.processing.mflib.work
 										const double dshift= 8192;
 										double ds= F_ds[i,j];
 										VD3 p= rays.Deflector.GetPointByFS(MyMath.IRound(X[i,j]*dshift), MyMath.IRound(Y[i,j]*dshift), (double)F_ds[i,j]);
-										double dl= Norm[iRSP,0]*p.X+ Norm[iRSP,1]*p.Y+ Norm[iRSP,2]*p.Z;
+										int ipl= (pl - endP) / minAmp;
+										double dl= Norm[ipl,0]*p.X+ Norm[ipl,1]*p.Y+ Norm[ipl,2]*p.Z;
 										ds/= dl;
 										// Removes the phase expected from the measured distance,
-										// projected onto the fitted plane, plus that pad's zero
+										// projected onto the fitted plane, plus that frequency's zero
 										// phase, then wraps to within ±half a turn.
-										mfd2phz+= zPhCorr[iRSP] - ds/wl;
+										mfd2phz+= zPhCorr[iFrame] - ds/wl;
 										mfd2phz-= Math.Round(mfd2phz);
 										ph= mfd2phz;
 
@@ -412,7 +413,7 @@ namespace melvania.processing.mflib.work
 											double p1= a / step;
 											int ip1= (int)p1;
 											p1-= ip1;
-											Resid1= (sol[ip1]*(1-p1)+sol[ip1+1]*p1)/wl;
+											Resid1= (ip1 >= endP-1 ? sol[endP-1] : sol[ip1]*(1-p1)+sol[ip1+1]*p1)/wl;
 											
 											mfd2phz-= Resid;
 											mfd2phz-= Math.Round(mfd2phz);
@@ -474,7 +475,7 @@ namespace melvania.processing.mflib.work
 											double p1= a / step;
 											int ip1= (int)p1;
 											p1-= ip1;
-											Resid1= (sol[ip1]*(1-p1)+sol[ip1+1]*p1)/wl;
+											Resid1= (ip1 >= endP-1 ? sol[endP-1] : sol[ip1]*(1-p1)+sol[ip1+1]*p1)/wl;
 											
 											mfd2phz-= Resid;
 											mfd2phz-= Math.Round(mfd2phz);
@@ -693,17 +694,18 @@ namespace melvania.processing.mflib.work
 						}
 					}
 
-					if (pass == 1)
+				}
+
+				if (pass == 1)
+				{
+					sigma= Math.Sqrt(sigma/ct1);
+				}
+				else
+				{
+					for (int ii= 0; ii < m_aNPln; ii++)
 					{
-						sigma= Math.Sqrt(sigma/ct1);
-					}
-					else
-					{
-						for (int ii= 0; ii < m_aNPln; ii++)
-						{
-							L2[ii].GetBest(row);
-							for (int jj= 0; jj < 3; jj++) Norm[ii,jj]= row[jj];
-						}
+						L2[ii].GetBest(row);
+						for (int jj= 0; jj < 3; jj++) Norm[ii,jj]= row[jj];
 					}
 				}
 			}
