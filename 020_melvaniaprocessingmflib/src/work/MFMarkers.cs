@@ -209,7 +209,7 @@ public class MFCheckWithCloud {
                     double vv = ver * (g.DY / 42722829.72352698);
                     double pyt = MyMath.pyth(1.0, aver / vl, adet / vv);
 
-                    double den = (p.Z - ver) / pyt;
+                    double den = (pt.Z - ver) / pyt;
                     double adif = Math.Abs(den);
 
                     if(adif <= dlim) {
