@@ -575,7 +575,7 @@ namespace melvania.processing.mflib.work {
 					// amplitudes; their flag words copy the current flags with bit 0x0010 cleared.
 					if(y0 >= 0 && norlania.lib.math.MyMath.IAbs(fyg2-y0) > 1) {
 						int dy = (fyg2 > y0) ? 1 : -1;
-						int i = y0;
+						int i = y0 + dy;
 						while(i != fyg2) {
 							double al = (double)(i - y0) / (fyg2 - y0);
 							int ia0 = (m_pts[y0,3] >> 16) & 0xffff;
