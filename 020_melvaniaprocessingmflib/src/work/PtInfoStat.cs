@@ -99,8 +99,8 @@ namespace melvania.processing.mflib.work
       this.AmpDCorr /= (double) n;
       // Population deviation from E[x²] - mean²; Amp must already be divided so it is the mean
       // here.
-      this.AmpDev = Math.Sqrt(this.AmpDev / (double) n - this.Amp * this.Amp);
-      this.PhDev = Math.Sqrt(this.PhDev / (double) n - this.Ph * this.Ph);
+      this.AmpDev = Math.Sqrt(Math.Max(0.0, this.AmpDev / (double) n - this.Amp * this.Amp));
+      this.PhDev = Math.Sqrt(Math.Max(0.0, this.PhDev / (double) n - this.Ph * this.Ph));
       this.RmAmp /= (double) n;
       // RmPh holds fractional phases, so the average is folded back into one wavelength.
       this.RmPh = this.NormPhase(this.RmPh / (double) n);
