@@ -107,9 +107,8 @@ public class AmpDistRasterByRSPad : IAmpDistRaster {
     }
 
 	public bool qset(int x, int y) {
-        // This set test uses a distance threshold, while GetInfo treats any nonzero distance as
-        // set. The two can disagree on small distances.
-        return m_dist[x, y] > 10000;
+        // This set test treats any nonzero distance as set, the same as GetInfo.
+        return m_dist[x, y] != 0;
     }
 
 	public int Mirr(int x, int y) {
