@@ -453,7 +453,7 @@ namespace melvania.processing.mflib.work
                                 var index = indexes[i];
                                 Color col;
                                 bool found;
-                                            col = _getcol(new VD3(lptsX[k][index], lptsY[k][index], lptsZ[k][index]), out found);
+                                            col = _getcol(mat.Apply1(new VD3(lptsX[k][index], lptsY[k][index], lptsZ[k][index])), out found);
  
                                 if (found)
                                 {
