@@ -200,6 +200,7 @@ namespace melvania.processing.mflib.work
 		{
 			// Several parents share this writer; only the last Close ends the file and reports it.
 			if(--m_NParent>0) return;
+			if(m_sw==null) return;
 			m_sw.Close(); m_sw=null;
 			if(m_proc!=null)
 				m_proc.EndProcess(m_fn);
