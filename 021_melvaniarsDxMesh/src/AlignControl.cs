@@ -701,6 +701,7 @@ namespace melvania.rs.DxMesh
 			catch (AlignControl.myAbortException)
 			{
 				Application.DoEvents();
+				setState(false);
 				return;
 			}
 			catch (Exception ex)
@@ -709,6 +710,7 @@ namespace melvania.rs.DxMesh
 				MessageBox.Show(this, "Abnormal termination:\n" + ex.Message + "\n" + ex.StackTrace,
 					"Align error");
 				SetText("Align error");
+				setState(false);
 				throw ex;
 			}
 
