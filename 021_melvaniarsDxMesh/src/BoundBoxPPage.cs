@@ -261,7 +261,7 @@ namespace melvania.rs.DxMesh
 				{
 					minp.SetMax(ref innerMax);
 					maxp.SetMin(ref innerMin);
-					m_bb.Init(innerMax, innerMin, c);
+					m_bb.Init(minp, maxp, c);
 					m_MeshView.SetSceneChanged();
 					return true;
 				}
