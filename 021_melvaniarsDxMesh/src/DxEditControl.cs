@@ -1761,7 +1761,7 @@ namespace melvania.rs.DxMesh
     {
       double factor = ( e.Delta > 0 ) ? 2.0 : 0.5;
 
-      if (m_dxCtrl.Scene != null && ToolStripMenuItem8.Checked )
+      if (m_dxCtrl.Scene != null && MeshProvider != null && ToolStripMenuItem8.Checked )
         MeshProvider.ApplyProgressiveFactor( factor );
     }
 
