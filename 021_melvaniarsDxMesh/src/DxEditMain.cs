@@ -1399,7 +1399,6 @@ namespace melvania.rs.DxMesh
                                         Microsoft.DirectX.Vector3 dvr = Microsoft.DirectX.Vector3.TransformCoordinate(dv, m);
                                         fp.X = dvr.X; fp.Y = dvr.Y; fp.Z = dvr.Z;
                                         fp.NMul(wmm);
-                                        fp.NMul(wmm);
                                         s.Write(norlania.lib.math.InvDouble.toString((double)(fp.X), "F6"));
                                         s.Write(' ');
                                         s.Write(norlania.lib.math.InvDouble.toString((double)(fp.Y), "F6"));
