@@ -603,8 +603,8 @@ namespace melvania.rs.DxMesh
                   throw OverflowError(nf, node0, scut, lv);
                 ns++;
                 // Splits the quad along the diagonal with the smaller height step.
-                int d1 = Math.Abs(Z[i, j] - Z[i + fsMax, j + fsMax]);
-                int d2 = Math.Abs(Z[i + fsMax, j] - Z[i, j + fsMax]);
+                int d1 = Math.Abs(Z[i + x0, j + y0] - Z[i + x0 + fsMax, j + y0 + fsMax]);
+                int d2 = Math.Abs(Z[i + x0 + fsMax, j + y0] - Z[i + x0, j + y0 + fsMax]);
                 if (d1 < d2)
                 {
                   f.Set(p00, p10, p11); Fcs[n++] = f;
