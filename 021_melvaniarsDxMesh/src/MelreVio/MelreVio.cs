@@ -41,8 +41,8 @@ namespace MelreVio
       char[] b,
       int nSize)
     {
-      // Only 32 bytes are received. Each byte is widened to a char, and b must hold cnt chars.
-      byte[] c00 = new byte[32];
+      // The buffer holds at least nSize bytes. Each byte is widened to a char, and b must hold cnt chars.
+      byte[] c00 = new byte[Math.Max(nSize, 32)];
       UInt16 cnt;
 
       cnt = GlobalGetAtomNameA(nAtom, c00, nSize);
