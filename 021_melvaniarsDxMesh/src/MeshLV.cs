@@ -336,6 +336,9 @@ namespace melvania.rs.DxMesh {
 			ColumnHeader ch=findColumn(name);
 			if( null == ch ){ return; }
 			if(ch.Index < 4){ return; }	// Ȃ m_inxgDeϕ
+			foreach(ListViewItem itm in m_listView.Items) {
+				if(ch.Index < itm.SubItems.Count) { itm.SubItems.RemoveAt(ch.Index); }
+			}
 			m_listView.Columns.Remove(ch);
 			m_cht.Remove(name);
 		}
