@@ -40,10 +40,15 @@ namespace melvania.rs.DxMesh
 		protected override void OnDrawItem(System.Windows.Forms.DrawItemEventArgs e)
 		{
 			e.DrawBackground();
-			// The fill colour is chosen by row index, so listBoxColors needs one entry per grip
-			// row.
+			if (e.Index < 0)
+			{
+				e.DrawFocusRectangle();
+				return;
+			}
+			// The fill colour is chosen by row index, cycling through listBoxColors for grip
+			// rows.
 			System.Drawing.Brush myBrush = 
-				new System.Drawing.SolidBrush(listBoxColors[e.Index]);
+				new System.Drawing.SolidBrush(listBoxColors[e.Index % listBoxColors.Length]);
 
 			e.Graphics.FillRectangle(myBrush, e.Bounds);
 			e.Graphics.DrawRectangle(System.Drawing.SystemPens.WindowText,
