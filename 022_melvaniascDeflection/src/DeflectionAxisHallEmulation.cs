@@ -203,10 +203,10 @@ namespace melvania.sc.Deflection
             var rot = rotl.MROT.HValue;
             var roth = m_digital.Registers.AROTH[m_channel];
             var hValue = roth.MROT.HValue;
-            // Only the low 8 bits of the MROT low value are kept, and the high value is shifted up
-            // 16 bits.
-            var tl = (byte)rot;
-            var th = (ushort)hValue;
+            // The low 16 bits come from the MROT low value, and the low 8 bits of the high value
+            // are shifted up 16 bits.
+            var tl = (ushort)rot;
+            var th = (byte)hValue;
             return (uint)tl + (((uint)th) << 16);
             }
 
