@@ -201,8 +201,7 @@ namespace melvania.sc.Deflection
 					throw new Exception(s);
 				}
 
-				// Exceptions here are logged and swallowed, so a failed initialization leaves the
-				// axis half set up without telling the caller.
+				// Exceptions here are logged and passed on to the caller.
 				Setup();
 
                 InitAxis();
@@ -211,6 +210,7 @@ namespace melvania.sc.Deflection
 			{
                 HWEnv.WriteLine("Exception in InitHardware {0} ", ex.Message);
                 HWEnv.WriteErrorLine(ex.StackTrace);
+                throw;
 			}
 		}
 
