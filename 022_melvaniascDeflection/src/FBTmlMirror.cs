@@ -63,8 +63,8 @@ namespace melvania.sc.Deflection
             // Must run before LocateIndexHE, whose ctrHE casts the encoder assigned here.
             ctr = InitEncoder(ctr);
 
-            // Any exception is only logged. If LocateIndexHE throws, EnableHallEmulation is
-            // skipped and InitializeHardware still returns normally.
+            // Any exception is logged, power is cut and the exception is rethrown. If LocateIndexHE
+            // throws, EnableHallEmulation is skipped.
             try
             {
                 LocateIndexHE();
@@ -73,6 +73,8 @@ namespace melvania.sc.Deflection
             catch
             {
                 HWEnv.WriteErrorLine("Failure during Mirror LocateIndexHE");
+                Tml.AxisOff(); // Cut power to motor.
+                throw;
             }
         }
 
