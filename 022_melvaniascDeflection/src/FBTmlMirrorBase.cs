@@ -290,13 +290,12 @@ namespace melvania.sc.Deflection
 
         /// <summary>
         /// Sets the speed with the given acceleration, then SpeedUp(rps) applies it again with
-        /// AccelerationRps and waits; its result is ignored and true is always returned.
+        /// AccelerationRps and waits; its result is returned.
         /// </summary>
         public override bool SpeedUp(double rps, double acc)
         {
             ChangeSpeedRps(rps, acc);
-            SpeedUp(rps);
-            return true;
+            return SpeedUp(rps);
         }
 
         //  application can ChangeSpeedRps between 5.0 and 40.0 Rps
