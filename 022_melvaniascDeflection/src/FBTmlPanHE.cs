@@ -203,8 +203,14 @@ namespace melvania.sc.Deflection
             Tml.RINCTST = 107;
             Tml.Upd();
             Tml.AxisOn();
-            ctrHE.ForcedRotate(false);
-            Tml.AxisOff();
+            try
+            {
+                ctrHE.ForcedRotate(false);
+            }
+            finally
+            {
+                Tml.AxisOff();
+            }
             
         }
     }
