@@ -83,7 +83,7 @@ namespace melvania.sc.Deflection
 
             // Allows for accel_steps times the ramp distance v²/(2a) each way. When that exceeds
             // the travel, acceleration is raised so the ramps just fit; the formula is inverted,
-            // so the new value is speed²/(rpos·8).
+            // so the new value is speed²·8/rpos.
             double accel_range = accel_steps * 2 * speed * speed / acceleration;
 
             HWEnv.WriteLine("StartMovementTo AccelRange {0:F3} Range {1:F3} acc {2:F5} speed {3:F5}",
@@ -91,7 +91,7 @@ namespace melvania.sc.Deflection
 
             if (accel_range > Math.Abs(rpos))
             {
-                double minimal_acceleration = speed * speed / Math.Abs(rpos) / (2 * accel_steps);
+                double minimal_acceleration = speed * speed / Math.Abs(rpos) * (2 * accel_steps);
                 acceleration = Math.Max(minimal_acceleration, _minA);
 
                 HWEnv.WriteLine("Reducing acceleration AccelRange {0:F3} Range {1:F3} " +
