@@ -210,10 +210,13 @@ namespace melvania.sc.Deflection
 
         public void Cmd(string nm, byte op1, byte op2)
         {
-            b[3] = op1;
-            b[4] = op2;
-            MakeCmd(2);
-            DoCmd(nm);
+            lock (this)
+            {
+                b[3] = op1;
+                b[4] = op2;
+                MakeCmd(2);
+                DoCmd(nm);
+            }
         }
 
         public void CmdAsync(string nm, byte op1, byte op2) 
@@ -226,24 +229,30 @@ namespace melvania.sc.Deflection
 
         public void Cmd(string nm, byte op1, byte op2, byte op3, byte op4)
         {
-            b[3] = op1;
-            b[4] = op2;
-            b[5] = op3;
-            b[6] = op4;
-            MakeCmd(4);
-            DoCmd(nm);
+            lock (this)
+            {
+                b[3] = op1;
+                b[4] = op2;
+                b[5] = op3;
+                b[6] = op4;
+                MakeCmd(4);
+                DoCmd(nm);
+            }
         }
 
         public void Cmd(string nm, byte op1, byte op2, byte op3, byte op4, byte op5, byte op6)
         {
-            b[3] = op1;
-            b[4] = op2;
-            b[5] = op3;
-            b[6] = op4;
-            b[7] = op5;
-            b[8] = op6;
-            MakeCmd(6);
-            DoCmd(nm);
+            lock (this)
+            {
+                b[3] = op1;
+                b[4] = op2;
+                b[5] = op3;
+                b[6] = op4;
+                b[7] = op5;
+                b[8] = op6;
+                MakeCmd(6);
+                DoCmd(nm);
+            }
         }
 
         public void CmdAsync(string nm, byte op1, byte op2, byte op3, byte op4, byte op5, byte op6)
@@ -655,8 +664,11 @@ namespace melvania.sc.Deflection
         /// </summary>
         public void ResetSync()
         {
-            CmdAsync("Reset", 0x04, 0x02);
-            Sync();
+            lock (this)
+            {
+                CmdAsync("Reset", 0x04, 0x02);
+                Sync();
+            }
         }
 
         /// <summary>
