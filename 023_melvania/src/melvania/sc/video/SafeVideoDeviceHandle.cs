@@ -24,7 +24,9 @@ namespace melvania.sc.video
 
         public bool CloseHandle()
         {
-            return ReleaseHandle();
+            var released = ReleaseHandle();
+            SetHandleAsInvalid();
+            return released;
         }
 
         /// <summary>
