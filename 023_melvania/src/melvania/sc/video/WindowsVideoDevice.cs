@@ -181,10 +181,10 @@ namespace melvania.sc.video
       // v1 is Substring(4, 4) = "1234" and v2 is Substring(13, 4) = "5678".
       string v1 = path.Substring(p1 + 4, p2 - p1 - 5);
       string v2 = path.Substring(p2 + 4, p3 - p2 - 4);
-      // Parsed as decimal, so any letter in the values makes int.Parse throw; Initialize catches
-      // that and returns false.
-      m_vid_pid.Vid = int.Parse(v1);
-      m_vid_pid.Pid = int.Parse(v2);
+      // Parsed as hexadecimal, so any non-hex character in the values makes int.Parse throw;
+      // Initialize catches that and returns false.
+      m_vid_pid.Vid = int.Parse(v1, System.Globalization.NumberStyles.HexNumber);
+      m_vid_pid.Pid = int.Parse(v2, System.Globalization.NumberStyles.HexNumber);
     }
 
     internal void Init()
@@ -298,6 +298,7 @@ namespace melvania.sc.video
               // format the shot itself uses.
               string fpath = System.IO.Path.Combine(dir, fn + "_" + nFrame + ".jpg");
               LastFrame.Save(fpath, ImageFormat.Jpeg);
+              LastFrame.Dispose();
             }
           }
         }
@@ -515,9 +516,8 @@ namespace melvania.sc.video
         sz = MaxVideoSize;
       m_resKey = sz;
       videoDevice.VideoResolution = VideoResList[m_resKey];
-      // When the device has snapshot capabilities, the chosen video size must also be a snapshot
-      // size, or the lookup throws KeyNotFoundException.
-      if (snapshotCapabilities != null && snapshotCapabilities.Length != 0) videoDevice.SnapshotResolution = SnapShotResList[m_resKey];
+      // The snapshot resolution is set only when the chosen video size is also a snapshot size.
+      if (snapshotCapabilities != null && snapshotCapabilities.Length != 0 && SnapShotResList.ContainsKey(m_resKey)) videoDevice.SnapshotResolution = SnapShotResList[m_resKey];
     }
     #endregion
     #endregion
@@ -542,6 +542,7 @@ namespace melvania.sc.video
           // Counters are reset before the stream starts so the first frame counts as frame 1.
           requestedToStop = false;
           nFrame = 0;
+          ShotReady.Reset();
         }
 
         //Continue with not started stream (it's used in main environment)
@@ -608,11 +609,11 @@ namespace melvania.sc.video
         // 40 s, and with one under 20 s away after the first poll.
         if (DateTime.Now > _timeoutTime - TimeSpan.FromSeconds(20))
         {
-             requestedToStop = false;
+             requestedToStop = true;
              return null;
         }
       }
-      requestedToStop = false;
+      requestedToStop = true;
       return currentFrame;
     }
 
