@@ -6,15 +6,15 @@ namespace melvania.sc.video
     {
         public static void SaveAsGrayJpeg(string fn, byte[] data, int width, int height, int bpl)
         {
-            // Data is read as one byte per pixel at index row * width + col, so it must hold at
-            // least width * height bytes.
+            // Data is read as one byte per pixel at index row * bpl + col, so it must hold at
+            // least (height - 1) * bpl + width bytes.
             Bitmap im = new Bitmap(width, height);
 
             for (int row = 0; row < height; ++row)
             {
                 for (int col = 0; col < width; ++col)
                 {
-                    int v = data[row * width + col];
+                    int v = data[row * bpl + col];
                     im.SetPixel(col, row, Color.FromArgb(v, v, v));
                 }
             }
