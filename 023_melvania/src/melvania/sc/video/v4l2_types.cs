@@ -163,7 +163,7 @@ namespace melvania.sc.video
         public uint width;
         public uint height;
         public uint type;
-        private v4l2_frmival_stepwise stepwise;
+        public v4l2_frmival_stepwise stepwise;
         public fixed uint reserved[2];
     }
 
