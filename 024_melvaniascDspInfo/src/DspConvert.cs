@@ -64,8 +64,8 @@ namespace melvania.sc.DspInfo
 					// bare number without the unit is rejected.
 					if (UnitsFromStr(s, out v, ri.GetUnit()))
 					{
-						// Rounds to the nearest integer and casts to uint, so a negative result is
-						// not kept as its two's-complement bit pattern.
+						// Rounds to the nearest integer; a negative result is kept as its
+						// two's-complement bit pattern.
 						res = ToInt(FromUnit(ri, v, circle));
 						return true;
 					}
@@ -150,7 +150,7 @@ namespace melvania.sc.DspInfo
 		public static uint ToInt(double v)
 		{
 			// Math.Round uses banker's rounding, so 2.5 becomes 2.
-			return (uint)Math.Round(v);
+			return unchecked((uint)(long)Math.Round(v));
 		}
 		//----------------------------
 		public static double ToDouble(uint v)
