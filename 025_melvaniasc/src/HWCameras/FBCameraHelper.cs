@@ -608,8 +608,9 @@ namespace melvania.sc.HWCameras
                         zippedFilesList = m_camera.FinishSeries(out files);
                         CallBack(ACT_ENDSHOT);
                     }
-                    catch
+                    catch(Exception exp)
                     {
+                        HWEnv.WriteErrorLine("***Error on Camera FinishSeries: {0} ", exp.Message);
                     }
                 }
 
@@ -698,8 +699,9 @@ namespace melvania.sc.HWCameras
                         zippedFilesList = m_camera.FinishSeries(out files);
                         CallBack(ACT_ENDSHOT);
                     }
-                    catch
+                    catch(Exception exp)
                     {
+                        HWEnv.WriteErrorLine("***Error on Camera FinishSeries: {0} ", exp.Message);
                     }
                 }
 
