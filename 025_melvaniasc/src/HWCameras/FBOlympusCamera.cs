@@ -42,6 +42,11 @@ namespace melvania.sc.HWCameras
         private string m_name;
 
         /// <summary>
+        /// Set by GetAllFileNames when the drive was found and read without error.
+        /// </summary>
+        private bool m_driveFound;
+
+        /// <summary>
         /// low level switch
         /// </summary>
         private readonly FbOlympusHwSwitch m_FBSwitch;
@@ -136,8 +141,8 @@ namespace melvania.sc.HWCameras
             else 
             {
                 // GetAllFileNames returns an empty array rather than null when no drive is found,
-                // so this is true unless the camera has no DCIM folder.
-                available = (GetAllFileNames(true, false) != null);
+                // so the drive found flag is checked as well as the DCIM folder.
+                available = (GetAllFileNames(true, false) != null) && m_driveFound;
             }
 
             m_cameraStatus = available ? CameraStatus.OLYMPUS : CameraStatus.NOCAMERA;
@@ -377,6 +382,7 @@ namespace melvania.sc.HWCameras
         private string[] GetAllFileNames(bool _turnoff, bool _waitfiles)
         {
             string[] rv = new string[0];
+            m_driveFound = HWDebugging.EmulationMode;
 
             if (!HWDebugging.EmulationMode)
             {
@@ -421,6 +427,8 @@ namespace melvania.sc.HWCameras
                             if (rv == null) HWEnv.WriteLine("After {0} attempts: No DCIM", iw + 1);
                             else HWEnv.WriteLine("After {0} attempts: {1} files", iw + 1, rv.Length);
                         }
+
+                        m_driveFound = true;
                     }
                 }
                 catch (Exception e)
