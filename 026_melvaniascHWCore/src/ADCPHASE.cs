@@ -45,7 +45,7 @@ namespace melvania.sc.HWCore
 				{
 					for (int inv = 0; inv < 2; inv++)
 					{
-						SetPhaseOptions(inv, dir);
+						SetPhaseOptions(dir, inv);
 						ResetPhase();
 						bool anyChipStopped = false;
 						for (int i = 0; i < phaseMax && !anyChipStopped; i++)
@@ -131,7 +131,7 @@ namespace melvania.sc.HWCore
 		}
 
 		/// <summary>
-		/// Parameter order is (dir, inv), but FindTheBest calls it as (inv, dir).
+		/// Parameter order is (dir, inv).
 		/// </summary>
 		protected bool SetPhaseOptions(int dir, int inv)
 		{
