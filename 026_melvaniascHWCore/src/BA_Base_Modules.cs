@@ -595,8 +595,8 @@ namespace melvania.sc.HWCore
             if (fbDownloadEnable != null)
             {
                 // The image load is repeated up to 8 times, each time re-enabling the download
-                // first, until a load does not throw. The method still returns true even if every
-                // try failed.
+                // first, until a load does not throw. The method returns false if every try failed.
+                rv = false;
                 for (int i = 0; i < MaxPhaseAttempts; ++i)
                 {
                     try
@@ -609,6 +609,7 @@ namespace melvania.sc.HWCore
                         HWEnv.WriteLine("Exception in {0}.LoadXilImage() : {1}", GetType(), e);
                         continue;
                     }
+                    rv = true;
                     break;
                 }
 
@@ -616,13 +617,14 @@ namespace melvania.sc.HWCore
             else
             {
                 HWEnv.WriteLine("Can't load Xil image: download enabler absent");
+                rv = false;
             }
             // A new image invalidates the found phase and the LVDS calibration, so both are
             // searched for again on the next activation.
             m_PhaseFound = false;
             LVDSCalibrated = false;
 
-            return true;
+            return rv;
         }
         private bool FindADCphase()
         {
