@@ -55,8 +55,11 @@ namespace melvania.sc.HWCore
         public Int32 GetReadResult()
         {
             Int32 bytes;
-            Transfer.Wait(out bytes);
+            ErrorCode ec = Transfer.Wait(out bytes);
             Free();
+            // Logged, not thrown, as in UsbBufWin: the stream loop counts a short read as an error.
+            if (ec != ErrorCode.None)
+                HWEnv.WriteErrorLine("UsbBuf[{0}]: Transfer.Wait: LibUsb error: {1}", id, ec);
             return bytes;
         }
 
