@@ -325,11 +325,12 @@ namespace melvania.sc.video
                 nFrame = 0;
             }
             Bitmap retFrame = null;
+            bool startedHere = false;
             try
             {
                 // A single shot starts acquisition only if it is not already running. The finally
-                // block below always stops it, even if a stream was started earlier by
-                // StartVideoStream.
+                // block below stops it only if it was started here, so a stream started earlier
+                // by StartVideoStream keeps running.
                 if (!m_IsVideoStreamStarted)
                 {
                     // continuous
@@ -337,6 +338,7 @@ namespace melvania.sc.video
 
                     // start the video source
                     m_IsVideoStreamStarted = true;
+                    startedHere = true;
                 }
                 // Waits a fixed 120 seconds for the frame handler to signal ShotReady. The
                 // _timeoutTime argument is not used here.
@@ -352,11 +354,14 @@ namespace melvania.sc.video
             }
             finally
             {
-                // Resets the event, clears the started flag and stops capture on every path,
-                // including timeout and exceptions.
+                // Resets the event on every path, including timeout and exceptions. Clears the
+                // started flag and stops capture only if capture was started by this call.
                 ShotReady.Reset();
-                m_IsVideoStreamStarted = false;
-                m_camera.Acquisition.Stop();
+                if (startedHere)
+                {
+                    m_IsVideoStreamStarted = false;
+                    m_camera.Acquisition.Stop();
+                }
             }
             return retFrame;
         }
