@@ -46,6 +46,8 @@ namespace melvania.sc.ScanLib
 					Station = new CBUSStation(Station);
 					return;
 				}
+				if ( !Station.EmulationMode )
+					return;
 				if ( _savedStation != null && !_savedStation.EmulationMode ) {
 					Station = _savedStation;
 					return;
