@@ -81,7 +81,8 @@ namespace melvania.sc.ScanLib {
 			// Extended settings are written first; that routine issues soft resets that would
 			// disturb the scratchpad.
 			DS_WriteExtendedSettings(extended, WEE);
-			DS_WritePrimarySettings(primary, WEE);
+			if (!DS_WritePrimarySettings(primary, WEE))
+				throw new ApplicationException("Primary settings could not be written");
 		}
 
 
@@ -125,7 +126,7 @@ namespace melvania.sc.ScanLib {
 					}
 					if (ok) break;
 				}
-			} catch { }
+			} catch { ok = false; }
 			// A failed read returns all zeros rather than throwing; exceptions are swallowed too.
 			if (!ok) {
 				for (i = 0; i < 8; i++) rs[i] = 0;
@@ -227,12 +228,12 @@ namespace melvania.sc.ScanLib {
 				for (k = 0; k < attempts; k++) {
 					res = DS_CMD(DallasCMD.ReadTrim1);
 					if (BadRes(res)) continue;
-					res = DS_RBYTE() & 255;
+					res = DS_RBYTE();
 					if (BadRes(res)) continue;
 					w[0] = res & 255;
 					res = DS_CMD(DallasCMD.ReadTrim2);
 					if (BadRes(res)) continue;
-					res = DS_RBYTE() & 255;
+					res = DS_RBYTE();
 					if (BadRes(res)) continue;
 					w[1] = res & 255;
 					// If all attempts fail, the last good values or zeros are returned without an
@@ -317,8 +318,7 @@ namespace melvania.sc.ScanLib {
 			ushort rd = 0;
 			int k;
 			try {
-				// If all 8 attempts fail, rd may hold a partial or zero value, which is then
-				// converted.
+				// If all 8 attempts fail, Unknown is returned.
 				for (k = 0; k < 8; k++) {
 					res = Request();
 					if (BadRes(res)) continue;
@@ -330,6 +330,7 @@ namespace melvania.sc.ScanLib {
 					rd = (ushort)(rd | (res << 8));
 					break;
 				}
+				if (k >= 8) return Unknown;
 			} catch {
 				return Unknown;
 			}
@@ -361,6 +362,7 @@ namespace melvania.sc.ScanLib {
 					rd = (ushort)(rd | (res << 8));
 					break;
 				}
+				if (k >= 8) return Unknown;
 			} catch (Exception ex) {
 				LogWin.TraceError(ex);
 				return Unknown;
