@@ -271,7 +271,7 @@ namespace melvania.sc.ScanLib
         IConvParameters[] SetFrequencies_Ex(FreqStateLHH_Ex fs, bool force = false)
         {
             string sfs = fs.ToString();
-            if (m_savedFreqState != null && m_savedFreqState.Equals(fs) && !force  )
+            if (m_savedFreqState != null && m_savedConvParams != null && m_savedFreqState.Equals(fs) && !force  )
             {
                 HWEnv.WriteLine("Frequency is already set - no op" + sfs);
                 return m_savedConvParams;
@@ -330,13 +330,13 @@ namespace melvania.sc.ScanLib
                 FSynthStateSi4133 sstate;
                 sstate = new FSynthStateSi4133(equity, EmptyOsc);
 
-                // An exception from programming the signal synth is swallowed here, so the
-                // heterodyne is still programmed afterwards.
+                // An exception from programming the signal synth is passed on here, so the
+                // heterodyne is not programmed and the state is not saved.
                 try 
                 {
                     sig.SetFSynthState(sstate); 
                 }
-                catch {}
+                catch { throw; }
 
                 //load + diagnostics for BA synthesizer
                 if (fs.HFGenerationEnabled)
@@ -424,6 +424,9 @@ namespace melvania.sc.ScanLib
         /// </summary>
         public void RestoreFrequencies(IFState fss)
         {
+            // The saved converters belong to the saved state; another state needs a full set.
+            if (!Equals(fss, m_savedFreqState))
+                m_savedConvParams = null;
             m_savedFreqState = fss;
 
             if (fss is FreqStateLHH_Ex)
