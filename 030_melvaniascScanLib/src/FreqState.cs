@@ -432,9 +432,9 @@ namespace melvania.sc.ScanLib
 			if(m_LActive){
 				if(m_LConv==null || m_RDB*m_LConv.NPeriods!=m_LConv.WindowLength)
 					return false;
-				// Each active channel's NPeriods must equal the shared window length w, the first
-				// one found of low, HF0, HF1.
-				if(m_LConv.NPeriods != w)
+				// Each active channel's window length must equal the shared window length w, the
+				// first one found of low, HF0, HF1.
+				if(m_LConv.WindowLength != w)
 					return false;
 			}
 
@@ -452,7 +452,7 @@ namespace melvania.sc.ScanLib
 				if((m_MS0-m_MH0)*m_HConv0.WindowLength != m_HConv0.NPeriods*m_RDA*m_MR0*m_MK0)
 					return false;
 
-				if(m_HConv0.NPeriods != w)
+				if(m_HConv0.WindowLength != w)
 					return false;
 			}
 
@@ -466,7 +466,7 @@ namespace melvania.sc.ScanLib
 				if((m_MS1-m_MH1)*m_HConv1.WindowLength != m_HConv1.NPeriods*m_RDA*m_MR1)
 					return false;
 
-				if(m_HConv1.NPeriods != w)
+				if(m_HConv1.WindowLength != w)
 					return false;
 			}
 
