@@ -231,8 +231,8 @@ namespace melvania.sc.ScanLib
                         return false;
                     }
                 }
-                // Reads m_freqs[i] for all four slots, so NFreq must be at least 4 here.
-                if (m_freqs[i] != 0) {
+                // Reads m_freqs[i] only for slots below NFreq.
+                if (i < m_NFreq && m_freqs[i] != 0) {
                     if (Conv == null || Synt == null) {
                         return false;
                     }
