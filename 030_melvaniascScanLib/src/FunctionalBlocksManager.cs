@@ -33,7 +33,13 @@ namespace melvania.sc.ScanLib
         }
         public void AddFunctionalBlock(FunctionalBlock _fb)
         {
-             // Does not touch InitOrder, so blocks added this way keep the default 1000.
+             // A default InitOrder of 1000 is replaced by the next free number from 1000 upward,
+             // as for blocks added with a role.
+             if (_fb.InitOrder == 1000)
+             {
+                 _fb.InitOrder = ArbitraryOrderMax;
+                 ArbitraryOrderMax++;
+             }
              m_FunctionalBlocks.Add(_fb.Id, _fb);
         }
 
