@@ -73,8 +73,8 @@ namespace melvania.sc.ScanLib
                 if (m_N0 > 0xffff || m_N0 < 1) ret = false;
                 if (m_D0 < 0 || m_D0 > 3) ret = false;
             }
-            // Masking R to 12 bits keeps only the low part of any R above 4095.
-            RF1R = m_R0 & 0xfff;
+            // Masking R to 13 bits keeps the whole of any R up to 8191.
+            RF1R = m_R0 & 0x1fff;
             RF1N = m_N0 & 0xffff;
             IFDO = m_D0 & 0x3;
             if (m_N0 != 0)
@@ -88,7 +88,7 @@ namespace melvania.sc.ScanLib
                 if (m_N1 > 0x1ffff || m_N1 < 1) ret = false;
             }
             RF2N = m_N1 & 0x1ffff;
-            RF2R = m_R1 & 0xfff;
+            RF2R = m_R1 & 0x1fff;
             if (m_N1 != 0)
             {
                 // The result goes into bits 2-3 of register 1, while KPIO fills bits 4-5.
