@@ -306,6 +306,11 @@ namespace melvania.sc.ScanStreaming
                     // of them still to read.
                     m_Cntr = (((int)w >> 24) & 0x7f) - 1;
                     ptr++;
+                    if (m_Cntr < 0)
+                    {
+                        m_Cntr = 0;
+                        continue;
+                    } // end if 
                     m_RecBuf[0] = w;
                     m_RecPtr = 1;
                 } // end if 
@@ -477,6 +482,7 @@ namespace melvania.sc.ScanStreaming
             int RecEnc = (int)Math.Round(_pan_d * 1024) & 0x3ff;
             xLastPan = RecEnc;
             lastPan = pan;
+            qLastPanWritten = true;
 
             TestAngles(false);
             if (qCurStat)
