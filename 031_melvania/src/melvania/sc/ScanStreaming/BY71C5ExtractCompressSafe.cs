@@ -23,8 +23,8 @@ namespace melvania.sc.ScanStreaming
             NInpBuf++;
             // Таким образом мы защищаемся от чтения за пределами буфера
             uint _SizeQuads = (uint)_buf.SizeBytes / 4;
-            // Sized by the first buffer only; a later, larger buffer would overflow the copy.
-            if (ScanBuf == null) ScanBuf = new uint[_SizeQuads];
+            // Grown whenever a larger buffer arrives, so the copy always fits.
+            if (ScanBuf == null || ScanBuf.Length < _SizeQuads) ScanBuf = new uint[_SizeQuads];
             uint* scanBufPtr = (uint*)((PacketSample)_buf).GetIntPtrBuf();
             // Copies the whole buffer, not just _count quads.
             for (uint w = 0; w < _SizeQuads; w++) ScanBuf[w] = *(scanBufPtr + w);
@@ -149,7 +149,7 @@ namespace melvania.sc.ScanStreaming
                             ptr++;
                             continue;
                         } // end if 
-                        m_Cntr = (((int)w >> 24) & 0x7f) - 1;
+                        m_Cntr = Math.Max((((int)w >> 24) & 0x7f) - 1, 0);
                         ptr++;
                         m_RecBuf[0] = w;
                         m_RecPtr = 1;
