@@ -287,11 +287,11 @@ namespace melvania.sc.ScanStreaming
             {
                 *cptr = *(cptr + 1) = val;
             }
-            // Header int 7+ch is used as a period; val is shifted by whole periods to the multiple
+            // Header int 9+ch is used as a period; val is shifted by whole periods to the multiple
             // nearest the last stored angle, unwrapping rollover. With aa = 1000, last 1990 and
             // val 10, val becomes 2010. A zero aa divides by zero, and Math.Round turns the result
             // into NaN, which breaks the cast.
-            int aa = ((int*)m_outptr)[7 + ch];
+            int aa = ((int*)m_outptr)[9 + ch];
             val += (int)Math.Round((double)(*(cptr + 1) - val) / aa) * aa;
             *(cptr + 1) = val;
         }
