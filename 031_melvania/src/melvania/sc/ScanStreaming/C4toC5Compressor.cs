@@ -361,7 +361,7 @@ namespace melvania.sc.ScanStreaming
         /// </summary>
         unsafe public void AddEncoder(int ch, int tim, int val)
         {
-            int dt = m_LastTime - tim; dt &= 0x7fffffff;
+            int dt = tim - m_LastTime; dt &= 0x7fffffff;
             int vl = val & 0xffffff;
             if (vl == 0) return;
 
