@@ -163,7 +163,7 @@ namespace melvania.sc.ScanStreaming
         public override void BuildChainComponents()
         {
             base.BuildChainComponents();
-            if (m_ToFile != null)
+            if (!string.IsNullOrEmpty(m_ToFile))
                 new RawFormattedLogFilter(this, m_ToFile);
 
         }
