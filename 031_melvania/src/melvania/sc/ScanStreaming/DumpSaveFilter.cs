@@ -34,6 +34,9 @@ namespace melvania.sc.ScanStreaming
             {
                 uint bw = 0;
                 FileUtils.WriteFile(m_File.SafeFileHandle.DangerousGetHandle(), smp.GetIntPtrBuf(), (uint)size, ref bw, IntPtr.Zero);
+                // A failed or short write is thrown, so Run logs it and stops the filter.
+                if (bw != (uint)size)
+                    throw new IOException("Dump file write failed");
             }
             return true;
         }
