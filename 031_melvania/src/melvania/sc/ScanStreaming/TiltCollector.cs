@@ -111,6 +111,7 @@ namespace melvania.sc.ScanStreaming
 			for (int i = 0; i < 3; i++) {
 				for (int j = 0; j < 5; j++) M[i, j] += line[i] * line[j];
 			}
+			nt++;
 		}
 
 		public void SetSectionType (int tp) { }
