@@ -643,7 +643,7 @@ namespace melvania.sc.RalvivikBridge
 			if (m_scfg == xConfig)
 				return true;
 			m_scfg = xConfig;
-			if (xConfig == "" || xConfig == null)
+			if (xConfig == "" || xConfig == null || m_icfgs == null)
 				return false;
 			IScanConfiguration cfg = m_icfgs.GetConfiguration(m_scfg);
 			if (cfg == null)
