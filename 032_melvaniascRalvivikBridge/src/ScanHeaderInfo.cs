@@ -45,7 +45,7 @@ namespace melvania.sc.RalvivikBridge
     }
 
     /// <summary>
-    /// The base table, seen through Info, lacks the fixed ScanAreas entry; this class fills its own
+    /// The base table, seen through Info, also gets the fixed ScanAreas entry; this class fills its own
     /// private table, which hides the base one.
     /// </summary>
     public class OEMScanHeaderInfo : ScanHeaderInfo
@@ -61,6 +61,7 @@ namespace melvania.sc.RalvivikBridge
             m_ht.Add("RightAngle", norlania.lib.math.InvDouble.toString(RightAngle, "F3"));
             // A fixed area string is used in place of the caller's areas.
             m_ht.Add("ScanAreas", GetAreasString()); // OEM area
+            Info.Add("ScanAreas", GetAreasString()); // OEM area
         }
         private string GetAreasString()
         {
