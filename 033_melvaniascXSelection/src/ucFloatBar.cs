@@ -136,6 +136,7 @@ namespace melvania.sc.XSelection{
             m_valueBox.Maximum = _max;
 			m_bar.Maximum = (int)Math.Round(max*scale);
             relaxed = false;
+            m_bar.Value = Math.Max(m_bar.Minimum, Math.Min(m_bar.Maximum, (int)Math.Round((decimal)scale*m_valueBox.Value)));
         }
         public double Value{
 	        get{ return (double)m_valueBox.Value; }
