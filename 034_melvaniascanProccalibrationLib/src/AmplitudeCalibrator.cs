@@ -375,8 +375,8 @@ namespace melvania.scanProc.calibrationLib
             // sqrt(res[0]^2+res[1]^2+res[2]^2) было равно 1
             // Тогда res[3] будет содержать смещение плоскости
             double r = 1 / MyMath.pyth(res[0], res[1], res[2]);
-            // res[3] is set to r instead of being multiplied by r.
-            res[0] *= r; res[1] *= r; res[2] *= r; res[3] = r;
+            // res[3] is multiplied by r as well.
+            res[0] *= r; res[1] *= r; res[2] *= r; res[3] *= r;
             // An empty coords array would divide by zero here.
             _avPt *= 1.0 / coords.Length;
             return res;
