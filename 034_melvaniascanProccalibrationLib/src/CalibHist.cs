@@ -113,10 +113,13 @@ namespace melvania.scanProc.calibrationLib {
       string xdir=_folder;
       string fn=Path.Combine(xdir,_id+".xml");
       CalibrationHistory ch;
-      // ReadHistory can return null for an unreadable file, which makes the following assignment
-      // throw.
-      if(File.Exists(fn))
+      // ReadHistory can return null for an unreadable file; the record is then not saved and null
+      // is returned.
+      if(File.Exists(fn)){
         ch=ReadHistory(fn);
+        if(ch==null)
+          return null;
+      }
       else{
         ch=new CalibrationHistory();
         ch.id=_id;
@@ -147,8 +150,11 @@ namespace melvania.scanProc.calibrationLib {
     /// </summary>
     public static bool MergeHistory(string fmain,CalibrationHistory upd) {
       CalibrationHistory chm =  ReadHistory(fmain);
-      if(chm==null)
+      if(chm==null){
+        if(File.Exists(fmain))
+          return false;
         return SaveHistory(fmain,upd);
+      }
       chm.lastrprnumber=Math.Max(chm.lastrprnumber,upd.lastrprnumber);
       RecordType[] rtm = chm.Record;
       RecordType[] rtu= upd.Record;
