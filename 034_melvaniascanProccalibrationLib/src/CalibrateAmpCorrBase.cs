@@ -1155,7 +1155,7 @@ namespace melvania.scanProc.calibrationLib
             double sqnpt = Math.Sqrt(npt) / AmpLTbl / 10;
             // Rows marked -1 in the i slot are regularisation rows, which
             // CreatePlaneStatisticsByLines skips.
-            line[RAmpLTbl] = 0; line[RAmpLTbl + 1] = -1;
+            line[RAmpLTbl] = 0; line[RAmpLTbl + 2] = -1;
             if (m_findBackXT)
                 line[AmpLTbl] = line[AmpLTbl + 1] = line[AmpLTbl + 2] = line[AmpLTbl + 3] = 0;
             for (int i = 1; i < AmpLTbl; ++i)
