@@ -53,7 +53,8 @@ namespace melvania.scanProc.calibrationLib
             {
                 // Must come first: it fills mset and mm, which SaveStatistics and AddNewMarkers
                 // read.
-                FindAndAlignMarkers();
+                if (!FindAndAlignMarkers())
+                    return null;
                 CalibrationDeflectionStatistics ret= SaveStatistics();
                 if (m_params.AddNewMarkersOnCheck)
                 {
