@@ -644,15 +644,17 @@ namespace melvania.scanProc.calibrationLib
 					                         +calibrate.ScannerLabel
 					                         +Path.GetExtension(QCReportPattern)
 					                        );
-					// The merged spreadsheet step can be turned off by configuration. The CSV is
-					// deleted either way, so with the step off only the spreadsheet name is
-					// reported.
+					// The merged spreadsheet step can be turned off by configuration. With the step
+					// off the CSV is kept and reported instead of the spreadsheet.
 					if(AppConfig.GetBool("UseModifyXLS",true))
 					{
 						MergeXLS.AddToXLS(QCReportPattern,stat.AcceptCSV,tn,11);
+						File.Delete(stat.AcceptCSV);
+						AddFileToReport(tn);
+					} else
+					{
+						AddFileToReport(stat.AcceptCSV);
 					}
-					File.Delete(stat.AcceptCSV);
-					AddFileToReport(tn);
 				} else
 				{
 					AddFileToReport(stat.AcceptCSV);
@@ -877,10 +879,12 @@ namespace melvania.scanProc.calibrationLib
 				}
 				
 				IPrvConfiguration conf = prv.GetConfiguration(prv.DefaultConfigName);
-				// An early return here skips the Close and ReleaseMutex calls below. The using
+				// An early return here closes the writer and releases the mutex first. The using
 				// block still disposes the mutex.
 				if(conf==null)
 				{
+					sw.Close();
+					mut.ReleaseMutex();
 					return;
 				}
 				RayInfoEx rie = new RayInfoEx();
