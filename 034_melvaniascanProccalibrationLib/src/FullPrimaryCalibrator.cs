@@ -188,6 +188,7 @@ namespace melvania.scanProc.calibrationLib
 				for (i = 0; i < 2 * n; i++)
 					line += string.Format(" {0}", angles[i]);
 				LogWin.Default.LogMaint.WriteLine(line);
+				((ISphericalRayDeflectorSetter)defl).SetMarkerAngles(angles);
 			}
 			return true;
 		}
@@ -262,8 +263,8 @@ namespace melvania.scanProc.calibrationLib
 			{
 				// Maps the previous marker angles into ray pixels: 2^28 units is a full turn, and
 				// the 2 * 0x08000000 denominator equals 2^28.
-				xmin = MyMath.IRound((double)(3 * prev.RMarker1 - prev.dAX) * N / (2.0 * 0x08000000));
-				xmax = MyMath.IRound((double)(3 * prev.RMarker2 - prev.dAX) * N / (2.0 * 0x08000000));
+				xmin = MyMath.IRound((double)(2 * prev.RMarker1 - prev.dAX) * N / (2.0 * 0x08000000));
+				xmax = MyMath.IRound((double)(2 * prev.RMarker2 - prev.dAX) * N / (2.0 * 0x08000000));
 			}
 			FFT.InitFFT(N);
 			int i, j;
@@ -330,7 +331,7 @@ namespace melvania.scanProc.calibrationLib
 			// n0 is the averaging half-width, N/32; n1 is the furthest search distance, N/9.
 			int n0 = N / 32, n1 = N / 9, i;
 			double XM = 0.0;
-			for (i = p - n0; i <= p + n0; i++)
+			for (i = -n0; i <= n0; i++)
 				XM += rsum[(i + p) & (N - 1)];
 			XM /= 2 * n0 + 1;
 			int j = n0, k = n0;
