@@ -246,10 +246,10 @@ namespace melvania.SdkEx.GUI
 			this.MinColor = this.SubItems[3].BackColor;
 			this.m_MaxColor= this.SubItems[4].BackColor;
 			this.m_a = this.m_MaxColor.A;
-			// Min and max are parsed as integers, so a fractional value shown after a unit
-			// conversion fails to parse here.
-			this.MinValue = int.Parse(SubItems[5].Text);
-			this.MaxValue = int.Parse(this.SubItems[6].Text);
+			// Min and max are parsed as doubles, like the step, so a fractional value shown
+			// after a unit conversion is read back.
+			this.MinValue = norlania.lib.math.InvDouble.Parse(SubItems[5].Text);
+			this.MaxValue = norlania.lib.math.InvDouble.Parse(this.SubItems[6].Text);
 			this.Step = norlania.lib.math.InvDouble.Parse(SubItems[7].Text);
 			this.Periodic = bool.Parse(SubItems[8].Text);
 		}
