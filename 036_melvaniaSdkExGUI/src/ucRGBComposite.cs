@@ -119,6 +119,7 @@ namespace melvania.SdkEx.GUI
         {
             if( disposing )
             {
+                Application.Idle -= new EventHandler(Application_Idle);
                 if(components != null)
                 {
                     components.Dispose();
