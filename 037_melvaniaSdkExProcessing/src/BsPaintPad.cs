@@ -159,8 +159,9 @@ namespace melvania.SdkEx.Processing
             if (!From3DTo2d(ref P, out pt))
                 return 0;
 
-            // This index has no bounds check, unlike the colour paths, so it relies on FindPoint
-            // keeping the point within the grid.
+            // Like the colour paths, a point past the grid edge gives 0 instead of an index.
+            if (pt.X < 0 || pt.X >= NX || pt.Y < 0 || pt.Y >= NY)
+                return 0;
             return m_A[pt.X, pt.Y];
         }
         #endregion
