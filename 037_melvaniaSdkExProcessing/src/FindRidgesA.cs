@@ -153,7 +153,6 @@ namespace melvania.SdkEx.Processing
 						double _dist = p0.Dist2(_p);
 						if( _dist > mindist )
 						{
-							src.RemoveAt(src.Count-1);
 							if( src.Count == 1 )
 							  src.Clear();
 							else
@@ -161,6 +160,7 @@ namespace melvania.SdkEx.Processing
 								pts(src);
 								src.Clear();
 							} // if export
+							continue;
 						} // if jump
 						p0 = _p;
 					} // not first
@@ -202,7 +202,7 @@ namespace melvania.SdkEx.Processing
 			{
 				for(int i = 0; i < NX; ++i)
 				{
-					if( R[j + i*NY] == 0 ) continue;
+					if( R[j + i*NY] == 0 ) { row[i] = 0; continue; }
 
 					double s1 = 0;
 					double s2 = 0;
@@ -232,7 +232,7 @@ namespace melvania.SdkEx.Processing
 			{
 				for(int j = 0; j < NY; ++j)
 				{
-					if( R[i*NY + j] == 0 ) continue;
+					if( R[i*NY + j] == 0 ) { row[j] = 0; continue; }
 
 					double s1 = 0;
 					double s2 = 0;
