@@ -132,5 +132,20 @@ namespace melvania.Tests
             Assert.True(wall > 4000, $"{wall} wall pixels");
             Assert.True(bright > 60, $"{bright} marker pixels");
         }
+
+        // The scan's parameter file as the processing reads it (MFHelper.ReadConfig): the ray of
+        // the mirror and the resolver that joins the phases of the frequencies into a distance.
+
+        [Fact]
+        public void TheRayAtTheEndOfAMirrorTurnJoinsTheRayAtItsStart()
+        {
+            var defl = (melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(SyntheticScan.ZendenixPath, SyntheticScan.Configuration).Deflector;
+            // half a table step before the full turn (2^28 units), between the last step and the turn's start
+            VD3 last, first, mid;
+            defl.GetRawPoint(0x0FFFF000, 0x1000000, SyntheticScan.WallX, out last);
+            defl.GetRawPoint(0, 0x1000000, SyntheticScan.WallX, out first);
+            defl.GetRawPoint(0x0FFFF800, 0x1000000, SyntheticScan.WallX, out mid);
+            Assert.True((mid - (last + first) * 0.5).Length() < 1, mid + " between " + last + " and " + first);
+        }
     }
 }
