@@ -399,6 +399,31 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void CameraAndViewToMarkerWithNoMarkerSelectedLeaveTheView()
+        {
+            EditPrefs();
+            string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
+            using (var sw = new StreamWriter(fn))
+                for (int x = -3; x <= 3; x++)
+                    sw.WriteLine("{0} {1} {2}", x * 1000, 0, 5000);
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                Open(main);
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                DXControl dx = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).GetDxControl();
+                var page = (ucMarkers3d)dx.DockingManager.GetToolWindow("Markers");
+                Vector3 eye = dx.Scene.Camera.CameraPosition, look = dx.Scene.Camera.PointToLookAt;
+                Press(page.Controls["m_btnCamera2Marker"]);
+                Press(page.Controls["m_btnView2Marker"]);
+                Assert.Equal(eye, dx.Scene.Camera.CameraPosition);
+                Assert.Equal(look, dx.Scene.Camera.PointToLookAt);
+            }
+            finally { main.Dispose(); File.Delete(fn); }
+        }
+
+        [Fact]
         public void RalvivikEditSavesTheMeshOfATabAsANativeMeshFile()
         {
             EditPrefs();
