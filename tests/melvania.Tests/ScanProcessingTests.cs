@@ -147,5 +147,26 @@ namespace melvania.Tests
             defl.GetRawPoint(0x0FFFF800, 0x1000000, SyntheticScan.WallX, out mid);
             Assert.True((mid - (last + first) * 0.5).Length() < 1, mid + " between " + last + " and " + first);
         }
+
+        [Fact]
+        public void PhasesOfWeightedFrequenciesResolveToTheirDistance()
+        {
+            // the wall's two frequencies (1.215 and 77.76 MHz, 1 and 64 cycles per unambiguous
+            // range), the second weighted 4 times as the parameter file's resolve entry says
+            string xml = File.ReadAllText(SyntheticScan.ZendenixPath).Replace("</OpModes>",
+                "</OpModes>\n    <ResolveAmbiguityGroup>\n      <ResolveAmbiguityConf ConfKey=\"Standard\" Weight=\"1 4\" />\n    </ResolveAmbiguityGroup>");
+            melvania.CorrLib.RayInfoEx rays = MFHelper.ReadConfig(melvania.lib.RelPRV.RelPrvContent.FromString(xml), SyntheticScan.Configuration);
+            melvania.CorrLib.MFResolver res = rays.GetResolver();
+            foreach (double s in new[] { 0.1, 0.37, 0.8 })
+            {
+                int[] ph = new int[rays.NFreqs()];
+                for (int i = 0; i < ph.Length; i++)
+                {
+                    double cyc = s * Math.Round(rays.Freq(i) / rays.MinFreq());
+                    ph[i] = unchecked((int)(long)Math.Round((cyc - Math.Floor(cyc)) * 4294967296.0));
+                }
+                Assert.Equal(s, res.GetSyntPhase(ph, 0.5), 6);
+            }
+        }
     }
 }
