@@ -471,6 +471,35 @@ namespace melvania.Tests
             }
         }
 
+        [Fact]
+        public void LeavingMultiresolutionModeGivesBackTheWholeMesh()
+        {
+            EditPrefs();
+            string fn = QuadMesh();
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                Open(main);
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
+                var mesh = (melvania.dx.DxMeshProvider.BsMesh)tab.MeshProvider.GetMMI(fn).Instance;
+                // Options > Multiresolution mode on, a wheel step down halves the faces, the mode off again
+                tab.ToolStripMenuItem8_Click(null, EventArgs.Empty);
+                typeof(Control).GetMethod("OnMouseWheel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(tab, new object[] { new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120) });
+                Assert.Equal(1, mesh[0].NumberFaces);
+                tab.ToolStripMenuItem8_Click(null, EventArgs.Empty);
+                Assert.IsType<Microsoft.DirectX.Direct3D.Mesh>(mesh[0]);
+                Assert.Equal(2, mesh[0].NumberFaces);
+            }
+            finally
+            {
+                ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).MeshProvider.ClearMeshs();
+                main.Dispose(); File.Delete(fn);
+            }
+        }
+
         static float[] WM(melvania.rs.DxMesh.DxEditMain main, int tab, string key)
         {
             Matrix m = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[tab].Controls[0]).MeshProvider.GetMMI(key).WM;
