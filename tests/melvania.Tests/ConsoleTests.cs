@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using melvania.jsc.JSTools;
 using melvania.jsc.WinConsole;
 using melvania.lib.Gen;
@@ -60,6 +62,35 @@ namespace melvania.Tests
                 c.Dispose();
                 if (Directory.Exists(dir))
                     Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void AConsoleWindowShowsItsProgressBesideTheProgramsStatusStripConsole()
+        {
+            // The scanner program's log console reports on the main window's status strip
+            // (SscanMain.InitLog); a console window opened afterwards has a status bar of its own.
+            var strip = new ucConsole(new ToolStripStatusLabel(), new ToolStripProgressBar());
+            var f = new ConsoleForm();
+            try
+            {
+                f.Show();
+                IProgress1 p = f;
+                p.ProgressMax = 50;
+                p.SetProgress(20);
+                p.SetText("Saving");
+                for (int i = 0; i < 60 && p.Progress != 20; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                Assert.Equal(50, p.ProgressMax);
+                Assert.Equal(20, p.Progress);
+            }
+            finally
+            {
+                f.Dispose();
+                strip.Dispose();
             }
         }
     }
