@@ -142,5 +142,45 @@ namespace melvania.Tests
             }
             finally { f.Close(); }
         }
+
+        static MaskViewParams EditorParams()
+        {
+            var pars = new MaskViewParams();
+            pars.Backgrounds.BgLayer = "A";
+            pars.Backgrounds.Background = new[] { new MaskViewParamsBackgroundsBackground {
+                BedName = "A", MaxValue = 1000, Step = 1, MinColor = Color.Black.ToArgb(), MaxColor = Color.White.ToArgb() } };
+            pars.Masks.Mask = new[] { new MaskViewParamsMasksMask { BedName = "User Mask", Color = Color.Red.ToArgb() } };
+            pars.Masks.ActiveMaskLayer = "User Mask";
+            return pars;
+        }
+
+        [Fact]
+        public void OpeningAndClosingTheEditorKeepsTheSavedActiveMask()
+        {
+            var pars = EditorParams();
+            var f = new FMaskView(pars);
+            f.SetContent(new ScanPicture(40, 30));
+            f.Show();
+            Application.DoEvents();
+            f.Close();
+            Assert.Equal("User Mask", pars.Masks.ActiveMaskLayer);
+        }
+
+        [Fact]
+        public void TheEditorOpensFromSettingsWithTheToolbarOff()
+        {
+            var pars = EditorParams();
+            pars.ShowToolbar = false;
+            var pic = new ScanPicture(40, 30);
+            var f = new FMaskView(pars);
+            try
+            {
+                f.SetContent(pic);
+                f.Show();
+                Application.DoEvents();
+                Assert.Same(pic.ActiveMask, f.View.Edt);
+            }
+            finally { f.Close(); }
+        }
     }
 }
