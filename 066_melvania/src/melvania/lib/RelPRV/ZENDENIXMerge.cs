@@ -1088,7 +1088,8 @@ namespace melvania.lib.RelPRV
         }
 
         /// <summary>
-        /// Match requires equal Name and exact OpModeKey after explosion. Coefficients are copied
+        /// Match requires equal Name and the exact OpModeKey after explosion, or one of the modes of a
+        /// correction keyed "HQ;MQ". Coefficients are copied
         /// only when Specified, but Value is always overwritten on a match. Corrections whose key
         /// matches nothing are ignored, and the exploded list replaces the stored one.
         /// </summary>
@@ -1109,7 +1110,8 @@ namespace melvania.lib.RelPRV
             {
                 foreach (CBUS_ParameterType corCbusType in Cor.CBUS_Settings)
                 {
-                    if (zendenixCbusType.Name == corCbusType.Name && zendenixCbusType.OpModeKey == corCbusType.OpModeKey)
+                    if (zendenixCbusType.Name == corCbusType.Name && (zendenixCbusType.OpModeKey == corCbusType.OpModeKey ||
+                        (corCbusType.OpModeKey != null && Array.IndexOf(corCbusType.OpModeKey.Split(new char[] { ';' }), zendenixCbusType.OpModeKey) >= 0)))
                     {
                          if (corCbusType.ASpecified)
                          {
