@@ -28,6 +28,7 @@ namespace melvania.lib.Winc
 		private System.Windows.Forms.Timer m_timer;
 		private Label m_labInfo;
 		private static string ms_text = "";
+		private static ManualResetEvent ms_ready = null;
 		private ProgressBar m_progressBar;
 		private System.ComponentModel.IContainer components;
 
@@ -156,6 +157,8 @@ namespace melvania.lib.Winc
 				return;
 			ms_text = _text;
 			m_LastTime = _time;
+			// Signalled by the splash thread once the form and its window handle exist.
+			ms_ready = new ManualResetEvent(false);
 			m_Thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ShowForm));
 			// Background, so an open splash does not keep the process alive.
 			m_Thread.IsBackground = true;
@@ -169,6 +172,9 @@ namespace melvania.lib.Winc
 		/// </summary>
 		public static void CloseForm()
 		{
+			// Waits until the splash thread has created the form and its window handle.
+			if (ms_ready != null)
+				ms_ready.WaitOne();
 			if (m_frmSplash != null)
 			{
 				m_frmSplash.StoreTime();
@@ -193,8 +199,14 @@ namespace melvania.lib.Winc
 			// this thread. ReadTime runs before Application.Run, so the first tick already sees
 			// the stored estimate.
 			m_frmSplash = new SplashScreen(Key as string, ms_text);
+			m_frmSplash.Load += new EventHandler(SplashLoaded);
 			m_frmSplash.ReadTime();
 			Application.Run(m_frmSplash);
+		}
+
+		private static void SplashLoaded(object sender, EventArgs e)
+		{
+			ms_ready.Set();
 		}
 
 		/// <summary>
