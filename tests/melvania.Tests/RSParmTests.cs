@@ -84,6 +84,24 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void SectionsAreAddedUnderAPath()
+        {
+            RootVParams p = LoadSettings();
+            // "Scan" exists, "Preview" below it does not yet: it is made there, under its own name
+            IVParams preview = p.GetOrAddSection("Scan/Preview");
+            Assert.Equal("Preview", preview.Name);
+            preview["RsSpeed"] = 20;
+            Assert.Equal(20, p["Scan/Preview/RsSpeed"]);
+
+            // values added under such a path go into its last section, not into "Scan"
+            var fine = new VParams();
+            fine.Set("RsSpeed", 30);
+            p.Add("Scan/Fine", fine);
+            Assert.Equal(30, p["Scan/Fine/RsSpeed"]);
+            Assert.Equal(40, p["Scan/RsSpeed"]);
+        }
+
+        [Fact]
         public void TypedDescriptorsCheckTheirRanges()
         {
             LoadSettings();
