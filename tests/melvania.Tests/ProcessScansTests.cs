@@ -130,6 +130,19 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void BaseFlagsAreReadWithoutTheExpandFlag()
+        {
+            WriteBase(F("base.mrk"));
+            // "base file::units:S" (only spherical markers) and ":O" (fixed origin), as a task passes
+            // them on to ProcessScans when the base is not expanded
+            var d = new norlania.lib.math.scan.ProcessScanData();
+            Assert.True(d.ApplyString("-base:" + F("base.mrk") + "::m:S:O"));
+            Assert.False(d.BaseMrkData.ExpandBase);
+            Assert.True(d.BaseMrkData.UseOnlySph);
+            Assert.True(d.BaseMrkData.FixedOrigin);
+        }
+
+        [Fact]
         public void PostAlignBringsAProcessedCloudOntoTheBase()
         {
             string c3d = Scan();
