@@ -209,6 +209,9 @@ namespace nsMarkersAlign2 {
             }
             foreach (MrkSet set in m_sets.FindAll(x => x.PreAligned))
                 set.ApplyTrans(tr);
+            double[,] mt = tr.ToDouble();
+            foreach (MarkerAA mrk in m_newbase)
+                mrk.Convert(1, mt, true);
 
             // Every matched base marker is flagged here; base markers left unflagged are appended
             // to the new base, so they keep counting in later alignment and in the saved base.
