@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using melvania.lib.Streaming;
 using melvania.processing.camera;
 using norlania.lib.math.geom;
@@ -63,6 +64,38 @@ namespace melvania.Tests
             AssertNear(Color.Blue, cam.GetColor(new VD3(-5e6, -1e6, 0), out ok)); Assert.True(ok);
             AssertNear(Color.Yellow, cam.GetColor(new VD3(-5e6, 1e6, -2e5), out ok)); Assert.True(ok);
             cam.Dispose();
+        }
+
+        [Fact]
+        public void CameraProcessing_ImportPhotosMovesTheBurstPhotoOfEachShotBesideItsScan()
+        {
+            // Import Photos of ProcessC3DForm: scan a took three shots, scan b two; the camera took
+            // each shot as a burst of two photos a second apart, and the later photo is the one used
+            const long T = 1700000000;
+            string photos = F("photos");
+            Directory.CreateDirectory(photos);
+            string[] scans = { F("a.c3d"), F("b.c3d") };
+            long[][] shots = { new[] { T, T + 30, T + 60 }, new[] { T + 100, T + 130 } };
+            for (int s = 0; s < 2; s++)
+            {
+                var rf = new RecFile(scans[s]);
+                foreach (long t in shots[s])
+                {
+                    rf.AddComment($"ShotTime={t}:0:p{t - T}b.jpg:cam1");
+                    for (int k = 0; k < 2; k++)
+                    {
+                        string jpg = Path.Combine(photos, $"p{t - T}{(char)('a' + k)}.jpg");
+                        Photo(jpg, Color.Red, Color.Lime);
+                        File.SetLastWriteTimeUtc(jpg, DateTimeOffset.FromUnixTimeSeconds(t + k).UtcDateTime);
+                    }
+                }
+                rf.Close();
+            }
+            int n;
+            Assert.True(OnScannerCamera.SortPhotosByScans(photos, scans, out n));
+            Assert.Equal(5, n);
+            Assert.Equal(new[] { "p0b.jpg", "p30b.jpg", "p60b.jpg" }, Array.ConvertAll(Directory.GetFiles(F("a_img")), Path.GetFileName).OrderBy(x => x));
+            Assert.Equal(new[] { "p100b.jpg", "p130b.jpg" }, Array.ConvertAll(Directory.GetFiles(F("b_img")), Path.GetFileName).OrderBy(x => x));
         }
     }
 }
