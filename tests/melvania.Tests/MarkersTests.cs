@@ -139,6 +139,23 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void MarkersAlign2_BaseBringsAPreAlignedFileAndTheNewBaseOntoIt()
+        {
+            // a.tra from an earlier run without a base leaves a where it is; b has no .tra yet
+            MarkerIO.Save(Seen(new Matr(), "R", 0, 1, 2, 3, 4, 5, 6, 7, 8, 9), F("base.mrk"), 1000000, null);
+            MarkerIO.SaveFile(F("a.mrk"), Seen(TA, "A", 0, 1, 2, 3, 4, 5, 6, 7), null, false);
+            MarkerIO.SaveFile(F("b.mrk"), Seen(TB, "B", 2, 3, 4, 5, 6, 7, 8, 9), null, false);
+            using (var w = new StreamWriter(F("a.tra"))) new Matr().Save(w, 1.0f);
+            RunMarkersAlign2("-base:" + F("base.mrk") + "::m", "-output:" + F("newbase.mrk"), F("a.mrk"), F("b.mrk"));
+            AssertSameMatr(TA, Matr.LoadMatr(F("a.tra")), 10);
+            AssertSameMatr(TB, Matr.LoadMatr(F("b.tra")), 10);
+            var nb = MarkerIO.ReadFile(F("newbase.mrk"));
+            Assert.Equal(10, nb.Count);
+            for (int i = 0; i < 10; i++)
+                Assert.Contains(nb, m => m.Point3D.Dist(new VD3(Room[i, 0], Room[i, 1], Room[i, 2])) < 10);
+        }
+
+        [Fact]
         public void Constellations_NoMatchGivesNoTransform()
         {
             Constell3DReport rep;
