@@ -168,5 +168,35 @@ namespace melvania.Tests
                 Assert.Equal(s, res.GetSyntPhase(ph, 0.5), 6);
             }
         }
+
+        // Two meshes in a row on one project that keeps no resolved-points file (the project
+        // setting SaveResolvedPoints off): the second is resolved from the scan again and is as
+        // full as the first.
+        [Fact]
+        public void SecondMeshOfAProjectHasThePointsOfTheFirst()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "scanmesh-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string c3d = Path.Combine(dir, "wall.c3d");
+                SyntheticScan.Write(c3d);
+                var h = new MFHelper();
+                h.Init(c3d, null, dir);
+                h.Parm.SaveResolvedPoints = false;
+                h.SetRefraction(h.GetDefaultRefraction(0.0));
+                var res = SphericalResolution.FromPPD(SyntheticScan.Density);
+                string m1 = Path.Combine(dir, "a.msh"), m2 = Path.Combine(dir, "b.msh");
+                h.BuildMesh(m1, res, 1000000);
+                h.BuildMesh(m2, res, 1000000);
+                h.Close();
+                // Header chunk: tag, 0, 8, vertex count, face count.
+                int n1 = BitConverter.ToInt32(File.ReadAllBytes(m1), 12);
+                Assert.True(n1 > 1000, $"{n1} vertices");
+                Assert.True(File.Exists(m2), "second mesh not written");
+                Assert.Equal(n1, BitConverter.ToInt32(File.ReadAllBytes(m2), 12));
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }
