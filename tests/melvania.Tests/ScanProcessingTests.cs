@@ -198,5 +198,36 @@ namespace melvania.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        // The cloud of a part of the scan (pan 80-100°, mirror 70-90°) holds the same points
+        // whether the project built the scene of the whole scan before or not.
+        [Fact]
+        public void CloudOfAnAreaIsTheSameAfterTheWholeSceneWasBuilt()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "scanarea-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string c3d = Path.Combine(dir, "wall.c3d");
+                SyntheticScan.Write(c3d);
+                SphericalAngle[] area = Array.ConvertAll(new double[] { 80, 100, 70, 90 }, SphericalAngle.FromDeg);
+                var n = new int[2];
+                for (int k = 0; k < 2; k++)
+                {
+                    var h = new MFHelper();
+                    h.Init(c3d, null, dir);
+                    h.SetRefraction(h.GetDefaultRefraction(0.0));
+                    if (k == 1)
+                        h.InitDefaultScene();
+                    var ptb = new MFSavePointCloudPack { Name = Path.Combine(dir, k + ".ptb"), Fmt = "ptb" };
+                    h.BuildPack(new List<IMFParamsPack> { ptb }, area);
+                    h.Close();
+                    n[k] = BitConverter.ToInt32(File.ReadAllBytes(ptb.Name), 12);
+                }
+                Assert.True(n[0] > 500, $"{n[0]} points");
+                Assert.Equal(n[0], n[1]);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }
