@@ -140,6 +140,28 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void TheWheelOverANewTabInMultiresolutionModeLeavesItAsItIs()
+        {
+            EditPrefs();
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                Open(main);
+                // File > New Tab: nothing loaded in it yet
+                Press(typeof(melvania.rs.DxMesh.DxEditMain).GetField("menu_newtab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main));
+                Application.DoEvents();
+                var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
+                Assert.Null(tab.MeshProvider);
+                // "Multiresolution mode" is checked, then the wheel turns over the tab
+                Press(typeof(melvania.rs.DxMesh.DxEditControl).GetField("ToolStripMenuItem8", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tab));
+                typeof(melvania.rs.DxMesh.DxEditControl).GetMethod("OnMouseWheel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(tab, new object[] { new MouseEventArgs(MouseButtons.None, 0, 100, 100, 120) });
+                Assert.Null(tab.MeshProvider);
+            }
+            finally { main.Dispose(); }
+        }
+
+        [Fact]
         public void ARectangleOverASmallCloudMakesASubsetOfThePointsInsideIt()
         {
             // a 6 x 4 grid a few units wide, opened with the units dialog answered with its default,
