@@ -148,6 +148,17 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void SynthesizerCodeKeepsReferenceDividersAbove4095()
+        {
+            // the code words FsSi4133.SetFSynthState writes to the chip: the value above a 4-bit
+            // address; dividers up to 8189 pass the range check and must reach the chip whole
+            Si4133Calc calc = new Si4133Calc { m_R0 = 5000, m_N0 = 100, m_D0 = 0, m_R1 = 8189, m_N1 = 100 };
+            Assert.True(calc.Compute());
+            Assert.Equal(5000, calc.m_C[3] >> 4);
+            Assert.Equal(8189, calc.m_C[5] >> 4);
+        }
+
+        [Fact]
         public void CamerasTakeTheNoCameraPath()
         {
             Start();
