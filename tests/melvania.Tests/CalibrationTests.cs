@@ -152,6 +152,56 @@ namespace melvania.Tests
             finally { Directory.Delete(dir, true); }
         }
 
+        /// <summary>
+        /// Step 2 of the primary calibration: the operator sets markers on the view (here on the
+        /// two images of the top marker), and the corrected parameter file takes them.
+        /// </summary>
+        [Fact]
+        public void PrimaryCalibrationSetsTheReflectiveMarkersTheOperatorChose()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "calib-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "proj"));
+            try
+            {
+                string c3d = Path.Combine(dir, "top.c3d"), zen = Path.Combine(dir, "TS4711_007.zendenix");
+                SyntheticScan.WriteTop(c3d, 0);
+                File.Copy(SyntheticScan.ZendenixPath, zen);
+                var h = new MFHelper();
+                h.Init(c3d, zen, Path.Combine(dir, "proj"));
+                h.InitScene();
+                var expected = new System.Collections.Generic.List<double>();
+                var calibr = new Calibrator(h.Scene, new CalibrationParams { AutoCalibration = false })
+                {
+                    AskMarkers = view =>
+                    {
+                        int[,] p = PointAtTopMarker(view);
+                        for (int i = 0; i < 2; i++)
+                        {
+                            double u, v;
+                            norlania.lib.math.geom.ScanRect.GetUVDeg(view.CS.ScanRectData, p[i, 0], p[i, 1], out u, out v);
+                            expected.Add(v * 3600);
+                        }
+                        return p;
+                    },
+                };
+                string corrected = Path.Combine(dir, "TS4711_008.zendenix");
+                calibr.PrimaryCalibration(lines => lines[0] == "Step 2" || lines[0] == "Step 4" ? CalibrationWizardResult.PROCESS : CalibrationWizardResult.SKIP, corrected);
+                calibr.Close();
+                h.Close();
+
+                // The mirror angles of the points set go into the corrected parameter file as the
+                // marker angles (arc seconds).
+                expected.Sort();
+                var defl = (SphericalRayDeflector)MFHelper.ReadConfig(new RelPrvContent(corrected, false), SyntheticScan.Configuration).Deflector;
+                int[] angles = defl.GetMarkerAngles();
+                Assert.NotNull(angles);
+                Assert.Equal(2, angles.Length);
+                for (int i = 0; i < 2; i++)
+                    Assert.InRange(angles[i], expected[i] - 2, expected[i] + 2);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
         [Fact]
         public void AmplitudeCalibrationInFolderFindsTheAmplitudeDependentRangeError()
         {
