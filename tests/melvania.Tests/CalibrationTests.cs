@@ -85,6 +85,34 @@ namespace melvania.Tests
         }
 
         /// <summary>
+        /// A unit history that cannot be read (here one cut off while it was written) is left as
+        /// it is when a calibration adds its record line, and the report says so.
+        /// </summary>
+        [Fact]
+        public void RecordLineLeavesAnUnreadableUnitHistoryAsItIs()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "calib-" + Guid.NewGuid().ToString("N"));
+            string drifts = Path.Combine(dir, "Drifts"), hist = Path.Combine(drifts, "TS-4711.xml");
+            Directory.CreateDirectory(drifts);
+            try
+            {
+                string zen = Path.Combine(dir, "TS4711_007.zendenix");
+                File.Copy(SyntheticScan.ZendenixPath, zen);
+                const string cut = "<?xml version=\"1.0\"?>\n<CalibrationHistory id=\"TS-4711\" lastrprnumber=\"7\">\n  <Record";
+                File.WriteAllText(hist, cut);
+
+                var cf = new FolderCalibration(dir, zen, Params(null), drifts);
+                string corrected, report = "";
+                try { cf.SaveRecordLine(cf.GetNewZENDENIXName(), 20, -1); }
+                finally { cf.Close(out corrected, ref report); }
+
+                Assert.Contains("Can't save XML!", report);
+                Assert.Equal(cut, File.ReadAllText(hist));
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        /// <summary>
         /// The operator of the primary calibration: points at the images of the top marker, the
         /// two largest clusters of bright pixels of the view.
         /// </summary>
