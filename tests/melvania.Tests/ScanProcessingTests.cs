@@ -132,5 +132,102 @@ namespace melvania.Tests
             Assert.True(wall > 4000, $"{wall} wall pixels");
             Assert.True(bright > 60, $"{bright} marker pixels");
         }
+
+        // The scan's parameter file as the processing reads it (MFHelper.ReadConfig): the ray of
+        // the mirror and the resolver that joins the phases of the frequencies into a distance.
+
+        [Fact]
+        public void TheRayAtTheEndOfAMirrorTurnJoinsTheRayAtItsStart()
+        {
+            var defl = (melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(SyntheticScan.ZendenixPath, SyntheticScan.Configuration).Deflector;
+            // half a table step before the full turn (2^28 units), between the last step and the turn's start
+            VD3 last, first, mid;
+            defl.GetRawPoint(0x0FFFF000, 0x1000000, SyntheticScan.WallX, out last);
+            defl.GetRawPoint(0, 0x1000000, SyntheticScan.WallX, out first);
+            defl.GetRawPoint(0x0FFFF800, 0x1000000, SyntheticScan.WallX, out mid);
+            Assert.True((mid - (last + first) * 0.5).Length() < 1, mid + " between " + last + " and " + first);
+        }
+
+        [Fact]
+        public void PhasesOfWeightedFrequenciesResolveToTheirDistance()
+        {
+            // the wall's two frequencies (1.215 and 77.76 MHz, 1 and 64 cycles per unambiguous
+            // range), the second weighted 4 times as the parameter file's resolve entry says
+            string xml = File.ReadAllText(SyntheticScan.ZendenixPath).Replace("</OpModes>",
+                "</OpModes>\n    <ResolveAmbiguityGroup>\n      <ResolveAmbiguityConf ConfKey=\"Standard\" Weight=\"1 4\" />\n    </ResolveAmbiguityGroup>");
+            melvania.CorrLib.RayInfoEx rays = MFHelper.ReadConfig(melvania.lib.RelPRV.RelPrvContent.FromString(xml), SyntheticScan.Configuration);
+            melvania.CorrLib.MFResolver res = rays.GetResolver();
+            foreach (double s in new[] { 0.1, 0.37, 0.8 })
+            {
+                int[] ph = new int[rays.NFreqs()];
+                for (int i = 0; i < ph.Length; i++)
+                {
+                    double cyc = s * Math.Round(rays.Freq(i) / rays.MinFreq());
+                    ph[i] = unchecked((int)(long)Math.Round((cyc - Math.Floor(cyc)) * 4294967296.0));
+                }
+                Assert.Equal(s, res.GetSyntPhase(ph, 0.5), 6);
+            }
+        }
+
+        // Two meshes in a row on one project that keeps no resolved-points file (the project
+        // setting SaveResolvedPoints off): the second is resolved from the scan again and is as
+        // full as the first.
+        [Fact]
+        public void SecondMeshOfAProjectHasThePointsOfTheFirst()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "scanmesh-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string c3d = Path.Combine(dir, "wall.c3d");
+                SyntheticScan.Write(c3d);
+                var h = new MFHelper();
+                h.Init(c3d, null, dir);
+                h.Parm.SaveResolvedPoints = false;
+                h.SetRefraction(h.GetDefaultRefraction(0.0));
+                var res = SphericalResolution.FromPPD(SyntheticScan.Density);
+                string m1 = Path.Combine(dir, "a.msh"), m2 = Path.Combine(dir, "b.msh");
+                h.BuildMesh(m1, res, 1000000);
+                h.BuildMesh(m2, res, 1000000);
+                h.Close();
+                // Header chunk: tag, 0, 8, vertex count, face count.
+                int n1 = BitConverter.ToInt32(File.ReadAllBytes(m1), 12);
+                Assert.True(n1 > 1000, $"{n1} vertices");
+                Assert.True(File.Exists(m2), "second mesh not written");
+                Assert.Equal(n1, BitConverter.ToInt32(File.ReadAllBytes(m2), 12));
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        // The cloud of a part of the scan (pan 80-100°, mirror 70-90°) holds the same points
+        // whether the project built the scene of the whole scan before or not.
+        [Fact]
+        public void CloudOfAnAreaIsTheSameAfterTheWholeSceneWasBuilt()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "scanarea-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string c3d = Path.Combine(dir, "wall.c3d");
+                SyntheticScan.Write(c3d);
+                SphericalAngle[] area = Array.ConvertAll(new double[] { 80, 100, 70, 90 }, SphericalAngle.FromDeg);
+                var n = new int[2];
+                for (int k = 0; k < 2; k++)
+                {
+                    var h = new MFHelper();
+                    h.Init(c3d, null, dir);
+                    h.SetRefraction(h.GetDefaultRefraction(0.0));
+                    if (k == 1)
+                        h.InitDefaultScene();
+                    var ptb = new MFSavePointCloudPack { Name = Path.Combine(dir, k + ".ptb"), Fmt = "ptb" };
+                    h.BuildPack(new List<IMFParamsPack> { ptb }, area);
+                    h.Close();
+                    n[k] = BitConverter.ToInt32(File.ReadAllBytes(ptb.Name), 12);
+                }
+                Assert.True(n[0] > 500, $"{n[0]} points");
+                Assert.Equal(n[0], n[1]);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
     }
 }

@@ -140,6 +140,28 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void TheWheelOverANewTabInMultiresolutionModeLeavesItAsItIs()
+        {
+            EditPrefs();
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                Open(main);
+                // File > New Tab: nothing loaded in it yet
+                Press(typeof(melvania.rs.DxMesh.DxEditMain).GetField("menu_newtab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main));
+                Application.DoEvents();
+                var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
+                Assert.Null(tab.MeshProvider);
+                // "Multiresolution mode" is checked, then the wheel turns over the tab
+                Press(typeof(melvania.rs.DxMesh.DxEditControl).GetField("ToolStripMenuItem8", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tab));
+                typeof(melvania.rs.DxMesh.DxEditControl).GetMethod("OnMouseWheel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(tab, new object[] { new MouseEventArgs(MouseButtons.None, 0, 100, 100, 120) });
+                Assert.Null(tab.MeshProvider);
+            }
+            finally { main.Dispose(); }
+        }
+
+        [Fact]
         public void ARectangleOverASmallCloudMakesASubsetOfThePointsInsideIt()
         {
             // a 6 x 4 grid a few units wide, opened with the units dialog answered with its default,
@@ -399,6 +421,31 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void CameraAndViewToMarkerWithNoMarkerSelectedLeaveTheView()
+        {
+            EditPrefs();
+            string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
+            using (var sw = new StreamWriter(fn))
+                for (int x = -3; x <= 3; x++)
+                    sw.WriteLine("{0} {1} {2}", x * 1000, 0, 5000);
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                Open(main);
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                DXControl dx = ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).GetDxControl();
+                var page = (ucMarkers3d)dx.DockingManager.GetToolWindow("Markers");
+                Vector3 eye = dx.Scene.Camera.CameraPosition, look = dx.Scene.Camera.PointToLookAt;
+                Press(page.Controls["m_btnCamera2Marker"]);
+                Press(page.Controls["m_btnView2Marker"]);
+                Assert.Equal(eye, dx.Scene.Camera.CameraPosition);
+                Assert.Equal(look, dx.Scene.Camera.PointToLookAt);
+            }
+            finally { main.Dispose(); File.Delete(fn); }
+        }
+
+        [Fact]
         public void RalvivikEditSavesTheMeshOfATabAsANativeMeshFile()
         {
             EditPrefs();
@@ -443,6 +490,35 @@ namespace melvania.Tests
                 // the mesh is closed first: the editor's idle handler would look for its file
                 ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).MeshProvider.ClearMeshs();
                 answer.Dispose(); main.Dispose(); File.Delete(fn); File.Delete(saved);
+            }
+        }
+
+        [Fact]
+        public void LeavingMultiresolutionModeGivesBackTheWholeMesh()
+        {
+            EditPrefs();
+            string fn = QuadMesh();
+            var main = new melvania.rs.DxMesh.DxEditMain { Size = new Size(900, 700) };
+            try
+            {
+                Open(main);
+                main.addfiles(new[] { fn });
+                Application.DoEvents();
+                var tab = (melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0];
+                var mesh = (melvania.dx.DxMeshProvider.BsMesh)tab.MeshProvider.GetMMI(fn).Instance;
+                // Options > Multiresolution mode on, a wheel step down halves the faces, the mode off again
+                tab.ToolStripMenuItem8_Click(null, EventArgs.Empty);
+                typeof(Control).GetMethod("OnMouseWheel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(tab, new object[] { new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120) });
+                Assert.Equal(1, mesh[0].NumberFaces);
+                tab.ToolStripMenuItem8_Click(null, EventArgs.Empty);
+                Assert.IsType<Microsoft.DirectX.Direct3D.Mesh>(mesh[0]);
+                Assert.Equal(2, mesh[0].NumberFaces);
+            }
+            finally
+            {
+                ((melvania.rs.DxMesh.DxEditControl)main.MdiChildren[0].Controls[0]).MeshProvider.ClearMeshs();
+                main.Dispose(); File.Delete(fn);
             }
         }
 
