@@ -265,7 +265,7 @@ namespace melvania.lib.Gen
 
 			if( ms_rxi.IsMatch(s1) && ms_rxi.IsMatch(s2) )
 			{
-				cmp = Math.Sign(int.Parse(s1) - int.Parse(s2));
+				cmp = System.Numerics.BigInteger.Parse(s1).CompareTo(System.Numerics.BigInteger.Parse(s2));
 			}
 			else if( ms_rxd.IsMatch(s1) && ms_rxd.IsMatch(s2) )
 			{
