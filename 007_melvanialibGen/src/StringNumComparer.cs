@@ -52,7 +52,7 @@ namespace melvania.lib.Gen
 
             if (ms_rxi.IsMatch(s1) && ms_rxi.IsMatch(s2))
             {
-                nCompare = CompareIntStrings(s1, s2);
+                nCompare = System.Numerics.BigInteger.Parse(s1).CompareTo(System.Numerics.BigInteger.Parse(s2));
             }
             else if (ms_rxd.IsMatch(s1) && ms_rxd.IsMatch(s2))
             {
@@ -64,18 +64,6 @@ namespace melvania.lib.Gen
             }
 
             return nCompare;
-        }
-
-        private static int CompareIntStrings(string a, string b)
-        {
-            string da = a.TrimStart('+', '-').TrimStart('0');
-            string db = b.TrimStart('+', '-').TrimStart('0');
-            bool na = a[0] == '-' && da.Length != 0;
-            bool nb = b[0] == '-' && db.Length != 0;
-            if (na != nb)
-                return na ? -1 : 1;
-            int c = da.Length != db.Length ? Math.Sign(da.Length - db.Length) : Math.Sign(string.CompareOrdinal(da, db));
-            return na ? -c : c;
         }
     }
 }

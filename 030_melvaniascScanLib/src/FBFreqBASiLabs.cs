@@ -332,11 +332,7 @@ namespace melvania.sc.ScanLib
 
                 // An exception from programming the signal synth is passed on here, so the
                 // heterodyne is not programmed and the state is not saved.
-                try 
-                {
-                    sig.SetFSynthState(sstate); 
-                }
-                catch { throw; }
+                sig.SetFSynthState(sstate); 
 
                 //load + diagnostics for BA synthesizer
                 if (fs.HFGenerationEnabled)
