@@ -225,9 +225,9 @@ namespace melvania.SdkEx.Processing
             ImgVPercent = section.GetInt( "ImgVPercent", 100 );
             
             LeftAngle = section.GetDouble( "LeftAngle", 0 );
-            // The load default is 0 while the field starts at 185, so with no stored value the
-            // sector is zero wide.
-            RightAngle = section.GetDouble( "RightAngle", 0 );
+            // The load default matches the field's initial value of 185, so with no stored value
+            // the sector spans the full range.
+            RightAngle = section.GetDouble( "RightAngle", 185 );
             ScanMask = section.GetInt( "ScanMask", 1 + 2 );
 
             ParkMirror = section.GetBool( "MirrorDown", true );
