@@ -40,12 +40,12 @@ namespace melvania.SdkEx.Processing
 
         public static DialogResult Err(int nM, Control w, TextWriter wr, string _msg, MessageBoxButtons btns)
         {
-            return Err(nM, Form.ActiveForm, wr, _msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return Err(nM, w, wr, _msg, "Error", btns, MessageBoxIcon.Error);
         }
 
         public static DialogResult Err(int nM, Control w, string _msg, MessageBoxButtons btns)
         {
-            return Err(nM, Form.ActiveForm, LogWin.Default.Log, _msg, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return Err(nM, Form.ActiveForm, LogWin.Default.Log, _msg, "Error", btns, MessageBoxIcon.Error);
         }
 
         public static DialogResult Err(int nM, Control w, string _msg, string _cap, MessageBoxButtons btns)
