@@ -200,10 +200,10 @@ namespace melvania.SdkEx.Processing {
                     try {
                         params2 = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, melvania.lib.MaskView.uc2DView.GetParType());
                     } catch (Exception e) {
-                        // A corrupt mask file is only logged. The stream opened above is not
-                        // closed on this path.
+                        // A corrupt mask file is only logged.
                         LogWin.TraceError(e);
                     }
+                    stream.Close();
                     // Stored mask settings replace the defaults only when they load and carry a
                     // Version whose Major equals the default's. Otherwise the defaults are kept
                     // without a warning.
@@ -362,8 +362,7 @@ namespace melvania.SdkEx.Processing {
         }
 
         /// <summary>
-        /// Returns null on failure. The stream is closed only when loading fails, not after a
-        /// successful load.
+        /// Returns null on failure. The stream is closed whether or not loading succeeds.
         /// </summary>
         public melvania.lib.MaskView.MaskViewParams LoadMaskViewParams(string fn) {
             Stream stream = null;
@@ -373,6 +372,7 @@ namespace melvania.SdkEx.Processing {
                 params2 = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, typeof(melvania.lib.MaskView.MaskViewParams));
             } catch (Exception e) {
                 LogWin.TraceError(e);
+            } finally {
                 if (stream != null) {
                     stream.Close();
                 }
