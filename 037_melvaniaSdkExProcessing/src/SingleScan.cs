@@ -61,14 +61,13 @@ namespace melvania.SdkEx.Processing
 
         /// <summary>
         /// Files ending in "c3d" have their configuration read from the scan itself; any other name
-        /// is loaded as a stored configuration text. A null from GetZendenixFromFile makes the Contains
-        /// call throw.
+        /// is loaded as a stored configuration text. A null configuration text gives false.
         /// </summary>
         public static bool CheckCameraParamsInZENDENIX(string zendenixName)
         {
             string fn;
             string zendenix = zendenixName.EndsWith("c3d") ? GetZendenixFromFile(zendenixName, out fn) : Crunch.Load(zendenixName, "<?xml");
-            return zendenix.Contains("<corr:CameraSet>"); //fast check. if config doesn't contain CameraSet - there`s no images
+            return zendenix != null && zendenix.Contains("<corr:CameraSet>"); //fast check. if config doesn't contain CameraSet - there`s no images
         }
 
         /// <summary>
@@ -378,9 +377,8 @@ namespace melvania.SdkEx.Processing
         /// </summary>
         public int[] AHist(string sname)
         {
-            // GetRSPadM() returns null before the first build, so dereferencing .RSP throws before
-            // the null check below is reached.
-            RSPadM rsp = GetRSPadM().RSP;
+            // GetRSPadM() returns null before the first build, which the null check below handles.
+            RSPadM rsp = m_rspad == null ? null : GetRSPadM().RSP;
             if (rsp == null)
                 return null;
             MemS mem = (MemS)rsp.GetBedArray(sname);
@@ -468,7 +466,7 @@ namespace melvania.SdkEx.Processing
 
         /// <summary>
         /// Closes the helper and then deletes the whole project directory recursively; errors
-        /// during the delete are ignored. The bDel argument is not read.
+        /// during the delete are ignored. The directory is deleted only when bDel is true.
         /// </summary>
         public void Clean(bool bDel)
         {
@@ -488,7 +486,7 @@ namespace melvania.SdkEx.Processing
                 m_rspad = null;
                 try
                 {
-                    if (Directory.Exists(dir))
+                    if (bDel && Directory.Exists(dir))
                         Directory.Delete(dir, true);
                 }
                 catch
@@ -1129,8 +1127,7 @@ namespace melvania.SdkEx.Processing
         }
 
 		/// <summary>
-		/// Returns true even when the build fails; failure only shows as the missing "Build done"
-		/// log line.
+		/// Returns false when the build fails, and the "Build done" log line is then missing.
 		/// </summary>
 		public bool _Compute(ILogWin log)
 		{
@@ -1142,7 +1139,7 @@ namespace melvania.SdkEx.Processing
                 UpdateBuildParams();
 				m_projhlp.ClearTasks();
 
-				// Set before the tasks run, so Computed reads true even when the build then fails.
+				// Set before the tasks run; a failed build clears it again.
 				m_iscomputed = true;
 				SetExportParams(false);
 
@@ -1210,6 +1207,8 @@ namespace melvania.SdkEx.Processing
 			catch (Exception e)
 			{
                 LogWin.Default.LogEx.WriteLine("Build failed");
+                LogWin.TraceErrorEx(e);
+				m_iscomputed = false;
 				ret = false;
 			}
 			finally
@@ -1221,7 +1220,7 @@ namespace melvania.SdkEx.Processing
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			ShowSummary(LogWin.Default.Log);
-			return true;
+			return ret;
 		}
 
 		APaintRSPad CreatePaintRSPAD()
@@ -1356,7 +1355,7 @@ namespace melvania.SdkEx.Processing
             bool save2 = (bool)m_PrefParams["Processing/SaveBTXv2"];
             // The "btx" format is saved as "btxv2" when SaveBTXv2 is set.
             if (save2 && fmt == "btx") fmt = "btxv2";
-            m_projhlp.AddCloudTask(fname, fmt, scale.ToString("F0"), null);
+            m_projhlp.AddCloudTask(fname, fmt, scale.ToString("F0"), apt);
         }
 
 		/// <summary>
@@ -1373,7 +1372,7 @@ namespace melvania.SdkEx.Processing
 			{
 				m_projhlp.ClearTasks();
 				IRPoint2Color rpclr = CreatePaintRSPAD();
-				FGetColor clrpnt = rpclr == null ? null : new FGetColor(rpclr.GetColor);
+				FGetColor clrpnt = rpclr == null || !bUseUVSColor() ? null : new FGetColor(rpclr.GetColor);
 				SetExportTask(fname, fmt, scale, clrpnt, true);
 				m_projhlp.MakeTasks();
 			}
@@ -1449,8 +1448,8 @@ namespace melvania.SdkEx.Processing
             ParametersToLog();
             FreeMem();
             ShowSummary(LogWin.Default.Log);
-            // GetRSPadM() returns null before any build, so .RSP throws here.
-            RSPadM r = GetRSPadM().RSP;
+            // GetRSPadM() returns null before any build, so r is null then.
+            RSPadM r = m_rspad == null ? null : GetRSPadM().RSP;
             if (r == null)
                 return false;
 
