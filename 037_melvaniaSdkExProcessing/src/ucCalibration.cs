@@ -198,7 +198,7 @@ namespace melvania.SdkEx.Processing
                 var calibr=MakeCalibrator();
                 var corname = NextZENDENIX();
                 calibr.PrimaryCalibration(DialogStep,corname);
-                RegisterZENDENIX(corname, m_cbAutoReg.Checked);
+                RegisterZENDENIX(corname, !m_cbAutoReg.Checked);
                 calibr.Close();
         }
         catch(Exception ex){
@@ -527,11 +527,24 @@ namespace melvania.SdkEx.Processing
         {            
             return;
         }
-        var clbr=MakeCalibrator();
-        var corname=NextZENDENIX();
-        clbr.CalibrateTilt(m_CTilt,m_cbTiltUseBase.Checked,corname);
-        RegisterZENDENIX(corname,m_cbAutoReg.Checked);
-        clbr.Close();
+        try
+        {
+            var clbr=MakeCalibrator();
+            try
+            {
+                var corname=NextZENDENIX();
+                clbr.CalibrateTilt(m_CTilt,m_cbTiltUseBase.Checked,corname);
+                RegisterZENDENIX(corname,m_cbAutoReg.Checked);
+            }
+            finally
+            {
+                clbr.Close();
+            }
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(this, ex.Message);
+        }
     }
     #endregion Calibration Tilt
 
