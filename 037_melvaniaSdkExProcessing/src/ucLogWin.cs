@@ -118,9 +118,8 @@ namespace melvania.SdkEx.Processing
             }
             set
             {
-                 // The setter sets the current Value, not Maximum, so the getter and setter act on
-                 // different properties.
-                 SetProgress(value);
+                 // The setter sets the bar's Maximum, the same property the getter reads.
+                 m_progressBar.Maximum = value;
             }
         }
         public virtual void SetProgress(int val)
