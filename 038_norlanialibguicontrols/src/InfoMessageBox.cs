@@ -382,6 +382,10 @@ namespace norlania.lib.guicontrols
                 // The message and stack trace are stored so the details dialog can show them.
                 Message.Texts[InfoMessage.EXCEPTION] = ex.Message + "." + Environment.NewLine + ex.StackTrace;
             }
+            else
+            {
+                Message.Texts.Remove(InfoMessage.EXCEPTION);
+            }
 
             Message.Texts[InfoMessage.DESCRIPTION] = desc;
             // TimeOut is counted in seconds because the timer ticks every 1000 ms. With 5 the
@@ -412,6 +416,12 @@ namespace norlania.lib.guicontrols
 
             try
             {
+                if (Visible)
+                {
+                    m_log.Error("!!! InfoMessageBox Error: box is already shown");
+                    return ActionStop;
+                }
+
                 m_log.Info("Show: " + Text);
 
                 // Setting Action again moves focus to the button for the default action.
@@ -495,6 +505,7 @@ namespace norlania.lib.guicontrols
             {
                 // Any failure while showing the box is reported to the caller as Stop.
                 m_log.Error("!!! InfoMessageBox Error: " + ex.Message, ex);
+                stopTimeOutTimer();
                 m_Action = ActionStop;
             }
 
