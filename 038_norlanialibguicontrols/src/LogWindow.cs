@@ -42,14 +42,15 @@ namespace norlania.lib.guicontrols
         }
 
         /// <summary>
-        /// The text is passed through a field and then sent with a blocking Invoke. The calling
-        /// thread waits until the UI thread has appended it, and the window handle must already
-        /// exist.
+        /// The text is posted with BeginInvoke and passed through a field on the UI thread. The
+        /// calling thread does not wait, and the window handle must already exist. Text sent
+        /// after the window is disposed is dropped.
         /// </summary>
         internal void AddText(string txt)
         {
-            m_txt = txt;
-            Invoke(new Action(_AddText));
+            if (IsDisposed)
+                return;
+            BeginInvoke(new Action(() => { m_txt = txt; _AddText(); }));
         }
 
         private void _AddText()
