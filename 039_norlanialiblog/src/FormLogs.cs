@@ -10,7 +10,7 @@ namespace norlania.lib.log
         public TextWriter logErr
         {
             get {
-                if ((this.m_logErr == null) && (this.logErrName != null))
+                if ((this.m_logErr == null || this.m_logErr == TextWriter.Null) && (this.logErrName != null))
                     this.CreateLogErr();
                 return this.m_logErr; 
             }
