@@ -48,6 +48,8 @@ namespace norlania.lib.log
         {
             try
             {
+                if (Log == null && mLogPath.Length == 0)
+                    updateLogPath();
                 if (Log == null)
                     Log = TextWriter.Synchronized(
                                 new StreamWriter(mLogPath, true, System.Text.Encoding.GetEncoding(1251)));
