@@ -28,10 +28,13 @@ namespace norlania.lib.log
         public static IBSILog GetLogger(string _str)
         {
             NORLANIALogOrigin _origin;
+            lock (Loggers)
+            {
             if (!Loggers.TryGetValue(_str,out _origin))
             {
                 _origin = new NORLANIALogOrigin(_str);
                 Loggers.Add(_str,_origin);
+            }
             }
             return _origin;
         }

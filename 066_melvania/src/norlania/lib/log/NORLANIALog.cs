@@ -421,7 +421,7 @@ namespace norlania.lib.log
 		{
 			get
 			{
-				if (m_logErr == null && logErrName != null)
+				if ((m_logErr == null || m_logErr == TextWriter.Null) && logErrName != null)
 				{
 					CreateLogErr();
 				}
