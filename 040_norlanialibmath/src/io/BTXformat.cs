@@ -269,7 +269,7 @@ namespace norlania.lib.math.io
                         }
                         else
                         {
-                            double amp0 = u * u / 0.8192 + 0.5;
+                            double amp0 = m_version == 3 ? (b * b * 30 + g * g * 59 + r * r * 11) * 200.0 : u * (double)u / 0.8192 + 0.5;
                             double amp = Math.Min(1, amp0 / (32768 * 40000));
                             int alpha = Math.Min(255, (int)(amp * 255));
                             m_pts[xy + 4] = alpha << 24 | b << 16 | g << 8 | r;
@@ -375,7 +375,7 @@ namespace norlania.lib.math.io
             if (l0 < 0) return false;
             m_curArea = l0;
             int L = m_sects[l0].LCoil;
-            int c0 = column - m_sects[l0].StartCoil;
+            int c0 = column - m_sects[l0].StartCoil - l0 * GapWidth;
             long addr = m_sects[l0].Offset + (long)L * c0 * m_lpt;
             m_br.BaseStream.Seek(addr, SeekOrigin.Begin);
             m_cl1 = m_curCoil = c0;
