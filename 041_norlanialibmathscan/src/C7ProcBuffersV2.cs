@@ -697,6 +697,7 @@ namespace norlania.lib.math.scan {
 
 			int npt = 0;
 
+			try {
 			if (_modCurBuf) {
 				Monitor.Exit(lock_obj);
 				try {
@@ -713,10 +714,12 @@ namespace norlania.lib.math.scan {
 					m_proc.ProcessPoints(_id, t0, ir, dbuf.NCoil, dbuf.Buf, idxstart, lpt, new IntPtr(pout0), LPT, npt, areas);
 				}
 			}
+			} finally {
 			dbuf.CorrectSegment(idxstart, npt);
 			m_TotalNPts += npt;
 			dbuf.NWriters--;
 			PreFinishBuf(dbuf, _id);
+			}
 		}
 
 		/// <summary>
@@ -851,7 +854,7 @@ namespace norlania.lib.math.scan {
 				m_curTime = CalcTime(rTime);
 				switch (rectype) {
 					case 0x40:		//mirror record
-						mirr1 = (int)((((long)(pbuf[rptr + 1] & 0xFFFFFF)) << 32) / m_nmirr + m_ax) >> 4;
+						mirr1 = GetMirrorFromRec(pbuf[rptr + 1]);
 						if (tstart >= 0) {
 							int da = Const.ExpandAngleSign(mirr1 - mirr0);
 							speed = (double)da / GetTimeDiff(rTime - tstart);
