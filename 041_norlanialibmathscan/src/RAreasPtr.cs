@@ -141,7 +141,7 @@ namespace norlania.lib.math.scan
                 return m_areas[0];
             }
 
-            if (m_curidx > 0 && pan < m_pans[m_curidx - 1])
+            if (m_curidx > 0 && pan < m_pans[m_curidx])
                 m_curidx = 0; // sorry
             while (m_curidx < m_nareas && pan >= m_pans[m_curidx + 1])
                 m_curidx++;
