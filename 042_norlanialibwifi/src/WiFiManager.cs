@@ -701,6 +701,7 @@ namespace norlania.lib.wifi
 				if( ssid_target == null )
 				{
 					Log.WriteLine( "!isConnectionPossible" );
+					_iFace = null;
 					return false;
 				}
 				if( !hasProfile( _iFace, ssid_target ) && CP)
@@ -710,7 +711,10 @@ namespace norlania.lib.wifi
                     // A null or empty password aborts, since a profile without key material cannot
                     // connect.
                     if( string.IsNullOrEmpty( p ))
+					{
+						_iFace = null;
 						return false;
+					}
 
 					string createdProfile = CreateProfile( ssid_target, p );
 					// The profile is stored for all users and overwrites any existing one of that
@@ -719,10 +723,14 @@ namespace norlania.lib.wifi
 				}
 
 				_ssid = ssid_target;
-				return _iFace.ConnectSynchronously( Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, ssid_target, cConnectionTimeout );
+				if( _iFace.ConnectSynchronously( Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, ssid_target, cConnectionTimeout ) )
+					return true;
+				_iFace = null;
+				return false;
 			}
 			catch(Exception)
 			{
+				_iFace = null;
 				return false;
 			}
 		}
