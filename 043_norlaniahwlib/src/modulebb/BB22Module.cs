@@ -111,7 +111,8 @@ namespace norlania.hwlib.modulebb
 
 			SetLed(led, p1, p2);
 
-			m_led_state[led] = new LedState { TimeOn = p1, TimeOff = p2 };
+			if (Ready)
+				m_led_state[led] = new LedState { TimeOn = p1, TimeOff = p2 };
 		}
 
 		//-------------------------------------
@@ -249,6 +250,7 @@ namespace norlania.hwlib.modulebb
 			// Unlike EmbCarrierModule.Reset, this has no config switch and always sends the
 			// command.
 			Cmd(UBUS_A.BB, ABUS_CMD.RESTR, 0, 0);
+			m_led_state.Clear();
 		}
 
 
