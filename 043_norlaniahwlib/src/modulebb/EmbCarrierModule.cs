@@ -467,7 +467,7 @@ namespace norlania.hwlib.modulebb
 		[TestInvoke(Description = "Get Kontron startup option")]
 		public bool GetAutoStart()
 		{
-			byte b = Cmd(ABUS_CMD.RPRM, 50, 0);
+			byte b = Cmd(ABUS_CMD.REE, 50, 0);
 			// Only the value read from address 50 decides the result. Address 51 is read and its
 			// value is dropped.
 			Cmd(ABUS_CMD.RPRM, 51, 0);
