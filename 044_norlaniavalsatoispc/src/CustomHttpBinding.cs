@@ -1,3 +1,4 @@
+using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 
@@ -20,10 +21,10 @@ namespace norlania.valsato.ispc
         {
             set
             {
-                this.transport.MaxReceivedMessageSize = value;
-                // The cast truncates values above Int32.MaxValue. The buffer size must also not be
+                this.transport.MaxReceivedMessageSize = Math.Min(value, int.MaxValue);
+                // Values above Int32.MaxValue are capped there. The buffer size must also not be
                 // smaller than the received size.
-                this.transport.MaxBufferSize = (int)value;
+                this.transport.MaxBufferSize = (int)Math.Min(value, int.MaxValue);
             }
         }
 
