@@ -220,10 +220,10 @@ namespace norlania.valsato.media
         {
             try
             {
-                GetC3DDrive();
+                saveDI = new DriveInfo(GetC3DDrive());
                 if (saveDI != null && saveDI.IsReady)
                 {
-                    return saveDI.TotalFreeSpace;
+                    return saveDI.TotalSize;
                 }
             }
             catch (Exception e)
