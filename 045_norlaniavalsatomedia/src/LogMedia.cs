@@ -94,7 +94,7 @@ namespace norlania.valsato.media
                 }
             }
             catch { }
-            lock ((sync = _LogSyncObject))
+            lock (this) lock ((sync = _LogSyncObject))
             {
                 try
                 {
@@ -249,7 +249,7 @@ namespace norlania.valsato.media
                     // A caller asking from before the last closed position gets a reopen attempt.
                     // Otherwise there is nothing newer to return.
                     if (pos < lastPos) trySwitchToFileLog();
-                    else
+                    else if (memStream == null)
                     {
                         newPos = lastPos;
                         return "";
@@ -598,15 +598,14 @@ namespace norlania.valsato.media
                 p.StartInfo.RedirectStandardError = true;
                 p.Start();
                 System.Collections.Generic.List<string> Result = new System.Collections.Generic.List<string>();
-                // Reading stops at the first moment no output is ready, so later output may be
-                // left unread. Standard output is drained before standard error.
-                while (!p.StandardOutput.Peek().Equals(-1))
+                // Standard error is read in the background while standard output is read to its
+                // end, so neither pipe can fill up and block the child.
+                p.ErrorDataReceived += (s, ev) => { if (ev.Data != null) lock (Result) Result.Add(ev.Data); };
+                p.BeginErrorReadLine();
+                string line;
+                while ((line = p.StandardOutput.ReadLine()) != null)
                 {
-                    Result.Add(p.StandardOutput.ReadLine());
-                }
-                while (!p.StandardError.Peek().Equals(-1))
-                {
-                    Result.Add(p.StandardError.ReadLine());
+                    lock (Result) Result.Add(line);
                 }
                 p.WaitForExit();
             }
