@@ -226,7 +226,7 @@ namespace norlania.valsato.media
                 GetRemovableDriveX();
                 if (saveDI != null && saveDI.IsReady)
                 {
-                    return saveDI.TotalFreeSpace;
+                    return saveDI.TotalSize;
                 }
             }
             catch (Exception e)
