@@ -94,7 +94,10 @@ namespace norlania.valsato.model
 					// Falls back to the "Zendenix" subfolder only when the folder itself has no .zendenix
 					// files.
 					if (files.Length == 0)
-						files = media.GetFilesList(Path.Combine(localFolder, "Zendenix"), "*.zendenix");
+					{
+						localFolder = Path.Combine(localFolder, "Zendenix");
+						files = media.GetFilesList(localFolder, "*.zendenix");
+					}
 
 					// After an ordinal sort the last name is taken as the latest, so file names
 					// must sort by age for this choice to hold.
