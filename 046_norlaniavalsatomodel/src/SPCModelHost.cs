@@ -341,6 +341,7 @@ namespace norlania.valsato.model
 
         void scan(ScanModeParams _scanPars)
         {
+            scanLaunchFailed = false;
             try
             {
                 scanner.ForceFindZero = MTorsaraParams.SecondaryOptions.ForceFindZero;
@@ -353,6 +354,8 @@ namespace norlania.valsato.model
             {
                 LogInfo("Scan Failed");
                 HWEnv.WriteErrorLine("Exception during Scan {0}", Ex);
+                scanLaunchFailed = true;
+                State &= ~SPCState.Scanning;
             }
         }
 
@@ -420,6 +423,7 @@ namespace norlania.valsato.model
             ScanModeParams scanPars = _scanPars;
             long spaceForScan = 0;
             long freeSpace = 0;
+            bool passed = false;
             try
             {
                 if (!mediaReady())
@@ -490,6 +494,7 @@ namespace norlania.valsato.model
                         }
                     }
                 }
+                passed = true;
             }
             catch (Exception Ex)
             {
@@ -498,7 +503,7 @@ namespace norlania.valsato.model
             finally
             {
                 // Make sure next scan will try to take estimations & report errors again
-                _spaceForScan = spaceForScan;
+                _spaceForScan = passed ? spaceForScan : -1;
                 _spaceOnDisk = freeSpace;
             }
             return true;
@@ -731,7 +736,7 @@ namespace norlania.valsato.model
                 return false;
             }
             scan(_scanPars);
-            return true;
+            return !scanLaunchFailed;
         }
 
 
@@ -1814,7 +1819,7 @@ namespace norlania.valsato.model
                     LogInfo(string.Format("Failed to load zendenix for {0} - will try to get zendenix from registry", id));
                 }
             }
-            else
+            if (!loaded)
             {
                 if (!GetZendenixFromRegistry(id, out m_bxml))
                 {
@@ -2047,6 +2052,7 @@ namespace norlania.valsato.model
         ScanRect m_iregCvt;
 
         bool in_preview;
+        bool scanLaunchFailed;
         bool ErrorDisconnectedNotified;
 
         bool ConnectedNotified;
