@@ -123,7 +123,7 @@ namespace norlania.valsato.registry
 			{
 				// The active mode key chooses which subsection under ScanParameters/Mode supplies
 				// densities and names.
-				return m_ivpar.GetSection("ScanParameters/Mode").GetString("UserMode", "Normal");
+				return m_ivpar.GetSection("ScanParameters/Mode")?.GetString("UserMode", "Normal") ?? "Normal";
 			}
 			set
 			{
@@ -664,9 +664,9 @@ namespace norlania.valsato.registry
 		}
 
 		/// <summary>
-		/// Builds the full scan parameter set from the current preferences. ScanRegions is assigned
-		/// after cont is attached, which needs cont to be non-null. FillUserModeFromPreference
-		/// returns null when the active mode has no stored section.
+		/// Builds the full scan parameter set from the current preferences. FillUserModeFromPreference
+		/// returns null when the active mode has no stored section; a set holding only the mode key
+		/// stands in for it then.
 		/// </summary>
 		[NotNull]
 		public TorsaraParams ParamsFromPreferences(ScannerConstants _const)
@@ -676,7 +676,7 @@ namespace norlania.valsato.registry
 			// This call can create the per-scanner section and write its default CurCfg into the
 			// preferences as a side effect.
 			string configname = GetPrefConfigByScannerID(_const);
-			ScanModeParams cont = FillUserModeFromPreference(m_mode);
+			ScanModeParams cont = FillUserModeFromPreference(m_mode) ?? new ScanModeParams { UserModeKey = m_mode };
 			cont.ConfigurationName = GetConfigurationName(m_mode, configname);
 			par.ScanParams = cont;
 			par.ScanParams.ScanRegions = GetRegionFromPreference();
