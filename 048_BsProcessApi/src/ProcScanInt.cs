@@ -597,7 +597,7 @@ namespace BsProcessApi
             string SaveFormat = OutFormat.ToLower();
             // PTX output is handled on its own path, and it deletes the input BTX after
             // conversion.
-            if (IsPtx(OutFormat))
+            if (IsPtx(SaveFormat))
             {
                 //First convert to BTXv6
                 if (GetCol != null)
