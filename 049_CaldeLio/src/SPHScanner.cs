@@ -223,14 +223,20 @@ namespace CaldeLio
             }
 
             IAzimuthAxis panAxis = GetPanAxis();
+            bool parked = false;
             try
             {
                 panAxis.ParkScanner();
+                parked = true;
+            }
+            catch (Exception exc)
+            {
+                HWEnv.WriteErrorLine("Exception in _ParkAzimuth {0}", exc);
             }
             finally
             {
                 if (SPHNotificator.m_sphNotificator != null)
-                    SPHNotificator.m_sphNotificator.NotifyParkingComplete(true);
+                    SPHNotificator.m_sphNotificator.NotifyParkingComplete(parked);
             }
         }
 
@@ -386,7 +392,7 @@ namespace CaldeLio
 
         /// <summary>
         /// Camera series before the scan are turned off for polygon scans. The region densities are
-        /// corrected by the calculator after spd has already copied HDens and VDens.
+        /// corrected by the calculator and then copied into spd as HDens and VDens.
         /// </summary>
         public void LaunchScanPolygon(ScanModeParams _cont, ScanCalibrationOptions so, string scanPath)
         {
@@ -421,6 +427,8 @@ namespace CaldeLio
             spd.CalibrationOptions = ConvertCalibrOptions(spd.m_ScanOptions);
             var m_Calc = GetCalculator();
             m_Calc.CorrectAndSetDensity(ref _cont);
+            spd.HDens = _cont.HDens;
+            spd.VDens = _cont.VDens;
 
             var zp = ZPolygon.FromArray(_cont.ScanRegions);
             HWEnv.WriteLine(string.Format("Areas {0} Sector {1}", zp.NRegions, zp.Sector()));
@@ -729,7 +737,8 @@ namespace CaldeLio
             catch (Exception exc)
             {
                 // panAxis can still be null here if GetPanAxis threw.
-                panAxis.Stop();
+                if (panAxis != null)
+                    panAxis.Stop();
                 m_tw.WriteLine("Exception in _LocateZeroMark {0} Trace {1}", exc.Message, exc.StackTrace);
                 azimuthIndexPosition = -500.0;
                 error = true;
@@ -936,12 +945,19 @@ namespace CaldeLio
                             m_tw.WriteLine("Saving bitmap size = {0}", bm.Size.ToString());
 
                             string filename = Path.ChangeExtension(sphereScanData.ScanFileName, "jpg");
-                            var fs = File.Open(filename, FileMode.Create);
-                            bm.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
-                            fs.Flush();                            
-                            fs.Close();
-                       
-                            m_tw.WriteLine("Bitmap saved to {0}", filename);
+                            try
+                            {
+                                using (var fs = File.Open(filename, FileMode.Create))
+                                {
+                                    bm.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                    fs.Flush();
+                                }
+                                m_tw.WriteLine("Bitmap saved to {0}", filename);
+                            }
+                            catch (Exception bmex)
+                            {
+                                m_tw.WriteLine("Failed to save bitmap: {0}", bmex.Message);
+                            }
                         }
                         else { m_tw.WriteLine("Null bitmap"); }
                     }
