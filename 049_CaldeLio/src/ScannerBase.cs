@@ -303,10 +303,11 @@ namespace CaldeLio
             m_thread = null;
             OperationModeManager.Dispose();
             ScannerNotifier.Dispose();
+            GC.SuppressFinalize(this);
         }
         ~ScannerBase()
         {
-            this.Dispose();
+            ScannerNotifier.ScannerStateChanged -= new ScannerStateListener(m_scanner_ScannerStateChanged);
         }
         /// <summary>
         /// Starts as TextWriter.Null, so logging before SetLog is discarded rather than failing.
