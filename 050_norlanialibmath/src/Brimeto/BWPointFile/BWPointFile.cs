@@ -44,9 +44,9 @@ namespace Brimeto.BWPointFile
 
 		   try
 		   {
-                // This overload always asks the native side for range 100, metres and column
-                // order; bByColumn only sets bVerticalRaster.
-                int status = UnsafeNativeMethods.BWPAPI_CreateScene(filename, nSceneWidth, nSceneHeight, 100.0, true, true);
+                // This overload always asks the native side for range 100 and metres;
+                // bByColumn sets the order.
+                int status = UnsafeNativeMethods.BWPAPI_CreateScene(filename, nSceneWidth, nSceneHeight, 100.0, true, bByColumn);
                 return status;
             }
             catch(System.DllNotFoundException)
