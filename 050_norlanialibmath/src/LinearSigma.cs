@@ -67,13 +67,15 @@ namespace norlania.lib.math
                 {
                     double[,] dev = GetDev( newPoints, sigma0, coeff );
                     double d0 = dev[0, 0] * dev[1, 1] - dev[1, 0] * dev[0, 1];
+                    if ( d0 == 0 || double.IsNaN( d0 ) )
+                        break;
                     double ds0 = ( dev[0, 2] * dev[1, 1] - dev[1, 2] * dev[0, 1] )/d0;
                     double dco = ( dev[0, 0] * dev[1, 2] - dev[1, 0] * dev[0, 2] ) / d0;
                     // The steps are clamped so that sigma0 and coeff never fall below zero.
                     ds0 = Math.Max( -sigma0, ds0 );
                     dco = Math.Max( -coeff, dco );
                     // Stops once the step length falls under 1e-3.
-                    if ( ds0 * ds0 + dco * dco < 1E-6 )
+                    if ( !( ds0 * ds0 + dco * dco >= 1E-6 ) )
                         break;
                     sigma0 += ds0;
                     coeff += dco;
