@@ -35,12 +35,12 @@ namespace norlania.lib.math
             int elsz = ElSize();
             m_nx = _nx;
             m_ny = _ny;
-            // The int product can overflow for very large grids, and the byte size computed below
-            // can overflow sooner.
+            // The int product can overflow for very large grids; the byte size below is computed
+            // as a long.
             m_len = m_nx * m_ny;
 
             // compute shift
-            int size = m_nx * m_ny * elsz;
+            long size = (long)m_nx * m_ny * elsz;
             // Buffers under 16 MiB are kept as one contiguous array.
             if (size < (1 << 24))
             {
@@ -70,7 +70,7 @@ namespace norlania.lib.math
             // the size once this Mem is collected.
             if (size >= CNTLIM)
             {
-                m_itm = new MemInfo.MemInfoItem(size);
+                m_itm = new MemInfo.MemInfoItem((int)Math.Min(size, int.MaxValue));
             }
         }
 
