@@ -310,9 +310,9 @@ namespace norlania.lib.math
                 }
                 Array.Sort( vals, 0, nn );
                 {
-                    // m is tied to sz, the element count, not to the number of matrices. With one
+                    // m is tied to nn, the number of values at this index, less the drop count. With one
                     // value, m falls back to 0.
-                    int m = Math.Min( sz - ndrop, nn ) - 1;
+                    int m = Math.Min( nn - ndrop, nn ) - 1;
                     if ( m <= 0 ) m = nn - 1;
                     double d = vals[m] - vals[0];
                     int idx = 0;
