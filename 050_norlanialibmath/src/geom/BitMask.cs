@@ -75,9 +75,16 @@ namespace norlania.lib.math.geom {
     public override bool Equals (Object x) { return (x is BitMask) && Equals ((BitMask) x); }
 
     /// <summary>
-    /// The hash uses the bit array's object identity, so two equal masks can hash differently.
+    /// The hash uses the dimensions and the first NX * NY bits, so equal masks hash alike.
     /// </summary>
-    public override int GetHashCode () { return NX.GetHashCode () ^ NY.GetHashCode () ^ MyBitArray.GetHashCode (); }
+    public override int GetHashCode () {
+      int h = NX.GetHashCode () ^ NY.GetHashCode ();
+      unchecked {
+        for (Int_32 count = Count, ind = 0; ind < count; ind ++)
+          h = h * 31 + (m_bits [ind] ? 1 : 0);
+      }
+      return h;
+    }
 
     public bool Equals (BitMask x) {
       if (! IsSameDim (x))
