@@ -22,7 +22,7 @@ namespace norlania.lib.math.geom {
 		}
 
 		public static int GetUnit(string _name, int _default) {
-			if (_name == null) {
+			if (string.IsNullOrEmpty(_name)) {
 				return _default;
 			}
 			if (_name[0] >= '0' && _name[0] <= '9') {
