@@ -233,7 +233,7 @@ namespace norlania.lib.math.geom
                         m_mapbuf[0][dy] = match;
                         m_mapcount[match]++;
                         // An area is weighted by sin(row), so cells near the pole count less.
-                        m_mw[match] += m_Sin[dy];
+                        m_mw[GetMMap(match)] += m_Sin[dy];
                     }
                 }
                 if(dx>0)
