@@ -684,12 +684,12 @@ namespace norlania.lib.math.geom
             double sn = v.Length();
             VD3 trv = new VD3(m_M41, m_M42, m_M43);
 
-            // Near-zero rotation is treated as pure translation. Shift here is the length of the
-            // normalized direction, not the translation length.
+            // Near-zero rotation is treated as pure translation. Shift here is the translation
+            // length.
             if (sn < 1e-4)
             {
                 dir = trv.Normalize();
-                shift = dir.Length();
+                shift = trv.Length();
                 angle = 0;
                 pt = new VD3();
                 return;
@@ -767,7 +767,7 @@ namespace norlania.lib.math.geom
             
             // False means the axis is not unit length, so the matrix is not a clean rotation
             // within 1e-3.
-            if (Math.Abs(1 - dir.Length()) > eps)
+            if (!(Math.Abs(1 - dir.Length()) <= eps))
             {
                 return false;
             }
