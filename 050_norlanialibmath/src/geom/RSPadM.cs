@@ -355,7 +355,10 @@ namespace norlania.lib.math.geom
         public static RSPadM FromStream(BinaryReader _br)
         {
             RSPadM rsp = new RSPadM();
-            rsp.LoadIn(_br);
+            if (!rsp.LoadIn(_br))
+            {
+                return null;
+            }
             return rsp;
         }
 
