@@ -231,9 +231,8 @@ public class ScanRect
     /// <returns></returns>
     public static int[] GetVertUnits(ScanRectData scanRectData)
     {
-        // This uses SX, not SY, so the result is correct only when the horizontal and vertical
-        // resolutions are equal.
-        double dvert = 2.684354560E8 / scanRectData.SX;
+        // dvert is the number of angular units per row, taken from the vertical resolution SY.
+        double dvert = 2.684354560E8 / scanRectData.SY;
         return new[] { MyMath.IRound(scanRectData.Y0 * dvert), MyMath.IRound((scanRectData.Y0 + scanRectData.NY) * dvert) };
     }
 
