@@ -71,7 +71,7 @@ namespace norlania.lib.math.geom {
 
 		public void Normalized() {
 			double r = Length();
-			if (r > Double.MinValue) {
+			if (r > 0) {
 				X /= r;
 				Y /= r;
 				Z /= r;
