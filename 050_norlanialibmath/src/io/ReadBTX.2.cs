@@ -334,7 +334,7 @@ namespace norlania.lib.math.io {
 			if (a < 0) return false;
 			m_curArea = a;
 			int len = m_sects[a].LCoil;
-			int p = column - m_sects[a].StartCoil;
+			int p = column - m_sects[a].StartCoil - a * GapWidth;
 			if (p < 0 || p >= m_sects[a].NCoils) return false;
 			long fpos = m_sects[a].Offset + ((long)len) * p * m_lpt;
 
