@@ -65,11 +65,20 @@ namespace melvania.DxExport
     public unsafe void AddPoint(FPointA fp)
     { FPointA* pf= &fp;
       Marshal.Copy((IntPtr)pf, m_buf, 0, m_lenb);
+      // Points are appended at the end and a read position left by MoveNext is kept. The file
+      // is moved only when a read left it short of the end, since a seek flushes its buffer.
+      long end= (long)m_cnt*m_lenb;
       if(m_fs!=null)
-      { m_fs.Write(m_buf, 0, m_lenb);
+      { long pos= m_fs.Position;
+        if(pos!=end) m_fs.Position= end;
+        m_fs.Write(m_buf, 0, m_lenb);
+        if(pos!=end) m_fs.Position= pos;
       }
       else
-      { m_ms.Write(m_buf, 0, m_lenb);
+      { long pos= m_ms.Position;
+        m_ms.Position= end;
+        m_ms.Write(m_buf, 0, m_lenb);
+        m_ms.Position= pos;
       }
       m_cnt++;
     }
@@ -90,8 +99,7 @@ namespace melvania.DxExport
       { if(m_cur==0)
         { m_fs.Seek(0, SeekOrigin.Begin);
         }
-        // Reads continue from the current position; after Reset the first MoveNext rewinds, but
-        // calling AddPoint mid-enumeration moves the position to the end.
+        // Reads continue from the current position; after Reset the first MoveNext rewinds.
         m_fs.Read(m_buf, 0, m_lenb);
       }
       else
