@@ -175,7 +175,7 @@ namespace melvania.DxExport
 			fs = new System.IO.FileStream(fn, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			br = new System.IO.BinaryReader(fs);
 			int t = br.ReadInt32(); // "tag" of file
-			int t1 = 0x7f000000; // mask to test formats
+			int t1 = unchecked((int)0xff000000); // mask to test formats
 			// The top byte holds the version, and its high bit is ignored both here and in the
 			// value of format.
 			if ((t & ~t1) != 0x444c50) // test tag "PLD"
