@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Globalization;
 using melvania.lib.Gen;
 using norlania.lib.math;
 using norlania.lib.math.geom;
@@ -481,18 +482,18 @@ namespace melvania.DxExport
     {
       f.Write("0\n3DFACE\n");
       // Axes are rotated on output: DXF x takes Z, y takes X, and z takes Y.
-      f.Write("10\n{0:r}\n", X[p1].Z);
-      f.Write("20\n{0:r}\n", X[p1].X);
-      f.Write("30\n{0:r}\n", X[p1].Y);
-      f.Write("11\n{0:r}\n", X[p2].Z);
-      f.Write("21\n{0:r}\n", X[p2].X);
-      f.Write("31\n{0:r}\n", X[p2].Y);
-      f.Write("12\n{0:r}\n", X[p3].Z);
-      f.Write("22\n{0:r}\n", X[p3].X);
-      f.Write("32\n{0:r}\n", X[p3].Y);
-      f.Write("13\n{0:r}\n", X[p4].Z);
-      f.Write("23\n{0:r}\n", X[p4].X);
-      f.Write("33\n{0:r}\n", X[p4].Y);
+      f.Write(string.Format(CultureInfo.InvariantCulture, "10\n{0:r}\n", X[p1].Z));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "20\n{0:r}\n", X[p1].X));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "30\n{0:r}\n", X[p1].Y));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "11\n{0:r}\n", X[p2].Z));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "21\n{0:r}\n", X[p2].X));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "31\n{0:r}\n", X[p2].Y));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "12\n{0:r}\n", X[p3].Z));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "22\n{0:r}\n", X[p3].X));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "32\n{0:r}\n", X[p3].Y));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "13\n{0:r}\n", X[p4].Z));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "23\n{0:r}\n", X[p4].X));
+      f.Write(string.Format(CultureInfo.InvariantCulture, "33\n{0:r}\n", X[p4].Y));
       // Layer L1 matches the LAYER table in the header. Flag 70=8 is also written on every face.
       f.Write("8\nL1\n70\n8\n");
     }
@@ -702,7 +703,7 @@ namespace melvania.DxExport
     /// </summary>
     private static void SaveNumber(StreamWriter sw, float val, string str)
     {
-      string s = val.ToString("r");
+      string s = val.ToString("r", CultureInfo.InvariantCulture);
       if ((s.ToUpper().IndexOf("E") < 0) && (s.IndexOf(".") >= 0))
       {
         s = s.TrimEnd('0');
@@ -778,8 +779,8 @@ namespace melvania.DxExport
         else if (ext.EndsWith("xyz")) mt = MeshType.XYZ;
         else if (ext.EndsWith("xya")) mt = MeshType.XYZA;
         else if (ext.EndsWith("ply")) mt = MeshType.PLY;
-        // The matr parameter is not passed on; the transform is always null here.
-        MeshConverter.Save(fnFrom, fnTo, mt, scale, usecolor, null);
+        // The matr parameter is passed on as the transform.
+        MeshConverter.Save(fnFrom, fnTo, mt, scale, usecolor, matr);
       }
     }
 
