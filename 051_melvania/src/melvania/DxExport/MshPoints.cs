@@ -16,7 +16,7 @@ namespace melvania.DxExport
         /// <summary>
         /// Weighted brightness of a packed color with blue in the low byte.
         /// </summary>
-        static double RGBVal(int rgb) { return (rgb & 255) * 0.11 + ((rgb >> 8) & 255) * 0.30 + (rgb >> 16) * 0.59; }
+        static double RGBVal(int rgb) { return (rgb & 255) * 0.11 + ((rgb >> 8) & 255) * 0.59 + (rgb >> 16) * 0.30; }
 		double m_scale = 1;
         public MshPoints(string fn) {
             Init(fn, 1);
