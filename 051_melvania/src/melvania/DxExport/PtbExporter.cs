@@ -349,7 +349,7 @@ namespace melvania.DxExport
             {
                 expn = PtsExportFormat.BTX;
             }
-            else if (extn == m_sbtxv2)
+            else if (extn == m_sbtxv2.ToLower())
             {
                 expn = PtsExportFormat.BTXV2;
             }
@@ -404,7 +404,7 @@ namespace melvania.DxExport
                 return true;
 			}
             IVertexEnumerator ive = null;
-			ive = Ver3AEnum.CreateInstance (sPTB, format, 1.0, 0.0);
+			ive = Ver3AEnum.CreateInstance (sPTB, format1, 1.0, 0.0);
             if (ive == null)
             {
 				iLw.Log.WriteLine ("Input file reader not implemented: " + sPTB);
