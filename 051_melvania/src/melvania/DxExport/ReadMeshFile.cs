@@ -220,6 +220,12 @@ namespace melvania.DxExport {
 					case 7:
 						PCol = ReadColor( fp, LPts, dataID, dataLen, _rgb );
 						break;
+					default:
+						if (dataLen < 0) {
+							return false;
+						}
+						fp.BaseStream.Seek( dataLen, SeekOrigin.Current );
+						break;
 				}
 			}
 			return true;
