@@ -62,9 +62,11 @@ namespace melvania.DxExport {
 			get { return m_HasRGB; }
 		}
 		public int GetCount(int s) {
-			// The last block keeps its full MAXSEG length even when only partly filled.
+			// The last block keeps its full MAXSEG length, so its count is taken from m_tot.
 			if (s>=m_seg)
 				return -1;
+			if (s==m_seg-1)
+				return m_tot - s*MAXSEG;
 			return ((FPointA[])m_vi[s]).Length;
 		}
 
