@@ -103,12 +103,11 @@ namespace pts2pld
                 if (left >= 0 && beg0 < 0) beg0 = j;
 
                 // Wrap-around fill from the last filled column past NX back to the first one;
-                // beg>0 means column 0 is empty. beg-left is negative here, so this check always
-                // passes.
-                if (left >= 0 && beg > 0 && beg - left <= lMax)
+                // beg>0 means column 0 is empty. The distance is measured across the wrap edge.
+                if (left >= 0 && beg > 0 && beg + NX - left <= lMax)
                 {
                     double am1 = m_Amp[left, j];
-                    double ad = (m_Amp[beg, j] - am1) / (beg - left);
+                    double ad = (m_Amp[beg, j] - am1) / (beg + NX - left);
                     while (true)
                     {
                         if ((++left) == NX) left = 0;
@@ -121,8 +120,8 @@ namespace pts2pld
             
             m_Cnt = null;
             // Only rows from beg0 upward are written, and j=0 in the image is the top row NY-1. If
-            // no row had samples, beg0 stays -1 and ny becomes NY+1.
-            int ny = NY - beg0;
+            // no row had samples, beg0 stays -1 and all NY rows are written.
+            int ny = NY - Math.Max(beg0, 0);
             using (System.Drawing.Bitmap bm = new System.Drawing.Bitmap(NX, ny,
                                                         System.Drawing.Imaging.PixelFormat.Format24bppRgb))
             {
