@@ -134,6 +134,8 @@ namespace pts2pld {
 			// Static, so the last tree built sets the bit widths for every tree.
 			SumBit = ampbit + priobit;
 			PrioBit = priobit;
+			// The pools are shared statics, so nodes are returned only through an explicit Free.
+			GC.SuppressFinalize( this );
 		}
 
 		/// <summary>
@@ -525,15 +527,16 @@ namespace pts2pld {
 			w &= (1 << nb) - 1;
 			if (nb >= sh) {
 				last |= (w >> (nb - sh));
-				Buf[ptr++] = last;
-				if (ptr == LBuf) {
-					LBuf = (int)(LBuf * 1.2);
-					int[] tb = new int[LBuf];
-					for (int i = 0; i < LBuf; i++) {
+				// Only the end of the array makes it grow, and then all of it is copied; OctSeq
+				// takes the new array from Buffer.
+				if (ptr == Buf.Length) {
+					int[] tb = new int[(int)(ptr * 1.2)];
+					for (int i = 0; i < ptr; i++) {
 						tb[i] = Buf[i];
 					}
 					Buf = tb;
 				}
+				Buf[ptr++] = last;
 				last = 0;
 
 				nb -= sh;
@@ -548,7 +551,7 @@ namespace pts2pld {
 		}
 		public void Close( out int L ) {
 			if (sh != 32) {
-				Buf[ptr++] = last;
+				Put( 0, sh );
 			}
 			L = ptr;
 		}
