@@ -32,6 +32,7 @@ namespace melvania.c3d2ptx
         private bool m_status;
         private int m_comp;
         private string m_zendenix;
+        private bool m_autoZendenix;
         private double m_Right = 185;
         private double m_Bottom = 45;
         private double m_Top = 315;
@@ -44,6 +45,7 @@ namespace melvania.c3d2ptx
         bool m_info;
         bool m_verbose;
         double m_Left;
+        double m_reqLeft, m_reqRight;
         string m_areas;
         string m_sca;
         string m_export;
@@ -424,6 +426,8 @@ namespace melvania.c3d2ptx
         public C3d2Ptx(string[] args)
         {
             m_todo = Parse(args);
+            m_reqLeft = m_Left;
+            m_reqRight = m_Right;
         }
 
         public string C3dfile
@@ -471,6 +475,8 @@ namespace melvania.c3d2ptx
                         // requested right edge, so both ranges are in the same 360-degree window
                         // before they are intersected. For example, a scan of 370..550 with
                         // -hsector:30:210 becomes 10..190, giving Left 30 and Right 190.
+                        m_Left = m_reqLeft;
+                        m_Right = m_reqRight;
                         while (ist >= m_Right)
                         {
                             ist -= 360;
@@ -498,8 +504,6 @@ namespace melvania.c3d2ptx
             // (9) is rejected.
             if (m_sector > 4 && m_sector != 8 && m_sector != 16)
                 throw new Exception("incompatible sector parameters");
-            if (m_ongrid && !m_export.StartsWith("btx") && m_export != "ptx" && m_export != "tzs")
-                throw new Exception("Points 'on grid' implemented only for ptx");
             // Explicit areas bypass the Left/Right/Bottom/Top checks, because the area list
             // supplies its own angles.
             if (m_sector != 16)
@@ -568,6 +572,8 @@ namespace melvania.c3d2ptx
             // it lands next to the input file.
             m_c3dfile = Path.GetFullPath(m_c3dfile);
             set_outname();
+            if (m_ongrid && !m_export.StartsWith("btx") && m_export != "ptx" && m_export != "tzs")
+                throw new Exception("Points 'on grid' implemented only for ptx");
             if (m_rprc3d)
             {
                 // The "ZENDENIXFromScan:" prefix marks that the parameters were taken from the c3d file
@@ -577,8 +583,9 @@ namespace melvania.c3d2ptx
             }
             else
             {
-                if (m_zendenix == null)
+                if (m_zendenix == null || m_autoZendenix)
                 {
+                    m_autoZendenix = true;
                     // With no -zendenix, the scanner id is read from the c3d file and mapped to its
                     // parameters file. If either step yields null, File.Exists(null) is false, so
                     // the exception below fires.
