@@ -521,6 +521,7 @@ namespace melvania.c3d2ptx
 			bool bres = true;
 			if( GeoBase != null && File.Exists( GeoBase ) )
 			{
+				bres = false;
 				// Marker file type is taken from the extension without its dot, so a base path
 				// with no extension makes Substring throw.
 				string EXT = Path.GetExtension( GeoBase ).Substring( 1 );
