@@ -321,9 +321,10 @@ namespace ProcessC3DForm {
 			m_nudSSize.Value = (decimal)m_model.MarkersSSize;
 			m_cmbMarkersFormat.Text = m_model.MarkersFormat;
 			m_cbSpherical.Checked = m_model.SphericalMarkers;
-			// Rectangular stays checked whenever Spherical is off, so at least one marker type is
-			// always checked after loading.
-			m_cbRectangular.Checked = !m_model.SphericalMarkers || m_model.RectangularMarkers || m_model.CircularMarkers;
+			m_cbCircular.Checked = m_model.CircularMarkers;
+			// Rectangular stays checked whenever Spherical and Circular are both off, so at least one
+			// marker type is always checked after loading.
+			m_cbRectangular.Checked = m_model.RectangularMarkers || (!m_model.SphericalMarkers && !m_model.CircularMarkers);
 			m_udMinRad.Value = (decimal)m_model.MarkersRMin;
 			m_udMaxRad.Value = (decimal)m_model.MarkersRMax;
 			m_nudRectQual.Value = (decimal)m_model.RectangularQual;
