@@ -65,49 +65,49 @@ namespace zendenix.verify
 		  zendenix = dst;
 		  doc = _doc;
 		  
-		  // Every search starts at doc.FirstChild. If the fragment begins with an XML declaration
-		  // or a comment, the branches under the root are not searched.
-		  if (xmladdbranch(doc.FirstChild, sAmp,upd))
+		  // Every search starts at doc.DocumentElement, so a leading XML declaration or comment
+		  // does not hide the branches under the root.
+		  if (xmladdbranch(doc.DocumentElement, sAmp,upd))
 		    al.Add(sAmp);
-		  if (xmladdbranch(doc.FirstChild, sCam,upd))
+		  if (xmladdbranch(doc.DocumentElement, sCam,upd))
 		    al.Add(sCam);
-		  if (xmladdbranch(doc.FirstChild, sMarkerData,upd))
+		  if (xmladdbranch(doc.DocumentElement, sMarkerData,upd))
 		    al.Add(sMarkerData);
-		  if (xmladdbranch(doc.FirstChild, sPhase,upd))
+		  if (xmladdbranch(doc.DocumentElement, sPhase,upd))
 		    al.Add(sPhase);
-		  if (xmladdbranch(doc.FirstChild, sSpherical,upd))
+		  if (xmladdbranch(doc.DocumentElement, sSpherical,upd))
 		     al.Add(sSpherical);
 		  // The motor parameter elements always only update attributes on a matching node and
 		  // never take the add path, whatever upd is.
-		  if (xmlchangeattr(doc.FirstChild, sDeflSys0))
+		  if (xmlchangeattr(doc.DocumentElement, sDeflSys0))
 		     al.Add(sDeflSys0);
-		  if (xmlchangeattr(doc.FirstChild, sDeflSys))
+		  if (xmlchangeattr(doc.DocumentElement, sDeflSys))
 		     al.Add(sDeflSys);
           if (bMaint)
           {
-			if (xmladdbranch(doc.FirstChild, sDistAmpl,upd))
+			if (xmladdbranch(doc.DocumentElement, sDistAmpl,upd))
 		    	al.Add(sDistAmpl);
-			if (xmladdbranch(doc.FirstChild, sDistDist,upd))
+			if (xmladdbranch(doc.DocumentElement, sDistDist,upd))
 		    	al.Add(sDistDist);
-			if (xmladdbranch(doc.FirstChild, sGain,upd))
+			if (xmladdbranch(doc.DocumentElement, sGain,upd))
 		    	al.Add(sGain);
-			if (xmladdbranch(doc.FirstChild, sTempBoard,upd))
+			if (xmladdbranch(doc.DocumentElement, sTempBoard,upd))
 		    	al.Add(sTempBoard);
-			if (xmladdbranch(doc.FirstChild, sTempLaser,upd))
+			if (xmladdbranch(doc.DocumentElement, sTempLaser,upd))
 		    	al.Add(sTempLaser);
-			if (xmladdbranch(doc.FirstChild, sTempRec,upd))
+			if (xmladdbranch(doc.DocumentElement, sTempRec,upd))
 		    	al.Add(sTempRec);
-			if (xmladdbranch(doc.FirstChild, sHV,upd))
+			if (xmladdbranch(doc.DocumentElement, sHV,upd))
 		   		 al.Add(sHV);
 			// In update mode the element searched for is hwc:CBUSParameter, but the list entry
 			// recorded is still sCBUS.
 			if (upd)
 			{
-			 if (xmladdbranch(doc.FirstChild, "hwc:CBUSParameter",upd))
+			 if (xmladdbranch(doc.DocumentElement, "hwc:CBUSParameter",upd))
 		    	al.Add(sCBUS);
 			}else
 			{
-			 if (xmladdbranch(doc.FirstChild, sCBUS,upd))
+			 if (xmladdbranch(doc.DocumentElement, sCBUS,upd))
 		    	al.Add(sCBUS);
 			}	
 		  }
@@ -241,6 +241,7 @@ namespace zendenix.verify
 		   for (i=0; i<pth.Count; i++)
 		   {
 		      // find the matched nodes
+		     System.Xml.XmlNode par = fxn;
 		     fxn = fxn.FirstChild;
 		     ink = fxn;
 		     for(; ink != null; ink = ink.NextSibling)
@@ -274,7 +275,7 @@ namespace zendenix.verify
 		           // this xn is identical
 		           // - or is it??  had to add a check - do we have the right element XML
 		           // we must check their attributes proper to avoid fakes
-		           if (xn.ChildNodes.Count==0 && SameAttributes(fxn, xn))
+		           if (xn.ChildNodes.Count==0 && SameAttributes(ink, xn))
 		             return null;
 		           // The imported copy replaces the matched node completely, child elements
 		           // included.
@@ -290,9 +291,9 @@ namespace zendenix.verify
 		       // At the leaf level nothing matched, so the copy is appended as a new sibling under
 		       // the same parent.
 		       if (i == pth.Count-1)            
-		         return fxn.ParentNode.AppendChild(zendenix.ImportNode(xn,true));
+		         return par.AppendChild(zendenix.ImportNode(xn,true));
 		       // otherwise we are within the path
-		       ink = fxn.AppendChild((XmlNode)zendenix.CreateElement((string)pth[i]));
+		       ink = par.AppendChild((XmlNode)zendenix.CreateElement((string)pth[i]));
 		     }
 		     fxn = ink;
 		     // final check fails if no children of the end node - so add as final second defence
