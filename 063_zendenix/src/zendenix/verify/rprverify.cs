@@ -149,8 +149,13 @@ namespace zendenix.verify
 
 				foreach(DictionaryEntry ht_value in cht)
 				{
-					// int.Parse throws on a missing or non-numeric Value.
-					int current = int.Parse(attrvalue((XmlNode)ht_value.Value, "Value"));
+					// A missing or non-numeric Value is reported and skipped.
+					int current;
+					if(!int.TryParse(attrvalue((XmlNode)ht_value.Value, "Value"), out current)) {
+						m_verrors.RaiseVfyEvent((XmlNode)ht_value.Value, eventcode.ERROR,
+							string.Format("Invalid Value for CBUSParameter {0} in operation mode {1}", de.Key, ht_value.Key));
+						continue;
+					}
 					if(current > maxVal)
 						m_verrors.RaiseVfyEvent((XmlNode)ht_value.Value, eventcode.MINOR_ERROR,
 							string.Format("CBUSParameter {0} = {1} for operation mode {2} is greater then {3}", de.Key, current.ToString(), ht_value.Key, maxVal.ToString()));
@@ -174,7 +179,12 @@ namespace zendenix.verify
 						// ignored.
 						if(!ht.ContainsKey(ident))
 						{
-							int maxBits = int.Parse(bitsCount);
+							int maxBits;
+							if(!int.TryParse(bitsCount, out maxBits)) {
+								m_verrors.RaiseVfyEvent(child, eventcode.ERROR,
+									"Invalid Bits value for hwc:CBUSParameterDefinition " + ident);
+								continue;
+							}
 							// The maximum value for an N-bit field: Bits 4 gives 15. Large Bits
 							// values overflow int.
 							int maxValue = (int)Math.Pow(2, maxBits) - 1;
@@ -1263,7 +1273,11 @@ namespace zendenix.verify
 				psn2 = (XmlNode) psht[om];
 				MA = intattrvalue(psn2, "MultiplierS", out error, numtype.POSITIVE);
 				MB = intattrvalue(psn2, "MultiplierH", out error, numtype.POSITIVE);
-				DivK = intattrvalue(psn2, "DivK", out error, numtype.POSITIVE);
+				DivK = 1;
+				if(psn2.Attributes["DivK"] != null) {
+					DivK = intattrvalue(psn2, "DivK", out error, numtype.POSITIVE);
+					if(error) continue;
+				}
 				value2 = crystal * MA / (I_DivAA * M * DivK);
 
 				if(m_freqopmodevalst[om] == null) m_freqopmodevalst[om] = new ArrayList();
@@ -1476,12 +1490,12 @@ namespace zendenix.verify
 							else if(id == 2) {
 								if( m_convmode != "C4"
 									&& m_convmode != "C5"
-									&& m_convmode != "C7" && Boolean.Parse(psn.Attributes["Active"].Value))
+									&& m_convmode != "C7" && boolattrvalue(psn, "Active", out error))
 								m_verrors.RaiseVfyEvent(psn, eventcode.FATAL, "Wrong ID: " + id + " for mode:"+m_convmode);
 								hash_freq_opmodes(psn, m_convdevh2);
 							}
 							else if(id == 3) {
-								if(m_convmode != "C7" && Boolean.Parse(psn.Attributes["Active"].Value))
+								if(m_convmode != "C7" && boolattrvalue(psn, "Active", out error))
 									m_verrors.RaiseVfyEvent(psn, eventcode.FATAL, "Wrong ID: " + id + " for mode:"+m_convmode);
 								hash_freq_opmodes(psn, m_convdevh3);
 							}
