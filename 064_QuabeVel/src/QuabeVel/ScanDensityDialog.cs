@@ -551,7 +551,7 @@ namespace QuabeVel
             m_calculator.CorrectAndSetDensity(ref m_resParams.mode);
 
             in_change = true;
-            mu_HDens.Value = hdens * coeff;
+            mu_HDens.Value = m_resParams.mode.HDens * coeff;
             in_change = false;
             SyncUpInfo();
         }
