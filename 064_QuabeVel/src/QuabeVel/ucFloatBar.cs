@@ -161,6 +161,7 @@ namespace QuabeVel
             m_bar.Maximum = (int)Math.Round(r * scale);
 
             relaxed = false;
+            m_bar.Value = (int)Math.Round(scale * m_valueBox1.Value);
         }
 
         public double Value
