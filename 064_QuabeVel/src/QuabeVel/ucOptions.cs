@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 using Color = System.Drawing.Color;
 
@@ -68,14 +69,14 @@ namespace QuabeVel
                 bool fanStatus;
                 SPCViews.ModelWrapper modelWrapper = model.ModelWrapper;
                 fanStatus = false;
-                // If the fan status cannot be read, the box shows the fans as off.
+                // If the fan status cannot be read, the box keeps its current state.
                 try
                 {
                     fanStatus = modelWrapper.GetFanStatus();
                 }
                 catch (Exception)
                 {
-
+                    fanStatus = m_cbFansOn.Checked;
                 }
 
                 if (InvokeRequired)
@@ -135,7 +136,11 @@ namespace QuabeVel
                 return;
             }
             bool oldMode;
-            lock (m_scanData)
+            // The thread that holds the lock may be waiting for this one in Invoke, so the UI
+            // thread does not wait for it; that sync-up sets the boxes again.
+            if (!Monitor.TryEnter(m_scanData))
+                return;
+            try
             {
                 oldMode = m_scanData.doSyncDown;
                 // Cleared while copying so nothing triggered by these writes starts another
@@ -152,6 +157,10 @@ namespace QuabeVel
                 m_scanData.m_ScanOptions.IgnoreCameraError = this.m_cbIgnoreCameraError.Checked;
                 m_scanData.m_ScanOptions.InsertDate = this.m_checkBoxDate.Checked;
                 m_scanData.doSyncDown = oldMode;
+            }
+            finally
+            {
+                Monitor.Exit(m_scanData);
             }
             // Runs outside the lock, after all options are stored.
             m_scanData.SyncDownOptions();
