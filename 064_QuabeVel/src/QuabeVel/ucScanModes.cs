@@ -367,8 +367,8 @@ namespace QuabeVel
             ResolutionParameters res = new ResolutionParameters();
 
             res.RegionsD = m_scanData.RegionsD;
-            // Unlike the preview variant, mode is assigned here without a clone.
-            res.mode = m_scanData.CurrentModeSettings;
+            // Like the preview variant, mode is a clone, so the current settings change only on OK.
+            res.mode = m_scanData.CurrentModeSettings.Clone();
 
             // For example, a CentralDistance of 2500 gives 2.5.
             res.CentralDistance = m_scanData.DisplaySettings.CentralDistance / 1000.0;
