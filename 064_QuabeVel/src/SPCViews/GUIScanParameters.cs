@@ -617,8 +617,9 @@ namespace SPCViews
         {
             get { return m_CurrentUserMode; }
             // The mode is only cloned once user modes exist, so setting it during early init just
-            // stores the key. After that an unknown key throws KeyNotFoundException.
-            set { m_CurrentUserMode = value; if(m_UserModes.Count != 0) CurrentModeSettings = ScanModeParams.CloneScanModeParams(CurrentModeSettings, m_UserModes[m_CurrentUserMode]); }
+            // stores the key. After that "Preview" falls back to "Normal" and any other unknown key
+            // throws KeyNotFoundException.
+            set { m_CurrentUserMode = value; if(m_UserModes.Count != 0) { if ("Preview".Equals(m_CurrentUserMode)) m_CurrentUserMode = "Normal"; CurrentModeSettings = ScanModeParams.CloneScanModeParams(CurrentModeSettings, m_UserModes[m_CurrentUserMode]); } }
         }
         public bool ParkingPositionSpecified { get { return mConstants.ParkingPositionSpecified; } }
         public string ScanFileName
@@ -787,7 +788,7 @@ namespace SPCViews
             savedPrms.CameraOptions = m_CameraParams;
             // The regions go onto the old ScanParams object before it is replaced by
             // CurrentModeSettings.
-            savedPrms.ScanParams.ScanRegions = RegionsD;
+            if (savedPrms.ScanParams != null) savedPrms.ScanParams.ScanRegions = RegionsD;
             savedPrms.ScanParams = CurrentModeSettings;
             savedPrms.ScanFileName = ScanFileName;
         }
