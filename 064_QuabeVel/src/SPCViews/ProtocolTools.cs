@@ -64,14 +64,14 @@ namespace SPCViews
         {
             double[] rez = new double[0];
 
-            if (m_HTo <= m_HFrom) m_HFrom = m_HTo + 1;
+            if (m_HTo == m_HFrom) m_HFrom = m_HTo + 1;
 
             if (m_FullVolume)
                 rez = ZPolygon.FromFullVolume().ToArray();
             else
             {
 
-                if (m_HTo <= m_HFrom) m_HTo = m_HFrom + 1;
+                if (m_HTo == m_HFrom) m_HTo = m_HFrom + 1;
 
                 switch (m_Vertical)
                 {
