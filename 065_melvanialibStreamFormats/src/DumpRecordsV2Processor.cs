@@ -167,10 +167,10 @@ namespace melvania.lib.StreamFormats
                     DumpBuffers[3][BufferPointer] = (UInt32) q2;
                     EvenQuad = true;
                     BufferPointer ++;
-                    // The pointer is checked right after it moves, so the comparison with
-                    // m_PointsPerBuffer in ProcessRecord can see an exact match.
+                    // The pointer is checked right after it moves, so a full buffer is
+                    // flushed at the exact point it fills and the record continues.
                     if(BufferPointer == m_PointsPerBuffer)	// assume a full buffer of XX kB is buffered
-                        return;
+                        Flush();
                 }
             }
         }
@@ -183,6 +183,8 @@ namespace melvania.lib.StreamFormats
                 DumpBuffers[0][BufferPointer] = (UInt32) q1;
                 DumpBuffers[1][BufferPointer] = (UInt32) q2;
                 BufferPointer ++;
+                if(BufferPointer == m_PointsPerBuffer)
+                    Flush();
             }
         }
     }
