@@ -270,7 +270,7 @@ namespace melvania.lib.StreamFormats
             get 
             {
                 int sum = 0;
-                int n = 1 << (MaxNFreq - 1);
+                int n = MaxNFreq > 0 ? 1 << (MaxNFreq - 1) : 0;
                 while(n != 0){        
                     if((m_FreqMask & n) != 0)sum += 1;
                     n >>= 1;
@@ -343,7 +343,7 @@ namespace melvania.lib.StreamFormats
             get { return NCh[RecordType - ID0]; }
         }
 		
-        private static int[] NCh = {8, 16, 10, 8, 2};
+        private static int[] NCh = {8, 16, 10, 2, 8};
         private static int[] NFr = { 3,  4,  4, 4, 1 };
 		
         //RecordType 0x5 C5 Mirror
