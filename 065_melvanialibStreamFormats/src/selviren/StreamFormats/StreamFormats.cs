@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Reflection;
 using System.Collections;
 
 namespace  melvania.lib.StreamFormats
@@ -94,9 +95,26 @@ namespace  melvania.lib.StreamFormats
 			{
 				return this.MemberwiseClone();
 			}
+
+			private sealed class DescriptorBinder : SerializationBinder
+			{
+				public override Type BindToType(string assemblyName, string typeName)
+				{
+					Assembly own = typeof(FormatDescriptorVersion).Assembly;
+					if (new AssemblyName(assemblyName).Name == own.GetName().Name)
+					{
+						Type t = own.GetType(typeName);
+						if (t != null) return t;
+					}
+					else if (typeName == typeof(Hashtable).FullName) return typeof(Hashtable);
+					else if (typeName == typeof(ArrayList).FullName) return typeof(ArrayList);
+					throw new SerializationException("Unexpected type in format descriptor: " + typeName);
+				}
+			}
 			public static  StreamFormatDescriptor Deserialize  ( Stream _file)
 		{
 			IFormatter f = new BinaryFormatter();
+			f.Binder = new DescriptorBinder();
 
 			StreamFormatDescriptor  fdata = null;
 
