@@ -248,9 +248,9 @@ namespace BmpView
                 for (int x = 0; x < width; x++)
                 {
                     BrightnessCorrector.RGB pixel = _brCorrector.ConvertIntensityToPixel(_Intensities[x, height - 1 - y]);
-                    m_Pixels[offset + x * colourDepth] = pixel.Red;
+                    m_Pixels[offset + x * colourDepth] = pixel.Blue;
                     m_Pixels[offset + x * colourDepth + 1] = pixel.Green;
-                    m_Pixels[offset + x * colourDepth + 2] = pixel.Blue;
+                    m_Pixels[offset + x * colourDepth + 2] = pixel.Red;
                 }
             }
 
