@@ -296,6 +296,8 @@ namespace BmpView
 			{
 				if (InvokeRequired)
 					Invoke(_setScanLineDelegate, new object [] {ptr, line});
+				else
+					SetScanLineInUI(ptr, line);
 			}
 			catch
 			{
@@ -351,12 +353,15 @@ namespace BmpView
 
                 System.Drawing.Bitmap bmp = MainView.BitmapFromIntensity (m_IntensityMap, m_BrightnessCorrector, true);
                 if (bmp != null)
+                {
                     MainView.SetBackground(bmp);
-                BirdsEyeView.InitBirdsEyeBitmap (bmp.Width, bmp.Height, MainView.ClientSize.Width, MainView.ClientSize.Height);
+                    BirdsEyeView.InitBirdsEyeBitmap (bmp.Width, bmp.Height, MainView.ClientSize.Width, MainView.ClientSize.Height);
+                }
 				
 
 				InitTools();
-                BirdsEyeView.SetBackground (bmp);
+                if (bmp != null)
+                    BirdsEyeView.SetBackground (bmp);
 				BirdsEyeView.UpdateBitmap();
 				BirdsEyeView.SetMoveCallback(new MoveFrameToolHandler(OnMove));
 				MainView.MouseMove += new MouseEventHandler(ViewInfo);
