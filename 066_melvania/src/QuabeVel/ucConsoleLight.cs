@@ -411,7 +411,7 @@ namespace QuabeVel
 		{
 			// Screen output goes through the queue so callers never block on the UI thread.
 			// File-only output is written at once on the caller's thread.
-			if (bToScreen && !this.IsDisposed)
+			if (bToScreen && !this.IsDisposed && this.IsHandleCreated)
 				Enqueue (x, forecolor, bToScreen);
 			else
 				_OutText (x, forecolor, bToScreen);
@@ -431,8 +431,9 @@ namespace QuabeVel
 			else if(m_logfile != null)
 			{
 				// When a write fails, the file is reopened in append mode and the write is
-				// retried. If reopening also fails, the text is dropped. A write that keeps
-				// failing after a successful reopen loops again.
+				// retried. If reopening also fails, the text is dropped. A write that fails
+				// again after a successful reopen is dropped as well.
+				bool reopened = false;
 				while (true)
 				{
 					try
@@ -444,10 +445,13 @@ namespace QuabeVel
 					{
 						try
 						{
+							if (reopened)
+								break;
 							m_logfile.Close ();
 							// The reopened writer is not wrapped as synchronized, unlike the one
 							// made by LogOpen.
 							m_logfile = new System.IO.StreamWriter (m_logfileName, true);
+							reopened = true;
 							continue;
 						}
 						catch (Exception)
