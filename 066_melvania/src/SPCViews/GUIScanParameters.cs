@@ -290,7 +290,8 @@ namespace SPCViews
         PreferencesWrapper.SaveConfigByScannerID(Configuration, mConstants.scannerID);
         // Set again after the modes are rebuilt so the preference's mode, not the "Normal"
         // fallback, is applied to the fresh dictionary.
-        CurrentUserMode = _preferencesWrapper.UserMode;
+        if (!string.IsNullOrEmpty(_preferencesWrapper.UserMode) && m_UserModes.ContainsKey(_preferencesWrapper.UserMode))
+          CurrentUserMode = _preferencesWrapper.UserMode;
         DisplaySettings = PreferencesWrapper.GetClientDisplaySettings();
         savedPrms.BatteryWarningTime = PreferencesWrapper.BatteryWarningTime;
       } catch (Exception exc) {
@@ -305,7 +306,7 @@ namespace SPCViews
     /// </summary>
     public string InitUserModesFromPreferences(string _paramCfg)
     {
-      CurrentUserMode = PreferencesWrapper.UserMode;
+      m_CurrentUserMode = PreferencesWrapper.UserMode;
 
       double[] regs = PreferencesWrapper.GetRegionFromPreference();
 
@@ -880,7 +881,8 @@ namespace SPCViews
     {
       savedPrms.SecondaryOptions = m_ScanOptions;
       savedPrms.CameraOptions = m_CameraParams;
-      savedPrms.ScanParams.ScanRegions = RegionsD;
+      if (savedPrms.ScanParams != null)
+        savedPrms.ScanParams.ScanRegions = RegionsD;
       savedPrms.ScanParams = CurrentModeSettings;
       savedPrms.ScanFileName = ScanFileName;
     }
