@@ -436,7 +436,7 @@ namespace SPCViews
                 if (!ok)
                     return ok;
 
-                var fs = System.IO.File.Open(fn, FileMode.Open);
+                var fs = System.IO.File.Open(fn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                 // The file is hashed in a first pass and then reopened, so the chunks are read
                 // from offset zero.
@@ -444,7 +444,7 @@ namespace SPCViews
                 var bytes = hash.ComputeHash(fs);
                 fs.Close();
 
-                fs = System.IO.File.Open(fn, System.IO.FileMode.Open);
+                fs = System.IO.File.Open(fn, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 long fi = fs.Length;
                 long prevPos = 0;
                 br = new BinaryReader(fs);
@@ -554,6 +554,11 @@ namespace SPCViews
             // service returns the new modification timestamp, which is saved so the poll does not
             // treat this push as a foreign change.
             m_scanData.savedPrms.XmlPrefs = m_scanData.GetPreferences();
+            SendParamsToModel();
+        }
+
+        private void SendParamsToModel()
+        {
             // The Model decides whether to save the preferences in the registry only when the Client is closed or at CallPowerDown().
             bool lockTaken = false;
             try
@@ -625,7 +630,7 @@ namespace SPCViews
         public void PushPreferencesToModel(byte[] bytes)
         {
             m_scanData.savedPrms.XmlPrefs = bytes;
-            PushParametersToModel();
+            SendParamsToModel();
         }
 
         public void UpdatePreferences(byte[] bytes)
