@@ -197,7 +197,7 @@ namespace SPCViews
 
         public string SelectFile(Form parent, string fileName)
         {
-            this.dataGridView1.ColumnCount = 2;
+            this.dataGridView1.ColumnCount = 4;
             this.dataGridView1.Columns[0].Name = "";
             this.dataGridView1.Columns[1].Name = "";
             this.Text = this.Caption;
@@ -262,7 +262,7 @@ namespace SPCViews
                     try
                     {
                         string fileName = System.IO.Path.GetFileName(str);
-                        this.dataGridView1.Rows.Add(new string[] { "Delete", fileName });
+                        this.dataGridView1.Rows.Add(new string[] { "Delete", fileName, "", "Select" });
                     }
                     catch
                     {
