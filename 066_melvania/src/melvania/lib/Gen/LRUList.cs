@@ -45,13 +45,14 @@ namespace melvania.lib.Gen
         /// </summary>
         public object GetObject(ISelfCreator sc)
         {
+            int idx = m_objs.IndexOf(sc);
             m_objs.Remove(sc);
+            if (idx >= 0 && idx < cle)
+                cle--;  //entries after the removed one have shifted down by one
             m_objs.Add(sc);
             if (!sc.IsAlive)
             {
                 num++;
-                if (m_objs.Count == cle)
-                    cle--;  //no point in cleaning up an image that we use immediately
             }
             return sc.GetObject();
         }
