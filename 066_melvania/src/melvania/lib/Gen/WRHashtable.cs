@@ -33,14 +33,21 @@ namespace melvania.lib.Gen
         {
             if (sid == null || sid.Length == 0)
             {
-                // The counter is not synchronized, so tables built concurrently may receive the
-                // same sid. A duplicate sid makes Root.Add throw.
-                sid = "WRHT" + ms_uid++;
+                // The counter is advanced atomically, so tables built concurrently receive
+                // distinct sids. A duplicate sid makes Root.Add throw.
+                sid = "WRHT" + (System.Threading.Interlocked.Increment(ref ms_uid) - 1);
             }
             m_sid = sid;
 
             if (ms_theWRHT != null)
-                ms_theWRHT.Add(m_sid, this);
+            {
+                lock (ms_theWRHT.SyncRoot)
+                {
+                    // The lookup drops an entry whose table has been collected.
+                    ms_theWRHT.GetItem(m_sid);
+                    ms_theWRHT.Add(m_sid, this);
+                }
+            }
         }
 
         public override string ToString()
