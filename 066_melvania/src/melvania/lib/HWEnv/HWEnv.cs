@@ -253,6 +253,7 @@ namespace melvania.lib.HWEnv
 				{
 					_errorLog.Close();
 				}
+				_errorLog = null;
 				if( Directory.Exists( folder ) )
 				{
 					ErrorLogPath = Path.Combine(folder, "Error" + id + ".elog" );
@@ -377,7 +378,7 @@ namespace melvania.lib.HWEnv
 				{
 					// Once stopped, the result is frozen at the moment of Stop and does not follow
 					// the current time.
-					return m_left > TimeSpan.Zero;
+					return m_left <= TimeSpan.Zero;
 				}
 				bool retval;
 				DateTime currtime = DateTime.Now;
