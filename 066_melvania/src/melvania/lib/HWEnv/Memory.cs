@@ -190,8 +190,16 @@ namespace melvania.lib.HWEnv
 			//WS
 			System.Diagnostics.Process p;
 			p = System.Diagnostics.Process.GetCurrentProcess();
-            p.MinWorkingSet = (IntPtr)mi;
-            p.MaxWorkingSet = (IntPtr)ma;
+            if ((long)mi > p.MaxWorkingSet.ToInt64())
+            {
+                p.MaxWorkingSet = (IntPtr)ma;
+                p.MinWorkingSet = (IntPtr)mi;
+            }
+            else
+            {
+                p.MinWorkingSet = (IntPtr)mi;
+                p.MaxWorkingSet = (IntPtr)ma;
+            }
 			return System.Diagnostics.Process.GetCurrentProcess().WorkingSet64!=0;
 		}
 
