@@ -121,8 +121,8 @@ namespace melvania.lib.RSParm
 			System.Text.StringBuilder sb = new StringBuilder();
 			for (int l = al.Length, i = 0; i < l; i++)
 			{
-				// Output always joins with ',' even when the configured Separator differs.
-				if (i > 0) sb.Append(',');
+				// Output joins with the configured Separator so the text parses back.
+				if (i > 0) sb.Append(Separator);
 				sb.Append(base.StringFromValue(al.GetValue(i)));
 			}
 			return sb.ToString();
