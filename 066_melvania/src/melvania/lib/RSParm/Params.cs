@@ -296,8 +296,8 @@ public string
 GetString(string name,string val) {
 	if(name.IndexOf('/') >= 0) {
 		string[] names = name.Split(new char[]{'/'});
-		return ((IParams)((IVParams)(this)).GetSection(names[0]))
-				.GetString(names[1],val);
+		IVParams tvp = ((IVParams)(this)).GetSection(names[0]);
+		return tvp == null ? val : ((IParams)tvp).GetString(names[1],val);
 		}
 	object oval = Get(name);
 	if(oval == null)
