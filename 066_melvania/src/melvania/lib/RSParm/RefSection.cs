@@ -76,6 +76,10 @@ namespace melvania.lib.RSParm
 				XmlText xt = xd.CreateTextNode(guid.ToString("D"));
 				xpe.AppendChild(xt);
 			}
+			if (Role != VParams.SectionRole.Optional)
+			{
+				xpe.SetAttribute("role", Role.ToString());
+			}
 			return xpe;
 		}
 
