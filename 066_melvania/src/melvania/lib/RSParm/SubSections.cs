@@ -67,7 +67,10 @@ namespace melvania.lib.RSParm
 					// A bare name resolves only when exactly one section carries it; several
 					// indexed ones make it ambiguous.
 					if ((int)m_sectCount[name]==1) {
-						return (IVParams)m_sections[name];
+						if (m_sections.Contains(name)) return (IVParams)m_sections[name];
+						foreach (IVParams s in m_sections.Values)
+							if (name.Equals(s.Name)) return s;
+						return null;
 					} else throw new ApplicationException("Umbigous section identity: " + name);
 				}
 			}
@@ -135,6 +138,7 @@ namespace melvania.lib.RSParm
 				{
 					VParams sect = m_root.NewInstance(kkk);
 					sect.Add(pars);
+					NAdd(sect);
 				}
 				else
 				{
