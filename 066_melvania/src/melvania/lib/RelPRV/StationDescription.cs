@@ -82,11 +82,12 @@ namespace melvania.lib.RelPRV
                         }
                         else if (e is CBUSParameterDefinitionType)
                         {
-                            // Only the first CBUSParameterDefinitionType of the array is
-                            // registered; its values are taken from every entry of _cbps whose
-                            // Name matches, so _cbps must not be null when such an array is
+                            // Every CBUSParameterDefinitionType of the array is registered; the
+                            // values of each are taken from every entry of _cbps whose Name
+                            // matches, so _cbps must not be null when such an array is
                             // present.
-                            CBUSParameterDefinitionType cbs = e as CBUSParameterDefinitionType;
+                            foreach (CBUSParameterDefinitionType cbs in arr)
+                            {
                             string n = cbs.Name;
                             m_cbs.Add(n, cbs);
                             foreach (CBUS_ParameterType cbp in _cbps)
@@ -115,6 +116,7 @@ namespace melvania.lib.RelPRV
                                         }
                                     }
                                 }
+                            }
                             }
                         }
                         else if (e is AD0GN_ParametersType)
