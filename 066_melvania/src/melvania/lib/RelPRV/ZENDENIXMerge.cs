@@ -985,7 +985,7 @@ namespace melvania.lib.RelPRV
                 Zendenix.HardwareConfiguration = Cor.HardwareConfiguration;
                 return;
             }
-            if (Zendenix.HardwareConfiguration.CBUS_Configuration.Length == 0)
+            if (Zendenix.HardwareConfiguration.CBUS_Configuration == null || Zendenix.HardwareConfiguration.CBUS_Configuration.Length == 0)
             {
                 Zendenix.HardwareConfiguration.CBUS_Configuration = Cor.HardwareConfiguration.CBUS_Configuration;
                 return;
