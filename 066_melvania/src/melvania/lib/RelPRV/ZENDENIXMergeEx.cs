@@ -51,7 +51,7 @@ namespace melvania.lib.RelPRV
             moduleType = GetModule(source, str);
             for (int j = 0; j < prars.HardwareConfiguration.CBUS_Configuration.Length; j++)
             {
-                if (prars.HardwareConfiguration.CBUS_Configuration[j].MODULE_ID.ToString().StartsWith(str))
+                if (prars.HardwareConfiguration.CBUS_Configuration[j] != null && prars.HardwareConfiguration.CBUS_Configuration[j].MODULE_ID.ToString().StartsWith(str))
                 {
                     prars.HardwareConfiguration.CBUS_Configuration[j] = moduleType;
                     break;
