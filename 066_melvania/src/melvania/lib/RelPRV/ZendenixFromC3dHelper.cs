@@ -45,6 +45,7 @@ namespace melvania.lib.RelPRV
                     }
                     // A length running past the end is clamped to the bytes left in the file.
                     SLen = (int)Math.Min(SLen, fsz - fpos - 8);
+                    if (SLen + 8 <= 0) return false;
                     switch (SType)
                     {
                         case 0:
@@ -53,7 +54,7 @@ namespace melvania.lib.RelPRV
                                 break;
                             }
                     }
-                    // The next header follows the body; a negative length would move backward.
+                    // The next header follows the body; a length of -8 or lower gives false above.
                     fpos += SLen + 8; // block length + header length
                 }
                 return true;
