@@ -34,6 +34,8 @@ namespace melvania.lib.Winc
             // Create a timer with a 200ms interval.
             m_timer.Elapsed += new ElapsedEventHandler(TimerEventProcessor);
             m_timer.Interval = 200;
+            // Raise Elapsed on this control's UI thread.
+            m_timer.SynchronizingObject = this;
         }
         //定时读取数据
         private void TimerEventProcessor(Object myObject, ElapsedEventArgs myEventArgs)
