@@ -422,7 +422,7 @@ namespace melvania.lib.Winc
         private string NewVersionF() {
             double mn = (double)m_udMinor.Value * 10;
             return ((int)this.m_udMajor.Value).ToString() + '.' +
-                mn.ToString();
+                mn.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         }
 
@@ -478,7 +478,7 @@ namespace melvania.lib.Winc
             string[] files = this.GetAllProjectFiles(m_textSrc.Text);
             // Only the last segment of the source directory is passed on, so C:\src\prod gives
             // "prod". ChangeAssembly matches it against folder names in each project path.
-            string path = Path.GetFileName(m_textSrc.Text);
+            string path = Path.GetFileName(m_textSrc.Text.TrimEnd('\\', '/'));
             int nChanged = 0;
             this.m_progressBar.Maximum = files.Length;
             for (int i = 0; i < files.Length; i++) {
@@ -553,10 +553,10 @@ namespace melvania.lib.Winc
                 // MSBuild elements live in the root's default namespace, and lookups must use it
                 // or they find nothing.
                 string ns = root.NamespaceURI;
-                // The root's first child must be an element, normally the first PropertyGroup.
-                // Anything else throws InvalidCastException, which the catch reports as a failure
+                // The first PropertyGroup is used; without one, the root's first child must be an
+                // element. Anything else throws InvalidCastException, which the catch reports as a failure
                 // for this file.
-                XmlElement nd = (XmlElement)(root.FirstChild);
+                XmlElement nd = root["PropertyGroup", ns] ?? (XmlElement)(root.FirstChild);
                 XPathNavigator nav = nd.CreateNavigator();
                 if (nav.MoveToChild(sTag, ns)) {
                     nav.SetValue("v" + sVer);
