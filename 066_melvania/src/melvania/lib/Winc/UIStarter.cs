@@ -89,12 +89,16 @@ namespace melvania.lib.Winc {
                 this.m_operation();
             }
             finally {
-                if (this.m_epilogue != null) {
-                    // Both steps run even if op throws. The epilogue runs synchronously on the UI
-                    // thread before the controls are re-enabled.
-                    this.m_form.Invoke(this.m_epilogue);
+                try {
+                    if (this.m_epilogue != null) {
+                        // Both steps run even if op throws. The epilogue runs synchronously on the UI
+                        // thread before the controls are re-enabled.
+                        this.m_form.Invoke(this.m_epilogue);
+                    }
                 }
-                this.m_form.BeginInvoke(new FVV(this.EnableControls));
+                finally {
+                    this.m_form.BeginInvoke(new FVV(this.EnableControls));
+                }
             }
         }
     }
