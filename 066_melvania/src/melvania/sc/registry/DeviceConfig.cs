@@ -128,9 +128,9 @@ namespace melvania.sc.registry
             string fdir = fi.DirectoryName;
 
             string fn = Path.GetFileName(_srcFn);
-            // _srcFn is also its own base, so a relative path takes its folder twice; a rooted
-            // path is used as given.
-            string srcFn = Path.Combine(fdir, _srcFn);
+            // The source is taken from its own resolved folder and file name, so relative and
+            // rooted paths both name the same file.
+            string srcFn = Path.Combine(fdir, fn);
             string dstFn = Path.Combine(destDir, fn);
             if (!File.Exists(srcFn))
             {
