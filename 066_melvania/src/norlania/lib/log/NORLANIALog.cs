@@ -415,7 +415,7 @@ namespace norlania.lib.log
 	public class FormLogs
 	{
 		public TextWriter logInf = TextWriter.Null;
-		private TextWriter m_logErr = TextWriter.Null;
+		private TextWriter m_logErr = null;
 		public string logErrName;
 		public TextWriter logErr
 		{
