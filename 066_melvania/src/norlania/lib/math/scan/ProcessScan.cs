@@ -5,6 +5,7 @@ using norlania.sc.ScanLib;
 using norlania.sc.ScanDefines;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Globalization;
 namespace norlania.lib.math.scan
 {
 	[Serializable]
@@ -235,7 +236,7 @@ namespace norlania.lib.math.scan
 						conOut.WriteLine( "Too few arguments for RMin parameter" );
 						return false;
 					}
-					ok = double.TryParse( args[ start++ ], out RMin );
+					ok = double.TryParse( args[ start++ ].Replace( ',', '.' ), NumberStyles.Float, CultureInfo.InvariantCulture, out RMin );
 					if( !ok )
 					{
 						conOut.WriteLine( "Failed to parse RMin" );
@@ -246,7 +247,7 @@ namespace norlania.lib.math.scan
 						conOut.WriteLine( "Too few arguments for RMax parameter" );
 						return false;
 					}
-					ok = double.TryParse( args[ start++ ], out RMax );
+					ok = double.TryParse( args[ start++ ].Replace( ',', '.' ), NumberStyles.Float, CultureInfo.InvariantCulture, out RMax );
 					if( !ok )
 					{
 						conOut.WriteLine( "Failed to parse RMax" );
