@@ -488,13 +488,13 @@ namespace norlania.lib.math.scan
                     case "srcmarkers":
                         m_srcmarkers = restfull;
                         if (!string.IsNullOrEmpty(MrkExportParams.FileName))
-                            File.Copy(m_srcmarkers, MrkExportParams.FileName);
+                            File.Copy(m_srcmarkers, MrkExportParams.FileName, true);
                         return true;
                     case "markers":
                         if (MrkExportParams.FillFromString(path, rest))
                         {
                             if (!string.IsNullOrEmpty(MrkExportParams.FileName) && !string.IsNullOrEmpty(m_srcmarkers))
-                                File.Copy(m_srcmarkers, MrkExportParams.FileName);
+                                File.Copy(m_srcmarkers, MrkExportParams.FileName, true);
                             return true;
                         }
                         else
@@ -619,12 +619,13 @@ namespace norlania.lib.math.scan
         public bool FixedOrigin;
 
         /// <summary>
-        /// Format is "path::units", then optional ":E", ":S" and ":O" flags in that order.
+        /// Format is "path::units", then optional ":E", ":S" and ":O" flags in that order; the E
+        /// slot is left empty when a later flag follows without it.
         /// FillFromStrings reads them back by position.
         /// </summary>
         internal string GetString()
         {
-            return Path.GetFullPath(BaseMrkFile) +"::" + BaseMrkUnits + (ExpandBase ? ":E" : "") 
+            return Path.GetFullPath(BaseMrkFile) +"::" + BaseMrkUnits + (ExpandBase ? ":E" : (UseOnlySph || FixedOrigin ? ":" : "")) 
                 + (UseOnlySph ? ":S" : "") + (FixedOrigin?":O":"");
         }
 
