@@ -281,7 +281,7 @@ namespace norlania.lib.math.scan
 
 		/// <summary>
 		/// The vertical value is clamped before the horizontal limits are read. Those limits are
-		/// read from _ssd, so the uncorrected VDens is used for them here.
+		/// read from _ssd, so the corrected VDens is stored there first.
 		/// </summary>
 		public static bool CorrectDensityStatic([NotNull] ref ScanModeParams _ssd)
 		{
@@ -299,6 +299,8 @@ namespace norlania.lib.math.scan
 
 			GetVDensLimitsStatic(_ssd.ConfigData.PointsRate, out m1, out m2);
 			corr = UpdateDensToLimitStatic(m1, m2, ref newvres);
+			if (corr)
+				_ssd.VDens = newvres;
 			GetHDensLimitsStatic(_ssd, out m1, out m2);
 			corr = UpdateDensToLimitStatic( m1, m2, ref newhres) || corr;
 			if (corr)
