@@ -22,9 +22,10 @@ namespace norlania.lib.support
 
 		public bool Deliver( InfoMessage _msg )
 		{
+			string archive_file = null;
 			try
 			{
-				string archive_file = _msg.Texts[
+				archive_file = _msg.Texts[
 					InfoMessage.KEYARCHIVEFILENAME ];
 				
 				// Matches every file in the archive's folder with the archive's base name and an
@@ -40,7 +41,7 @@ namespace norlania.lib.support
 			catch( Exception e )
 			{
 				m_log.Warn( "Cannot copy archive" +
-					_msg.Texts[ InfoMessage.KEYARCHIVEFILENAME ] + " to dav " +
+					archive_file + " to dav " +
 					m_Path + " [" + e.Message + "]" );
 				// The first failure stops the loop, and parts sent before it stay uploaded.
 				return false;
