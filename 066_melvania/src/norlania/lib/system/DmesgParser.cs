@@ -9,7 +9,7 @@ namespace norlania.lib.system {
         // result of dmesg
         private static string Query(string q) {
             string res = string.Empty;
-            norlania.lib.RunApplication.StartCommand("dmesg", q, ref res);
+            norlania.lib.system.RunApplication.StartCommand("dmesg", q, ref res);
             return res;
         }
         
