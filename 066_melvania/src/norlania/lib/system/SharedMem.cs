@@ -39,7 +39,7 @@ namespace norlania.lib.system
                 {
                     m_sharedMemory = MemoryMappedFile.CreateOrOpen(name, sz);
                 }
-                m_writer=m_sharedMemory.CreateViewAccessor(0, SharedMemSz);
+                m_writer=m_sharedMemory.CreateViewAccessor(0, existing ? SharedMemSz : sz);
             }
 
         }
