@@ -33,6 +33,7 @@ namespace norlania.lib.system {
 				if (m_thread == null) {
 					m_thread = new Thread(RunFunc);
 					m_thread.Name = _name;
+					m_thread.IsBackground = true;
 					m_thread.Start();
 				}
 
