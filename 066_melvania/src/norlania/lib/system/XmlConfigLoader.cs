@@ -11,9 +11,11 @@ namespace norlania.lib.system {
         public static T Load(String fileName, Boolean createNew) {
             try {
                 XmlSerializer dsx = new XmlSerializer(typeof (T));
-                FileStream fs = new FileStream(fileName, FileMode.Open);
-                T cfg = (T) dsx.Deserialize(fs);
-                fs.Close();
+                T cfg;
+                using (FileStream fs = new FileStream(fileName, FileMode.Open)) {
+                    cfg = (T) dsx.Deserialize(fs);
+                    fs.Close();
+                }
                 cfg.OnLoaded();
 
                 cfg.SetFileName(fileName);
