@@ -171,15 +171,16 @@ namespace norlania.lib.wifi
                 if ( value == null ) value = "";
 
                 var lockTaken = false;
+                var lockedSSID = m_SelectedSSID;
                 try
                 {
-                    Monitor.Enter( m_SelectedSSID, ref lockTaken);
+                    Monitor.Enter( lockedSSID, ref lockTaken);
                     m_SelectedSSID = value;
                 }
                 finally
                 {
                     if ( lockTaken ) 
-                        Monitor.Exit( m_SelectedSSID );
+                        Monitor.Exit( lockedSSID );
                 }
             }
         }
@@ -242,6 +243,7 @@ namespace norlania.lib.wifi
                         else
                         {
                             Log.WriteLine( "autoConnect failed" );
+                            m_Interface = null;
                         }
 
                         // Assigned even on failure; _ssid is then null, which the setter stores as
