@@ -15,6 +15,7 @@ namespace norlania.valsato.gui
     {
         delegate void IdleDLG(List<String> ssids);
         private System.Timers.Timer m_timer = null;
+        private volatile bool m_closing = false;
         norlania.lib.wifi.SSID[] m_ssids;
         public System.Windows.Forms.ListBox PrefixedSSIDs
         {
@@ -209,7 +210,7 @@ namespace norlania.valsato.gui
                 if (lbAvailable.SelectedIndex < 0)
                 {
                     btAddAuto.Enabled = false;
-                    m_timer.Start();
+                    if (!m_closing) m_timer.Start();
                     return;
                 }
                 String ssid1 = lbAvailable.SelectedItem.ToString();
@@ -246,7 +247,7 @@ namespace norlania.valsato.gui
             {
                 m_log.WriteLine(ex.Message);
             }
-            m_timer.Start();
+            if (!m_closing) m_timer.Start();
         }
 
 
@@ -302,6 +303,7 @@ namespace norlania.valsato.gui
         private void SSIDEditor_FormClosing(object sender, FormClosingEventArgs e)
         {
             // This stops further ticks from touching the form once it is closing.
+            m_closing = true;
             m_timer.Stop();
        }
         private void lbAvailable_MouseDoubleClick(object sender, MouseEventArgs e)
