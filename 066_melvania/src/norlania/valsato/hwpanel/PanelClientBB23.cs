@@ -434,6 +434,7 @@ namespace norlania.valsato.hwpanel
                 {
                     error_counter--;
                     LogError("throwButtons/led control error: " + ex.Message);
+                    Thread.Sleep(3 * 1000);
                 }
             }
         }
@@ -691,6 +692,7 @@ namespace norlania.valsato.hwpanel
                     ThreadStart ts = new ThreadStart(BeepNoMedia);
                     hasMedia = false;
                     m_beepTh = new Thread(ts);
+                    m_beepTh.IsBackground = true;
                     m_beepTh.Start();
                 }
                 SetLed2Red(1, 0);
