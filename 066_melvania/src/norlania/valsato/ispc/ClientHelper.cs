@@ -515,8 +515,9 @@ namespace norlania.valsato.ispc
 
         public static string AutoConnectSSID()
         {
-            // SSIDS is null when no Wi-Fi subsections are stored, or before any sync, and the loop
-            // then throws. The first entry marked Auto wins, and an empty string means none.
+            // SSIDS is null when no Wi-Fi subsections are stored, or before any sync, and an empty
+            // string is then returned. The first entry marked Auto wins, and an empty string means none.
+            if (SSIDS == null) return "";
             foreach (var _entry in SSIDS)
             {
                 if (_entry.Auto)
@@ -751,13 +752,13 @@ namespace norlania.valsato.ispc
 
         /// <summary>
         /// The stack is binary encoding over the one shared transport element. The base class's
-        /// encoder and quota settings are left out of the stack, so only MaxMessageSize on this
-        /// class takes effect.
+        /// encoder is left out of the stack; its reader quotas are copied to the binary encoder.
         /// </summary>
         public override BindingElementCollection CreateBindingElements()
         {
             // return message encoding plus http transport
-            BindingElement be1 = new BinaryMessageEncodingBindingElement();
+            BinaryMessageEncodingBindingElement be1 = new BinaryMessageEncodingBindingElement();
+            ReaderQuotas.CopyTo(be1.ReaderQuotas);
             return new BindingElementCollection(new BindingElement[] { be1, transport });
         }
     }
