@@ -237,9 +237,10 @@ namespace norlania.valsato.media
             try
             {
                 string drive = GetC3DDrive();
+                saveDI = new DriveInfo( drive );
                 if( saveDI != null && saveDI.IsReady )
                 {
-                    return saveDI.TotalFreeSpace;
+                    return saveDI.TotalSize;
                 }
                 else
                 {
@@ -429,7 +430,7 @@ namespace norlania.valsato.media
             }
             try
             {
-                LogX.WriteLine( "Setting Application directory {0}", _path );
+                LogError( string.Format( "Setting Application directory {0}", _path ) );
                 if(!Directory.Exists( _path ))
                 {
                     Directory.CreateDirectory( _path );
@@ -440,7 +441,7 @@ namespace norlania.valsato.media
             }
             catch(Exception x)
             {
-                LogX.WriteLine( "Failed to create application folder: {0}", x );
+                LogError( string.Format( "Failed to create application folder: {0}", x ) );
             }
         }
 
@@ -742,7 +743,7 @@ namespace norlania.valsato.media
                 GetRemovableDriveX();
                 if( saveDI != null && saveDI.IsReady )
                 {
-                    return saveDI.TotalFreeSpace;
+                    return saveDI.TotalSize;
                 }
                 else
                 {
