@@ -109,7 +109,7 @@ public class BitWStream
 		{
 			// This field straddles two words. Its high -sh bits close this word; after sh += 32,
 			// the shift on the last line keeps only its low bits.
-			last |= val >> -sh;
+			if( sh > -32)	last |= ( int)(( uint)val >> -sh);
 			fixed( byte* bp = buf)
 			{
 				*( int*)(bp+ptr) = last;
