@@ -100,9 +100,9 @@ public class Val2ColorBase: IVal2Color
 	Color Interp (double val)
 	{
 		double x = val - min_val;
-		byte r = ( byte)( min_col.R + ( byte)( x * m_kR + .5));
-		byte g = ( byte)( min_col.G + ( byte)( x * m_kG + .5));
-		byte b = ( byte)( min_col.B + ( byte)( x * m_kB + .5));
+		byte r = ( byte)( min_col.R + x * m_kR + .5);
+		byte g = ( byte)( min_col.G + x * m_kG + .5);
+		byte b = ( byte)( min_col.B + x * m_kB + .5);
 		// Alpha always comes from max_col.
 		return Color.FromArgb( ( int)max_col.A, r, g, b);
 	}
