@@ -83,9 +83,9 @@ public class HelpDistDist
 		// and _N must be at least 2.
 		double _MaxX = _pts[ _N-1, 0] - _pts[0, 0];
 		
-		// The knot count is the range divided by _LS, rounded, plus one. For example, a range of
+		// The knot count is the range divided by _LS, rounded, plus one, and at least two. For example, a range of
 		// 2.5e6 with _LS 1e6 gives 4 knots.
-		int NSpl = (int)( ( _MaxX) / _LS + .5) + 1;
+		int NSpl = Math.Max( 2, (int)( ( _MaxX) / _LS + .5) + 1);
 
 		int[]		Indx = new int[ NSpl];
 		double[,]	S = new double[ NSpl, 3];		// Spline
