@@ -519,8 +519,8 @@ namespace melvania.lib.RSParm
                 // create ref section
                 RefSection refs = new RefSection();
                 refs.FromXml(cxe);
-                // Hashtable.Add throws on a second REF with the same name in one section.
-                m_refs.Add(refs.Name, refs);
+                // A REF whose name is already present replaces the earlier one.
+                m_refs[refs.Name] = refs;
                 continue;
             }
             if (cxe.LocalName.Equals(CXmlSectName))
@@ -861,10 +861,9 @@ namespace melvania.lib.RSParm
       vpi=(VParams)vpr;
      }
 
-     // This branch is taken only when every segment except the last already exists below this
-     // node. In that case prm is added to the deepest existing section and the last segment is
-     // never created.
-     if( i== sections.Length-1 && vpi != this)
+     // This branch is taken only when every segment already exists below this node. In that
+     // case prm is added to the deepest existing section.
+     if( i== sections.Length && vpi != this)
      {
       vpi.Add(prm);
       return;
@@ -907,7 +906,7 @@ namespace melvania.lib.RSParm
             string[] sections = path.Split(cPathDelim.ToCharArray());
             int i = 0;
             IVParams vpr;
-            while (i < sections.Length)
+            while (i < sections.Length - 1)
             {
                 vpr = vpi.SubSections[sections[i]];
                 if (vpr == null)
@@ -977,7 +976,7 @@ namespace melvania.lib.RSParm
          IVParams vpr = GetSection(_name, true);
          if( vpr != null) return vpr;
      
-         NAdd( _name, NewInstance(_name));
+         NAdd( _name, NewInstance(_name.Substring(_name.LastIndexOf(cPathDelim) + 1)));
 
          return GetSection(_name, false);
         }
