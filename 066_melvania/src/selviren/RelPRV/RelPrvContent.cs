@@ -841,7 +841,7 @@ namespace melvania.lib.RelPRV {
       //  - у них одинаковые ключи !!! Поэтому можно не дублировать информацию от схемы. Скорее всего в будущем это неверно.
 
       ScannerIdentification ident = ScannerIdentification();
-      if (ident.DeflectionSystem == DEFLECTIONSYSTEM.SPHERICAL || ident.DeflectionSystem == DEFLECTIONSYSTEM.OEMDeflectionA) {
+      if (ident != null && (ident.DeflectionSystem == DEFLECTIONSYSTEM.SPHERICAL || ident.DeflectionSystem == DEFLECTIONSYSTEM.OEMDeflectionA)) {
         SphericalDeflectionSystemType[] spdefarr = m_content.Corrections.SphericalDeflectionSystemGroup;
         // Only the first spherical group is pushed; the return at the end of the loop body leaves
         // after one pass, and the fixed setter is made only when no spherical system is present.
@@ -989,10 +989,10 @@ namespace melvania.lib.RelPRV {
       string ss = tilt.TCorr;
       double[] doubar = null;
       if (ss != null) {
-        string[] dat = ss.Split(new char[] { ' ' });
+        string[] dat = ss.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         doubar = new double[dat.Length];
         for (int i = 0; i < doubar.Length; i++) {
-          doubar[i] = double.Parse(dat[i]);
+          doubar[i] = InvDouble.Parse(dat[i]);
         }
       }
       irc.SetTiltData(tilt.CoeffX, tilt.CoeffY, tilt.AngleX, tilt.AngleY, tilt.Delay, doubar);
