@@ -27,7 +27,8 @@ namespace zendenix.verify
 		public void RaiseVfyEvent (XmlNode xn, int level, string msg)
 		{
 			VfyEventArgs va = new zendenix.verify.VfyEventArgs (level, msg);
-			VfyEvent (xn, va);
+			if (VfyEvent != null)
+				VfyEvent (xn, va);
 		}			
 	}	
 	
@@ -72,45 +73,45 @@ namespace zendenix.verify
 			ArrayList al = new ArrayList();
 			zendenix = dst;
 			doc = _doc;
-			if (xmladdbranch (doc.FirstChild, sAmp, upd))
+			if (xmladdbranch (doc.DocumentElement, sAmp, upd))
 				al.Add (sAmp);
-			if (xmladdbranch (doc.FirstChild, sCam, upd))
+			if (xmladdbranch (doc.DocumentElement, sCam, upd))
 				al.Add (sCam);
-			if (xmladdbranch (doc.FirstChild, sMarkerData, upd))
+			if (xmladdbranch (doc.DocumentElement, sMarkerData, upd))
 				al.Add (sMarkerData);
-			if (xmladdbranch (doc.FirstChild, sPhase, upd))
+			if (xmladdbranch (doc.DocumentElement, sPhase, upd))
 				al.Add (sPhase);
-			if (xmladdbranch (doc.FirstChild, sSpherical, upd))
+			if (xmladdbranch (doc.DocumentElement, sSpherical, upd))
 				al.Add (sSpherical);
 			// The motor parameter branches always have their attributes merged, whatever upd is.
-			if (xmlchangeattr (doc.FirstChild, sDeflSys0))
+			if (xmlchangeattr (doc.DocumentElement, sDeflSys0))
 				al.Add (sDeflSys0);
-			if (xmlchangeattr (doc.FirstChild, sDeflSys))
+			if (xmlchangeattr (doc.DocumentElement, sDeflSys))
 				al.Add (sDeflSys);
 			// These branches are merged only when bMaint is set.
 			if (bMaint)
 			{
-				if (xmladdbranch (doc.FirstChild, sDistAmpl, upd))
+				if (xmladdbranch (doc.DocumentElement, sDistAmpl, upd))
 					al.Add (sDistAmpl);
-				if (xmladdbranch (doc.FirstChild, sDistDist, upd))
+				if (xmladdbranch (doc.DocumentElement, sDistDist, upd))
 					al.Add (sDistDist);
-				if (xmladdbranch (doc.FirstChild, sGain, upd))
+				if (xmladdbranch (doc.DocumentElement, sGain, upd))
 					al.Add (sGain);
-				if (xmladdbranch (doc.FirstChild, sTempBoard, upd))
+				if (xmladdbranch (doc.DocumentElement, sTempBoard, upd))
 					al.Add (sTempBoard);
-				if (xmladdbranch (doc.FirstChild, sTempLaser, upd))
+				if (xmladdbranch (doc.DocumentElement, sTempLaser, upd))
 					al.Add (sTempLaser);
-				if (xmladdbranch (doc.FirstChild, sTempRec, upd))
+				if (xmladdbranch (doc.DocumentElement, sTempRec, upd))
 					al.Add (sTempRec);
-				if (xmladdbranch (doc.FirstChild, sHV, upd))
+				if (xmladdbranch (doc.DocumentElement, sHV, upd))
 					al.Add (sHV);
 				if (upd) {
 					// In update mode the CBUS data is searched under a different node name, but it
 					// is reported under sCBUS.
-					if (xmladdbranch (doc.FirstChild, "hwc:CBUSParameter", upd))
+					if (xmladdbranch (doc.DocumentElement, "hwc:CBUSParameter", upd))
 						al.Add (sCBUS);
 				}
-				else if (xmladdbranch (doc.FirstChild, sCBUS, upd))
+				else if (xmladdbranch (doc.DocumentElement, sCBUS, upd))
 					al.Add (sCBUS);
 			}
 			return al;
@@ -257,7 +258,7 @@ namespace zendenix.verify
 							{		//устанавливаем, если не пустая 
 								// An empty source node whose attributes equal those already
 								// present changes nothing and is reported as no change.
-								if (xn.ChildNodes.Count==0 && SameAttributes (u, xn))
+								if (xn.ChildNodes.Count==0 && SameAttributes (node, xn))
 									return null;
 								else
 									return u.ParentNode.ReplaceChild (zendenix.ImportNode (xn, true), node);
