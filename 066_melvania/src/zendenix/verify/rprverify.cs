@@ -906,11 +906,15 @@ public class rprverify : rprverifyDeflection {
             }
             XmlNode comon = (XmlNode)m_commpart[omkey];
             XmlNode conv = (XmlNode)en.Value;
-            bool errx;
+            bool errx, bad;
             int initwindow = intattrvalue(comon, "WindowLength", out errx, numtype.POSITIVE);
+            bad = errx;
             int convtimes = intattrvalue(conv, "NPeriods", out errx, numtype.POSITIVE);
+            bad |= errx;
             int synt_div = intattrvalue(comon, "RefDividerA", out errx, numtype.POSITIVE);
+            bad |= errx;
             int synt_divs = intattrvalue(comon, "FSyntDivider", out errx, numtype.POSITIVE);
+            bad |= errx;
             double freqdev = doubleattrvalue((XmlNode)m_freqtype_opmodet[omkey], "Value", out errx, false);
             string hfkey = omkey.Substring(omkey.IndexOf(';')+1);
             if (!hfopt.Contains(hfkey)) {
@@ -919,8 +923,14 @@ public class rprverify : rprverifyDeflection {
             else {
                 hfdev = (XmlNode)hfopt[hfkey];
                 int synt_mulS = intattrvalue(hfdev, "MultiplierS", out errx, numtype.POSITIVE);
+                bad |= errx;
                 int synt_mulH = intattrvalue(hfdev, "MultiplierH", out errx, numtype.POSITIVE);
-                int output_div = intattrvalue(hfdev, "DivK", out errx, numtype.POSITIVE);
+                bad |= errx;
+                int output_div = 1;
+                if (hfdev.Attributes["DivK"] != null) {
+                    output_div = intattrvalue(hfdev, "DivK", out errx, numtype.POSITIVE);
+                    bad |= errx;
+                }
                 // Expected frequency = crystal*MultiplierS/(RefDividerA*FSyntDivider*DivK), e.g.
                 // 100*40/(10*2*1) = 200.
                 double freqcalc = fcrystal*synt_mulS/((double)(synt_div*synt_divs*output_div));
@@ -934,7 +944,7 @@ public class rprverify : rprverifyDeflection {
                     m_verrors.RaiseVfyEvent(conv, eventcode.ERROR, "Too big Abs(Freq.Value – FCr * SMult / (RDA * FDiv * K)): "+frdif+" for "+omkey);
                 // Both sides use integer division, so fractional parts are dropped before they are
                 // compared.
-                if (convtimes/initwindow != (synt_mulS-synt_mulH)/(synt_div*synt_divs*output_div)) {
+                if (!bad && convtimes/initwindow != (synt_mulS-synt_mulH)/(synt_div*synt_divs*output_div)) {
                     m_verrors.RaiseVfyEvent(m_topnodest["hwc:HardwareSettings"] as XmlNode, eventcode.ERROR, "NP / WL != (SMult - HMult) / (RDA * FDiv * K) for:"+hfkey);
                 }
             }
@@ -1113,13 +1123,13 @@ public class rprverify : rprverifyDeflection {
                             if (m_convmode!="C4"
                                 && m_convmode!="C5"
                                 && m_convmode!="C7"
-                                && Boolean.Parse(lhfd.Attributes["Active"].Value)) {
+                                && boolattrvalue(lhfd, "Active", out bad)) {
                                 m_verrors.RaiseVfyEvent(lhfd, eventcode.FATAL, "Wrong ID: "+id+" for mode:"+m_convmode);
                             }
                             hash_freq_opmodes(lhfd, m_convdevh2);
                         }
                         else if (id==3) {
-                            if (m_convmode != "C7" && Boolean.Parse(lhfd.Attributes["Active"].Value)) {
+                            if (m_convmode != "C7" && boolattrvalue(lhfd, "Active", out bad)) {
                                 m_verrors.RaiseVfyEvent(lhfd, eventcode.FATAL, "Wrong ID: "+id+" for mode:"+m_convmode);
                             }
                             hash_freq_opmodes(lhfd, m_convdevh3);
