@@ -85,8 +85,18 @@ namespace zendenix.verify
             else
             {
                 // Enum.Parse throws on a value that is not an ZENDENIXClassTypes name; that exception
-                // is not caught here.
-                rprc = (ZENDENIXClassTypes)Enum.Parse(typeof(ZENDENIXClassTypes), nodeprc.Value);
+                // is reported through the handler.
+                try
+                {
+                    rprc = (ZENDENIXClassTypes)Enum.Parse(typeof(ZENDENIXClassTypes), nodeprc.Value);
+                }
+                catch (Exception)
+                {
+                    vfyerror verr = new vfyerror();
+                    verr.VfyEvent += new vfyerror.VfyEventHandler(vfyhandler);
+                    verr.RaiseVfyEvent(nodeprc, eventcode.FATAL, "ZENDENIXClass value is not valid: " + nodeprc.Value);
+                    return;
+                }
             }
             switch (rprc)
             {
