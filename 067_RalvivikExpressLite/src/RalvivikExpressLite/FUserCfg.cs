@@ -25,9 +25,16 @@ namespace RalvivikExpressLite
             {
                 this.m_listBox.Items.Add(str);
             }
-            // Re-evaluates the Create button each time the message queue empties, so it follows
-            // every keystroke.
-            Application.Idle += IdleHandlerFun;
+        }
+
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            // While shown, the Create button is re-evaluated each time the message queue empties,
+            // so it follows every keystroke; a closed (hidden) dialog is let go by the static event.
+            Application.Idle -= IdleHandlerFun;
+            if (this.Visible)
+                Application.Idle += IdleHandlerFun;
+            base.OnVisibleChanged(e);
         }
 
         private void IdleHandlerFun(object source, EventArgs e)
@@ -162,6 +169,7 @@ namespace RalvivikExpressLite
 
         protected override void Dispose(bool disposing)
         {
+            Application.Idle -= IdleHandlerFun;
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();
