@@ -213,9 +213,10 @@ namespace RalvivikExpressLite
     ///////////////////////////////////////////////////
     public bool Stopped(bool clear)
     {
+      bool wasCanceled = Canceled;
       if (clear)
         Canceled = false;
-      if (!clear)
+      if (wasCanceled)
         throw new UserBreakException("Processing aborted");
       return false;
 
@@ -272,18 +273,21 @@ namespace RalvivikExpressLite
     //////////////////////////////////////////////////////////////////////
     public void DoProcessing1()
     {
-      // The finally block always clears the thread reference, releases anyone in Wait and restores
-      // the cursor, whichever way DoProcessing exits.
+      // The finally block clears the thread reference, releases anyone in Wait and restores the
+      // cursor, whichever way DoProcessing exits, unless a newer run already holds the reference.
       try
       {
         DoProcessing();
       }
       finally
       {
-        m_thread = null;
-        proc_ready.Set();
+        if (m_thread == null || m_thread == Thread.CurrentThread)
+        {
+          m_thread = null;
+          proc_ready.Set();
 
-        m_form.BeginInvoke(new MethodInvoker(ResetCursor));
+          m_form.BeginInvoke(new MethodInvoker(ResetCursor));
+        }
       }
     }
     public void Wait()
@@ -397,8 +401,11 @@ namespace RalvivikExpressLite
             // is left as it is.
             File.Delete(m_ctl.ScanFileName);
             LogWin.Default.LogEx.WriteLine("Scan discarded");
-            m_logWin.StopCompute();
-            m_form.Cursor = sv;
+            m_form.Invoke(new MethodInvoker(delegate
+            {
+              m_logWin.StopCompute();
+              m_form.Cursor = sv;
+            }));
             m_thread = null;
             return;
           }
