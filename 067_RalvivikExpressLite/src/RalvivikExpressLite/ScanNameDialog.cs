@@ -363,6 +363,7 @@ namespace RalvivikExpressLite
             this.m_cbType.Size = new System.Drawing.Size(76, 21);
             this.m_cbType.TabIndex = 16;
             this.m_cbType.SelectedIndexChanged += new System.EventHandler(this.m_cbType_SelectedIndexChanged);
+            this.m_cbType.TextChanged += new System.EventHandler(this.m_cbType_SelectedIndexChanged);
             // 
             // m_btnUpdate
             // 
