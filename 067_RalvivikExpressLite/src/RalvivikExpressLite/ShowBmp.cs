@@ -31,6 +31,14 @@ namespace RalvivikExpressLite
 
         public void PRefresh()
         {
+            // Refresh must run on the UI thread. From a worker thread the whole call is marshalled
+            // with Invoke before the lock is taken, and Invoke waits until the refresh completes.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(this.PRefresh));
+                return;
+            }
+
             // The close handler and Dispose take this same lock, so the field cannot be nulled
             // between this null check and the refresh.
             lock (_lock)
@@ -38,12 +46,7 @@ namespace RalvivikExpressLite
                 if (this.pictureBox1 == null || this.pictureBox1.IsDisposed)
                     return;
 
-                // Refresh must run on the UI thread. From a worker thread it is marshalled with
-                // Invoke, which waits until the refresh completes.
-                if (this.InvokeRequired)
-                    this.Invoke(new Action(this.pictureBox1.Refresh));
-                else
-                    this.pictureBox1.Refresh();
+                this.pictureBox1.Refresh();
             }
         }
 
