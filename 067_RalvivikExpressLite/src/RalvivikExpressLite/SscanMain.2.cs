@@ -304,7 +304,8 @@ namespace RalvivikExpressLite
                 // "LastUsedConfigurations", key "Current". A stored name that no longer exists
                 // falls back to the configuration named in the PRV content.
                 IVParams LUdCfgs = ScanPrefParams.GetSection("LastUsedConfigurations", false);
-                LUdCfgs = LUdCfgs.GetSection(m_scanner.Id, true);
+                if (LUdCfgs != null)
+                    LUdCfgs = LUdCfgs.GetSection(m_scanner.Id, true);
                 if (LUdCfgs != null)
                 {
                     cfgname = LUdCfgs.GetString("Current");
@@ -768,7 +769,8 @@ namespace RalvivikExpressLite
                 if (i is System.IO.DirectoryInfo)              // if it's a directory, recursively call this method
                 {
                     System.IO.DirectoryInfo subDir = (System.IO.DirectoryInfo)i;
-                    ProcessAllFiles(subDir.GetFileSystemInfos(@"*.c3d"), SearchString);
+                    ProcessAllFiles(subDir.GetFiles(@"*.c3d"), SearchString);
+                    ProcessAllFiles(subDir.GetDirectories(), SearchString);
                 }
                 else if (i is System.IO.FileInfo)             // it's a file, process it
                 {
@@ -862,14 +864,19 @@ namespace RalvivikExpressLite
                         return true;
                     }
                     // GetDirectoryName splits off the folder, and the file part may hold wildcards
-                    // for GetFileSystemInfos. A folder that does not exist throws, which ends in
-                    // the catch below.
+                    // for GetFileSystemInfos. A pattern with wildcards also takes in every
+                    // subfolder. A folder that does not exist throws, which ends in the catch below.
                     string path = System.IO.Path.GetDirectoryName(first_param);
+                    if (string.IsNullOrEmpty(path))
+                        path = ".";
                     string filename = System.IO.Path.GetFileName(first_param);
                     System.IO.DirectoryInfo DInfo = new System.IO.DirectoryInfo(path);
-                    System.IO.FileSystemInfo[] FSInfo = DInfo.GetFileSystemInfos(filename);
+                    bool wild = filename.IndexOfAny(new char[] { '*', '?' }) >= 0;
+                    System.IO.FileSystemInfo[] FSInfo = wild ? DInfo.GetFiles(filename) : DInfo.GetFileSystemInfos(filename);
 
                     ProcessAllFiles(FSInfo, first_param);
+                    if (wild)
+                        ProcessAllFiles(DInfo.GetDirectories(), first_param);
                     m_close_on_exit = true;
                 }
                 return true;
