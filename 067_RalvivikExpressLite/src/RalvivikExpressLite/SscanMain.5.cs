@@ -255,7 +255,7 @@ namespace RalvivikExpressLite
 				{
 					if (melvania.sc.RalvivikBridge.ScannerEnv.PrvContent == null)
 					{
-						m_LogUC.LogEx.WriteLine("Failed to load ZENDENIX file in Emulation Modde: {0}", melvania.sc.RalvivikBridge.ScannerEnv.PrvContent.ZENDENIXFileName);
+						m_LogUC.LogEx.WriteLine("Failed to load ZENDENIX file in Emulation Modde");
 						return false;
 					}
 				}
