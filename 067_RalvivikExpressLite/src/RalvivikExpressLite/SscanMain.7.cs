@@ -137,11 +137,9 @@ namespace RalvivikExpressLite
 
             
             var scanner = ScannerHelper.CreateScanner(AutoConnect);
-            // Preferences and the preference structure are loaded before the null check. The
-            // structure is only filled when m_scanner is already non-null, which may be a scanner
-            // from an earlier session.
+            // Preferences are loaded before the null check. The structure is filled once the new
+            // scanner has been assigned to m_scanner.
             ScanPrefParams = ScannerHelper.LoadPrefs(m_LogUC.Log);
-            CreateScanPreferencesStructure();
             if (scanner == null)
             {
                 MsgErr.Err(55, this, string.Format("Operations for scanner {0} disabled", ScannerEnv.PrvContent.ScannerIdentification().ScannerLabel), "Init Error", MessageBoxButtons.OK);
@@ -149,6 +147,7 @@ namespace RalvivikExpressLite
             }
             scanner.ProgressEvt = m_progressh;
             m_scanner = scanner;
+            CreateScanPreferencesStructure();
 
             m_OutFilenameManager.Update(new OFManagerSource(m_ScanPreferencesData));
 			m_plugMan.Update(ScanPrefParams);
@@ -276,6 +275,8 @@ namespace RalvivikExpressLite
 		private void CSet(Object _calType)
 		{
 			CalibSetType calType = (CalibSetType)_calType;
+			try
+			{
 
 
 			string dir = SelectScanFolder(m_OutFilenameManager.WorkDirectory);
@@ -304,6 +305,8 @@ namespace RalvivikExpressLite
 			// below (e.g. 20/40) are not forced equal.
 			bool saveEt = sp.ucViParams1.EqDensity;
 			sp.ucViParams1.EqDensity = false;
+			try
+			{
 			string[] CL = Inst.ConfigHelper.GetConfigList();
 
 
@@ -360,11 +363,19 @@ namespace RalvivikExpressLite
 				}
 			}
 
-			// Restores the user's settings in the reverse order they were saved. If a scan throws,
-			// this is skipped.
+			}
+			finally
+			{
+			// Restores the user's settings in the reverse order they were saved, even if a scan
+			// throws.
 			sp.ucViParams1.EqDensity = saveEt;
 			sp.ucViParams1.SetUserDensity(hd, vd);
-
+			}
+			}
+			catch (Exception ex)
+			{
+				LogWin.TraceError(ex);
+			}
 		}
 
 		/// <summary>
