@@ -165,9 +165,10 @@ namespace SLBridge
             bool detectedTypeId_ok = st.Probe(ref detectedTypeId);
             if (!detectedTypeId_ok) 
             {
-                // A station that does not answer returns before AddRow, so it never reaches the
-                // result list.
+                // A station that does not answer is recorded as NotFound and skips the remaining
+                // checks.
                 row.DiagResult = CBUSDiagResult.NotFound;
+                AddRow(row);
                 return;
             } 
             row.CBUSTypeFound  = (CBUS_ID)detectedTypeId;
