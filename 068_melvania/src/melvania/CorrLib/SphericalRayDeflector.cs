@@ -130,6 +130,8 @@ namespace melvania.CorrLib
 				VRay[i, 4] = Dir.Y;
 				VRay[i, 5] = Dir.Z;
 			}
+			for (int k = 0; k < 6; k++)
+				VRay[65536, k] = VRay[0, k];
 		}
 		/// <summary>
 		/// Turns the physical mirror parameters into vectors. The angle parameters are in arc
@@ -651,6 +653,7 @@ namespace melvania.CorrLib
 			res.Fourier[12] -= med;
 			res.Fourier[22] -= med;
 			res.Fourier[16] += med;
+			res.InitAngles();
 			return res;
 		}
 
