@@ -131,8 +131,8 @@ namespace melvania.DxExport
                         if (m_color == 1)
                         {
                             double a = m_colbuf[m] / 255.0;
-                            // Intensity is squared and then scaled to the range 0 to 20000.
-                            pts[ptr].A = (int)((double)(a * a) * 20000);
+                            // Intensity is squared and then scaled to the range 0 to 20000<<16.
+                            pts[ptr].A = (int)((double)(a * a) * 20000 * 65536);
                         }
                         else
                             pts[ptr].SetRGB(m_colbuf[m * m_color], m_colbuf[m * m_color + 1], m_colbuf[m * m_color + 2]);
@@ -180,7 +180,7 @@ namespace melvania.DxExport
 		/// </summary>
 		private static double RGBVal(int rgb)
 		{
-			return ((rgb)&0xFF)*0.11 + ((rgb)>>8&0xFF)*0.3 + ((rgb)>>16)*0.59;
+			return ((rgb)&0xFF)*0.11 + ((rgb)>>8&0xFF)*0.59 + ((rgb)>>16)*0.3;
 		}
 
 
