@@ -974,6 +974,7 @@ namespace melvania.DxExport
 				int H=ins.Read(BitSum);
 				int mask1=(1<<BitSum)-1;
 				H&=mask1;
+				int rgb=H;
 
 				if (format!=5)
 				{
@@ -989,9 +990,9 @@ namespace melvania.DxExport
 				short R,G,B;
 				if (pld.HasRGB)
 				{
-					R=(short)(((H & 0x7C00)>>10)*8+4);
-					G=(short)(((H & 0x03E0)>>5)*8+4);
-					B=(short)(((H & 0x001F))*8+4);
+					R=(short)(((rgb & 0x7C00)>>10)*8+4);
+					G=(short)(((rgb & 0x03E0)>>5)*8+4);
+					B=(short)(((rgb & 0x001F))*8+4);
 				}else
 				{
 					H-=mincol;
