@@ -241,9 +241,9 @@ namespace melvania.DxExport
 			tw.Write(' ');
 			// VX writes colour as a float in 0..1 rather than a byte; A = 10000 gives 0.5.
 			float i = Math.Min(1f, pA.A/20000f);
-			// This uses the current culture, unlike the coordinates, so the decimal separator can
-			// vary by machine.
-			string s = i.ToString();
+			// This uses the invariant culture, like the coordinates, so the decimal separator is
+			// the same on every machine.
+			string s = i.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			tw.Write(s);
 			tw.Write(' ');
 			tw.Write(s);
