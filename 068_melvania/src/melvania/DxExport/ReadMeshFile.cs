@@ -46,13 +46,14 @@ namespace melvania.DxExport
 
         /// <summary>
         /// Input is a list of index strips separated by negatives; each strip of n indices yields
-        /// n-2 triangles, so NTr is NF minus three per separator.
+        /// n-2 triangles, so NTr is NF minus three per separator and minus two for an unterminated last strip.
         /// </summary>
         public static void ConvertIVtoTriangles(int NF, MemI F, out int NTr, out MemIF fs)
         {
             NTr = NF;
             int i; 
             for (i = 0; i < NF; i++) if (F[i] < 0) NTr -= 3;
+            if (NF > 0 && F[NF - 1] >= 0) NTr -= 2;
             if (NTr < 0) NTr = 0;
 
             fs = new MemIF(NTr);
@@ -72,8 +73,8 @@ namespace melvania.DxExport
                     fs[j++] = tr;
                     // Fan from vi0: the next triangle shares vi0 and the last vertex.
                     vi1 = vi2;
-                    vi2 = F[i++];
                     if (i >= NF) break; 
+                    vi2 = F[i++];
                 }
             }
             SortFaces(NTr, fs);
