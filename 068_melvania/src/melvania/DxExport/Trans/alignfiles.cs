@@ -108,7 +108,7 @@ namespace melvania.DxExport.Trans {
 							if(H0.ContainsKey(s))
 							    A.AddPair(ref ((TMarker)H0[s]).Global, ref ((TMarker)H1[s]).Global,
 							       ((TMarker)H0[s]).W * ((TMarker)H1[s]).W);
-							fEmpty = true;
+							if(H0.ContainsKey(s)) fEmpty = true;
 						}
 					}
 					if(fEmpty) {
