@@ -358,6 +358,7 @@ namespace melvania.DxExport
 				ChkPt(ref pt);
 				AddPoint(pt);
 				}
+			bw.Close();
 			}
 		private void InitFromXYA(string fn)
 			{
@@ -625,7 +626,7 @@ namespace melvania.DxExport
 						x = MyMath.Round(d * MyMath.Cos32(fi) * costh);
 						y = MyMath.Round(d * MyMath.Sin32(th));
 						z = MyMath.Round(d * MyMath.Sin32(fi) * costh);
-						a = MyMath.Round(a * a / 0.8192);
+						a = MyMath.Round(Math.Min((double)a * a / 0.8192, int.MaxValue));
 						}
 					else
 						{
@@ -651,7 +652,7 @@ namespace melvania.DxExport
 							a = (int)MyMath.FUnpack15bit(a);
 							break;
 						case 6:
-							a = (int)(a * a / 0.8192);
+							a = (int)Math.Min((double)a * a / 0.8192, int.MaxValue);
 							break;
 							}
 						}
@@ -862,6 +863,8 @@ namespace melvania.DxExport
 			{
 			if (s >= m_seg)
 				return -1;
+			if (s == m_seg - 1)
+				return m_tot - s * MAXSEG;
 			return ((FPointA[])m_vi[s]).Length;
 			}
 
@@ -1068,8 +1071,8 @@ namespace melvania.DxExport
 						fp.X = (float)cp.X;
 						fp.Y = (float)cp.Y;
 						fp.Z = (float)cp.Z;
-						Trform(ref fp);
 						}
+					Trform(ref fp);
 					}
 				else
 					{
@@ -1077,7 +1080,7 @@ namespace melvania.DxExport
 					VD3 cp = new VD3(fpx.X, fpx.Y, fpx.Z);
 					cp = m_wm.Apply(ref cp);
 					// Plain points get the default intensity 0x2710 (10000) in the upper 16 bits.
-					// Unlike FPointA points, they are always transformed.
+					// They always get the scene matrix, even when it is identity.
 					fp = new FPointA(cp.X, cp.Y, cp.Z, 0x02710 << 16);
 					Trform(ref fp);
 					}
@@ -1103,8 +1106,7 @@ namespace melvania.DxExport
 					{
 					m_iv = (IVertexEnumerator)m_ivs[m_it];
 					m_wm = (Matr)m_wms[m_it];
-					// Identity scenes skip both the matrix and the input transform for FPointA
-					// points.
+					// Identity scenes skip the matrix for FPointA points.
 					bTr = !m_wm.Equals(Matr.Identity);
 					}
 				else
