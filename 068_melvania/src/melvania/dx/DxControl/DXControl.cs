@@ -1253,7 +1253,7 @@ namespace melvania.dx.DxControl
 		}
 
 		/// <summary>
-		/// Runs on every Application.Idle and directly from Mode and the auto-repeat thread (with
+		/// Runs on every Application.Idle, from Mode and, by Invoke, from the auto-repeat thread (with
 		/// null arguments, which are not used). It picks the cursor: the point cursor while the
 		/// target provider is in point-and-rotate, otherwise the walk cursor in walk mode and the
 		/// default cursor in examine mode.
@@ -1644,9 +1644,9 @@ namespace melvania.dx.DxControl
 								cpp_state_change(cpp);
 						}
 					}
-					// Called from the worker thread so the cursor and render check run right after
+					// Marshalled to the UI thread so the cursor and render check run right after
 					// a repeated click instead of waiting for the next Application.Idle.
-					IdleHandlerFun(null, null);
+					this.Invoke(m_hidl, new object[] { null, null });
 				}
 			}
 			while (!m_NavigateThreadStop.WaitOne(1000 / NavigateToolbarRate, false));
