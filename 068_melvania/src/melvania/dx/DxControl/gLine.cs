@@ -27,6 +27,7 @@ namespace melvania.dx.DxControl
         // Only view and projection are applied; the current world transform is ignored.
         line.DrawTransform(new[] { p0, p1 }, Device.Transform.View * Device.Transform.Projection, glc);
         line.End();
+        line.Dispose();
         }
       }
     }
