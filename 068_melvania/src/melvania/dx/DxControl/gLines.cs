@@ -217,7 +217,7 @@ namespace melvania.dx.DxControl
 						do
 						{
 							token = FileSR.ReadLine();
-						}while(!token.EndsWith("10"));
+						}while(token.Trim() != "10" && FileSR.ReadLine() != null);
 
 						while(true)
 						{
