@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Globalization;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX;
@@ -458,6 +459,8 @@ namespace melvania.dx.DxControl
         }
         public override void MarkerColorChanged()
         {
+            if (checklistMarkers.SelectedItem == null)
+                return;
             EGrip M = SelectedMarker;
             M.DXColor = m_ucColor.Color;
 
@@ -481,6 +484,8 @@ namespace melvania.dx.DxControl
         }
         private void m_btnCamera2Marker_Click(object sender, System.EventArgs e)
         {
+            if (checklistMarkers.SelectedItem == null)
+                return;
             EGrip M = SelectedMarker;
             VD3 d3 = M.Point;
             Vector3 v3 = new Vector3((float)d3.X, (float)d3.Y, (float)d3.Z);
@@ -489,6 +494,8 @@ namespace melvania.dx.DxControl
         }
         private void m_btnView2Marker_Click(object sender, System.EventArgs e)
         {
+            if (checklistMarkers.SelectedItem == null)
+                return;
             EGrip M = SelectedMarker;
             VD3 d3 = M.Point;
             Vector3 v3 = new Vector3((float)d3.X, (float)d3.Y, (float)d3.Z);
@@ -569,14 +576,14 @@ namespace melvania.dx.DxControl
             tw.WriteLine("8");
             tw.WriteLine("NAMES");
             tw.WriteLine("10");
-            // The numbers are written with the current culture's format.
-            tw.WriteLine(fpt.X.ToString());
+            // The numbers are written with the invariant culture's format.
+            tw.WriteLine(fpt.X.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("20");
-            tw.WriteLine(fpt.Y.ToString());
+            tw.WriteLine(fpt.Y.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("30");
-            tw.WriteLine(fpt.Z.ToString());
+            tw.WriteLine(fpt.Z.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("40");
-            tw.WriteLine(0.2);
+            tw.WriteLine((0.2).ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("1");
             tw.WriteLine(name);
         }
