@@ -24,6 +24,10 @@ namespace melvania.dx.DxMeshProvider
         /// </summary>
         private Matrix m_WM = new Matrix();
         /// <summary>
+        /// The 8 corners of the box in model space, before any Model to World matrix is applied.
+        /// </summary>
+        private Vector3[] m_ModelCorners = new Vector3[8];
+        /// <summary>
         /// This uses a given Model to World matrix to project our bounding box. If identity matrix is used,
         /// then box will stay in camera space.
         /// NOTE: ignore read from this property.
@@ -31,8 +35,8 @@ namespace melvania.dx.DxMeshProvider
         public Matrix WM
         {
             // Setting a value equal to the current one does nothing. Otherwise UpdateWM transforms
-            // Corners in place, so each new matrix is applied on top of corners already moved by
-            // earlier ones rather than to the original box.
+            // the model-space corners by the new matrix into Corners, so only the current matrix
+            // is applied to the original box.
             set
             {
                 if (m_WM != value)
@@ -48,7 +52,7 @@ namespace melvania.dx.DxMeshProvider
         private void UpdateWM()
         {
             for (int i = 0; i < 8; i++)
-                Corners[i].TransformCoordinate(m_WM);
+                Corners[i] = Vector3.TransformCoordinate(m_ModelCorners[i], m_WM);
 
             // Same point order as CULLINFO's frustum planes, so Planes[y] lies in face y of
             // CullObject's face table. Changing the order breaks that pairing.
@@ -125,6 +129,7 @@ namespace melvania.dx.DxMeshProvider
             Corners[5] = new Vector3(side1.X, side1.Y, side3.Z);
             Corners[6] = new Vector3(side2.X, side2.Y, side3.Z);
             Corners[7] = new Vector3(side1.X, side2.Y, side3.Z);
+            Corners.CopyTo(m_ModelCorners, 0);
             m_WM = Matrix.Identity;
             UpdateWM();
         }
@@ -170,6 +175,7 @@ namespace melvania.dx.DxMeshProvider
             Corners[5] = new Vector3(xv + R, yv - R, zv + R);
             Corners[6] = new Vector3(xv - R, yv + R, zv + R);
             Corners[7] = new Vector3(xv + R, yv + R, zv + R);
+            Corners.CopyTo(m_ModelCorners, 0);
             m_WM = Matrix.Identity;
             UpdateWM();
         }
@@ -191,6 +197,7 @@ namespace melvania.dx.DxMeshProvider
             Corners[5] = new Vector3(right, down, far);
             Corners[6] = new Vector3(left, up, far);
             Corners[7] = new Vector3(right, up, far);
+            Corners.CopyTo(m_ModelCorners, 0);
             m_WM = Matrix.Identity;
             UpdateWM();
 
