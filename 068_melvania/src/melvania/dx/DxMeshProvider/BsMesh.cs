@@ -162,8 +162,9 @@ namespace melvania.dx.DxMeshProvider
 			MemI F = null;
 			MemIF fs = null;
 			FPoint P = new FPoint();
+			Stream sin = null;
 			try {
-				Stream sin = File.OpenRead(fn);
+				sin = File.OpenRead(fn);
 				BinaryReader br = new BinaryReader(sin);
 				for(int i=0; i<80; i++)
 					br.ReadByte();
@@ -221,6 +222,9 @@ namespace melvania.dx.DxMeshProvider
 			} catch(Exception e) {
 				LogWin.TraceError(e);
 				return false;
+			} finally {
+				if(sin != null)
+					sin.Close();
 			}
 			// Moves the model back along Z by the highest Z plus ten times the largest |X| or |Y|.
 			// For example, a top Z of 5 and an extent of 20 give a shift of 205, so every point
@@ -373,7 +377,7 @@ namespace melvania.dx.DxMeshProvider
 							Math.Min(m_NormInfo.Height,Renderer.DeviceCaps.MaxTextureHeight), 1,
 							Usage.RenderTarget, d3dDevice.Renderer.DisplayMode.Format, Pool.Default);
 					if(m_NormImage==null) {
-						m_NormImage = Renderer.CreateOffscreenPlainSurface(m_TexInfo.Width, m_NormInfo.Height,
+						m_NormImage = Renderer.CreateOffscreenPlainSurface(m_NormInfo.Width, m_NormInfo.Height,
 							d3dDevice.Renderer.DisplayMode.Format, Pool.SystemMemory);
 						SurfaceLoader.FromFile(m_NormImage, m_NormFilename, Filter.Triangle | Filter.Dither, 0);
 					}
@@ -464,6 +468,7 @@ namespace melvania.dx.DxMeshProvider
 							m_lastRenderedPart = part.Tex;
 						}
 						tex = true;
+						norm = m_NormFilename != "";
 					}
 					if(tex) {
 						effect.Begin(0);
@@ -671,7 +676,7 @@ namespace melvania.dx.DxMeshProvider
 				if(mesh.Intersect(direction, position, out iinfo)) {
 					if(iinfo.Dist < dist) {
 						dist = iinfo.Dist;
-						best_pt = Vector3.TransformCoordinate(position*dist+direction, wm);
+						best_pt = Vector3.TransformCoordinate(position+direction*dist, wm);
 						bClicked = true;
 					}
 				}
@@ -686,11 +691,12 @@ namespace melvania.dx.DxMeshProvider
 
 		
 		/// <summary>
-		/// This replaces m_SM without resetting m_binited, so meshes that were already built are
-		/// not rebuilt.
+		/// This replaces m_SM and resets m_binited, so the new meshes are built on the next
+		/// MakeDxMeshs call.
 		/// </summary>
 		public void LoadIn(System.IO.BinaryReader br)
 		{
+			m_binited = false;
 			m_SM = new SplittedMesh();
 			m_SM.ReadFromFile(br);
 		}
