@@ -138,6 +138,9 @@ namespace melvania.dx.DxMeshProvider {
 			// The grip radius scales with the box size. For example, sizes 10+20+30 give a radius
 			// of 60/60 = 1.
 			float fRadius = (m_width + m_depth + m_height)/60;
+			foreach( Grip old in new Grip[]{ m_gmin, m_gtop, m_gbottom, m_gleft, m_gright, m_gfront, m_gback })
+				if( old != null)
+					old.OnDelete();
 
 			m_gmin	  = new Grip( fRadius, new VD3( MinX, MinY, MinZ ), Color.Empty, "" );
 			// The min-corner grip is red when the corner maps exactly onto the origin under
@@ -182,7 +185,7 @@ namespace melvania.dx.DxMeshProvider {
 				// Mesh.Box is centred on its local origin, so the box is moved to its midpoint
 				// before drawing. For example, a corner at (0,0,0) with size 4x2x6 gives a
 				// translation of (2,1,3).
-				mx.Translate((float)MidX,(float)MidY, (float)MidZ);
+				mx = Microsoft.DirectX.Matrix.Translation((float)MidX,(float)MidY, (float)MidZ) * PositionMatrix;
 				d3dDevice.SetupWorldMatrix(mx);
 				m_mebox.DrawSubset(0);
 				// Grip positions are already in box coordinates, so the grips get only
@@ -342,7 +345,8 @@ namespace melvania.dx.DxMeshProvider {
 			// The new transform is multiplied on after the existing one, so calls accumulate.
 			PositionMatrix *= mat;
 			// The marker colour is refreshed because the corner's world position has just changed.
-			m_gmin.DXColor = (this.IsInZero()) ? System.Drawing.Color.FromArgb(128, 255, 0, 0 ) : System.Drawing.Color.FromArgb(128, 0, 0, 255 );
+			if( m_gmin != null)
+				m_gmin.DXColor = (this.IsInZero()) ? System.Drawing.Color.FromArgb(128, 255, 0, 0 ) : System.Drawing.Color.FromArgb(128, 0, 0, 255 );
 		}
 
 		private bool IsInZero() {
