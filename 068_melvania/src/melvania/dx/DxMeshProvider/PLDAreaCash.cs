@@ -113,6 +113,7 @@ namespace melvania.dx.DxMeshProvider
 			try
 			{
 				int np = m_Area.GetNP(lod0, lod1) ;
+				VertexBuffer old = m_DxVertexBuf[IndexFromLOD(lod0)] ;
 
 				if ( np > 0 )
 				{
@@ -128,6 +129,14 @@ namespace melvania.dx.DxMeshProvider
 				}
 				else
 					m_DxVertexBuf[IndexFromLOD(lod0)] = null ;
+
+				if ( old != null )
+				{
+					lock(old)
+					{
+						if ( !old.Disposed ) old.Dispose() ;
+					}
+				}
 			}
 			catch(Exception)
 			{
