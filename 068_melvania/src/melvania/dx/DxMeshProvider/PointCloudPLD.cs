@@ -75,6 +75,7 @@ namespace melvania.dx.DxMeshProvider
 				OnDelete() ;
 
 				Init() ;
+				OnReset() ;
 				m_maxA = value ;
 
 				m_CashLoadThread.Start();
@@ -133,7 +134,7 @@ namespace melvania.dx.DxMeshProvider
 					m_dxctrl = value ;
 					if ( m_dxctrl != null )
 					{
-						m_CashLoadThread.Start();
+						if ( (m_CashLoadThread.ThreadState & System.Threading.ThreadState.Unstarted) != 0 ) m_CashLoadThread.Start();
 
 						if ( m_dxctrl.DockingManager != null )
 						{
@@ -543,8 +544,8 @@ namespace melvania.dx.DxMeshProvider
 		public float PickRad { get { return 0 ; }}
 
 		/// <summary>
-		/// The semaphore is held for a whole pass. A stop request returns while still holding it,
-		/// which blocks any later GetMinMaxA. The loading of new points stops once UpData reaches
+		/// The semaphore is held for a whole pass. A stop request releases it before returning.
+		/// The loading of new points stops once UpData reaches
 		/// the static budget.
 		/// </summary>
 		private void ProcessCashLoad()
@@ -572,7 +573,7 @@ namespace melvania.dx.DxMeshProvider
 						update = true ;
 					}
 
-					if ( m_CashThreadsStop.WaitOne(0, false) ) return ;
+					if ( m_CashThreadsStop.WaitOne(0, false) ) { m_Semaphore.Release(1) ; return ; }
 				}
 
 				m_Semaphore.Release(1) ;
