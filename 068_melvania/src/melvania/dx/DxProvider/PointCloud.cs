@@ -111,6 +111,7 @@ namespace melvania.dx.DxProvider
 			set
 			{
 				m_VertexEnum = value;
+				m_BoundsInited = false;
 				if (m_DxVertexBuf != null)
 				{
 					foreach (VertexBuffer b in m_DxVertexBuf)
@@ -213,7 +214,7 @@ namespace melvania.dx.DxProvider
 				FPointA pnt = (FPointA)m_VertexEnum.Current;
 				if(min > pnt.A)
 					min = pnt.A;
-				else if(max < pnt.A) 
+				if(max < pnt.A) 
 					max = pnt.A;
 			}
 		}
@@ -533,7 +534,8 @@ namespace melvania.dx.DxProvider
 				// Vertex count is derived from the buffer size in bytes. A single vertex is drawn
 				// as a point, since line strips need at least two.
 				int count = dsc.Size/CustomVertex.PositionColored.StrideSize;
-				d3dDevice.Renderer.DrawPrimitives((count > 1) ? m_mode : PrimitiveType.PointList,0,count);
+				PrimitiveType drawMode = (count > 1) ? m_mode : PrimitiveType.PointList;
+				d3dDevice.Renderer.DrawPrimitives(drawMode,0,drawMode == PrimitiveType.LineStrip ? count - 1 : count);
 			}
 		}
 
