@@ -17,7 +17,7 @@ namespace melvania.lib.Gen {
         }
         public ChartWriter(string path) : this( path, "mcs", 1, 0 ) {}
         ~ChartWriter() {
-            Close();
+            try { Close(); } catch { }
         }
         public void Close() {
             if (bw == null) return;
