@@ -175,7 +175,7 @@ namespace melvania.lib.HWEnv
         // FILETIME counts 100-ns intervals since 1601 UTC, split into high and low 32-bit halves.
         Int64 datetimefileformat =
         ((Int64)DriverInfoData.DriverDate.dwHighDateTime << 32) +
-        DriverInfoData.DriverDate.dwLowDateTime;
+        unchecked((UInt32)DriverInfoData.DriverDate.dwLowDateTime);
         DateTime dt = DateTime.FromFileTimeUtc(datetimefileformat);
         tw.WriteLine("DriverDate    {0}", dt);
         tw.WriteLine("Description    {0}",
