@@ -309,6 +309,7 @@ namespace melvania.lib.HWEnv
       {
         if (_errorLog != null)
           _errorLog.Close();
+        _errorLog = null;
         if (Directory.Exists(path))
           ErrorLogPath = Path.Combine(path, "Error" + id + ".elog");
       }
@@ -486,7 +487,7 @@ namespace melvania.lib.HWEnv
       get
       {
         if (m_stopped)
-          return m_left > TimeSpan.Zero;
+          return m_left <= TimeSpan.Zero;
         DateTime now = DateTime.Now;
         // Expired once now is at or past m_finish.
         if (DateTime.Compare(now, m_finish) < 0)
@@ -801,6 +802,8 @@ namespace melvania.lib.HWEnv
     private static bool SetWs(uint mi, uint ma)
     {
       System.Diagnostics.Process p = System.Diagnostics.Process.GetCurrentProcess();
+      if ((long)ma > (long)p.MaxWorkingSet)
+        p.MaxWorkingSet = (IntPtr)(long)ma;
       p.MinWorkingSet = (IntPtr)(long)mi;
       p.MaxWorkingSet = (IntPtr)(long)ma;
       return System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 != 0;
