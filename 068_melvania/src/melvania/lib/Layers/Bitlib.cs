@@ -180,8 +180,8 @@ namespace melvania.lib.Layers
       while (true)
       {
         // Moves the starting point forward to the first border bit that lies inside the data, so
-        // the walk starts in the "inside" state. If the border never reaches data, the loop only
-        // stops when Contour8Next returns null.
+        // the walk starts in the "inside" state. If the border never reaches data, null is
+        // returned when Contour8Next returns null or the walk comes back to its start.
         if (bmData[wIdxGot])
         {
           wIDX = wIdxGot;
@@ -189,7 +189,7 @@ namespace melvania.lib.Layers
           break;
         }
         wIdxNext = bmCont.Contour8Next(wIdxGot, wIdxLast);
-        if (wIdxNext == IDX.Null) return null;
+        if (wIdxNext == IDX.Null || wIdxNext == wIDX) return null;
         wIdxLast = wIdxGot;
         wIdxGot = wIdxNext;
       }
