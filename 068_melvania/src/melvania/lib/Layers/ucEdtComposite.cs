@@ -38,6 +38,7 @@ namespace melvania.lib.Layers
 		{
 			if( disposing )
 			{
+				Application.Idle -= new EventHandler( IdleHandler );
 				if (components != null) 
 				{
 					components.Dispose();
@@ -68,7 +69,7 @@ namespace melvania.lib.Layers
 			// 
 			// m_listBOXFrom
 			// 
-			this.m_listBOXFrom.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+			this.m_listBOXFrom.DrawMode = System.Windows.Forms.DrawMode.Normal;
 			this.m_listBOXFrom.Font = new System.Drawing.Font("Tahoma", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
 			this.m_listBOXFrom.ItemHeight = 18;
 			this.m_listBOXFrom.Location = new System.Drawing.Point(8, 40);
@@ -78,7 +79,7 @@ namespace melvania.lib.Layers
 			// 
 			// m_listBOXTo
 			// 
-			this.m_listBOXTo.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+			this.m_listBOXTo.DrawMode = System.Windows.Forms.DrawMode.Normal;
 			this.m_listBOXTo.Font = new System.Drawing.Font("Tahoma", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
 			this.m_listBOXTo.ItemHeight = 18;
 			this.m_listBOXTo.Location = new System.Drawing.Point(8, 256);
@@ -301,6 +302,7 @@ namespace melvania.lib.Layers
 			m_listBOXTo.Items.RemoveAt(i);
 			int iS = s.LastIndexOf("  ");
 			if(iS > 0) s = s.Substring(0, iS);
+			m_listBOXFrom.Items.Add(s);
 			// If the removed entry was the last one, the new last entry loses its trailing
 			// operator, so the last entry never carries one.
 			if(i != 0 && i == m_listBOXTo.Items.Count)
