@@ -109,11 +109,12 @@ namespace melvania.lib.MarkerControls
       dlg.RestoreDirectory = true;
       if (dlg.ShowDialog() == DialogResult.OK)
       {
-        // The stream is only tested for null and is never read or closed here; each loader opens
+        // The stream is only tested for null and is closed without being read; each loader opens
         // the file by its own name.
         Stream stream = dlg.OpenFile();
         if (stream != null)
         {
+          stream.Close();
           try
           {
             // 1. clear previous markers collection
@@ -314,10 +315,10 @@ namespace melvania.lib.MarkerControls
       WebBrowser wb = new WebBrowser();
       try
       {
-        // Only one DoEvents call separates navigation from reading the document, so the document
-        // may not be fully loaded yet.
+        // Events are pumped until the browser reports the document as fully loaded, at most 10 s.
         wb.Navigate(fn);
-        Application.DoEvents();
+        DateTime tEnd = DateTime.Now.AddSeconds(10);
+        while (wb.ReadyState != WebBrowserReadyState.Complete && DateTime.Now < tEnd) Application.DoEvents();
         HtmlDocument doc = wb.Document;
         HtmlElementCollection col = doc.All;
         ArrayList text = new ArrayList();
@@ -326,10 +327,10 @@ namespace melvania.lib.MarkerControls
           string tag = elem.TagName.ToLower();
           if (tag == "tr")
           {
-            // A row is built from the cells collected since the previous "tr". Because the cells
-            // are gathered after a row's tag, each row is parsed when the next "tr" arrives, and
-            // the last row of the table is never parsed. Collections with fewer than thirteen
-            // cells are dropped.
+            // A row is built from the cells of its own "tr" element, so every row, the last one
+            // included, is parsed. Collections with fewer than thirteen cells are dropped.
+            text.Clear();
+            foreach (HtmlElement cell in elem.GetElementsByTagName("td")) text.Add(cell.InnerText);
             if (text.Count < 13)
             {
               text.Clear();
