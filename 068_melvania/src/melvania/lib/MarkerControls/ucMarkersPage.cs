@@ -143,6 +143,8 @@ namespace melvania.lib.MarkerControls
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+				Application.Idle -= new EventHandler(OnIdle);
 			if (disposing && (components != null))
 			{
 				components.Dispose();
@@ -506,7 +508,7 @@ namespace melvania.lib.MarkerControls
 			{
 				// Vertical residual of each point; the deviation printed below is their root mean
 				// square, the distance range their minimum and maximum.
-				double d = v.Z - (res[0] * v.X + res[1] * v.Y + res[2]);
+				double d = v.Z - (res[0] * v.X + res[1] * v.Y + res[2] / 0.001);
 				dSumm += d * d;
 				dMax = Math.Max(dMax, d);
 				dMin = Math.Min(dMin, d);
