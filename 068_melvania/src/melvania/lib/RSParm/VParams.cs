@@ -438,6 +438,7 @@ namespace melvania.lib.RSParm {
         fs.Close();
       } catch ( Exception e ) { 
         HWEnv.HWEnv.WriteLine(" *****Exception during saving PRM file {0} {1}", fnm, e);
+        m_changed = true;
       }
     }
 
@@ -630,9 +631,9 @@ namespace melvania.lib.RSParm {
         pci++;
         cp = (VParams) sb;
       }
-      // When every piece but the last already resolves below this section, prm is merged into the
-      // deepest section found. No section is created for the last piece in that case.
-      if (pci == path_pc.Length - 1 && cp != this) {
+      // When every piece already resolves below this section, prm is merged into the
+      // deepest section found.
+      if (pci == path_pc.Length && cp != this) {
         cp.Add(prm);
         return;
       }
@@ -724,7 +725,7 @@ namespace melvania.lib.RSParm {
         return vpr;
       
       // A missing path is created through NAdd, which also creates any missing parent sections.
-      NAdd(_name, NewInstance(_name));
+      NAdd(_name, NewInstance(_name.Substring(_name.LastIndexOf(cPathDelim) + 1)));
       return GetSection(_name, false);
     }
     
