@@ -74,6 +74,14 @@ namespace melvania.lib.RSParm
 			{
 				error = e.Message;				
 			}
+			catch (FormatException e)
+			{
+				error = e.Message;
+			}
+			catch (ArgumentException e)
+			{
+				error = e.Message;
+			}
 		}
 
 		public XmlElement ToXml (XmlDocument xd)
@@ -82,6 +90,8 @@ namespace melvania.lib.RSParm
 
 			ne.SetAttribute("TO", Path);
 			ne.SetAttribute("NAME", Name);
+			if (Role != VParams.SectionRole.Optional)
+				ne.SetAttribute("role", Role.ToString());
 
 			// The GUID is written as inner text in "D" form only when it is set. FromXml reads it
 			// back from the same place.
