@@ -122,6 +122,7 @@ namespace melvania.lib.RSParm
 				{
 					VParams v = m_root.NewInstance(key);
 					v.Add(pars);
+					NAdd(v);
 				}
 				else
 				{
@@ -171,10 +172,11 @@ namespace melvania.lib.RSParm
 		{
 			foreach(IParams s1 in m_sections.Values)
 			{
-				// Matching uses the bare name, so the indexer throws if several sections share it.
-				IParams s2 = sections[s1.Name];
+				// Matching uses the full key, so indexed sections are looked up directly.
+				string key = (s1 is IVParams) ? GetKey(s1.Name, ((IVParams)s1).Index) : s1.Name;
+				IParams s2 = sections[key];
 				if (s2 != null)
-					s1.Update(sections[s1.Name], fAll);	
+					s1.Update(s2, fAll);	
 				else if (fAll)
 					throw new Exception ("Parameters cannot be updated");
 			}
