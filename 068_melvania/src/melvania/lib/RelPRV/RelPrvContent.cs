@@ -619,7 +619,7 @@ namespace melvania.lib.RelPRV
                             // For example 324000 arc-seconds give 2^30, then 8192. The long cast
                             // keeps the product from overflowing int before the shift.
                             for (int i = 0; i < markers.Length; i++)
-                                markers[i] = (int)(long)((markers[i] * Math.Pow(2, 32)) / (1296000.0)) >> 17;
+                                markers[i] = (int)((long)((markers[i] * Math.Pow(2, 32)) / (1296000.0)) >> 17);
                         }
                         else
                             markers = ToIntList(mr.MarkerAngles);
@@ -819,7 +819,7 @@ namespace melvania.lib.RelPRV
                 string[] dat = tilt.TCorr.Split(' ');
                 tcorr = new double[dat.Length];
                 for (int i = 0; i < tcorr.Length; i++)
-                    tcorr[i] = double.Parse(dat[i]);
+                    tcorr[i] = double.Parse(dat[i], System.Globalization.CultureInfo.InvariantCulture);
                 
             }
             irc.SetTiltData(tilt.CoeffX, tilt.CoeffY,tilt.AngleX, tilt.AngleY, tilt.Delay, tcorr);            
