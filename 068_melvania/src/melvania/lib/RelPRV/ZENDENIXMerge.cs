@@ -38,7 +38,7 @@ namespace melvania.lib.RelPRV
         /// </summary>
         public static PARAMETERS LoadFromFile(string _file, bool _med)
         {
-            using (Stream _in = new FileStream(_file, FileMode.Open))
+            using (Stream _in = new FileStream(_file, FileMode.Open, FileAccess.Read))
             {
                 XmlSerializer _ser = new XmlSerializer(typeof(PARAMETERS));
                 PARAMETERS r = (PARAMETERS)_ser.Deserialize(_in);
