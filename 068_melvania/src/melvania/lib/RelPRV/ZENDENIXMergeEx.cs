@@ -88,7 +88,8 @@ namespace melvania.lib.RelPRV
             _cbusModToMove = GetModule(_scPar, _moTtypeToFind);
 
             for (int i = 0; i < _ruPar.HardwareConfiguration.CBUS_Configuration.Length; i++)
-                if (_ruPar.HardwareConfiguration.CBUS_Configuration[i].MODULE_ID.ToString().StartsWith(_moTtypeToFind))
+                if (_ruPar.HardwareConfiguration.CBUS_Configuration[i] != null &&
+                    _ruPar.HardwareConfiguration.CBUS_Configuration[i].MODULE_ID.ToString().StartsWith(_moTtypeToFind))
                 {
                     _ruPar.HardwareConfiguration.CBUS_Configuration[i] = _cbusModToMove;
                     break;
