@@ -41,6 +41,7 @@ namespace melvania.lib.Winc {
             m_hidl = new EventHandler(IdleHandlerFun);
             System.Windows.Forms.Application.Idle += m_hidl;
 
+            m_timer.SynchronizingObject = this;
             m_timer.Elapsed += new ElapsedEventHandler(TimerEventProcessor);
             m_timer.Interval = 200; //200ms
         }
@@ -58,11 +59,14 @@ namespace melvania.lib.Winc {
             m_timer.Interval = delta;
         }
         protected override void OnHandleDestroyed(EventArgs e) {
-            // With the callback cleared, a pending tick will not restart the timer.
-            m_uih = null;
-            // Application.Idle is static, so the control must unsubscribe here or it will keep
-            // being called.
-            System.Windows.Forms.Application.Idle -= m_hidl;
+            if (!RecreatingHandle) {
+                // With the callback cleared, a pending tick will not restart the timer.
+                m_uih = null;
+                m_timer.Stop();
+                // Application.Idle is static, so the control must unsubscribe here or it will keep
+                // being called.
+                System.Windows.Forms.Application.Idle -= m_hidl;
+            }
             base.OnHandleDestroyed(e);
         }
         private void IdleHandlerFun(System.Object source, EventArgs e) {
