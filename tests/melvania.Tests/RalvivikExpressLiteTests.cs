@@ -289,7 +289,7 @@ namespace melvania.Tests
                     "Calibration/CalibrDistDist", false, "Processing/TrimType", "Front", "Processing/LowFrontAngle", -3.0,
                     "Processing/HighFrontAngle", 3.0), "/ProcessOnly")));
                 Assert.Equal(new[] { "room", "Register ZENDENIX?", "zph", "Register ZENDENIX?", "top", "Step 1",
-                    "Point at the markers", "Step 2", "Step 3", "Step 4", "Register ZENDENIX?", "board", "Mark the planes", "", "done" }, File.ReadAllLines(F("plugin.txt")));
+                    "Point at the markers", "Step 2", "Step 3", "Step 4", "", "board", "Mark the planes", "", "done" }, File.ReadAllLines(F("plugin.txt")));
                 // a scan of the scanner loads, processes and exports with the registered file
                 SyntheticScan.Write(F("wall.c3d"));
                 Assert.True(RunProgram(120, "/pref:" + Prefs("Processing/ZendenixFromC3d", false), F("wall.c3d")));
@@ -303,10 +303,11 @@ namespace melvania.Tests
                 reg.Save();
                 File.Delete(Path.Combine(folder, "wall.zendenix"));
                 File.Delete(Path.Combine(folder, "wall1.zendenix"));
+                File.Delete(Path.Combine(folder, "wall2.zendenix"));
             }
             // the corrected parameter files beside the scans, named after the registered one, with
             // the corrections found and the steps in their histories, each passing its check sum
-            Func<string, RelPrvContent> prv = d => new RelPrvContent(F(d + "/wall1.zendenix"), false);
+            Func<string, RelPrvContent> prv = d => new RelPrvContent(F(d + (d == "board" ? "/wall2.zendenix" : "/wall1.zendenix")), false);
             Func<string, double> ax = d => ((melvania.CorrLib.SphericalRayDeflector)MFHelper.ReadConfig(prv(d), SyntheticScan.Configuration).Deflector).GetAX();
             Func<string, string, bool> step = (d, op) => prv(d).Content.History.Item.Any(i => i.OperationEpisodeID == op && i.OperatorID == "Operator")
                 && prv(d).CheckControlSum();
