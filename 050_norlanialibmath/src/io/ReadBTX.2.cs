@@ -252,7 +252,7 @@ namespace norlania.lib.math.io {
 						m_pts[a+4] = (gray<<16)|(gray<<8)|gray;
 					}
 					else {
-						double amp = (double)((c * c)/0.8192 + 0.5);
+						double amp = m_version == 3 ? (fr * fr * 30  + fg * fg * 59 + fb * fb*11) * 200.0 : (double)((c * (double)c)/0.8192 + 0.5);
 						double brightness = Math.Min (1.0 , amp/1.31072e9);
 						int ib = (Math.Min(255,(int)(brightness*255.0)))&255;
 						m_pts[a+4] = ((ib<<24) | (fr<<16) | (fg << 8) | fb);
