@@ -472,7 +472,7 @@ namespace norlania.lib.math.geom
 
             // True only when the recovered axis has unit length within eps, which is how a usable
             // decomposition is reported.
-            return !(Math.Abs(1 - dir.Length()) > eps);
+            return Math.Abs(1 - dir.Length()) <= eps;
         }
 
         // конструктор матрицы поворта на угол angle вокруг оси dir со смещением disp
