@@ -160,6 +160,8 @@ namespace pts2pld
             this.Size = 1 << this.Scale; // 2^m - размер области расположения точек
             SumBit = ampbit + priobit;
             PrioBit = priobit;
+            // The pools are shared statics, so nodes are returned only through an explicit Free.
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -604,16 +606,15 @@ namespace pts2pld
             {
                 // Splits the value: high bits finish this word, the rest start the next one.
                 last |= w >> (nb - sh);
-                Buf[ptr++] = last;
-                // Grows the array when the end is hit, though the stream was given a fixed window
-                // of a shared buffer.
-                if (ptr == LBuf)
+                // Only the end of the array makes it grow, and then all of it is copied; OctSeq
+                // takes the new array from Buffer.
+                if (ptr == Buf.Length)
                 {
-                    LBuf = (int)(LBuf * 1.2);
-                    int[] tb = new int[LBuf];
-                    for (int i = 0; i < LBuf; i++) tb[i] = Buf[i];
+                    int[] tb = new int[(int)(ptr * 1.2)];
+                    for (int i = 0; i < ptr; i++) tb[i] = Buf[i];
                     Buf = tb;
                 }
+                Buf[ptr++] = last;
                 last = 0;
                 nb -= sh;
                 w &= (1 << nb) - 1;
@@ -626,7 +627,7 @@ namespace pts2pld
         public void Close(out int L)
         {
             if (sh != 32)
-                Buf[ptr++] = last;
+                Put(0, sh);
             L = ptr;
         }
 
