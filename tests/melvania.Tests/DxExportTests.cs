@@ -141,5 +141,28 @@ namespace melvania.Tests
                 Assert.Equal(want, pf.OrderBy(s => s).ToList());
             }
         }
+
+        [Fact]
+        public void PtbExporter_WritesThePldOfTwoPointsFarApart()
+        {
+            // two points metres apart (µm, on the 100 µm steps of the pld): every octree level of
+            // their area takes at least a word, more than the 8 words a point starts with
+            var two = new List<VD3> { new VD3(2710900, -958300, -3340000), new VD3(4850400, -3909900, -1933100) };
+            string ptb = F("two.ptb");
+            var save = new PTBFileSave(ptb, 100, false);
+            foreach (var p in two) save.AddPoint(p.X, p.Y, p.Z, 10000);
+            save.Close();
+
+            Assert.True(PtbExporter.Export(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0, 0), F("two.pld"), Matr.Identity.ToDouble(), 1.0));
+            IVertexEnumerator pld = Ver3AEnum.CreateInstance(F("two.pld"), PtsExportFormat.PLD, 1.0);
+            var back = new List<VD3>();
+            pld.Reset();
+            while (pld.MoveNext())
+            {
+                FPointA a = (FPointA)pld.Current;
+                back.Add(new VD3(a.X, a.Y, a.Z));
+            }
+            AssertSamePoints(two, back, 1);
+        }
     }
 }
