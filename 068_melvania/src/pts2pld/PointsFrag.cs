@@ -897,10 +897,11 @@ namespace pts2pld
           }
         if( pp >= 0 && maxv < 0 )
           maxv = j;
-        if( ( pp >= 0 ) && ( lp > 0 ) && ( lp - pp <= mg ) )
+        // The gap runs from the last filled column across the wrap edge to the first one.
+        if( ( pp >= 0 ) && ( lp > 0 ) && ( lp + NX - pp <= mg ) )
         {
           double cAmp = m_Amp[pp,j];
-          double cAmpD = (double) ( m_Amp[ lp, j ] - cAmp ) / ( lp - pp );
+          double cAmpD = (double) ( m_Amp[ lp, j ] - cAmp ) / ( lp + NX - pp );
           for(;;)
           {
             if( ++pp == NX )
@@ -914,8 +915,9 @@ namespace pts2pld
       }
 
       m_Cnt = null;
-      // Rows before the first one with data are left out. Image rows run down from NY - 1.
-      int MY = NY - maxv;
+      // Rows before the first one with data are left out; with no data all rows are written.
+      // Image rows run down from NY - 1.
+      int MY = NY - Math.Max( maxv, 0 );
       using( Bitmap bb = new Bitmap( (int) NX, MY, System.Drawing.Imaging.PixelFormat.Format24bppRgb ) )
       {
         for( int j = 0; j < MY; j++ )
