@@ -46,7 +46,7 @@ namespace melvania.DxExport
 			const int MASK=0x7F000000; // 1111111 00000000 00000000 00000000
 			const int TAG=0x444C50;
 
-			if (((flg & (~MASK)) ^ TAG) !=0) throw (new Exception("Wrong PLD File tag"));
+			if (((flg & 0xFFFFFF) ^ TAG) !=0) throw (new Exception("Wrong PLD File tag")); // the top bit is ignored, as in format
 
 			format=(flg & MASK) >> 24;
 			int type=br.ReadInt32();    // type==0 -> header
