@@ -39,7 +39,7 @@ namespace melvania.dx.DxMeshProvider
             br = new BinaryReader((Stream)fs);
 
             int TAG = br.ReadInt32();
-            int _mask = (0x7F << 24);
+            int _mask = (0xFF << 24); // the top bit is ignored, as in format
             if ((TAG & ~_mask) != 0x444C50)
                 throw new Exception("Wrong PLD File tag");
             format = (TAG >> 24) & 0x7F;
