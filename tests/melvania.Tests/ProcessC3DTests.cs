@@ -487,5 +487,16 @@ namespace melvania.Tests
             double slack = SyntheticScan.WallX * Math.PI / 180 / SyntheticScan.Density;
             return SyntheticScan.Markers.Any(m => Math.Abs(y - m[0]) <= SyntheticScan.MarkerHalf + slack && Math.Abs(z - m[1]) <= SyntheticScan.MarkerHalf + slack);
         }
+
+        [Fact]
+        public void OnGridTakesItsFormatFromTheOutputName()
+        {
+            // -ongrid without -export: the ptx format comes from the -out name
+            Run("-c3d:" + Scan(), "-rprc3d", "-ongrid", "-out:" + F("grid.ptx"));
+            // the grid drops a few points of the scan
+            List<VD3> grid = ReadPtx(F("grid.ptx"));
+            Assert.InRange(grid.Count, NPts - 100, NPts);
+            OnWall(grid, 1, grid.Count, "ongrid");
+        }
     }
 }
