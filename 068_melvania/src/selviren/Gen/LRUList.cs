@@ -33,13 +33,14 @@ namespace melvania.lib.Gen {
             m_cle = 0;
         }
         public object GetObject(ISelfCreator sc) {
+            int idx = m_objs.IndexOf(sc);
             m_objs.Remove(sc);
+            if(idx >= 0 && idx < m_cle)
+                m_cle--; // entries after the removed one have shifted down by one
             // Moves the item to the end as the most recently used.
             m_objs.Add(sc);
             if(!sc.IsAlive) {
                 m_num++;
-                if(m_objs.Count == m_cle)
-                    m_cle--;
             }
             return sc.GetObject();
         }
