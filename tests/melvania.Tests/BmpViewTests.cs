@@ -62,5 +62,26 @@ namespace melvania.Tests
             }
             finally { form.Close(); }
         }
+
+        [Fact]
+        public void AScanLineHandedOverOnTheWindowsOwnThreadShowsInThePicture()
+        {
+            // as the client's 2D tab: the picture made empty, then a line arrives on the UI thread
+            var form = new Form { Size = new Size(640, 480) };
+            var tsc = new ToolStripContainer { Dock = DockStyle.Fill };
+            form.Controls.Add(tsc);
+            var view = new ucBmpView(tsc.TopToolStripPanel, 16) { Dock = DockStyle.Fill };
+            tsc.ContentPanel.Controls.Add(view);
+            try
+            {
+                form.Show();
+                view._CreateBmp(80, 60);
+                view.SetScanLine(40, Enumerable.Repeat((short)2000, 60).ToArray());
+                view.PRefresh();
+                Bitmap bmp = view.MainView.Background;
+                Assert.NotEqual(bmp.GetPixel(39, 30), bmp.GetPixel(40, 30));
+            }
+            finally { form.Close(); }
+        }
     }
 }
