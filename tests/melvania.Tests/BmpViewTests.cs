@@ -83,5 +83,25 @@ namespace melvania.Tests
             }
             finally { form.Close(); }
         }
+
+        [Fact]
+        public void PointsWithoutIntensityShowCyan()
+        {
+            var form = new Form { Size = new Size(640, 480) };
+            var tsc = new ToolStripContainer { Dock = DockStyle.Fill };
+            form.Controls.Add(tsc);
+            var view = new ucBmpView(tsc.TopToolStripPanel, 16) { Dock = DockStyle.Fill };
+            tsc.ContentPanel.Controls.Add(view);
+            try
+            {
+                form.Show();
+                var map = new short[80, 60];
+                map[10, 20] = -1;
+                view.SetContent(map);
+                Color c = view.MainView.Background.GetPixel(10, 39);
+                Assert.Equal(Color.FromArgb(0, 255, 255).ToArgb(), c.ToArgb());
+            }
+            finally { form.Close(); }
+        }
     }
 }
