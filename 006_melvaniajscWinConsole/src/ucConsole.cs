@@ -775,7 +775,7 @@ namespace melvania.jsc.WinConsole {
     public virtual void OutText(string x , Color forecolor , bool bToScreen) {
       // Screen output is queued and applied on the UI thread; everything else goes straight to the
       // log file.
-      if (bToScreen && !IsDisposed) {
+      if (bToScreen && !IsDisposed && IsHandleCreated) {
         Enqueue(x, forecolor, bToScreen);
         return;
         }
@@ -787,8 +787,9 @@ namespace melvania.jsc.WinConsole {
         return;
         }
       if (m_logfile != null) {
-        // After a failed write the log is reopened in append mode and retried; if reopening fails
-        // the text is dropped.
+        // After a failed write the log is reopened in append mode and retried once; if reopening
+        // or the retry fails the text is dropped.
+        bool reopened = false;
         while (true) {
           try {
             m_logfile.Write(x);
@@ -797,8 +798,11 @@ namespace melvania.jsc.WinConsole {
             }
           catch (Exception) {
             try {
+              if (reopened)
+                break;
               m_logfile.Close();
               m_logfile = new StreamWriter(m_logfileName, true);
+              reopened = true;
               continue;
               }
             catch (Exception) {}
