@@ -93,5 +93,24 @@ namespace melvania.Tests
                 strip.Dispose();
             }
         }
+
+        [Fact]
+        public void TextWrittenBeforeTheConsoleHasItsWindowShowsWithTheTextAfter()
+        {
+            var c = new ucConsole();
+            try
+            {
+                c.OutText("first\n", System.Drawing.Color.Black, true);
+                c.CreateControl();
+                c.OutText("second\n", System.Drawing.Color.Black, true);
+                for (int i = 0; i < 20 && c.OutQueueCount > 0; i++)
+                    Application.DoEvents();
+                Assert.EndsWith("first\nsecond\n", c.TxtOut.Text);
+            }
+            finally
+            {
+                c.Dispose();
+            }
+        }
     }
 }
