@@ -153,7 +153,7 @@ namespace melvania.lib.Winc
 		public static void ShowSplashScreen(string _key, string _text, int _time)
 		{
 			//Make sure it is only launched once.
-			if (m_frmSplash != null)
+			if (m_Thread != null)
 				return;
 			ms_text = _text;
 			m_LastTime = _time;
