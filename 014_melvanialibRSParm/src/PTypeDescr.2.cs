@@ -115,7 +115,7 @@ namespace melvania.lib.RSParm
 			for(int i = 0; i < n; i++)
 			{
 				if(i>0)
-					sb.Append(',');
+					sb.Append(Separator);
 				sb.Append(base.StringFromValue(sz.GetValue(i)));
 			}
 			return sb.ToString();
