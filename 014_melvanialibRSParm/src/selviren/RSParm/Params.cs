@@ -366,13 +366,13 @@ public string GetString (string name)
 
 public string GetString (string name, string val)
 {
-    // This overload has no catch: a missing section or a value of another type throws instead of
-    // returning val.
+    // This overload has no catch: a value of another type throws instead of returning val.
     if (name.IndexOf ('/') >= 0)
     {
 // NOTE: returns the default key only if none found
         string[] tl = name.Split ('/');
-        return ((IParams) ((IVParams) this).GetSection (tl[0])).GetString (tl[1], val);
+        IVParams s = ((IVParams) this).GetSection (tl[0]);
+        return (s == null) ? val : ((IParams) s).GetString (tl[1], val);
     }
     object v = Get (name);
     if (v == null) return val;
