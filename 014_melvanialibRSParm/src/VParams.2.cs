@@ -72,12 +72,14 @@ namespace melvania.lib.RSParm
 			System.Xml.XmlElement xpe = xd.CreateElement("REF");
 			xpe.SetAttribute("TO", Path);
 			xpe.SetAttribute("NAME", Name);
-			// An empty GUID writes no text. Role is not written, so it reads back as Optional.
+			// An empty GUID writes no text. Role is written unless it is the default Optional.
 			if(!guid.Equals(Guid.Empty))
 			{
 				System.Xml.XmlText xu = xd.CreateTextNode(guid.ToString("D"));
 				xpe.AppendChild(xu);
 			}
+			if(Role != VParams.SectionRole.Optional)
+				xpe.SetAttribute("role", Role.ToString());
 			return xpe;
 		}
 		public string ToXmlString()
