@@ -61,7 +61,14 @@ namespace melvania.lib.RSParm
 				// A bare name resolves only when exactly one section has that name; with several
 				// indexes it throws.
 				if((int) m_sectCount[name] == 1)
-					return (IVParams) m_sections[name];
+				{
+					if(m_sections.Contains(name))
+						return (IVParams) m_sections[name];
+					foreach(IVParams s in m_sections.Values)
+						if(name.Equals(s.Name))
+							return s;
+					return null;
+				}
 				throw new ApplicationException("Umbigous section identity: " + name);
 			}
 		}
@@ -128,9 +135,9 @@ namespace melvania.lib.RSParm
 				VParams c = pars as VParams;
 				if(c == null) // not a VParams
 				{
-					// The new instance from NewInstance is filled but not passed to NAdd here.
 					VParams s = m_root.NewInstance(key);
 					s.Add(pars);
+					NAdd(s);
 				}
 				else
 				{
