@@ -28,7 +28,7 @@ namespace norlania.lib.log
             try
             {
                 m_buf = new byte[EncryptedStream.LBUF];
-                if (!create && !File.Exists(fn))
+                if (!create && (!File.Exists(fn) || new FileInfo(fn).Length < 8))
                     create = true;
                 if (!create)
                 {
