@@ -204,7 +204,7 @@ namespace norlania.lib.math.scan {
             stdout.WriteLine("Too few arguments for RMin parameter");
             return false;
           }
-          success = double.TryParse(args[i++], out RMin);
+          success = double.TryParse(args[i++].Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out RMin);
           if(!success) {
             stdout.WriteLine("Failed to parse RMin");
             return false;
@@ -213,7 +213,7 @@ namespace norlania.lib.math.scan {
             stdout.WriteLine("Too few arguments for RMax parameter");
             return false;
           }
-          success = double.TryParse(args[i++], out RMax);
+          success = double.TryParse(args[i++].Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out RMax);
           if(!success) {
             stdout.WriteLine("Failed to parse RMax");
             return false;
