@@ -330,17 +330,16 @@ namespace norlania.lib.math.scan
                     case "srcmarkers":
                         // m_srcmarkers is static, so a value set here carries over to every later
                         // instance. Whichever of srcmarkers and markers comes second performs the
-                        // copy. File.Copy does not overwrite, so an existing target throws, and
-                        // the argument is reported as not applied.
+                        // copy, over a target left by an earlier run.
                         m_srcmarkers = pars;
                         if (!string.IsNullOrEmpty(MrkExportParams.FileName))
-                            File.Copy(m_srcmarkers, MrkExportParams.FileName);
+                            File.Copy(m_srcmarkers, MrkExportParams.FileName, true);
                         return true;
                     case "markers":
                         if (MrkExportParams.FillFromString(fname, args))
                         {
                             if (!string.IsNullOrEmpty(MrkExportParams.FileName) && !string.IsNullOrEmpty(m_srcmarkers))
-                                File.Copy(m_srcmarkers, MrkExportParams.FileName);
+                                File.Copy(m_srcmarkers, MrkExportParams.FileName, true);
                             return true;
                         }
                         return false;
