@@ -245,6 +245,8 @@ namespace norlania.lib.math.scan
 			double hlim_low, hlim_hi;
             GetVDensLimitsStatic(_ssd.ConfigData.PointsRate, out hlim_low, out hlim_hi);
             sdcorr = UpdateDensToLimitStatic(hlim_low, hlim_hi, ref vres);
+            if (sdcorr)
+                _ssd.VDens = vres;
 			
 			GetHDensLimitsStatic(_ssd, out hlim_low, out hlim_hi);
 			sdcorr = UpdateDensToLimitStatic(hlim_low, hlim_hi, ref hres) || sdcorr;
