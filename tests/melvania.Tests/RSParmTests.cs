@@ -140,5 +140,26 @@ namespace melvania.Tests
             Assert.True(r.CheckVersion());                 // the root's own values are unchanged
             Assert.False(r.CheckRVersion());               // a section below it changed
         }
+
+        [Fact]
+        public void AVectorWithItsOwnSeparatorSavesAndReadsBack()
+        {
+            string fn = Path.Combine(dir, "marks.prm");
+            File.WriteAllText(fn, @"<?xml version=""1.0"" encoding=""utf-8""?>
+<PARAMETERS NAME=""Marks"">
+  <DEFINE>
+    <Parm name=""RsMarkIds""><Vector separator="";""><Int/></Vector></Parm>
+  </DEFINE>
+  <PRMELEMENT NAME=""RsMarkIds"">3;5;8</PRMELEMENT>
+</PARAMETERS>");
+            var p = new RootVParams();
+            p.Load(fn);
+            Assert.Equal(new[] { 3, 5, 8 }, (int[])p["RsMarkIds"]);
+            string saved = Path.Combine(dir, "marks-saved.prm");
+            p.Save(saved);
+            var q = new RootVParams();
+            q.Load(saved);
+            Assert.Equal(new[] { 3, 5, 8 }, (int[])q["RsMarkIds"]);
+        }
     }
 }
