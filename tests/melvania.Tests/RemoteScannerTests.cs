@@ -299,5 +299,21 @@ namespace melvania.Tests
             Assert.Contains("Scan Stopped", log);
             Assert.Equal(int.MaxValue, ClientBinding().CreateBindingElements().Find<BinaryMessageEncodingBindingElement>().ReaderQuotas.MaxStringContentLength);
         }
+
+        [Fact]
+        public void CalculatorBringsAVerticalDensityAboveItsLimitAndTheHorizontalOneIntoTheLimits()
+        {
+            // as the client asks the calculator to correct a density pair typed beyond the limits
+            IScannerCalculator calc = new CaldeLio.CalculatorSpherical();
+            var mode = new ScanModeParams { ConfigData = new ConfigModeParams { PointsRate = 1 } };
+            mode.VDens = calc.MaxVertDens(mode);
+            double hmin = calc.MinHorDens(ref mode, mode.VDens);
+            mode.VDens *= 2;
+            mode.HDens = 0.75 * hmin;   // above the horizontal limit of the doubled vertical density only
+            double h, v;
+            Assert.True(calc.CorrectDensity(ref mode, false, mode.HDens, mode.VDens, out h, out v));
+            int code;
+            Assert.True(calc.CheckDensityLimits(mode, out code), "error " + code + ", " + h + " x " + v);
+        }
     }
 }
