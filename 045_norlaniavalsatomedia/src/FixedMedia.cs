@@ -379,7 +379,7 @@ namespace norlania.valsato.media
             }
             try
             {
-                LogX.WriteLine("Setting Application directory {0}", _path);
+                LogError(string.Format("Setting Application directory {0}", _path));
                 if (!Directory.Exists(_path))
                 {
                     Directory.CreateDirectory(_path);
@@ -389,7 +389,7 @@ namespace norlania.valsato.media
             }
             catch (Exception e)
             {
-                LogX.WriteLine("Failed to create application folder: {0}", e);
+                LogError(string.Format("Failed to create application folder: {0}", e));
             }
         }
 
