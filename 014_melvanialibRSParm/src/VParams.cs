@@ -354,8 +354,8 @@ namespace melvania.lib.RSParm
 				} else if (x.LocalName.Equals(cstrREF)) {
 					RefSection rv = new RefSection();
 					rv.FromXml(x);
-					// Hashtable.Add throws if a REF with the same name is already present.
-					m_refs.Add(rv.Name, rv);
+					// A REF whose name is already present replaces the earlier one.
+					m_refs[rv.Name] = rv;
 				} else if (x.LocalName.Equals(CXmlSectName)) {
 					string secName = x.GetAttribute("NAME");
 					string ssind = x.GetAttribute(cstrIndex);
@@ -648,7 +648,7 @@ namespace melvania.lib.RSParm
 			string[] parts = path.Split(cPathDelim.ToCharArray());
 			int i = 0;
 			IVParams svp;
-			while (i < parts.Length) {
+			while (i < parts.Length - 1) {
 				svp = intoSect.SubSections[parts[i]];
 				if (svp == null) 
 					break;
