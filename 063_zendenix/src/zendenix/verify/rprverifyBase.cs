@@ -45,8 +45,8 @@ namespace zendenix.verify
 		/// </summary>
 		public static void VerifyZENDENIX(XmlDocument xd, vfyerror.VfyEventHandler vfyhandler)
 		{
-			// A missing ZENDENIXClass attribute means CompleteScanner. An unknown name makes Enum.Parse
-			// throw out of this method.
+			// A missing ZENDENIXClass attribute means CompleteScanner. An unknown name is reported
+			// through the handler.
 			ZENDENIXClassTypes rprclass = ZENDENIXClassTypes.CompleteScanner;
 			// Built without a handler only to read the top nodes. Its error sink is never set, so
 			// it must not raise events.
@@ -67,7 +67,19 @@ namespace zendenix.verify
 			if (rprclass_node == null)
 				rprclass = ZENDENIXClassTypes.CompleteScanner;
 			else
-				rprclass = (ZENDENIXClassTypes)Enum.Parse(typeof(ZENDENIXClassTypes), rprclass_node.Value);
+			{
+				try
+				{
+					rprclass = (ZENDENIXClassTypes)Enum.Parse(typeof(ZENDENIXClassTypes), rprclass_node.Value);
+				}
+				catch (Exception)
+				{
+					vfy = new vfyerror();
+					vfy.VfyEvent += new vfyerror.VfyEventHandler(vfyhandler.Invoke);
+					vfy.RaiseVfyEvent(rprclass_node, eventcode.FATAL, "ZENDENIXClass value is not valid: " + rprclass_node.Value);
+					return;
+				}
+			}
 			switch (rprclass)
 			{
 			case ZENDENIXClassTypes.CommunicationOnly:
