@@ -265,5 +265,21 @@ namespace melvania.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        [Fact]
+        public void DistanceTableOfTargetsWithinHalfAMetreIsFilled()
+        {
+            // range errors (µm) of targets between 5.0 m and 5.3 m, as the deflection calibration
+            // gathers them when it calibrates the distance-distance table
+            var pts = new double[7, 2];
+            for (int i = 0; i < 7; i++)
+            {
+                pts[i, 0] = 5000000 + 50000 * i;
+                pts[i, 1] = 100;
+            }
+            int[] tbl = HelpDistDist.FillDDTbl(pts, 7, 0, 51000);
+            Assert.Equal(5300000 / 51000 + 1, tbl.Length);
+            Assert.InRange(tbl[tbl.Length - 1], 90, 110);
+        }
     }
 }
