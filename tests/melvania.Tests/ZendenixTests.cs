@@ -133,5 +133,15 @@ namespace melvania.Tests
             var events = Verify(xd);
             Assert.Contains(events, e => e.level == (int)eventcode.MINOR_ERROR && e.message == "Deflection system type not defined");
         }
+
+        [Fact]
+        public void VerifyReportsUnknownParameterFileClass()
+        {
+            var xd = new XmlDocument();
+            xd.Load(Scanner);
+            ((XmlElement)xd.SelectSingleNode("//*[local-name()='ParameterFileIdentification']")).SetAttribute("ZENDENIXClass", "ScannerOnly");
+            var events = Verify(xd);
+            Assert.Contains(events, e => e.level == (int)eventcode.FATAL && e.message.Contains("ZENDENIXClass"));
+        }
     }
 }
