@@ -106,8 +106,8 @@ namespace melvania.DxExport {
                         if (m_color == 1)
                         {
                             double a = m_colbuf[m] / 255.0;
-                            // Intensity is squared and then scaled to the range 0 to 20000.
-                            pts[ptr].A = (int)((double)(a * a) * 20000);
+                            // Intensity is squared and then scaled to the range 0 to 20000<<16.
+                            pts[ptr].A = (int)((double)(a * a) * 20000 * 65536);
                         }
                         else
                             pts[ptr].SetRGB(m_colbuf[m * m_color], m_colbuf[m * m_color + 1], m_colbuf[m * m_color + 2]);
