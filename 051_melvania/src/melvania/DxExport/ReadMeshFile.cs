@@ -62,6 +62,10 @@ namespace melvania.DxExport {
 					NTr = NTr - 3;
 				}
 			}
+			// A last polygon with no terminator yields its n-2 triangles from n entries.
+			if (NF > 0 && F[NF - 1] >= 0) {
+				NTr = NTr - 2;
+			}
 			// A list made mostly of terminators would give a negative count.
 			NTr = Math.Max( NTr, 0 );
 			fs = new MemIF( NTr );
@@ -81,7 +85,6 @@ namespace melvania.DxExport {
 					v2 = v3;
 					if (i >= NF) break;
 					v3 = F[i++];
-					if (i >= NF) break;
 				}
 			}
 			SortFaces( NTr, fs );
