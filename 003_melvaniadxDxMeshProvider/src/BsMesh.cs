@@ -621,13 +621,14 @@ public class BsMesh : DXObject
                 }
 
                 rced = true;
+                boundR = !string.IsNullOrEmpty(m_NormFilename);
             }
 
             if (rced)
             {
                 effect.Begin(0);     
-                // Pass 1 is used only when this call uploaded a normal map. When the upload is
-                // skipped for a repeated part, boundR stays false and pass 0 is used.
+                // Pass 1 is used whenever a normal map is set, also for a repeated part whose
+                // upload was skipped.
                 effect.BeginPass(boundR ? 1 : 0);
             }
             else
@@ -857,7 +858,7 @@ public class BsMesh : DXObject
 
     public void LoadIn(BinaryReader br)
     {
-        
+        m_binited = false;
         m_SM = new SplittedMesh();
         m_SM.ReadFromFile(br);
     }
