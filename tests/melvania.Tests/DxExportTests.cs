@@ -164,5 +164,30 @@ namespace melvania.Tests
             }
             AssertSamePoints(two, back, 1);
         }
+
+        [Fact]
+        public void Ver3AEnum_ReadsABrightCode70PtbPointAsABrightIntensity()
+        {
+            // a code-70 PTB (distance, two angles, 16-bit amplitude): two points 5 m ahead, the
+            // second one brighter than 46340
+            string ptb = F("bright.ptb");
+            using (var bw = new BinaryWriter(File.Create(ptb)))
+            {
+                foreach (int h in new[] { (70 << 24) | 0x425450, 0, 8, 2, 1, 1, 0 }) bw.Write(h);
+                foreach (ushort a in new ushort[] { 30000, 60000 })
+                {
+                    bw.Write(5000000);
+                    bw.Write(new byte[6]);
+                    bw.Write(a);
+                }
+            }
+            IVertexEnumerator e = Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0);
+            var got = new List<FPointA>();
+            e.Reset();
+            while (e.MoveNext()) got.Add((FPointA)e.Current);
+            Assert.Equal(2, got.Count);
+            Assert.False(got[1].HasRGB);
+            Assert.True(got[1].A > got[0].A, "bright point read as " + got[1].A);
+        }
     }
 }
