@@ -189,5 +189,28 @@ namespace melvania.Tests
             Assert.False(got[1].HasRGB);
             Assert.True(got[1].A > got[0].A, "bright point read as " + got[1].A);
         }
+
+        [Fact]
+        public void ReadMeshFile_ReadsAllTrianglesOfALastPolygonWithoutTerminator()
+        {
+            // an indexed mesh: four corners of a square and one quad 0,1,2,3 that ends with the
+            // list, not with a negative index
+            var ms = new MemoryStream();
+            var bw = new BinaryWriter(ms);
+            bw.Write(4);
+            bw.Write(4);
+            foreach (var p in new[] { new[] { 0f, 0f, 0f }, new[] { 1f, 0f, 0f }, new[] { 1f, 1f, 0f }, new[] { 0f, 1f, 0f } })
+                foreach (float c in p) bw.Write(c);
+            foreach (int i in new[] { 0, 1, 2, 3 }) bw.Write(i);
+            ms.Position = 0;
+            MeshPart[] parts;
+            int rgb;
+            Assert.True(ReadMeshFile.ReadMesh(new BinaryReader(ms), out parts, out rgb));
+            Assert.Equal(2, parts[0].NF);
+            var tris = Enumerable.Range(0, parts[0].NF)
+                .Select(k => { var f = parts[0].F[k]; return string.Join(",", new[] { f.v1, f.v2, f.v3 }.OrderBy(x => x)); })
+                .OrderBy(x => x).ToList();
+            Assert.Equal(new[] { "0,1,2", "0,2,3" }, tris);
+        }
     }
 }
