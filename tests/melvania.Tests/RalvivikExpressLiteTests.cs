@@ -324,5 +324,18 @@ namespace melvania.Tests
             Assert.InRange(ac.GetCorr(10000) - ac.GetCorr(3000), 1900, 2100);
             Assert.True(step("board", "Calibrate_AmpDist"));
         }
+
+        [Fact]
+        public void AFolderPatternAlsoProcessesTheScansOfItsSubfolders()
+        {
+            Directory.CreateDirectory(F("scans/sub"));
+            SyntheticScan.Write(F("scans/a.c3d"));
+            SyntheticScan.Write(F("scans/sub/b.c3d"));
+
+            Assert.True(RunProgram(180, "/pref:" + Prefs(), F("scans") + "/*.c3d"));
+
+            Assert.True(File.Exists(F("scans/a.ptx")));
+            Assert.True(File.Exists(F("scans/sub/b.ptx")));
+        }
     }
 }
