@@ -111,6 +111,8 @@ namespace melvania.dx.DxMeshProvider
 
 			// The grip radius follows the box size: 10 + 20 + 30 gives a radius of 1.
 			float rrrr = (m_width + m_depth + m_height)/60;
+			foreach (DxControl.Grip old in new DxControl.Grip[] { m_gmin, m_gtop, m_gbottom, m_gleft, m_gright, m_gfront, m_gback })
+				if (old != null) old.OnDelete();
 
 			m_gmin = new Grip(rrrr, new VD3(MinX, MinY, MinZ), Color.Empty, "");
 			// The corner grip is red when the transformed min corner lies at the origin and blue
@@ -355,11 +357,12 @@ namespace melvania.dx.DxMeshProvider
 		}
 		public void ApplyMatrixPos(ref Matrix mat)
 		{
-			// m_gmin is created only in DoCreateBndBox, so this needs at least one Render of a
-			// visible box first.
+			// m_gmin is created only in DoCreateBndBox, so before the first Render of a visible
+			// box only the matrix changes.
 			PositionMatrix *= mat;
-			m_gmin.DXColor = (IsInZero() ? Color.FromArgb(128, 255, 0, 0)
-				: Color.FromArgb(128, 0, 0, 255));
+			if (m_gmin != null)
+				m_gmin.DXColor = (IsInZero() ? Color.FromArgb(128, 255, 0, 0)
+					: Color.FromArgb(128, 0, 0, 255));
 		}
 		bool IsInZero()
 		{
