@@ -103,9 +103,9 @@ namespace melvania.dx.DxMeshProvider {
                 if(m_dxctrl != value) {
                     m_dxctrl = value;
                     if(m_dxctrl != null) {
-                        // A Thread can be started only once. Setting a second non-null host, or
-                        // setting a host after MaxA has already started the thread, throws.
-                        m_CashLoadThread.Start();
+                        // A Thread can be started only once, so it is started here only while it
+                        // is still unstarted.
+                        if((m_CashLoadThread.ThreadState & ThreadState.Unstarted) != 0) m_CashLoadThread.Start();
                         if(this.m_dxctrl.DockingManager != null) {
                             melvania.lib.Winc.ToolsWindow dock = this.m_dxctrl.DockingManager;
                             m_Settings = new DXCLODPage(this, m_dxctrl);
