@@ -191,6 +191,7 @@ namespace melvania.dx.DxProvider
 	        // null makes the next Render rebuild them from the new points.
 	        set {
 		        m_VertexEnum = value;
+		        m_BoundsInited = false;
 		        if (m_DxVertexBuf != null)
 		        {
 					foreach (VertexBuffer buf in m_DxVertexBuf)
@@ -573,14 +574,14 @@ namespace melvania.dx.DxProvider
     				// draw correctly. A buffer with a single vertex is always drawn as a point
     				// list.
     				int Elems = desc.Size / CustomVertex.PositionColored.StrideSize;
-		    		d3dDevice.Renderer.DrawPrimitives(Elems > 1 ? m_mode : PrimitiveType.PointList, 0, Elems);
+		    		d3dDevice.Renderer.DrawPrimitives(Elems > 1 ? m_mode : PrimitiveType.PointList, 0, Elems > 1 && m_mode == PrimitiveType.LineStrip ? Elems - 1 : Elems);
     			}
 		    }
 	    }
 
 	    /// <summary>
-	    /// The bounds are cached after the first scan and are not cleared when the vertex source
-	    /// changes, unless a later Render rebuilds them. An empty cloud returns inverted bounds,
+	    /// The bounds are cached after the first scan and cleared when the vertex source
+	    /// changes. An empty cloud returns inverted bounds,
 	    /// with min at float.MaxValue.
 	    /// </summary>
 	    public override bool GetBounds(out VD3 min, out VD3 max)
