@@ -30,7 +30,7 @@ namespace melvania.lib.Gen
 		}
         ~ChartWriter()
         {
-            Close();
+            try { Close(); } catch { }
         }
         public void Close()
         {
