@@ -64,7 +64,7 @@ namespace melvania.lib.Layers
 			// 
 			// m_listBOXFrom
 			// 
-			this.m_listBOXFrom.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+			this.m_listBOXFrom.DrawMode = System.Windows.Forms.DrawMode.Normal;
 			this.m_listBOXFrom.Font = new System.Drawing.Font("Tahoma", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
 			this.m_listBOXFrom.ItemHeight = 18;
 			this.m_listBOXFrom.Location = new System.Drawing.Point(8, 40);
@@ -74,7 +74,7 @@ namespace melvania.lib.Layers
 			// 
 			// m_listBOXTo
 			// 
-			this.m_listBOXTo.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+			this.m_listBOXTo.DrawMode = System.Windows.Forms.DrawMode.Normal;
 			this.m_listBOXTo.Font = new System.Drawing.Font("Tahoma", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.World);
 			this.m_listBOXTo.ItemHeight = 18;
 			this.m_listBOXTo.Location = new System.Drawing.Point(8, 256);
