@@ -423,6 +423,7 @@ namespace melvania.lib.RSParm
 				f.Close();
 			} catch (Exception x) {
 				HWEnv.HWEnv.WriteLine(" *****Exception during saving PRM file {0} {1}", fnm, x); 
+				m_changed = true;
 			}
 		}
 		
