@@ -571,6 +571,30 @@ namespace melvania.Tests
             m = FindTransform(new[] { fix[2] }, new[] { mov[2] });
             Assert.True((Vector3.TransformCoordinate(mov[2], m) - fix[2]).Length() < 1e-3f);
         }
+
+        [Fact]
+        public void ACloudGivenNewPointsReportsTheBoundsOfTheNewPoints()
+        {
+            var clouds = new Ver3Enum[2];
+            for (int k = 0; k < 2; k++)
+            {
+                string fn = Path.Combine(Path.GetTempPath(), "grid-" + Guid.NewGuid().ToString("N") + ".xyz");
+                using (var sw = new StreamWriter(fn))
+                    for (int x = -2; x <= 2; x++)
+                        sw.WriteLine("{0} {1} {2}", x * 1000 + k * 10000, 0, 5000);
+                clouds[k] = new Ver3Enum(fn, 1, 0);
+                File.Delete(fn);
+            }
+            var cloud = new PointCloud { VertexEnum = clouds[0] };
+            norlania.lib.math.geom.VD3 min, max;
+            Assert.True(cloud.GetBounds(out min, out max));
+            Assert.Equal(-2000, min.X, 3);
+
+            cloud.VertexEnum = clouds[1];
+            Assert.True(cloud.GetBounds(out min, out max));
+            Assert.Equal(8000, min.X, 3);
+            Assert.Equal(12000, max.X, 3);
+        }
     }
 
     /// <summary>
