@@ -67,25 +67,31 @@ namespace melvania.Tests
         public void AScanLineHandedOverOnTheWindowsOwnThreadShowsInThePicture()
         {
             // as the client's 2D tab: the picture made empty, then a line arrives on the UI thread
-            var form = new Form { Size = new Size(640, 480) };
-            var tsc = new ToolStripContainer { Dock = DockStyle.Fill };
-            form.Controls.Add(tsc);
-            var view = new ucBmpView(tsc.TopToolStripPanel, 16) { Dock = DockStyle.Fill };
-            tsc.ContentPanel.Controls.Add(view);
-            try
+            InView(view =>
             {
-                form.Show();
                 view._CreateBmp(80, 60);
                 view.SetScanLine(40, Enumerable.Repeat((short)2000, 60).ToArray());
                 view.PRefresh();
                 Bitmap bmp = view.MainView.Background;
                 Assert.NotEqual(bmp.GetPixel(39, 30), bmp.GetPixel(40, 30));
-            }
-            finally { form.Close(); }
+            });
         }
 
         [Fact]
         public void PointsWithoutIntensityShowCyan()
+        {
+            InView(view =>
+            {
+                var map = new short[80, 60];
+                map[10, 20] = -1;
+                view.SetContent(map);
+                Color c = view.MainView.Background.GetPixel(10, 39);
+                Assert.Equal(Color.FromArgb(0, 255, 255).ToArgb(), c.ToArgb());
+            });
+        }
+
+        // the view on its tool strip container in a shown form, as the programs place it
+        static void InView(Action<ucBmpView> body)
         {
             var form = new Form { Size = new Size(640, 480) };
             var tsc = new ToolStripContainer { Dock = DockStyle.Fill };
@@ -95,11 +101,7 @@ namespace melvania.Tests
             try
             {
                 form.Show();
-                var map = new short[80, 60];
-                map[10, 20] = -1;
-                view.SetContent(map);
-                Color c = view.MainView.Background.GetPixel(10, 39);
-                Assert.Equal(Color.FromArgb(0, 255, 255).ToArgb(), c.ToArgb());
+                body(view);
             }
             finally { form.Close(); }
         }

@@ -154,14 +154,7 @@ namespace melvania.Tests
             save.Close();
 
             Assert.True(PtbExporter.Export(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0, 0), F("two.pld"), Matr.Identity.ToDouble(), 1.0));
-            IVertexEnumerator pld = Ver3AEnum.CreateInstance(F("two.pld"), PtsExportFormat.PLD, 1.0);
-            var back = new List<VD3>();
-            pld.Reset();
-            while (pld.MoveNext())
-            {
-                FPointA a = (FPointA)pld.Current;
-                back.Add(new VD3(a.X, a.Y, a.Z));
-            }
+            var back = ReadPoints(Ver3AEnum.CreateInstance(F("two.pld"), PtsExportFormat.PLD, 1.0)).Select(a => new VD3(a.X, a.Y, a.Z)).ToList();
             AssertSamePoints(two, back, 1);
         }
 
@@ -181,10 +174,7 @@ namespace melvania.Tests
                     bw.Write(a);
                 }
             }
-            IVertexEnumerator e = Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0);
-            var got = new List<FPointA>();
-            e.Reset();
-            while (e.MoveNext()) got.Add((FPointA)e.Current);
+            var got = ReadPoints(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0));
             Assert.Equal(2, got.Count);
             Assert.False(got[1].HasRGB);
             Assert.True(got[1].A > got[0].A, "bright point read as " + got[1].A);
@@ -211,6 +201,14 @@ namespace melvania.Tests
                 .Select(k => { var f = parts[0].F[k]; return string.Join(",", new[] { f.v1, f.v2, f.v3 }.OrderBy(x => x)); })
                 .OrderBy(x => x).ToList();
             Assert.Equal(new[] { "0,1,2", "0,2,3" }, tris);
+        }
+
+        static List<FPointA> ReadPoints(IVertexEnumerator e)
+        {
+            var got = new List<FPointA>();
+            e.Reset();
+            while (e.MoveNext()) got.Add((FPointA)e.Current);
+            return got;
         }
     }
 }
