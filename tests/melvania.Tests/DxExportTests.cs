@@ -141,5 +141,74 @@ namespace melvania.Tests
                 Assert.Equal(want, pf.OrderBy(s => s).ToList());
             }
         }
+
+        [Fact]
+        public void PtbExporter_WritesThePldOfTwoPointsFarApart()
+        {
+            // two points metres apart (µm, on the 100 µm steps of the pld): every octree level of
+            // their area takes at least a word, more than the 8 words a point starts with
+            var two = new List<VD3> { new VD3(2710900, -958300, -3340000), new VD3(4850400, -3909900, -1933100) };
+            string ptb = F("two.ptb");
+            var save = new PTBFileSave(ptb, 100, false);
+            foreach (var p in two) save.AddPoint(p.X, p.Y, p.Z, 10000);
+            save.Close();
+
+            Assert.True(PtbExporter.Export(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0, 0), F("two.pld"), Matr.Identity.ToDouble(), 1.0));
+            var back = ReadPoints(Ver3AEnum.CreateInstance(F("two.pld"), PtsExportFormat.PLD, 1.0)).Select(a => new VD3(a.X, a.Y, a.Z)).ToList();
+            AssertSamePoints(two, back, 1);
+        }
+
+        [Fact]
+        public void Ver3AEnum_ReadsABrightCode70PtbPointAsABrightIntensity()
+        {
+            // a code-70 PTB (distance, two angles, 16-bit amplitude): two points 5 m ahead, the
+            // second one brighter than 46340
+            string ptb = F("bright.ptb");
+            using (var bw = new BinaryWriter(File.Create(ptb)))
+            {
+                foreach (int h in new[] { (70 << 24) | 0x425450, 0, 8, 2, 1, 1, 0 }) bw.Write(h);
+                foreach (ushort a in new ushort[] { 30000, 60000 })
+                {
+                    bw.Write(5000000);
+                    bw.Write(new byte[6]);
+                    bw.Write(a);
+                }
+            }
+            var got = ReadPoints(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0));
+            Assert.Equal(2, got.Count);
+            Assert.False(got[1].HasRGB);
+            Assert.True(got[1].A > got[0].A, "bright point read as " + got[1].A);
+        }
+
+        [Fact]
+        public void ReadMeshFile_ReadsAllTrianglesOfALastPolygonWithoutTerminator()
+        {
+            // an indexed mesh: four corners of a square and one quad 0,1,2,3 that ends with the
+            // list, not with a negative index
+            var ms = new MemoryStream();
+            var bw = new BinaryWriter(ms);
+            bw.Write(4);
+            bw.Write(4);
+            foreach (var p in new[] { new[] { 0f, 0f, 0f }, new[] { 1f, 0f, 0f }, new[] { 1f, 1f, 0f }, new[] { 0f, 1f, 0f } })
+                foreach (float c in p) bw.Write(c);
+            foreach (int i in new[] { 0, 1, 2, 3 }) bw.Write(i);
+            ms.Position = 0;
+            MeshPart[] parts;
+            int rgb;
+            Assert.True(ReadMeshFile.ReadMesh(new BinaryReader(ms), out parts, out rgb));
+            Assert.Equal(2, parts[0].NF);
+            var tris = Enumerable.Range(0, parts[0].NF)
+                .Select(k => { var f = parts[0].F[k]; return string.Join(",", new[] { f.v1, f.v2, f.v3 }.OrderBy(x => x)); })
+                .OrderBy(x => x).ToList();
+            Assert.Equal(new[] { "0,1,2", "0,2,3" }, tris);
+        }
+
+        static List<FPointA> ReadPoints(IVertexEnumerator e)
+        {
+            var got = new List<FPointA>();
+            e.Reset();
+            while (e.MoveNext()) got.Add((FPointA)e.Current);
+            return got;
+        }
     }
 }

@@ -46,7 +46,7 @@ namespace melvania.DxExport
 			const int MASK=0x7F000000; // 1111111 00000000 00000000 00000000
 			const int TAG=0x444C50;
 
-			if (((flg & (~MASK)) ^ TAG) !=0) throw (new Exception("Wrong PLD File tag"));
+			if (((flg & 0xFFFFFF) ^ TAG) !=0) throw (new Exception("Wrong PLD File tag")); // the top bit is ignored, as in format
 
 			format=(flg & MASK) >> 24;
 			int type=br.ReadInt32();    // type==0 -> header
@@ -974,6 +974,7 @@ namespace melvania.DxExport
 				int H=ins.Read(BitSum);
 				int mask1=(1<<BitSum)-1;
 				H&=mask1;
+				int rgb=H;
 
 				if (format!=5)
 				{
@@ -989,9 +990,9 @@ namespace melvania.DxExport
 				short R,G,B;
 				if (pld.HasRGB)
 				{
-					R=(short)(((H & 0x7C00)>>10)*8+4);
-					G=(short)(((H & 0x03E0)>>5)*8+4);
-					B=(short)(((H & 0x001F))*8+4);
+					R=(short)(((rgb & 0x7C00)>>10)*8+4);
+					G=(short)(((rgb & 0x03E0)>>5)*8+4);
+					B=(short)(((rgb & 0x001F))*8+4);
 				}else
 				{
 					H-=mincol;

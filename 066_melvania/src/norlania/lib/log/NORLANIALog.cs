@@ -415,13 +415,13 @@ namespace norlania.lib.log
 	public class FormLogs
 	{
 		public TextWriter logInf = TextWriter.Null;
-		private TextWriter m_logErr = TextWriter.Null;
+		private TextWriter m_logErr = null;
 		public string logErrName;
 		public TextWriter logErr
 		{
 			get
 			{
-				if (m_logErr == null && logErrName != null)
+				if ((m_logErr == null || m_logErr == TextWriter.Null) && logErrName != null)
 				{
 					CreateLogErr();
 				}
