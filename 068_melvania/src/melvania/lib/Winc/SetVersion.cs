@@ -57,7 +57,9 @@ namespace melvania.lib.Winc {
 			// minor of 5 appears as 0.05. The control's maximum of 0.99 means a minor above 99
 			// does not fit.
 			m_udMinor.Value = (decimal)(((double)int.Parse(ss[1]))/100);
+			m_udBuild.Maximum = Math.Max(m_udBuild.Maximum, int.Parse(ss[2]));
 			m_udBuild.Value = int.Parse(ss[2]);
+			m_udRevision.Maximum = Math.Max(m_udRevision.Maximum, ss.Length > 3 ? int.Parse(ss[3]) : 0);
 			m_udRevision.Value = ss.Length > 3 ? int.Parse(ss[3]) : 0;
 
 			// When the executable path contains "libdll", the default folder is everything before
@@ -460,7 +462,7 @@ namespace melvania.lib.Winc {
             string []lstAss = GetAllProjectFiles(m_textSrc.Text);
             // The last segment of the source folder is used as the root name to search for among
             // the project's parent folders.
-            string fnAss = Path.GetFileName(m_textSrc.Text);
+            string fnAss = Path.GetFileName(m_textSrc.Text.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
             m_progressBar.Maximum = lstAss.Length;
             int nChanged = 0;
             for( int idx = 0; idx < lstAss.Length; idx++) {
