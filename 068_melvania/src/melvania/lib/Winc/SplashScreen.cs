@@ -50,6 +50,12 @@ namespace melvania.lib.Winc
 
         public static void CloseForm()
         {
+            Thread splashThread = m_Thread;
+            while (splashThread != null && splashThread.IsAlive && (m_frmSplash == null || !m_frmSplash.IsHandleCreated))
+            {
+                Thread.Sleep(TIMER_INTERVAL);
+            }
+
             if (m_frmSplash != null)
             {
                 // Saves this load's duration before closing, so the next load uses it as its
