@@ -78,9 +78,22 @@ namespace melvania.lib.Winc {
 
 			DisableControls();
 
-       		// Asynchronous delegate invocation runs DoLong1 on the thread pool. EndInvoke is never
-       		// called, so an exception thrown by the operation is not reported.
-       		new melvania.lib.Gen.FVV(DoLong1).BeginInvoke(null,null);
+       		// Asynchronous delegate invocation runs DoLong1 on the thread pool. EndInvoke is called
+       		// in the completion callback, and an exception thrown by the operation is raised on the UI thread.
+       		melvania.lib.Gen.FVV d = new melvania.lib.Gen.FVV(DoLong1);
+       		d.BeginInvoke(new System.AsyncCallback(DoLongDone), d);
+		}
+		private System.Exception m_error;
+		private void DoLongDone(System.IAsyncResult ar) {
+			try {
+				((melvania.lib.Gen.FVV)ar.AsyncState).EndInvoke(ar);
+			} catch (System.Exception ex) {
+				m_error = ex;
+				m_form.BeginInvoke(new melvania.lib.Gen.FVV(RaiseError));
+			}
+		}
+		private void RaiseError() {
+			Application.OnThreadException(m_error);
 		}
 		private void DoLong1() {
 			try {
