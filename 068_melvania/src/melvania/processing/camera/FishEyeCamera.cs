@@ -90,10 +90,11 @@ namespace melvania.processing.camera
                 fe.Angles = new double[m_angles.Length];
                 Array.Copy(m_angles, fe.Angles, m_angles.Length);
             }
-            fe.name = string.Copy(name);
+            fe.name = name == null ? null : string.Copy(name);
             // This goes through the setter, so the copied cameras get positions recomputed from
             // the axis pose and saved to their files.
-            fe.OnScannerPosition = m_onScannerPos == null ? null : new Matr(m_onScannerPos);
+            if (m_onScannerPos != null)
+                fe.OnScannerPosition = new Matr(m_onScannerPos);
 
             return fe;
         }
@@ -731,7 +732,7 @@ namespace melvania.processing.camera
                 }
                 else
                     // новый способ переноса - обе матрицы задают положения
-                    p *= rt;
+                    p = rt;
 
 
                 // A camera pose is the corrected axis pose rotated by that camera's angle.
