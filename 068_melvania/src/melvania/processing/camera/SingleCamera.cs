@@ -92,8 +92,10 @@ namespace melvania.processing.camera
 
         public void Update()
         {
-            if ( !m_loaded )
+            if ( !m_loaded || m_bmp == null )
                 LoadPicture();
+            if ( m_bmp == null )
+                return;
             m_depthMap = new double[m_bmp.Width,m_bmp.Height];
         }
 
@@ -651,6 +653,7 @@ namespace melvania.processing.camera
             VD3 gy = ( ApplyCamera( dx, dy - dn, ort ) - ApplyCamera( dx, dy + dn, ort ) )*0.5;
             if ( _global )
             {
+                np = m_position.ApplyToVector( ref np );
                 gx = m_position.ApplyToVector( ref gx );
                 gy = m_position.ApplyToVector( ref gy );
             }
