@@ -87,6 +87,8 @@ namespace melvania.processing.markers.align
                 // The shifted range is brought back into (0, _WL].
                 if (_WL != 0 && aps > _WL)
                     aps -= _WL;
+                else if (_WL != 0 && aps <= 0)
+                    aps += _WL;
                 mrk_list.Add(_defl.GetPointByFS(_mrks[i, 1], _mrks[i, 0], aps));
                 rays_list.Add(_hash[_bref[i]].Point3D);
             }
@@ -161,6 +163,8 @@ namespace melvania.processing.markers.align
                 double aps = upsh + _dist[i];
                 if (_WL != 0 && aps > _WL)
                     aps -= _WL;
+                else if (_WL != 0 && aps <= 0)
+                    aps += _WL;
                 VD3 mrk = _defl.GetPointByFS(_mrks[i, 1], _mrks[i, 0], aps);
                 vpts[i] = new MarkerAA("$" + i, mrk.X, mrk.Y, mrk.Z, MarkerType.Rectangular);
             }
