@@ -33,9 +33,9 @@ namespace melvania.processing.markers.align
 			int[,] pointsFound = new int[np, 2];
 			for (int i = 0; i < np; i++)
 			{
-				// Pair indices refer to the doubled base array, so modulo nbase maps a mirrored
+				// Pair indices refer to the doubled base array, so dividing by two maps a mirrored
 				// entry back to its source marker.
-				_bref[i] = _base[res.Pairs[i, 0] % nbase].Name;
+				_bref[i] = _base[res.Pairs[i, 0] / 2].Name;
 				int fi = res.Pairs[i, 1];
 				pointsFound[i, 0] = found[fi, 0];
 				pointsFound[i, 1] = found[fi, 1];
@@ -360,8 +360,9 @@ namespace melvania.processing.markers.align
 			for (int i = 0; i < nf; i++)
 			{
 				_bref[i] = correndences[i, 0].Name;
-				// The found marker's name holds its row in points after the "$".
-				int fi = int.Parse(correndences[i, 1].Name.Substring(1));
+				// The found marker's name holds its row in points after the "$", 1-based unless
+				// the faces were split.
+				int fi = int.Parse(correndences[i, 1].Name.Substring(1)) - (_dbl ? 0 : 1);
 				int bx = points[fi, 0];
 				int by = points[fi, 1];
 				int vx, vy;
