@@ -137,12 +137,12 @@ namespace melvania.processing.markers.align
 					n++;
 				}
 			// The distance cutoff is twice the squared residual of the pair at rank LSOLO/6; pairs
-			// below it are kept. With fewer than 6 points this is rank 0, and if that residual is
-			// zero every pair is cut.
+			// below it are kept, and so are pairs of zero residual. With fewer than 6 points
+			// this is rank 0.
 			n = LSOLO / 6; // we use approx. 1/6 th of best pairs through CLLSQS
 			double maxlen = 2 * arr[n].v;
 			for ( ; n < LSOLO; n++ )
-				if ( arr[n].v >= maxlen )
+				if ( arr[n].v >= maxlen && arr[n].v > 0 )
 					break;
 			int[,] ap = new int[n, 2];
 			double cdx = 0.0, cdy = 0.0;
