@@ -199,7 +199,7 @@ namespace melvania.processing.markers.align
       {
         bool kill_exist = false;
         for (int i = 0; i < vi; i++)
-          mi[i] = 0;
+          mi[i] = ma[i] = 0;
         // Each round counts, per base marker, the conflicting triangles that are still alive (mi)
         // and the consistent ones (ma). Only triangles whose three vertices all survive are
         // counted.
