@@ -71,6 +71,7 @@ namespace melvania.processing.markers.align
             System.Collections.Generic.List<VD3> P2 = _M2.ConvertAll(clb);
             System.Collections.Generic.List<VD3> PP2 = null; // current set of realigned
             double unitCf = 1;
+            double unitCf1 = 1; // unit factor of the group without '^'
             int[,] cr = null;
             int[,] cr2 = null;
             int[,] cr1 = null;
@@ -103,15 +104,16 @@ namespace melvania.processing.markers.align
                     cr = _usePos
                     ? Corr3D.Get3DByPos(P1, PP2, _lim)
                     : Corr3D.GetCorr(P1, PP2, _lim, _vlim, _setUnits, out unitCf);
-                if (c == 0) cr1 = cr; else cr2 = cr;
+                if (c == 0) { cr1 = cr; unitCf1 = unitCf; } else cr2 = cr;
             }
-            // Never returns null, so the null check below cannot fire; a group with no match adds
-            // no pairs.
+            if (cr1 != null && cr1.Length > 0) unitCf = unitCf1;
+            // A group with no match adds no pairs; with no pairs at all the result is null.
             cr = ConstructAllPairs(cr1, cr2, _M2);
+            if (cr.GetLength(0) == 0) cr = null;
             if (!_useAngles)
             { // fix units in _M1, P1
-                // Applies the unit factor found by the last GetCorr call, that is, the one for the
-                // '^' group.
+                // Applies the unit factor found for the group of names without '^', or for the
+                // '^' group when only that one matched.
                 P1 = P1.ConvertAll(a => a * unitCf);
                 _M1 = _M1.ConvertAll(x => x * unitCf);
             }
