@@ -173,7 +173,7 @@ namespace melvania.processing.markers.align
 				// The averaged result is finally fitted back onto the given base so the output
 				// sits in its coordinate system.
 				Matr MTr=FindTrans(mres, m_mbase, true);
-				foreach (FileInfo fi in m_files) fi.ApplyTrans(MTr);
+				if (MTr != null) foreach (FileInfo fi in m_files) fi.ApplyTrans(MTr);
 				ReBase(); //compute new bases
 				mres=MarkerInfo.GetAvgMarkers(m_base);
 			}
@@ -221,7 +221,7 @@ namespace melvania.processing.markers.align
 					}
 				} else wasr=true;
                 string sa1 = string.Format("{0},{1:F0},{2:F0},{3:F0},{4}{5},{6},{7}", name, crd.X, crd.Y, crd.Z, sbase, mi.NMrk, InvDouble.toString(mi.GetErr(), "F2"), InvDouble.toString(mi.GetAverage().Length(), "F0"));
-				s = sa1;
+				s = sa1 + (m_usebase ? ",,,," : "");
                 foreach (FileInfo fi in m_files)
 				{
                     int nmi = 0; //for count
@@ -377,7 +377,7 @@ namespace melvania.processing.markers.align
 			double retsh=0;
 			if(base0.Count>0)
 			{
-                Matr MTr = MarkerFilesAlign.FindTrans(Markers, base0, _first);
+                Matr MTr = MarkerFilesAlign.FindTrans(Markers, base0, _first, useOnlySph);
                 // A null transform means fewer than three common markers, so the file stays
                 // untouched and reports zero shift.
                 if (MTr == null) return 0;
