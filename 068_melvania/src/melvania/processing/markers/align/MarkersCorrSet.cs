@@ -65,7 +65,7 @@ namespace melvania.processing.markers.align
 				mrc.MGiven.Point3D = innr;
 				mrc.status = MarkerCorr.STATUS.STATUS_ACCEPTED;
 				
-				bool bAdd = false;
+				bool bAdd = (defl == null || alen == 0);
 				if (defl != null && alen != 0)
 				{
 					double R, phi, theta;
@@ -367,7 +367,7 @@ namespace melvania.processing.markers.align
 		{
 			if (mrk.Length != Markers.Length)
 				melvania.lib.Gen.LogWin.Default.LogEx.WriteLine("Error! Wrong length in MarkersCorrSet.SetFoundMarkers");
-			for (int j = 0; j < Markers.Length; j++)
+			for (int j = 0; j < Markers.Length && j < mrk.Length; j++)
 			{
 				Markers[j].MFound = new norlania.lib.math.geom.MarkerAA(mrk[j]);
 				if (mrk[j].Type == norlania.lib.math.geom.MarkerType.Nomarker)
@@ -381,6 +381,11 @@ namespace melvania.processing.markers.align
 					if (mrk[j].qual > this.qual_max)
 						Markers[j].status = MarkerCorr.STATUS.STATUS_REJECTED;
 				}
+			}
+			for (int j = mrk.Length; j < Markers.Length; j++)
+			{
+				Markers[j].MFound = new norlania.lib.math.geom.MarkerAA(Markers[j].MBase.Name, 0, 0, 0, norlania.lib.math.geom.MarkerType.Nomarker);
+				Markers[j].status = MarkerCorr.STATUS.STATUS_NOTFOUND;
 			}
 		}
 		public norlania.lib.math.geom.MarkerAA[] GetFoundMarkers()
