@@ -70,12 +70,14 @@ namespace melvania.processing.markers.io {
     }
 
     private static void DrawMarker(Bitmap bmp, int x, int y, string name, Color color, int dy) {
-      Graphics gg = Graphics.FromImage(bmp);
-      Pen pen = new Pen(color);
-      Brush brush = new SolidBrush(color);
-      y = bmp.Height - 1 - y;
-      gg.DrawEllipse(pen, x - 4, y - 4, 9, 9);
-      gg.DrawString(name, new Font(System.Drawing.FontFamily.GenericSansSerif, 16), brush, x + 6, y + dy);
+      using (Graphics gg = Graphics.FromImage(bmp))
+      using (Pen pen = new Pen(color))
+      using (Brush brush = new SolidBrush(color))
+      using (Font font = new Font(System.Drawing.FontFamily.GenericSansSerif, 16)) {
+        y = bmp.Height - 1 - y;
+        gg.DrawEllipse(pen, x - 4, y - 4, 9, 9);
+        gg.DrawString(name, font, brush, x + 6, y + dy);
+      }
     }
     #endregion
   }
