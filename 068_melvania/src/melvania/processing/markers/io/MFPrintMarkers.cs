@@ -172,27 +172,28 @@ namespace melvania.processing.markers.io
             string LF="";
             // count number of header commas to print them empty..
             foreach(char ch in _head) if(ch==',') LF+=",";
+            if (printAng) LF+=",,,"; // Pan, Mirror, Dist columns
 
             double RtoArcSec = 206264.806247096355767172633642;
 
-			// The eighteen empty columns skip the name and coordinate columns so the averages fall
-			// under the Err 3D column.
-			Log.WriteLine("Average{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+			// The fifteen empty columns, plus the angle columns in LF when printed, skip the name
+			// and coordinate columns so the averages fall under the Err 3D column.
+			Log.WriteLine("Average{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
                 st.S_D3D.Avg, st.S_Rel3D.Avg*1E6, st.S_D1D.Avg, st.S_Rel1D.Avg*1E6,
                     st.S_DAng.Avg/AngCf, st.S_DPan.Avg/AngCf, st.S_DMirror.Avg/AngCf,
                     CjStat[0,1], CjStat[1,1], CjStat[2,1], CjStat[3,1],
                     LF);
-			Log.WriteLine("Square mean{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+			Log.WriteLine("Square mean{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
                 st.S_D3D.SQAvg, st.S_Rel3D.SQAvg*1E6, st.S_D1D.SQAvg, st.S_Rel1D.SQAvg*1E6,
                     st.S_DAng.SQAvg / AngCf,st.S_DPan.SQAvg / AngCf,st.S_DMirror.SQAvg / AngCf,
                     CjStat[0,2], CjStat[1,2], CjStat[2,2], CjStat[3,2],
                     LF);
-            Log.WriteLine("Minimum{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+            Log.WriteLine("Minimum{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
                 st.S_D3D.Min, st.S_Rel3D.Min*1E6, st.S_D1D.Min, st.S_Rel1D.Min*1E6,
                     st.S_DAng.Min*RtoArcSec,st.S_DPan.Min*RtoArcSec,st.S_DMirror.Min*RtoArcSec,
                     CjStat[0,3], CjStat[1,3], CjStat[2,3], CjStat[3,3],
                     LF);
-            Log.WriteLine("Maximum{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+            Log.WriteLine("Maximum{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
                 st.S_D3D.Max, st.S_Rel3D.Max*1E6, st.S_D1D.Max, st.S_Rel1D.Max*1E6,
                     st.S_DAng.Max*RtoArcSec,st.S_DPan.Max*RtoArcSec,st.S_DMirror.Max*RtoArcSec,
                     CjStat[0,4], CjStat[1,4], CjStat[2,4], CjStat[3,4],
@@ -236,19 +237,19 @@ namespace melvania.processing.markers.io
                 foreach(string S in rej)
                     Log.WriteLine(S);
 
-                Log.WriteLine("Average{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+                Log.WriteLine("Average{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
                     stw.S_D3D.Avg, stw.S_Rel3D.Avg*1E6, stw.S_D1D.Avg, stw.S_Rel1D.Avg*1E6,
                     stw.S_DAng.Avg / AngCf, stw.S_DPan.Avg / AngCf, stw.S_DMirror.Avg / AngCf,
                     LF);
-                Log.WriteLine("Square mean{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+                Log.WriteLine("Square mean{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
                     stw.S_D3D.SQAvg, stw.S_Rel3D.SQAvg*1E6, stw.S_D1D.SQAvg, stw.S_Rel1D.SQAvg*1E6,
                     stw.S_DAng.SQAvg / AngCf, stw.S_DPan.SQAvg / AngCf, stw.S_DMirror.SQAvg / AngCf,
                     LF); 
-                Log.WriteLine("Minimum{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+                Log.WriteLine("Minimum{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
                     stw.S_D3D.Min, stw.S_Rel3D.Min*1E6, stw.S_D1D.Min, stw.S_Rel1D.Min*1E6,
                     stw.S_DAng.Min / AngCf, stw.S_DPan.Min / AngCf, stw.S_DMirror.Min / AngCf,
                     LF); 
-                Log.WriteLine("Maximum{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+                Log.WriteLine("Maximum{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
                     stw.S_D3D.Max, stw.S_Rel3D.Max*1E6, stw.S_D1D.Max, stw.S_Rel1D.Max*1E6,
                     stw.S_DAng.Max / AngCf, stw.S_DPan.Max / AngCf, stw.S_DMirror.Max / AngCf,
                     LF); 
@@ -342,8 +343,8 @@ namespace melvania.processing.markers.io
 			else 
 				MarkersAlign.Select3Sigma(mset);
 
- 			// 1296000 arcsec spread over 2^28 raw units, about 0.00483 arcsec per unit.
- 			double AngCf = 360.0*3600/268435456; // arcsec per raw angle unit
+ 			// 648000 arcsec spread over pi radians, about 206265 arcsec per radian.
+ 			double AngCf = 180.0*3600/Math.PI; // arcsec per radian
  
 			MarkerStat st = new MarkerStat(); // output statistic on accepted markers
 			foreach(MarkerCorr m in mset.Markers)
