@@ -443,8 +443,8 @@ namespace melvania.processing.markers.search {
       m_atan2 = new int[ldtan, ldtan];
       for (int ax = -m_dtan; ax <= m_dtan; ax++) {
         for (int ay = -m_dtan; ay <= m_dtan; ay++) {
-          // Offsets on either axis keep bin 0.
-          if (ax != 0 && ay != 0) {
+          // The centre offset keeps bin 0.
+          if (ax != 0 || ay != 0) {
             int di = (int)(Math.Round(Math.Atan2(ay, ax) / Math.PI * LMDIR) % LMDIR);
             if (di < 0) di += LMDIR;
             m_atan2[ax + m_dtan, ay + m_dtan] = di;
