@@ -152,7 +152,8 @@ namespace melvania.rs.DxMesh
 
         private void Invalidate(Control c)
         {
-            c.Invalidate(m_rec);
+            c.Invalidate(Rectangle.FromLTRB(Math.Min(m_rec.Left, m_rec.Right), Math.Min(m_rec.Top, m_rec.Bottom),
+                Math.Max(m_rec.Left, m_rec.Right), Math.Max(m_rec.Top, m_rec.Bottom)));
         }
     }
 
