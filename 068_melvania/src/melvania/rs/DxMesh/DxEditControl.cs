@@ -437,6 +437,7 @@ namespace melvania.rs.DxMesh
 					components.Dispose();
 				}
 				m_dxCtrl.Dispose();
+				Application.Idle-=new EventHandler(IdleHandlerFun);
 			}
 			base.Dispose( disposing );
 		}
@@ -1593,7 +1594,7 @@ namespace melvania.rs.DxMesh
 		protected override void  OnMouseWheel(MouseEventArgs e)
 		{
 			double factor = e.Delta > 0 ? 2.0 : 0.5;	
-			if (m_dxCtrl.Scene != null && ToolStripMenuItem8.Checked)
+			if (m_dxCtrl.Scene != null && ToolStripMenuItem8.Checked && MeshProvider != null)
 				MeshProvider.ApplyProgressiveFactor(factor);
 		}
 
