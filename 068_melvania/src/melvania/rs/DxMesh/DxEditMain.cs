@@ -1383,12 +1383,11 @@ namespace melvania.rs.DxMesh
                                     fp.Y = w.Y;
                                     fp.Z = w.Z;
                                     fp.NMul(fac);
-                                    fp.NMul(fac);
-                                    sw.Write(fp.X.toString("F6"));
+                                    sw.Write(fp.X.ToString("F6"));
                                     sw.Write(' ');
-                                    sw.Write(fp.Y.toString("F6"));
+                                    sw.Write(fp.Y.ToString("F6"));
                                     sw.Write(' ');
-                                    sw.Write(fp.Z.toString("F6"));
+                                    sw.Write(fp.Z.ToString("F6"));
                                     if (wa)
                                     {
                                         // The upper 16 bits of A are divided by 4.884, shifted
