@@ -196,6 +196,7 @@ namespace melvania.rs.DxMesh
 		{
 			if( disposing )
 			{
+				Application.Idle -= new System.EventHandler(this.IdleHandler);
 				// Layout is written to preferences here, before the scene control is disposed,
 				// because SyncDown reads sizes from live controls.
 				SyncDown(melvania.lib.Winc.Preferences.Prefs);
@@ -608,7 +609,7 @@ namespace melvania.rs.DxMesh
 		private void Init()
 		{
 			// The provider is created once and registered with the scene; repeated Init calls keep
-			// it but add the mouse and idle handlers again each time.
+			// it, and the mouse and idle handlers stay subscribed only once.
 			if (m_prv == null)
 			{
 				m_prv = new melvania.dx.DxMeshProvider.MeshProvider(this);
@@ -652,12 +653,16 @@ namespace melvania.rs.DxMesh
 			{
 				MI_WMColored mmi = prv.GetMMI(key);
 				if (mmi.IsMovable)
-					mmi.DoUndo();
+					mmi.DoRedo();
 			}
 			UpdateUndoButtonsState(prv);
 		}
 		void AddHandlers()
 		{
+			m_dxCtrl.MouseMove -= new MouseEventHandler(MouseEvt);
+			m_dxCtrl.MouseUp -= new MouseEventHandler(MouseEvt);
+			m_dxCtrl.MouseDown -= new MouseEventHandler(MouseEvt);
+			Application.Idle -= new System.EventHandler(this.IdleHandler);
 			m_dxCtrl.MouseMove += new MouseEventHandler(MouseEvt);
 			m_dxCtrl.MouseUp += new MouseEventHandler(MouseEvt);
 			m_dxCtrl.MouseDown += new MouseEventHandler(MouseEvt);
@@ -690,21 +695,24 @@ namespace melvania.rs.DxMesh
 				// Acos gives an angle in 0 to pi and the cross product gives the axis, but the
 				// sign of the turn is not fixed by this; the test below flips the angle when the
 				// rotated direction moved away from the target instead of towards it.
-				double angle = Math.Acos(Vector3.Dot(vDir_, vDir1_));
+				double angle = Math.Acos(Math.Max(-1f, Math.Min(1f, Vector3.Dot(vDir_, vDir1_))));
 
 				// When the picked point lies exactly on the current line of sight the cross
-				// product is zero and this axis cannot be normalised.
-				Vector3 vAxis1 = Vector3.Normalize(vAxis);
+				// product is zero and this axis cannot be normalised, so the up vector is kept.
+				if (vAxis.LengthSq() > 0f)
+				{
+					Vector3 vAxis1 = Vector3.Normalize(vAxis);
 
-				Matrix mRot = Matrix.RotationAxis(vAxis1, (float)angle);
-				vAxis = Vector3.TransformCoordinate(vDir_, mRot);
+					Matrix mRot = Matrix.RotationAxis(vAxis1, (float)angle);
+					vAxis = Vector3.TransformCoordinate(vDir_, mRot);
 
-				if (DXUtils.Dist(vDir_, vAxis) >= d0)
-					mRot = Matrix.RotationAxis(vAxis1, (float)-angle);
+					if (DXUtils.Dist(vDir_, vAxis) >= d0)
+						mRot = Matrix.RotationAxis(vAxis1, (float)-angle);
 
-				Vector3 vUp1 = m_dxCtrl.Scene.Camera.UpVector;
-				vAxis = Vector3.TransformCoordinate(vUp1, mRot);
-				m_dxCtrl.Scene.Camera.UpVector = vAxis;
+					Vector3 vUp1 = m_dxCtrl.Scene.Camera.UpVector;
+					vAxis = Vector3.TransformCoordinate(vUp1, mRot);
+					m_dxCtrl.Scene.Camera.UpVector = vAxis;
+				}
 
 				m_dxCtrl.Scene.Camera.PointToLookAt = p;
 
