@@ -346,8 +346,10 @@ namespace melvania.rs.DxMesh
 		private void toolBar_OnBBoxModeRefresh(object sender, System.EventArgs e)
 		{
 			// Runs over every registered mesh key and refilters only point clouds whose enumerator
-			// is the bounding-box filtering kind; meshes and plain clouds are left alone. It uses
-			// m_prv, so it expects at least one file to have been added.
+			// is the bounding-box filtering kind; meshes and plain clouds are left alone. Until a
+			// file has been added there is no provider and nothing is refiltered.
+			if(MeshProvider == null) return;
+
 			string[] mKeys = MeshProvider.MeshKeys;
 
 			foreach(string key in mKeys)
