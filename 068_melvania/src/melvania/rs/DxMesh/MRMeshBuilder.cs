@@ -572,7 +572,7 @@ namespace melvania.rs.DxMesh
             for (int i = 0; i < nx; i++)
             {
                 // Inner rows step by ny-1, so only the first and last columns are visited.
-                int j1 = (i == 0 || i == nx - 1) ? 1 : ny - 1;
+                int j1 = (i == 0 || i == nx - 1) ? 1 : Math.Max(ny - 1, 1);
                 for (int j = 0; j < ny; j += j1)
                 {
                     int m = VertMap[i, j];
