@@ -85,9 +85,9 @@ namespace melvania.rs.DxMesh
             internal void MLVClearData()
             {
                 int cnt = SubItems.Count;
-                // Data is cleared from subitem 5 on. Subitems 0-3 hold name, number, visibility
-                // and status, so the first data column, at index 4, keeps its text.
-                for (int i=5; i<cnt; i++) SubItems[i].Text = "";
+                // Data is cleared from subitem 4 on. Subitems 0-3 hold name, number, visibility
+                // and status, so the first data column is at index 4.
+                for (int i=4; i<cnt; i++) SubItems[i].Text = "";
             }
         }
 
