@@ -394,7 +394,7 @@ namespace norlania.lib.log {
 			}
 			get
 			{
-				if (m_logErr == null && logErrName != null) CreateLogErr();
+				if ((m_logErr == null || m_logErr == TextWriter.Null) && logErrName != null) CreateLogErr();
 				return m_logErr;
 			}
 		}
