@@ -37,7 +37,7 @@ namespace norlania.lib.log {
         public string LogPath { get { return mLogPath; } }
 
         /// <summary>
-        /// The timestamp is fixed when a property is set, not when the file is opened.
+        /// The timestamp is fixed when a property is set, or at the first write if none was set.
         /// </summary>
         void updateLogPath() {
             mLogPath = LogDirectory + Path.DirectorySeparatorChar +
@@ -47,8 +47,10 @@ namespace norlania.lib.log {
         private TextWriter Log;
         public void WriteLine(string line) {
             try {
-                if (Log == null)
+                if (Log == null) {
+                    if (mLogPath == "") updateLogPath();
                     Log = TextWriter.Synchronized(new StreamWriter(mLogPath, true, System.Text.Encoding.GetEncoding(1251)));
+                }
                 Log.WriteLine(string.Format("---{0:dd-MM-yyyy HH:mm:ss.ffff}---$\t{1}", DateTime.Now, line));
                 Log.Flush();
             }
