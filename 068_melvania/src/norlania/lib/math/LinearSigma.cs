@@ -60,6 +60,11 @@ namespace norlania.lib.math
                 // Newton step solving the 2x2 system by Cramer's rule.
                 double dsigma = (dev[0, 2] * dev[1, 1] - dev[1, 2] * dev[0, 1]) / det;
                 double dcoeff = (dev[0, 0] * dev[1, 2] - dev[1, 0] * dev[0, 2]) / det;
+                // A singular or non-finite system gives no usable step; the current parameters are kept.
+                if (det == 0.0 || double.IsNaN(dsigma) || double.IsNaN(dcoeff) || double.IsInfinity(dsigma) || double.IsInfinity(dcoeff))
+                {
+                    break;
+                }
                 // The step is clamped so that neither sigma0 nor coeff goes negative.
                 dsigma = Math.Max(-sigma0, dsigma);
                 dcoeff = Math.Max(-coeff, dcoeff);
