@@ -230,7 +230,7 @@ namespace norlania.lib.math
                     if (p.Length > i) tmp[nmmatr++] = p[i];
                 Array.Sort(tmp, 0, nmmatr);
                 //find mindist in nav
-                int nav = Math.Min(nthis - ndrop, nmmatr) - 1;
+                int nav = Math.Min(nn - ndrop, nmmatr) - 1;
                 // A window that would cover no more than one value is widened to all collected
                 // values.
                 if (nav <= 0) nav = nmmatr - 1;
