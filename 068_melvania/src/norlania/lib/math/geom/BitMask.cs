@@ -135,9 +135,11 @@ namespace norlania.lib.math.geom
 
       public override int GetHashCode()
       {
-         // Hashes the array object rather than its bits, so two masks that compare equal by Equals
-         // can still hash differently.
-         return (NX.GetHashCode() ^ NY.GetHashCode() ^ MyBitArray.GetHashCode());
+         // Hashes the dimensions and the first NX*NY bits, matching what Equals compares.
+         int h = NX.GetHashCode() ^ NY.GetHashCode();
+         int n = Count;
+         unchecked { for (int i = 0; i < n; i++) h = (h * 31) + (m_bits[i] ? 1 : 0); }
+         return (h);
       }
 
       /// <summary>
