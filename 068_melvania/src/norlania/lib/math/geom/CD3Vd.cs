@@ -74,7 +74,7 @@ namespace norlania.lib.math.geom
         if (ang == 0) return  (lp < 0) ? Math.PI : 0;
         // atan2 of the perpendicular length and the projection length gives [0, pi]; e.g. this
         // (1,0,0), a2 (1,1,0): lp 1, perpendicular 1, result pi/4.
-        return Math.Atan2 (ang, lp / Math.Sqrt (vl));
+        return Math.Atan2 (ang, lp * Math.Sqrt (vl));
       }
       /// <summary>
       /// Orders by X, then Y, then Z; a NaN component counts as equal on that axis.
