@@ -233,7 +233,7 @@ namespace norlania.lib.math.geom
             m_mapcount[n]++;
             // Area is summed with row weights, so at equal pixel count, rows with a smaller weight
             // add less area.
-            m_mw[n] += m_Sin[y];
+            m_mw[GetMMap(n)] += m_Sin[y];
           }
         }
         const int p0 = 1;
