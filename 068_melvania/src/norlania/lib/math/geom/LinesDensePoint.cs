@@ -17,13 +17,17 @@ namespace norlania.lib.math.geom {
 			var kmax = -1.0;
 			for (; ; R *= 2) {
 				kmax = -1;
+				var full = true;
 				for (var i = 0; i < nl; i++) {
 					var ch1 = new List<Tuple<double, double>>();
 					for (var j = 0; j < nl; j++) {
 						if (i == j) continue;
 						double d0, d1;
 						// The parameter interval on line i that lies within R of line j.
-						if (!GetIntSegment(lines[i].Item1, lines[j].Item1, R, out d0, out d1)) continue;
+						if (!GetIntSegment(lines[i].Item1, lines[j].Item1, R, out d0, out d1)) {
+							if (lines[i].Item1.Dir.VecMul(lines[j].Item1.Dir).Length2() > 0) full = false;
+							continue;
+						}
 						var w = lines[i].Item2 * lines[j].Item2;
 						ch1.Add(new Tuple<double, double>(d0, w));
 						ch1.Add(new Tuple<double, double>(d1, -w));
@@ -31,6 +35,7 @@ namespace norlania.lib.math.geom {
 					// Sweeping sorted interval ends counts overlaps; the best point is the middle
 					// of the heaviest overlap.
 					ch1.Sort((x, y) => x.Item1.CompareTo(y.Item1));
+					if (ch1.Take(ch1.Count / 2).Any(e => e.Item2 < 0)) full = false;
 					// rexposition
 					var ssum = 0.0;
 					var dsum = 0.0;
@@ -45,8 +50,8 @@ namespace norlania.lib.math.geom {
 						}
 					}
 				}
-				// If the threshold is never reached, the loop keeps doubling R with no bound.
-				if (kmax >= 10) break;
+				// The loop also ends once every non-parallel pair overlaps on every line, as kmax cannot grow further.
+				if (kmax >= 10 || full) break;
 			}
 			Console.WriteLine("nl={0}, kmax={1}, R={2}", nl, kmax, R);
 			var w1 = double.MaxValue;
