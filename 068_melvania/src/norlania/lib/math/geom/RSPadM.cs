@@ -146,7 +146,7 @@ namespace norlania.lib.math.geom {
 		}
 		public static RSPadM FromStream(BinaryReader _br) {
 			RSPadM rsp = new RSPadM();
-			rsp.LoadIn(_br);
+			if (!rsp.LoadIn(_br)) throw new InvalidDataException("RSPadM stream could not be read.");
 			return rsp;
 		}
 		/// <summary>
