@@ -409,7 +409,7 @@ namespace norlania.lib.math.geom
           }
           deg.Add(new [] { a0, a1, b0, b1 });
         }
-        if (u1 > scanRectData.XH1 && scanRectData.NX1 != 0)
+        if (u1 >= scanRectData.XH1 && scanRectData.NX1 != 0)
         {
           double a0, a1, b0, b1;
           GetUVDeg(scanRectData, Math.Max(u0, scanRectData.XH1), v0, out a0, out b0);
