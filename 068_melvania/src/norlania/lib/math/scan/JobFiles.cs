@@ -164,6 +164,7 @@ namespace norlania.lib.math.scan
         public static ProcessScanData fromStrings(System.Collections.Generic.List<string> args, out System.Collections.Generic.List<string> extra)
         {
             extra = new System.Collections.Generic.List<string>();
+            m_srcmarkers = null;
             var res = new ProcessScanData();
             foreach (var arg in args)
                 if (!res.ApplyString(arg)) extra.Add(arg);
