@@ -204,7 +204,6 @@ namespace norlania.lib.math.scan
                     depth += s.dir;
                     prev = cur;
                 }
-                if (prev >= 2880.0) bestStart -= 360.0 * Math.Floor(prev / 360.0 - 7.0);
                 if (covered + 0.001 < bestCovered || covered - 0.001 < bestCovered && gaps < bestGaps)
                 {
                     bestCovered = covered;
