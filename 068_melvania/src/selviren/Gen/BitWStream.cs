@@ -46,12 +46,12 @@ sh -= nb;
 if( sh < 0 )
 	{
 	// Word overflowed: the high bits of val end this word, and the low -sh bits go into the next.
-	last |= val >> -sh;
+	last |= (int)((uint)val >> -sh);
 	fixed(byte * b = buf)
 		*(int*)(b+ptr) = last;
 	ptr += 4;
-	// Running into LBuf raises an exception; data already written up to LBuf is left in buf.
-	if( ptr == LBuf )
+	// Running to where the next word would pass LBuf raises an exception; data already written is left in buf.
+	if( ptr > LBuf - 4 )
 		{
 		ptr = 0;
 		throw new Exception( "Compressed stream overflow" );
