@@ -25,8 +25,8 @@ static double[,] GetSplines( double[,] _pts, int _N, double _LS )
 RSort(_pts, _N, 0); /* Sorting in sample space */
 double LT = _pts[_N-1,0] - _pts[0,0];
 // Knot count from range over step; e.g. LT=10, _LS=4 gives M=3. FillDDTbl passes 1e6, so usually
-// M=1 and only the end knots remain.
-int M = (int)(LT/_LS + 0.5) + 1;
+// M=2 (the minimum) and only the end knots remain.
+int M = Math.Max( 2, (int)(LT/_LS + 0.5) + 1 );
 int[] m = new int[M];
 double[,] par = new double[M,3];
 
