@@ -35,7 +35,7 @@ namespace melvania.lib.Gen
 	    if (s2.Length == 0)
 		 return 1;
 	    if (ms_rxi.IsMatch(s1) && ms_rxi.IsMatch(s2))
-		 return Math.Sign(int.Parse(s1).CompareTo(int.Parse(s2)));
+		 return Math.Sign(System.Numerics.BigInteger.Parse(s1).CompareTo(System.Numerics.BigInteger.Parse(s2)));
 	    if (ms_rxd.IsMatch(s1) && ms_rxd.IsMatch(s2))
 		 return Math.Sign(double.Parse(s1, ms_dci) - double.Parse(s2, ms_dci));
 	    return string.Compare(s1, s2, m_bIgnoreCase);
