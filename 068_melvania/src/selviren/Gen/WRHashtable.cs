@@ -27,8 +27,10 @@ namespace melvania.lib.Gen {
                 sid = "WRHT" + ms_uid++;
             m_sid = sid;
 
-            if (ms_theWRHT != null)
+            if (ms_theWRHT != null) {
+                ms_theWRHT.ContainsKey(m_sid); // drops a collected entry registered under the same name
                 ms_theWRHT.Add(m_sid, this); // don't use indexer
+            }
         }
 
         public override string ToString() {
