@@ -74,9 +74,9 @@ namespace melvania.lib.RelPRV
                     }
                     else if (obx is Array && (obx as Array).GetValue(0) is CBUSParameterDefinitionType)
                     {
-                        // Only the first definition in the array is registered; any further
-                        // elements are ignored.
-                        var ps = (obx as Array).GetValue(0) as CBUSParameterDefinitionType;
+                        // Every definition in the array is registered.
+                        foreach (CBUSParameterDefinitionType ps in (obx as Array))
+                        {
                         var name = ps.Name;
                         m_cbs.Add(name, ps);
                         // Scans every supplied parameter value and keeps those whose Name matches
@@ -109,6 +109,7 @@ namespace melvania.lib.RelPRV
                                 foreach (var w in q)
                                     ht.Add(w, Int32.Parse(cbp.Value));
                             }
+                        }
                         }
                     }
                     else if (obx is Array && (obx as Array).GetValue(0) is AD0GN_ParametersType)
@@ -631,6 +632,8 @@ namespace melvania.lib.RelPRV
                 m_cam = new USBCameraData[n];
                 for (int x = 0; x < n; x++)
                     m_cam[x] = new USBCameraData(new FBBlueFox3CameraData(fb.Camera[x]));
+                if (n > 0)
+                    minHangle = fb.Camera.Min(c => c.HAngle);
             }
         }
         public USBCameraData[] Cameras
