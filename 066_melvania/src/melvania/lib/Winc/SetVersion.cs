@@ -56,10 +56,12 @@ namespace melvania.lib.Winc
             string[] parts = sVer.Split('.');
             this.m_udMajor.Value = int.Parse(parts[0]);
             // Minor is shown as hundredths, so file version minor 45 becomes 0.45. The control
-            // allows at most 0.99, and build and revision at most 5000, so a larger part in the
-            // running file's version throws here.
+            // allows at most 0.99, so a larger minor throws here. Build and revision raise their
+            // controls' maximum of 5000 to the running file's version where it is larger.
             this.m_udMinor.Value = (int.Parse(parts[1])) / 100.0M;
+            this.m_udBuild.Maximum = Math.Max(this.m_udBuild.Maximum, int.Parse(parts[2]));
             this.m_udBuild.Value = int.Parse(parts[2]);
+            this.m_udRevision.Maximum = Math.Max(this.m_udRevision.Maximum, (parts.Length > 3) ? int.Parse(parts[3]) : 0);
             this.m_udRevision.Value = (parts.Length > 3) ? int.Parse(parts[3]) : 0;
 
             // If the executable sits under a folder containing "libdll" (any case), the default
