@@ -19,6 +19,7 @@ namespace melvania.lib.Winc {
         private Cursor m_cursv;
         private FVV m_operation;
         private FVV m_epilogue;
+        private System.Exception m_error;
 
         // Methods
         public UIStarter(Form frm, Control[] ctrls, MenuItem[] menus, ToolBar tb) {
@@ -81,7 +82,23 @@ namespace melvania.lib.Winc {
             this.m_epilogue = epilogue;
             this.DisableControls();
             // Runs DoLong1 on a thread-pool thread, so op must not touch controls directly.
-            new FVV(this.DoLong1).BeginInvoke(null, null);
+            // EndInvoke in the completion callback raises an exception of op on the UI thread.
+            FVV d = new FVV(this.DoLong1);
+            d.BeginInvoke(new System.AsyncCallback(this.DoLongDone), d);
+        }
+
+        private void DoLongDone(System.IAsyncResult ar) {
+            try {
+                ((FVV)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (System.Exception ex) {
+                this.m_error = ex;
+                this.m_form.BeginInvoke(new FVV(this.RaiseError));
+            }
+        }
+
+        private void RaiseError() {
+            Application.OnThreadException(this.m_error);
         }
 
         private void DoLong1() {
