@@ -90,7 +90,6 @@ public class BitWStream
 	{
 		buf		= _buf;
 		// The length is rounded down to whole words so a 4-byte store never runs past the array.
-		// Overflow is caught by equality, so bstart is expected to be a multiple of 4.
 		LBuf		= buf.Length & ~3;
 		ptr		= bstart;
 		last		= 0;
@@ -115,7 +114,7 @@ public class BitWStream
 				*( int*)(bp+ptr) = last;
 			}
 			ptr  += 4;
-			if( ptr == LBuf) 
+			if( ptr > LBuf - 4) 
 			{ 
 				ptr = 0; 
 				throw new Exception( "Compressed stream overflow");
