@@ -535,8 +535,7 @@ namespace melvania.sc.ScanStreaming
         public unsafe void Init(byte* _buf, int buflen, int bstart)
         {
             buf = _buf;
-            // Rounds the length down to whole words, so the ptr == LBuf check matches exactly when
-            // bstart is a multiple of 4.
+            // Rounds the length down to whole words, so a 4-byte store never runs past the buffer.
             LBuf = buflen & ~3;
             ptr = bstart;
             last = 0;
@@ -553,10 +552,10 @@ namespace melvania.sc.ScanStreaming
                 last |= (int)((uint)val >> -sh);
                 *(int*)(buf + ptr) = last;
                 ptr += 4;
-                if (ptr == LBuf)
+                if (ptr > LBuf - 4)
                 {
                     ptr = 0;
-                    // The word that was just stored fills the buffer, so no more output can be
+                    // No whole word fits after the one just stored, so no more output can be
                     // taken.
                     throw new Exception("Compressed stream overflow");
                 }
