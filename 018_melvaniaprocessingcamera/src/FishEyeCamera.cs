@@ -108,7 +108,7 @@ namespace melvania.processing.camera
             }
 
             // имя
-            obj.name = string.Copy(this.name);
+            obj.name = (this.name != null) ? string.Copy(this.name) : null;
 
             // позиция
             obj.SetOnScannerMatrix((m_onScannerPos != null) ? new Matr(m_onScannerPos) : null);
