@@ -223,7 +223,8 @@ namespace melvania.processing.camera {
 			m_distBetweenCamScan = m_position.ApplyInv1(VD3.Zero).Length();
 		}
 		public void Update() { 
-			if (!m_loaded) LoadPicture();
+			if (!m_loaded || m_bmp == null) LoadPicture();
+			if (m_bmp == null) return;
 			m_depthMap = new double[m_bmp.Width, m_bmp.Height];
 		}
 		public SingleCamera Copy() {
