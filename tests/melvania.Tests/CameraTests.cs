@@ -97,5 +97,29 @@ namespace melvania.Tests
             Assert.Equal(new[] { "p0b.jpg", "p30b.jpg", "p60b.jpg" }, Array.ConvertAll(Directory.GetFiles(F("a_img")), Path.GetFileName).OrderBy(x => x));
             Assert.Equal(new[] { "p100b.jpg", "p130b.jpg" }, Array.ConvertAll(Directory.GetFiles(F("b_img")), Path.GetFileName).OrderBy(x => x));
         }
+
+        [Fact]
+        public void CameraProcessing_OnScannerCameraWithNoCameraIdInItsXmlCanBeCopied()
+        {
+            // a placed on-scanner camera is copied to save its new position; a camera of the xml
+            // without an id (one camera takes every photo) leaves its fisheye camera unnamed
+            string photos = F("scan_img");
+            Directory.CreateDirectory(photos);
+            Photo(Path.Combine(photos, "p0.jpg"), Color.Red, Color.Lime);
+            string scan = F("scan.c3d");
+            var rf = new RecFile(scan);
+            rf.AddComment("ShotTime=1700000000:0:p0.jpg");
+            rf.Close();
+            string xml = F("onscanner.xml");
+            File.WriteAllText(xml, "<?xml version=\"1.0\"?>\n<CameraSetData type=\"onscanner\">\n" +
+                "  <camera position=\"0,-1,0,0,0,1,-1,0,0,0,0,0\" parameters=\"0 0 1 0 1 0 0 0\" />\n</CameraSetData>\n");
+
+            var cam = (OnScannerCamera)CameraProcessing.CreateCamera(photos, xml, scan);
+            OnScannerCamera copy = cam.Copy();
+            Assert.Null(copy.Cameras[0].name);
+            Assert.Equal(cam.Cameras[0].Cameras.Length, copy.Cameras[0].Cameras.Length);
+            copy.Dispose();
+            cam.Dispose();
+        }
     }
 }
