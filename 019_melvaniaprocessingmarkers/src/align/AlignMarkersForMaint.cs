@@ -92,6 +92,7 @@ namespace melvania.processing.markers.align
                 // Shifted distances are wrapped back into one period; e.g. _WL=1000, best=300,
                 // dist=800 gives 100.
                 if (_WL != 0 && disti > _WL) disti -= _WL;
+                else if (_WL != 0 && disti <= 0) disti += _WL;
                 reflex3.Add(_defl.GetPointByFS(_mrks[i, 1], _mrks[i, 0], disti));
                 base3.Add(hbase[_bref[i]].Point3D);
             }
@@ -158,6 +159,7 @@ namespace melvania.processing.markers.align
             {
                 double disti = best_d + _dist[i];
                 if (_WL != 0 && disti > _WL) disti -= _WL;
+                else if (_WL != 0 && disti <= 0) disti += _WL;
                 VD3 pt = _defl.GetPointByFS(_mrks[i, 1], _mrks[i, 0], disti);
                 fmarkers[i] = new MarkerAA("$" + i, pt.X, pt.Y, pt.Z, MarkerType.Rectangular);
             }
