@@ -102,8 +102,8 @@ namespace melvania.processing.markers.align
 				{
 					pairs = _usePos?Corr3D.Get3DByPos ( P1, _P2, _lim ):Corr3D.GetCorr ( P1,  _P2, _lim, _vlim, _setUnits, out cf );
 				}
-				// The unit factor is the one of the pass that matched.
-				if (pairs != null && pairs.Length > 0) unitCf = cf;
+				// The unit factor is the one of the pass that matched, the first pass's when both did.
+				if (pairs != null && pairs.Length > 0 && (pairs0 == null || pairs0.Length == 0)) unitCf = cf;
 				if (ik == 0)
 				{
 					pairs0 = pairs;
