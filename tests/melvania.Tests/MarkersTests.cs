@@ -285,5 +285,36 @@ namespace melvania.Tests
             double[] w = rzi.ToArray12(), g = rt.ToArray12();
             for (int i = 0; i < 9; i++) Assert.True(Math.Abs(w[i] - g[i]) < 1e-3, $"element {i}: want {w[i]}, got {g[i]}");
         }
+
+        [Fact]
+        public void AlignForMaint_WrapsRangesBelowANegativeShift()
+        {
+            // markers 4..8 m away, distances read modulo 10 m with a shift of -3 m: two wrap to 0.5 and 1 m
+            var defl = melvania.processing.mflib.helper.MFHelper.ReadConfig(SyntheticScan.ZendenixPath, SyntheticScan.Configuration).Deflector;
+            double du = Const.UNITS_PER_CIRCLE / 720;
+            var gr = new GridRect(0, du, 720, 0, du, 360);
+            var rsp = new RSPadM(gr);
+            MemS A = rsp.AddBedS("A");
+            MemI D = rsp.AddBedI("D");
+            var rs = new RSPadCS(rsp, ScanRect.FromGridRect(gr, Const.UNITS_PER_CIRCLE));
+            int[,] px = { { 150, 150 }, { 170, 190 }, { 190, 160 }, { 210, 200 }, { 160, 220 } };
+            double[] r = { 4e6, 5e6, 6e6, 7.5e6, 8e6 };
+            int[,] mrks = new int[5, 2];
+            var bas = new MarkerAA[5];
+            for (int i = 0; i < 5; i++)
+            {
+                ScanRect.GetUVUnit(rs.CS.ScanRectData, px[i, 0], px[i, 1], out mrks[i, 0], out mrks[i, 1]);
+                for (int x = -4; x <= 4; x++)
+                    for (int y = -4; y <= 4; y++) { A[px[i, 0] + x, px[i, 1] + y] = 1000; D[px[i, 0] + x, px[i, 1] + y] = (int)((r[i] + 3e6) % 1e7); }
+                var q = defl.GetPointByFS(mrks[i, 1], mrks[i, 0], r[i]);
+                q = TA.Apply(ref q);
+                bas[i] = new MarkerAA("P" + i, q.X, q.Y, q.Z, MarkerType.Rectangular);
+            }
+            Matr m;
+            double err;
+            int shift = AlignMarkersForMaint.AlignToMarkers(rs, mrks, bas.Select(b => b.Name).ToArray(), 10000000, defl, bas, null, out m, out err);
+            Assert.InRange(shift, -3000000 - 20, -3000000 + 20);
+            AssertSameMatr(TA, m, 100);
+        }
     }
 }
