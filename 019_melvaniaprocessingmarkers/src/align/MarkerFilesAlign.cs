@@ -279,10 +279,11 @@ namespace melvania.processing.markers.align
 			{
 				// A full rigid fit of the averaged result back onto the reference puts the output
 				// in the reference frame. FindTrans returns null with fewer than 3 common names,
-				// and that null is then passed to ApplyTrans.
+				// and the files then stay where they are.
 				Matr MTr = FindTrans(mbase, m_mbase, true);
-                foreach (FileInfo fi in m_files)
-                    fi.ApplyTrans(MTr);
+                if (MTr != null)
+                    foreach (FileInfo fi in m_files)
+                        fi.ApplyTrans(MTr);
 				// After moving every file, averages and base coordinates are rebuilt so the output
 				// matches the moved points.
 				ReBase();
@@ -362,7 +363,8 @@ namespace melvania.processing.markers.align
 				else
 					correct = true;
 				s = string.Format("{0},{1:F0},{2:F0},{3:F0},{4}{5},{6},{7}",
-					xi.Name, p.X, p.Y, p.Z, coord, xi.NMrk, InvDouble.toString(xi.GetErr(), "F2"), InvDouble.toString(xi.GetAverage().Length(), "F0"));
+					xi.Name, p.X, p.Y, p.Z, coord, xi.NMrk, InvDouble.toString(xi.GetErr(), "F2"), InvDouble.toString(xi.GetAverage().Length(), "F0"))
+					+ (m_usebase ? ",,,," : "");
 				foreach (var fi in m_files)
 				{
 					// ищем координату из этого файла
