@@ -110,9 +110,8 @@ namespace melvania.processing.markers.align
                 mc.MGiven = new MarkerAA(pts[i]);
                 mc.MGiven.Point3D = bxx;
                 mc.status = MarkerCorr.STATUS.STATUS_ACCEPTED;
-                bool ok = false;
-                // Without a deflector or with an empty range, ok stays false and the marker is not
-                // added at all.
+                // Without a deflector or with an empty range, the marker is added untested.
+                bool ok = defl == null || alen == 0;
                 if (defl != null && alen > 0)
                 {
                     double beta, ome, phi;
@@ -384,10 +383,10 @@ namespace melvania.processing.markers.align
 
         public void SetFoundMarkers(norlania.lib.math.geom.MarkerAA[] mrk)
         {
-            // Only logs a length mismatch; a shorter mrk still throws on indexing.
+            // A length mismatch is logged; markers past the end of a shorter mrk are not found.
             if (mrk.Length != Markers.Length)
                 LogWin.Default.LogEx.WriteLine("Error! Wrong length in MarkersCorrSet.SetFoundMarkers");
-            for (int i = 0; i < Markers.Length; i++)
+            for (int i = 0; i < Markers.Length && i < mrk.Length; i++)
             {
                 Markers[i].MFound = new MarkerAA(mrk[i]);
                 if (mrk[i].Type == MarkerType.Nomarker)
@@ -403,6 +402,11 @@ namespace melvania.processing.markers.align
                             Markers[i].status = MarkerCorr.STATUS.STATUS_NOTFOUND;
                     }
                 }
+            }
+            for (int i = mrk.Length; i < Markers.Length; i++)
+            {
+                Markers[i].MFound = new MarkerAA(Markers[i].MBase.Name, 0, 0, 0, MarkerType.Nomarker);
+                Markers[i].status = MarkerCorr.STATUS.STATUS_NOTFOUND;
             }
         }
         public norlania.lib.math.geom.MarkerAA[] GetFoundMarkers()
