@@ -127,14 +127,19 @@ namespace melvania.processing.markers.io
             Graphics graph = Graphics.FromImage(bmp);
             Pen pen = new Pen(color);
             Brush brush = new SolidBrush(color);
+            Font font = new Font(FontFamily.GenericSansSerif, 16, System.Drawing.FontStyle.Regular);
 
             // Converts the bottom-up marker y to the top-down row used by GDI+.
             y = bmp.Height - 1 - y;
             graph.DrawEllipse(pen, x - 4, y - 4, 9, 9);
             // The label starts 6 pixels to the right of the centre and is offset vertically by dy,
             // so callers can keep labels of different marker groups apart.
-            graph.DrawString(name, new Font(FontFamily.GenericSansSerif, 16, System.Drawing.FontStyle.Regular),
+            graph.DrawString(name, font,
                  brush, (float)(x + 6), (float)(y + dy));
+            font.Dispose();
+            brush.Dispose();
+            pen.Dispose();
+            graph.Dispose();
         }
         #endregion
 
