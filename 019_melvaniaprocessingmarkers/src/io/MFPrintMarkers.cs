@@ -119,24 +119,25 @@ namespace melvania.processing.markers.io
       // Pads the summary rows with one empty cell per comma in _head, so their values line up
       // under the marker columns.
       foreach (char cc in _head) if (cc == ',') sline += ",";
+      if (printAng) sline += ",,,"; // Pan, Mirror, Dist columns
       // Converts radians to arcseconds. 1 rad is about 206265 arcsec.
       const double rr = 360 * 3600 / (Math.PI * 2);
-      Log.WriteLine("Average{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+      Log.WriteLine("Average{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
         acc.S_D3D.Avg, acc.S_Rel3D.Avg * 1e6, acc.S_D1D.Avg, acc.S_Rel1D.Avg * 1e6,
         acc.S_DAng.Avg * rr, acc.S_DPan.Avg * rr, acc.S_DMirror.Avg * rr,
         n[0, 1], n[1, 1], n[2, 1], n[3, 1], sline
         );
-      Log.WriteLine("Square mean{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+      Log.WriteLine("Square mean{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
         acc.S_D3D.SQAvg, acc.S_Rel3D.SQAvg * 1e6, acc.S_D1D.SQAvg, acc.S_Rel1D.SQAvg * 1e6,
         acc.S_DAng.SQAvg * rr, acc.S_DPan.SQAvg * rr, acc.S_DMirror.SQAvg * rr,
         n[0, 2], n[1, 2], n[2, 2], n[3, 2], sline
         );
-      Log.WriteLine("Minimum{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+      Log.WriteLine("Minimum{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
         acc.S_D3D.Min, acc.S_Rel3D.Min * 1e6, acc.S_D1D.Min, acc.S_Rel1D.Min * 1e6,
         acc.S_DAng.Min * rr, acc.S_DPan.Min * rr, acc.S_DMirror.Min * rr,
         n[0, 3], n[1, 3], n[2, 3], n[3, 3], sline
         );
-      Log.WriteLine("Maximum{11},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
+      Log.WriteLine("Maximum{11},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1},,,{7:F0},{8:F0},{9:F1},{10:F1}",
         acc.S_D3D.Max, acc.S_Rel3D.Max * 1e6, acc.S_D1D.Max, acc.S_Rel1D.Max * 1e6,
         acc.S_DAng.Max * rr, acc.S_DPan.Max * rr, acc.S_DMirror.Max * rr,
         n[0, 4], n[1, 4], n[2, 4], n[3, 4], sline
@@ -170,19 +171,19 @@ namespace melvania.processing.markers.io
           _head, !printAng ? "" : ",Pan,Mirror,Dist");
         foreach (string s in RejList)
           Log.WriteLine(s);
-        Log.WriteLine("Average{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+        Log.WriteLine("Average{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
           rej.S_D3D.Avg, rej.S_Rel3D.Avg * 1e6, rej.S_D1D.Avg, rej.S_Rel1D.Avg * 1e6,
           rej.S_DAng.Avg * rr, rej.S_DPan.Avg * rr, rej.S_DMirror.Avg * rr, sline
           );
-        Log.WriteLine("Square mean{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+        Log.WriteLine("Square mean{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
           rej.S_D3D.SQAvg, rej.S_Rel3D.SQAvg * 1e6, rej.S_D1D.SQAvg, rej.S_Rel1D.SQAvg * 1e6,
           rej.S_DAng.SQAvg * rr, rej.S_DPan.SQAvg * rr, rej.S_DMirror.SQAvg * rr, sline
           );
-        Log.WriteLine("Minimum{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+        Log.WriteLine("Minimum{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
           rej.S_D3D.Min, rej.S_Rel3D.Min * 1e6, rej.S_D1D.Min, rej.S_Rel1D.Min * 1e6,
           rej.S_DAng.Min * rr, rej.S_DPan.Min * rr, rej.S_DMirror.Min * rr, sline
           );
-        Log.WriteLine("Maximum{7},,,,,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
+        Log.WriteLine("Maximum{7},,,,,,,,,,,,,,,{0:F0},{1:F0},{2:F0},{3:F0},{4:F1},{5:F1},{6:F1}",
           rej.S_D3D.Max, rej.S_Rel3D.Max * 1e6, rej.S_D1D.Max, rej.S_Rel1D.Max * 1e6,
           rej.S_DAng.Max * rr, rej.S_DPan.Max * rr, rej.S_DMirror.Max * rr, sline
           );
