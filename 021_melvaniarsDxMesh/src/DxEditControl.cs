@@ -512,6 +512,7 @@ namespace melvania.rs.DxMesh
 					components.Dispose();
 
 				m_dxCtrl.Dispose();
+				Application.Idle -= new EventHandler( IdleHandlerFun );
 			}
 			base.Dispose( disposing );
 		}
