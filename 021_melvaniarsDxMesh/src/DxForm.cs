@@ -242,6 +242,7 @@ namespace melvania.rs.DxMesh
 				// Saves the layout while the controls still hold their sizes, before anything is
 				// disposed.
 				SyncDown(Preferences.Prefs);
+				System.Windows.Forms.Application.Idle -= new System.EventHandler(IdleHandler);
 
 				if(components != null)
 				{
@@ -1044,7 +1045,7 @@ namespace melvania.rs.DxMesh
 				// Acos gives only 0..pi, so the sign of the turn is unknown. The rotation is tried
 				// with +rad; if that does not bring the look direction closer to the point
 				// direction, -rad is used.
-				double rad = System.Math.Acos(Microsoft.DirectX.Vector3.Dot(nl, np));
+				double rad = System.Math.Acos(System.Math.Max(-1f, System.Math.Min(1f, Microsoft.DirectX.Vector3.Dot(nl, np))));
 				Microsoft.DirectX.Vector3 axis = Microsoft.DirectX.Vector3.Normalize(angle);
 				Microsoft.DirectX.Matrix rotMatrix = Microsoft.DirectX.Matrix.RotationAxis(axis, (float)rad);
 				angle = Microsoft.DirectX.Vector3.TransformCoordinate(nl, rotMatrix);
