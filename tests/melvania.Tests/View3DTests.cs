@@ -595,6 +595,45 @@ namespace melvania.Tests
             Assert.Equal(8000, min.X, 3);
             Assert.Equal(12000, max.X, 3);
         }
+
+        [Fact]
+        public void AimingTheViewAgainAtThePointItLooksAtKeepsItsUpVector()
+        {
+            melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxForm).Assembly, "PrefDescr.xml");
+            var prefs = new melvania.lib.RSParm.RootVParams();
+            prefs.SubSections.NAdd("DxForm", null);
+            prefs.SubSections.NAdd("LV_ColumnsWidth", null);
+            foreach (string k in new[] { "SplitPosition", "WindowWidth", "WindowHeight", "WindowTop", "WindowLeft" })
+                prefs.GetSection("DxForm").Set(k, k == "WindowHeight" ? 700 : 900);
+            melvania.lib.Winc.Preferences.Prefs = prefs;
+            string fn = QuadMesh();
+            var form = new melvania.rs.DxMesh.DxForm();
+            try
+            {
+                form.Show();
+                Application.DoEvents();
+                form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, fn, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true,
+                    norlania.lib.math.geom.Matr.Identity, Color.Yellow));
+                DXControl dx = form.m_dxCtrl;
+                dx.ForceInit();
+                dx.Scene.FullRender();
+                dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                var target = (ToolBarButton)typeof(melvania.rs.DxMesh.DxForm).GetField("m_target", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+                // the toolbar's target button, then a click near the corner (1000, 1000, 5000) aims
+                // the view at it; the second time the view already looks at that corner
+                for (int i = 0; i < 2; i++)
+                {
+                    typeof(ToolBar).GetMethod("OnButtonClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(target.Parent, new object[] { new ToolBarButtonClickEventArgs(target) });
+                    Click(dx, dx.Scene.ProjectPoint(new Vector3(990, 980, 5000), Matrix.Identity));
+                    Assert.False(target.Pushed);
+                }
+                Vector3 up = dx.Scene.Camera.UpVector;
+                Assert.False(float.IsNaN(up.X + up.Y + up.Z), up.ToString());
+                Assert.Equal(1, up.Length(), 3);
+            }
+            finally { form.Dispose(); File.Delete(fn); }
+        }
     }
 
     /// <summary>
