@@ -314,6 +314,8 @@ namespace melvania.lib.RelPRV
                 m_cam = new USBCameraData[cnt];
                 for (int i = 0; i < cnt; i++)
                     m_cam[i] = new USBCameraData(new FBBlueFox3CameraData(bfcs.Camera[i]));
+                if (cnt > 0)
+                    minHangle = bfcs.Camera.Min(c => c.HAngle);
             }
         }
 
@@ -326,7 +328,7 @@ namespace melvania.lib.RelPRV
         }
 
         /// <summary>
-        /// minHangle is never assigned, so this always returns 0.
+        /// The smallest HAngle of the cameras; 0 when the set has none.
         /// </summary>
         public double HAngle
         {
@@ -351,6 +353,8 @@ namespace melvania.lib.RelPRV
                 m_cam = new USBCameraData[cnt];
                 for (int i = 0; i < cnt; i++)
                     m_cam[i] = new USBCameraData(new FBDMMCameraData(bfcs.DMMCamera[i]));
+                if (cnt > 0)
+                    minHangle = bfcs.DMMCamera.Min(c => c.HAngle);
             }
         }
 
@@ -363,7 +367,7 @@ namespace melvania.lib.RelPRV
         }
 
         /// <summary>
-        /// minHangle is never assigned, so this always returns 0.
+        /// The smallest HAngle of the cameras; 0 when the set has none.
         /// </summary>
         public double HAngle
         {
