@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace norlania.lib.math.geom {
     public class LinesDensePoint {
@@ -9,6 +10,7 @@ namespace norlania.lib.math.geom {
             double kmax = -1;
             while (true) {
                 kmax = -1;
+                bool full = true;
                 for (int i0 = 0; i0 < nl; i0++) {
                     var lsi = new List<Tuple<double, double>>();
                     for (int i1 = 0; i1 < nl; i1++) {
@@ -17,6 +19,9 @@ namespace norlania.lib.math.geom {
                         }
                         double _d0, _d1;
                         if (!GetIntSegment(lines[i0].Item1, lines[i1].Item1, R, out _d0, out _d1)) {
+                            if (lines[i0].Item1.Dir.VecMul(lines[i1].Item1.Dir).Length2() > 0) {
+                                full = false;
+                            }
                             continue;
                         }
                         double k = lines[i0].Item2 * lines[i1].Item2;
@@ -24,6 +29,9 @@ namespace norlania.lib.math.geom {
                         lsi.Add(new Tuple<double, double>(_d1, -k));
                     }
                     lsi.Sort((x, y) => x.Item1.CompareTo(y.Item1));
+                    if (lsi.Take(lsi.Count / 2).Any(x => x.Item2 < 0)) {
+                        full = false;
+                    }
                     double k2 = 0;
                     double p1 = 0;
                     foreach (Tuple<double, double> lp in lsi) {
@@ -36,7 +44,8 @@ namespace norlania.lib.math.geom {
                         }
                     }
                 }
-                if (kmax >= 10) {
+                // Once all intervals of every non-parallel pair overlap on each line, kmax cannot grow further.
+                if (kmax >= 10 || full) {
                     break;
                 }
                 R *= 2;
