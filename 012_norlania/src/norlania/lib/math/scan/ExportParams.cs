@@ -186,6 +186,7 @@ namespace norlania.lib.math.scan
         {
 
             extra = new List<string>();
+            m_srcmarkers = null;
             var res = new ProcessScanData();
             bool err;
             foreach (var a in args)
