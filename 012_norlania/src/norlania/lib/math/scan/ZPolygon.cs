@@ -223,8 +223,6 @@ namespace norlania.lib.math.scan
                     cnt += sd.dir;
                     last = curr;
                 }
-                if (last >= 360 * 8)
-                    pos -= 360 * Math.Floor((last/360) -7);
                 // The smallest covered span wins. Spans within 1e-3 of each other count as equal,
                 // and the smaller gap distance then decides.
                 if (dist + 1.0E-3 < bres || (dist-1.0E-3 < bres && prdist<prpos ))
