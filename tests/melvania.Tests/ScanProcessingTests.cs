@@ -229,5 +229,17 @@ namespace melvania.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        // An area of a picture of both scan halves (10 front columns, a gap of 2, 10 back columns
+        // from 180°) that ends on the first back column keeps that column as a second box.
+        [Fact]
+        public void AnAreaEndingOnTheFirstBackColumnKeepsThatColumn()
+        {
+            var sr = new ScanRect();
+            ScanRect.SetIntParams(sr.ScanRectData, 22, 10, 10, 10, 12, 360, 360, 0, 180, 0, 1);
+            double[][] deg = ScanRect.RegionsToDegrees(sr.ScanRectData, new[] { new[] { 5, 12, 0, 9 } }, false);
+            Assert.Equal(2, deg.Length);
+            Assert.Equal(new double[] { 180, 180, -9, 0 }, deg[1]);
+        }
     }
 }
