@@ -319,8 +319,8 @@ namespace melvania.Tests
             c.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
         }
 
-        [Fact]
-        public void ThePickPageReportsTheCoordinatesOfThePickedPoint()
+        // the 3D view window with its settings, not yet shown
+        static melvania.rs.DxMesh.DxForm DxFormWithSettings()
         {
             melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxForm).Assembly, "PrefDescr.xml");
             var prefs = new melvania.lib.RSParm.RootVParams();
@@ -329,8 +329,28 @@ namespace melvania.Tests
             foreach (string k in new[] { "SplitPosition", "WindowWidth", "WindowHeight", "WindowTop", "WindowLeft" })
                 prefs.GetSection("DxForm").Set(k, k == "WindowHeight" ? 700 : 900);
             melvania.lib.Winc.Preferences.Prefs = prefs;
+            return new melvania.rs.DxMesh.DxForm();
+        }
+
+        // the window is shown with the mesh file fn, the camera parked near it
+        static DXControl ShowMesh(melvania.rs.DxMesh.DxForm form, string fn)
+        {
+            form.Show();
+            Application.DoEvents();
+            form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, fn, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true,
+                norlania.lib.math.geom.Matr.Identity, Color.Yellow));
+            DXControl dx = form.m_dxCtrl;
+            dx.ForceInit();
+            dx.Scene.FullRender();
+            dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+            return dx;
+        }
+
+        [Fact]
+        public void ThePickPageReportsTheCoordinatesOfThePickedPoint()
+        {
             string fn = QuadMesh();
-            var form = new melvania.rs.DxMesh.DxForm();
+            var form = DxFormWithSettings();
             string report = null;
             var answer = new Timer { Interval = 200 };
             answer.Tick += delegate
@@ -340,14 +360,7 @@ namespace melvania.Tests
             };
             try
             {
-                form.Show();
-                Application.DoEvents();
-                form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, fn, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true,
-                    norlania.lib.math.geom.Matr.Identity, Color.Yellow));
-                DXControl dx = form.m_dxCtrl;
-                dx.ForceInit();
-                dx.Scene.FullRender();
-                dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                DXControl dx = ShowMesh(form, fn);
                 form.PickMode = true;   // the toolbar's pick button
                 answer.Start();
                 // a click near the corner (1000, 1000, 5000) picks it: the report gives (-X, Y, Z) in metres
@@ -599,25 +612,11 @@ namespace melvania.Tests
         [Fact]
         public void AimingTheViewAgainAtThePointItLooksAtKeepsItsUpVector()
         {
-            melvania.lib.RSParm.PDescr.RegisterFromResource(typeof(melvania.rs.DxMesh.DxForm).Assembly, "PrefDescr.xml");
-            var prefs = new melvania.lib.RSParm.RootVParams();
-            prefs.SubSections.NAdd("DxForm", null);
-            prefs.SubSections.NAdd("LV_ColumnsWidth", null);
-            foreach (string k in new[] { "SplitPosition", "WindowWidth", "WindowHeight", "WindowTop", "WindowLeft" })
-                prefs.GetSection("DxForm").Set(k, k == "WindowHeight" ? 700 : 900);
-            melvania.lib.Winc.Preferences.Prefs = prefs;
             string fn = QuadMesh();
-            var form = new melvania.rs.DxMesh.DxForm();
+            var form = DxFormWithSettings();
             try
             {
-                form.Show();
-                Application.DoEvents();
-                form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, fn, melvania.lib.GUIInterfaces.MeshStatus.Fixed, true,
-                    norlania.lib.math.geom.Matr.Identity, Color.Yellow));
-                DXControl dx = form.m_dxCtrl;
-                dx.ForceInit();
-                dx.Scene.FullRender();
-                dx.Scene.Camera.Park(dx.DXObjects, ECameraPosition.PositionNear, false);
+                DXControl dx = ShowMesh(form, fn);
                 var target = (ToolBarButton)typeof(melvania.rs.DxMesh.DxForm).GetField("m_target", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
                 // the toolbar's target button, then a click near the corner (1000, 1000, 5000) aims
                 // the view at it; the second time the view already looks at that corner
