@@ -1,14 +1,14 @@
 namespace norlania.lib.math.geom
 {
-	/// <summary>
-	/// The underlying values are used in the stored text format. Reordering them changes what is
-	/// read back.
-	/// </summary>
-	public enum MarkerType
-	{
-		  Rectangular,
-		  Spherical,
-		  Circular,
-		  RectEdge
-	}
+    public enum MarkerType
+    {
+        /// <summary>
+        /// 2 is not used; Circular is 4 and Spherical is 5.
+        /// </summary>
+        Nomarker = 0,
+        Unknown,
+        Rectangular = 3,
+        Circular,
+        Spherical,
+    }
 }
