@@ -1,173 +1,135 @@
-using melvania.lib.LibWrapper;
+using System;
+using System.Collections.Generic;
+using System.ServiceModel.Description;
+using System.Xml.Serialization;
+using System.Reflection;
+using System.Linq;
 using melvania.lib.RelPRVClasses;
 using melvania.lib.Interfaces;
 
 namespace melvania.lib.RelPRV
 {
-    internal class DspMirrorParameters : DspParameters, IDspMirrorParameters
+	internal abstract class DspParameters : IDspParameters, ISphericalParameters, IDeflectionParameters, IEncoderParameters
 	{
-        internal DspMotorMirrorParametersType pars
-		{
-            get { return (DspMotorMirrorParametersType)m_pars; }
-		}
+		protected DspMotorAxisParametersType m_pars;
 
-        /// <summary>
-        /// Reassigning m_pars keeps the mirror-specific object that the pars cast relies on.
-        /// </summary>
-        internal DspMirrorParameters(DspMotorMirrorParametersType _ob)
-			:
-            base(_ob)
+		internal DspParameters(DspMotorAxisParametersType _ob)
 		{
-			// La versione Base e' la stessa per tutti gli specchi
 			m_pars = _ob;
 		}
-        #region IDspMirrorParameters Members
 
-        public virtual bool UseIndexMarkCapture
-        {
-            get
-            {
-                // An absent ChkMirrorZero setting disables index mark capture.
-                if (pars.ChkMirrorZeroSpecified == false)
-                    return false;
-                return pars.ChkMirrorZero;
-            }
-        }
-
-        public virtual bool bMirrorDown
-        {
-            get
-            {
-                // Unlike the other flags, an absent MirrorDown setting defaults to true.
-                if (pars.MirrorDownSpecified == false)
-                    return true;
-                return pars.MirrorDown;
-            }
-        }
-
-        #endregion
-
-        #region ISphericalParameters Members
-
-
-        public override double TargetingSpeed
-        {
-            get
-            {
-                // The mirror default of 0.008 differs from the pan default of 0.01, so each type
-                // overrides the base value.
-                if (pars.TargetingSpeedSpecified == false)
-                    return 0.008;
-                return pars.TargetingSpeed;
-            }
-        }
-
-        #endregion
-    }
-
-	// Classe comune parametri tipo PAN
-    internal class DspPanParameters : DspParameters, IDspPanParameters
-	{
-        internal DspPanParameters(DspMotorAzimuthParametersType _ob)
-			:base(_ob)
+		public virtual double MaxSpeed
 		{
-		}
-        internal DspMotorAzimuthParametersType pars
-		{
-			get	{
-                return (DspMotorAzimuthParametersType)m_pars;
-			}
+			get { return m_pars.MaxSpeedSpecified ? m_pars.MaxSpeed : 0.01; }
 		}
 
-        #region IDspPanParameters Members
+		public virtual bool HallSensorPresent
+		{
+			get { return m_pars.HallSensorPresent; }
+		}
 
-        public int RotationAccuracy
-        {
-            get
-            {
-                // Absent RotationAccuracy defaults to 10.
-                if (pars.RotationAccuracySpecified == false)
-                    return 10;
+		public virtual int HallMap
+		{
+			get { return m_pars.HallMap; }
+		}
 
-                return pars.RotationAccuracy;
-            }
-        }
+		public virtual int HallEmulationOffset
+		{
+			get { return m_pars.HallEmulationOffset; }
+		}
 
-        public double ReturnSpeed
-        {
-            get {
-                if (this.pars.ReturnSpeedSpecified == false)
-                    return 0.5;
-                return this.pars.ReturnSpeed;
-            }
-        }
+		public virtual int HallEmulationCode
+		{
+			get { return m_pars.HallEmulationCode; }
+		}
 
-        public double VelocityFactor
-        {
-            // No Specified check here, so an absent setting yields the type's default value rather
-            // than a fallback.
-            get { return this.pars.VelocityFactor; }
-        }
+		public virtual bool HallEmulationCodePresent
+		{
+			get { return m_pars.HallEmulationCodeSpecified; }
+		}
 
+		public virtual double MinSpeed
+		{
+			get { return m_pars.MinSpeedSpecified ? m_pars.MinSpeed : 0.001; }
+		}
 
-        public override double TargetingSpeed
-        {
-            get
-            {
-                if (pars.TargetingSpeedSpecified == false)
-                    return 0.01;
-                return pars.TargetingSpeed;
-            }
-        }
+		public virtual int EncoderCount
+		{
+			get { return m_pars.EncoderCount; }
+		}
 
-        public int GearBox
-        {
-            get
-            {
-                // Absent GearBox defaults to 1, i.e. a direct drive ratio, so multiplying or
-                // dividing by it leaves counts unchanged.
-                if (pars.GearBoxSpecified == false)
-                    return 1;
-                return pars.GearBox;
-            }
-        }
+		public virtual bool UseMotionStatus
+		{
+			get { return false; }
+		}
 
-        /// <summary>
-        /// Returned raw; callers must check InputAxisEncoderCountSpecified, since an absent count
-        /// reads as zero.
-        /// </summary>
-        public int InputAxisEncoderCount
-        {
-            get { return pars.InputAxisEncoderCount; }
-        }
+		public virtual int DebugMode
+		{
+			get { return 0; }
+		}
 
-        public bool InputAxisEncoderCountSpecified
-        {
-            get { return pars.InputAxisEncoderCountSpecified; }
-        }
+		public virtual double Acceleration
+		{
+			get { return m_pars.Acceleration; }
+		}
 
-        public double TimeCorr
-        {
-            get
-            {
-                // Absent TimeCorr defaults to 0.6.
-                if (pars.TimeCorrSpecified == false)
-                    return 0.6;
-                return pars.TimeCorr;
-            }
-        }
+		public virtual double EncoderDivider
+		{
+			// An unset divider reads as 1, so counts pass unscaled.
+			get { return m_pars.EncoderDividerSpecified ? m_pars.EncoderDivider : 1; }
+		}
 
-        public bool CompletePass
-        {
-            get
-            {
-                // Absent CompletePass defaults to false.
-                if (pars.CompletePassSpecified == false)
-                    return false;
-                return pars.CompletePass;
-            }
-        }
-        #endregion
-    }
+		public virtual bool SecondaryEncoderEnabled
+		{
+			get { return m_pars.SecondaryEncoderEnabled; }
+		}
 
+		public virtual int XilDivider
+		{
+			get { return m_pars.XilDivider; }
+		}
+
+		public virtual double ParkingPosition
+		{
+			// An unset position reads as 0, the same as a stored 0. Check ParkingPositionSpecified
+			// to tell them apart.
+			get { return m_pars.ParkingPositionSpecified ? m_pars.ParkingPosition : 0; }
+		}
+
+		public virtual bool ParkingPositionSpecified
+		{
+			get { return m_pars.ParkingPositionSpecified; }
+		}
+
+		public virtual int PhaseOffset
+		{
+			get { return m_pars.PhaseOffset; }
+		}
+
+		public abstract double TargetingSpeed
+		{
+			get;
+		}
+
+		public Dictionary<string, object> SpecifiedProperties(object t)
+		{
+			// Null input gives null, not an empty dictionary, so MotorSetup is null when no motor
+			// setup is stored.
+			if (t == null)
+				return null;
+			string spec = "Specified";
+			int speclen = spec.Length;
+			var h = t.GetType().GetProperties().ToDictionary(fi => fi.Name, fi => fi.GetValue(t, null));
+			// Each bool property named XxxSpecified that is true yields key Xxx with the value of
+			// property Xxx. For example, MaxSpeedSpecified true and MaxSpeed 2.5 give "MaxSpeed"
+			// -> 2.5. Every property ending in Specified must be bool and have a matching property
+			// without the suffix, or the cast or lookup throws.
+			return h.Keys.Where(x => x.EndsWith(spec) && ((bool) h[x])).Select(x => x.Substring(0, x.Length - speclen)).ToDictionary(x => x, x => h[x]);
+		}
+
+		public Dictionary<string, object> MotorSetup
+		{
+			get { return SpecifiedProperties(m_pars.DspMotorSetup); }
+		}
+	}
 }
