@@ -43,13 +43,10 @@ namespace melvania.lib.MaskView
 			global.Y = obj.Edt.NY - global.Y - 1;
 			obj.Cursor = Cursors.WaitCursor;
 			Rectangle bre;
-			bool flag = me.Button == MouseButtons.Right ? FillB(obj.Edt, global, out bre) : Fill(obj.Edt, global, out bre);
+			bool filled = me.Button == MouseButtons.Right ? FillB(obj.Edt, global, out bre) : Fill(obj.Edt, global, out bre);
 			obj.Cursor = m_cur;
-			if (flag)
+			if (filled)
 			{
-				Type typeFromHandle = typeof(FillTool);
-				string text = "EdCmdSetBmp";
-				string text2 = "EdCmdInvBmp";
 				// Built from the mask after the fill, so EdCmdSetBmp can make the mask the same as
 				// this filled state.
 				BitMask sv = new BitMask(obj.Edt);
@@ -60,7 +57,7 @@ namespace melvania.lib.MaskView
 					sv,
 					bre
 				};
-				XUndoI xUndoI = new XUndoI(typeFromHandle, text, text2, init_args);
+				XUndoI xUndoI = new XUndoI(typeof(FillTool), "EdCmdSetBmp", "EdCmdInvBmp", init_args);
 				// The fill has already changed the mask, so only a repaint is needed here.
 				EdCmdInvBmp(obj, this, sv, bre);
 				if (obj.CanUndo)
@@ -129,32 +126,32 @@ namespace melvania.lib.MaskView
 			int nX = bmp.NX;
 			int nY = bmp.NY;
 			int x = pt.X;
-			int num = pt.Y - 1;
-			int num2 = pt.X - 1;
+			int prevY = pt.Y - 1;
+			int prevX = pt.X - 1;
 			int y = pt.Y;
-			int num3 = pt.X + 1;
+			int nextX = pt.X + 1;
 			int y2 = pt.Y;
 			int x2 = pt.X;
-			int num4 = pt.Y + 1;
-			if (x >= 0 && x < nX && num >= 0 && num < nY)
+			int nextY = pt.Y + 1;
+			if (x >= 0 && x < nX && prevY >= 0 && prevY < nY)
 			{
 				nb[n].X = x;
-				nb[n++].Y = num;
+				nb[n++].Y = prevY;
 			}
-			if (num2 >= 0 && num2 < nX && y >= 0 && y < nY)
+			if (prevX >= 0 && prevX < nX && y >= 0 && y < nY)
 			{
-				nb[n].X = num2;
+				nb[n].X = prevX;
 				nb[n++].Y = y;
 			}
-			if (num3 >= 0 && num3 < nX && y2 >= 0 && y2 < nY)
+			if (nextX >= 0 && nextX < nX && y2 >= 0 && y2 < nY)
 			{
-				nb[n].X = num3;
+				nb[n].X = nextX;
 				nb[n++].Y = y2;
 			}
-			if (x2 >= 0 && x2 < nX && num4 >= 0 && num4 < nY)
+			if (x2 >= 0 && x2 < nX && nextY >= 0 && nextY < nY)
 			{
 				nb[n].X = x2;
-				nb[n++].Y = num4;
+				nb[n++].Y = nextY;
 			}
 		}
 
@@ -173,47 +170,47 @@ namespace melvania.lib.MaskView
 			bmp[pt.X, pt.Y] = true;
 			Stack stack = new Stack();
 			stack.Push(pt);
-			Point[] array = new Point[4];
+			Point[] nb = new Point[4];
 			int n;
 			// The bounding box starts inverted, with min at (NX,NY) and max at (0,0), so the first
 			// popped point sets both corners.
-			Point pt2 = new Point(bmp.NX, bmp.NY);
-			Point pt3 = Point.Empty;
+			Point ptMin = new Point(bmp.NX, bmp.NY);
+			Point ptMax = Point.Empty;
 			while (stack.Count != 0)
 			{
 				pt = (Point)stack.Pop();
-				if (pt.X < pt2.X)
+				if (pt.X < ptMin.X)
 				{
-					pt2.X = pt.X;
+					ptMin.X = pt.X;
 				}
-				if (pt.Y < pt2.Y)
+				if (pt.Y < ptMin.Y)
 				{
-					pt2.Y = pt.Y;
+					ptMin.Y = pt.Y;
 				}
-				if (pt.X > pt3.X)
+				if (pt.X > ptMax.X)
 				{
-					pt3.X = pt.X;
+					ptMax.X = pt.X;
 				}
-				if (pt.Y > pt3.Y)
+				if (pt.Y > ptMax.Y)
 				{
-					pt3.Y = pt.Y;
+					ptMax.Y = pt.Y;
 				}
-				Neighbours(bmp, array, pt, out n);
+				Neighbours(bmp, nb, pt, out n);
 				for (int i = 0; i < n; i++)
 				{
-					if (!bmp[array[i].X, array[i].Y])
+					if (!bmp[nb[i].X, nb[i].Y])
 					{
-						bmp[array[i].X, array[i].Y] = true;
-						stack.Push(array[i]);
+						bmp[nb[i].X, nb[i].Y] = true;
+						stack.Push(nb[i]);
 					}
 				}
 			}
-			bre.Width = pt3.X - pt2.X + 1;
-			bre.Height = pt3.Y - pt2.Y + 1;
+			bre.Width = ptMax.X - ptMin.X + 1;
+			bre.Height = ptMax.Y - ptMin.Y + 1;
 			// The box is converted back to top-down rows. For example, with NY=100 and filled rows
 			// 10..19, Height=10 and Y=100-19-1=80.
-			pt2.Y = bmp.NY - pt3.Y - 1;
-			bre.Location = pt2;
+			ptMin.Y = bmp.NY - ptMax.Y - 1;
+			bre.Location = ptMin;
 			return true;
 		}
 
@@ -227,43 +224,43 @@ namespace melvania.lib.MaskView
 			bmp[pt.X, pt.Y] = false;
 			Stack stack = new Stack();
 			stack.Push(pt);
-			Point[] array = new Point[8];
+			Point[] nb = new Point[8];
 			int n;
-			Point pt2 = new Point(bmp.NX, bmp.NY);
-			Point pt3 = Point.Empty;
+			Point ptMin = new Point(bmp.NX, bmp.NY);
+			Point ptMax = Point.Empty;
 			while (stack.Count != 0)
 			{
 				pt = (Point)stack.Pop();
-				if (pt.X < pt2.X)
+				if (pt.X < ptMin.X)
 				{
-					pt2.X = pt.X;
+					ptMin.X = pt.X;
 				}
-				if (pt.Y < pt2.Y)
+				if (pt.Y < ptMin.Y)
 				{
-					pt2.Y = pt.Y;
+					ptMin.Y = pt.Y;
 				}
-				if (pt.X > pt3.X)
+				if (pt.X > ptMax.X)
 				{
-					pt3.X = pt.X;
+					ptMax.X = pt.X;
 				}
-				if (pt.Y > pt3.Y)
+				if (pt.Y > ptMax.Y)
 				{
-					pt3.Y = pt.Y;
+					ptMax.Y = pt.Y;
 				}
-				Neighbours(bmp, array, pt, out n);
+				Neighbours(bmp, nb, pt, out n);
 				for (int i = 0; i < n; i++)
 				{
-					if (bmp[array[i].X, array[i].Y])
+					if (bmp[nb[i].X, nb[i].Y])
 					{
-						bmp[array[i].X, array[i].Y] = false;
-						stack.Push(array[i]);
+						bmp[nb[i].X, nb[i].Y] = false;
+						stack.Push(nb[i]);
 					}
 				}
 			}
-			bre.Width = pt3.X - pt2.X + 1;
-			bre.Height = pt3.Y - pt2.Y + 1;
-			pt2.Y = bmp.NY - pt3.Y - 1;
-			bre.Location = pt2;
+			bre.Width = ptMax.X - ptMin.X + 1;
+			bre.Height = ptMax.Y - ptMin.Y + 1;
+			ptMin.Y = bmp.NY - ptMax.Y - 1;
+			bre.Location = ptMin;
 			return true;
 		}
 
