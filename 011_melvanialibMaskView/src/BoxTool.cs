@@ -92,9 +92,6 @@ namespace melvania.lib.MaskView
 				}
 				if (m_undo)
 				{
-					Type typeFromHandle = typeof(BoxTool);
-					string text = "EdCmdAddRect";
-					string text2 = "EdCmdInvRect";
 					object[] init_args = new object[4]
 					{
 						obj,
@@ -104,7 +101,7 @@ namespace melvania.lib.MaskView
 					};
 					// The undo item names the static EdCmd methods of BoxTool and holds its own
 					// copy of the rectangle struct, so later drags do not change it.
-					XUndoI xUndoI = new XUndoI(typeFromHandle, text, text2, init_args);
+					XUndoI xUndoI = new XUndoI(typeof(BoxTool), "EdCmdAddRect", "EdCmdInvRect", init_args);
 					// The edit is applied and repainted here, before the undo item is registered.
 					EdCmdAddRect(obj.Edt, obj, this, new ORect(m_rec), m_color);
 					EdCmdInvRect(obj, this, new ORect(m_rec), m_color);
@@ -144,10 +141,10 @@ namespace melvania.lib.MaskView
 			}
 			m_in = true;
 			Point point = ToGlobal(obj, new Point(me.X, me.Y));
-			int num = point.X - m_rec.Location.X;
-			int num2 = point.Y - m_rec.Location.Y;
+			int dx = point.X - m_rec.Location.X;
+			int dy = point.Y - m_rec.Location.Y;
 			// While either delta is zero, the previous outline is left on screen.
-			if (num != 0 && num2 != 0)
+			if (dx != 0 && dy != 0)
 			{
 				// The old outline is invalidated and painted away before the new XOR outline is
 				// drawn.
@@ -157,8 +154,8 @@ namespace melvania.lib.MaskView
 				// ends the drag.
 				if (m_drag)
 				{
-					m_rec.Width = num;
-					m_rec.Height = num2;
+					m_rec.Width = dx;
+					m_rec.Height = dy;
 					DrawRect(obj);
 				}
 			}
@@ -209,10 +206,10 @@ namespace melvania.lib.MaskView
 			Rectangle screen = ToScreen(obj, m_rec);
 			int hdc = (int)graphics.GetHdc();
 			int hObject = NativeMethods.CreatePen(0, 1, ToBGRA(obj.ActiveColor));
-			int num = NativeMethods.SelectObject(hdc, hObject);
+			int oldPen = NativeMethods.SelectObject(hdc, hObject);
 			// ROP2 mode 7 is R2_XORPEN, so drawing the same outline a second time restores the
 			// pixels underneath.
-			int result = NativeMethods.SetROP2(hdc, 7);
+			int oldRop = NativeMethods.SetROP2(hdc, 7);
 			NativeMethods.MoveToEx(hdc, screen.Location.X, screen.Location.Y, 0);
 			NativeMethods.LineTo(hdc, screen.Location.X + screen.Width, screen.Location.Y);
 			NativeMethods.LineTo(hdc, screen.Location.X + screen.Width, screen.Location.Y + screen.Height);
@@ -220,8 +217,8 @@ namespace melvania.lib.MaskView
 			NativeMethods.LineTo(hdc, screen.Location.X, screen.Location.Y);
 			// The previous ROP and pen are restored, the pen is deleted, and the HDC is released
 			// before the Graphics is disposed.
-			NativeMethods.SetROP2(hdc, result);
-			NativeMethods.SelectObject(hdc, num);
+			NativeMethods.SetROP2(hdc, oldRop);
+			NativeMethods.SelectObject(hdc, oldPen);
 			NativeMethods.DeleteObject(hObject);
 			graphics.ReleaseHdc();
 			graphics.Dispose();
