@@ -83,9 +83,6 @@ namespace melvania.lib.MaskView
 					PtsToGlobal(obj);
 					FillRegion(obj.Edt, Region);
 					obj.Invalidate();
-					Type typeFromHandle = typeof(LassoTool);
-					string text = "EdCmdSetBmpL";
-					string text2 = "EdCmdInvBmpL";
 					// Taken after the fill. No rectangle is given, so undo and redo repaint the
 					// whole view.
 					BitMask sv = new BitMask(obj.Edt);
@@ -96,7 +93,7 @@ namespace melvania.lib.MaskView
 						sv,
 						System.Drawing.Rectangle.Empty
 					};
-					XUndoI xUndoI = new XUndoI(typeFromHandle, text, text2, init_args);
+					XUndoI xUndoI = new XUndoI(typeof(LassoTool), "EdCmdSetBmpL", "EdCmdInvBmpL", init_args);
 					if (obj.CanUndo)
 					{
 						obj.addUndo(xUndoI);
@@ -150,14 +147,14 @@ namespace melvania.lib.MaskView
 				{
 					// Path point type 0 starts the figure and 1 draws a line; the last point
 					// closes the figure (0x80), which the Region fills.
-					byte[] array = new byte[m_pts.Count];
-					array[0] = 0;
-					for (int i = 1; i < array.Length; i++)
+					byte[] pointTypes = new byte[m_pts.Count];
+					pointTypes[0] = 0;
+					for (int i = 1; i < pointTypes.Length; i++)
 					{
-						array[i] = 1;
+						pointTypes[i] = 1;
 					}
-					array[array.Length - 1] |= 0x80;
-					GraphicsPath path = new GraphicsPath((Point[])m_pts.ToArray(typeof(Point)), array);
+					pointTypes[pointTypes.Length - 1] |= 0x80;
+					GraphicsPath path = new GraphicsPath((Point[])m_pts.ToArray(typeof(Point)), pointTypes);
 					return new Region(path);
 				}
 				// A parameterless Region is infinite, not empty.
@@ -168,9 +165,9 @@ namespace melvania.lib.MaskView
 		private void PtsToGlobal(MaskView obj)
 		{
 			ArrayList arrayList = new ArrayList();
-			foreach (Point m_pt in m_pts)
+			foreach (Point pt in m_pts)
 			{
-				arrayList.Add(ToGlobal(obj, m_pt));
+				arrayList.Add(ToGlobal(obj, pt));
 			}
 			m_pts = arrayList;
 		}
@@ -179,22 +176,22 @@ namespace melvania.lib.MaskView
 		{
 			if (m_pts.Count > 1)
 			{
-				Point[] array = (Point[])m_pts.ToArray(typeof(Point));
+				Point[] pts = (Point[])m_pts.ToArray(typeof(Point));
 				Graphics graphics = obj.CreateGraphics();
 				int hdc = (int)graphics.GetHdc();
 				ModColor activeColor = ((MaskView)obj).ActiveColor;
 				// The color is converted the same way as BoxTool.ToBGRA, into GDI's 0x00BBGGRR
 				// order.
 				int hObject = NativeMethods.CreatePen(0, 1, ModColor.FromArgb(0, activeColor.B, activeColor.G, activeColor.R).ToArgb());
-				int hgdiobj = NativeMethods.SelectObject(hdc, hObject);
-				int result = NativeMethods.SetROP2(hdc, 7);
-				NativeMethods.MoveToEx(hdc, array[0].X, array[0].Y, 0);
-				for (int i = 1; i < array.Length; i++)
+				int oldPen = NativeMethods.SelectObject(hdc, hObject);
+				int oldRop = NativeMethods.SetROP2(hdc, 7);
+				NativeMethods.MoveToEx(hdc, pts[0].X, pts[0].Y, 0);
+				for (int i = 1; i < pts.Length; i++)
 				{
-					NativeMethods.LineTo(hdc, array[i].X, array[i].Y);
+					NativeMethods.LineTo(hdc, pts[i].X, pts[i].Y);
 				}
-				NativeMethods.SetROP2(hdc, result);
-				NativeMethods.SelectObject(hdc, hgdiobj);
+				NativeMethods.SetROP2(hdc, oldRop);
+				NativeMethods.SelectObject(hdc, oldPen);
 				NativeMethods.DeleteObject(hObject);
 				graphics.ReleaseHdc();
 				graphics.Dispose();
