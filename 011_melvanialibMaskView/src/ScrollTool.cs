@@ -37,15 +37,15 @@ namespace melvania.lib.MaskView
 		{
 			obj.Cursor = m_cu;
 			Point position = Cursor.Position;
-			int num = position.X - m_pt.X;
-			int num2 = position.Y - m_pt.Y;
+			int dx = position.X - m_pt.X;
+			int dy = position.Y - m_pt.Y;
 			// AutoScrollPosition reads back negative offsets but is set with positive ones, so the
 			// absolute value is taken before the drag delta is subtracted. For example, at
 			// (-50,-30) a drag of (+20,+10) sets (30,20), and the content follows the hand.
 			position = obj.AutoScrollPosition;
 			position = new Point(System.Math.Abs(position.X), System.Math.Abs(position.Y));
-			position.X -= num;
-			position.Y -= num2;
+			position.X -= dx;
+			position.Y -= dy;
 			obj.AutoScrollPosition = position;
 		}
 
