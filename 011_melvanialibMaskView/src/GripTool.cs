@@ -90,16 +90,16 @@ namespace melvania.lib.MaskView
 			Point point = ToScreen(obj, m_pt);
 			int hdc = (int)g.GetHdc();
 			int hObject = NativeMethods.CreatePen(0, 1, BoxTool.ToBGRA(m_c));
-			int hgdiobj = NativeMethods.SelectObject(hdc, hObject);
-			int result = NativeMethods.SetROP2(hdc, 7);
+			int oldPen = NativeMethods.SelectObject(hdc, hObject);
+			int oldRop = NativeMethods.SetROP2(hdc, 7);
 			NativeMethods.MoveToEx(hdc, point.X - m_sz, point.Y, 0);
 			// LineTo excludes its end pixel, so +1 gives each arm m_sz pixels on both sides of the
 			// point.
 			NativeMethods.LineTo(hdc, point.X + m_sz + 1, point.Y);
 			NativeMethods.MoveToEx(hdc, point.X, point.Y - m_sz, 0);
 			NativeMethods.LineTo(hdc, point.X, point.Y + m_sz + 1);
-			NativeMethods.SetROP2(hdc, result);
-			NativeMethods.SelectObject(hdc, hgdiobj);
+			NativeMethods.SetROP2(hdc, oldRop);
+			NativeMethods.SelectObject(hdc, oldPen);
 			NativeMethods.DeleteObject(hObject);
 			// g belongs to the caller and is not disposed here.
 			g.ReleaseHdc();
