@@ -36,23 +36,21 @@ namespace melvania.processing.camera
                 string s = "";
                 foreach (var d in c.Position)
                 {
-                    double x = (double)d;
                     if (!string.IsNullOrEmpty(s))
                     {
                         s += ",";
                     }
-                    s += InvDouble.toString(x);
+                    s += InvDouble.toString(d);
                 }
                 item.position = s;
                 s = "";
                 foreach (var d in c.Parameters)
                 {
-                    double x = (double)d;
                     if (!string.IsNullOrEmpty(s))
                     {
                         s += " ";
                     }
-                    s += InvDouble.toString(x);
+                    s += InvDouble.toString(d);
                 }
                 item.parameters = s;
                 item.id = c.Id;
@@ -79,23 +77,21 @@ namespace melvania.processing.camera
                 string s = "";
                 foreach (var d in c.Position)
                 {
-                    double x = (double)d;
                     if (!string.IsNullOrEmpty(s))
                     {
                         s += ",";
                     }
-                    s += InvDouble.toString(x);
+                    s += InvDouble.toString(d);
                 }
                 item.position = s;
                 s = "";
                 foreach (var d in c.Parameters)
                 {
-                    double x = (double)d;
                     if (!string.IsNullOrEmpty(s))
                     {
                         s += " ";
                     }
-                    s += InvDouble.toString(x);
+                    s += InvDouble.toString(d);
                 }
                 item.parameters = s;
                 item.id = c.Id;
