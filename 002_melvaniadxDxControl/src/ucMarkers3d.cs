@@ -692,13 +692,13 @@ namespace melvania.dx.DxControl {
             tw.WriteLine("8"); 
             tw.WriteLine("NAMES"); //layer name
             tw.WriteLine("10"); //(start) point, x
-            tw.WriteLine((string)fpt.X.ToString(CultureInfo.InvariantCulture));
+            tw.WriteLine(fpt.X.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("20");
             tw.WriteLine(fpt.Y.ToString(CultureInfo.InvariantCulture));  
             tw.WriteLine("30");
-            tw.WriteLine((string)fpt.Z.ToString(CultureInfo.InvariantCulture));
+            tw.WriteLine(fpt.Z.ToString(CultureInfo.InvariantCulture));
             tw.WriteLine("40");
-            tw.WriteLine(((double)0.2).ToString(CultureInfo.InvariantCulture)); //heigth
+            tw.WriteLine(0.2.ToString(CultureInfo.InvariantCulture)); //heigth
             tw.WriteLine("1"); //text
             tw.WriteLine((string)name);
         }
