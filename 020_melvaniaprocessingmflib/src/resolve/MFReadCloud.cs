@@ -156,7 +156,7 @@ namespace melvania.processing.mflib.resolve
             bfill -= bptr;
             bptr = 0;
             long pos = m_br.BaseStream.Position;
-            int length = (int)Math.Min((long)(m_filelength - pos), (long)(LBUF - bfill));
+            int length = (int)Math.Min(m_filelength - pos, (long)(LBUF - bfill));
             m_br.Read(buf, bfill, length);
             bfill += length;
         }
