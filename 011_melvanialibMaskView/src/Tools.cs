@@ -752,7 +752,7 @@ namespace melvania.lib.MaskView
 			}
 			// m is the error term; whenever it reaches zero the minor axis steps and 2*dx is
 			// subtracted.
-			m=(int)2*dy-dx; 
+			m=2*dy-dx; 
 
 			ArrayList pts = new ArrayList();
 			for(int i=1;i<dx;i++) 
