@@ -144,7 +144,7 @@ namespace melvania.processing.markers.align
 
       rr.Qual = sd1;
       // Folds the shift into one turn before rounding, and negates it.
-      rr.dAX = -MyMath.IRound(MyMath.RFraction(_dx, 268435456.0));
+      rr.dAX = -MyMath.IRound(MyMath.RFraction(_dx, Const.UNITS_PER_CIRCLE));
 
       int _mar0, _mar1;
       GetMarkerBounds(st1, out _mar0, out _mar1);
@@ -201,8 +201,8 @@ namespace melvania.processing.markers.align
     static double[] GetHorAvgAmp(RSPadCS _rsp, double y0, double y1, out double stp, out double sderr)
     {
       var CS = _rsp.CS;
-      y0 = MyMath.RFraction(y0, 268435456.0);
-      y1 = MyMath.RFraction(y1, 268435456.0);
+      y0 = MyMath.RFraction(y0, Const.UNITS_PER_CIRCLE);
+      y1 = MyMath.RFraction(y1, Const.UNITS_PER_CIRCLE);
 
       int[] rectDat=ScanRect.GetRectPixels(CS.ScanRectData);
 
@@ -283,8 +283,8 @@ namespace melvania.processing.markers.align
         double _th, _ph, _rr;
         MyMath.ToSphere(p.X, p.Y, p.Z, out _rr, out _ph, out _th);
 
-        int th = (int)(_ph * 42722829.72352698);
-        int ph = (int)((_th / Const.RADIANS_PER_CIRCLE + 0.25) * 268435456.0);//ph= - 2*pi/4,
+        int th = (int)(_ph * Const.UNITS_PER_RADIAN);
+        int ph = (int)((_th / Const.RADIANS_PER_CIRCLE + 0.25) * Const.UNITS_PER_CIRCLE);//ph= - 2*pi/4,
 
         sa[2 * ii, 0] = th;
         sa[2 * ii, 1] = ph;
@@ -336,7 +336,7 @@ namespace melvania.processing.markers.align
       int nm = _mrks.GetLength(0);
       MemS _A = (MemS)_rsp.RSP.GetBedArray("A");
       MemI _D = (MemI)_rsp.RSP.GetBedArray("D");
-      double _scale = _rsp.CS.GridRect.DX / 42722829.72352698;
+      double _scale = _rsp.CS.GridRect.DX / Const.UNITS_PER_RADIAN;
 
       LogWin.Default.Log.WriteLine("Found Markers:");
 
