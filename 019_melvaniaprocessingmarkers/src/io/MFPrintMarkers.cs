@@ -67,7 +67,7 @@ namespace melvania.processing.markers.io
         double pan = m.MFound.PointSph.Y;
         // Wraps the raw pan angle into a signed range around zero with period 268435456, so that
         // the sign test in the next line tells the two halves of the turn apart.
-        pan = norlania.lib.math.MyMath.RFraction(pan, 268435456.0);
+        pan = norlania.lib.math.MyMath.RFraction(pan, Const.UNITS_PER_CIRCLE);
         MarkerDiff a = new MarkerDiff(m.MFound.Point3D, m.MGiven.Point3D, pan >= 0);
         string outs = _line + m.MBase.Name;
         outs += String.Format(",{0:F0},{1:F0},{2:F0}", m.MBase.Point3D.X, m.MBase.Point3D.Y, m.MBase.Point3D.Z);
@@ -257,7 +257,7 @@ namespace melvania.processing.markers.io
       foreach (MarkerCorr m in mset.Markers)
       {
         if (m.status < MarkerCorr.STATUS.STATUS_ACCEPTED) continue;
-        var a = new MarkerDiff(m.MFound.Point3D, m.MGiven.Point3D, norlania.lib.math.MyMath.RFraction(m.MFound.PointSph.Y, 268435456.0) >= 0);
+        var a = new MarkerDiff(m.MFound.Point3D, m.MGiven.Point3D, norlania.lib.math.MyMath.RFraction(m.MFound.PointSph.Y, Const.UNITS_PER_CIRCLE) >= 0);
         if (m.status == MarkerCorr.STATUS.STATUS_ACCEPTED)
           acc.AddMarkerDiff(ref a);
       }
