@@ -60,7 +60,7 @@ namespace melvania.processing.markers.search
             m_NY = _rsp.RSP.Grid.NY;
             m_Amp = (MemS)_rsp.RSP.GetBedArray("A");
             m_Dis = (MemI)m_RSP.RSP.GetBedArray("D");
-            m_cf = m_RSP.CS.GridRect.DX / 42722829.72352698;
+            m_cf = m_RSP.CS.GridRect.DX / Const.UNITS_PER_RADIAN;
         }
 
         /// <summary>
