@@ -181,8 +181,8 @@ public class MFCheckWithCloud {
 
             ((IProjPoint)Defl).ToProj(ref hr, out pt);
 
-            double dmir = MyMath.RFraction(pt.X * 42722829.72352698, 268435456.0);
-            double dpan = pt.Y * 42722829.72352698 + 67108864.0;
+            double dmir = MyMath.RFraction(pt.X * Const.UNITS_PER_RADIAN, Const.UNITS_PER_CIRCLE);
+            double dpan = pt.Y * Const.UNITS_PER_RADIAN + 67108864.0;
 
             double nx = (dmir - g.X0) / g.DX;
             double ny = (dpan - g.Y0) / g.DY;
@@ -205,8 +205,8 @@ public class MFCheckWithCloud {
                     double aver = (1.0 - ny) * (c - a) + ny * (d - b);
                     double adet = (1 - nx) * (b - a) + nx * (d - c);
 
-                    double vl = ver * Math.Cos(pt.Y) * (g.DX / 42722829.72352698);
-                    double vv = ver * (g.DY / 42722829.72352698);
+                    double vl = ver * Math.Cos(pt.Y) * (g.DX / Const.UNITS_PER_RADIAN);
+                    double vv = ver * (g.DY / Const.UNITS_PER_RADIAN);
                     double pyt = MyMath.pyth(1.0, aver / vl, adet / vv);
 
                     double den = (pt.Z - ver) / pyt;
