@@ -601,7 +601,7 @@ namespace melvania.processing.mflib.readc3d
         while (m_time0 - Time < 0 && m_npt > 0)
         {
           double a = m_alast + (m_time0 - m_tlast) * v;
-          m_pts[m_lastind] = (a * 268435456.0).IRound();
+          m_pts[m_lastind] = (a * Const.UNITS_PER_CIRCLE).IRound();
           m_time0 += m_tstep;
           m_lastind += m_istep;
           m_npt--;
@@ -612,7 +612,7 @@ namespace melvania.processing.mflib.readc3d
       /// </summary>
       internal int LastAngle()
       {
-          return (m_alast * 268435456.0).IRound();
+          return (m_alast * Const.UNITS_PER_CIRCLE).IRound();
       }
     };
     #endregion
@@ -861,8 +861,8 @@ namespace melvania.processing.mflib.readc3d
         double vstep = this.GetVRes().UnitsPerPoint;
         double ratiofreq = this.GetFreqRatio();
         double hstep1 = ratiofreq == 0 ? hstep0 : hstep0 * ratiofreq;
-        double npergr = 268435456.0 / vstep;
-        double gr2tik = 268435456.0 / 360;
+        double npergr = Const.UNITS_PER_CIRCLE / vstep;
+        double gr2tik = Const.UNITS_PER_CIRCLE / 360;
         for (int ipass = 0; ipass < MaxNPass; ipass++)
         {
           double stepx = ipass == 0 ? hstep0 : hstep1;
