@@ -72,8 +72,8 @@ namespace melvania.SdkEx.Processing {
 
         private static string Version { get {
             string fullVersion = FullVersion;
-            string[] strArray = fullVersion.Split(new char[] { '.' });
-            fullVersion = strArray[0] + "." + (int.Parse(strArray[1]) / 100d).ToString("f2").Substring(2);
+            string[] versionParts = fullVersion.Split(new char[] { '.' });
+            fullVersion = versionParts[0] + "." + (int.Parse(versionParts[1]) / 100d).ToString("f2").Substring(2);
             return fullVersion;
         } }
 
@@ -108,33 +108,33 @@ namespace melvania.SdkEx.Processing {
         /// </summary>
         public void UpdateMasks(SysaVio.ProjectParameters fp) {
             SysaVio.ProjectFiltersParameters filters = fp.Filters;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask = this.GetMask("Export Mask");
-            mask.UseIn3D = true;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask2 = this.GetMask("Small Areas");
-            mask2.DValue = filters.MinArea;
-            mask2.UseIn3D = filters.UseMinArea;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask6 = this.GetMask("Intensity Max");
-            mask6.Value = filters.AMax;
-            mask6.UseIn3D = filters.UseAMax;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask5 = this.GetMask("Intensity Min");
-            mask5.Value = filters.AMin;
-            mask5.UseIn3D = filters.UseAMin;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask4 = this.GetMask("Distance High");
-            mask4.Value = filters.DMax;
-            mask4.UseIn3D = filters.UseDMax;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask3 = this.GetMask("Distance Low");
-            mask3.Value = filters.DMin;
-            mask3.UseIn3D = filters.UseDMin;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask10 = this.GetMask("Incidence Angle");
-            mask10.DValue = filters.IncidenceAngle;
-            mask10.UseIn3D = filters.UseIncAngle;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask9 = this.GetMask("Gaps");
-            mask9.DValue = filters.GapWidth;
-            mask9.UseIn3D = filters.UseGaps;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask8 = this.GetMask("Contradictory Data");
-            mask8.UseIn3D = filters.UseCtrData;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask7 = this.GetMask("Contradictory Passes");
-            mask7.UseIn3D = filters.UseContrAmp;
+            melvania.lib.MaskView.MaskViewParamsMasksMask exportMask = this.GetMask("Export Mask");
+            exportMask.UseIn3D = true;
+            melvania.lib.MaskView.MaskViewParamsMasksMask smallAreasMask = this.GetMask("Small Areas");
+            smallAreasMask.DValue = filters.MinArea;
+            smallAreasMask.UseIn3D = filters.UseMinArea;
+            melvania.lib.MaskView.MaskViewParamsMasksMask intensityMaxMask = this.GetMask("Intensity Max");
+            intensityMaxMask.Value = filters.AMax;
+            intensityMaxMask.UseIn3D = filters.UseAMax;
+            melvania.lib.MaskView.MaskViewParamsMasksMask intensityMinMask = this.GetMask("Intensity Min");
+            intensityMinMask.Value = filters.AMin;
+            intensityMinMask.UseIn3D = filters.UseAMin;
+            melvania.lib.MaskView.MaskViewParamsMasksMask distanceHighMask = this.GetMask("Distance High");
+            distanceHighMask.Value = filters.DMax;
+            distanceHighMask.UseIn3D = filters.UseDMax;
+            melvania.lib.MaskView.MaskViewParamsMasksMask distanceLowMask = this.GetMask("Distance Low");
+            distanceLowMask.Value = filters.DMin;
+            distanceLowMask.UseIn3D = filters.UseDMin;
+            melvania.lib.MaskView.MaskViewParamsMasksMask incidenceAngleMask = this.GetMask("Incidence Angle");
+            incidenceAngleMask.DValue = filters.IncidenceAngle;
+            incidenceAngleMask.UseIn3D = filters.UseIncAngle;
+            melvania.lib.MaskView.MaskViewParamsMasksMask gapsMask = this.GetMask("Gaps");
+            gapsMask.DValue = filters.GapWidth;
+            gapsMask.UseIn3D = filters.UseGaps;
+            melvania.lib.MaskView.MaskViewParamsMasksMask contradictoryDataMask = this.GetMask("Contradictory Data");
+            contradictoryDataMask.UseIn3D = filters.UseCtrData;
+            melvania.lib.MaskView.MaskViewParamsMasksMask contradictoryPassesMask = this.GetMask("Contradictory Passes");
+            contradictoryPassesMask.UseIn3D = filters.UseContrAmp;
             this.UpdateRest(fp);
         }
 
@@ -148,36 +148,36 @@ namespace melvania.SdkEx.Processing {
         /// </summary>
         public void UpdateFilters() {
             bool useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask = this.GetMask("Export Mask");
-            useIn3D = mask.UseIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask2 = this.GetMask("Small Areas");
-            m_ProcPars.Filters.MinArea = mask2.DValue;
+            melvania.lib.MaskView.MaskViewParamsMasksMask exportMask = this.GetMask("Export Mask");
+            useIn3D = exportMask.UseIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask smallAreasMask = this.GetMask("Small Areas");
+            m_ProcPars.Filters.MinArea = smallAreasMask.DValue;
             // The Small Areas, Incidence Angle and Gaps masks carry their threshold in DValue. The
             // intensity and distance masks use Value instead.
-            m_ProcPars.Filters.UseMinArea = mask2.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask6 = this.GetMask("Intensity Max");
-            m_ProcPars.Filters.AMax = mask6.Value;
-            m_ProcPars.Filters.UseAMax = mask6.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask5 = this.GetMask("Intensity Min");
-            m_ProcPars.Filters.AMin = mask5.Value;
-            m_ProcPars.Filters.UseAMin = mask5.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask4 = this.GetMask("Distance High");
-            m_ProcPars.Filters.DMax = mask4.Value;
-            m_ProcPars.Filters.UseDMax = mask4.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask3 = this.GetMask("Distance Low");
-            m_ProcPars.Filters.DMin = mask3.Value;
-            m_ProcPars.Filters.UseDMin = mask3.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask10 = this.GetMask("Incidence Angle");
-            m_ProcPars.Filters.IncidenceAngle = mask10.DValue;
-            m_ProcPars.Filters.UseIncAngle = mask10.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask9 = this.GetMask("Gaps");
-            m_ProcPars.Filters.GapWidth = mask9.DValue;
-            m_ProcPars.Filters.UseGaps = mask9.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask8 = this.GetMask("Contradictory Data");
+            m_ProcPars.Filters.UseMinArea = smallAreasMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask intensityMaxMask = this.GetMask("Intensity Max");
+            m_ProcPars.Filters.AMax = intensityMaxMask.Value;
+            m_ProcPars.Filters.UseAMax = intensityMaxMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask intensityMinMask = this.GetMask("Intensity Min");
+            m_ProcPars.Filters.AMin = intensityMinMask.Value;
+            m_ProcPars.Filters.UseAMin = intensityMinMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask distanceHighMask = this.GetMask("Distance High");
+            m_ProcPars.Filters.DMax = distanceHighMask.Value;
+            m_ProcPars.Filters.UseDMax = distanceHighMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask distanceLowMask = this.GetMask("Distance Low");
+            m_ProcPars.Filters.DMin = distanceLowMask.Value;
+            m_ProcPars.Filters.UseDMin = distanceLowMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask incidenceAngleMask = this.GetMask("Incidence Angle");
+            m_ProcPars.Filters.IncidenceAngle = incidenceAngleMask.DValue;
+            m_ProcPars.Filters.UseIncAngle = incidenceAngleMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask gapsMask = this.GetMask("Gaps");
+            m_ProcPars.Filters.GapWidth = gapsMask.DValue;
+            m_ProcPars.Filters.UseGaps = gapsMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask contradictoryDataMask = this.GetMask("Contradictory Data");
             // The two contradictory masks carry only an on/off switch and no threshold.
-            m_ProcPars.Filters.UseCtrData = mask8.UseIn3D && useIn3D;
-            melvania.lib.MaskView.MaskViewParamsMasksMask mask7 = this.GetMask("Contradictory Passes");
-            m_ProcPars.Filters.UseContrAmp = mask7.UseIn3D && useIn3D;
+            m_ProcPars.Filters.UseCtrData = contradictoryDataMask.UseIn3D && useIn3D;
+            melvania.lib.MaskView.MaskViewParamsMasksMask contradictoryPassesMask = this.GetMask("Contradictory Passes");
+            m_ProcPars.Filters.UseContrAmp = contradictoryPassesMask.UseIn3D && useIn3D;
         }
 
         /// <summary>
@@ -187,18 +187,18 @@ namespace melvania.SdkEx.Processing {
         /// </summary>
         public string InitParams() {
             try {
-                string text = null;
-                string str2 = "Warning: old version preferences file ignored";
+                string warning = null;
+                string oldVersionWarning = "Warning: old version preferences file ignored";
                 m_MaskPars = SingleScan.MasksDflt;
                 m_ProcPars = SingleScan.ProcDflt;
                 m_PrefPars = (RootVParams) SingleScan.PrefDflt;
-                bool flag = true;
-                string str3 = ((Params) m_PrefPars)["Version/PrefParamsVersion"] as string;
+                bool clearProcPrefs = true;
+                string defaultVersion = ((Params) m_PrefPars)["Version/PrefParamsVersion"] as string;
                 if (File.Exists(MVFilePath)) {
                     Stream stream = File.OpenRead(MVFilePath);
-                    melvania.lib.MaskView.MaskViewParams params2 = null;
+                    melvania.lib.MaskView.MaskViewParams maskParams = null;
                     try {
-                        params2 = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, melvania.lib.MaskView.uc2DView.GetParType());
+                        maskParams = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, melvania.lib.MaskView.uc2DView.GetParType());
                     } catch (Exception e) {
                         // A corrupt mask file is only logged.
                         LogWin.TraceError(e);
@@ -207,8 +207,8 @@ namespace melvania.SdkEx.Processing {
                     // Stored mask settings replace the defaults only when they load and carry a
                     // Version whose Major equals the default's. Otherwise the defaults are kept
                     // without a warning.
-                    if ((((params2 != null) && (params2.Version != null)) && (params2.Version.Major == m_MaskPars.Version.Major))) {
-                        m_MaskPars = params2;
+                    if ((((maskParams != null) && (maskParams.Version != null)) && (maskParams.Version.Major == m_MaskPars.Version.Major))) {
+                        m_MaskPars = maskParams;
                     }
                 }
                 try {
@@ -218,31 +218,31 @@ namespace melvania.SdkEx.Processing {
                         document.Load(GUIPreferencesFilePath);
                         ((VParams) prPars).FromXml(document.DocumentElement);
                         if (((VParams) prPars).GetSection("Version", true) != null) {
-                            string str4 = ((Params) prPars)["Version/PrefParamsVersion"] as string;
+                            string storedVersion = ((Params) prPars)["Version/PrefParamsVersion"] as string;
                             // GUI preferences are accepted only when their PrefParamsVersion
                             // string equals the default's. Any mismatch, or a missing Version
-                            // section, leaves flag set, so the stored processing preferences are
+                            // section, leaves clearProcPrefs set, so the stored processing preferences are
                             // deleted too.
-                            if (str3 == str4) {
-                                flag = false;
+                            if (defaultVersion == storedVersion) {
+                                clearProcPrefs = false;
                                 ((Params) m_PrefPars).Add((IParams) prPars);
                                 ((VParams) m_PrefPars).GetSection("Filters");
                             } else {
-                                text = str2;
+                                warning = oldVersionWarning;
                             }
                         } else {
-                            text = str2;
+                            warning = oldVersionWarning;
                         }
                     }
-                } catch (Exception exception2) {
-                    // The error is only logged. The GUI defaults stay in place and text is not
+                } catch (Exception ex) {
+                    // The error is only logged. The GUI defaults stay in place and warning is not
                     // set.
-                    LogWin.Default.Log.Write(exception2.Message);
+                    LogWin.Default.Log.Write(ex.Message);
                 }
                 // This runs before the processing file is read, so a rejected or missing GUI
                 // preferences file also discards ProcPrefs.xml and the processing defaults stay in
                 // effect.
-                if (flag) {
+                if (clearProcPrefs) {
                     ClearAllProcPrefs();
                 }
                 try {
@@ -252,22 +252,22 @@ namespace melvania.SdkEx.Processing {
                             // If the file exists but cannot be read, the processing defaults are
                             // kept.
                             procParams = melvania.processing.mflib.helper.MFFiltersParametersHelper.ReadFromFile(this.ProcPreferencesFilePath);
-                        } catch (Exception exception3) {
-                            LogWin.TraceError(exception3);
+                        } catch (Exception ex) {
+                            LogWin.TraceError(ex);
                         }
                         if (procParams != null) {
                             m_ProcPars = procParams;
                         }
                     }
-                } catch (Exception exception4) {
-                    LogWin.Default.Log.Write(exception4.Message);
+                } catch (Exception ex) {
+                    LogWin.Default.Log.Write(ex.Message);
                 }
                 // The filters loaded from file are overwritten here with the mask values, so the
                 // mask settings win over the saved processing filters.
                 this.UpdateFilters();
-                return text;
-            } catch (Exception exception1) {
-                return exception1.Message;
+                return warning;
+            } catch (Exception ex) {
+                return ex.Message;
             }
         }
 
@@ -366,10 +366,10 @@ namespace melvania.SdkEx.Processing {
         /// </summary>
         public melvania.lib.MaskView.MaskViewParams LoadMaskViewParams(string fn) {
             Stream stream = null;
-            melvania.lib.MaskView.MaskViewParams params2 = null;
+            melvania.lib.MaskView.MaskViewParams maskParams = null;
             try {
                 stream = File.OpenRead(fn);
-                params2 = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, typeof(melvania.lib.MaskView.MaskViewParams));
+                maskParams = (melvania.lib.MaskView.MaskViewParams) XmlClassHelper.LoadXML(stream, typeof(melvania.lib.MaskView.MaskViewParams));
             } catch (Exception e) {
                 LogWin.TraceError(e);
             } finally {
@@ -377,7 +377,7 @@ namespace melvania.SdkEx.Processing {
                     stream.Close();
                 }
             }
-            return params2;
+            return maskParams;
         }
     }
 }
