@@ -240,12 +240,12 @@ namespace melvania.sc.HWCore
 
         private void ForcedCheckSValue()
         {
-            uint num = _HValue;
+            uint hardwareValue = _HValue;
             // A mismatch only counts when the register is synchronized; otherwise the hardware
             // value may be stale.
-            if ((int)num == (int)_SValue || !register.IsSynchronized)
+            if ((int)hardwareValue == (int)_SValue || !register.IsSynchronized)
                 return;
-            HWDebugging.DiagnosticMessage(string.Format("Synchronized SValue does not match in {0}; SValue = {1}, HValue = {2}", (object)FullName, (object)_SValue, (object)num));
+            HWDebugging.DiagnosticMessage(string.Format("Synchronized SValue does not match in {0}; SValue = {1}, HValue = {2}", (object)FullName, (object)_SValue, (object)hardwareValue));
         }
 
         /// <summary>
