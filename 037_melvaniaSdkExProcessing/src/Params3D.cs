@@ -26,8 +26,7 @@ namespace melvania.SdkEx.Processing {
         private const string cstContradictoryData = "Contradictory Data";
 
         private static void ClearAllProcPrefs() {
-            string applicationDirectory = ApplicationDirectory;
-            File.Delete(Path.Combine(applicationDirectory, "ProcPrefs.xml"));
+            File.Delete(Path.Combine(ApplicationDirectory, "ProcPrefs.xml"));
         }
 
         private string ProcFilename { get {
@@ -65,8 +64,7 @@ namespace melvania.SdkEx.Processing {
         public static string FullVersion { get {
                 string executablePath = Application.ExecutablePath;
                 System.Diagnostics.FileVersionInfo versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(executablePath);
-                string fileVersion = versionInfo.FileVersion;
-                return fileVersion;
+                return versionInfo.FileVersion;
             }
         }
 
@@ -193,7 +191,7 @@ namespace melvania.SdkEx.Processing {
                 m_ProcPars = SingleScan.ProcDflt;
                 m_PrefPars = (RootVParams) SingleScan.PrefDflt;
                 bool clearProcPrefs = true;
-                string defaultVersion = ((Params) m_PrefPars)["Version/PrefParamsVersion"] as string;
+                string defaultVersion = m_PrefPars["Version/PrefParamsVersion"] as string;
                 if (File.Exists(MVFilePath)) {
                     Stream stream = File.OpenRead(MVFilePath);
                     melvania.lib.MaskView.MaskViewParams maskParams = null;
@@ -216,17 +214,17 @@ namespace melvania.SdkEx.Processing {
                         XmlDocument document = new XmlDocument();
                         RootVParams prPars = new RootVParams();
                         document.Load(GUIPreferencesFilePath);
-                        ((VParams) prPars).FromXml(document.DocumentElement);
-                        if (((VParams) prPars).GetSection("Version", true) != null) {
-                            string storedVersion = ((Params) prPars)["Version/PrefParamsVersion"] as string;
+                        prPars.FromXml(document.DocumentElement);
+                        if (prPars.GetSection("Version", true) != null) {
+                            string storedVersion = prPars["Version/PrefParamsVersion"] as string;
                             // GUI preferences are accepted only when their PrefParamsVersion
                             // string equals the default's. Any mismatch, or a missing Version
                             // section, leaves clearProcPrefs set, so the stored processing preferences are
                             // deleted too.
                             if (defaultVersion == storedVersion) {
                                 clearProcPrefs = false;
-                                ((Params) m_PrefPars).Add((IParams) prPars);
-                                ((VParams) m_PrefPars).GetSection("Filters");
+                                m_PrefPars.Add(prPars);
+                                m_PrefPars.GetSection("Filters");
                             } else {
                                 warning = oldVersionWarning;
                             }
@@ -337,11 +335,11 @@ namespace melvania.SdkEx.Processing {
         }
 
         public void SaveGUIParams() {
-            ((Params) m_PrefPars).Save(GUIPreferencesFilePath);
+            m_PrefPars.Save(GUIPreferencesFilePath);
         }
 
         public void SaveGUIParams(string fn) {
-            ((Params) m_PrefPars).Save(fn);
+            m_PrefPars.Save(fn);
         }
 
         /// <summary>
