@@ -103,18 +103,18 @@ namespace melvania.sc.HWCore
         protected virtual void VerifyValue(uint _val)
         {
             if (((int)_val & ~((int)ValueMask)) != 0)
-                HWDebugging.DiagnosticMessage(string.Format("CSRField: Value does not match mask {1} - {0:X}\r", (object)_val, (object)FullName));
+                HWDebugging.DiagnosticMessage(string.Format("CSRField: Value does not match mask {1} - {0:X}\r", _val, FullName));
         }
 
         private void CheckWriteAccess(string from)
         {
             if (m_access != AccessMode.RW && m_access != AccessMode.WO)
-                HWDebugging.DiagnosticMessage(string.Format("Write Access not Allowed in {0} for {1}", (object)FullName, (object)from));
+                HWDebugging.DiagnosticMessage(string.Format("Write Access not Allowed in {0} for {1}", FullName, from));
         }
         private void CheckReadAccess(string from)
         {
             if (m_access != AccessMode.RW && m_access != AccessMode.RO)
-                HWDebugging.DiagnosticMessage(string.Format("Read Access not Allowed in {0} for {1}", (object)FullName, (object)from));
+                HWDebugging.DiagnosticMessage(string.Format("Read Access not Allowed in {0} for {1}", FullName, from));
         }
         /// <summary>
         /// RO fields show hardware, RW/IGNORE show the software copy, and anything else shows
@@ -173,7 +173,7 @@ namespace melvania.sc.HWCore
             get
             {
                 if (Access == AccessMode.WO || Access == AccessMode.NONE)
-                    throw new ApplicationException(string.Format("Attempt to read from non Readable Field {0} AccessMode: {1}", (object)FullName, (object)Access));
+                    throw new ApplicationException(string.Format("Attempt to read from non Readable Field {0} AccessMode: {1}", FullName, Access));
 
                 if (m_access == AccessMode.RO)
                     return _HValue;
@@ -181,7 +181,7 @@ namespace melvania.sc.HWCore
                 CheckReadAccess("HValue.get");
 
                 if (!register.IsSynchronized)
-                    HWDebugging.DiagnosticMessage(string.Format("HValue not synchronized in RW {0}", (object)FullName));
+                    HWDebugging.DiagnosticMessage(string.Format("HValue not synchronized in RW {0}", FullName));
                 else if (HWDebugging.Trace.ForcedReadMode)
                     ForcedCheckSValue();
                 return SValue;
@@ -194,7 +194,7 @@ namespace melvania.sc.HWCore
             {
                 CheckWriteAccess("SValue.get");
                 if (!_HasSValue)
-                    HWDebugging.DiagnosticMessage(string.Format("No SValue in {0}", (object)FullName));
+                    HWDebugging.DiagnosticMessage(string.Format("No SValue in {0}", FullName));
                 else if (HWDebugging.Trace.ForcedReadMode)
                     ForcedCheckSValue();
                 return _SValue;
@@ -204,7 +204,7 @@ namespace melvania.sc.HWCore
             set
             {
                 if (m_TraceSet)
-                    HWEnv.WriteLine("TraceSet {0} in {1} Old {2} New {3}", (object)Name, (object)FullName, (object)_SValue, (object)value);
+                    HWEnv.WriteLine("TraceSet {0} in {1} Old {2} New {3}", Name, FullName, _SValue, value);
                 CheckWriteAccess("SValue.set");
                 VerifyValue(value);
                 _SValue = value;
@@ -229,7 +229,7 @@ namespace melvania.sc.HWCore
                 if (m_access == AccessMode.RW)
                 {
                     if (!register.IsSynchronized)
-                        HWDebugging.DiagnosticMessage(string.Format("HValue not synchronized in RW {0}", (object)FullName));
+                        HWDebugging.DiagnosticMessage(string.Format("HValue not synchronized in RW {0}", FullName));
                     else if (HWDebugging.Trace.ForcedReadMode)
                         ForcedCheckSValue();
                 }
@@ -245,7 +245,7 @@ namespace melvania.sc.HWCore
             // value may be stale.
             if ((int)hardwareValue == (int)_SValue || !register.IsSynchronized)
                 return;
-            HWDebugging.DiagnosticMessage(string.Format("Synchronized SValue does not match in {0}; SValue = {1}, HValue = {2}", (object)FullName, (object)_SValue, (object)hardwareValue));
+            HWDebugging.DiagnosticMessage(string.Format("Synchronized SValue does not match in {0}; SValue = {1}, HValue = {2}", FullName, _SValue, hardwareValue));
         }
 
         /// <summary>
@@ -262,10 +262,10 @@ namespace melvania.sc.HWCore
             set
             {
                 if (Access == AccessMode.RO || Access == AccessMode.NONE)
-                    throw new ApplicationException(string.Format("Attempt to write to non Writable Field {0} AccessMode: {1}", (object)FullName, (object)Access));
+                    throw new ApplicationException(string.Format("Attempt to write to non Writable Field {0} AccessMode: {1}", FullName, Access));
                 uint sValue = _SValue;
                 if (HWDebugging.Trace.trace)
-                    HWEnv.WriteLine(string.Format(" ForcedValue in {0}, old value {1} set={3}, new value {2}", (object)FullName, (object)sValue, (object)value, (object)_HasSValue));
+                    HWEnv.WriteLine(string.Format(" ForcedValue in {0}, old value {1} set={3}, new value {2}", FullName, sValue, value, _HasSValue));
                 SValue = (uint)value;
                 // Reset comes before Sync so the register is written again even if its state looks
                 // already synchronized.
