@@ -141,25 +141,25 @@ namespace melvania.sc.HWCore
             // so Math.Truncate changes nothing. Example: window length 5 gives 10 bytes, rounded
             // to 12, so the tail bytes stay zero.
             size = ((int)Math.Truncate((double)((size + 3) / 4))) * 4;
-            byte[] buffer1 = new byte[size];
-            System.Array.Clear(buffer1, 0, buffer1.Length);
+            byte[] buffer = new byte[size];
+            System.Array.Clear(buffer, 0, buffer.Length);
             int checksum = 0;
 
             int index = 0;
             for (int i = 0; i < windowLenght; i++)
             {
-                int item1 = 2 * i;
+                int byteOffset = 2 * i;
                 uint d1 = (uint)i;
-                int w1 = _c.Sin[d1] & 0xFF;
-                int w2 = (_c.Sin[d1] >> 8) & 0xFF;
+                int lowByte = _c.Sin[d1] & 0xFF;
+                int highByte = (_c.Sin[d1] >> 8) & 0xFF;
                 // Per-sample checksum is the inverted XOR of the two bytes, kept to 8 bits.
                 // Example: a sample 0x1234 gives ~(0x34 ^ 0x12) & 0xFF = ~0x26 & 0xFF = 0xD9.
-                checksum += (~((w1 ^ w2))) & 255;
+                checksum += (~((lowByte ^ highByte))) & 255;
                 checksum &= 255;
                 // Each sample is stored high byte first: buffer[2i] holds bits 15..8 and
                 // buffer[2i+1] holds bits 7..0.
-                buffer1[item1 + 1] = (byte)w1;
-                buffer1[item1] = (byte)w2;
+                buffer[byteOffset + 1] = (byte)lowByte;
+                buffer[byteOffset] = (byte)highByte;
             }
             // An odd window length leaves a whole zero sample in the padded tail. That sample
             // contributes ~(0 ^ 0) & 0xFF = 255, so 255 is added to match the value the board
@@ -181,9 +181,9 @@ namespace melvania.sc.HWCore
             // The byte-swapping send is used for BY7X digital modules. SendBitSeq1 picks the two
             // senders the other way round, so keep the two choices separate.
             if(this.Digital is BY7XModuleBase)
-                Convolution.CNVDATA[0].SendPacketSwap(buffer1, (uint)size);
+                Convolution.CNVDATA[0].SendPacketSwap(buffer, (uint)size);
             else
-                Convolution.CNVDATA[0].SendPacket(buffer1, (uint)size);
+                Convolution.CNVDATA[0].SendPacket(buffer, (uint)size);
 
             // The board reports an 8-bit checksum of what it received, and it is compared with the
             // checksum computed here.
@@ -200,17 +200,17 @@ namespace melvania.sc.HWCore
 
             // then COS part
             checksum = 0;
-            System.Array.Clear(buffer1, 0, buffer1.Length);
+            System.Array.Clear(buffer, 0, buffer.Length);
             for (int i = 0; i < windowLenght; i++)
             {
-                int item2 = 2 * i;
+                int byteOffset = 2 * i;
                 uint d2 = (uint)i;
-                int w3 = _c.Cos[d2] & 0xFF;
-                int w4 = (_c.Cos[d2] >> 8) & 0xFF;
-                checksum += (~((w3 ^ w4))) & 0xFF;
+                int lowByte = _c.Cos[d2] & 0xFF;
+                int highByte = (_c.Cos[d2] >> 8) & 0xFF;
+                checksum += (~((lowByte ^ highByte))) & 0xFF;
                 checksum &= 0xFF;
-                buffer1[item2 + 1] = (byte)w3;
-                buffer1[item2] = (byte)w4;
+                buffer[byteOffset + 1] = (byte)lowByte;
+                buffer[byteOffset] = (byte)highByte;
             }
             if ((windowLenght % 2) != 0)
             {
@@ -229,9 +229,9 @@ namespace melvania.sc.HWCore
                             _c.m_CNVID, 0x80 + _c.m_CNVID, size, _c.NPeriods);
 
             if (this.Digital is BY7XModuleBase)
-                Convolution.CNVDATA[0].SendPacketSwap(buffer1, (uint)size);
+                Convolution.CNVDATA[0].SendPacketSwap(buffer, (uint)size);
             else
-                Convolution.CNVDATA[0].SendPacket(buffer1, (uint)size);
+                Convolution.CNVDATA[0].SendPacket(buffer, (uint)size);
 
             t = (int)Convolution.CNVID[0].CSM.HValue;
             t &= 0xFF;
