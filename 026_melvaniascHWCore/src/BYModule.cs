@@ -465,7 +465,7 @@ namespace melvania.sc.HWCore
 
 		public double MeasureLVDS(int phase)
 		{
-			int num0 = 0xff, num1 = 0xff;
+			int msgCount = 0xff, errCount = 0xff;
 			bool EMBtrace = HWDebugging.Trace.EMBtrace;
 			bool SPItrace = HWDebugging.Trace.SPItrace;
 			// Tracing is switched off during polling so up to 300 register reads don't flood the
@@ -475,20 +475,20 @@ namespace melvania.sc.HWCore
 			Zero_LVDSstatisticsTest();
 			// 0xff in either counter is treated as not ready yet; after 300 tries the last values
 			// are used as they are.
-			for (int tm = 300; tm > 0 && (num0 == 0xff || num1 == 0xff); tm--) //Loop for a total of 300 times
+			for (int tm = 300; tm > 0 && (msgCount == 0xff || errCount == 0xff); tm--) //Loop for a total of 300 times
 			{
 				int[] stat = Get_LVDSstatistics();
-				num0 = stat[1];
-				num1 = stat[0];
+				msgCount = stat[1];
+				errCount = stat[0];
 			}
 
 			HWDebugging.Trace.EMBtrace = EMBtrace;
 			HWDebugging.Trace.SPItrace = SPItrace;
 			double ret;
 			//Error Rate Analysis
-			if (num1 == 0)
+			if (errCount == 0)
 			{
-				if (num0 == 0)
+				if (msgCount == 0)
 				{
 					ret = 255;
 				}
@@ -499,16 +499,16 @@ namespace melvania.sc.HWCore
 			}
 			else
 			{
-				if (num0 == 0)
+				if (msgCount == 0)
 				{
 					ret = 255;
 				}
 				else
 				{
-					ret = (double)num1 / (double)num0;
+					ret = (double)errCount / (double)msgCount;
 				}
 			}
-			HW.WriteLine("N = {0} msg = {1}, err = {2}, rate = {3}", phase, num0, num1, ret);
+			HW.WriteLine("N = {0} msg = {1}, err = {2}, rate = {3}", phase, msgCount, errCount, ret);
 			return ret;
 		}
 
