@@ -244,10 +244,10 @@ namespace melvania.sc.video
             m_camera.Gain.Hardware.Scaled.GetBlue(out b);
             _val = RGB(r, g, b);
 
-            bool b2;
-            m_camera.AutoFeatures.Software.WhiteBalance.GetEnable(out b2);
+            bool autoEnabled;
+            m_camera.AutoFeatures.Software.WhiteBalance.GetEnable(out autoEnabled);
 
-            if (!b2)
+            if (!autoEnabled)
             {
                 return CameraModeWhiteBalance.Manual;
             }
