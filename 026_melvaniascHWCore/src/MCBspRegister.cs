@@ -196,11 +196,11 @@ namespace melvania.sc.HWCore
 			}
 
 			// The shadow value is cut to 16 bits before sending.
-			ushort obj = (ushort)SValue();
+			ushort shadowValue = (ushort)SValue();
 
 			if (HWDebugging.Trace.trace)
 			{
-				HWEnv.WriteLine("Sync in: {0} = {1:X4}", FullName, obj);
+				HWEnv.WriteLine("Sync in: {0} = {1:X4}", FullName, shadowValue);
 			}
 
 			bool rv = false;
@@ -216,7 +216,7 @@ namespace melvania.sc.HWCore
 					return;
 				}
 
-				rv = parent.SpiWriteReadBack(SPIOffset, obj, ref _HResult);
+				rv = parent.SpiWriteReadBack(SPIOffset, shadowValue, ref _HResult);
 				// A failed write is logged and then raised as McBspException.
 				if (!rv)
 				{
@@ -234,7 +234,7 @@ namespace melvania.sc.HWCore
 			else
 			{
 				rv = true;
-				parent.SpiWriteNoCheck(SPIOffset, obj);
+				parent.SpiWriteNoCheck(SPIOffset, shadowValue);
 			}
 		}
 
