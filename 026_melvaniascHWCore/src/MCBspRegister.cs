@@ -330,9 +330,7 @@ namespace melvania.sc.HWCore
 			// The register is synced first so its own state reaches the hardware before the group
 			// data.
 			Sync();
-			bool flag = true;
-			flag = parent.SpiGroupWrite((uint) Address, p, l);
-			return flag;
+			return parent.SpiGroupWrite((uint) Address, p, l);
 		}
 
 
@@ -342,9 +340,7 @@ namespace melvania.sc.HWCore
 		public virtual bool SendPacketSwap(byte[] p, uint l)
 		{
 			Sync();
-			bool flag = true;
-			flag = parent.SpiGroupWriteSwap((uint)Address, p, l);
-			return flag;
+			return parent.SpiGroupWriteSwap((uint)Address, p, l);
 		}
 	}
 }
