@@ -1600,9 +1600,9 @@ namespace melvania.rs.DxMesh
 		/// </summary>
 		protected void OnDragDrop( object sender, System.Windows.Forms.DragEventArgs e )
 		{
-			System.Array objArray = e.Data.GetData( DataFormats.FileDrop ) as System.Array;
+			System.Array droppedFiles = e.Data.GetData( DataFormats.FileDrop ) as System.Array;
 			bool firstRun = (this.MeshProvider == null);
-			foreach( string file in objArray )
+			foreach( string file in droppedFiles )
 			{
 				if( file.ToLower().EndsWith( ".jpg" ) )
 				{
