@@ -105,7 +105,7 @@ namespace melvania.sc.ScanLib {
 		//===================================================================
 		public virtual int[] DS_ReadSerialNumber() {
 			int i;
-			int[] rs = new int[8];
+			int[] rs = new int[SerialNumberSize];
 			const int attempts = 8;
 			int res;
 			bool ok = true;
@@ -119,7 +119,7 @@ namespace melvania.sc.ScanLib {
 					if (BadRes(res)) continue;
 					res = DS_WBYTE(0x33);
 					if (BadRes(res)) continue;
-					for (i = 0; i < 8; i++) {
+					for (i = 0; i < SerialNumberSize; i++) {
 						res = DS_RBYTE();
 						if (BadRes(res)) { ok = false; break; }
 						rs[i] = res;
@@ -129,7 +129,7 @@ namespace melvania.sc.ScanLib {
 			} catch { ok = false; }
 			// A failed read returns all zeros rather than throwing; exceptions are swallowed too.
 			if (!ok) {
-				for (i = 0; i < 8; i++) rs[i] = 0;
+				for (i = 0; i < SerialNumberSize; i++) rs[i] = 0;
 			}
 			return rs;
 		}
