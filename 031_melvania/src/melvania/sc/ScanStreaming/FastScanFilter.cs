@@ -697,7 +697,7 @@ namespace melvania.sc.ScanStreaming
            *(B+8) = *(W+8) * drate;
            *(B+9) = *(W+9) * drate;
             *((long*)(B+4)) = *((long*)(W+4)) + (int)(*(W+9) * (long)p / 1000000);
-           int* pp = B+12;
+           int* pp = B+CoilHeaderLength;
            for (int i = 0; i < nl; i++)
            {
                int d = i * drate*4;
