@@ -220,7 +220,7 @@ namespace melvania.SdkEx.Processing
 				{
 					double vNB = Field[iNB, jNB];
 					if (QGood[iNB,jNB] && Map[iNB, jNB]<0 )
-						PQ.Put( -Math.Min(val, vNB), 8*a + dir);
+						PQ.Put( -Math.Min(val, vNB), NDIR*a + dir);
 				}
 			}
 		}
