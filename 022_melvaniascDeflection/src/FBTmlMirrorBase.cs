@@ -216,7 +216,7 @@ namespace melvania.sc.Deflection
                 double dur = Math.Abs(rps - old_speed) / AccelerationRps * 1.1;
                 LogStateInfo();
 
-                double totsleep = ((double)dur - (DateTime.Now - startTime).TotalSeconds);
+                double totsleep = (dur - (DateTime.Now - startTime).TotalSeconds);
                 int dur_ms = (int)Math.Ceiling(totsleep * 1000);
                 if (dur_ms > 0) Thread.Sleep(dur_ms);
                 Env.WriteLine("Change speed time: total {0:F3} s, sleep {1} ms", dur, dur_ms);
