@@ -110,8 +110,8 @@ namespace melvania.sc.ScanLib
         /// </summary>
         public override int[] DS_ReadSerialNumber()
         {
-            int[] InvariantRom = new int[ 8 ];
-            for ( int i = 0; i < 8; ++i )
+            int[] InvariantRom = new int[ SerialNumberSize ];
+            for ( int i = 0; i < SerialNumberSize; ++i )
             {
                 InvariantRom[ i ] = Station.GetEEPROM(EEAdr(number) + i);
             } 
