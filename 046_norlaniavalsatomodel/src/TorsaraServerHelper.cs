@@ -193,16 +193,16 @@ namespace norlania.valsato.model
                 ServiceHost serviceHost = new ServiceHost(service, new Uri(uri));
                 if (uri.StartsWith("http"))
                 {
-                    var b1 = new BasicHttpBinding();
+                    var binding = new BasicHttpBinding();
                     if (bigbuf == true)
                     {
                         // 16777216 bytes is 16 MiB. The buffer and message limits are raised
                         // together, because a message larger than the buffer still fails.
-                        b1.MaxBufferSize = 16777216;
-                        b1.MaxBufferPoolSize = 16777216;
-                        b1.MaxReceivedMessageSize = 16777216;
+                        binding.MaxBufferSize = 16777216;
+                        binding.MaxBufferPoolSize = 16777216;
+                        binding.MaxReceivedMessageSize = 16777216;
                     }
-                    serviceHost.AddServiceEndpoint(serviceIntertface, b1, "");
+                    serviceHost.AddServiceEndpoint(serviceIntertface, binding, "");
 
                     if (useMex)
                     {
@@ -216,14 +216,14 @@ namespace norlania.valsato.model
                 }
                 else if (uri.StartsWith("net.tcp"))
                 {
-                    var b1 = new NetTcpBinding();
+                    var binding = new NetTcpBinding();
                     if (bigbuf == true)
                     {
-                        b1.MaxBufferSize = 16777216;
-                        b1.MaxBufferPoolSize = 16777216;
-                        b1.MaxReceivedMessageSize = 16777216;
+                        binding.MaxBufferSize = 16777216;
+                        binding.MaxBufferPoolSize = 16777216;
+                        binding.MaxReceivedMessageSize = 16777216;
                     }
-                    serviceHost.AddServiceEndpoint(serviceIntertface, b1, "");
+                    serviceHost.AddServiceEndpoint(serviceIntertface, binding, "");
                     if (useMex)
                     {
                         ServiceMetadataBehavior smb = new ServiceMetadataBehavior();
