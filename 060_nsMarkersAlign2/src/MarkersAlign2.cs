@@ -370,9 +370,9 @@ namespace nsMarkersAlign2 {
                 if (m_base != null) {
                     helpOld = ",,,,";               // X,Y,Z, Err
                     double dist;
-                    MarkerAA b1 = MarkerAA.GetClosest(m_base, mrk.Point3D, out dist);
+                    MarkerAA closest = MarkerAA.GetClosest(m_base, mrk.Point3D, out dist);
                     if (dist < MrkSet.RLim)
-                        helpOld = string.Format(",{0:F0},{1:F0},{2:F0},{3:F0}", b1.Point3D.X, b1.Point3D.Y, b1.Point3D.Z, dist);
+                        helpOld = string.Format(",{0:F0},{1:F0},{2:F0},{3:F0}", closest.Point3D.X, closest.Point3D.Y, closest.Point3D.Z, dist);
                 }
                 double SQErr = mrk.Counter == 0 ? 0 : Math.Sqrt(mrk.SQDiff / mrk.Counter);
                 // RMS of the normal deviation, converted from radians to arc seconds: 1 rad =
