@@ -851,8 +851,8 @@ namespace MaintClient {
           break;
 
         case OPER.ShutDown:
-          bool flag = bool.Parse( m_arg );
-          m_status = m_cl.ShutDown( flag );
+          bool restart = bool.Parse( m_arg );
+          m_status = m_cl.ShutDown( restart );
           break;
 
         case OPER.NewZendenix:
