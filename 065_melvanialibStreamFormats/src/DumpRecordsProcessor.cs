@@ -114,8 +114,8 @@ namespace melvania.lib.StreamFormats
         {
             // Returns true when a break is found. With prevMarker 100, fill 64 and factor 2, the
             // expected mark is 132 and any other value is a break.
-            bool flag = (_rec.TimeMark != prevMarker + (_rec.PayLoadFillCount / MarkerFactor));
-            if(!flag)
+            bool breakFound = (_rec.TimeMark != prevMarker + (_rec.PayLoadFillCount / MarkerFactor));
+            if(!breakFound)
                 return false;
 
             return true;
