@@ -159,9 +159,9 @@ namespace  melvania.lib.StreamFormats
 			public FormatDescriptorVersion ( Stream _file )
 			{
 				BinaryReader ofl = new BinaryReader( _file );
-				Int32 num = ofl.ReadInt32();
+				Int32 magic = ofl.ReadInt32();
 
-				if ( num != MagicNumber )
+				if ( magic != MagicNumber )
 					throw new System.Exception("invalid MagicNumber");
 
 				FormatDescriptorVersions vers = ( FormatDescriptorVersions) ofl.ReadInt32();
@@ -187,9 +187,9 @@ namespace  melvania.lib.StreamFormats
 			{
 				long position = _file.Position;
 				BinaryReader ofl = new BinaryReader( _file );
-				Int32 num = ofl.ReadInt32();
+				Int32 magic = ofl.ReadInt32();
 				
-				if ( num!= MagicNumber )
+				if ( magic!= MagicNumber )
 				{
 					// The descriptor was put without the version number
 					// position the stream where it started and use a normal deserialization
