@@ -242,7 +242,7 @@ namespace  melvania.lib.StreamFormats
 		}
 		protected void WriteVersion(Stream _file)
 		{
-			FormatDescriptorVersion  fv = new FormatDescriptorVersion ((FormatDescriptorVersions )getVersion);
+			FormatDescriptorVersion  fv = new FormatDescriptorVersion (getVersion);
 			fv.VersionToStream(_file);
 		}
 
@@ -1044,7 +1044,7 @@ namespace  melvania.lib.StreamFormats
 				}
 				BYRecord m_Record = m_TempRecord ;
 
-				((RecordV2Extractor)this.m_Extractor).ExtractRecord ( _buf, ref frame_index, m_Record,_count ) ;
+				this.m_Extractor.ExtractRecord ( _buf, ref frame_index, m_Record,_count ) ;
 								
 				if ( m_Record.state != RecordState.RecordComplete )
 					// cannot extract the full record continue in the new buffer 
