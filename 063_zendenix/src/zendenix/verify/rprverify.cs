@@ -529,22 +529,22 @@ namespace zendenix.verify
 		private void chk_corr4all(XmlNode xn, string s, Hashtable ht) {
 
 			string str;
-			ArrayList list1 = new ArrayList(ht.Keys);
-			if(list1.Count == 0) return;
-			ArrayList list2 = new ArrayList(m_freqtype_opmodet.Keys);
+			ArrayList corrKeys = new ArrayList(ht.Keys);
+			if(corrKeys.Count == 0) return;
+			ArrayList opmodes = new ArrayList(m_freqtype_opmodet.Keys);
 			for(;;) {
-				str = (string) list1[0];
-				if(!list2.Contains(str)) {
+				str = (string) corrKeys[0];
+				if(!opmodes.Contains(str)) {
 					throw new Exception("Bad hashtable for node "+xn.Name);
 				}
-				list1.RemoveAt(0);
-				list2.Remove(str);
-				if(list1.Count <= 0 || list2.Count <= 0) {
+				corrKeys.RemoveAt(0);
+				opmodes.Remove(str);
+				if(corrKeys.Count <= 0 || opmodes.Count <= 0) {
 					break;
 				}
 			}
-			if(list2.Count > 0) {
-				foreach(object o in list2) {
+			if(opmodes.Count > 0) {
+				foreach(object o in opmodes) {
 					m_verrors.RaiseVfyEvent(xn, eventcode.ERROR, 
 						"No "+s+" correction for '"+(string) o+"'");
 				}
