@@ -185,7 +185,7 @@ namespace QuabeVel
                 string name = "";
                 try
                 {
-                    name = (string)m_listBox.SelectedItem.ToString();
+                    name = m_listBox.SelectedItem.ToString();
                     LoadCfgCall(m_cfgs.GetCfg(name));
                 }
                 catch
