@@ -488,7 +488,7 @@ namespace norlania.hwlib.modulebb
 		public void ActivityWatchDogSetCycle(Int16 cycle)
 		{
 			// The value goes out low byte first. For example, 300 is sent as 44, then 1.
-			Cmd(ABUS_CMD.WPRM27, (byte)((byte)cycle), (byte)((byte)(cycle >> 8)));
+			Cmd(ABUS_CMD.WPRM27, (byte)cycle, (byte)(cycle >> 8));
 		}
 
 		//+++++++++++++++++
