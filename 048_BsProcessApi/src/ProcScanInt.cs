@@ -804,9 +804,9 @@ namespace BsProcessApi
         /// </summary>
         public VPoint ApplyTransform(double[] trans, VPoint point, bool direct)
         {
-            double X = (double)point.X;
-            double Y = (double)point.Y;
-            double Z = (double)point.Z;
+            double X = point.X;
+            double Y = point.Y;
+            double Z = point.Z;
             double rx, ry, rz;
             if (direct)
             {
