@@ -243,10 +243,10 @@ namespace norlania.lib.math.io {
 						m_pts[i, 3] = *(pf + 3) & 0xffff;
 						ii = *(pf + 3) >> m_lpt;
 					} else {
-						m_pts[i, 3] = (*(int*)(pf + 3)) & 0xff;
-						red = (*(int*)(pf + 3) >> 0x18) & 0xff;
-						green = (*(int*)(pf + 3) >> m_lpt) & 0xff;
-						blue = (*(int*)(pf + 3) >> 8) & 0xff;
+						m_pts[i, 3] = (*(pf + 3)) & 0xff;
+						red = (*(pf + 3) >> 0x18) & 0xff;
+						green = (*(pf + 3) >> m_lpt) & 0xff;
+						blue = (*(pf + 3) >> 8) & 0xff;
 					}
 					if (m_mode == READBTX_AMP) {
 						if (m_version != 3) {
