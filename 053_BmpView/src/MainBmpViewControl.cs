@@ -209,20 +209,20 @@ namespace BmpView
 			{
 				// Image to screen: scale by zoom, then add AutoScrollPosition, which is zero or
 				// negative once scrolled.
-				x = (int) Math.Floor((double) (m_pt1.X * (double)m_zoom) + AutoScrollPosition.X);
-				y = (int) Math.Floor((double) (m_pt1.Y * (double)m_zoom) + AutoScrollPosition.Y);
+				x = (int) Math.Floor((m_pt1.X * m_zoom) + AutoScrollPosition.X);
+				y = (int) Math.Floor((m_pt1.Y * m_zoom) + AutoScrollPosition.Y);
 				g.DrawEllipse(p, x-2, y-2, 3, 3);
 			}
 			int x1, x2, y1, y2, lx, ly, lw, lh;
 			foreach(Rectangle r in Pts)
 			{
 				Point pt1 = r.Location;
-				x1 = (int) Math.Floor((double) (pt1.X * (double)m_zoom) +AutoScrollPosition.X);
-				y1 = (int) Math.Floor((double) (pt1.Y * (double)m_zoom) +AutoScrollPosition.Y);
+				x1 = (int) Math.Floor((pt1.X * m_zoom) +AutoScrollPosition.X);
+				y1 = (int) Math.Floor((pt1.Y * m_zoom) +AutoScrollPosition.Y);
 				// Ceiling keeps a region at least one screen pixel wide at small zoom; e.g. width
 				// 1 at zoom 0.3 draws 1 pixel.
-				x2 = x1 + (int)Math.Ceiling(r.Width * (double)m_zoom);
-				y2 = y1 + (int)Math.Ceiling(r.Height * (double)m_zoom);
+				x2 = x1 + (int)Math.Ceiling(r.Width * m_zoom);
+				y2 = y1 + (int)Math.Ceiling(r.Height * m_zoom);
 				// Normalises corners so a negative width or height still gives a positive
 				// rectangle for FillRectangle.
 				lx = x1 < x2 ? x1 : x2;
