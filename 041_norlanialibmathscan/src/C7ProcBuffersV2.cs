@@ -630,7 +630,7 @@ namespace norlania.lib.math.scan {
 			int[] areas = m_wantAreas ? m_areas.GetNextAreas(m_lastPan) : m_bufArea;
 			// Each end of the mirror range is widened by one step, so a group touching a good area
 			// is kept.
-			return (GoodMirror(areas, m_mrkdat, (int)(m0 - m_mirrstep), ref m_curareaptr) || GoodMirror(areas, m_mrkdat, (int)(m1 + m_mirrstep), ref m_curareaptr));
+			return (GoodMirror(areas, m_mrkdat, m0 - m_mirrstep, ref m_curareaptr) || GoodMirror(areas, m_mrkdat, m1 + m_mirrstep, ref m_curareaptr));
 		}
 
 		int GetCurPan(int _time, int _pptr, ref bool ok) {
