@@ -15,7 +15,7 @@ namespace melvania.DxExport
 		{
 			const int MAX = 8192;
 			m_HDR2RGB = new byte [MAX];
-			for (int n = 0; n < 8192; n++)
+			for (int n = 0; n < MAX; n++)
 			{
 				m_HDR2RGB [n] = (byte)Math.Round (255.0 * Math.Sqrt (n / (double)MAX));
 			}
