@@ -43,9 +43,9 @@ namespace melvania.lib.StreamFormats
 					}
                     // A processor registered before the format arrives gets its record format
                     // here; one registered later gets it in SetProcessor.
-                    if (m_RecordProcessors[(int)src] != null)
+                    if (m_RecordProcessors[src] != null)
                     {
-                        m_RecordProcessors[(int)src].RecordFormat = rdV2;
+                        m_RecordProcessors[src].RecordFormat = rdV2;
                     }
                 }
             } // end of set
