@@ -1,4 +1,4 @@
-// Issue 8 job: BmpView shows a scan bitmap with zoom in/out, zoom window and brightness.
+// BmpView shows a scan bitmap with zoom in/out, zoom window and brightness.
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 7 job of processing.camera: colour from photos through a camera model made from a camera xml.
+// processing.camera: colour from photos through a camera model made from a camera xml.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

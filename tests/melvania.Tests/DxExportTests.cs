@@ -1,4 +1,4 @@
-// Issue 7 jobs of DxExport and pts2pld: point exports from a PTB (as c3d2ptx's ProcessParams runs
+// DxExport and pts2pld: point exports from a PTB (as c3d2ptx's ProcessParams runs
 // them) and mesh conversion from an msh.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Issue 8 job: boolean, threshold and editable layers composite into the RGB bitmap.
+// Boolean, threshold and editable layers composite into the RGB bitmap.
 using System.Collections;
 using System.Drawing;
 using melvania.lib.Gen;

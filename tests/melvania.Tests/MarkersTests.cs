@@ -1,4 +1,4 @@
-// Issue 4 jobs: marker files, MarkersAlign2, marker search in scan pictures, constellation matching.
+// Marker files, MarkersAlign2, marker search in scan pictures, constellation matching.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,4 @@
-// Issue 8 job: the mask editor (FMaskView, uc2DView, MaskView) on a scan picture.
+// The mask editor (FMaskView, uc2DView, MaskView) on a scan picture.
 using System;
 using System.Drawing;
 using System.IO;

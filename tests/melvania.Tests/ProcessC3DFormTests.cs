@@ -1,4 +1,4 @@
-// Issue 10 job of the program ProcessC3DForm (062) and its model (017 ProcessC3DFormModel): the
+// The program ProcessC3DForm (062) and its model (017 ProcessC3DFormModel): the
 // window starts and makes its settings folder; the model, driven as the form drives it, lists the
 // scans of a folder and runs ProcessScans.exe and MarkersAlign2.exe (beside the library, by those
 // names) on them, registers a parameter file, and writes and reads its settings file.

@@ -1,4 +1,4 @@
-// Issue 7 jobs of the C3D converter ProcessC3DMain: C3d2Ptx.ProcessC3DMain -> SphericalProcHelper ->
+// The C3D converter ProcessC3DMain: C3d2Ptx.ProcessC3DMain -> SphericalProcHelper ->
 // MFHelper.BuildPack -> SaveCloudPrm (SavePTX, PtbExporter, RunExtraPrograms), SavePicturePrm,
 // SearchMarkersPrm, MakeMesh (MeshConverter), on synthetic scans of a wall 4 m in front of the
 // scanner (SyntheticScan). Outputs are read back and checked against the wall.

@@ -1,4 +1,4 @@
-// Issue 10 jobs of the program ProcessScans (052 nsProcessScans): its command interpreter
+// The program ProcessScans (052 nsProcessScans): its command interpreter
 // ProcScanHelper on BsProcessApi.ProcScanInt, started with arguments and with typed commands, and
 // its post-align stage, on synthetic scans of a wall with checkerboard markers (SyntheticScan).
 using System;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace melvania.Tests
 {
-    // Program settings (issue 3, job 4): a parameter file with its typed descriptors (DEFINE),
+    // Program settings: a parameter file with its typed descriptors (DEFINE),
     // read, changed, saved and read back through RootVParams/SVParams. The descriptor registry
     // (PDescr) is process-wide, so every name here starts with "Rs".
     public class RSParmTests : IDisposable

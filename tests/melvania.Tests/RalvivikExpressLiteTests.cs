@@ -1,4 +1,4 @@
-// Issue 11 jobs of the scanner program RalvivikExpressLite (067 SscanMain on 036/037), run as the
+// The scanner program RalvivikExpressLite (067 SscanMain on 036/037), run as the
 // program (beside the tests, under this runtime and display) on synthetic scans (SyntheticScan),
 // with its settings in a folder of the test.
 using System;

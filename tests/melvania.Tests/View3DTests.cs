@@ -1,4 +1,4 @@
-// Issue 8: the 3D view (DXControl, its scene S3DirectX) picks the point of a cloud that it shows
+// The 3D view (DXControl, its scene S3DirectX) picks the point of a cloud that it shows
 // at a pixel, also for a cloud placed by a world matrix.
 using System;
 using System.Drawing;
