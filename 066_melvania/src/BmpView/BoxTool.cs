@@ -124,15 +124,15 @@ namespace BmpView
             // before the DC is released.
             int hdc = gc.GetHdc().ToInt32();
             int pen = NativeMethods.CreatePen(0, 1, BoxTool.ToBGRA(Color.Gray));
-            int old = NativeMethods.SelectObject(hdc, pen);
-            int old2 = NativeMethods.SetROP2(hdc, R2_XORPEN);
+            int oldPen = NativeMethods.SelectObject(hdc, pen);
+            int oldRop = NativeMethods.SetROP2(hdc, R2_XORPEN);
             NativeMethods.MoveToEx(hdc, rec.Location.X, rec.Location.Y, 0);
             NativeMethods.LineTo(hdc, rec.Location.X + rec.Width, rec.Location.Y);
             NativeMethods.LineTo(hdc, rec.Location.X + rec.Width, rec.Location.Y + rec.Height);
             NativeMethods.LineTo(hdc, rec.Location.X, rec.Location.Y + rec.Height);
             NativeMethods.LineTo(hdc, rec.Location.X, rec.Location.Y);
-            NativeMethods.SetROP2(hdc, old2);
-            NativeMethods.SelectObject(hdc, old);
+            NativeMethods.SetROP2(hdc, oldRop);
+            NativeMethods.SelectObject(hdc, oldPen);
             NativeMethods.DeleteObject(pen);
             gc.ReleaseHdc();
             gc.Dispose();
@@ -161,7 +161,7 @@ namespace BmpView
 
         public override void DragEnd(BmpViewControl obj)
         {
-            Control f = (Control)obj.Parent;
+            Control parent = obj.Parent;
             Rectangle r = Rect;
 
             double zoom = obj.Zoom;
@@ -169,16 +169,13 @@ namespace BmpView
             int height = r.Height;
             if (width > 0 && height > 0)
             {
-                int Width = f.Width;
-                int Height = f.Height;
-                double wd = ((double)width);
-                double rx = Width / wd;
-                double height2 = ((double)height);
-                double ry = Height / height2;
+                int parentWidth = parent.Width;
+                int parentHeight = parent.Height;
+                double rx = parentWidth / (double)width;
+                double ry = parentHeight / (double)height;
                 // The smaller ratio is used so the whole box fits in the parent. For a 800x600
                 // parent and a 200x100 box, rx=4 and ry=6, so the zoom is 4.
-                bool xx = rx < ry;
-                double newzoom = xx ? rx : ry;
+                double newzoom = rx < ry ? rx : ry;
                 obj.Zoom = newzoom;
                 Application.DoEvents();
                 // Read the zoom back after the control has processed the change, so scrolling uses
@@ -268,12 +265,12 @@ namespace BmpView
             Point pt1 = new Point(r.Left, r.Top);
             Point pt2 = new Point(r.Right, r.Bottom);
 
-            int Width = pt2.X - pt1.X;
-            int Height = pt2.Y - pt1.Y;
-            Rectangle rect = new Rectangle(pt1, new Size(Width, Height));
-            MainBmpViewControl obj2 = obj as MainBmpViewControl;
-            if (obj2 != null)
-                obj2.AddRect(rect);
+            int width = pt2.X - pt1.X;
+            int height = pt2.Y - pt1.Y;
+            Rectangle rect = new Rectangle(pt1, new Size(width, height));
+            MainBmpViewControl mainView = obj as MainBmpViewControl;
+            if (mainView != null)
+                mainView.AddRect(rect);
         }
     }
 
