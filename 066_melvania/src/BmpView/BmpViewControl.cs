@@ -432,7 +432,7 @@ namespace BmpView
                 int y = (int)Math.Round((cr.Height / 2.0 + scrollpos.Y) / m_zoom);
 
 
-                m_zoom = (double)value;
+                m_zoom = value;
 
                 // Runs after m_zoom is updated so overrides see the new zoom.
                 PoolToolsOnZoom();
