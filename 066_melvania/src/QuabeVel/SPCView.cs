@@ -33,8 +33,8 @@ namespace QuabeVel
                 {
                     // Past an hour the seconds are dropped: 3725 seconds gives 62 minutes, then
                     // "1h, 2m".
-                    int h = (int)( min / 60);
-                    min = (int) min - (h*60);
+                    int h = min / 60;
+                    min = min - (h*60);
                     return String.Format("{0}h, {1}m",h,min);
                 }
             }
