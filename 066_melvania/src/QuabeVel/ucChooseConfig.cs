@@ -38,10 +38,10 @@ namespace QuabeVel
         {
             this.m_Wrapper = _wrapper;
             ScanModeParams paramsObject = new ScanModeParams();
-            foreach (string str in this.m_Wrapper.mConstants.ScannerConfigs)
+            foreach (string configName in this.m_Wrapper.mConstants.ScannerConfigs)
             {
-                double pointsRate = this.m_Wrapper.GetCalculator().SetConfiguration(paramsObject, str).ConfigData.PointsRate;
-                this.m_ComboCfg.Items.Add(str);
+                double pointsRate = this.m_Wrapper.GetCalculator().SetConfiguration(paramsObject, configName).ConfigData.PointsRate;
+                this.m_ComboCfg.Items.Add(configName);
             }
             // Both boxes start at the wrapper's current configuration; the drop-down list selects
             // it only if it is among the items.
