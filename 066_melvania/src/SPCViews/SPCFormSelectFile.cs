@@ -46,11 +46,11 @@ namespace SPCViews
         {
             int columnIndex = e.ColumnIndex;
             int rowIndex = e.RowIndex;
-            string str3;
+            string fileName;
             // Header clicks give row -1; rows outside fileNames are ignored.
             if ((rowIndex >= 0) && (rowIndex < this.fileNames.Count))
             {
-                str3 = this.fileNames[rowIndex];
+                fileName = this.fileNames[rowIndex];
             }
             else
             {
@@ -58,13 +58,13 @@ namespace SPCViews
             }
             if (columnIndex == 3)
             {
-                this.textBoxSelected.Text = str3;
+                this.textBoxSelected.Text = fileName;
             }
             if (columnIndex == 0)
             {
                 // Deletes on the media first, then removes the row and list entry at the same
                 // index so fileNames stays aligned with grid rows.
-                this.files.DeleteFile(System.IO.Path.Combine(this.FDirectory, str3));
+                this.files.DeleteFile(System.IO.Path.Combine(this.FDirectory, fileName));
                 this.dataGridView1.Rows.RemoveAt(rowIndex);
                 this.fileNames.RemoveAt(rowIndex);
             }
