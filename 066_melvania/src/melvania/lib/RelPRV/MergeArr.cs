@@ -8,13 +8,13 @@ namespace melvania.lib.RelPRV
         /// </summary>
         internal static T[] Add(T[] A, T BB)
         {
-            T[] localArray = new T[A.Length + 1];
+            T[] result = new T[A.Length + 1];
             for (int i = 0; i < A.Length; i++)
             {
-                localArray[i] = A[i];
+                result[i] = A[i];
             }
-            localArray[A.Length] = BB;
-            return localArray;
+            result[A.Length] = BB;
+            return result;
         }
 
         /// <summary>
@@ -30,16 +30,16 @@ namespace melvania.lib.RelPRV
             {
                 return A;
             }
-            T[] localArray = new T[A.Length + B.Length];
+            T[] result = new T[A.Length + B.Length];
             for (int i = 0; i < A.Length; i++)
             {
-                localArray[i] = A[i];
+                result[i] = A[i];
             }
             for (int j = 0; j < B.Length; j++)
             {
-                localArray[j + A.Length] = B[j];
+                result[j + A.Length] = B[j];
             }
-            return localArray;
+            return result;
         }
 
         /// <summary>
@@ -48,16 +48,16 @@ namespace melvania.lib.RelPRV
         /// </summary>
         internal static T[] Remove(T[] A, int j)
         {
-            T[] localArray = new T[A.Length - 1];
-            int num = 0;
+            T[] result = new T[A.Length - 1];
+            int count = 0;
             for (int i = 0; i < A.Length; i++)
             {
                 if (i != j)
                 {
-                    localArray[num++] = A[i];
+                    result[count++] = A[i];
                 }
             }
-            return localArray;
+            return result;
         }
     }
 }
