@@ -30,9 +30,9 @@ namespace melvania.lib.RelPRV
             // A null, empty or all-blank path selects the built-in schemas instead of a file.
             if ((s == null) || (s.Trim() == ""))
             {
-                foreach (string str in schemas)
+                foreach (string schemaName in schemas)
                 {
-                    this.m_xsc.Add(null, new XmlTextReader(GRes.Inst(base.GetType()).ResourceStream(str)));
+                    this.m_xsc.Add(null, new XmlTextReader(GRes.Inst(base.GetType()).ResourceStream(schemaName)));
                 }
             }
             else
