@@ -35,23 +35,23 @@ namespace melvania.lib.RelPRV
             prars.ScannerIdentification = source.ScannerIdentification;
             prars.Configurations = source.Configurations;
             prars.ParameterFileIdentification = source.ParameterFileIdentification;
-            string str = "BX";
+            string modulePrefix = "BX";
             // Only the first unit module with a "BX" prefix is replaced; if the scanner file has
             // none, that slot becomes null.
-            CBUSModuleType moduleType = GetModule(source, str);
+            CBUSModuleType moduleType = GetModule(source, modulePrefix);
             for (int i = 0; i < prars.HardwareConfiguration.CBUS_Configuration.Length; i++)
             {
-                if (prars.HardwareConfiguration.CBUS_Configuration[i].MODULE_ID.ToString().StartsWith(str))
+                if (prars.HardwareConfiguration.CBUS_Configuration[i].MODULE_ID.ToString().StartsWith(modulePrefix))
                 {
                     prars.HardwareConfiguration.CBUS_Configuration[i] = moduleType;
                     break;
                 }
             }
-            str = "BW";
-            moduleType = GetModule(source, str);
+            modulePrefix = "BW";
+            moduleType = GetModule(source, modulePrefix);
             for (int j = 0; j < prars.HardwareConfiguration.CBUS_Configuration.Length; j++)
             {
-                if (prars.HardwareConfiguration.CBUS_Configuration[j] != null && prars.HardwareConfiguration.CBUS_Configuration[j].MODULE_ID.ToString().StartsWith(str))
+                if (prars.HardwareConfiguration.CBUS_Configuration[j] != null && prars.HardwareConfiguration.CBUS_Configuration[j].MODULE_ID.ToString().StartsWith(modulePrefix))
                 {
                     prars.HardwareConfiguration.CBUS_Configuration[j] = moduleType;
                     break;
@@ -85,20 +85,20 @@ namespace melvania.lib.RelPRV
                 changed = false;
                 for (int i = 0; i < _ruZendenix.Corrections.CMarkerDataGroup.Length; i++)
                 {
-                    CMarkerDataType type = _ruZendenix.Corrections.CMarkerDataGroup[i];
+                    CMarkerDataType entry = _ruZendenix.Corrections.CMarkerDataGroup[i];
                     // A ';' at position 0 is not treated as a list, so a key such as ";A" is left
                     // unsplit.
-                    if (type.OpModeKey.IndexOf(';') > 0)
+                    if (entry.OpModeKey.IndexOf(';') > 0)
                     {
                         CMarkerDataType[] markerDataGroup = MergeArr<CMarkerDataType>.Remove(_ruZendenix.Corrections.CMarkerDataGroup, i);
-                        string[] strArray = type.OpModeKey.Split(new char[] { ';' });
-                        foreach (string str in strArray)
+                        string[] opModes = entry.OpModeKey.Split(new char[] { ';' });
+                        foreach (string opMode in opModes)
                         {
                             CMarkerDataType item = new CMarkerDataType();
-                            item.FreqTypeKey = type.FreqTypeKey;
+                            item.FreqTypeKey = entry.FreqTypeKey;
                             // All split entries share the same MarkerData instance.
-                            item.MarkerData = type.MarkerData;
-                            item.OpModeKey = str;
+                            item.MarkerData = entry.MarkerData;
+                            item.OpModeKey = opMode;
                             markerDataGroup = MergeArr<CMarkerDataType>.Add(markerDataGroup, item);
                         }
                         _ruZendenix.Corrections.CMarkerDataGroup = markerDataGroup;
