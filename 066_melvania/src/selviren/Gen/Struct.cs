@@ -205,7 +205,7 @@ public class HelpDistDist
 		int g;
 		// res[i] belongs to CStart + i*CStep. Slots before the first knot take its value and slots
 		// after the last knot take the last value; all are truncated to int.
-		for( g = (int)CStart; g <= S[0,0]; g+= CStep)
+		for( g = CStart; g <= S[0,0]; g+= CStep)
 			res[ DstC++] = (int)S[0,1];
 		for(   ; g < S[SplN, 0]; g += CStep)
 		{
