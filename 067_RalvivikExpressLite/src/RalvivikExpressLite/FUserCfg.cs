@@ -21,9 +21,9 @@ namespace RalvivikExpressLite
         public FUserCfg(UserCfg _cfgs) : this()
         {
             this.m_cfgs = _cfgs;
-            foreach (string str in this.m_cfgs.Configurations)
+            foreach (string name in this.m_cfgs.Configurations)
             {
-                this.m_listBox.Items.Add(str);
+                this.m_listBox.Items.Add(name);
             }
         }
 
@@ -42,16 +42,16 @@ namespace RalvivikExpressLite
             // Create is enabled only for a non-empty name that is neither in the store nor already
             // listed (exact, case-sensitive match), so names the user might need to load are never
             // duplicated.
-            bool flag = (this.m_textBox.Text != "") && !this.m_cfgs.HasCfg(this.m_textBox.Text);
-            foreach (object obj2 in this.m_listBox.Items)
+            bool canCreate = (this.m_textBox.Text != "") && !this.m_cfgs.HasCfg(this.m_textBox.Text);
+            foreach (object item in this.m_listBox.Items)
             {
-                if (obj2.ToString() == this.m_textBox.Text)
+                if (item.ToString() == this.m_textBox.Text)
                 {
-                    flag = false;
+                    canCreate = false;
                     break;
                 }
             }
-            this.m_buttonCreate.Enabled = flag;
+            this.m_buttonCreate.Enabled = canCreate;
         }
 
 
@@ -74,9 +74,9 @@ namespace RalvivikExpressLite
             {
                 return;
             }
-            string str = this.m_listBox.SelectedItem.ToString();
-            this.m_cfgs.DelCfg(str);
-            this.m_listBox.Items.Remove(str);
+            string name = this.m_listBox.SelectedItem.ToString();
+            this.m_cfgs.DelCfg(name);
+            this.m_listBox.Items.Remove(name);
         }
 
 
@@ -89,20 +89,20 @@ namespace RalvivikExpressLite
         {
             if (this.LoadCfgCall != null)
             {
-                string str = "";
+                string name = "";
                 try
                 {
                     // With nothing selected this throws, and the user sees the failure message
                     // with an empty name.
-                    str = this.m_listBox.SelectedItem.ToString();
-                    this.LoadCfgCall(this.m_cfgs.GetCfg(str));
+                    name = this.m_listBox.SelectedItem.ToString();
+                    this.LoadCfgCall(this.m_cfgs.GetCfg(name));
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show("Failed to load configuration: " + str);
+                    MessageBox.Show("Failed to load configuration: " + name);
                     return;
                 }
-                MessageBox.Show("Configuration: " + str + " loaded");
+                MessageBox.Show("Configuration: " + name + " loaded");
             }
         }
 
