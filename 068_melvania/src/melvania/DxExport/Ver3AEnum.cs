@@ -312,9 +312,9 @@ namespace melvania.DxExport
 				{
 				if (ParseLine(str, r) != 0)
 					{
-					pt.X = (float)r[0];
-					pt.Y = (float)r[1];
-					pt.Z = (float)r[2];
+					pt.X = r[0];
+					pt.Y = r[1];
+					pt.Z = r[2];
 					Trform(ref pt);
 					// The cast to short truncates the float before the offset, so a fractional
 					// intensity such as -3.7 becomes -3.
@@ -345,9 +345,9 @@ namespace melvania.DxExport
 				bw.ReadByte();
 			for (int i = 0; i < nf; ++i)
 				{
-				pt.X = (float)bw.ReadSingle();
-				pt.Y = (float)bw.ReadSingle();
-				pt.Z = (float)bw.ReadSingle();
+				pt.X = bw.ReadSingle();
+				pt.Y = bw.ReadSingle();
+				pt.Z = bw.ReadSingle();
 				Trform(ref pt);
 				float r = bw.ReadSingle();
 				float g = bw.ReadSingle();
@@ -557,9 +557,9 @@ namespace melvania.DxExport
 					// An all-zero xyz triple marks a missing scan cell in PTX and is skipped.
 					if (pt_type != 0 && (r[0] != 0 || r[1] != 0 || r[2] != 0))
 						{
-						pt.X = (float)r[0];
-						pt.Y = (float)r[1];
-						pt.Z = (float)r[2];
+						pt.X = r[0];
+						pt.Y = r[1];
+						pt.Z = r[2];
 						// The per-scan matrix from the PTX header is applied before the input
 						// transform, so every scan ends up in one common frame and only then in
 						// the output frame.
@@ -675,7 +675,7 @@ namespace melvania.DxExport
 				fs.Close();
 				}
 			}
-		private void InitProgress(int num)
+		private void InitProgress(int count)
 			{
 			ILogWin lw = LogWin.Default;
 			old_progmax = lw.ProgressMax;
@@ -683,7 +683,7 @@ namespace melvania.DxExport
 			lw.SetProgress(0);
 			// m_delta is the step between progress updates and is at least 1, so the modulo checks
 			// never divide by zero.
-			m_delta = num / 100;
+			m_delta = count / 100;
 			if (m_delta == 0)
 				m_delta = 1;
 			}
