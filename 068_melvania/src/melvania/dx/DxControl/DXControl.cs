@@ -1206,7 +1206,7 @@ namespace melvania.dx.DxControl
 			if( m_DDeviceXInited )
 			{
 				if( e.Button == MouseButtons.Right && m_menu != null && Visible )
-					m_menu.Show( this , new Point( (int) e.X , (int) e.Y ) );
+					m_menu.Show( this , new Point( e.X , e.Y ) );
 				Scene.ProcessMouseMove(e, m_targetPrv);
 			}
 		}
@@ -1216,7 +1216,7 @@ namespace melvania.dx.DxControl
 			if( m_DDeviceXInited )
 			{
 				if( e.Button == MouseButtons.Right && m_menu != null && Visible )
-					m_menu.Show( this , new Point( (int) e.X , (int) e.Y ) );
+					m_menu.Show( this , new Point( e.X , e.Y ) );
 				m_DDeviceX.ProcessMouseMove(e, keys, m_targetPrv);
 			}
 		}
