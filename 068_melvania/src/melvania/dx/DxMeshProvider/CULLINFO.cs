@@ -93,9 +93,9 @@ namespace melvania.dx.DxMeshProvider
 
             // we need to figure out where to slice the intersected edge in half along
             // an axis so we can make just a 2d test.
-            float abs_a = (float)Math.Abs(pPlane.A);
-            float abs_b = (float)Math.Abs(pPlane.B);
-            float abs_c = (float)Math.Abs(pPlane.C);
+            float abs_a = Math.Abs(pPlane.A);
+            float abs_b = Math.Abs(pPlane.B);
+            float abs_c = Math.Abs(pPlane.C);
 
             Vector2[] p2DPs = new Vector2[4];
             Vector2 p2DIntersect = new Vector2();
