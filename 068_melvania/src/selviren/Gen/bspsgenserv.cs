@@ -68,12 +68,12 @@ namespace melvania.lib.Gen {
 
                 // Stays true only if every sync point is closed. One open sync point that is busy
                 // or blocked keeps the thread alive, and it sleeps 100 ms before the next pass.
-                bool flag = true;
+                bool allClosed = true;
                 lock(m_lockObj) {
                     int j = m_SPoints.Length;
                     while( (--j) >= 0 )
                         if( !m_SPoints[j].IsClosed() ) {
-                            flag = false;
+                            allClosed = false;
                             if( m_SPoints[j].WantWork() ) {
                                 K = j;
                                 break;
@@ -83,7 +83,7 @@ namespace melvania.lib.Gen {
 
                 if( K < 0 ) {
                     // check if all jobs closed
-                    if( flag ) return;
+                    if( allClosed ) return;
                 }
 
                 if ( K >= 0 ) {
