@@ -27,7 +27,7 @@
 
 #define BWP_EXPORT __attribute__((visibility("default")))
 
-/* Mirrors C# struct IntensityPoint (050_norlanialibmath/src/IntensityPoint.cs): sequential,
+/* Mirrors C# struct IntensityPoint (lib/IntensityPoint.cs): sequential,
    default packing: three doubles then a ushort, 32 bytes with padding. */
 typedef struct {
     double x;

@@ -1,5 +1,5 @@
 // Test-only BTX writer (no BTX writer exists in the project yet): writes the layout that
-// ReadBTXv2 (050_norlanialibmath/src/io/BTXformat.cs) reads.
+// ReadBTXv2 (lib/norlania/lib/math/io/BTXformat.cs) reads.
 using System;
 using System.IO;
 
