@@ -301,6 +301,25 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void AScannerWhoseIdCanNoLongerBeReadIsLookedForAgain()
+        {
+            // the server's model outside emulation: the hardware layer reports the head connected,
+            // then its id cannot be read (unplugged; no USB device here)
+            bool emulation = HWDebugging.EmulationMode;
+            HWDebugging.EmulationMode = false;
+            try
+            {
+                var model = new norlania.valsato.model.SPCModel();
+                typeof(norlania.valsato.model.TorsaraModelBase).GetMethod("sc_OnInstrumentConnected", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(model, new object[] { null, new CymeLia.EVInstrumentConnectedArgs(true) });
+                Assert.False(model.InitHardware());
+                Assert.False(model.GetState().HasFlag(SPCState.Connected));
+                Assert.False(model.TryToConnectScanner(0));
+            }
+            finally { HWDebugging.EmulationMode = emulation; }
+        }
+
+        [Fact]
         public void CalculatorBringsAVerticalDensityAboveItsLimitAndTheHorizontalOneIntoTheLimits()
         {
             // as the client asks the calculator to correct a density pair typed beyond the limits

@@ -230,6 +230,7 @@ namespace norlania.valsato.model
                 {
                     LogInfo("Cannot read Scanner ID");
                     State |= SPCState.NoConnection;
+                    State &= ~SPCState.Connected;
                     return -1;
                 }
                 return id;
