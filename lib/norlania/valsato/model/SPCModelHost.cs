@@ -334,7 +334,7 @@ namespace norlania.valsato.model
                 LogError("Error in GetRemovableDrive: " + Ex.Message);
                 return;
             }
-            State &= ~(SPCState.Scanned | SPCState.Previewed);
+            lock (mSpcStateLock) State &= ~(SPCState.Scanned | SPCState.Previewed);
             scanNewFileName(true);
             ScannerSpherical.NewScan();
         }
@@ -355,7 +355,7 @@ namespace norlania.valsato.model
                 LogInfo("Scan Failed");
                 HWEnv.WriteErrorLine("Exception during Scan {0}", Ex);
                 scanLaunchFailed = true;
-                State &= ~SPCState.Scanning;
+                lock (mSpcStateLock) State &= ~SPCState.Scanning;
             }
         }
 
@@ -700,13 +700,13 @@ namespace norlania.valsato.model
             }
             if (!scanCheckFreeSpace(_scanPars))
             {
-                State &= ~SPCState.Scanning;
-                State &= ~SPCState.Scanned;
-                State |= SPCState.NotSufficientSpace;
+                lock (mSpcStateLock) State &= ~SPCState.Scanning;
+                lock (mSpcStateLock) State &= ~SPCState.Scanned;
+                lock (mSpcStateLock) State |= SPCState.NotSufficientSpace;
                 LogInfo("*****SPCState:Not enough space for scanning...");
                 return false;
             }
-            State &= ~SPCState.NotSufficientSpace;
+            lock (mSpcStateLock) State &= ~SPCState.NotSufficientSpace;
 
             try
             {
@@ -718,8 +718,8 @@ namespace norlania.valsato.model
                     in_preview = true;
                 }
                 else scanPath = getScanNamePath(GetScanFileName());
-                State |= SPCState.Scanning;
-                State &= ~SPCState.Scanned;
+                lock (mSpcStateLock) State |= SPCState.Scanning;
+                lock (mSpcStateLock) State &= ~SPCState.Scanned;
                 LogInfo("SPCState:Start scanning...");
                 try{
                     SaveCurrentPreferences();
@@ -731,7 +731,7 @@ namespace norlania.valsato.model
             catch (Exception Ex)
             {
                 logInf.WriteLine("Exception in Scan during filename generation " + Ex.ToString());
-                State &= ~SPCState.Scanning;
+                lock (mSpcStateLock) State &= ~SPCState.Scanning;
                 LogInfo("SPCState:Stopscanning...");
                 return false;
             }
@@ -881,7 +881,7 @@ namespace norlania.valsato.model
                 return;
             }
             ss.ParkAzimuth();
-            State |= SPCState.Parking;
+            lock (mSpcStateLock) State |= SPCState.Parking;
             Progress = 0;
         } // End of Park
 	
@@ -956,7 +956,7 @@ namespace norlania.valsato.model
 
         void scanner_OnParkingComplete(object ob, EventArgs _args)
         {
-            State &= ~SPCState.Parking;
+            lock (mSpcStateLock) State &= ~SPCState.Parking;
             EVParkingCompleteArgs ar = _args as EVParkingCompleteArgs;
             if (ar.bOk)
                 LogInfo("Parking operation  successfull");
@@ -995,20 +995,20 @@ namespace norlania.valsato.model
         {
             lock (this)
             {
-                State &= ~SPCState.HardwareInitInProgress;
+                lock (mSpcStateLock) State &= ~SPCState.HardwareInitInProgress;
                 var fa = _args as EVHWInitedArgs;
                 if (fa.bOk)
                 {
 
                     InitParamsFromPreferences();
                     CreateCalculator();
-                    State |= SPCState.HardwareInitialized;
+                    lock (mSpcStateLock) State |= SPCState.HardwareInitialized;
                     UpdateCamera();
                     LogInfo("Initialize success");
                 }
                 else
                 {
-                    State &= ~SPCState.HardwareInitialized;
+                    lock (mSpcStateLock) State &= ~SPCState.HardwareInitialized;
                     LogInfo("Initialize failed");
                 }
                 ThreadEnded();
@@ -1102,8 +1102,8 @@ namespace norlania.valsato.model
         {
             LogInfo("Scan Stopped");
             in_preview = false;
-            State &= ~SPCState.Scanning;
-            State &= ~(SPCState.NotSufficientSpace | SPCState.CameraOn | SPCState.TakingImage);
+            lock (mSpcStateLock) State &= ~SPCState.Scanning;
+            lock (mSpcStateLock) State &= ~(SPCState.NotSufficientSpace | SPCState.CameraOn | SPCState.TakingImage);
             LogInfo("SPCState: Stop scanning");
 
             if (MTorsaraParams.SecondaryOptions.MirrorDown)
@@ -1145,9 +1145,9 @@ namespace norlania.valsato.model
             if (MTorsaraParams.SecondaryOptions.MirrorDown)
                 scanner.MirrorDown();
             
-            State |= SPCState.Scanned;
-            State &= ~SPCState.Scanning;
-            State &= ~(SPCState.NotSufficientSpace | SPCState.CameraOn | SPCState.TakingImage);
+            lock (mSpcStateLock) State |= SPCState.Scanned;
+            lock (mSpcStateLock) State &= ~SPCState.Scanning;
+            lock (mSpcStateLock) State &= ~(SPCState.NotSufficientSpace | SPCState.CameraOn | SPCState.TakingImage);
             LogError("SPCState:Stop scanning 2...");
 
             ThreadEnded();
@@ -1236,7 +1236,7 @@ namespace norlania.valsato.model
             lock (this)
             {
                 var a = (EVProcPreviewEndArgs) args;
-                State &= ~SPCState.Scanning;
+                lock (mSpcStateLock) State &= ~SPCState.Scanning;
                 LogError("SPCState:Stop scanning 3...");
 
                 if (a.Image != null)
@@ -1274,21 +1274,21 @@ namespace norlania.valsato.model
             switch (_arg.Status)
             {
                 case 0:
-                    State &= ~SPCState.CameraFailed;
-                    State |= SPCState.TakingImage;
+                    lock (mSpcStateLock) State &= ~SPCState.CameraFailed;
+                    lock (mSpcStateLock) State |= SPCState.TakingImage;
                     break;
                 case 1:
-                    State &= ~SPCState.TakingImage;
+                    lock (mSpcStateLock) State &= ~SPCState.TakingImage;
                     break;
                 case 2:
-                    State |= SPCState.CameraOn;
+                    lock (mSpcStateLock) State |= SPCState.CameraOn;
                     break;
                 case 3:
-                    State &= ~SPCState.CameraOn;
+                    lock (mSpcStateLock) State &= ~SPCState.CameraOn;
                     break;
                 case 4:
-                    State &= ~(SPCState.CameraOn | SPCState.TakingImage);
-                    State |= SPCState.CameraFailed;
+                    lock (mSpcStateLock) State &= ~(SPCState.CameraOn | SPCState.TakingImage);
+                    lock (mSpcStateLock) State |= SPCState.CameraFailed;
                     break;
             }
         }
@@ -1318,7 +1318,7 @@ namespace norlania.valsato.model
                     LogInfo("Media Disconnected");
                     if ((State & SPCState.Scanning) != 0)
                         Stop();
-                    State |= SPCState.NoMediaError;
+                    lock (mSpcStateLock) State |= SPCState.NoMediaError;
                     DoCloseLogFiles(0);
                     ErrorDisconnectedNotified = true;
                     ConnectedNotified = false;
@@ -1343,15 +1343,15 @@ namespace norlania.valsato.model
                 {
                     media.CheckDisk();
                     media.SetMediaConnectionState(true);
-                    State &= ~SPCState.MediaIsWriteProtected;
-                    State &= ~SPCState.NoMediaError;
+                    lock (mSpcStateLock) State &= ~SPCState.MediaIsWriteProtected;
+                    lock (mSpcStateLock) State &= ~SPCState.NoMediaError;
                     if (!scanCheckFreeSpace(MTorsaraParams.ScanParams))
                     {
-                        State |= SPCState.NotSufficientSpace;
+                        lock (mSpcStateLock) State |= SPCState.NotSufficientSpace;
                     }
                     else
                     {
-                        State &= ~SPCState.NotSufficientSpace;
+                        lock (mSpcStateLock) State &= ~SPCState.NotSufficientSpace;
                     }
                     ErrorDisconnectedNotified = false;
                     ConnectedNotified = true;
@@ -1374,8 +1374,8 @@ namespace norlania.valsato.model
 
         void NotifyWriteProtected()
         {
-            State |= SPCState.MediaIsWriteProtected;
-            State &= ~SPCState.NoMediaError;
+            lock (mSpcStateLock) State |= SPCState.MediaIsWriteProtected;
+            lock (mSpcStateLock) State &= ~SPCState.NoMediaError;
             media.SetMediaConnectionState(false);
             if (!ErrorDisconnectedNotified)
                 LogInfo("Media is Write Protected!");
@@ -1488,11 +1488,11 @@ namespace norlania.valsato.model
                                 && (State & SPCState.NoZENDENIXFileError) == 0
                                 && (State & SPCState.HardwareInitialized) == 0)
                             {
-                                State |= SPCState.HardwareInitInProgress;
+                                lock (mSpcStateLock) State |= SPCState.HardwareInitInProgress;
                                 bool b = InitHardware();
                                 if (!b)
                                 {
-                                    State &= ~SPCState.HardwareInitInProgress;
+                                    lock (mSpcStateLock) State &= ~SPCState.HardwareInitInProgress;
                                 }
                             }
                         }
@@ -1520,7 +1520,7 @@ namespace norlania.valsato.model
             updateThread.Name = "SPCModel";
             updateThread.IsBackground = true;
             if (EmulationMode && AutoConnect && AutoConnectID > 0)
-                State |= SPCState.Connected;
+                lock (mSpcStateLock) State |= SPCState.Connected;
             updateThread.Start();
         }
         #endregion
@@ -1588,16 +1588,16 @@ namespace norlania.valsato.model
                 {
                     media.CheckDisk(); //Must be called if error is enabled in driver
                     media.SetMediaConnectionState(true);
-                    State &= ~SPCState.MediaIsWriteProtected;
-                    State &= ~SPCState.NoMediaError;
+                    lock (mSpcStateLock) State &= ~SPCState.MediaIsWriteProtected;
+                    lock (mSpcStateLock) State &= ~SPCState.NoMediaError;
                 }
                 else
                 {
                     media.SetMediaConnectionState(false);
-                    State |= SPCState.MediaIsWriteProtected;
+                    lock (mSpcStateLock) State |= SPCState.MediaIsWriteProtected;
                 }
             }
-            else State |= SPCState.NoMediaError;
+            else lock (mSpcStateLock) State |= SPCState.NoMediaError;
         }
 
         public CameraStatus UpdateCamera()
@@ -1624,17 +1624,17 @@ namespace norlania.valsato.model
             switch (_st)
             {
                 case CameraStatus.NOCAMERA:
-                    State &= ~SPCState.CameraOff;
-                    State &= ~SPCState.CameraActive;
+                    lock (mSpcStateLock) State &= ~SPCState.CameraOff;
+                    lock (mSpcStateLock) State &= ~SPCState.CameraActive;
                     break;
                 case CameraStatus.On:
-                    State &= ~SPCState.CameraOff;
-                    State |= SPCState.CameraActive;
+                    lock (mSpcStateLock) State &= ~SPCState.CameraOff;
+                    lock (mSpcStateLock) State |= SPCState.CameraActive;
                     break;
                 case CameraStatus.OutOfRange:
                 case CameraStatus.CAMERAOFF:
-                    State |= SPCState.CameraOff;
-                    State &= ~SPCState.CameraActive;
+                    lock (mSpcStateLock) State |= SPCState.CameraOff;
+                    lock (mSpcStateLock) State &= ~SPCState.CameraActive;
                     break;
             }
         }
@@ -1700,7 +1700,7 @@ namespace norlania.valsato.model
             bxml = null;
             if (zendenixProvider == null)
             {
-                State |= SPCState.NoZENDENIXFileError;
+                lock (mSpcStateLock) State |= SPCState.NoZENDENIXFileError;
                 return false;
             }
             string _short;
@@ -1813,7 +1813,7 @@ namespace norlania.valsato.model
                     if (!UseRegistryForZENDENIX)
                     {
                         LogInfo(string.Format("Failed to load zendenix for {0} - can  not initialize", id));
-                        State |= SPCState.NoZENDENIXFileError;
+                        lock (mSpcStateLock) State |= SPCState.NoZENDENIXFileError;
                         return false;
                     }
                     LogInfo(string.Format("Failed to load zendenix for {0} - will try to get zendenix from registry", id));
@@ -1824,7 +1824,7 @@ namespace norlania.valsato.model
                 if (!GetZendenixFromRegistry(id, out m_bxml))
                 {
                     LogInfo(string.Format("No zendenix information available in registry for Scanner {0} - can  not initialize", id));
-                    State |= SPCState.NoZENDENIXFileError;
+                    lock (mSpcStateLock) State |= SPCState.NoZENDENIXFileError;
                     return false;
                 }
                 LogInfo("Scanner configuration file data loaded");
@@ -1833,11 +1833,11 @@ namespace norlania.valsato.model
                 {
                     m_bxml = null;
                     LogInfo(string.Format("Failed to load zendenix from registry for {0} - can  not initialize", id));
-                    State |= SPCState.NoZENDENIXFileError;
+                    lock (mSpcStateLock) State |= SPCState.NoZENDENIXFileError;
                     return false;
                 }
                 LogInfo("Zendenix file content inited");
-                State &= ~SPCState.NoZENDENIXFileError;
+                lock (mSpcStateLock) State &= ~SPCState.NoZENDENIXFileError;
             }
             ((SPHScanner)scanner).ReInitHardwareX();
             return true;
@@ -1873,28 +1873,28 @@ namespace norlania.valsato.model
             if (zendenixProvider.SetZENDENIX(scannerId, path))
             {
                 logInf.WriteLine("Zendenix registered");
-                State &= ~SPCState.HardwareInitialized;
+                lock (mSpcStateLock) State &= ~SPCState.HardwareInitialized;
                 if ((State & SPCState.Connected) != 0)
                 {
                     lock (this)
                     {
                         if (!GetZendenixFromRegistry(id, out m_bxml))
                         {
-                            State |= SPCState.NoZENDENIXFileError;
+                            lock (mSpcStateLock) State |= SPCState.NoZENDENIXFileError;
                             return false;
                         }
                         if (!ScannerBase.LoadZendenixFromByteArray(m_bxml, ScannerBase.LogWriter, m_strZendenix))
                         {
-                            State |= SPCState.NoZENDENIXFileError;
+                            lock (mSpcStateLock) State |= SPCState.NoZENDENIXFileError;
                             return false;
                         }
                         if ((State & SPCState.HardwareInitInProgress) == 0)
                         {
-                            State &= ~SPCState.NoZENDENIXFileError;
-                            State |= SPCState.HardwareInitInProgress;
+                            lock (mSpcStateLock) State &= ~SPCState.NoZENDENIXFileError;
+                            lock (mSpcStateLock) State |= SPCState.HardwareInitInProgress;
                             bool b = InitHardware();
                             if (!b)
-                                State &= ~SPCState.HardwareInitInProgress;
+                                lock (mSpcStateLock) State &= ~SPCState.HardwareInitInProgress;
                             result = true;
                         }
                     }
@@ -1925,8 +1925,8 @@ namespace norlania.valsato.model
             if (MTorsaraParams.SecondaryOptions == null)
                 MTorsaraParams.SecondaryOptions = defaultScanOptions;
             if (!scanCheckFreeSpace(torsaraParams.ScanParams))
-                State |= SPCState.NotSufficientSpace;
-            else State &= ~SPCState.NotSufficientSpace;
+                lock (mSpcStateLock) State |= SPCState.NotSufficientSpace;
+            else lock (mSpcStateLock) State &= ~SPCState.NotSufficientSpace;
         }
 
         public TorsaraParams GetParams()
@@ -1995,9 +1995,9 @@ namespace norlania.valsato.model
             else
                 _bi = new BatteryInfo();
             if (_bi.InUse && _bi.TimeToEmpty / 60.0 < MTorsaraParams.BatteryWarningTime)
-                State |= SPCState.BatteryLow;
+                lock (mSpcStateLock) State |= SPCState.BatteryLow;
             else
-                State &= ~SPCState.BatteryLow;
+                lock (mSpcStateLock) State &= ~SPCState.BatteryLow;
             _scanDelay = scanner != null ? scanner.GetDelayTimeLeft() : 0;
             _umount = CanUnmount() != null;
             return GetState();

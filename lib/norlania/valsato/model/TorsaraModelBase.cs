@@ -64,10 +64,10 @@ namespace norlania.valsato.model
 
 
         /// <summary>
-        /// Guards mSpcState only. A read-modify-write such as State |= x takes the lock twice and
-        /// is not atomic.
+        /// Guards mSpcState. The getter and setter each take it only for themselves, so a
+        /// read-modify-write such as State |= x holds it around the whole statement.
         /// </summary>
-        private readonly Object mSpcStateLock = new Object();
+        protected readonly Object mSpcStateLock = new Object();
 
         #endregion
 
@@ -178,7 +178,7 @@ namespace norlania.valsato.model
                         sessionID = DateTime.Now.ToString();
                         // ORs State with its own masked bits, so nothing is added here. The
                         // connected flag is set by _TryToConnectScannerID.
-                        State |= State & SPCState.Connected;
+                        lock (mSpcStateLock) State |= State & SPCState.Connected;
 
                         return true;
                     }
@@ -229,8 +229,8 @@ namespace norlania.valsato.model
                 if (id == -1)
                 {
                     LogInfo("Cannot read Scanner ID");
-                    State |= SPCState.NoConnection;
-                    State &= ~SPCState.Connected;
+                    lock (mSpcStateLock) State |= SPCState.NoConnection;
+                    lock (mSpcStateLock) State &= ~SPCState.Connected;
                     return -1;
                 }
                 return id;
@@ -283,17 +283,17 @@ namespace norlania.valsato.model
             try
             {
                 logX.WriteLine("**STOP** Model: _stop thread sarted");
-                State |= SPCState.Aborting;
+                lock (mSpcStateLock) State |= SPCState.Aborting;
                 scanner.StopCurrentScan();
                 if(EmulationMode == true)
-                    State &= ~SPCState.Scanning;
+                    lock (mSpcStateLock) State &= ~SPCState.Scanning;
             }
             finally
             {
                 // StopRequested is cleared only when the abort flag is still set. This runs even
                 // if StopCurrentScan throws.
-                if ((State & SPCState.Aborting) != 0) State &= ~SPCState.Aborting;
-                State &= ~SPCState.Aborting;
+                if ((State & SPCState.Aborting) != 0) lock (mSpcStateLock) State &= ~SPCState.Aborting;
+                lock (mSpcStateLock) State &= ~SPCState.Aborting;
                 LogInfo("SPCState: Scan Aborted " );
                 logX.WriteLine("**STOP** Model: _stop thread end");
             }
@@ -358,7 +358,7 @@ namespace norlania.valsato.model
                 if (HWDebugging.EmulationMode)
                 {
                     LogInfo(string.Format("Connected to Scanner ID: {0}",_SelectID));
-                    State |= SPCState.Connected;
+                    lock (mSpcStateLock) State |= SPCState.Connected;
                     return true;
                 }
 
@@ -381,7 +381,7 @@ namespace norlania.valsato.model
                 }
                 LogInfo(string.Format("Connected to Scanner ID: {0}", connectedID));
                 
-                State |= SPCState.Connected;
+                lock (mSpcStateLock) State |= SPCState.Connected;
                 return true;
             }
         }
@@ -411,12 +411,12 @@ namespace norlania.valsato.model
         }
         protected void ThreadStarted()
         {
-            State |= SPCState.ThreadActive;
+            lock (mSpcStateLock) State |= SPCState.ThreadActive;
         }
 
         protected void ThreadEnded()
         {
-            State &= ~SPCState.ThreadActive;
+            lock (mSpcStateLock) State &= ~SPCState.ThreadActive;
         }
         private Thread m_thread;
 
@@ -443,11 +443,11 @@ namespace norlania.valsato.model
             var args = (EVInstrumentConnectedArgs) _args;
             if (args.bConnected)
             {
-                State |= SPCState.Connected;
+                lock (mSpcStateLock) State |= SPCState.Connected;
             }
             else
             {
-                State &= ~SPCState.Connected;
+                lock (mSpcStateLock) State &= ~SPCState.Connected;
             }
         }
 
@@ -461,12 +461,12 @@ namespace norlania.valsato.model
         {
             if (args.bConnected)
                 {
-                    State |= SPCState.Connected;
+                    lock (mSpcStateLock) State |= SPCState.Connected;
                     LogInfo("Connected");
                 }
             else
                 {
-                    State &= ~SPCState.Connected;
+                    lock (mSpcStateLock) State &= ~SPCState.Connected;
                     LogInfo("Disconnect");
                 }
         }
@@ -475,7 +475,7 @@ namespace norlania.valsato.model
         {
             ThreadStarted();
                 
-            State |= SPCState.Scanning;
+            lock (mSpcStateLock) State |= SPCState.Scanning;
             LogInfo("SPCState:Start scanning...");
         }
 
@@ -584,12 +584,12 @@ namespace norlania.valsato.model
                 // so a later call retries.
                 if (State.HasFlag(SPCState.HardwareInitInProgress) == false)
                 {
-                    State &= ~SPCState.HardwareInitialized;
-                    State &= ~SPCState.HardwareError;
-                    State |= SPCState.HardwareInitInProgress;
+                    lock (mSpcStateLock) State &= ~SPCState.HardwareInitialized;
+                    lock (mSpcStateLock) State &= ~SPCState.HardwareError;
+                    lock (mSpcStateLock) State |= SPCState.HardwareInitInProgress;
                     bool inited = InitHardware();
                     if (!inited)
-                        State &= ~SPCState.HardwareInitInProgress;
+                        lock (mSpcStateLock) State &= ~SPCState.HardwareInitInProgress;
                 }
 
             }
