@@ -354,9 +354,8 @@ namespace norlania.valsato.model
         {
 
             HWEnv.WriteLine("OnExit");
-            // This runs inside ProcessExit, and exit code 0 is forced whatever the real outcome
-            // was.
-            Environment.Exit(0);
+            // This runs inside ProcessExit; the exit code the process is ending with is kept.
+            Environment.Exit(Environment.ExitCode);
         }
         #endregion
 
