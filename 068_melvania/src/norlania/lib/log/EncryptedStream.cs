@@ -24,7 +24,7 @@ namespace norlania.lib.log
 			try
 			{
 				m_buf = new byte[LBUF];
-				if (!create && !File.Exists(fn)) create = true;
+				if (!create && (!File.Exists(fn) || new FileInfo(fn).Length < 8)) create = true;
 				if (!create)
 				{
 					FileStream fr = new FileStream(fn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
