@@ -41,12 +41,13 @@ namespace norlania.valsato.media
 
 
         List<string> strings = new List<string>();
-        // All of standard output is read before standard error. Peek stops at the first moment no
-        // data is waiting, so later output may not be collected.
-        while (m_prc.StandardOutput.Peek() > -1)
-          strings.Add(m_prc.StandardOutput.ReadLine());
-        while (m_prc.StandardError.Peek() > -1)
-          strings.Add(m_prc.StandardError.ReadLine());
+        // Standard error is read in the background while standard output is read to its end, so
+        // neither pipe can fill up and block the child.
+        m_prc.ErrorDataReceived += (s, ev) => { if (ev.Data != null) lock (strings) strings.Add(ev.Data); };
+        m_prc.BeginErrorReadLine();
+        string line;
+        while ((line = m_prc.StandardOutput.ReadLine()) != null)
+          lock (strings) strings.Add(line);
         
         m_prc.WaitForExit();
       } catch(Exception e)
