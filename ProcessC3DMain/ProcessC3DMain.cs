@@ -9,6 +9,7 @@ namespace ProcessC3DMain
     {
         static void Main( string[] args )
         {
+            ScannerHelper.sEnvironment = new EnvironmentDescriptionTorsaraDesktop();
             C3d2Ptx.ProcessC3DMain( args );
 
 			// Exact, case-sensitive match anywhere in args.
@@ -17,8 +18,6 @@ namespace ProcessC3DMain
 				Console.WriteLine( "Press ENTER to exit" );
 				Console.ReadLine();
 			}
-            // Runs after conversion and any wait, so the conversion never sees this assignment.
-            ScannerHelper.sEnvironment = new EnvironmentDescriptionTorsaraDesktop();
         }
     }
 }
