@@ -737,7 +737,8 @@ namespace MaintClient {
           break;
 
         case OPER.NewSoft:
-          string[] arg = m_arg.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
+          int sp = m_arg.LastIndexOf( ' ' );
+          string[] arg = { m_arg.Substring( 0, sp ), m_arg.Substring( sp + 1 ) };
           m_status = Transfer( arg[0] );
           if ( m_status ) {
             var str = m_cl.TransferedFileName();

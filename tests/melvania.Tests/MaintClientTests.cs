@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
@@ -57,6 +58,38 @@ namespace melvania.Tests
                     client.DoCallBack(RemoveUser);
                     AppDomain.Unload(client);
                 }
+                host.Close();
+                Directory.Delete(root, true);
+            }
+        }
+
+        /// <summary>
+        /// Update Software with a package in a folder whose name holds a space: the whole path is
+        /// sent, with the choice to update the maintenance service too.
+        /// </summary>
+        [Fact]
+        public void SoftwareUpdateSendsAPackageWhosePathHoldsASpace()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "maint-" + Guid.NewGuid().ToString("N"));
+            ServiceHost host = MaintService.Open(AppConfig.GetInt("MaintServer.Port", 0), root);
+            AppDomain client = AppDomain.CreateDomain("MaintClient", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(root, "soft dir"));
+                File.WriteAllText(Path.Combine(root, "soft dir", "soft.tgz"), "package");
+                client.SetData("root", root);
+                Thread ui = Start(client);
+                client.DoCallBack(UpdateSoftware);
+                ui.Join(30000);
+
+                Assert.True((bool)client.GetData("status"));
+                Assert.Contains("Software /home/bs/tmp/soft.tgz installed (maintenance service too: True)",
+                                File.ReadAllText(Path.Combine(root, "home", "bs", "Log", "MaintServer.log")));
+            }
+            finally
+            {
+                client.DoCallBack(RemoveUser);
+                AppDomain.Unload(client);
                 host.Close();
                 Directory.Delete(root, true);
             }
@@ -168,6 +201,21 @@ namespace melvania.Tests
             var files = form.m_cl.GetFileList("/home/bs/Log").Split(',').ToList();
             AppDomain.CurrentDomain.SetData("status", form.GetFiles(Path.Combine(root, "local"), files));
             AppDomain.CurrentDomain.SetData("serverlog", form.m_cl.GetLog());
+            form.Invoke(new MethodInvoker(form.Close));
+        }
+
+        // In the client's domain: Update Software as its menu gives it (package path, then whether
+        // the maintenance service is updated too), run as its worker runs it; close it.
+        static void UpdateSoftware()
+        {
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            while (Application.OpenForms.Count == 0 && wait.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(100);
+            var form = (MainForm)Application.OpenForms[0];
+            form.m_arg = Path.Combine((string)AppDomain.CurrentDomain.GetData("root"), "soft dir", "soft.tgz") + " True";
+            form.m_cmd = MaintLib.OPER.NewSoft;
+            typeof(MainForm).GetMethod("doService", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            AppDomain.CurrentDomain.SetData("status", form.m_status);
             form.Invoke(new MethodInvoker(form.Close));
         }
     }
