@@ -1136,12 +1136,12 @@ namespace MaintClient {
     }
 
     public bool GetFiles( string dir, List<string> fs ) {
+      bool ok = true;
       try {
-        bool ok = true;
         SetStep( 0 );
         for ( int i = 0; i < fs.Count; i++ ) {
           var fn = Path.Combine( dir, Path.GetFileName( fs[i] ) );
-          ok |= ReverseTransfer( fs[i], fn );
+          ok &= ReverseTransfer( fs[i], fn );
           SetStep( (int)( ( i + 1.0 ) / fs.Count * 100 ) );
         }
       }
@@ -1149,7 +1149,7 @@ namespace MaintClient {
         AddText( "Error:" + ex.Message );
         return false;
       }
-      return true;
+      return ok;
     }
 
     private void tsbSSID_Click( object sender, EventArgs e ) {

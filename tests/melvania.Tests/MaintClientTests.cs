@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,6 +51,7 @@ namespace melvania.Tests
                 Assert.Equal(big, File.ReadAllBytes(Path.Combine(local, "scan.xlog")));
                 Assert.Equal("scan started\nscan done\n", File.ReadAllText(Path.Combine(local, "scan.log")));
                 Assert.Contains("Sending /home/bs/Log/scan.xlog", (string)client.GetData("serverlog"));
+                Assert.False((bool)client.GetData("missing"));     // a file the internal PC lacks
             }
             finally
             {
@@ -201,6 +203,7 @@ namespace melvania.Tests
             var files = form.m_cl.GetFileList("/home/bs/Log").Split(',').ToList();
             AppDomain.CurrentDomain.SetData("status", form.GetFiles(Path.Combine(root, "local"), files));
             AppDomain.CurrentDomain.SetData("serverlog", form.m_cl.GetLog());
+            AppDomain.CurrentDomain.SetData("missing", form.GetFiles(Path.Combine(root, "local"), new List<string> { "/home/bs/Log/gone.log" }));
             form.Invoke(new MethodInvoker(form.Close));
         }
 
