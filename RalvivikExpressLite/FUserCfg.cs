@@ -10,6 +10,7 @@ namespace RalvivikExpressLite
         private Button m_buttonCreate;
         private Button m_buttonDelete;
         private Button m_buttonExit;
+        private Button m_buttonLoad;
         public CreateUserConfiguration CreateCfgCall;
         private IContainer components = null;
         public LoadUserConfiguration LoadCfgCall;
@@ -112,6 +113,7 @@ namespace RalvivikExpressLite
             this.m_listBox = new ListBox();
             this.m_buttonCreate = new Button();
             this.m_buttonExit = new Button();
+            this.m_buttonLoad = new Button();
             this.m_textBox = new TextBox();
             this.label1 = new Label();
             this.m_buttonDelete = new Button();
@@ -135,6 +137,13 @@ namespace RalvivikExpressLite
             this.m_buttonExit.Text = "Exit";
             this.m_buttonExit.UseVisualStyleBackColor = true;
             this.m_buttonExit.Click += new EventHandler(this.m_buttonExit_Click);
+            this.m_buttonLoad.Location = new Point(0xd6, 0x2b);
+            this.m_buttonLoad.Name = "m_buttonLoad";
+            this.m_buttonLoad.Size = new Size(0x4b, 0x17);
+            this.m_buttonLoad.TabIndex = 3;
+            this.m_buttonLoad.Text = "Load";
+            this.m_buttonLoad.UseVisualStyleBackColor = true;
+            this.m_buttonLoad.Click += new EventHandler(this.m_buttonLoad_Click);
             this.m_textBox.Location = new Point(1, 0x90);
             this.m_textBox.Name = "m_textBox";
             this.m_textBox.Size = new Size(0xc3, 20);
@@ -157,6 +166,7 @@ namespace RalvivikExpressLite
             base.Controls.Add(this.m_buttonDelete);
             base.Controls.Add(this.label1);
             base.Controls.Add(this.m_textBox);
+            base.Controls.Add(this.m_buttonLoad);
             base.Controls.Add(this.m_buttonExit);
             base.Controls.Add(this.m_buttonCreate);
             base.Controls.Add(this.m_listBox);

@@ -1,8 +1,8 @@
 // The settings an operator keeps, through the File menu and its dialogs (file names typed into
 // them): Export Filters; Export Preferences; Reset user profile to factory default and Export
 // Preferences again; Import Preferences of the first export and Export Preferences again; a user
-// profile "site" made in Work with User Profiles and loaded from Load User Profile; then the
-// window closed, which keeps the profile list.
+// profile "site" made and loaded in Work with User Profiles and loaded from Load User Profile;
+// then the window closed, which keeps the profile list.
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -34,6 +34,19 @@ namespace TabPlugin
                 return create.Enabled && Later(() => create.PerformClick());
             });
             Step(() => Controls(Profiles()).OfType<ListBox>().First().Items.Contains("site"));
+            Step(() =>
+            {
+                Controls(Profiles()).OfType<ListBox>().First().SelectedItem = "site";
+                Button load = Controls(Profiles()).OfType<Button>().First(b => b.Text == "Load");
+                return Later(() => load.PerformClick());
+            });
+            Step(() =>
+            {
+                if (!Answer("OK"))
+                    return false;
+                Report("profile loaded in the dialog");
+                return true;
+            });
             Step(() => Answer("Exit"));
             Step(() => NoDialog() && Later(() => Item("site").PerformClick()));
             Step(() =>

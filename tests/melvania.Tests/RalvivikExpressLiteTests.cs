@@ -243,7 +243,7 @@ namespace melvania.Tests
             WithPlugin(() => Assert.True(RunProgram(120, "/pref:" + prefs, "/filt:" + F("filters-in.xml"), "/ProcessOnly")));
             Assert.Equal(new[] { "Export Filters... filters.xml", "Export Preferences... prefs.xml",
                 "Export Preferences... prefs-reset.xml", "Import Preferences... prefs.xml",
-                "Export Preferences... prefs-imported.xml", "profile loaded", "done" }, File.ReadAllLines(F("plugin.txt")));
+                "Export Preferences... prefs-imported.xml", "profile loaded in the dialog", "profile loaded", "done" }, File.ReadAllLines(F("plugin.txt")));
 
             Func<string, object> forceExport = fn =>
             {
