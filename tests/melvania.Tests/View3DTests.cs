@@ -371,6 +371,29 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void TheBoundBoxPageShowsTheBoxDepthAndHeight()
+        {
+            string fn = QuadMesh();
+            var form = DxFormWithSettings();
+            try
+            {
+                ShowMesh(form, fn);
+                // a box 1 wide (x), 2 deep (y) and 3 high (z)
+                Assert.True(form.CreateBoundBoxMesh(new norlania.lib.math.geom.VD3(1, 1, 1), new norlania.lib.math.geom.VD3(2, 3, 4), Color.Red));
+                string sizes = "";
+                foreach (Control c in AllControls(form))
+                    if (c is melvania.rs.DxMesh.BoundBoxPPage)
+                    {
+                        ((melvania.rs.DxMesh.BoundBoxPPage)c).OnIdle();
+                        foreach (Control l in AllControls(c))
+                            if (l is Label) sizes = l.Text + ";" + sizes;
+                    }
+                Assert.Equal("Width 1;Depth 2;Height 3;", sizes);
+            }
+            finally { form.Dispose(); File.Delete(fn); }
+        }
+
+        [Fact]
         public void TwoTabsMergeOnTheirMarkersAndTheFoundTransformIsSaved()
         {
             EditPrefs();

@@ -302,13 +302,13 @@ namespace melvania.rs.DxMesh
 
 
 		/// <summary>
-		/// Y is the height axis, so depth is shown from z and height from y.
+		/// Z is the height axis, so depth is shown from y and height from z.
 		/// </summary>
 		public void SetSizeText(float x, float y, float z)
 		{
 			m_labX.Text = "Width " + x.ToString();
-			m_labY.Text = "Depth " + z.ToString();
-			m_labZ.Text = "Height " + y.ToString();
+			m_labY.Text = "Depth " + y.ToString();
+			m_labZ.Text = "Height " + z.ToString();
 		}
 
 		/// <summary>
