@@ -73,10 +73,14 @@ namespace QuabeVel
                 // not known.
                 this.m_lblValue.Text = val.ToString("F4") + " deg";
             }
-            // Any mode other than 0 or 2, including 1, leaves the current selection unchanged.
+            // Any mode other than 0, 1 or 2 leaves the current selection unchanged.
             if (mode == 0)
             { 
                 this.m_rbTiltNever.Checked = true;
+            }
+            else if(mode == 1)
+            {
+                this.m_rbTiltNextScan.Checked = true;
             }
             else if(mode == 2)
             {

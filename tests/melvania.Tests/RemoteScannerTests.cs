@@ -334,5 +334,20 @@ namespace melvania.Tests
             int code;
             Assert.True(calc.CheckDensityLimits(mode, out code), "error " + code + ", " + h + " x " + v);
         }
+
+        [Fact]
+        public void TheTiltControlSelectsTheModeItIsGivenAndNextScanAsksOnce()
+        {
+            using (var tilt = new QuabeVel.ucTilt())
+            {
+                int reported = -1;
+                tilt.NotifyUpdateMode = m => reported = m;
+                tilt.SetValue(1.5, 2);
+                tilt.SetValue(1.5, 1);   // Next Scan
+                Assert.Equal(1, reported);
+                Assert.True(tilt.CheckNextScan());
+                Assert.False(tilt.CheckNextScan());
+            }
+        }
     }
 }
