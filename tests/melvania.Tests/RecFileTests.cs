@@ -135,5 +135,24 @@ namespace melvania.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
         }
+
+        [Fact]
+        public void AChartWriterDroppedWithoutCloseStillStoresItsSectionCount()
+        {
+            string fn = Path.GetTempFileName();
+            try
+            {
+                // made on a thread of its own, so that nothing left on this stack keeps it alive
+                var t = new System.Threading.Thread(() => { var w = new melvania.lib.Gen.ChartWriter(fn); w.AddSection(1, "U", "V"); w.Write(1f); });
+                t.Start();
+                t.Join();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                byte[] b = File.ReadAllBytes(fn);
+                Assert.Equal(32 + 36 + 4, b.Length);
+                Assert.Equal(1, BitConverter.ToInt32(b, 28));
+            }
+            finally { File.Delete(fn); }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace melvania.lib.Gen
@@ -16,6 +17,9 @@ namespace melvania.lib.Gen
 		{
 			// Create a file to write to.
 			FileStream fs=new FileStream (path, FileMode.Create);
+			// Closed only by Close, which the finalizer also calls: the stream's own finalizer
+			// could otherwise close it first, before the section count is stored.
+			GC.SuppressFinalize(fs);
 			bw=new BinaryWriter(fs);
 			tunit=un;
 			quant=qnt;
