@@ -124,6 +124,20 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void VerifyReportsHFMultipliersThatDoNotMatchTheWindowPeriods()
+        {
+            // The emulated scanner's file: NP / WL = 32 / 1024 = (256 - 252) / (8 * 16 * 1).
+            var xd = new XmlDocument();
+            xd.Load(Path.Combine(Data, "emulated.zendenix"));
+            const string msg = "NP / WL != (SMult - HMult) / (RDA * FDiv * K) for:";
+            Assert.DoesNotContain(Verify(xd), e => e.message.StartsWith(msg));
+
+            // 8 / 128 is twice 32 / 1024, though both ratios are below one.
+            ((XmlElement)xd.SelectSingleNode("//*[local-name()='HFDevice_Parameters']")).SetAttribute("MultiplierH", "248");
+            Assert.Contains(Verify(xd), e => e.level == (int)eventcode.ERROR && e.message.StartsWith(msg));
+        }
+
+        [Fact]
         public void VerifyReportsUnknownDeflectionSystem()
         {
             var xd = new XmlDocument();

@@ -1290,9 +1290,9 @@ namespace zendenix.verify
 						"Too big Abs(Freq.Value – FCr * SMult / (RDA * FDiv * K)): "+dv+" for "+opt);
 				}
 
-				// Both sides use integer division, so fractions truncate. Example: NP 3 with WL 8
-				// gives 0 and matches any right side below 1.
-				if((NP / WL) != ((MA-MB)/(I_DivAA*M*DivK))) {
+				// Both sides are divided as doubles, so a fraction such as NP 3 with WL 8 is not
+				// truncated to 0.
+				if(((double)NP / WL) != ((double)(MA-MB)/(I_DivAA*M*DivK))) {
 					m_verrors.RaiseVfyEvent((XmlNode) m_topnodest["hwc:HardwareSettings"], eventcode.ERROR,
 						"NP / WL != (SMult - HMult) / (RDA * FDiv * K) for:" + om);						
 				}
