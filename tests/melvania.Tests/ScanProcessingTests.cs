@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using melvania.processing.mflib.common;
 using melvania.processing.mflib.helper;
+using melvania.processing.mflib.project;
 using norlania.lib.math;
 using norlania.lib.math.geom;
 using norlania.lib.math.io;
@@ -131,6 +132,26 @@ namespace melvania.Tests
                 }
             Assert.True(wall > 4000, $"{wall} wall pixels");
             Assert.True(bright > 60, $"{bright} marker pixels");
+        }
+
+        // A subscene made without filter parameters filters with the default ones, as the
+        // calibration's amplitude pictures do.
+        [Fact]
+        public void PictureWithoutFilterParametersIsThePictureWithTheDefaultOnes()
+        {
+            var h = new MFHelper();
+            h.Init(Path.Combine(run.Dir, "wall.c3d"), null, run.Dir);
+            try
+            {
+                MFScene scene = h.InitDefaultScene();
+                var def = (MemS)new MFSubscene(scene, new MFFiltersExt()).ComputeAmpPicture(SyntheticScan.Density, 40000000, true).RSP.GetBedArray("A");
+                var none = (MemS)new MFSubscene(scene, null).ComputeAmpPicture(SyntheticScan.Density, 40000000, true).RSP.GetBedArray("A");
+                Assert.Equal(def.NX * def.NY, none.NX * none.NY);
+                for (int x = 0; x < def.NX; x++)
+                    for (int y = 0; y < def.NY; y++)
+                        Assert.Equal(def[x, y], none[x, y]);
+            }
+            finally { h.Close(); }
         }
 
         // The scan's parameter file as the processing reads it (MFHelper.ReadConfig): the ray of

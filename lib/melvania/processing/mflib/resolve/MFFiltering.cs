@@ -64,7 +64,8 @@ namespace melvania.processing.mflib.resolve {
             m_proc = rpt;
         }
         public void SetParams (MFFiltersExt parm, RayInfoEx conf) {
-            m_parm = parm == null ? new SysaVio.ProjectFiltersParameters () : parm.Filters;
+            if (parm == null) parm = new MFFiltersExt ();
+            m_parm = parm.Filters;
             m_dcorr = parm.DCorr;
             m_invairrefr = 1 / parm.AirRefr;
             m_dAX = MyMath.IRound (parm.DAX * 207.1261234567901);
