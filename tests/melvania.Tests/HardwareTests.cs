@@ -148,6 +148,25 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void AFieldChangedBeforeARegisterReadIsWrittenAtTheNextSync()
+        {
+            Start();
+            try
+            {
+                var dat = ScannerEnv.Modules.GetCommunicationModule().m_digital.Registers.DATCSR;
+                dat.BW63_Enable.ForcedValue = 0;
+                dat.BW63_Enable.SValue = 1;
+                dat.Refresh();
+                dat.Sync();
+                Assert.Equal(1, dat.BW63_Enable.HResult);
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
         public void SynthesizerCodeKeepsReferenceDividersAbove4095()
         {
             // the code words FsSi4133.SetFSynthState writes to the chip: the value above a 4-bit

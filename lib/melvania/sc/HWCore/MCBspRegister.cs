@@ -164,9 +164,8 @@ namespace melvania.sc.HWCore
 		/// </summary>
 		public override TimeStamp Refresh()
 		{
-			// Refresh only reads, yet it also marks the register synchronized.
+			// Refresh only reads; pending shadow changes stay for the next Sync.
 			_Refresh();
-			_IsSynchronized = true;
 			return GetDelay();
 		}
 
