@@ -167,6 +167,24 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void EmbRegistersAreReadThroughTheScannersCommunicationModule()
+        {
+            Start();
+            try
+            {
+                melvania.sc.HWCore.HWSupport.Initialize(ScannerEnv.Modules.GetCommunicationModule());
+                // a head that is not attached: the read fails and gives 0
+                HWDebugging.EmulationMode = false;
+                Assert.Equal(0u, melvania.sc.HWCore.HWSupport.EmbRead(melvania.sc.HWCore.EMB.isoBLN));
+            }
+            finally
+            {
+                HWDebugging.EmulationMode = true;
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
         public void SynthesizerCodeKeepsReferenceDividersAbove4095()
         {
             // the code words FsSi4133.SetFSynthState writes to the chip: the value above a 4-bit

@@ -7,9 +7,8 @@ namespace melvania.sc.HWCore
         public static IMCBSPHelper mcbsp;
         public static void Initialize(ICommunicationModule mm)
         {
-            // mcbsp is set only for BY7XModuleBase modules; otherwise it keeps its previous value,
-            // possibly null.
-            if (mm as BY7XModuleBase != null)
+            // Every communication module reaches the EMB registers through its Emb.
+            if (mm != null)
             {
                 mcbsp = new MCBspUSB(mm.Emb);
             }
