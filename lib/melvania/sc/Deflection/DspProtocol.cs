@@ -158,8 +158,8 @@ namespace melvania.sc.Deflection
 		}
 
 		/// <summary>
-		/// The send and the reply read share one lock so another thread cannot interleave a
-		/// command; the checksum is checked on the shared reply buffer after the lock is released.
+		/// The send, the reply read and its check and decoding share one lock, so another thread
+		/// can neither interleave a command nor overwrite the shared reply buffer meanwhile.
 		/// </summary>
 		public int Command(DspCommand cmd, int addr, int arg)
 		{
@@ -167,10 +167,10 @@ namespace melvania.sc.Deflection
 			{
 				SendCommand(cmd, addr, arg);
 				t.ReadMarked(rd);
+				if (!CheckSummOk(rd))
+					FatalError("DSP: check summ mismatch");
+				return BitConverter.ToInt32(rd, 0);
 			}
-			if (!CheckSummOk(rd))
-				FatalError("DSP: check summ mismatch");
-			return BitConverter.ToInt32(rd, 0);
 		}
 
 		/// <summary>
