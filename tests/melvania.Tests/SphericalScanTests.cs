@@ -131,5 +131,39 @@ namespace melvania.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        /// <summary>
+        /// The OEM scan starter on the replayed stream: a scan that runs to its end is not
+        /// reported to its listeners as stopped.
+        /// </summary>
+        [Fact]
+        public void OEMScanThatRunsToItsEndIsNotReportedStopped()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "oemscan-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            HWDebugging.EmulationC3DFile = SyntheticStream.WriteHeadStream(Path.Combine(dir, "head.dat"));
+            HWDebugging.StreamFromFile = true;
+            Assert.True(new ScannerLibBase().InitParameters(new DeflectionModuleManagerBuilder()));
+            Assert.True(ScannerLibBase.DeviceInit());
+            try
+            {
+                var spd = new SphericalScanData(ScannerEnv.OpModes.GetConfigParams("Standard"))
+                    { Configuration = "Standard", ScanFileName = Path.Combine(dir, "scan.c3d") };
+                spd.HDens = 2;
+                spd.VDens = 2;
+                var run = ScanOEMStarter.GetOEMScanStarter(spd, ScanWriterN.OpenDiskC3DFile(spd.ScanFileName));
+                var phases = new List<ScanPhaseEvent>();
+                run.ScanSectionCompleted += e => phases.Add(e.phaseEvt);
+                Assert.True(run.Run(spd));
+                Assert.Equal(new[] { ScanPhaseEvent.StartScan, ScanPhaseEvent.EndScan }, phases.ToArray());
+            }
+            finally
+            {
+                HWDebugging.StreamFromFile = false;
+                HWDebugging.EmulationC3DFile = "";
+                ScannerLibBase.DeviceClose();
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -370,7 +370,8 @@ namespace melvania.sc.ScanDeflection
 			}
 			finally
 			{
-				this.RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan, "Stop Scan requested", m_scanData.ScanFileName));
+				if (m_Cancel)
+					this.RaiseEventScanSectionCompleted(new ScanPhaseEventArgs(ScanPhaseEvent.FailScan, "Stop Scan requested", m_scanData.ScanFileName));
 			}
 			// Reached only when streaming finished without an exception.
 			ScanMirrorStarter.FirstCalibr = 0;
