@@ -92,6 +92,8 @@ namespace melvania.Tests
 
                 var ppf = new ProcessOnTheFly(spd, cloud, 1000);
                 ISphericalScannerRun run = ScanSphericalStarter.GetScanStarter(spd, ScanWriterN.OpenDiskC3DFile(c3d));
+                // the scan's start angle and sector span the area's azimuth range
+                Assert.Equal(new[] { 10.0, 20.0 }, new[] { run.ScanInfo.StartAngle, run.ScanInfo.StartAngle + run.ScanInfo.Sector });
                 run.ProcBuf = ppf.GetProc();
                 run.SavePrecomputedStream = true;
                 Assert.True(run.Run(spd));

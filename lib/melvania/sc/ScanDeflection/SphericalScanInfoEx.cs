@@ -30,8 +30,7 @@ public class SphericalScanInfoEx : ISphericalInfoProvider
         get
         {
             double amin,amax,pmin,pmax;
-            // Bounds are computed with the flag false here and true in Sector, so StartAngle and
-            // Sector may come from differently computed bounds.
+            // Bounds without the pan margin, as Sector takes them: StartAngle plus Sector is the end.
             SphericalScanData.GetPictureBounds(m_data.m_areas, m_data.HSpeed, false, out amin, out amax, out pmin, out pmax);
             return amin;
         }//get
@@ -52,7 +51,7 @@ public class SphericalScanInfoEx : ISphericalInfoProvider
         get
         {
             double amin,amax,pmin,pmax;
-            SphericalScanData.GetPictureBounds(m_data.m_areas, m_data.HSpeed, true, out amin, out amax, out pmin, out pmax);
+            SphericalScanData.GetPictureBounds(m_data.m_areas, m_data.HSpeed, false, out amin, out amax, out pmin, out pmax);
             return amax - amin;
         }
     }
