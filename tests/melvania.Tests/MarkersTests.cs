@@ -287,6 +287,27 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void LinesDensePoint_FindsWhereLinesMeet()
+        {
+            // eight lines through (1,2,3), first exactly, then each moved by under 5 mm
+            var c = new VD3(1, 2, 3);
+            foreach (double off in new[] { 0, 0.01 })
+            {
+                var rnd = new Random(4);
+                var lines = new List<Tuple<VD6, double>>();
+                for (int i = 0; i < 8; i++)
+                {
+                    var d = new VD3(rnd.NextDouble() - 0.5, rnd.NextDouble() - 0.5, rnd.NextDouble() - 0.5);
+                    d = d * (1 / d.Length());
+                    var o = new VD3(rnd.NextDouble() - 0.5, rnd.NextDouble() - 0.5, rnd.NextDouble() - 0.5) * off;
+                    lines.Add(Tuple.Create(new VD6(c + o + d * (rnd.NextDouble() * 10 - 5), d), 1.0));
+                }
+                var p = LinesDensePoint.GetLinesIntersection(lines, 0.001);
+                Assert.True(p.Dist(c) < 0.02, off + ": " + p);
+            }
+        }
+
+        [Fact]
         public void AlignForMaint_WrapsRangesBelowANegativeShift()
         {
             // markers 4..8 m away, distances read modulo 10 m with a shift of -3 m: two wrap to 0.5 and 1 m

@@ -81,7 +81,9 @@ namespace norlania.lib.math.geom {
                     continue;
                 }
 
-                matr.GetBest(v);
+                if (!matr.GetBest(v)) {
+                    break;
+                }
                 res += new VD3(v[0], v[1], v[2]);
 
                 if (tw >= diserr) {
