@@ -179,7 +179,7 @@ namespace melvania.sc.Deflection
                 st |= ST.INITOK;
             if(miridx)
                 st |= ST.INDEX1;
-            if(mir.Vel == 0)
+            if(mir.State == ModelState.Stop)
                 st |= ST.READY;
             return (int)st;
             }
@@ -274,7 +274,7 @@ namespace melvania.sc.Deflection
             var st = Status(az.State, az.Movement);
             if(azini) st |= ST.INITOK;
             if(azidx) st |= ST.INDEX1;
-            if(az.Vel == 0.0) st |= ST.READY;
+            if(az.State == ModelState.Stop) st |= ST.READY;
             return (int)st;
             }
 
