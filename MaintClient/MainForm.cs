@@ -737,7 +737,8 @@ namespace MaintClient {
           break;
 
         case OPER.NewSoft:
-          string[] arg = m_arg.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
+          int sp = m_arg.LastIndexOf( ' ' );
+          string[] arg = { m_arg.Substring( 0, sp ), m_arg.Substring( sp + 1 ) };
           m_status = Transfer( arg[0] );
           if ( m_status ) {
             var str = m_cl.TransferedFileName();
@@ -1135,12 +1136,12 @@ namespace MaintClient {
     }
 
     public bool GetFiles( string dir, List<string> fs ) {
+      bool ok = true;
       try {
-        bool ok = true;
         SetStep( 0 );
         for ( int i = 0; i < fs.Count; i++ ) {
           var fn = Path.Combine( dir, Path.GetFileName( fs[i] ) );
-          ok |= ReverseTransfer( fs[i], fn );
+          ok &= ReverseTransfer( fs[i], fn );
           SetStep( (int)( ( i + 1.0 ) / fs.Count * 100 ) );
         }
       }
@@ -1148,7 +1149,7 @@ namespace MaintClient {
         AddText( "Error:" + ex.Message );
         return false;
       }
-      return true;
+      return ok;
     }
 
     private void tsbSSID_Click( object sender, EventArgs e ) {

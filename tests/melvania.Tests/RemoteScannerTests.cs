@@ -301,6 +301,25 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void AScannerWhoseIdCanNoLongerBeReadIsLookedForAgain()
+        {
+            // the server's model outside emulation: the hardware layer reports the head connected,
+            // then its id cannot be read (unplugged; no USB device here)
+            bool emulation = HWDebugging.EmulationMode;
+            HWDebugging.EmulationMode = false;
+            try
+            {
+                var model = new norlania.valsato.model.SPCModel();
+                typeof(norlania.valsato.model.TorsaraModelBase).GetMethod("sc_OnInstrumentConnected", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(model, new object[] { null, new CymeLia.EVInstrumentConnectedArgs(true) });
+                Assert.False(model.InitHardware());
+                Assert.False(model.GetState().HasFlag(SPCState.Connected));
+                Assert.False(model.TryToConnectScanner(0));
+            }
+            finally { HWDebugging.EmulationMode = emulation; }
+        }
+
+        [Fact]
         public void CalculatorBringsAVerticalDensityAboveItsLimitAndTheHorizontalOneIntoTheLimits()
         {
             // as the client asks the calculator to correct a density pair typed beyond the limits
@@ -314,6 +333,21 @@ namespace melvania.Tests
             Assert.True(calc.CorrectDensity(ref mode, false, mode.HDens, mode.VDens, out h, out v));
             int code;
             Assert.True(calc.CheckDensityLimits(mode, out code), "error " + code + ", " + h + " x " + v);
+        }
+
+        [Fact]
+        public void TheTiltControlSelectsTheModeItIsGivenAndNextScanAsksOnce()
+        {
+            using (var tilt = new QuabeVel.ucTilt())
+            {
+                int reported = -1;
+                tilt.NotifyUpdateMode = m => reported = m;
+                tilt.SetValue(1.5, 2);
+                tilt.SetValue(1.5, 1);   // Next Scan
+                Assert.Equal(1, reported);
+                Assert.True(tilt.CheckNextScan());
+                Assert.False(tilt.CheckNextScan());
+            }
         }
     }
 }
