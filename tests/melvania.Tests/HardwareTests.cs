@@ -221,5 +221,50 @@ namespace melvania.Tests
                 ScannerLibBase.DeviceClose();
             }
         }
+
+        [Fact]
+        public void CameraSetWithNoCameraFoundIsNotPresent()
+        {
+            Start();
+            try
+            {
+                FBDMMCameraSet cams = (FBDMMCameraSet)((FBCameraHelper)ScannerEnv.Modules.Fblocks[FBRole.FBCameraHelper]).GetCamera();
+                Assert.False(cams.CheckHardwarePresence());
+                Assert.Equal(CameraStatus.NOCAMERA, cams.GetCameraStatus());
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
+        public void StreamShotBeforeAnyScanFails()
+        {
+            Start();
+            try
+            {
+                FBDMMCameraSet cams = (FBDMMCameraSet)((FBCameraHelper)ScannerEnv.Modules.Fblocks[FBRole.FBCameraHelper]).GetCamera();
+                Assert.False(cams.MakeStreamShot(0.0, new LinuxVideoDevice()));
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        [Fact]
+        public void CameraSetMadeByCreateAndCheckGivesItsDirectionAngle()
+        {
+            Start();
+            try
+            {
+                Assert.Equal(0.0, ((FBDMMCameraSet)FBDMMCameraSet.CreateAndCheck(true, new DMMCameraVidPid())).DirAngle);
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
     }
 }

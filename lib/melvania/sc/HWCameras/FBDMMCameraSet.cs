@@ -200,8 +200,10 @@ namespace melvania.sc.HWCameras
         public bool MakeStreamShot(double _angle, IDMMCamera cam)
         {
             if (m_folder == null)
+            {
                 LogWin.Default.LogEx.WriteLine("Attempt to take image without regular scan");
-            // If m_folder is null the warning is logged, but Path.Combine still runs with it.
+                return false;
+            }
             string fn = Path.Combine(m_folder, String.Format("imgCam{0}_{1:D3}.jpg", cam.Name, m_nshot++));
 
             long tsec = DateTime.Now.Ticks / 10000000;
@@ -385,10 +387,14 @@ namespace melvania.sc.HWCameras
         public bool MakeScanShot(int ind, string fn)
         {
             IDMMCamera cam = null;
+            bool b = false;
             try
             {
                 if (m_folder == null)
+                {
                     LogWin.Default.LogEx.WriteLine("Attempt to take image without regular scan");
+                    return false;
+                }
 
                 long tsec;
 
@@ -400,7 +406,6 @@ namespace melvania.sc.HWCameras
                 CameraOn(cam.CameraIndex);
                 tsec = DateTime.Now.Ticks / 10000000;                           // time in sec
 
-                bool b = false;
                 int i;
 
                 for (i = 0; i < NAttempts; i++)
@@ -447,15 +452,16 @@ namespace melvania.sc.HWCameras
                     CameraOff(cam.CameraIndex);
             }
 
-            // This reports whether any shot has been recorded so far in the series, not whether
-            // this shot worked: after a failure it still returns true if earlier shots exist.
-            return m_shots != null && m_shots.Count != 0;
+            return b;
         }
 
         public bool MakeStreamShot(int ind, string fn)
         {
             if (m_folder == null)
+            {
                 LogWin.Default.LogEx.WriteLine("Attempt to take image without regular scan");
+                return false;
+            }
 
             m_timesleep = DateTime.Now + TimeSpan.FromSeconds(TimeSleep);   // reset timeout
 
@@ -497,11 +503,11 @@ namespace melvania.sc.HWCameras
         public override bool CheckHardwarePresence()
         {
             InitializeHardware();
-            if (m_cams == null)
+            if (m_cams == null || m_cams.Count == 0)
                 m_cameraStatus = CameraStatus.NOCAMERA;
             else
                 m_cameraStatus = CameraStatus.DMM1313Camera;
-            return !(m_cams == null);
+            return !(m_cams == null || m_cams.Count == 0);
         }
 
         public override void InitializeHardware()
@@ -587,9 +593,9 @@ namespace melvania.sc.HWCameras
         {
             get
             {
-                // Direction always comes from the first camera's data, and the setter ignores
-                // values.
-                return m_camsData[0].DirAngle;
+                // Direction always comes from the first camera's data, 0 for a set made without
+                // camera data, and the setter ignores values.
+                return m_camsData == null ? 0 : m_camsData[0].DirAngle;
             }
             set
             {
