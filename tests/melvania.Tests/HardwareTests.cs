@@ -196,6 +196,30 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void TheThreeArgumentSynthesizerSetterLeavesChannel0Undivided()
+        {
+            // main 40, RDA 8, MS 100, MH 97, MR 1: HF0 500, DF 15, 24 periods in a window of 64;
+            // LF main/8, 8 periods
+            FreqStateLHH fs = new FreqStateLHH(40);
+            fs.SetSynthDivider(8);
+            fs.SetHFConvParams(1, 64, 24, 0, 1);
+            fs.SetLFConvParams(0, 64, 8, 2);
+            fs.SetLowFreqParams(8, true);
+            ((IFreqStateSetterH)fs).SetSynthParams(100, 97, 1);
+            Assert.True(fs.TestConsistencyForScan());
+            Assert.True(fs.TestConsistency(true));
+            Assert.Equal(500.0, fs.GetHFreq());
+            Assert.Equal(15.0, fs.GetDF());
+
+            FreqStateLHH_Ex ex = new FreqStateLHH_Ex(40);
+            ex.SetSynthDivider(8);
+            ex.SetConvParams(1, 64, 24, 0, 1);
+            ((IFreqStateSetterH_Ex)ex).SetSynthParams(100, 97, 1);
+            Assert.Equal(500.0, ex.GetHFreq());
+            Assert.Equal(15.0, ex.GetDF());
+        }
+
+        [Fact]
         public void CamerasTakeTheNoCameraPath()
         {
             Start();

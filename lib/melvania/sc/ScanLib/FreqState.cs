@@ -230,7 +230,7 @@ namespace melvania.sc.ScanLib
 		private int m_MH0;
 		private int m_MS0;
 		private int m_MR0;
-		private int m_MK0;
+		private int m_MK0 = 1;
 		
 		private int m_MH1;
 		private int m_MS1;

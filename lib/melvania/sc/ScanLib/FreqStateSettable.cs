@@ -471,7 +471,7 @@ namespace melvania.sc.ScanLib
 		int		m_MH0;
 		int		m_MS0;
 		int		m_MR0;
-		int		m_MK0;				// for HF0 only!
+		int		m_MK0 = 1;			// for HF0 only!
 		
 		//Parameters for synthesizer high frequency
 		int		m_MH1;
