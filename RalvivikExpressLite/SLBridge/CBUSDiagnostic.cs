@@ -11,8 +11,8 @@ using melvania.lib.HWEnv;
 namespace SLBridge
 {
     /// <summary>
-    /// Outcome of checking one bus address; MinorMismatch overrides MismatchID when serial or
-    /// firmware also differ.
+    /// Outcome of checking one bus address; MinorMismatch marks a station of the right type whose
+    /// serial or firmware differ.
     /// </summary>
     public enum CBUSDiagResult { OK, NotFound, MismatchID, MinorMismatch, Unknown }
 
@@ -175,9 +175,8 @@ namespace SLBridge
             if (row.CBUSTypeFound != row.CBUSTypeDefined) row.DiagResult = CBUSDiagResult.MismatchID;
             row.FirmwareVerFound = st.GetVER();
             row.SNFound = st.GetSN();
-            // Firmware and serial checks run after the type check, so they can replace MismatchID
-            // with MinorMismatch.
-            if (row.SNFound != row.SNDefined || row.FirmwareVerFound != row.FirmwareVerDefined)
+            // Firmware and serial checks run after the type check and do not replace MismatchID.
+            if (row.DiagResult == CBUSDiagResult.OK && (row.SNFound != row.SNDefined || row.FirmwareVerFound != row.FirmwareVerDefined))
                 row.DiagResult = CBUSDiagResult.MinorMismatch;
             AddRow(row);
         }
