@@ -1045,7 +1045,7 @@ namespace MaintClient {
           return ok;
         }
 
-        m_progBar.Value = 0;
+        SetStep( 0 );
 
         var fi = File.Open( fn, FileMode.Open );
         var md = new System.Security.Cryptography.RIPEMD160Managed();
