@@ -60,9 +60,9 @@ namespace BsProcessApi
         int SafeCreateDepth = 0;
 
         /// <summary>
-        /// Never overwrites an existing folder: if the path exists or creation throws, a counter is
-        /// appended and it tries again, e.g. "work" becomes "work1", then "work12". The counter is
-        /// reset to zero only after a folder is created, and there is no upper limit on retries.
+        /// Never overwrites an existing folder: if the path exists or a file holds its name, a counter
+        /// is appended and it tries again, e.g. "work" becomes "work1", then "work12"; any other
+        /// failure to create it is thrown. The counter is reset to zero only after a folder is created.
         /// </summary>
         public string SafeCreateDirectory(string path)
         {
@@ -83,6 +83,8 @@ namespace BsProcessApi
             catch
             {
                 System.Console.WriteLine("Failed to create folder Path");
+                if (!File.Exists(path))
+                    throw;
                 SafeCreateDepth++;
                 path += SafeCreateDepth;
                 return SafeCreateDirectory(path);

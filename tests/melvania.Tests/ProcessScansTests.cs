@@ -129,6 +129,16 @@ namespace melvania.Tests
             Assert.Contains("Cmd:", Run("help\n"));
         }
 
+        /// <summary>A work folder that cannot be made (its parent is a file) fails rather than being retried under ever longer names.</summary>
+        [Fact]
+        public void AWorkFolderThatCannotBeMadeFails()
+        {
+            File.WriteAllText(F("scan"), "");
+            var make = System.Threading.Tasks.Task.Run(() => new BsProcessApi.ProcScanInt().SafeCreateDirectory(Path.Combine(F("scan"), "work")));
+            Assert.True(System.Threading.Tasks.Task.WaitAny(new[] { make }, 60000) == 0, "still retrying");
+            Assert.IsAssignableFrom<IOException>(make.Exception.InnerException);
+        }
+
         [Fact]
         public void BaseFlagsAreReadWithoutTheExpandFlag()
         {
