@@ -114,6 +114,16 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void MarkersAlignHelper_RunWithoutOutputSucceeds()
+        {
+            MarkerIO.SaveFile(F("a.mrk"), Seen(TA, "A", 0, 1, 2, 3, 4, 5, 6, 7), null, false);
+            MarkerIO.SaveFile(F("b.mrk"), Seen(TB, "B", 2, 3, 4, 5, 6, 7, 8), null, false);
+            // no -output: the .tra files are written and the run reports success
+            Assert.True(MarkersAlignHelper.Run(new[] { F("a.mrk"), F("b.mrk") }));
+            AssertSameMatr(TB * TA.Inverse(), Matr.LoadMatr(F("b.tra")), 10);
+        }
+
+        [Fact]
         public void MarkersAlign2_BaseInMetresWithoutUnitsLine()
         {
             // the units found by the first matching pass stand when the second ('^') pass has no markers
@@ -287,6 +297,21 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void Constellations2D_FindsTheShiftOfMarkersStraightAhead()
+        {
+            // ten base points; the four found are those at X near 0, shifted
+            int dx = 12345678, dy = -2345678;
+            int[,] b = { { -200000, 210000000 }, { 0, -330000000 }, { 100000, 380000000 }, { 300000, 520000000 },
+                { 300000000, 250000000 }, { -450000000, 400000000 }, { 700000000, -300000000 }, { 1000000000, 600000000 },
+                { -1300000000, 100000000 }, { 1700000000, -700000000 } };
+            int[,] m = new int[4, 2];
+            for (int i = 0; i < 4; i++) { m[i, 0] = b[i, 0] + dx; m[i, 1] = b[i, 1] + dy; }
+            var r = Constellations2D.FindCorrespondence(b, m);
+            Assert.Equal(4, r.NPairs);
+            Assert.True(Math.Abs(r.DX - dx) < 10 && Math.Abs(r.DY - dy) < 10, $"{r.DX} {r.DY}");
+        }
+
+        [Fact]
         public void LinesDensePoint_FindsWhereLinesMeet()
         {
             // eight lines through (1,2,3), first exactly, then each moved by under 5 mm
@@ -336,6 +361,25 @@ namespace melvania.Tests
             int shift = AlignMarkersForMaint.AlignToMarkers(rs, mrks, bas.Select(b => b.Name).ToArray(), 10000000, defl, bas, null, out m, out err);
             Assert.InRange(shift, -3000000 - 20, -3000000 + 20);
             AssertSameMatr(TA, m, 100);
+        }
+
+        [Fact]
+        public void AlignForMaint_NoSetOfTheFoundCountGivesNoTransform()
+        {
+            // three markers found, the base's only set names two: the callers take a null transform as failure
+            var defl = melvania.processing.mflib.helper.MFHelper.ReadConfig(SyntheticScan.ZendenixPath, SyntheticScan.Configuration).Deflector;
+            var gr = new GridRect(0, Const.UNITS_PER_CIRCLE / 720, 720, 0, Const.UNITS_PER_CIRCLE / 720, 360);
+            var rsp = new RSPadM(gr);
+            rsp.AddBedS("A");
+            rsp.AddBedI("D");
+            var rs = new RSPadCS(rsp, ScanRect.FromGridRect(gr, Const.UNITS_PER_CIRCLE));
+            int[,] mrks = new int[3, 2];
+            for (int i = 0; i < 3; i++) ScanRect.GetUVUnit(rs.CS.ScanRectData, 150 + 20 * i, 160 + 10 * i, out mrks[i, 0], out mrks[i, 1]);
+            var bas = Seen(Matr.Identity, "P", 0, 1, 2).ToArray();
+            Matr m;
+            double err;
+            AlignMarkersForMaint.AlignToMarkers(rs, mrks, null, 0, defl, bas, new[] { new[] { "P0", "P1" } }, out m, out err);
+            Assert.Null(m);
         }
     }
 }

@@ -145,7 +145,7 @@ namespace melvania.processing.markers.align
                 double d,w;
                 GetDShift(diffs, ix, ndmax / 2, out d, out w);
                 // The set whose tightest half of values has the smallest spread wins; if no set
-                // has nm names, good stays null and the indexing below throws.
+                // has nm names, good stays null and no transform is found.
                 if (w < best)
                 {
                     best = w;
@@ -153,6 +153,7 @@ namespace melvania.processing.markers.align
                     good = ss;
                 }
             }
+            if (good == null) { _mtrans = null; _cerr = 0; return 0; }
             if (_WL == 0) best_d = 0;
             MarkerAA[] fmarkers = new MarkerAA[nm]; // find points in scanning coordinates
             for (int i = 0; i < nm; i++)

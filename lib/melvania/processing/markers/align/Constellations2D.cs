@@ -44,7 +44,9 @@ namespace melvania.processing.markers.align
             for (int bi = 0; bi < m_NX; bi++)
             {
                 int xbi = m_base[bi,0], ybi = m_base[bi,1];
-                double dd = Math.Abs(Math.Sin(xbi /  42722829.72352698));
+                // Weight by the sine of Y (the cosine of the elevation): zero only at the poles,
+                // where X says nothing; X itself is what is shifted, so it cannot weigh a vote.
+                double dd = Math.Abs(Math.Sin(ybi /  42722829.72352698));
                 for (int mi = 0; mi < m_NY; mi++)
                 {
                     // The unsigned shift turns negative differences into large cell indices;

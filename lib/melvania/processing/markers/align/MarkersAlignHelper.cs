@@ -428,8 +428,9 @@ namespace melvania.processing.markers.align
             if (m_base != null) AlignNewBaseToBase(true);
             foreach (MrkSet m in m_sets)
                 m.SaveTraFile();
-            // save new base
-            SaveNewBase();
+            // save new base; without -output there is no new base file (and no csv report)
+            if (m_outname != null)
+                SaveNewBase();
 
             m_log.WriteLine("Align Markers - ready: {0:G}, {1} markers found",
                     DateTime.Now, this.m_newbase.Count);

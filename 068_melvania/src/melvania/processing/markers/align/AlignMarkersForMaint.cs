@@ -153,6 +153,13 @@ namespace melvania.processing.markers.align
                     bseti = _set;
                 }
             }
+            // No set has one name per found marker: no transform.
+            if (bseti == null)
+            {
+                _mtrans = null;
+                _cerr = 0;
+                return 0;
+            }
             // Without wrap, _arr holds distance differences, not offsets, so the offset is forced
             // to 0.
             if (_WL == 0)

@@ -56,8 +56,9 @@ namespace melvania.processing.markers.align
 			{
 				int xb = m_base[ib, 0];
 				int yb = m_base[ib, 1];
-				// Weight depends on base X through a sine; points where it is zero add no votes.
-				double wb = Math.Abs ( Math.Sin ( xb / 42722829.72352698 ) );
+				// Weight depends on base Y through a sine (the cosine of the elevation); only points
+				// at the poles, where X says nothing, add no votes.
+				double wb = Math.Abs ( Math.Sin ( yb / 42722829.72352698 ) );
 				for ( int im = 0; im < m_NY; im++ )
 				{
 					int xm = m_mrk[im, 0] * m_sign - xb;

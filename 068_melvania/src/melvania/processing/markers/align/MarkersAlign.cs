@@ -343,7 +343,7 @@ namespace melvania.processing.markers.align {
             // in the merged set.
             if (m_base != null) AlignNewBaseToBase(true);
             foreach (MrkSet m in m_sets) m.SaveTraFile();
-            SaveNewBase();
+            if (m_outname != null) SaveNewBase();
             m_log.WriteLine("Align Markers - ready: {0:G}, {1} markers found", DateTime.Now, m_newbase.Count);
             CloseLog();
             return true;
