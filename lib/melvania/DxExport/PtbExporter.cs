@@ -460,7 +460,8 @@ namespace melvania.DxExport
             string sext = Path.GetExtension(sExp).ToLower();
             ILogWin iLw = LogWin.Default;
             PtsExportFormat expn = FormatFromFileName(sExp);
-            if (expn == PtsExportFormat.UNKNOWN)
+            // BTX, BTXV2 and PIF are read but not written here.
+            if (expn == PtsExportFormat.UNKNOWN || expn == PtsExportFormat.BTX || expn == PtsExportFormat.BTXV2 || expn == PtsExportFormat.PIF)
             {
                 return false;
             }
@@ -535,7 +536,7 @@ namespace melvania.DxExport
                         tw.Close();
                         tw = null;
                         bw = new BinaryWriter(new System.IO.FileStream(sExp, System.IO.FileMode.Create));
-                        bw.Write (0x443047);    // magic number
+                        bw.Write (0x445047);    // magic number "GPD"
                         bw.Write ((short)1);    // lens number
                         bw.Write (nPointsTotal);   // points number
                         bw.Write ((byte)1);    // xyz is volume

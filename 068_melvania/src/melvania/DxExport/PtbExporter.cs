@@ -483,7 +483,8 @@ namespace melvania.DxExport
 
 			
 			PtsExportFormat pfe = FormatFromFileName(sExp);
-			if (pfe == PtsExportFormat.UNKNOWN) return false;
+			// BTX, BTXV2 and PIF are read but not written here.
+			if (pfe == PtsExportFormat.UNKNOWN || pfe == PtsExportFormat.BTX || pfe == PtsExportFormat.BTXV2 || pfe == PtsExportFormat.PIF) return false;
 
 			// PTX output returns success without writing anything.
 			if (pfe == PtsExportFormat.PTX) return true; // export is not implemented
