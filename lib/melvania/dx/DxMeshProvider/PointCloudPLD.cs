@@ -591,13 +591,13 @@ namespace melvania.dx.DxMeshProvider {
         }
         /// <summary>
         /// The stop event is set before waking the thread so that a thread woken from its wait sees
-        /// the request. Join waits at most one second.
+        /// the request. Join waits until the thread has ended, at most the load of one area.
         /// </summary>
         public void OnDelete() {
             m_CashThreadsStop.Set();
             m_CashLoadActivate.Set();
             if(m_CashLoadThread != null) {
-                m_CashLoadThread.Join(1000);
+                m_CashLoadThread.Join();
                 m_CashLoadThread = null;
             }
             if(m_dxctrl != null && this.m_dxctrl.DockingManager != null) {
@@ -612,7 +612,7 @@ namespace melvania.dx.DxMeshProvider {
                 m_Effect.Dispose();
                 m_Effect = null;
             }
-            // Areas are reset even if the thread did not end within the timeout.
+            // Areas are reset once the thread has ended.
             for(int i = 0; i < NAreas; i++) {
                 m_Cash[i].Reset();
             }

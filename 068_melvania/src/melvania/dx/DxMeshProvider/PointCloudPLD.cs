@@ -590,7 +590,7 @@ namespace melvania.dx.DxMeshProvider
 
 		/// <summary>
 		/// The stop event is set before activate, so a waiting loader wakes and then exits. Join
-		/// waits at most 1 s.
+		/// waits until it has ended, at most the load of one area.
 		/// </summary>
 		public void OnDelete() 
 		{
@@ -598,7 +598,7 @@ namespace melvania.dx.DxMeshProvider
 			m_CashLoadActivate.Set() ;
 			if ( m_CashLoadThread != null )
 			{
-				m_CashLoadThread.Join(1000) ;
+				m_CashLoadThread.Join() ;
 				m_CashLoadThread = null ;
 			}
 
