@@ -512,8 +512,9 @@ namespace melvania.dx.DxProvider
 							float scaleX = (float)(m_Min.Dist( m_Max)*0.5);
 							Vector3 scaleP = new Vector3((float)(m_Min.X + m_Max.X), (float)(m_Min.Y + m_Max.Y), (float)(m_Min.Z + m_Max.Z))*0.5f;
 							// Поиск пересечения сферы и прямой
+							Vector3 viewDir = d3dDevice.Camera.PointToLookAt - d3dDevice.Camera.CameraPosition;
 							float t = RaySphereIntersection(d3dDevice.Camera.CameraPosition,
-			                                              d3dDevice.Camera.PointToLookAt,
+			                                              viewDir,
 							                                scaleP,scaleX);
 							if (t<0) 
 							{
@@ -522,7 +523,7 @@ namespace melvania.dx.DxProvider
 							}
 							else //Если луч направлен в сферу
 							{
-								Vector3 delta = d3dDevice.Camera.PointToLookAt*t;
+								Vector3 delta = viewDir*t;
 								// The distance along the view direction to the far side of the
 								// sphere, divided by the point size (at least 1), gives the scale.
 								pointProps.X = delta.Length()/Math.Max(d3dDevice.Renderer.RenderState.PointSize, 1);

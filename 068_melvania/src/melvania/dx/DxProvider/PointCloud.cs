@@ -473,9 +473,10 @@ namespace melvania.dx.DxProvider
 							(float)(m_Min.Y + m_Max.Y),
 							(float)(m_Min.Z + m_Max.Z)
 							)*0.5f;
+						Vector3 ViewDir = d3dDevice.Camera.PointToLookAt - d3dDevice.Camera.CameraPosition;
 						float Dist = RaySphereIntersection(
 							d3dDevice.Camera.CameraPosition,
-							d3dDevice.Camera.PointToLookAt,
+							ViewDir,
 							Core,
 							(float)r);
 						if (Dist < 0)
@@ -484,7 +485,7 @@ namespace melvania.dx.DxProvider
 							pointProps.W = 0;
 						}
 						else
-							pointProps.X = (d3dDevice.Camera.PointToLookAt*Dist).Length()/Math.Max(d3dDevice.Renderer.RenderState.PointSize,1);
+							pointProps.X = (ViewDir*Dist).Length()/Math.Max(d3dDevice.Renderer.RenderState.PointSize,1);
 					}
 					else
 					{
