@@ -32,7 +32,7 @@ namespace melvania.lib.Gen
         private static readonly Regex ms_rxd = new Regex(@"^[+-]?\d+\.\d*([eE][+-]\d+)?$");
 
         public static IComparer Default = new StringNumComparer(false);
-        public static IComparer Reverse = new StringNumComparer(false);
+        public static IComparer Reverse = ComparerReverser.Create(Default);
 
         int IComparer.Compare(Object x, Object y)
         {

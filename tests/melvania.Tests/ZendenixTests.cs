@@ -83,6 +83,17 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void ReverseStringNumComparerSortsNumbersDownward()
+        {
+            // Crunch.cs's comparer orders number strings by value; its Reverse orders them the other way.
+            var ids = new[] { "2", "10", "9" };
+            Array.Sort(ids, StringNumComparer.Default);
+            Assert.Equal(new[] { "2", "9", "10" }, ids);
+            Array.Sort(ids, StringNumComparer.Reverse);
+            Assert.Equal(new[] { "10", "9", "2" }, ids);
+        }
+
+        [Fact]
         public void LoaderRejectsFileThatIsNoParameterFile()
         {
             // A correction file has another root element, which the schemas refuse.

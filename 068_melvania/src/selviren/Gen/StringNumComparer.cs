@@ -8,7 +8,7 @@ namespace melvania.lib.Gen
    public class StringNumComparer : IComparer
    {
 	 public static IComparer Default = new StringNumComparer(false);
-	 public static IComparer Reverse = new StringNumComparer(false);
+	 public static IComparer Reverse = ComparerReverser.Create(Default);
 	 private bool m_bIgnoreCase;
 	 public StringNumComparer() : this(false) { }
 	 public StringNumComparer(bool bIgnoreCase)

@@ -225,7 +225,7 @@ namespace melvania.lib.Gen
 	public class StringNumComparer : System.Collections.IComparer
 	{
 		public static System.Collections.IComparer Default = new StringNumComparer();
-		public static System.Collections.IComparer Reverse = new StringNumComparer();
+		public static System.Collections.IComparer Reverse = ComparerReverser.Create(Default);
 
 		private static readonly System.Globalization.CultureInfo ms_dci = System.Globalization.CultureInfo.InvariantCulture;
 		private static readonly System.Text.RegularExpressions.Regex ms_rxi = new System.Text.RegularExpressions.Regex(@"^[+-]?\d+$");
