@@ -21,6 +21,7 @@ namespace QuabeVel
 		protected System.IO.TextWriter          m_werr;
 		protected System.IO.TextWriter			m_logfile;
 		protected string						m_logfileName;
+		protected bool							m_logcrypt;
 		protected norlania.valsato.media.m_Log       logWrapper;
 
 		public norlania.valsato.ispc.IGetLogData GetLogWrapper()
@@ -52,6 +53,7 @@ namespace QuabeVel
 		{
 			LogClose ();
 			m_logfileName = fn;
+			m_logcrypt = qcrypt;
 			if (fn != null)
 				m_logfile = System.IO.TextWriter.Synchronized (qcrypt ? 
 					(TextWriter)new System.IO.StreamWriter (new norlania.lib.log.EncryptedStream (fn, true)) :
@@ -430,9 +432,9 @@ namespace QuabeVel
 			}
 			else if(m_logfile != null)
 			{
-				// When a write fails, the file is reopened in append mode and the write is
-				// retried. If reopening also fails, the text is dropped. A write that fails
-				// again after a successful reopen is dropped as well.
+				// When a write fails, the file is reopened in append mode (encrypted if LogOpen
+				// opened it so) and the write is retried. If reopening also fails, the text is
+				// dropped. A write that fails again after a successful reopen is dropped as well.
 				bool reopened = false;
 				while (true)
 				{
@@ -448,9 +450,10 @@ namespace QuabeVel
 							if (reopened)
 								break;
 							m_logfile.Close ();
-							// The reopened writer is not wrapped as synchronized, unlike the one
-							// made by LogOpen.
-							m_logfile = new System.IO.StreamWriter (m_logfileName, true);
+							// Wrapped as synchronized, like the one made by LogOpen.
+							m_logfile = System.IO.TextWriter.Synchronized (m_logcrypt ?
+								(TextWriter)new System.IO.StreamWriter (new norlania.lib.log.EncryptedStream (m_logfileName, false)) :
+								new System.IO.StreamWriter (m_logfileName, true));
 							reopened = true;
 							continue;
 						}

@@ -66,6 +66,48 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void ALogWriteThatFailsReopensTheLogAsItWasOpened()
+        {
+            // The write after the log's writer was closed under the console fails once: the log is
+            // opened again and the text written, into an encrypted file still encrypted (by either
+            // console), into the program's media log through it.
+            string dir = Path.Combine(Path.GetTempPath(), "console-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var c = new ucConsole();
+            var light = new QuabeVel.ucConsoleLight(null, null);
+            try
+            {
+                Action<ILogWinEx, Func<TextWriter>, string> encrypted = (log, fileLog, fn) =>
+                {
+                    log.LogOpen(fn, true);
+                    log.OutText("first\r\n", System.Drawing.Color.Black, false);
+                    fileLog().Close();
+                    log.OutText("second\r\n", System.Drawing.Color.Black, false);
+                    log.LogClose();
+                    byte[] file = File.ReadAllBytes(fn);
+                    Assert.Equal(8 + "first\r\nsecond\r\n".Length, file.Length);
+                    Assert.DoesNotContain("second", System.Text.Encoding.ASCII.GetString(file));
+                };
+                encrypted(c, () => c.FileLog, Path.Combine(dir, "console.log"));
+                encrypted(light, () => light.FileLog, Path.Combine(dir, "light.log"));
+
+                c.LogOpen(new EnvironmentDescriptionTorsaraDesktop { ApplicationDirectory = dir }, false);
+                c.OutText("third\r\n", System.Drawing.Color.Black, false);
+                c.FileLog.Close();
+                c.OutText("fourth\r\n", System.Drawing.Color.Black, false);
+                long pos;
+                Assert.EndsWith("third\r\nfourth\r\n", c.GetLogWrapper().GetLogData(0, out pos));
+            }
+            finally
+            {
+                c.LogClose();
+                c.Dispose();
+                light.Dispose();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void AConsoleWindowShowsItsProgressBesideTheProgramsStatusStripConsole()
         {
             // The scanner program's log console reports on the main window's status strip

@@ -56,6 +56,7 @@ namespace melvania.jsc.WinConsole {
         public void LogOpen(string fn, bool qcrypt) {
             LogClose();
             m_logfileName = fn;
+            m_logcrypt = qcrypt;
             if (fn != null) {
                 m_logfile = qcrypt ? (TextWriter)new StreamWriter(new norlania.lib.log.EncryptedStream(fn, true))
                                    : new StreamWriter(fn, false);
@@ -122,6 +123,7 @@ namespace melvania.jsc.WinConsole {
     public    IEvaluator    evaluator;
     public    norlania.valsato.media.m_Log logWrapper;
     protected string        m_logfileName;
+    protected bool          m_logcrypt;
     public int LastError = -1, LastErrorLength;
 
     public ucConsole() {
@@ -787,7 +789,8 @@ namespace melvania.jsc.WinConsole {
         return;
         }
       if (m_logfile != null) {
-        // After a failed write the log is reopened in append mode and retried once; if reopening
+        // After a failed write the log is reopened as LogOpen opened it (through the media log, or
+        // the file in append mode, encrypted if it was; synchronized) and retried once; if reopening
         // or the retry fails the text is dropped.
         bool reopened = false;
         while (true) {
@@ -801,7 +804,9 @@ namespace melvania.jsc.WinConsole {
               if (reopened)
                 break;
               m_logfile.Close();
-              m_logfile = new StreamWriter(m_logfileName, true);
+              m_logfile = TextWriter.Synchronized(logWrapper != null ? new StreamWriter(logWrapper)
+                                                : m_logcrypt ? (TextWriter)new StreamWriter(new norlania.lib.log.EncryptedStream(m_logfileName, false))
+                                                : new StreamWriter(m_logfileName, true));
               reopened = true;
               continue;
               }
