@@ -115,6 +115,10 @@ namespace melvania.Tests
                 // left-click fill sets the clear area around the square
                 Drag(v, v.GetTool("fill"), MouseButtons.Left, new Point(30, 20));
                 Assert.True(At(m, 0, 0) && At(m, 39, 29) && At(m, 12, 5));
+                // a right-button lasso clears what it encloses
+                Drag(v, v.GetTool("lasso"), MouseButtons.Right, new Point(10, 2), new Point(16, 2), new Point(16, 8), new Point(10, 8));
+                Assert.False(At(m, 10, 2) || At(m, 15, 7));
+                Assert.True(At(m, 16, 8) && At(m, 9, 5));
 
                 Point grip = Point.Empty;
                 ((GripTool)v.GetTool("scanner to point")).Action = (s, e) => grip = (Point)s;

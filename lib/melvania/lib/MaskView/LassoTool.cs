@@ -62,7 +62,7 @@ namespace melvania.lib.MaskView
 			foreach (RectangleF item in regionScans)
 			{
 				// Region scans are truncated to whole pixels.
-				FillRectangle(msk, (int)item.X, (int)item.Y, (int)item.Width, (int)item.Height, true);
+				FillRectangle(msk, (int)item.X, (int)item.Y, (int)item.Width, (int)item.Height, !m_tmperase);
 			}
 		}
 
@@ -131,9 +131,6 @@ namespace melvania.lib.MaskView
 				if (m_pts.Count == 0 || m_pts.LastIndexOf(point) != m_pts.Count - 1)
 				{
 					m_pts.Add(point);
-				}
-				if (m_drag)
-				{
 					DrawRegion(obj);
 				}
 			}
@@ -185,11 +182,10 @@ namespace melvania.lib.MaskView
 				int hObject = NativeMethods.CreatePen(0, 1, ModColor.FromArgb(0, activeColor.B, activeColor.G, activeColor.R).ToArgb());
 				int oldPen = NativeMethods.SelectObject(hdc, hObject);
 				int oldRop = NativeMethods.SetROP2(hdc, 7);
-				NativeMethods.MoveToEx(hdc, pts[0].X, pts[0].Y, 0);
-				for (int i = 1; i < pts.Length; i++)
-				{
-					NativeMethods.LineTo(hdc, pts[i].X, pts[i].Y);
-				}
+				// XOR drawing twice erases, so only the segment to the newest point is drawn; the
+				// earlier ones are already on screen.
+				NativeMethods.MoveToEx(hdc, pts[pts.Length - 2].X, pts[pts.Length - 2].Y, 0);
+				NativeMethods.LineTo(hdc, pts[pts.Length - 1].X, pts[pts.Length - 1].Y);
 				NativeMethods.SetROP2(hdc, oldRop);
 				NativeMethods.SelectObject(hdc, oldPen);
 				NativeMethods.DeleteObject(hObject);
