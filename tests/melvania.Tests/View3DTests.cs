@@ -394,6 +394,37 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void TheSecondMeshColourRecoloursTheMovableMeshAndNotTheFixedOne()
+        {
+            string first = QuadMesh(), second = QuadMesh();
+            var form = DxFormWithSettings();
+            // the colour dialog is closed by its OK button, with the colour it offers
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.GetType().Name == "DialogForm")
+                    {
+                        answer.Stop();
+                        foreach (Control c in AllControls(f))
+                            if (c is Button && c.Text == "OK") ((Button)c).PerformClick();
+                        break;
+                    }
+            };
+            try
+            {
+                ShowMesh(form, first);
+                form.SetMeshInfo(new melvania.dx.DxMeshProvider.MMI(form.CreateMeshHandler, second, melvania.lib.GUIInterfaces.MeshStatus.Movable, true,
+                    norlania.lib.math.geom.Matr.Identity, Color.Red));
+                answer.Start();
+                ((MenuItem)typeof(melvania.rs.DxMesh.DxForm).GetField("menuItem7", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form)).PerformClick();
+                Assert.Equal(Color.FromArgb(100, 200, 200).ToArgb(), form.GetMeshInfo(second).DxColor.ToArgb());
+                Assert.Equal(Color.Yellow.ToArgb(), form.GetMeshInfo(first).DxColor.ToArgb());
+            }
+            finally { answer.Dispose(); form.Dispose(); File.Delete(first); File.Delete(second); }
+        }
+
+        [Fact]
         public void TwoTabsMergeOnTheirMarkersAndTheFoundTransformIsSaved()
         {
             EditPrefs();

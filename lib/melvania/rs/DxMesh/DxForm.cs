@@ -1155,7 +1155,16 @@ namespace melvania.rs.DxMesh
 			Color c = GetColor(this.m_fgColor2);
 			if(c.IsEmpty) return;
 
-			this.MeshProvider.DXColor = c;
+			// The second mesh is the movable one; the provider's DXColor would recolour all.
+			foreach(string key in MeshProvider.MeshKeys)
+			{
+				MI_WMColored mi = MeshProvider.GetMMI(key);
+				if(mi.IsMovable)
+				{
+					mi.DxColor = c;
+				}
+			}
+			m_dxCtrl.SetSceneChanged();
 			m_fgColor2 = c;
 		}
 

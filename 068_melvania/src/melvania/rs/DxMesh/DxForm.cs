@@ -863,7 +863,14 @@ namespace melvania.rs.DxMesh
 			Color c =  GetColor(m_fgColor2);
 			if (c.IsEmpty)
 				return;
-			MeshProvider.DXColor = c;
+			// The second mesh is the movable one; the provider's DXColor would recolour all.
+			foreach (string key in MeshProvider.MeshKeys)
+			{
+				MI_WMColored mmi = MeshProvider.GetMMI(key);
+				if (mmi.IsMovable)
+					mmi.DxColor = c;
+			}
+			m_dxCtrl.SetSceneChanged();
 			m_fgColor2 = c;
 		}
 
