@@ -380,6 +380,10 @@ namespace BmpView
 			}
 			catch
 			{
+				// The half-set content is dropped, so the next one starts afresh, and the caller
+				// is told.
+				m_IntensityMap = null;
+				throw;
 			}
 		}
 		private void InitTools()

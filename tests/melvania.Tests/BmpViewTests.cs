@@ -90,6 +90,21 @@ namespace melvania.Tests
             });
         }
 
+        [Fact]
+        public void AnEmptyPictureIsReportedAndTheNextPictureShows()
+        {
+            InView(view =>
+            {
+                view._CreateBmp(80, 60);
+                Assert.ThrowsAny<ArgumentException>(() => view._CreateBmp(0, 60));
+                var map = new short[40, 30];
+                map[10, 20] = -1;
+                view.SetContent(map);
+                Assert.Equal(new Size(40, 30), view.MainView.BmpSize);
+                Assert.Equal(Color.FromArgb(0, 255, 255).ToArgb(), view.MainView.Background.GetPixel(10, 9).ToArgb());
+            });
+        }
+
         // the view on its tool strip container in a shown form, as the programs place it
         static void InView(Action<ucBmpView> body)
         {
