@@ -159,7 +159,7 @@ namespace melvania.Tests
         }
 
         [Fact]
-        public void PtbExporter_WritesNoFileAndFailsForBtxAndPiffNames()
+        public void PtbExporter_WritesNoFileForBtxAndPiffNamesAndStartsAGpdWithItsTag()
         {
             string ptb = F("one.ptb");
             var save = new PTBFileSave(ptb, 100, false);
@@ -170,15 +170,6 @@ namespace melvania.Tests
                 Assert.False(PtbExporter.Export(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0, 0), F(name), Matr.Identity.ToDouble(), 1.0));
                 Assert.False(File.Exists(F(name)), name);
             }
-        }
-
-        [Fact]
-        public void PtbExporter_StartsAGpdWithItsTag()
-        {
-            string ptb = F("one.ptb");
-            var save = new PTBFileSave(ptb, 100, false);
-            save.AddPoint(0, 5e6, 0, 10000);
-            save.Close();
             Assert.True(PtbExporter.Export(Ver3AEnum.CreateInstance(ptb, PtsExportFormat.PTB, 1.0, 0), F("one.gpd"), Matr.Identity.ToDouble(), 1e-6));
             Assert.Equal("GPD\0", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(F("one.gpd")), 0, 4));
         }

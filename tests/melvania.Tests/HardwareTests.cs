@@ -246,6 +246,10 @@ namespace melvania.Tests
             }
         }
 
+        /// <summary>
+        /// With no camera found, the scanner's camera set is not present, a stream shot before any
+        /// scan fails, and a set made by CreateAndCheck still gives its direction angle.
+        /// </summary>
         [Fact]
         public void CameraSetWithNoCameraFoundIsNotPresent()
         {
@@ -255,34 +259,7 @@ namespace melvania.Tests
                 FBDMMCameraSet cams = (FBDMMCameraSet)((FBCameraHelper)ScannerEnv.Modules.Fblocks[FBRole.FBCameraHelper]).GetCamera();
                 Assert.False(cams.CheckHardwarePresence());
                 Assert.Equal(CameraStatus.NOCAMERA, cams.GetCameraStatus());
-            }
-            finally
-            {
-                ScannerLibBase.DeviceClose();
-            }
-        }
-
-        [Fact]
-        public void StreamShotBeforeAnyScanFails()
-        {
-            Start();
-            try
-            {
-                FBDMMCameraSet cams = (FBDMMCameraSet)((FBCameraHelper)ScannerEnv.Modules.Fblocks[FBRole.FBCameraHelper]).GetCamera();
                 Assert.False(cams.MakeStreamShot(0.0, new LinuxVideoDevice()));
-            }
-            finally
-            {
-                ScannerLibBase.DeviceClose();
-            }
-        }
-
-        [Fact]
-        public void CameraSetMadeByCreateAndCheckGivesItsDirectionAngle()
-        {
-            Start();
-            try
-            {
                 Assert.Equal(0.0, ((FBDMMCameraSet)FBDMMCameraSet.CreateAndCheck(true, new DMMCameraVidPid())).DirAngle);
             }
             finally

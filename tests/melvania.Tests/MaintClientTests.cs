@@ -67,7 +67,8 @@ namespace melvania.Tests
 
         /// <summary>
         /// Update Software with a package in a folder whose name holds a space: the whole path is
-        /// sent, with the choice to update the maintenance service too.
+        /// sent, with the choice to update the maintenance service too; the worker resets the
+        /// progress bar only through the window's thread.
         /// </summary>
         [Fact]
         public void SoftwareUpdateSendsAPackageWhosePathHoldsASpace()
@@ -87,37 +88,6 @@ namespace melvania.Tests
                 Assert.True((bool)client.GetData("status"));
                 Assert.Contains("Software /home/bs/tmp/soft.tgz installed (maintenance service too: True)",
                                 File.ReadAllText(Path.Combine(root, "home", "bs", "Log", "MaintServer.log")));
-            }
-            finally
-            {
-                client.DoCallBack(RemoveUser);
-                AppDomain.Unload(client);
-                host.Close();
-                Directory.Delete(root, true);
-            }
-        }
-
-        /// <summary>
-        /// Update Software once an earlier transfer has left the progress bar full: the worker
-        /// sets the bar back only through the window's thread (cross-thread calls checked).
-        /// </summary>
-        [Fact]
-        public void SoftwareUpdateSetsTheProgressBarOnlyOnTheWindowsThread()
-        {
-            string root = Path.Combine(Path.GetTempPath(), "maint-" + Guid.NewGuid().ToString("N"));
-            ServiceHost host = MaintService.Open(AppConfig.GetInt("MaintServer.Port", 0), root);
-            AppDomain client = AppDomain.CreateDomain("MaintClient", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                Directory.CreateDirectory(Path.Combine(root, "soft dir"));
-                File.WriteAllText(Path.Combine(root, "soft dir", "soft.tgz"), "package");
-                client.SetData("root", root);
-                client.SetData("full", true);
-                Thread ui = Start(client);
-                client.DoCallBack(UpdateSoftware);
-                ui.Join(30000);
-
-                Assert.True((bool)client.GetData("status"));
             }
             finally
             {
@@ -240,18 +210,15 @@ namespace melvania.Tests
 
         // In the client's domain: Update Software as its menu gives it (package path, then whether
         // the maintenance service is updated too), run as its worker runs it (after a transfer that
-        // left the progress bar full, if "full"); close it.
+        // left the progress bar full, cross-thread calls checked); close it.
         static void UpdateSoftware()
         {
             var wait = System.Diagnostics.Stopwatch.StartNew();
             while (Application.OpenForms.Count == 0 && wait.Elapsed < TimeSpan.FromSeconds(30))
                 Thread.Sleep(100);
             var form = (MainForm)Application.OpenForms[0];
-            if (AppDomain.CurrentDomain.GetData("full") != null)
-            {
-                Control.CheckForIllegalCrossThreadCalls = true;
-                form.SetStep(100);                               // as a log transfer leaves it
-            }
+            Control.CheckForIllegalCrossThreadCalls = true;
+            form.SetStep(100);                                   // as a log transfer leaves it
             form.m_arg = Path.Combine((string)AppDomain.CurrentDomain.GetData("root"), "soft dir", "soft.tgz") + " True";
             form.m_cmd = MaintLib.OPER.NewSoft;
             typeof(MainForm).GetMethod("doService", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
