@@ -196,6 +196,30 @@ namespace melvania.Tests
         }
 
         [Fact]
+        public void TheThreeArgumentSynthesizerSetterLeavesChannel0Undivided()
+        {
+            // main 40, RDA 8, MS 100, MH 97, MR 1: HF0 500, DF 15, 24 periods in a window of 64;
+            // LF main/8, 8 periods
+            FreqStateLHH fs = new FreqStateLHH(40);
+            fs.SetSynthDivider(8);
+            fs.SetHFConvParams(1, 64, 24, 0, 1);
+            fs.SetLFConvParams(0, 64, 8, 2);
+            fs.SetLowFreqParams(8, true);
+            ((IFreqStateSetterH)fs).SetSynthParams(100, 97, 1);
+            Assert.True(fs.TestConsistencyForScan());
+            Assert.True(fs.TestConsistency(true));
+            Assert.Equal(500.0, fs.GetHFreq());
+            Assert.Equal(15.0, fs.GetDF());
+
+            FreqStateLHH_Ex ex = new FreqStateLHH_Ex(40);
+            ex.SetSynthDivider(8);
+            ex.SetConvParams(1, 64, 24, 0, 1);
+            ((IFreqStateSetterH_Ex)ex).SetSynthParams(100, 97, 1);
+            Assert.Equal(500.0, ex.GetHFreq());
+            Assert.Equal(15.0, ex.GetDF());
+        }
+
+        [Fact]
         public void CamerasTakeTheNoCameraPath()
         {
             Start();
@@ -215,6 +239,28 @@ namespace melvania.Tests
                 Assert.Empty(files);
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
+            }
+            finally
+            {
+                ScannerLibBase.DeviceClose();
+            }
+        }
+
+        /// <summary>
+        /// With no camera found, the scanner's camera set is not present, a stream shot before any
+        /// scan fails, and a set made by CreateAndCheck still gives its direction angle.
+        /// </summary>
+        [Fact]
+        public void CameraSetWithNoCameraFoundIsNotPresent()
+        {
+            Start();
+            try
+            {
+                FBDMMCameraSet cams = (FBDMMCameraSet)((FBCameraHelper)ScannerEnv.Modules.Fblocks[FBRole.FBCameraHelper]).GetCamera();
+                Assert.False(cams.CheckHardwarePresence());
+                Assert.Equal(CameraStatus.NOCAMERA, cams.GetCameraStatus());
+                Assert.False(cams.MakeStreamShot(0.0, new LinuxVideoDevice()));
+                Assert.Equal(0.0, ((FBDMMCameraSet)FBDMMCameraSet.CreateAndCheck(true, new DMMCameraVidPid())).DirAngle);
             }
             finally
             {

@@ -67,7 +67,8 @@ namespace melvania.Tests
 
         /// <summary>
         /// Update Software with a package in a folder whose name holds a space: the whole path is
-        /// sent, with the choice to update the maintenance service too.
+        /// sent, with the choice to update the maintenance service too; the worker resets the
+        /// progress bar only through the window's thread.
         /// </summary>
         [Fact]
         public void SoftwareUpdateSendsAPackageWhosePathHoldsASpace()
@@ -208,13 +209,16 @@ namespace melvania.Tests
         }
 
         // In the client's domain: Update Software as its menu gives it (package path, then whether
-        // the maintenance service is updated too), run as its worker runs it; close it.
+        // the maintenance service is updated too), run as its worker runs it (after a transfer that
+        // left the progress bar full, cross-thread calls checked); close it.
         static void UpdateSoftware()
         {
             var wait = System.Diagnostics.Stopwatch.StartNew();
             while (Application.OpenForms.Count == 0 && wait.Elapsed < TimeSpan.FromSeconds(30))
                 Thread.Sleep(100);
             var form = (MainForm)Application.OpenForms[0];
+            Control.CheckForIllegalCrossThreadCalls = true;
+            form.SetStep(100);                                   // as a log transfer leaves it
             form.m_arg = Path.Combine((string)AppDomain.CurrentDomain.GetData("root"), "soft dir", "soft.tgz") + " True";
             form.m_cmd = MaintLib.OPER.NewSoft;
             typeof(MainForm).GetMethod("doService", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
