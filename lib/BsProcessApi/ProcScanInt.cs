@@ -631,10 +631,13 @@ namespace BsProcessApi
                 // A missing transform means the identity.
                 Matr MM = (m == null) ? Matr.Identity : new Matr(m);
                 IVertexEnumerator e = Ver3AEnum.CreateInstance(InputName, PtsExportFormat.BTX, 1, 0);
+                bool ok;
                 if (GetCol == null)
-                    PtbExporter.Export(e, OutName, MM.ToDouble(), 1.0 / Scale);
+                    ok = PtbExporter.Export(e, OutName, MM.ToDouble(), 1.0 / Scale);
                 else
-                    PtbExporter.Export(e, OutName, MM, 1.0 / Scale, GetCol, false);
+                    ok = PtbExporter.Export(e, OutName, MM, 1.0 / Scale, GetCol, false);
+                if (!ok)
+                    throw new Exception("unsupported cloud format");
             }
         }
 
@@ -880,10 +883,13 @@ namespace BsProcessApi
 
             Matr MM = (m == null) ? Matr.Identity : new Matr(m);
             IVertexEnumerator e = Ver3AEnum.CreateInstance(InputName, PtsExportFormat.BTX, 1, 0);
+            bool ok;
             if (getCol == null)
-                PtbExporter.Export(e, OutName, MM.ToDouble(), 1.0 / Scale);
+                ok = PtbExporter.Export(e, OutName, MM.ToDouble(), 1.0 / Scale);
             else
-                PtbExporter.Export(e, OutName, MM, 1.0 / Scale, getCol, false);
+                ok = PtbExporter.Export(e, OutName, MM, 1.0 / Scale, getCol, false);
+            if (!ok)
+                throw new Exception("unsupported cloud format");
         }
     }
 }

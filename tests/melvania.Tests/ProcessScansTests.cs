@@ -110,7 +110,7 @@ namespace melvania.Tests
             File.WriteAllText(F("script.txt"), "filters amin:100:dmax:100\ncoords Y\ntransform shift.tra\nbrightness 0.5:A\n");
             string outp = Run("cd " + m_dir + "\nscan chk.c3d\nareas 76:104:76:104\nfoo 1\n@script.txt\nmrkmode 5:R:0.5\n" +
                 "markers m1.mrk::m\nimage i.png::5\ncloud c.xyz::xyz:m\nhelp\nexecute\n" +
-                "base base.mrk::um\nmarkers m2.mrk::m\nexecute\nexit\ncloud late.xyz::xyz:m\nexecute\n");
+                "base base.mrk::um\nmarkers m2.mrk::m\nexecute\ncloud c.foo::foo:m\nexecute\nexit\ncloud late.xyz::xyz:m\nexecute\n");
             Assert.Contains("Unknown command: foo", outp);
             Assert.Contains("Commands:", outp);
 
@@ -123,6 +123,8 @@ namespace melvania.Tests
                 Assert.InRange(bmp.Width, 135, 145);
             // the second run keeps the settings and aligns to the base
             MarkersAt(F("m2.mrk"), p => T.Apply(ref p));
+            // a cloud in a format no exporter writes fails
+            Assert.Contains("Failed: unsupported cloud format", outp);
             // nothing after exit
             Assert.False(File.Exists(F("late.xyz")));
             // the end of the input ends the shell as well
