@@ -637,7 +637,7 @@ namespace BsProcessApi
                 else
                     ok = PtbExporter.Export(e, OutName, MM, 1.0 / Scale, GetCol, false);
                 if (!ok)
-                    throw new Exception("unsupported cloud format");
+                    throw new Exception("Cloud not exported: " + OutName);
             }
         }
 
@@ -889,7 +889,7 @@ namespace BsProcessApi
             else
                 ok = PtbExporter.Export(e, OutName, MM, 1.0 / Scale, getCol, false);
             if (!ok)
-                throw new Exception("unsupported cloud format");
+                throw new Exception("Cloud not exported: " + OutName);
         }
     }
 }

@@ -124,7 +124,7 @@ namespace melvania.Tests
             // the second run keeps the settings and aligns to the base
             MarkersAt(F("m2.mrk"), p => T.Apply(ref p));
             // a cloud in a format no exporter writes fails
-            Assert.Contains("Failed: unsupported cloud format", outp);
+            Assert.Contains("Failed: Cloud not exported: ", outp);
             // nothing after exit
             Assert.False(File.Exists(F("late.xyz")));
             // the end of the input ends the shell as well
