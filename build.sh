@@ -40,10 +40,18 @@ XML=tests/results.xml
 rm -f "$XML"
 # -noshadow: a shadow copy would hide the native .so that sits beside the test assembly
 export MONO_IOMAP=all LD_LIBRARY_PATH=$PWD/stubs/BWPointFile80:$PWD/stubs/gdi32${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}
-XVFB=()
-if [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null; then XVFB=(xvfb-run -a); fi
+# an X server of the run's own, whatever DISPLAY says; -displayfd lets it take a free display itself
+if command -v Xvfb >/dev/null; then
+    DFILE=$(mktemp)
+    Xvfb -displayfd 3 -screen 0 1280x1024x24 -nolisten tcp 3>"$DFILE" >/dev/null 2>&1 &
+    XVFB_PID=$!
+    trap 'kill $XVFB_PID 2>/dev/null; rm -f "$DFILE"' EXIT
+    for _ in $(seq 100); do [ -s "$DFILE" ] && break; sleep 0.1; done
+    [ -s "$DFILE" ] || { echo "build.sh: Xvfb did not start" >&2; exit 1; }
+    export DISPLAY=:$(head -n1 "$DFILE")
+fi
 rc=0
-"${XVFB[@]}" mono "$RUNNER" "$TESTDIR/melvania.Tests.dll" -xml "$XML" -nologo -noshadow || rc=$?
+mono "$RUNNER" "$TESTDIR/melvania.Tests.dll" -xml "$XML" -nologo -noshadow || rc=$?
 
 [ -f "$XML" ] || { echo "build.sh: the test run failed and left no $XML (exit $rc)" >&2; exit 1; }
 counts=$(python3 - "$XML" <<'PY'
